@@ -1,0 +1,10 @@
+namespace GalriVio.NotificationLibrary.Core.Models.Api;
+
+public class MarkNotificationOpenedRequest
+{
+    /// <summary>
+    /// Starts empty rather than null when the field is omitted.
+    /// </summary>
+    public string NotificationId { get; set; } = string.Empty;
+    public bool ActionClicked { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace GalriVio.NotificationLibrary.Core.Models.Api;
+
+public class MarkNotificationReadRequest
+{
+    /// <summary>
+    /// Starts empty rather than null when the field is omitted.
+    /// </summary>
+    public string NotificationId { get; set; } = string.Empty;
+}

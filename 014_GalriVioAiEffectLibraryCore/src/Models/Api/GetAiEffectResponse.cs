@@ -1,0 +1,39 @@
+using GalriVio.AiEffectLibrary.Core.Enums;
+using GalriVio.AiEffectLibrary.Core.Models.Dto;
+using GalriVio.BaseClassLibrary.Core.Extensions;
+
+namespace GalriVio.AiEffectLibrary.Core.Models.Api;
+
+public class GetAiEffectResponse : AiEffectResponse
+{
+    public GetAiEffectResponse()
+    {
+    }
+
+    /// <summary>
+    /// Message is always overwritten with the code's display name.
+    /// </summary>
+    public GetAiEffectResponse(AiEffectResultCode resultCode, bool success) : base(resultCode, success)
+    {
+        Message = resultCode.DisplayName();
+    }
+
+    public GetAiEffectResponse(AiEffectResultCode resultCode, bool success, System.Net.HttpStatusCode statusCode, DateTime dtStart, string message = "")
+        : base(success, resultCode, statusCode, dtStart, message)
+    {
+        if (string.IsNullOrEmpty(Message)) Message = resultCode.DisplayName();
+    }
+
+    /// <summary>
+    /// Set only by SuccessResponse. Error responses leave it null despite the non-nullable type.
+    /// </summary>
+    public AiEffectDtoModel Effect { get; set; } = null!;
+
+    public static GetAiEffectResponse SuccessResponse(AiEffectDtoModel effect, DateTime dtStart)
+    {
+        return new GetAiEffectResponse(AiEffectResultCode.Success, true, System.Net.HttpStatusCode.OK, dtStart)
+        {
+            Effect = effect
+        };
+    }
+}

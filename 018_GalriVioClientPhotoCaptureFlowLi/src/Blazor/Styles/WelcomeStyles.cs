@@ -1,0 +1,23 @@
+using Microsoft.AspNetCore.Components;
+
+#pragma warning disable CA1050
+
+namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Styles;
+
+/// <summary>
+/// Renders only a style block for the welcome screen. Like the processing styles, it reads
+/// --booth-* variables that it does not define.
+/// </summary>
+public class WelcomeStyles : ComponentBase
+{
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+        // Both welcomeFadeUp keyframes repeat translate(-50%, -50%) because an animated transform
+        // replaces the one used for centring; without it the block would jump off centre. The
+        // block starts at opacity 0 and waits 0.4s, and forwards keeps it visible afterwards. With
+        // max-width 900px and 20px side padding, the template grid has 860px, which fits four
+        // 200px columns plus three 16px gaps (848px) but never five. Session button labels stay
+        // hidden unless .show-labels is on the container.
+        __builder.AddMarkupContent(0, "<style>\r\n/* ===== WELCOME SCREEN ===== */\r\n.welcome-center {\r\n  text-align: center; z-index: 5;\r\n  position: fixed; top: 50%; left: 50%;\r\n  transform: translate(-50%, -50%);\r\n  opacity: 0; animation: welcomeFadeUp 0.8s ease 0.4s forwards;\r\n}\r\n@keyframes welcomeFadeUp {\r\n  0% { opacity: 0; transform: translate(-50%, calc(-50% + 24px)); }\r\n  100% { opacity: 1; transform: translate(-50%, -50%); }\r\n}\r\n\r\n.welcome-cta {\r\n  font-size: 56px; font-weight: 800; letter-spacing: -0.02em;\r\n  margin-bottom: 0;\r\n  background: var(--booth-cta-gradient);\r\n  -webkit-background-clip: text; -webkit-text-fill-color: transparent; background-clip: text;\r\n  animation: ctaPulse 3s ease-in-out infinite;\r\n}\r\n@keyframes ctaPulse {\r\n  0%, 100% { opacity: 1; transform: scale(1); }\r\n  50% { opacity: 0.85; transform: scale(1.02); }\r\n}\r\n.welcome-sub {\r\n  font-size: 18px; color: var(--booth-text-secondary); font-weight: 400;\r\n  margin-bottom: 56px;\r\n}\r\n\r\n/* Template Grid (Welcome Screen) */\r\n.template-grid {\r\n  display: grid;\r\n  grid-template-columns: repeat(auto-fit, minmax(200px, 1fr));\r\n  gap: 16px; max-width: 900px; margin: 0 auto;\r\n  padding: 0 20px;\r\n}\r\n\r\n/* ===== SESSION BUTTONS (Photo/Video/GIF/Boomerang) ===== */\r\n.session-buttons {\r\n  display: flex; gap: 28px; justify-content: center; align-items: flex-start;\r\n  margin-top: 24px; flex-wrap: wrap;\r\n}\r\n.session-btn {\r\n  display: flex; flex-direction: column; align-items: center; gap: 10px;\r\n  background: none; border: none; cursor: pointer;\r\n  color: var(--booth-text-primary);\r\n  transition: all 0.25s ease;\r\n  padding: 0;\r\n}\r\n.session-btn-icon {\r\n  width: 80px; height: 80px;\r\n  display: flex; align-items: center; justify-content: center;\r\n  transition: all 0.25s ease;\r\n}\r\n.session-btn-icon svg { width: 32px; height: 32px; }\r\n.session-btn-label {\r\n  font-size: 14px; font-weight: 600;\r\n  color: var(--booth-text-secondary);\r\n  letter-spacing: 0.02em;\r\n  transition: color 0.2s;\r\n}\r\n.session-btn:hover { transform: translateY(-4px); }\r\n.session-btn:hover .session-btn-label { color: var(--booth-text-primary); }\r\n.session-btn:active { transform: translateY(-2px) scale(0.97); }\r\n\r\n/* Shape variants */\r\n.session-buttons.shape-circle .session-btn-icon { border-radius: 50%; }\r\n.session-buttons.shape-square .session-btn-icon { border-radius: 18px; }\r\n\r\n/* Style variants */\r\n.session-buttons.style-outline .session-btn-icon {\r\n  border: 2px solid var(--booth-card-border);\r\n  background: var(--booth-glass);\r\n  backdrop-filter: blur(8px);\r\n}\r\n.session-buttons.style-outline .session-btn:hover .session-btn-icon {\r\n  border-color: var(--booth-accent);\r\n  background: var(--booth-glass-strong);\r\n  box-shadow: 0 0 24px rgba(var(--booth-accent-rgb), 0.25);\r\n}\r\n\r\n.session-buttons.style-fill .session-btn-icon {\r\n  background: var(--booth-btn-primary);\r\n  border: none;\r\n  box-shadow: 0 8px 24px rgba(244,63,94,0.3);\r\n}\r\n.session-buttons.style-fill .session-btn-icon svg { color: #fff; }\r\n.session-buttons.style-fill .session-btn:hover .session-btn-icon {\r\n  box-shadow: 0 12px 32px rgba(244,63,94,0.4);\r\n}\r\n\r\n.session-buttons.style-icon-only .session-btn-icon {\r\n  background: none; border: none;\r\n}\r\n.session-buttons.style-icon-only .session-btn-icon svg {\r\n  width: 48px; height: 48px;\r\n}\r\n\r\n/* No labels */\r\n.session-buttons:not(.show-labels) .session-btn-label { display: none; }\r\n</style>");
+    }
+}

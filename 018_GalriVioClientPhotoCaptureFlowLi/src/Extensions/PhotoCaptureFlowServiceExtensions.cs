@@ -1,0 +1,74 @@
+using GalriVio.Client.InAppLibrary.Interfaces;
+using GalriVio.Client.LeadCaptureBadgeLibrary.Extensions;
+using GalriVio.Client.PrintLibrary.Services;
+using GalriVio.Client.RemoteControlLibrary.Interfaces;
+using GalriVio.Client.RemoteControlLibrary.Extensions;
+using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
+using GalriVio.Client.SessionManagementLibrary.Services;
+using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SharingLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.TemplateManagementLibrary.Interfaces;
+using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
+using GalriVio.Client.PhotoCaptureFlowLibrary.Models;
+using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Extensions;
+
+public static class PhotoCaptureFlowServiceExtensions
+{
+    public static IServiceCollection AddPhotoCaptureFlow(this IServiceCollection services)
+    {
+        // TryAdd keeps any earlier registration, so a host can register its own policy or
+        // navigator before calling this to replace these defaults.
+        services.TryAddSingleton<ICaptureFlowPolicy, DefaultCaptureFlowPolicy>();
+        services.TryAddSingleton<ICaptureFlowNavigator, CaptureFlowNavigator>();
+        // Forwarding through a factory makes the sharing interfaces resolve to the same singleton
+        // instances as the capture-flow ones.
+        services.TryAddSingleton<ISharingPolicy>(sp => sp.GetRequiredService<ICaptureFlowPolicy>());
+        services.TryAddSingleton<ISharingNavigator>(sp => sp.GetRequiredService<ICaptureFlowNavigator>());
+
+        // These groups use plain AddSingleton, so a second call to AddPhotoCaptureFlow duplicates
+        // them while the TryAdd registrations stay single.
+        services.AddCaptureFlowGuestTexts();
+        services.TryAddSingleton<ITemplateFlowHost, TemplateFlowHost>();
+        services.TryAddSingleton<ISharingSession, SessionManagerSharingSession>();
+        services.TryAddSingleton<ISharingGallery, SessionManagerSharingGallery>();
+
+        services.AddEventGallery();
+        // SessionManagerService must be registered elsewhere. Otherwise the first resolution of
+        // IPaymentSession throws.
+        services.TryAddSingleton<IPaymentSession>(sp => sp.GetRequiredService<SessionManagerService>());
+        services.TryAddSingleton<ITemplatePriceCurrency, PaymentPriceCurrency>();
+        services.TryAddSingleton<SharingDataInfoService>();
+        services.TryAddSingleton<SessionStartLauncher>();
+
+        services.AddLeadCaptureBadgeServices();
+        services.AddRemoteControlServices();
+        services.TryAddSingleton<RemoteGuestMediaService>();
+        services.TryAddSingleton<RemoteSessionInfo>();
+        // Both types share the one RemoteSessionInfo instance.
+        services.TryAddSingleton<IRemoteSessionInfo>(sp => sp.GetRequiredService<RemoteSessionInfo>());
+        // Other IRemoteThemeProvider implementations can coexist, but this one is added only once.
+        services.TryAddEnumerable(ServiceDescriptor.Singleton<IRemoteThemeProvider, RemoteThemeProvider>());
+
+        // GuestText groups are registered in AddCaptureFlowGuestTexts() above.
+        return services;
+    }
+
+    /// <summary>
+    /// Each call appends another step; existing steps are never replaced.
+    /// </summary>
+    public static IServiceCollection AddCaptureFlowStep(this IServiceCollection services, CaptureFlowStepInfo step) =>
+        services.AddSingleton(step);
+
+    public static IServiceCollection AddGalleryScreenBackground(this IServiceCollection services) =>
+        services.AddSingleton(new ScreenBackgroundInfo { SettingKey = "GalleryScreenBackground", TitleKey = "Gallery", DescriptionKey = "GalleryBgDesc", Order = 50 });
+
+    public static IServiceCollection AddPhotoLeadFormScreenBackground(this IServiceCollection services) =>
+        services.AddSingleton(new ScreenBackgroundInfo { SettingKey = "PhotoLeadFormScreenBackground", TitleKey = "LeadCapture", DescriptionKey = "LeadCaptureBgDesc", Order = 80 });
+
+    public static IServiceCollection AddCaptureFlowStep(this IServiceCollection services, Func<IServiceProvider, CaptureFlowStepInfo> factory) =>
+        services.AddSingleton(factory);
+}

@@ -1,0 +1,14 @@
+using GalriVio.Client.SettingsLibrary.Models;
+
+namespace GalriVio.Client.SettingsLibrary.Interfaces;
+
+/// <summary>UI katmanı — kayıt süresi ve hareket efektleri (Trello #967).</summary>
+public interface IVideoMotionTimingSource
+{
+    /// <summary>
+    /// Null means no duration is available, which is different from zero.
+    /// </summary>
+    double? GetRecordDurationSeconds();
+    IReadOnlyList<VideoEffectSegment> GetMotionEffectSegments();
+    double? GetMotionRecordEndSeconds();
+}
