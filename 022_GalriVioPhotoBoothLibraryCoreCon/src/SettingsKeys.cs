@@ -101,7 +101,7 @@ public static class SettingsKeys
     public const string UseKeyboard = "UseKeyboard";
 
     /// <summary>Live camera preview on welcome screen.</summary>
-    [EventSetting(SettingValueType.Boolean, Default = "false")]
+    [EventSetting(SettingValueType.Bool, Default = "false")]
     public const string WelcomeLiveCameraPreview = "WelcomeLiveCameraPreview";
 
     /// <summary>Mirror live preview horizontally.</summary>
@@ -110,6 +110,7 @@ public static class SettingsKeys
 
     /// <summary>Show session buttons on welcome screen.</summary>
     [EventSetting(
+        SettingValueType.Bool,
         ApiEditable = true,
         Group = "Welcome screen",
         Default = "true",
@@ -118,6 +119,7 @@ public static class SettingsKeys
 
     /// <summary>Show button labels on welcome screen.</summary>
     [EventSetting(
+        SettingValueType.Bool,
         ApiEditable = true,
         Group = "Welcome screen",
         Description = "Show labels on the welcome screen buttons.")]
@@ -137,6 +139,7 @@ public static class SettingsKeys
 
     /// <summary>Show operator dashboard icon on guest screens.</summary>
     [EventSetting(
+        SettingValueType.Bool,
         ApiEditable = true,
         Group = "Kiosk",
         Default = "true",
@@ -156,6 +159,7 @@ public static class SettingsKeys
 
     /// <summary>Show sharing button.</summary>
     [EventSetting(
+        SettingValueType.Bool,
         ApiEditable = true,
         Group = "Sharing screen",
         Description = "Show the sharing button.")]
@@ -264,6 +268,7 @@ public static class SettingsKeys
 
     /// <summary>Show gallery button on sharing screen.</summary>
     [EventSetting(
+        SettingValueType.Bool,
         ApiEditable = true,
         Group = "Sharing screen",
         Default = "true",

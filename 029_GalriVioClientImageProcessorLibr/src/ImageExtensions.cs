@@ -43,7 +43,7 @@ namespace GalriVio.Client.ImageProcessorLibrary.UI.MAUI.Extensions
         /// </summary>
         public static ImageSource? GetThumbnailImageSource(this GalriVio.Client.ImageProcessorLibrary.Models.Entities.ImageLocalEntity imageEntity)
         {
-            var thumb = imageEntity.GetVariant(ImageVariantType.ThumbnailImage);
+            var thumb = imageEntity.GetVariant(ImageVariantType.Thumb);
 
             if (thumb == null)
             {
@@ -107,7 +107,7 @@ namespace GalriVio.Client.ImageProcessorLibrary.UI.MAUI.Extensions
                 return null;
             }
 
-            var res = coverImage.GetVariantImageSource(ImageVariantType.SmallImage);
+            var res = coverImage.GetVariantImageSource(ImageVariantType.Small);
 
             return res;
         }

@@ -12,7 +12,7 @@ public static class RemoteControlSettingsKeys
 	/// phone (permanent per-event link, long cookie window).
 	/// </summary>
 	[EventSetting(
-		SettingValueType.Boolean,
+		SettingValueType.Bool,
 		Group = "Remote control",
 		Description = "Operator control: the operator can control every session of this event from a signed-in phone.",
 		Default = "false",
@@ -22,7 +22,7 @@ public static class RemoteControlSettingsKeys
 
 	/// <summary>Guests scan the welcome screen QR to run their own session from their phone.</summary>
 	[EventSetting(
-		SettingValueType.Boolean,
+		SettingValueType.Bool,
 		Group = "Remote control",
 		Description = "Guest control: guests scan the QR on the welcome screen to run their own session from their phone, including sending their own photo or video.",
 		Default = "false",
@@ -35,7 +35,7 @@ public static class RemoteControlSettingsKeys
 	/// limits unchanged.
 	/// </summary>
 	[EventSetting(
-		SettingValueType.Boolean,
+		SettingValueType.Bool,
 		Group = "Remote control",
 		Description = "Shared upload: one permanent QR that many guests scan at the same time to send photos or videos from their phone. No screen control; per-guest limits apply.",
 		Default = "false",

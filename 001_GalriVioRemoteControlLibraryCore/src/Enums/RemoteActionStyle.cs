@@ -8,5 +8,11 @@ public enum RemoteActionStyle
 	/// <summary>
 	/// Explicit 2 matches the implicit numbering after Primary 0 and Secondary 1.
 	/// </summary>
-	Danger = 2
+	Danger = 2,
+	Ghost,
+	Flow,
+	Host,
+	Outline,
+	Tile,
+	Default
 }

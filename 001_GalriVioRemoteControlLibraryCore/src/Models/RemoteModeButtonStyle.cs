@@ -7,7 +7,8 @@ public enum RemoteModeButtonShape
 	/// The first values, Circle and Outline, are the RemoteTheme defaults.
 	/// </summary>
 	Circle,
-	Square
+	Square,
+	Pill
 }
 
 /// <summary>Kiosk mode toggle chrome for remote guest UI.</summary>

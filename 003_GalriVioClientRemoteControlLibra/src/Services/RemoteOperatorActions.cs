@@ -83,7 +83,7 @@ public sealed class RemoteOperatorActions : IRemoteOperatorActions, IDisposable
 				{
 					Id = RunModePrefix + m.Id,
 					Label = _shell.RunModeTitle(m),
-					Role = RemoteRole.DoHere,
+					Role = RemoteRole.Operator,
 					Style = i == 0 ? RemoteActionStyle.Primary : RemoteActionStyle.Secondary
 				})
 				.ToList();
@@ -99,8 +99,8 @@ public sealed class RemoteOperatorActions : IRemoteOperatorActions, IDisposable
 		return new[]
 		{
 			_pause.IsPaused
-				? new RemoteAction { Id = ActionResume, Label = Text("RC_OpResume"), Role = RemoteRole.DoHere, Style = RemoteActionStyle.Primary }
-				: new RemoteAction { Id = ActionPause, Label = Text("RC_OpPause"), Role = RemoteRole.DoHere, Style = RemoteActionStyle.Secondary }
+				? new RemoteAction { Id = ActionResume, Label = Text("RC_OpResume"), Role = RemoteRole.Operator, Style = RemoteActionStyle.Primary }
+				: new RemoteAction { Id = ActionPause, Label = Text("RC_OpPause"), Role = RemoteRole.Operator, Style = RemoteActionStyle.Secondary }
 		};
 	}
 

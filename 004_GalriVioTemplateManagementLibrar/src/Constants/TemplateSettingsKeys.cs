@@ -9,14 +9,14 @@ namespace GalriVio.TemplateManagementLibrary.Core.Constants;
 public static class TemplateSettingsKeys
 {
     // SETTINGS
-    [EventSetting(SettingValueType.@string, ApiEditable = true, Group = "Template", Default = "Select a Template", Description = "Title of the template selection screen.")]
+    [EventSetting(SettingValueType.String, ApiEditable = true, Group = "Template", Default = "Select a Template", Description = "Title of the template selection screen.")]
     public const string TemplatePageTitle = "TemplatePageTitle";
     
     /// <summary>
     /// The value, not the constant name, is the key. Changing it orphans values already saved under
     /// the old key.
     /// </summary>
-    [EventSetting(SettingValueType.fileName, Default = "welcomebackground.png")]
+    [EventSetting(SettingValueType.File, Default = "welcomebackground.png")]
     public const string TemplateScreenBackground = "TemplateScreenBackground";
  
 }

@@ -27,5 +27,12 @@ public enum AlignmentType
     [Description("BottomCenter")]
     BottomCenter, 
     [Description("BottomRight")]
-    BottomRight
+    BottomRight,
+    Bottom,
+    Free,
+    MiddleCenter,
+    MiddleLeft,
+    MiddleRight,
+    None,
+    Right
 };

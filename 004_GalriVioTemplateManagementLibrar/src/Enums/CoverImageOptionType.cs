@@ -10,5 +10,11 @@ public enum CoverImageOptionType
     [Description("LatestRender")]
     LatestRender,
     [Description("CustomImage")]
-    CustomImage
+    CustomImage,
+    LoadCoverImage,
+    Loaded,
+    None,
+    Rendered,
+    SelectCoverImage,
+    ShowCustomImage
 }

@@ -24,5 +24,7 @@ public enum LeadAnswerType
     [Description("Lead Answer 8")]
     Answer8, 
     [Description("Lead Answer 9")]
-    Answer9
+    Answer9,
+    NoQuestion,
+    None
 }

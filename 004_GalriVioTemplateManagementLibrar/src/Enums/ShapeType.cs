@@ -21,5 +21,8 @@ public enum ShapeType
     [Description("Hexagon")]
     Hexagon, 
     [Description("Arrow")]
-    Arrow
+    Arrow,
+    None,
+    Rect,
+    Square
 }

@@ -79,5 +79,9 @@ public enum TemplateResultCode
     Conflict,
     Unauthorized,
     [Description("Entity was deleted on the server (tombstone) — remove local copy")]
-    Deleted
+    Deleted,
+    AccessDenied,
+    AlreadyDeleted,
+    DoesNotExist,
+    UnknownRelatedEntityPassed
 }

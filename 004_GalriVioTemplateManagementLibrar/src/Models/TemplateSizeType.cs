@@ -61,4 +61,6 @@ public enum TemplateSizeType
     
     [Description("4x7 PixCut")]
     Size4x7,
+    LandscapeWide,
+    PortraitWide,
 }

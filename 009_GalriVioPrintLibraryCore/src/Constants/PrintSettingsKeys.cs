@@ -8,22 +8,22 @@ public static class PrintSettingsKeys
         /// <summary>
         /// Holds one picker entry, while SelectedPrinters stores a list of the same entry type.
         /// </summary>
-        [EventSetting(SettingValueType.PickerEntry, Scope = SettingScope.EventDevice, JsonType = "PickerEntry")]
+        [EventSetting(SettingValueType.Json, Scope = SettingScope.EventDevice, JsonType = "PickerEntry")]
         public const string PrinterSelected = "PrinterSelected";
 
-        [EventSetting(SettingValueType.PickerEntry, Scope = SettingScope.EventDevice, JsonType = "List<PickerEntry>")]
+        [EventSetting(SettingValueType.Json, Scope = SettingScope.EventDevice, JsonType = "List<PickerEntry>")]
         public const string SelectedPrinters = "SelectedPrinters";
 
         /// <summary>
         /// These limit keys set no scope or default in the attribute.
         /// </summary>
-        [EventSetting(SettingValueType.Integer)]
+        [EventSetting(SettingValueType.Int)]
         public const string PrinterLimitPerSession = "PrinterLimitPerSession";
 
-        [EventSetting(SettingValueType.Integer)]
+        [EventSetting(SettingValueType.Int)]
         public const string PrinterLimitPerEvent = "PrinterLimitPerEvent";
 
-        [EventSetting(SettingValueType.Integer)]
+        [EventSetting(SettingValueType.Int)]
         public const string PrinterWindowMaximum = "PrinterWindowMaximum";
     #endregion
 
@@ -31,19 +31,19 @@ public static class PrintSettingsKeys
         /// <summary>
         /// Stored per device. No default is declared here, unlike the auto-print flag.
         /// </summary>
-        [EventSetting(SettingValueType.String, Scope = SettingScope.DeviceLocal)]
+        [EventSetting(SettingValueType.String, Scope = SettingScope.DeviceOnly)]
         public const string PrinterEnabled = "PrinterEnabled";
 
         /// <summary>
         /// On/off flags are stored as the strings "true" and "false", not as booleans.
         /// </summary>
-        [EventSetting(SettingValueType.String, Scope = SettingScope.DeviceLocal, Default = "false")]
+        [EventSetting(SettingValueType.String, Scope = SettingScope.DeviceOnly, Default = "false")]
         public const string PrinterAutoPrintEnabled = "PrinterAutoPrintEnabled";
 
         /// <summary>
         /// Defaults to printing one copy.
         /// </summary>
-        [EventSetting(SettingValueType.Integer, Scope = SettingScope.DeviceLocal, Default = "1")]
+        [EventSetting(SettingValueType.Int, Scope = SettingScope.DeviceOnly, Default = "1")]
         public const string PrinterAutoPrintCount = "PrinterAutoPrintCount";
 
         [EventSetting(SettingValueType.String, Default = "false")]

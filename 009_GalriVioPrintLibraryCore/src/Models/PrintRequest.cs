@@ -1,6 +1,5 @@
 using GalriVio.AuthLibrary.Core.Models;
 using GalriVio.AuthLibrary.Core.Models.Dto;
-using GalriVio.BaseClassLibrary.Core.Enums;
 using Newtonsoft.Json;
 
 namespace GalriVio.PrintLibrary.Core.Models;

@@ -84,7 +84,7 @@ namespace GalriVio.Client.WordPortraitLibrary.Models
         int mediaLocalId;
         public int MediaLocalId { get => mediaLocalId; set { } }
         public MediaType MediaType { get => MediaType.Image; }
-        public FileType FileType { get => FileType.FileImage; }
+        public FileType FileType { get => FileType.Image; }
         public bool ShowTitle { get => !string.IsNullOrEmpty(Title); }
         public bool Favorite { get; set; }
         public double AspectRatio { get; set; }

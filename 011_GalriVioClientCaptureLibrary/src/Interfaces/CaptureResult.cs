@@ -21,7 +21,7 @@ public sealed record CaptureResult(
 	public static CaptureResult CanceledByUser(CaptureDeviceInfo deviceInfo) =>
 		new(
 			Success: false,
-			ResultCode: CaptureResultCode.Canceled,
+			ResultCode: CaptureResultCode.CanceledByUser,
 			DeviceInfo: deviceInfo,
 			Mode: CaptureMode.Photo,
 			SavedPath: null,

@@ -298,7 +298,7 @@ public abstract class CaptureDeviceBase : ICaptureDevice, IAsyncDisposable
         catch (Exception ex)
         {
             EndRecordingAspectWindow();
-            return new CaptureResult(false, CaptureResultCode.Unknown, _id, CaptureMode.Video, null, null, DateTimeOffset.Now, ex.Message);
+            return new CaptureResult(false, CaptureResultCode.UnknownError, _id, CaptureMode.Video, null, null, DateTimeOffset.Now, ex.Message);
         }
     }
 

@@ -393,7 +393,7 @@ public class ImageProcessorLocalService :
       // === VERSIYONLAR OLUŞTURMA ===
       var thumbInfo = new ImageLocalVariant
       {
-        VariantType = ImageVariantType.Thumbnail
+        VariantType = ImageVariantType.Thumb
       };
 
       var smallInfo = new ImageLocalVariant
@@ -3120,7 +3120,7 @@ public class ImageProcessorLocalService :
     var resampling = new SKSamplingOptions(SKCubicResampler.Mitchell);
     switch (mode)
     {
-      case MediaDisplayMode.FitInside:
+      case MediaDisplayMode.Contain:
         // Contain: keep aspect ratio and center inside dest.
         float containScale = Math.Min(dest.Width / ovImg.Width, dest.Height / ovImg.Height);
         // Example: a 400x200 overlay in a 300x300 box scales by 0.75 to 300x150, placed 75 from

@@ -145,7 +145,7 @@ public sealed class RemoteGuestMediaService : IDisposable
     {
         // Negative indices are clamped to 0 and fill the first capture's slot.
         var captureIndex = Math.Max(0, ready.CaptureIndex);
-        var mediaType = ready.MediaType == RemoteMediaType.Video ? MediaType.Movie : MediaType.Image;
+        var mediaType = ready.MediaType == RemoteMediaType.Video ? MediaType.Video : MediaType.Image;
 
         MediaLocalEntity? local = null;
         try

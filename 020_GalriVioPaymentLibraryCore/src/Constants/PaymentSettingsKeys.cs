@@ -20,7 +20,7 @@ public static class PaymentSettingsKeys
     /// Amount subtracted from the pay-per-pack price per photo already taken in
     /// the session.
     /// </summary>
-    [EventSetting(SettingValueType.Decimal, Scope = SettingScope.TenantApp)]
+    [EventSetting(SettingValueType.Number, Scope = SettingScope.TenantApp)]
     public const string PrintPrice = "PrintPrice";
 
     /// <summary>
@@ -56,7 +56,7 @@ public static class PaymentSettingsKeys
     /// <summary>
     /// Price of the download package.
     /// </summary>
-    [EventSetting(SettingValueType.Decimal, Scope = SettingScope.TenantApp)]
+    [EventSetting(SettingValueType.Number, Scope = SettingScope.TenantApp)]
     public const string DownloadPrice = "DownloadPrice";
 
     /// <summary>
@@ -100,7 +100,7 @@ public static class PaymentSettingsKeys
     /// <summary>
     /// When the client asks for pricing.
     /// </summary>
-    [EventSetting(SettingValueType.Object, Scope = SettingScope.TenantApp, JsonType = "PageTimingOption")]
+    [EventSetting(SettingValueType.Json, Scope = SettingScope.TenantApp, JsonType = "PageTimingOption")]
     public const string PricingTimingOption = "PricingTimingOption";
 
     /// <summary>
@@ -113,7 +113,7 @@ public static class PaymentSettingsKeys
     /// <summary>
     /// No Default is declared, unlike the card-reader flags, which default to false.
     /// </summary>
-    [EventSetting(SettingValueType.Boolean, Scope = SettingScope.TenantApp)]
+    [EventSetting(SettingValueType.Bool, Scope = SettingScope.TenantApp)]
     public const string PaymentConnected = "PaymentConnected";
 
     /// <summary>
@@ -129,7 +129,7 @@ public static class PaymentSettingsKeys
     /// <summary>
     /// Off by default; the default is given as the string false.
     /// </summary>
-    [EventSetting(SettingValueType.Boolean, Scope = SettingScope.TenantApp, Default = "false")]
+    [EventSetting(SettingValueType.Bool, Scope = SettingScope.TenantApp, Default = "false")]
     public const string CardReaderEnabled = "CardReaderEnabled";
 
     /// <summary>
@@ -141,7 +141,7 @@ public static class PaymentSettingsKeys
     [EventSetting(SettingValueType.String, Scope = SettingScope.TenantApp)]
     public const string StripeTerminalReaderLabel = "StripeTerminalReaderLabel";
 
-    [EventSetting(SettingValueType.Boolean, Scope = SettingScope.TenantApp, Default = "false")]
+    [EventSetting(SettingValueType.Bool, Scope = SettingScope.TenantApp, Default = "false")]
     public const string CardReaderFirst = "CardReaderFirst";
 
     /// <summary>
@@ -185,7 +185,7 @@ public static class PaymentSettingsKeys
     /// No Scope is set, so it takes the attribute's default; it is also ApiEditable in the Payment
     /// group.
     /// </summary>
-    [EventSetting(SettingValueType.Boolean, ApiEditable = true, Group = "Payment", Default = "false", Description = "Show a watermark on the result until the guest pays.")]
+    [EventSetting(SettingValueType.Bool, ApiEditable = true, Group = "Payment", Default = "false", Description = "Show a watermark on the result until the guest pays.")]
     public const string WatermarkEnabled = "WatermarkEnabled";
 
     /// <summary>

@@ -19,5 +19,7 @@ public enum PaymentResultCode
     InvalidRequest,
     InvalidRegistrationCode,
     NotSandbox,
-    NotPresentable
+    NotPresentable,
+    ProviderNotActive,
+    BelowMinimumAmount
 }

@@ -123,7 +123,7 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
                         { DevicePlatform.MacCatalyst, ["public.audio"] },
                     });
 
-                case FileType.Undefined:
+                case FileType.Unknown:
                     return new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string?>?>
                     {
                         { DevicePlatform.WinUI, [".*"] },
@@ -172,7 +172,7 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
         {
             if (string.IsNullOrEmpty(extension))
             {
-                return FileType.Undefined;
+                return FileType.Unknown;
             }
 
             // The first processor that returns a non-null, defined type wins, so the constructor's
@@ -181,20 +181,20 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
             {
                 var detection = needle.GetFileTypeByExtention(extension);
 
-                if ((detection is not null) && (detection != FileType.Undefined))
+                if ((detection is not null) && (detection != FileType.Unknown))
                 {
                     return detection.Value;
                 }
             }
 
-            return FileType.Undefined;
+            return FileType.Unknown;
         }
 
         public MediaType GetMediaTypeByExtention(string extension)
         {
             if (string.IsNullOrEmpty(extension))
             {
-                return MediaType.Undefined;
+                return MediaType.Unknown;
             }
 
             // Only the image and video processors are asked here.
@@ -202,13 +202,13 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
             {
                 var detection = needle.GetMediaTypeByExtention(extension);
 
-                if (detection != MediaType.Undefined)
+                if (detection != MediaType.Unknown)
                 {
                     return detection;
                 }
             }
 
-            return MediaType.Undefined;
+            return MediaType.Unknown;
         }
 
         /// <summary>

@@ -86,8 +86,8 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
         private static ColorSettingEntry Gradient(string c1, string c2) => new()
         {
-            FillType = ColorFillType.gradient,
-            GradientType = ColorGradientType.linear,
+            FillType = ColorFillType.Gradient,
+            GradientType = ColorGradientType.Linear,
             Color1 = c1,
             Color2 = c2,
             LineerGradientAngle = 135,
@@ -136,7 +136,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
                         placeholder = ApplyFilterIfAny(placeholder, layerInput!);
                         OverlayShadowIfNeeded(target, placeholder, layerInput!, input);
-                        OverlayImageOnResult(target, placeholder, MediaDisplayMode.fill, layerInput!, input);
+                        OverlayImageOnResult(target, placeholder, MediaDisplayMode.Fill, layerInput!, input);
                         // In an empty capture slot, the outward border is drawn only for layer
                         // types that do not produce video.
                         if (!TemplateLayerCatalog.ProducesVideo(layerInput!.LayerType)) OverlayOutwardStrokeIfNeeded(target, layerInput, input);
@@ -176,7 +176,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                                 continue;
 
                             OverlayShadowIfNeeded(target, placeholder, layerInput, input);
-                            OverlayImageOnResult(target, placeholder, MediaDisplayMode.fill, layerInput, input);
+                            OverlayImageOnResult(target, placeholder, MediaDisplayMode.Fill, layerInput, input);
                             continue;
                         }
 
@@ -206,7 +206,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                                 continue;
 
                             OverlayShadowIfNeeded(target, placeholder, layerInput, input);
-                            OverlayImageOnResult(target, placeholder, MediaDisplayMode.fill, layerInput, input);
+                            OverlayImageOnResult(target, placeholder, MediaDisplayMode.Fill, layerInput, input);
                             continue;
                         }
 
@@ -265,7 +265,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
                             placeholder = OverlayPlaceholderContent(placeholder, layerInput, input);
                             OverlayShadowIfNeeded(target, placeholder, layerInput, input);
-                            OverlayImageOnResult(target, placeholder, MediaDisplayMode.fill, layerInput, input);
+                            OverlayImageOnResult(target, placeholder, MediaDisplayMode.Fill, layerInput, input);
                             continue;
                         }
 
@@ -416,7 +416,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 if (!textBytes.Success || textBytes.Data == null)
                     return;
 
-                OverlayRotatableImageOnVideo(target, textBytes.Data, MediaDisplayMode.fill, (int)layerInput.X, (int)layerInput.Y, textW, textH, layerInput.Rotation, input);
+                OverlayRotatableImageOnVideo(target, textBytes.Data, MediaDisplayMode.Fill, (int)layerInput.X, (int)layerInput.Y, textW, textH, layerInput.Rotation, input);
                 return;
             }
 
@@ -479,11 +479,11 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             var shapeCornerRadius = layerInput.ShapeType == ShapeType.Square ? layerInput.CornerRadius : 0;
             if (target.IsImage)
             {
-                _imageService.DrawImageLayer(target.Image!, shapeBytes, MediaDisplayMode.fill, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Rotation, shapeCornerRadius, layerInput.Opacity);
+                _imageService.DrawImageLayer(target.Image!, shapeBytes, MediaDisplayMode.Fill, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Rotation, shapeCornerRadius, layerInput.Opacity);
                 return;
             }
 
-            OverlayRotatableImageOnVideo(target, shapeBytes, MediaDisplayMode.fill, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Rotation, input);
+            OverlayRotatableImageOnVideo(target, shapeBytes, MediaDisplayMode.Fill, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Rotation, input);
         }
 
         /// <summary>
@@ -514,11 +514,11 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             var frameY = (int)layerInput.Y - inset;
             if (target.IsImage)
             {
-                _imageService.DrawImageLayer(target.Image!, strokeBytes, MediaDisplayMode.fill, frameX, frameY, frameW, frameH, layerInput.Rotation, 0, layerInput.Opacity);
+                _imageService.DrawImageLayer(target.Image!, strokeBytes, MediaDisplayMode.Fill, frameX, frameY, frameW, frameH, layerInput.Rotation, 0, layerInput.Opacity);
                 return;
             }
 
-            OverlayRotatableImageOnVideo(target, strokeBytes, MediaDisplayMode.fill, frameX, frameY, frameW, frameH, layerInput.Rotation, input);
+            OverlayRotatableImageOnVideo(target, strokeBytes, MediaDisplayMode.Fill, frameX, frameY, frameW, frameH, layerInput.Rotation, input);
         }
 
         /// <summary>
@@ -558,11 +558,11 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
             if (target.IsImage)
             {
-                _imageService.DrawImageLayer(target.Image!, shadowBytes, MediaDisplayMode.fill, finalX, finalY, shadowW, shadowH, layerInput.Rotation, 0, layerInput.Opacity);
+                _imageService.DrawImageLayer(target.Image!, shadowBytes, MediaDisplayMode.Fill, finalX, finalY, shadowW, shadowH, layerInput.Rotation, 0, layerInput.Opacity);
                 return;
             }
 
-            OverlayRotatableImageOnVideo(target, shadowBytes, MediaDisplayMode.fill, finalX, finalY, shadowW, shadowH, layerInput.Rotation, input);
+            OverlayRotatableImageOnVideo(target, shadowBytes, MediaDisplayMode.Fill, finalX, finalY, shadowW, shadowH, layerInput.Rotation, input);
         }
 
         private void OverlayTextShadowIfNeeded(RenderTarget target, string? text, LayerRenderInput layerInput, TemplateRenderInput input)
@@ -705,7 +705,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             {
                 // The asset is fitted over the gradient. If the overlay fails, the plain gradient
                 // is kept.
-                var imageResp = _imageService.OverlayImage(bytes, asset, MediaDisplayMode.fit, 0, 0, width, height);
+                var imageResp = _imageService.OverlayImage(bytes, asset, MediaDisplayMode.Contain, 0, 0, width, height);
                 if (imageResp.Success && imageResp.Data != null)
                     bytes = imageResp.Data;
             }
@@ -756,7 +756,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 {
                     // Icon, gap and text are centered vertically as one group.
                     var groupTop = (height - (glyphSide + glyphGap + textGroupHeight)) / 2d;
-                    var glyphResp = _imageService.OverlayImage(bytes, glyphBytes, MediaDisplayMode.fill, (int)Math.Round((width - glyphSide) / 2d), (int)Math.Round(groupTop), glyphSide, glyphSide, opacity: .9);
+                    var glyphResp = _imageService.OverlayImage(bytes, glyphBytes, MediaDisplayMode.Fill, (int)Math.Round((width - glyphSide) / 2d), (int)Math.Round(groupTop), glyphSide, glyphSide, opacity: .9);
                     if (glyphResp.Success && glyphResp.Data != null)
                     {
                         bytes = glyphResp.Data;
@@ -828,7 +828,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 effectiveBytes = rotatedBytes;
                 // The image is already fitted to the canvas before rotating, so it is placed with
                 // fill.
-                effectiveMode = MediaDisplayMode.fill;
+                effectiveMode = MediaDisplayMode.Fill;
             }
 
             var importResp = _imageService.ImportImageFromData(effectiveBytes);

@@ -117,7 +117,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                     {
                         Color1 = "#FFFFFF",
                         Color2 = "#FFFFFF",
-                        FillType = ColorFillType.SingleColor,
+                        FillType = ColorFillType.Solid,
                         GradientType = ColorGradientType.Linear,
                     },
                     Layers = BuildSingleCaptureLayer(combo.size, combo.layerType, combo.layerName, combo.poseCount, wizardLogo),

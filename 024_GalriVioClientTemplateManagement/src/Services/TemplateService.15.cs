@@ -264,7 +264,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         {
             var cloudId = media.CloudId;
 
-            if (media.MediaType == MediaType.Picture)
+            if (media.MediaType == MediaType.Image)
             {
                 var result = await _imageService.ImportFromCloudByCloudIdAsync(cloudId, false, false);
 
@@ -315,7 +315,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         var medias = new List<MediaInfoDtoModel>();
         // Both cover ids share one type: video only when the staging settings say so, otherwise
         // picture.
-        var coverType = entity?.StagingSettings?.CoverMediaType == MediaType.Video ? MediaType.Video : MediaType.Picture;
+        var coverType = entity?.StagingSettings?.CoverMediaType == MediaType.Video ? MediaType.Video : MediaType.Image;
 
         try { if (entity != null) { _ = entity.IsEditor; } } catch { }
 
@@ -337,7 +337,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             {
                 if (!string.IsNullOrEmpty(layer.ImageCloudId))
                 {
-                    medias.Add(new MediaInfoDtoModel { CloudId = layer.ImageCloudId, IsToggled = true, MediaType = MediaType.Picture });
+                    medias.Add(new MediaInfoDtoModel { CloudId = layer.ImageCloudId, IsToggled = true, MediaType = MediaType.Image });
                 }
                 if (!string.IsNullOrEmpty(layer.VideoCloudId))
                 {
@@ -366,7 +366,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             return;
         }
 
-        if (IsAttached(entityLocalId, MediaType.Picture, image.LocalId)) return;
+        if (IsAttached(entityLocalId, MediaType.Image, image.LocalId)) return;
 
         // Declared before assignment so the lambda can unsubscribe itself. It stays attached
         // through notifications that arrive before LocalPath is set.
@@ -380,7 +380,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             }
         };
 
-        mediaPullJunctionRecords.Add(new MediaBindRecord(entityLocalId, MediaType.Picture, image.LocalId));
+        mediaPullJunctionRecords.Add(new MediaBindRecord(entityLocalId, MediaType.Image, image.LocalId));
         image.PullCompleted += handler;
     }
 }

@@ -47,7 +47,12 @@ namespace GalriVio.BaseClassLibrary.Core.Settings
         Event,
         OperatorPreference,
         DeviceOnly,
-        Private
+        Private,
+        TenantApp,
+        Internal,
+        System,
+        EventDevice,
+        Admin
     }
 
     public enum SettingValueType
@@ -60,5 +65,10 @@ namespace GalriVio.BaseClassLibrary.Core.Settings
         File,
         Enum,
         Json,
+        DecimalString,
+        Media,
+        Image,
+        ImageName,
+        IP,
     }
 }

@@ -387,7 +387,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                     if (session.ResultCode == SessionResultCode.CameraError)
                         session.MarkAsCompleted(SessionResultCode.CameraError, $"Camera Error");
                     else
-                        session.MarkAsCompleted(SessionResultCode.Canceled, $"User Canceled Session");
+                        session.MarkAsCompleted(SessionResultCode.UserCanceled, $"User Canceled Session");
                     _sessionRepository.Update(session);
                     LogSessionLifecycle("EndSession.Persisted", session, "cancel path after MarkAsCompleted");
                 }

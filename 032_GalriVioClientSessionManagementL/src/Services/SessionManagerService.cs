@@ -122,7 +122,7 @@ public partial class SessionManagerService(
                 return false;
 
             // Check if show start timing is selected
-            if (_settingsService.GetValue<PageTimingOption>("CaptureLeadTiming") != PageTimingOption.Start)
+            if (_settingsService.GetValue<PageTimingOption>("CaptureLeadTiming") != PageTimingOption.AtStartScreen)
                 return false;
 
             // Check if this session has lead form with start timing
@@ -131,7 +131,7 @@ public partial class SessionManagerService(
 
             // Both the global timing setting and the session's own timing must be Start for the
             // form to show here.
-            if (session.LeadFormOptions.TimingOption != PageTimingOption.Start)
+            if (session.LeadFormOptions.TimingOption != PageTimingOption.AtStartScreen)
                 return false;
 
             // Check if already submitted
@@ -152,7 +152,7 @@ public partial class SessionManagerService(
                 return false;
 
             // Payment timing is not Start (before capture)
-            if (session.PaymentOptions.PaymentTimingOption != PageTimingOption.Start)
+            if (session.PaymentOptions.PaymentTimingOption != PageTimingOption.AtStartScreen)
                 return false;
 
             // Payment already completed or started

@@ -57,7 +57,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
 			|| _session.SessionStartFormat == SessionStartModeFormat.ActivationProCam)
 			&& _session.RequestedCaptureCount == 1;
 
-		bool capturesReady = _session.SessionStartFormat == SessionStartModeFormat.GIF
+		bool capturesReady = _session.SessionStartFormat == SessionStartModeFormat.Gif
 			? !captureResultEntities.Any(x => x.ProcessStatus < ProcessLocalResultStatus.Completed || !x.CaptureApproved)
 			: isPrintOnlyCollageFamilySession
 				? captureResultEntities.Any(x => x.ProcessStatus >= ProcessLocalResultStatus.Completed && x.CaptureApproved)
@@ -150,9 +150,9 @@ public partial class SessionProcessor : INotifyPropertyChanged
 			{
 				// The lock plus the stage check let only one caller start the final render. The
 				// stage is persisted before the task runs, so a restart can see it.
-				if (_session.RenderStarted < RenderStage.OriginalGeneration)
+				if (_session.RenderStarted < RenderStage.OriginalCaptureGeneration)
 				{
-					_session.RenderStarted = RenderStage.OriginalGeneration;
+					_session.RenderStarted = RenderStage.OriginalCaptureGeneration;
 					_session.ConsumedCredits = AllTransformerJobs().Sum(x => x.CreditsConsumed);
 					_sessionRepository.Update(_session, false);
 
@@ -166,7 +166,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
 						{
 							// On failure the session is still completed, saved and announced, so
 							// ResultRenderCompleted is raised on both paths.
-							MarkAsCompleted(_session, SessionResultCode.Failed, "Rendering failed: " + ex.Message);
+							MarkAsCompleted(_session, SessionResultCode.RenderError, "Rendering failed: " + ex.Message);
 							_sessionRepository.Update(_session, false);
 							ResultRenderCompleted?.Invoke(this, _session);
 						}
@@ -182,9 +182,9 @@ public partial class SessionProcessor : INotifyPropertyChanged
 				{
 					// Uses the stage one below OriginalGeneration, so originals render early while
 					// the final render can still start later.
-					if (_session.RenderStarted < RenderStage.OriginalGeneration - 1)
+					if (_session.RenderStarted < RenderStage.OriginalCaptureGeneration - 1)
 					{
-						_session.RenderStarted = RenderStage.OriginalGeneration - 1;
+						_session.RenderStarted = RenderStage.OriginalCaptureGeneration - 1;
 						_sessionRepository.Update(_session, false);
 						var _t = Task.Run(() => { try { RenderTemplate(false, false); } catch {} });
 						lock (_originalsRenderLock)
@@ -247,10 +247,10 @@ public partial class SessionProcessor : INotifyPropertyChanged
 
         // A final render that was cut off is stepped back one stage so the check below can start
         // it again.
-        bool renderRetry = session.RenderStarted >= RenderStage.OriginalGeneration;
+        bool renderRetry = session.RenderStarted >= RenderStage.OriginalCaptureGeneration;
         if (renderRetry)
         {
-            session.RenderStarted = RenderStage.OriginalGeneration - 1;
+            session.RenderStarted = RenderStage.OriginalCaptureGeneration - 1;
             _sessionRepository.Update(session, false);
         }
 
@@ -337,9 +337,9 @@ public partial class SessionProcessor : INotifyPropertyChanged
     /// </summary>
     private bool RenderFirstPreview()
     {
-        if (_session.RenderStarted < RenderStage.FirstPreview)
+        if (_session.RenderStarted < RenderStage.PreviewGeneration)
         {
-            _session.RenderStarted = RenderStage.FirstPreview;
+            _session.RenderStarted = RenderStage.PreviewGeneration;
             _sessionRepository.Update(_session, false);
 
             Task.Run(() => { try { RenderLoadingPreviewImage(); } catch {} });
@@ -385,7 +385,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
 		string criticalRenderError = null;
 
 		// Renders the GIF first. An error from the later render overwrites this message.
-		if (_session.SessionStartFormat == SessionStartModeFormat.GIF
+		if (_session.SessionStartFormat == SessionStartModeFormat.Gif
 			&& !_session.GenerateNoGif)
 		{
 			try
@@ -429,11 +429,11 @@ public partial class SessionProcessor : INotifyPropertyChanged
 		if (!anythingRendered)
 		{
 			string failureReason = criticalRenderError ?? "Render produced no output media.";
-			MarkAsCompleted(_session, SessionResultCode.Failed, "Render failed: " + failureReason);
+			MarkAsCompleted(_session, SessionResultCode.RenderError, "Render failed: " + failureReason);
 		}
 		else
 		{
-			MarkAsCompleted(_session, SessionResultCode.Valid, "");
+			MarkAsCompleted(_session, SessionResultCode.Success, "");
 		}
 		// Persisted before the event, so listeners read the stored result.
 		_sessionRepository.Update(_session, false);

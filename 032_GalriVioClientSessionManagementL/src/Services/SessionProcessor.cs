@@ -355,7 +355,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             // Interactive and Gif sessions capture photos; every other start format captures
             // video.
             if (_session.SessionStartFormat == SessionStartModeFormat.Interactive || _session.SessionStartFormat == SessionStartModeFormat.Gif)
-                mediaType = GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Photo;
+                mediaType = GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Image;
             else
                 mediaType = GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Video;
 

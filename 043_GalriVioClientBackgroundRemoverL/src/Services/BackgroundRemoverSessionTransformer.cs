@@ -92,7 +92,7 @@ public sealed class BackgroundRemoverSessionTransformer
             if (current.ResultMediaLocalId <= 0 && string.IsNullOrEmpty(current.ResultMediaCloudId))
                 return null;
 
-            if (current.ResultMediaType != MediaType.Picture)
+            if (current.ResultMediaType != MediaType.Image)
                 throw new NotSupportedException("Chrome Key VIDEO DESTEKLENMİYOR");
 
             // The local id wins when both are set.
@@ -105,7 +105,7 @@ public sealed class BackgroundRemoverSessionTransformer
         if (job.ProcessStatus != ProcessLocalResultStatus.Completed)
             return null;
 
-        if (job.ResultMediaType != MediaType.Picture)
+        if (job.ResultMediaType != MediaType.Image)
             throw new NotSupportedException("AI Background VIDEO DESTEKLENMİYOR");
 
         return _images.Repository.GetByCloudId(job.ResultMediaCloudId).ResponseObject;

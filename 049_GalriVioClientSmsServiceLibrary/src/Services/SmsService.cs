@@ -156,7 +156,7 @@ public class SmsService
                     { 
                         Request = request,
                         Status = SmsResultLocalStatus.Completed,
-                        ResultCode = SmsResultCode.InvalidAuthenticationInfo,
+                        ResultCode = SmsResultCode.MissingProviderCredentials,
                         Message = "SMS provider credentials are missing."
                     });
                     return entity;
@@ -170,7 +170,7 @@ public class SmsService
                     { 
                         Request = request,
                         Status = SmsResultLocalStatus.Completed,
-                        ResultCode = SmsResultCode.InvalidAccessToken,
+                        ResultCode = SmsResultCode.MissingAccessToken,
                         Message = "SMS access token is missing."
                     });
                     return entity;
@@ -182,7 +182,7 @@ public class SmsService
                 { 
                     Request = request,
                     Status = SmsResultLocalStatus.Completed,
-                    ResultCode = SmsResultCode.InvalidCustomProviderConfiguration,
+                    ResultCode = SmsResultCode.InvalidProviderConfiguration,
                     Message = "Custom SMS provider configuration is incomplete."
                 });
                 return entity;
@@ -210,7 +210,7 @@ public class SmsService
                 { 
                     Request = request,
                     Status = SmsResultLocalStatus.Completed,
-                    ResultCode = SmsResultCode.InvalidReceiverPhoneNumber,
+                    ResultCode = SmsResultCode.InvalidToPhoneNumber,
                     Message = "Invalid recipient phone number."
                 });
                 return entity;

@@ -42,9 +42,9 @@ public class EventCloudSyncService : BaseVersionControlCloudSyncService<EventLoc
 
     protected override CloudSyncableRepository<EventLocalEntity> EntityRepository => _eventService.Repository;
 
-    protected override UserDataResultCode ConflictResultCode => UserDataResultCode.EventUpdateConflict;
+    protected override UserDataResultCode ConflictResultCode => UserDataResultCode.Conflict;
     protected override UserDataResultCode NotFoundResultCode => UserDataResultCode.EventNotFound;
-    protected override UserDataResultCode? DeletedResultCode => UserDataResultCode.EventDeleted;
+    protected override UserDataResultCode? DeletedResultCode => UserDataResultCode.Deleted;
     protected override UserDataResultCode UnauthorizedResultCode => UserDataResultCode.Unauthorized;
 
     private DateTime _lastUpdateCheck = DateTime.MinValue;

@@ -778,7 +778,7 @@ public class EventManagementService : INotifyPropertyChanged
             {
                 if (media == null) { continue; }
 
-                if (media.MediaType == MediaType.Photo)
+                if (media.MediaType == MediaType.Image)
                 {
                     var image = _imageLocalRepository.GetById(media.LocalId);
                     if (image != null && !string.IsNullOrEmpty(image.LocalPath) && FileHelper.Exists(image.LocalPath))
@@ -883,7 +883,7 @@ public class EventManagementService : INotifyPropertyChanged
 
         foreach (var m in medias)
         {
-            if (m.MediaType == FileType.Photo)
+            if (m.MediaType == FileType.Image)
             {
                 var result = await _imageService.ImportFromCloudByCloudIdAsync(
                     m.CloudId,
@@ -1171,7 +1171,7 @@ public class EventManagementService : INotifyPropertyChanged
             return;
         }
 
-        if (IsAttached(entityLocalId, FileType.Photo, image.LocalId))
+        if (IsAttached(entityLocalId, FileType.Image, image.LocalId))
             return;
 
         EventHandler? h = null;
@@ -1187,7 +1187,7 @@ public class EventManagementService : INotifyPropertyChanged
 
         // The pair is recorded before subscribing, so a second call for the same pair stops at the
         // IsAttached check.
-        AddMediaRecord(new FileBindRecord(entityLocalId, FileType.Photo, image.LocalId));
+        AddMediaRecord(new FileBindRecord(entityLocalId, FileType.Image, image.LocalId));
         image.PullCompleted += h;
     }
 
@@ -1288,7 +1288,7 @@ public class EventManagementService : INotifyPropertyChanged
                 continue;
             }
 
-            if (m.MediaType == FileType.Photo)
+            if (m.MediaType == FileType.Image)
             {
                 var image = _imageService.Repository.GetByCloudId(m.CloudId);
                 if (!image.Success)
@@ -1577,7 +1577,7 @@ public class EventManagementService : INotifyPropertyChanged
             }
 
             // When no local media has this CloudId, LocalId is left unchanged.
-            if (entry.Type == FileType.Photo)
+            if (entry.Type == FileType.Image)
             {
                 var image = _imageService.Repository.GetByCloudId(entry.CloudId);
                 if (image.Success)
@@ -1818,7 +1818,7 @@ public class EventManagementService : INotifyPropertyChanged
 
             switch (entry.Type)
             {
-                case FileType.Photo:
+                case FileType.Image:
                     var image = _imageService.Repository.GetById(entry.LocalId);
                     if (image == null)
                     {
@@ -1879,7 +1879,7 @@ public class EventManagementService : INotifyPropertyChanged
             return;
         }
 
-        if (IsPushAttached(entityLocalId, FileType.Photo, image.LocalId))
+        if (IsPushAttached(entityLocalId, FileType.Image, image.LocalId))
             return;
 
         EventHandler? h = null;
@@ -1895,7 +1895,7 @@ public class EventManagementService : INotifyPropertyChanged
         };
 
         // Push attachment bağlantısı kaydedilsin.
-        mediaPushJunctionRecords.Add(new FileBindRecord(entityLocalId, FileType.Photo, image.LocalId));
+        mediaPushJunctionRecords.Add(new FileBindRecord(entityLocalId, FileType.Image, image.LocalId));
 
         image.SyncCompleted += h;
     }

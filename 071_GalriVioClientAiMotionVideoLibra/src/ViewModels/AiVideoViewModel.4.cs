@@ -124,7 +124,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             }
             if (_pendingCoverImage != null && _pendingCoverImage.LocalId > 0)
             {
-                return MediaHelper?.GetMediaSrc(_pendingCoverImage.LocalId, FileType.Photo) ?? "";
+                return MediaHelper?.GetMediaSrc(_pendingCoverImage.LocalId, FileType.Image) ?? "";
             }
             return "";
         }
@@ -294,7 +294,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             }
 
             var ok = await _accountSettings.SetFileAsync(
-                "AiMotionVideoDefaultTestInputImage", image.CloudId, FileType.Photo);
+                "AiMotionVideoDefaultTestInputImage", image.CloudId, FileType.Image);
             if (ok)
             {
                 // Update the cached id only on success, so CanSaveTestInputAsDefault keeps

@@ -38,9 +38,9 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
 
         protected override CloudSyncableRepository<SessionResultEntity> EntityRepository => _repository;
 
-        protected override SessionResultCode ConflictResultCode => SessionResultCode.SessionUpdateConflict;
+        protected override SessionResultCode ConflictResultCode => SessionResultCode.Conflict;
         protected override SessionResultCode NotFoundResultCode => SessionResultCode.SessionNotFound;
-        protected override SessionResultCode UnauthorizedResultCode => SessionResultCode.SessionUnauthorized;
+        protected override SessionResultCode UnauthorizedResultCode => SessionResultCode.Unauthorized;
 
         public SessionCloudSyncService(
             SessionRepository repository,

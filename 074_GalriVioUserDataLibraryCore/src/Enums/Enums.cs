@@ -58,6 +58,8 @@ public enum UserDataResultCode
 
     [Description("Document not found")]
     DocumentNotFound,
+    NoObjectFoundWithSpecifiedVersionNumber,
+    None,
 }
 
 /// <summary>
@@ -71,12 +73,24 @@ public enum FileType
     Document,
     Pdf,
     Audio,
-    Archive
+    Archive,
+    Aisk,
+    Background,
+    Media,
+    Png,
+    ProfilePicture,
+    Thumbnail,
+    UploadImage,
+    VideoTracker,
+    Xml,
+    insiderImage,
 }
 
 public enum MediaDisplayMode
 {
     Contain,
     Cover,
-    Fill
+    Fill,
+    DrawMode,
+    Real,
 }

@@ -30,4 +30,5 @@ public enum FontWeightType
     Black = 4,
     [Description("Normal")]
     Normal = 5,
+    ExtraBold = 6,
 }

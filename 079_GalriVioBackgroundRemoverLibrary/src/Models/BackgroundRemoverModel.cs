@@ -1,4 +1,3 @@
-using GalriVio.MediaTransformersBaseLibrary.Core.Enums;
 using System;
 
 namespace GalriVio.BackgroundRemoverLibrary.Core.Models
@@ -6,7 +5,11 @@ namespace GalriVio.BackgroundRemoverLibrary.Core.Models
     public enum BackgroundRemoverModelType
     {
         ChromeKeyRemover = 0,
-        AiRemover = 1
+        AiRemover = 1,
+        AiModel = 2,
+        ChromaKey = 3,
+        GreenScreen = 4,
+        Offline = 5
     }
     public class BackgroundRemoverModel
     {

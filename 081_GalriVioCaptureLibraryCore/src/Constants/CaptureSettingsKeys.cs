@@ -10,9 +10,9 @@ public static class CaptureSettingsKeys
     /// <summary>
     /// One PickerEntry at admin scope. The list form below is kept locally as a list of entries.
     /// </summary>
-    [EventSetting(SettingValueType.List, Scope = SettingScope.Admin, JsonType = "PickerEntry")]
+    [EventSetting(SettingValueType.Json, Scope = SettingScope.Admin, JsonType = "PickerEntry")]
     public const string CameraSelected = "CameraSelected";
-    [EventSetting(SettingValueType.List, Scope = SettingScope.Local, JsonType = "List<PickerEntry>")]
+    [EventSetting(SettingValueType.Json, Scope = SettingScope.DeviceOnly, JsonType = "List<PickerEntry>")]
     public const string CameraSelectedList = "CameraSelectedList";
     [EventSetting(SettingValueType.Int)]
     public const string CameraSensorRotation = "CameraSensorRotation";

@@ -7,5 +7,6 @@ public enum CameraPosition
 {
     Front = 0,
     Back,
-    Unknown
+    Unknown,
+    External
 }

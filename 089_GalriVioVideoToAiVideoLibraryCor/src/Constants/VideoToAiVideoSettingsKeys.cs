@@ -18,7 +18,7 @@ public static class VideoToAiVideoSettingsKeys
     [Obsolete("Use DefaultTestInputVideo (the Video-to-AI test input is a video).")]
     public const string DefaultTestInputImage = DefaultTestInputVideo;
 
-    [EventSetting(SettingValueType.Boolean, ApiEditable = true, Group = "AI",
+    [EventSetting(SettingValueType.Bool, ApiEditable = true, Group = "AI",
         Description = "Surprise mode for video-to-AI video: the kiosk picks the effect instead of the guest.")]
     public const string VideoToAiVideoSurpriseActive = "VideoToAiVideoSurpriseActive";
 
@@ -36,15 +36,15 @@ public static class VideoToAiVideoSettingsKeys
     /// Example: for a 10 s video with fade-in 2, fade-out 3 and duration 1, the AI video shows
     /// fully from 3 s and the fade back runs from 7 s to 8 s.
     /// </summary>
-    [EventSetting(SettingValueType.Double, ApiEditable = true, Group = "AI", Min = 0,
+    [EventSetting(SettingValueType.Number, ApiEditable = true, Group = "AI", Min = 0,
         Description = "Second from the start of the video where the cross-fade from the original to the AI video begins.")]
     public const string VideoToAiVideoFadeInSeconds = "VideoToAiVideoFadeInSeconds";
 
-    [EventSetting(SettingValueType.Double, ApiEditable = true, Group = "AI", Min = 0,
+    [EventSetting(SettingValueType.Number, ApiEditable = true, Group = "AI", Min = 0,
         Description = "Distance in seconds from the end of the video where the cross-fade back to the original begins.")]
     public const string VideoToAiVideoFadeOutSeconds = "VideoToAiVideoFadeOutSeconds";
 
-    [EventSetting(SettingValueType.Double, ApiEditable = true, Group = "AI", Min = 0,
+    [EventSetting(SettingValueType.Number, ApiEditable = true, Group = "AI", Min = 0,
         Description = "Length of each cross-fade between the original and the AI video, in seconds.")]
     public const string VideoToAiVideoFadeDurationSeconds = "VideoToAiVideoFadeDurationSeconds";
 }

@@ -118,5 +118,6 @@ public enum VideoToAiVideoResultCode
     InputVideoTooLarge,
 
 	[Description("The input or output was rejected by the content safety filter.")]
-    ContentRejected
+    ContentRejected,
+    Timeout
 }

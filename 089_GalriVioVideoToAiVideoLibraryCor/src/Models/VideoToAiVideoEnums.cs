@@ -4,14 +4,18 @@ public enum VideoToAiVideoModelType
 {
     Grok = 0,
     GeminiOmniExtend = 1,
-    GeminiOmniEdit = 2
+    GeminiOmniEdit = 2,
+    Seedance20Fast = 3
 }
 
 public enum VideoToAiVideoQuality
 {
     Default = 0,
     Res720p = 1,
-    Res1080p = 2
+    Res1080p = 2,
+    None = 3,
+    P720p = 4,
+    P1080p = 5
 }
 
 /// <summary>

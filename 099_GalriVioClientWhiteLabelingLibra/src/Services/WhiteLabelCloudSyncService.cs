@@ -139,7 +139,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services {
 				// A timeout or an unlisted failure leaves IsDirty as stored, so the same edit is
 				// pushed again on a later pass.
 				if (response.StatusCode == HttpStatusCode.RequestTimeout) return;
-				if (response.ResultCode == UserDataResultCode.UserDataConflict) {
+				if (response.ResultCode == UserDataResultCode.Conflict) {
 					// If the local edit is newer than the server's, the server version becomes the
 					// expected one and the entity stays dirty, so the next push overwrites the
 					// server. Otherwise the server copy is staged and a sync is forced to apply
@@ -154,12 +154,12 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services {
 					ForceSyncNow();
 					return;
 				}
-				if (response.ResultCode == UserDataResultCode.RecordNotFound) {
+				if (response.ResultCode == UserDataResultCode.WhiteLabelNotFound) {
 					_whiteLabelService.ResetToDefault(entity.LocalId);
 					PauseSync();
 					return;
 				}
-				if (response.ResultCode == UserDataResultCode.BadParameter) {
+				if (response.ResultCode == UserDataResultCode.RequestIsNotValid) {
 					// A rejected payload stops being dirty only when no further edit arrived
 					// during the push. A newer edit stays dirty and is retried.
 					if (!localWhilePushing) {
@@ -225,7 +225,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services {
 			}
 
 			if (!response.Success) {
-				if (response.ResultCode == UserDataResultCode.RecordNotFound) {
+				if (response.ResultCode == UserDataResultCode.WhiteLabelNotFound) {
 					// Sunucu kaydı yok: yerel ayarlar varsayılana döner ve senkron duraklatılır.
 					_whiteLabelService.ResetToDefault(entity.LocalId);
 					PauseSync();

@@ -1,4 +1,3 @@
-using GalriVio.BaseClassLibrary.Core.Converters;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Interfaces;
 using GalriVio.UserDataLibrary.Core.Models;

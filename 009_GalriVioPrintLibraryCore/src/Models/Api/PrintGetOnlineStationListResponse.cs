@@ -1,7 +1,6 @@
 using GalriVio.AuthLibrary.Core.Models;
 using Newtonsoft.Json;
 using GalriVio.PrintLibrary.Core.Constants;
-using GalriVio.BaseClassLibrary.Core.Models;
 using GalriVio.BaseClassLibrary.Core.Responses;
 using System.Net;
 using GalriVio.PrintLibrary.Core.Models.Dto;

@@ -1,4 +1,3 @@
-using GalriVio.BaseClassLibrary.Core.Enums;
 using GalriVio.BaseClassLibrary.Core.Extensions;
 using System.Net;
 using GalriVio.BaseClassLibrary.Core.Responses;

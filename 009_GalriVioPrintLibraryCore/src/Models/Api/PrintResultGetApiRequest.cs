@@ -1,7 +1,6 @@
 using GalriVio.AuthLibrary.Core.Models;
 using GalriVio.AuthLibrary.Core.Models.Dto;
 using Newtonsoft.Json;
-using GalriVio.BaseClassLibrary.Core.Exceptions;
 using GalriVio.BaseClassLibrary.Core.Responses;
 using GalriVio.PrintLibrary.Core.Models.Dto;
 

@@ -1,5 +1,4 @@
 using GalriVio.AuthLibrary.Core.Models.Dto;
-using GalriVio.BaseClassLibrary.Core.Models;
 using Newtonsoft.Json;
 
 namespace GalriVio.PrintLibrary.Core.Models.Dto;

@@ -28,7 +28,7 @@ public class CaptureResultEntity : CloudSyncableObject, IDbEntityObject
     public bool CaptureApproved { get; set; } = false;
     public CaptureRequest Request { get; set; }
     public CaptureResultStatus ProcessStatus { get; set; } = CaptureResultStatus.NotStarted;
-    public CaptureResultCode ResultCode { get; set; } = CaptureResultCode.Undefined;
+    public CaptureResultCode ResultCode { get; set; } = CaptureResultCode.None;
     public CaptureDeviceInfo? CapturedDeviceInfo { get; set; }
     public string? Message { get; set; }
     /// <summary>
@@ -101,7 +101,7 @@ public class CaptureResultEntity : CloudSyncableObject, IDbEntityObject
     public void ApproveCaptureImage()
     {
         CaptureApproved = true;
-        if (ProcessStatus == CaptureResultStatus.MediaSyncCompleted)
+        if (ProcessStatus == CaptureResultStatus.ImageSyncCompleted)
         {
             ImageSyncCompleted?.Invoke(this, EventArgs.Empty);
         }
@@ -109,7 +109,7 @@ public class CaptureResultEntity : CloudSyncableObject, IDbEntityObject
     internal void MarkAsImageSyncCompleted(string mediaCloudId)
     {
         ResultMediaCloudId = mediaCloudId;
-        ProcessStatus = CaptureResultStatus.MediaSyncCompleted;
+        ProcessStatus = CaptureResultStatus.ImageSyncCompleted;
         if (CaptureApproved)
         {
             ImageSyncCompleted?.Invoke(this, EventArgs.Empty);

@@ -8,4 +8,5 @@ public enum AiEffectStyle
     Stylized = 0,
     UltraHDStylized = 1,
     Realistic = 2,
+    RealisticUhd = 3,
 }

@@ -8,4 +8,7 @@ public enum CustomBackgroundType
     None = 0,
     UploadImage = 1,
     WritePrompt = 2,
+    GenerateCustomBackground = 3,
+    Photo = 4,
+    Prompt = 5,
 }

@@ -493,7 +493,7 @@ public class InteractivePromptFormPage : ComponentBase, IDisposable
             {
                 Id = IdColor,
                 Label = L10n["Color"],
-                Kind = RemoteFieldKind.Choice,
+                Kind = RemoteFieldKind.Select,
                 Value = ViewModel.SelectedColor,
                 Options = Opts(InteractivePromptFormBlazorViewModel.ColorOptions),
             });
@@ -511,7 +511,7 @@ public class InteractivePromptFormPage : ComponentBase, IDisposable
                 {
                     Id = IdInterest + SepId + interest,
                     Label = L10n["Interests"] + " - " + ViewModel.LocalizeOption(interest),
-                    Kind = RemoteFieldKind.Toggle,
+                    Kind = RemoteFieldKind.Checkbox,
                     Value = ViewModel.SelectedInterests.Contains(interest) ? "true" : "false",
                 });
             }
@@ -522,7 +522,7 @@ public class InteractivePromptFormPage : ComponentBase, IDisposable
             {
                 Id = IdScene,
                 Label = L10n["Scene"],
-                Kind = RemoteFieldKind.Choice,
+                Kind = RemoteFieldKind.Select,
                 Value = ViewModel.SelectedScene,
                 Options = Opts(InteractivePromptFormBlazorViewModel.SceneOptions),
             });
@@ -533,7 +533,7 @@ public class InteractivePromptFormPage : ComponentBase, IDisposable
             {
                 Id = IdWeather,
                 Label = L10n["Weather"],
-                Kind = RemoteFieldKind.Choice,
+                Kind = RemoteFieldKind.Select,
                 Value = ViewModel.SelectedWeather,
                 Options = Opts(InteractivePromptFormBlazorViewModel.WeatherOptions),
             });
@@ -544,7 +544,7 @@ public class InteractivePromptFormPage : ComponentBase, IDisposable
             {
                 Id = IdPrompt,
                 Label = L10n["CustomPrompt"],
-                Kind = RemoteFieldKind.LongText,
+                Kind = RemoteFieldKind.Textarea,
                 Value = ViewModel.CustomPrompt,
             });
         }

@@ -137,7 +137,7 @@ namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Pages
             {
                 Id = RemoteBack,
                 Label = ViewModel.GoBackButtonText,
-                Style = GalriVio.RemoteControlLibrary.Core.Enums.RemoteActionStyle.Destructive
+                Style = GalriVio.RemoteControlLibrary.Core.Enums.RemoteActionStyle.Danger
             });
 
             if (ViewModel.IsSkipVisible)
@@ -146,7 +146,7 @@ namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Pages
                 {
                     Id = RemoteSkip,
                     Label = L10n["Skip"],
-                    Style = GalriVio.RemoteControlLibrary.Core.Enums.RemoteActionStyle.Destructive
+                    Style = GalriVio.RemoteControlLibrary.Core.Enums.RemoteActionStyle.Danger
                 });
             }
 

@@ -1216,7 +1216,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
             {
                 Kind = ViewModel.IsVideoSession
                     ? GalriVio.RemoteControlLibrary.Core.Enums.RemoteMediaType.Video
-                    : GalriVio.RemoteControlLibrary.Core.Enums.RemoteMediaType.Photo,
+                    : GalriVio.RemoteControlLibrary.Core.Enums.RemoteMediaType.Image,
                 Total = Math.Max(1, ViewModel.GuestCaptureTotal),
                 Received = guestIndex,
                 NextCaptureIndex = guestIndex

@@ -379,7 +379,7 @@ public sealed class BoothChromeViewModel : IBoothChromeSource, IDisposable
                 return;
             }
 
-            var isVideo = fsEntry.Type == FileType.VideoFile;
+            var isVideo = fsEntry.Type == FileType.Video;
             var mimeType = file.MimeType ?? (isVideo ? "video/mp4" : "image/jpeg");
             // Video and image are registered under separate keys.
             var registerKey = isVideo ? "attgrab_vid_runtime" : "attgrab_img_runtime";

@@ -173,9 +173,9 @@ namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels
 		/// touch-to-start.
 		/// </summary>
 		public void StartPhotoSession() => _launcher.Start(SessionStartModeFormat.Photo, "button");
-		public void StartGifSession() => _launcher.Start(SessionStartModeFormat.GIF, "button");
+		public void StartGifSession() => _launcher.Start(SessionStartModeFormat.Gif, "button");
 		public void StartVideoSession() => _launcher.Start(SessionStartModeFormat.Video, "button");
-		public void StartBoomerangSession() => _launcher.Start(SessionStartModeFormat.Boomorang, "button");
+		public void StartBoomerangSession() => _launcher.Start(SessionStartModeFormat.Boomerang, "button");
 
 		public void HandleTouchToStart(string source = "overlay")
 		{

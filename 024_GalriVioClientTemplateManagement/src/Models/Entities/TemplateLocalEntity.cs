@@ -94,7 +94,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Models.Entities
         /// Once UserModifiedAt is set, the stored ObjectFit is used unchanged.
         /// </summary>
         public MediaDisplayMode ResolveLayerObjectFit(BlazorTemplateLayer layer)
-            => (!this.UserModifiedAt.HasValue && layer.ObjectFit == MediaDisplayMode.Fit && IsCaptureFamilyLayer(layer.LayerType))
+            => (!this.UserModifiedAt.HasValue && layer.ObjectFit == MediaDisplayMode.Contain && IsCaptureFamilyLayer(layer.LayerType))
                 ? MediaDisplayMode.Fill
                 : layer.ObjectFit;
 

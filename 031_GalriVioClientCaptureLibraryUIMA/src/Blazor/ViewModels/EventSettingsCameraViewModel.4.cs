@@ -518,7 +518,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
         // Stops the watchdog so it cannot report a second failure for a shot already ended here.
         _testShotWatchdog?.Cancel();
         var resultCode = captureResult?.ResultCode;
-        var isCanceled = resultCode == CaptureResultCode.Canceled;
+        var isCanceled = resultCode == CaptureResultCode.CanceledByUser;
         var camera = ConnectedCamera;
         _telemetry?.Log("camera_test_shot_result",
             ("camera_type", CameraTypeTag(camera)),

@@ -306,12 +306,12 @@ internal class DesktopEditingDevice : CaptureDeviceBase
                 // A failed restart is ignored so a successful import is still returned.
                 try { await StartLiveViewAsync().ConfigureAwait(false); } catch { }
 
-                return new CaptureResult(true, CaptureResultCode.Ok, Id, CaptureMode.Video, importFileResult.File.LocalPath, importFileResult.File.GetFileBytes(), DateTimeOffset.UtcNow, "");
+                return new CaptureResult(true, CaptureResultCode.Success, Id, CaptureMode.Video, importFileResult.File.LocalPath, importFileResult.File.GetFileBytes(), DateTimeOffset.UtcNow, "");
             }
             else
             {
                 await StartLiveViewAsync().ConfigureAwait(false);
-                return new CaptureResult(false, CaptureResultCode.Cancelled, Id, CaptureMode.Video, null, null, DateTimeOffset.UtcNow, "Video selection browser window closed without selection");
+                return new CaptureResult(false, CaptureResultCode.CanceledByUser, Id, CaptureMode.Video, null, null, DateTimeOffset.UtcNow, "Video selection browser window closed without selection");
             }
         }
         catch (Exception E)
@@ -359,12 +359,12 @@ internal class DesktopEditingDevice : CaptureDeviceBase
                 try { await StartLiveViewAsync().ConfigureAwait(false); } catch { }
 
                 // Photo results carry only the bytes, with no local path.
-                return new CaptureResult(true, CaptureResultCode.Ok, Id, CaptureMode.Photo, null, imgBytes, DateTimeOffset.UtcNow, "");
+                return new CaptureResult(true, CaptureResultCode.Success, Id, CaptureMode.Photo, null, imgBytes, DateTimeOffset.UtcNow, "");
             }
             else
             {
                 await StartLiveViewAsync().ConfigureAwait(false);
-                return new CaptureResult(false, CaptureResultCode.Cancelled, Id, CaptureMode.Photo, null, null, DateTimeOffset.UtcNow, "Image selection browser window closed without selection");
+                return new CaptureResult(false, CaptureResultCode.CanceledByUser, Id, CaptureMode.Photo, null, null, DateTimeOffset.UtcNow, "Image selection browser window closed without selection");
             }
         }
         catch (Exception E)

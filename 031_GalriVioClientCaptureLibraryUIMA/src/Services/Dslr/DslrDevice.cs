@@ -513,7 +513,7 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
             {
                 Trace.WriteLine("[DSLRVID] StopVideoAsync: videoPath BOS -> basarisiz sonuc donuyor");
                 return new CaptureResult(success: false,
-                    resultCode: CaptureResultCode.Canceled, captureDeviceID: _id,
+                    resultCode: CaptureResultCode.CanceledByUser, captureDeviceID: _id,
                     captureMode: CaptureMode.Video, null, null, DateTimeOffset.Now,
                     errorMessage: "videopath is null");
             }
@@ -521,7 +521,7 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
             // The whole file is read into memory for the result.
             byte[] videoBytes = FileHelper.ReadAllBytes(videoPath);
             var result = new CaptureResult(success: true,
-                resultCode: CaptureResultCode.Ok,
+                resultCode: CaptureResultCode.Success,
                 captureDeviceID: _id, captureMode: CaptureMode.Video,
                 videoPath, videoBytes, DateTimeOffset.Now, errorMessage: "");
             return result;
@@ -529,7 +529,7 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
         catch (Exception ex)
         {
             return new CaptureResult(success: false,
-                resultCode: CaptureResultCode.Canceled, captureDeviceID: _id,
+                resultCode: CaptureResultCode.CanceledByUser, captureDeviceID: _id,
                 captureMode: CaptureMode.Video, null, null,
                 DateTimeOffset.Now, errorMessage: ex.Message + " - " + ex.InnerException?.Message);
         }

@@ -145,7 +145,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
 
                 return new CaptureResult(
                     success: true,
-                    resultCode: CaptureResultCode.ok,
+                    resultCode: CaptureResultCode.Success,
                     deviceId: _id,
                     mode: CaptureMode.Photo,
                     filePath: null,
@@ -228,7 +228,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
 
                 return new CaptureResult(
                     success: true,
-                    resultCode: CaptureResultCode.ok,
+                    resultCode: CaptureResultCode.Success,
                     deviceId: _id,
                     mode: CaptureMode.Video,
                     filePath: outputPath,

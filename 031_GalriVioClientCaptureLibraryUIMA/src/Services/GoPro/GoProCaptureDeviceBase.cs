@@ -130,7 +130,7 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
             var bytes = await FileHelper.ReadAllBytesAsync(targetPath, ct);
             partialDownloadPath = null; // success — don't delete it
             Log($"[GoProCapture] Photo ready — {bytes.Length / 1024}KB");
-            return new CaptureResult(true, CaptureResultCode.OK, _id, CaptureMode.Photo, null, bytes, DateTimeOffset.Now, "");
+            return new CaptureResult(true, CaptureResultCode.Success, _id, CaptureMode.Photo, null, bytes, DateTimeOffset.Now, "");
         }
         catch (OperationCanceledException)
         {
@@ -204,7 +204,7 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
             var bytes = await File.ReadAllBytesAsync(targetPath, ct);
             // Unlike a photo, the downloaded video stays in the cache, and its path is returned
             // with the bytes.
-            return new CaptureResult(true, CaptureResultCode.OK, _id, CaptureMode.Video, targetPath, bytes, DateTimeOffset.Now, "");
+            return new CaptureResult(true, CaptureResultCode.Success, _id, CaptureMode.Video, targetPath, bytes, DateTimeOffset.Now, "");
         }
         finally
         {
@@ -481,5 +481,5 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
     }
 
     protected CaptureResult FailResult(CaptureMode mode, string message) =>
-        new(false, CaptureResultCode.Error, _id, mode, null, null, DateTimeOffset.Now, message);
+        new(false, CaptureResultCode.UnknownError, _id, mode, null, null, DateTimeOffset.Now, message);
 }

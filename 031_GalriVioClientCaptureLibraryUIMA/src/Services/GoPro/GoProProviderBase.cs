@@ -222,7 +222,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
             }
             Log($"[GoProProvider]   Match {model.DeviceName} — SSID '{model.WifiSsid}'");
 
-            var info = new GalriVio.CaptureLibrary.Core.Models.CaptureDeviceInfo(model.DeviceId, string.Empty, model.DeviceName ?? "Unknown Camera", "GoPro", CameraPosition.Rear, GalriVio.CaptureLibrary.Core.Models.CameraType.GoPro);
+            var info = new GalriVio.CaptureLibrary.Core.Models.CaptureDeviceInfo(model.DeviceId, string.Empty, model.DeviceName ?? "Unknown Camera", "GoPro", CameraPosition.Back, GalriVio.CaptureLibrary.Core.Models.CameraType.GoPro);
 
             // These duplicate checks compare DeviceId exactly, while the repository lookups
             // elsewhere ignore case.
@@ -257,7 +257,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
         foreach (var di in _devices)
         {
             if (!_results.Exists(x => x.UniqueId == di.DeviceId))
-                _results.Add(new GalriVio.CaptureLibrary.Core.Models.CaptureDeviceInfo(di.DeviceId, string.Empty, di.DeviceName ?? "Unknown Camera", "GoPro", CameraPosition.Rear, GalriVio.CaptureLibrary.Core.Models.CameraType.GoPro));
+                _results.Add(new GalriVio.CaptureLibrary.Core.Models.CaptureDeviceInfo(di.DeviceId, string.Empty, di.DeviceName ?? "Unknown Camera", "GoPro", CameraPosition.Back, GalriVio.CaptureLibrary.Core.Models.CameraType.GoPro));
         }
 
         Log($"[GoProProvider] EnumerateAsync → {_results.Count} devices");
@@ -398,7 +398,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
                 string.Empty,
                 deviceModel.DeviceName ?? "Unknown Camera",
                 "GoPro",
-                CameraPosition.Rear,
+                CameraPosition.Back,
                 GalriVio.CaptureLibrary.Core.Models.CameraType.GoPro);
 
             Log($"[GoProProvider] ScanBluetooth: Notifying CaptureService about {deviceModel.DeviceName}");

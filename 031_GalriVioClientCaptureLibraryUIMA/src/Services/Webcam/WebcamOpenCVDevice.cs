@@ -205,7 +205,7 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
             // This withdraws the request only if it is still this call's, so a newer request is
             // left in place.
             Interlocked.CompareExchange(ref _pendingPhoto, null, tcs);
-            return new CaptureResult(false, CaptureResultCode.Unknown, _id, CaptureMode.Photo, null, null, DateTimeOffset.Now, ex.Message);
+            return new CaptureResult(false, CaptureResultCode.UnknownError, _id, CaptureMode.Photo, null, null, DateTimeOffset.Now, ex.Message);
         }
     }
 
@@ -262,7 +262,7 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
         finally { _gate.Release(); }
 
         if (string.IsNullOrEmpty(filePath) || !FileHelper.Exists(filePath))
-            return new CaptureResult(false, CaptureResultCode.Unknown, _id, CaptureMode.Video, null, null, DateTimeOffset.Now, "Video dosyası bulunamadı.");
+            return new CaptureResult(false, CaptureResultCode.UnknownError, _id, CaptureMode.Video, null, null, DateTimeOffset.Now, "Video dosyası bulunamadı.");
 
         var data = await FileHelper.ReadAllBytesAsync(filePath, ct).ConfigureAwait(false);
         return new CaptureResult(true, CaptureResultCode.Success, _id, CaptureMode.Video, filePath, data, DateTimeOffset.Now, "");

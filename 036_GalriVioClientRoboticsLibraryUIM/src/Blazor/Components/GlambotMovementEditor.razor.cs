@@ -1207,7 +1207,7 @@ public class GlambotMovementEditor : ComponentBase, IDisposable
     {
         try
         {
-            var pick = await FilePicker.PickAsync(FileType.Picture, false);
+            var pick = await FilePicker.PickAsync(FileType.Image, false);
             if (!pick.Success || pick.FileResults?.FirstOrDefault() is not { } file)
                 return;
 

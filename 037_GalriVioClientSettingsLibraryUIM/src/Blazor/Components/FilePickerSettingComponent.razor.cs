@@ -639,14 +639,14 @@ public class FilePickerSettingComponent : ComponentBase, IAsyncDisposable
             var ext = Path.GetExtension(fileResult.FullPath)?.TrimStart('.') ?? "";
             // Processors are asked first, in allowed-list order. The built-in lists below are used
             // only when none claims the extension. A file with no extension ends as Undefined.
-            FileType detectedType = FileType.Undefined;
+            FileType detectedType = FileType.Unknown;
             foreach (var ft in _resolvedFileTypes)
             {
                 var proc = GetFileProcessor(ft);
                 if (proc != null && proc.IsSupportedFormat(ext)) { detectedType = ft; break; }
             }
 
-            if (detectedType == FileType.Undefined)
+            if (detectedType == FileType.Unknown)
             {
                 var extLower = ext.ToLowerInvariant();
                 string[] photoExts = ["jpg", "jpeg", "png", "gif", "bmp", "webp", "tiff", "tif", "heic", "heif"];
@@ -663,7 +663,7 @@ public class FilePickerSettingComponent : ComponentBase, IAsyncDisposable
                     detectedType = FileType.Audio;
             }
 
-            if (detectedType == FileType.Undefined)
+            if (detectedType == FileType.Unknown)
             {
                 SetError($"Unsupported format '{ext}'. Allowed: {string.Join(", ", _resolvedFileTypes)}");
                 return;

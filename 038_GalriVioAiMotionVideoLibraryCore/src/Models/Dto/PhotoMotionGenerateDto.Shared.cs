@@ -6,10 +6,10 @@ namespace GalriVio.AiMotionVideoLibrary.Core.Models.Dto
     /// </summary>
     public enum GenerativeImageSourceType { None, Prompt, AiEffect }
 
-    public enum AiMotionFrameSourceType { Image, Prompt, AiEffect }
+    public enum AiMotionFrameSourceType { Image, Prompt, AiEffect, AiGenerated, Generated, LocalDesign, Upload }
 
     /// <summary>
     /// LatestTestResult is 0, so it is the default when unset.
     /// </summary>
-    public enum CoverMediaOptionType { LatestTestResult, Custom }
+    public enum CoverMediaOptionType { LatestTestResult, Custom, DefaultFirstSourceMedia, FromStorage, None, UserSelectedCoverMedia }
 }

@@ -93,7 +93,7 @@ public partial class TemplateEditorCanvas : ComponentBase, IAsyncDisposable
 
     private static ColorSettingEntry MakeSolidFill(string hex = "#cccccc") => new()
     {
-        Color1 = hex, Color2 = hex, FillType = ColorFillType.Solid, GradientType = ColorGradientType.Horizontal
+        Color1 = hex, Color2 = hex, FillType = ColorFillType.Solid, GradientType = ColorGradientType.Linear
     };
 
     private void EnsureLayerFill(TemplateLayer l)
@@ -598,7 +598,7 @@ public partial class TemplateEditorCanvas : ComponentBase, IAsyncDisposable
                 ViewModel.CoverImageLocalId = importResult.File.LocalId;
                 ViewModel.CoverMediaType = importResult.File.FileType == FileType.Video
                     ? MediaType.Video
-                    : MediaType.Picture;
+                    : MediaType.Image;
             }
             // This runs even when the import fails.
             MarkDirty();
@@ -612,7 +612,7 @@ public partial class TemplateEditorCanvas : ComponentBase, IAsyncDisposable
         // -1 marks no cover. The type resets to Picture so a removed video cover leaves no stale
         // type.
         ViewModel.CoverImageLocalId = -1;
-        ViewModel.CoverMediaType = MediaType.Picture;
+        ViewModel.CoverMediaType = MediaType.Image;
         MarkDirty();
     }
 

@@ -266,7 +266,7 @@ public class TemplateEditorStepEditorPick : ComponentBase, IDisposable
             bool isVideo = card.MediaType == MediaType.Video;
             string src = isVideo
                 ? MediaHelper.GetVideoCoverSrc(card.MediaLocalId)
-                : MediaHelper.GetMediaSrc(card.MediaLocalId, card.FileType, ImageVariantType.Thumbnail);
+                : MediaHelper.GetMediaSrc(card.MediaLocalId, card.FileType, ImageVariantType.Thumb);
             // A missing or non-positive ratio falls back to 1 (square). Invariant formatting keeps
             // the decimal separator a dot, e.g. "1.5", whatever the current culture.
             double aspect = card.AspectRatio > 0d ? card.AspectRatio : 1d;

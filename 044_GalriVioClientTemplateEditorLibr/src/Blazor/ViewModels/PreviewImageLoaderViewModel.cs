@@ -266,7 +266,7 @@ public class PreviewImageLoaderViewModel
     {
         if (_captureService == null) return;
 
-        var capture = _captureService.GenerateNewCaptureSession(new CaptureRequest(MediaType.Photo));
+        var capture = _captureService.GenerateNewCaptureSession(new CaptureRequest(MediaType.Image));
         capture.LocalCaptureCompleted += OnCaptureCompleted;
         _captureService.CaptureAsync(capture);
     }

@@ -172,7 +172,7 @@ public partial class TemplateEditorViewModel : ObservableObject
         Color1 = string.IsNullOrEmpty(hex) ? "#FFFFFF" : hex,
         Color2 = string.IsNullOrEmpty(hex) ? "#FFFFFF" : hex,
         FillType = ColorFillType.Solid,
-        GradientType = ColorGradientType.linear
+        GradientType = ColorGradientType.Linear
     };
 
     /// <summary>

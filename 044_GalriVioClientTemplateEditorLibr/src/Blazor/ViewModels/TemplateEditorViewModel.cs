@@ -307,7 +307,7 @@ public partial class TemplateEditorViewModel : ObservableObject
     private int _coverImageLocalId = -1;
     public int CoverImageLocalId { get => _coverImageLocalId; set => SetProperty(ref _coverImageLocalId, value); }
 
-    private MediaType _coverMediaType = MediaType.Picture;
+    private MediaType _coverMediaType = MediaType.Image;
     public MediaType CoverMediaType { get => _coverMediaType; set => SetProperty(ref _coverMediaType, value); }
     public bool IsCoverVideo => _coverMediaType == MediaType.Video;
 
@@ -657,7 +657,7 @@ public partial class TemplateEditorViewModel : ObservableObject
     /// <summary>
     /// Starts as solid white.
     /// </summary>
-    private ColorSettingEntry _backgroundColor = new() { Color1 = "#FFFFFF", Color2 = "#FFFFFF", FillType = ColorFillType.Color, GradientType = ColorGradientType.Horizontal };
+    private ColorSettingEntry _backgroundColor = new() { Color1 = "#FFFFFF", Color2 = "#FFFFFF", FillType = ColorFillType.Solid, GradientType = ColorGradientType.Linear };
     public ColorSettingEntry BackgroundColor
     {
         get => _backgroundColor;

@@ -1615,7 +1615,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
             {
                 textLayer.Text = "Touch to Start";
                 textLayer.SelectedFontSizeType = 96;
-                textLayer.SelectedFontWeightType = UserDataLibrary.Core.Models.FontWeightType.SemiBold;
+                textLayer.SelectedFontWeightType = UserDataLibrary.Core.Models.FontWeightType.Semibold;
                 textLayer.TextForegroundColor = "#FFFFFF";
                 textLayer.SelectedTextAlignType = UserDataLibrary.Core.Models.TextAlignType.Center;
             }

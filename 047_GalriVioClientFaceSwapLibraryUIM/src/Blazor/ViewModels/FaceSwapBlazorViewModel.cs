@@ -105,7 +105,7 @@ public class FaceSwapBlazorViewModel : IDisposable
         {
             var e = LoadColorEntry("UIColorsPrimary");
             if (e is null) return "#B692F6";
-            if (e.FillType == ColorFillType.OneColor) return e.Color1 ?? "#B692F6";
+            if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#B692F6";
             var c1 = e.Color1 ?? "#B692F6"; var c2 = e.Color2 ?? "#F9A8D4";
             // Only two-colour fills reach this point. A missing colour is still filled in, e.g.
             // Color1 "#111111" with no Color2 gives "linear-gradient(135deg, #111111, #F9A8D4)".
@@ -122,7 +122,7 @@ public class FaceSwapBlazorViewModel : IDisposable
         {
             var e = LoadColorEntry("UIColorsButtonBG");
             if (e is null) return "#9E77ED";
-            return e.FillType == ColorFillType.OneColor
+            return e.FillType == ColorFillType.Solid
                 ? (e.Color1 ?? "#9E77ED")
                 : $"linear-gradient(135deg, {e.Color1 ?? "#9E77ED"}, {e.Color2 ?? "#6941C6"})";
         }
@@ -141,7 +141,7 @@ public class FaceSwapBlazorViewModel : IDisposable
     {
         var e = LoadColorEntry("UIColorsBackground");
         if (e is null) return "radial-gradient(ellipse at center, #3E1C96 0%, #0C0A1D 100%)";
-        if (e.FillType == ColorFillType.OneColor) return e.Color1 ?? "#3E1C96";
+        if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#3E1C96";
         var c1 = e.Color1 ?? "#3E1C96"; var c2 = e.Color2 ?? "#0C0A1D";
         // The linear form has no angle, so CSS draws it top to bottom, unlike the 135deg primary
         // and button gradients.

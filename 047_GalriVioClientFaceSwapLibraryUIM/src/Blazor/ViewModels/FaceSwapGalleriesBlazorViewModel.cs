@@ -139,7 +139,7 @@ public class FaceSwapGalleriesBlazorViewModel : IDisposable
         {
             var e = LoadColorEntry("UIColorsPrimary");
             if (e is null) return "#B692F6";
-            if (e.FillType == ColorFillType.OneColor) return e.Color1 ?? "#B692F6";
+            if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#B692F6";
             var c1 = e.Color1 ?? "#B692F6"; var c2 = e.Color2 ?? "#F9A8D4";
             return e.GradientType == ColorGradientType.Radial
                 ? $"radial-gradient(circle, {c1}, {c2})"
@@ -156,7 +156,7 @@ public class FaceSwapGalleriesBlazorViewModel : IDisposable
             if (e is null) return "#9E77ED";
             // Any two-colour fill becomes a 135deg linear gradient. GradientType is not consulted
             // here, unlike PrimaryColorCss.
-            return e.FillType == ColorFillType.OneColor
+            return e.FillType == ColorFillType.Solid
                 ? (e.Color1 ?? "#9E77ED")
                 : $"linear-gradient(135deg, {e.Color1 ?? "#9E77ED"}, {e.Color2 ?? "#6941C6"})";
         }
@@ -175,7 +175,7 @@ public class FaceSwapGalleriesBlazorViewModel : IDisposable
     {
         var e = LoadColorEntry("UIColorsBackground");
         if (e is null) return "radial-gradient(ellipse at center, #3E1C96 0%, #0C0A1D 100%)";
-        if (e.FillType == ColorFillType.OneColor) return e.Color1 ?? "#3E1C96";
+        if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#3E1C96";
         var c1 = e.Color1 ?? "#3E1C96"; var c2 = e.Color2 ?? "#0C0A1D";
         // The linear form has no angle, so CSS draws it top to bottom.
         return e.GradientType == ColorGradientType.Radial

@@ -109,7 +109,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.UI.MAUI.Blazor.ViewModels
             {
                 var entry = LoadColorEntry("UIColorsPrimary");
                 if (entry == null) return "#B692F6";
-                if (entry.FillType == GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorFillType.Fill)
+                if (entry.FillType == GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorFillType.Solid)
                     return entry.Color1 ?? "#B692F6";
                 // A missing second stop falls back to the secondary default colour.
                 var c1 = entry.Color1 ?? "#B692F6";
@@ -138,7 +138,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.UI.MAUI.Blazor.ViewModels
                 if (bg == null) return "#9E77ED";
                 // Any fill type other than Fill counts as a gradient here. The button gradient is
                 // always linear at 135deg, whatever the gradient type.
-                if (bg.FillType != GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorFillType.Fill)
+                if (bg.FillType != GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorFillType.Solid)
                 {
                     var c1 = bg.Color1 ?? "#9E77ED";
                     var c2 = bg.Color2 ?? "#6941C6";
@@ -167,7 +167,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.UI.MAUI.Blazor.ViewModels
             // A missing entry gives a radial gradient, whereas a Fill entry without Color1 gives
             // the flat base colour.
             if (bg == null) return "radial-gradient(ellipse at center, #3E1C96 0%, #0C0A1D 100%)";
-            if (bg.FillType == GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorFillType.Fill)
+            if (bg.FillType == GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorFillType.Solid)
                 return bg.Color1 ?? "#3E1C96";
             if (bg.GradientType == GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorGradientType.Radial)
                 return $"radial-gradient(circle, {bg.Color1 ?? "#3E1C96"}, {bg.Color2 ?? "#0C0A1D"})";

@@ -39,7 +39,7 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
         var requestedFamily = string.IsNullOrEmpty(fontFamily) ? "Arial" : fontFamily;
         // SemiBold and ExtraBold count as bold here, but Medium does not. Italic is never
         // requested.
-        var isBoldRequest = weight is FontWeightType.SemiBold or FontWeightType.Bold or FontWeightType.ExtraBold;
+        var isBoldRequest = weight is FontWeightType.Semibold or FontWeightType.Bold or FontWeightType.ExtraBold;
 
         var embeddedPath = EmbeddedFontRegistry.GetFontFilePath(requestedFamily, isBold: isBoldRequest, isItalic: false);
         if (embeddedPath != null)
@@ -77,7 +77,7 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
             {
                 FontWeightType.Bold => SKFontStyleWeight.Bold,
                 FontWeightType.ExtraBold => SKFontStyleWeight.Black,
-                FontWeightType.SemiBold => SKFontStyleWeight.SemiBold,
+                FontWeightType.Semibold => SKFontStyleWeight.SemiBold,
                 FontWeightType.Medium => SKFontStyleWeight.Medium,
                 _ => SKFontStyleWeight.Normal,
             };

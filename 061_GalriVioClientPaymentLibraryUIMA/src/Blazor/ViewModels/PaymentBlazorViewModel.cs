@@ -231,21 +231,21 @@ public class PaymentBlazorViewModel : IDisposable
         SelectedPricingTimingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.PageTimingOption.AtSharingScreen;
 
     public bool IsPrintOptionEnabled => SelectedFeaturePricingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption.PrintOnly
-        || SelectedFeaturePricingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption.BothOptions;
+        || SelectedFeaturePricingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption.PrintDownload;
 
     /// <summary>
     /// Once the session price is paid, downloads are hidden. That also makes DownloadQuantity 0 and
     /// drops the download part from TotalPrice.
     /// </summary>
     public bool IsDownloadOptionEnabled => (SelectedFeaturePricingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption.DownloadOnly
-        || SelectedFeaturePricingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption.BothOptions)
+        || SelectedFeaturePricingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption.PrintDownload)
         && _sessionManagerService.CurrentResult?.PaymentResults?.SessionPricePaid != true;
 
     /// <summary>
     /// The cancel button is shown only when pricing happens at the start and the session price has
     /// already been paid.
     /// </summary>
-    public bool IsPaymentStartCancelButtonVisible => SelectedPricingTimingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.PageTimingOption.AtStart 
+    public bool IsPaymentStartCancelButtonVisible => SelectedPricingTimingOption == GalriVio.SessionManagementLibrary.Core.Models.Dto.PageTimingOption.AtStartScreen 
         && _sessionManagerService.CurrentResult?.PaymentResults?.SessionPricePaid == true;
 
     #region Label Texts (loaded from settings with content-key fallbacks)

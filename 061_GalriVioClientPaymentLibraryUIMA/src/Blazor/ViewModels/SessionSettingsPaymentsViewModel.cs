@@ -931,7 +931,7 @@ public class SessionSettingsPaymentsViewModel : SettingsViewModelBase
             else
             {
                 // BadRequest = fatura adresi yok → platformda zorunlu adres adimi
-                LoadReadersErrorKey = response.ResultCode == PaymentResultCode.BadRequest
+                LoadReadersErrorKey = response.ResultCode == PaymentResultCode.InvalidRequest
                     && (response.Message ?? string.Empty).Contains("billing address", StringComparison.OrdinalIgnoreCase)
                         ? "ReaderRegisterAddressRequired"
                         : "ReaderRegisterFailed";

@@ -386,7 +386,7 @@ namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.ViewModels {
 				// When the result is in this status, it is read from ResultCode immediately
 				// instead of waiting for SmsCompleted.
 				if (tempEntity.Status == Models.Entities.SmsResultLocalStatus.WaitingForApproval) {
-					TestSuccess = tempEntity.ResultCode == GalriVio.SmsServiceLibrary.Core.Models.Api.SmsResultCode.Approved;
+					TestSuccess = tempEntity.ResultCode == GalriVio.SmsServiceLibrary.Core.Models.Api.SmsResultCode.Success;
 					TestMessage = TestSuccess ? "TestSmsSent" : "TestSmsFailed";
 					return;
 				}
@@ -396,7 +396,7 @@ namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.ViewModels {
 					// Unsubscribe on first fire
 					if (sender is Models.Entities.SmsResultLocalEntity rl) {
 						rl.SmsCompleted -= OnSmsCompleted;
-						tcs.TrySetResult(rl.ResultCode == GalriVio.SmsServiceLibrary.Core.Models.Api.SmsResultCode.Approved);
+						tcs.TrySetResult(rl.ResultCode == GalriVio.SmsServiceLibrary.Core.Models.Api.SmsResultCode.Success);
 					}
 				}
 				tempEntity.SmsCompleted += OnSmsCompleted;

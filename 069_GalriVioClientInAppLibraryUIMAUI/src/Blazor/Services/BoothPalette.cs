@@ -108,7 +108,7 @@ public sealed class BoothPalette
         {
             _buttonBg = "linear-gradient(135deg, #FF6B81, #F43F5E)";
         }
-        else if (buttonBg.FillType == ColorFillType.Flat)
+        else if (buttonBg.FillType == ColorFillType.Solid)
         {
             _buttonBg = buttonBg.Color1 ?? "#FF6B81";
         }
@@ -135,7 +135,7 @@ public sealed class BoothPalette
 
         // A flat fill still renders as a radial gradient from Color1 to c2. When Color2 is unset,
         // c2 is the faded Color1.
-        if (bg.FillType == ColorFillType.Flat)
+        if (bg.FillType == ColorFillType.Solid)
         {
             _bg = $"radial-gradient(ellipse at 30% 50%, {c1} 0%, {c2} 100%)";
             _pinModalBg = $"linear-gradient(180deg, {c1} 0%, {c2} 100%)";
@@ -291,7 +291,7 @@ public sealed class BoothPalette
     private static string BuildFill(ColorSettingEntry? entry, string fallback)
     {
         if (entry == null) return fallback;
-        if (entry.FillType == ColorFillType.Flat)
+        if (entry.FillType == ColorFillType.Solid)
         {
             return entry.Color1 ?? fallback;
         }

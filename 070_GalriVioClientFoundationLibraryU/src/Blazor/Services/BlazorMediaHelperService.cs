@@ -428,7 +428,7 @@ public class BlazorMediaHelperService : IDisposable
         if (image is null)
             return string.Empty;
 
-        var thumbPath = image.GetVariant(ImageVariantType.Thumbnail)?.LocalPath ?? image.LocalPath;
+        var thumbPath = image.GetVariant(ImageVariantType.Thumb)?.LocalPath ?? image.LocalPath;
         return ToBase64DataUrl(thumbPath);
     }
 
@@ -839,7 +839,7 @@ public class BlazorMediaHelperService : IDisposable
                 var imgRepo = _fileTypeMauiMapper.GetMediaProcessorService(MediaType.Image).GetByLocalId(localId);
                 var img = imgRepo.Success ? imgRepo.ResponseObject as ImageLocalEntity : null;
                 if (img == null) return (null, string.Empty);
-                var displayPath = img.GetVariant(ImageVariantType.Thumbnail)?.LocalPath ?? img.LocalPath;
+                var displayPath = img.GetVariant(ImageVariantType.Thumb)?.LocalPath ?? img.LocalPath;
                 return (displayPath, ServerImageMime(displayPath));
             }
 
@@ -868,7 +868,7 @@ public class BlazorMediaHelperService : IDisposable
                 var imgRepo = _fileTypeMauiMapper.GetMediaProcessorService(MediaType.Image).GetByLocalId(vid.CoverImageLocalId);
                 var img = imgRepo.Success ? imgRepo.ResponseObject as ImageLocalEntity : null;
                 if (img == null) return (null, string.Empty);
-                var coverPath = img.GetVariant(ImageVariantType.Thumbnail)?.LocalPath ?? img.LocalPath;
+                var coverPath = img.GetVariant(ImageVariantType.Thumb)?.LocalPath ?? img.LocalPath;
                 return (coverPath, ServerImageMime(coverPath));
             }
 

@@ -11,7 +11,7 @@ public class WhiteLabelingDtoModel
     /// <summary>
     /// Gets or sets a flag whether white label is enabled
     /// </summary>
-    [EventSetting(SettingValueType.Boolean, ApiEditable = true,
+    [EventSetting(SettingValueType.Bool, ApiEditable = true,
         Description = "Turn white label branding on for the account (app and microsite).",
         Group = "White label")]
     public bool Enabled { get; set; }
@@ -19,7 +19,7 @@ public class WhiteLabelingDtoModel
     /// <summary>
     /// Gets or sets a flag whether white label microsite is enabled (null = inherit app setting)
     /// </summary>
-    [EventSetting(SettingValueType.Boolean, ApiEditable = true,
+    [EventSetting(SettingValueType.Bool, ApiEditable = true,
         Description = "Turn white label branding on for the guest microsite.",
         Group = "White label")]
     public bool? MicrositeEnabled { get; set; }
@@ -144,7 +144,7 @@ public class WhiteLabelingDtoModel
     /// <summary>
     /// Gets or sets a flag whether the promotional sections are hidden on the operator dashboard
     /// </summary>
-    [EventSetting(SettingValueType.Boolean, ApiEditable = true,
+    [EventSetting(SettingValueType.Bool, ApiEditable = true,
         Description = "Hide the promotional sections on the operator dashboard.",
         Group = "White label")]
     public bool HidePromoSections { get; set; }

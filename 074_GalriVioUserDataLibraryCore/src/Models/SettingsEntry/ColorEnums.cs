@@ -6,11 +6,13 @@ namespace GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 public enum ColorFillType
 {
     Solid = 0,
-    Gradient = 1
+    Gradient = 1,
+    none = 2,
 }
 
 public enum ColorGradientType
 {
     Linear = 0,
-    Radial = 1
+    Radial = 1,
+    None = 2,
 }

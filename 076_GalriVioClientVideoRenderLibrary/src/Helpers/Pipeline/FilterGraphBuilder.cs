@@ -495,7 +495,7 @@ public sealed class FilterGraphBuilder
                   .Append(ovi.W).Append(':').Append(ovi.H);
                 break;
 
-            case MediaDisplayMode.Fit:
+            case MediaDisplayMode.Contain:
                 // The image is converted to rgba before padding so the padding colour 0x00000000
                 // stays transparent.
                 sb.Append("scale=").Append(ovi.W).Append(':').Append(ovi.H).Append(":force_original_aspect_ratio=decrease,format=rgba,pad=")
@@ -562,7 +562,7 @@ public sealed class FilterGraphBuilder
                   .Append(ovv.W).Append(':').Append(ovv.H);
                 break;
 
-            case MediaDisplayMode.Fit:
+            case MediaDisplayMode.Contain:
                 sb.Append("scale=").Append(ovv.W).Append(':').Append(ovv.H).Append(":force_original_aspect_ratio=decrease,format=rgba,pad=")
                   .Append(ovv.W).Append(':').Append(ovv.H).Append(":(ow-iw)/2:(oh-ih)/2:color=0x00000000");
                 break;

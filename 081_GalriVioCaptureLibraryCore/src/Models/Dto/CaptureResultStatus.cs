@@ -11,4 +11,5 @@ public enum CaptureResultStatus
     MediaSyncStarted,
     ImageSyncCompleted,
     Completed,
+    ProcessCompleted,
 }

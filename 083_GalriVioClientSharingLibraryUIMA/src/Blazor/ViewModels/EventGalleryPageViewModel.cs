@@ -145,7 +145,7 @@ public class EventGalleryPageViewModel : IDisposable
         {
             var e = LoadColorEntry("UIColorsPrimary");
             if (e == null) return "#B692F6";
-            if (e.FillType == ColorFillType.SolidColor) return e.Color1 ?? "#B692F6";
+            if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#B692F6";
             string c2 = e.Color2 ?? "#F9A8D4";
             return e.GradientType == ColorGradientType.Radial
                 ? $"radial-gradient(circle, {e.Color1 ?? "#B692F6"}, {c2})"
@@ -162,7 +162,7 @@ public class EventGalleryPageViewModel : IDisposable
         {
             var e = LoadColorEntry("UIColorsButtonBG");
             if (e == null) return "#9E77ED";
-            if (e.FillType == ColorFillType.SolidColor) return e.Color1 ?? "#9E77ED";
+            if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#9E77ED";
             return $"linear-gradient(135deg, {e.Color1 ?? "#9E77ED"}, {e.Color2 ?? "#6941C6"})";
         }
     }
@@ -185,7 +185,7 @@ public class EventGalleryPageViewModel : IDisposable
         // With nothing configured the default is an elliptical radial gradient, not the circle
         // used for a configured radial fill.
         if (e == null) return "radial-gradient(ellipse at center, #3E1C96 0%, #0C0A1D 100%)";
-        if (e.FillType == ColorFillType.SolidColor) return e.Color1 ?? "#3E1C96";
+        if (e.FillType == ColorFillType.Solid) return e.Color1 ?? "#3E1C96";
         return e.GradientType == ColorGradientType.Radial
             ? $"radial-gradient(circle, {e.Color1 ?? "#3E1C96"}, {e.Color2 ?? "#0C0A1D"})"
             : $"linear-gradient({e.Color1 ?? "#3E1C96"}, {e.Color2 ?? "#0C0A1D"})";

@@ -6,5 +6,7 @@ namespace GalriVio.VideoToAiVideoLibrary.Core.Models.Dto;
 public enum CoverMediaOptionType
 {
     LatestTestResult = 0,
-    Custom = 1
+    Custom = 1,
+    MediaInfo = 2,
+    None = 3
 }

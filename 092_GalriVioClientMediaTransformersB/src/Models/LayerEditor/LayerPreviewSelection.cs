@@ -13,7 +13,7 @@ namespace GalriVio.Client.MediaTransformersBaseLibrary.Models.LayerEditor
         
         public int? InputMediaLocalId { get; init; }
         
-        public FileType FileType { get; init; } = FileType.Photo;
+        public FileType FileType { get; init; } = FileType.Image;
         
         public bool ActionVisible { get; init; }
         

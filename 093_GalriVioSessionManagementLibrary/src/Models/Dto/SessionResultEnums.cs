@@ -18,7 +18,15 @@ public enum SessionStartModeFormat
     Gif = 1,
     Video = 2,
     Boomerang = 3,
-    Game = 4
+    Game = 4,
+    ActivationCam = 5,
+    ActivationProCam = 6,
+    Interactive = 7,
+    PhotoCapture = 8,
+    PhotoCaptureAndVideoGIF = 9,
+    Single = 10,
+    Slot = 11,
+    SlowMotion = 12,
 }
 
 /// <summary>
@@ -39,7 +47,19 @@ public enum SessionProcessStatus
     GatheringInputs = 1,
     ProcessingStarted = 2,
     PreviewReady = 3,
-    Completed = 4
+    Completed = 4,
+    CloudCompleted = 5,
+    FullyCompleted = 6,
+    InProcess = 7,
+    Pending = 8,
+    PreviewRenderCompleted = 9,
+    Previewed = 10,
+    Processing = 11,
+    RenderCompleted = 12,
+    ResultProduced = 13,
+    SessionCompleted = 14,
+    SessionPrintPrepareCompleted = 15,
+    Uploaded = 16,
 }
 
 /// <summary>
@@ -108,7 +128,13 @@ public enum SessionResultCode
     /// card so partial sessions are visible rather than silently missing.
     /// </summary>
     [Description("Interrupted")]
-    Interrupted = 17
+    Interrupted = 17,
+    ErrorMediumFileNotFound = 18,
+    ErrorOriginalFileNotFound = 19,
+    MediaItemUnavailable = 20,
+    NoSharableProduct = 21,
+    Unknown = 22,
+    View = 23,
 }
 
 /// <summary>
@@ -131,7 +157,8 @@ public enum RenderStage
     /// <summary>AI transformers (restyle, face swap, background remove) finished; compositing next.</summary>
     MediaTransformersAppliedGeneration = 3,
     /// <summary>Final composited image is being written to disk for sharing/printing.</summary>
-    FinalRender = 4
+    FinalRender = 4,
+    Originals = 5,
 }
 
 /// <summary>
@@ -142,7 +169,12 @@ public enum PageTimingOption
 {
     AtStartScreen = 0,
     AtSharingScreen = 1,
-    AfterSharingScreen = 2
+    AfterSharingScreen = 2,
+    AfterCapture = 3,
+    AfterCaptureBeforeProcess = 4,
+    DuringBefore = 5,
+    DuringProcess = 6,
+    PreCaptureSession = 7,
 }
 
 /// <summary>
@@ -158,5 +190,16 @@ public enum FeaturePricingOption
     PrintOnly = 1,
 
     /// <summary>Pricing covers digital download only; print is free.</summary>
-    DownloadOnly = 2
+    DownloadOnly = 2,
+    BothFree = 3,
+    DownloadForFree = 4,
+    NoCharge = 5,
+    Option1 = 6,
+    Option3 = 7,
+    PerSession = 8,
+    PerSessionOnly = 9,
+    PricePerFeature = 10,
+    PricingPerDownloadableMedia = 11,
+    PricingPerSessionAndPrint = 12,
+    PrintForFree = 13,
 }

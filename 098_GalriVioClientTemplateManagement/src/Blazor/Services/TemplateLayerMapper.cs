@@ -24,7 +24,7 @@ public static class TemplateLayerMapper
         TextContent = bl.TextContent, FontSize = bl.FontSize, FontFamily = bl.FontFamily,
         FontStyle = (bl.FontStyle switch { FontWeightType.Bold => "bold", FontWeightType.Normal => "normal",
             FontWeightType.Regular => "regular", FontWeightType.Medium => "medium", FontWeightType.Black => "black",
-            FontWeightType.SemiBold => "semibold", _ => "" }) + (bl.Italic ? " italic" : ""),
+            FontWeightType.Semibold => "semibold", _ => "" }) + (bl.Italic ? " italic" : ""),
         TextColor = bl.TextColor, TextAlign = bl.TextAlign.ToString().ToLowerInvariant(),
         LineHeight = bl.LineHeight,
         ImageCloudId = bl.ImageCloudId, VideoLocalId = bl.VideoLocalId, VideoCloudId = bl.VideoCloudId,

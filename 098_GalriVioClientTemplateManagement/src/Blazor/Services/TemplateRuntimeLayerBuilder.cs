@@ -70,7 +70,7 @@ public sealed class TemplateRuntimeLayerBuilder
                     (
                         image.LocalId,
                         FileType.insiderImage,
-                        ImageVariantType.source
+                        ImageVariantType.Original
                     );
                 }
 

@@ -633,7 +633,7 @@ public class ScreenSettingsWelcomeViewModel : SettingsViewModelBase
 
         // The saves and removals are not awaited; the method finishes right after starting them.
         _settingsService.SaveSettingAsync("WelcomeScreenBackground", new FileSettingEntry
-        { Key = "WelcomeScreenBackground", IsToggled = true, Type = FileType.Photo, LocalId = -1, CloudId = "" });
+        { Key = "WelcomeScreenBackground", IsToggled = true, Type = FileType.Image, LocalId = -1, CloudId = "" });
         // Drop back onto the shared global default.
         _settingsService.RemoveSettingAsync("WelcomeBgOpacity");
         // With the per-screen key removed, the field takes the same value LoadSettings would fall

@@ -77,5 +77,21 @@ public enum FaceSwapResultCode
   [Description("This feature is not included in your plan.")]
   FeatureNotInPlan,
   [Description("The input or output was rejected by the content safety filter.")]
-  ContentRejected
+  ContentRejected,
+  ActionNotValidYouAreNotOwner,
+  BadRequestError,
+  ConnectionAlreadyExists,
+  DurianRuntimeError,
+  FaceSwapGalleryNotFound,
+  GalleryAccessDenied,
+  GalleryDeleted,
+  GalleryVersionConflict,
+  GenerationFailed,
+  GenerationTimedOut,
+  ImageHasNoFace,
+  NoError,
+  NotDefined,
+  Pending,
+  RelatedEntityNotFound,
+  TransformerNotSupportAudio
 }

@@ -274,10 +274,10 @@ public class WhiteLabelingDomainViewModel : ObservableObject, IDisposable
             // Any status not listed here, including future ones, maps to "notprovisioned".
             VerifyState = response.VerificationStatus switch
             {
-                WhiteLabelDomainVerificationStatus.Success => "success",
-                WhiteLabelDomainVerificationStatus.TxtRecordPending => "txtmissing",
-                WhiteLabelDomainVerificationStatus.SslCertificatePending => "sslpending",
-                WhiteLabelDomainVerificationStatus.CnameInstructionsPending => "pending",
+                WhiteLabelDomainVerificationStatus.Verified => "success",
+                WhiteLabelDomainVerificationStatus.TxtMissing => "txtmissing",
+                WhiteLabelDomainVerificationStatus.SslPending => "sslpending",
+                WhiteLabelDomainVerificationStatus.Pending => "pending",
                 WhiteLabelDomainVerificationStatus.Failed => "failed",
                 _ => "notprovisioned"
             };

@@ -248,7 +248,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefBg, Color2 = "#0C0A1D",
-                FillType = ColorFillType.Gradians,
+                FillType = ColorFillType.Gradient,
                 GradientType = ColorGradientType.Radial,
             },
         },
@@ -257,7 +257,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefPrimary, Color2 = "#F43F5E",
-                FillType = ColorFillType.SingleColor,
+                FillType = ColorFillType.Solid,
             },
         },
         new ColorRowModel("SecondaryText", "MicroSiteSecondaryTextColor")
@@ -265,7 +265,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefSecondary, Color2 = "#F79009",
-                FillType = ColorFillType.SingleColor,
+                FillType = ColorFillType.Solid,
             },
         },
         new ColorRowModel("ButtonBG", "MicroSiteButtonBGColor")
@@ -273,8 +273,8 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefBtnBg, Color2 = "#6941C6",
-                FillType = ColorFillType.Gradians,
-                GradientType = ColorGradientType.Lineer,
+                FillType = ColorFillType.Gradient,
+                GradientType = ColorGradientType.Linear,
             },
         },
         new ColorRowModel("ButtonText", "MicroSiteButtonTextColor")
@@ -282,7 +282,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefBtnText, Color2 = "#E4E7EC",
-                FillType = ColorFillType.SingleColor,
+                FillType = ColorFillType.Solid,
             },
         },
         new ColorRowModel("CountdownColor", "MicroSiteCountdownColor")
@@ -290,7 +290,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefCountdown, Color2 = "#7F56D9",
-                FillType = ColorFillType.SingleColor,
+                FillType = ColorFillType.Solid,
             },
         },
         new ColorRowModel("QRBackgroundColor", "WhiteLabelQRBackgroundColor")
@@ -298,8 +298,8 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
                 Color1 = DefBtnBg, Color2 = "#6941C6",
-                FillType = ColorFillType.Gradians,
-                GradientType = ColorGradientType.Lineer,
+                FillType = ColorFillType.Gradient,
+                GradientType = ColorGradientType.Linear,
             },
         },
     };
@@ -404,41 +404,41 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
         var (bg, primary, secondary, btnBg, btnText, countdown) = themeName switch
         {
             "ocean-breeze" => (
-                new ColorSettingEntry { Color1 = "#0D3B66", Color2 = "#061220", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Radial },
-                new ColorSettingEntry { Color1 = "#7DD3FC", Color2 = "#0EA5E9", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#67E8F9", Color2 = "#06B6D4", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#38BDF8", Color2 = "#0284C7", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Lineer },
-                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#E0F2FE", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#38BDF8", Color2 = "#0369A1", FillType = ColorFillType.SingleColor }),
+                new ColorSettingEntry { Color1 = "#0D3B66", Color2 = "#061220", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Radial },
+                new ColorSettingEntry { Color1 = "#7DD3FC", Color2 = "#0EA5E9", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#67E8F9", Color2 = "#06B6D4", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#38BDF8", Color2 = "#0284C7", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Linear },
+                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#E0F2FE", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#38BDF8", Color2 = "#0369A1", FillType = ColorFillType.Solid }),
             "sunset-glow" => (
-                new ColorSettingEntry { Color1 = "#3D1520", Color2 = "#1A0808", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Radial },
-                new ColorSettingEntry { Color1 = "#FCA5A5", Color2 = "#EF4444", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#FDE68A", Color2 = "#F59E0B", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#FB923C", Color2 = "#DC2626", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Lineer },
-                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#FEF3C7", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#F87171", Color2 = "#FBBF24", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Lineer }),
+                new ColorSettingEntry { Color1 = "#3D1520", Color2 = "#1A0808", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Radial },
+                new ColorSettingEntry { Color1 = "#FCA5A5", Color2 = "#EF4444", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#FDE68A", Color2 = "#F59E0B", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#FB923C", Color2 = "#DC2626", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Linear },
+                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#FEF3C7", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#F87171", Color2 = "#FBBF24", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Linear }),
             "dark-mode" => (
-                new ColorSettingEntry { Color1 = "#1E1E1E", Color2 = "#0A0A0A", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Radial },
-                new ColorSettingEntry { Color1 = "#F5F5F5", Color2 = "#A3A3A3", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#A3A3A3", Color2 = "#525252", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#F5F5F5", Color2 = "#D4D4D4", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#0A0A0A", Color2 = "#404040", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#E5E5E5", Color2 = "#A3A3A3", FillType = ColorFillType.SingleColor }),
+                new ColorSettingEntry { Color1 = "#1E1E1E", Color2 = "#0A0A0A", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Radial },
+                new ColorSettingEntry { Color1 = "#F5F5F5", Color2 = "#A3A3A3", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#A3A3A3", Color2 = "#525252", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#F5F5F5", Color2 = "#D4D4D4", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#0A0A0A", Color2 = "#404040", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#E5E5E5", Color2 = "#A3A3A3", FillType = ColorFillType.Solid }),
             "minimal-light" => (
-                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#F2F4F7", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Radial },
-                new ColorSettingEntry { Color1 = "#1D2939", Color2 = "#475467", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#667085", Color2 = "#344054", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#475467", Color2 = "#1D2939", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Lineer },
-                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#F2F4F7", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = "#344054", Color2 = "#101828", FillType = ColorFillType.SingleColor }),
+                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#F2F4F7", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Radial },
+                new ColorSettingEntry { Color1 = "#1D2939", Color2 = "#475467", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#667085", Color2 = "#344054", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#475467", Color2 = "#1D2939", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Linear },
+                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#F2F4F7", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = "#344054", Color2 = "#101828", FillType = ColorFillType.Solid }),
             // purple-dream is the default and falls through here.
             _ => (
-                new ColorSettingEntry { Color1 = DefBg, Color2 = "#0C0A1D", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Radial },
-                new ColorSettingEntry { Color1 = DefPrimary, Color2 = "#F43F5E", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = DefSecondary, Color2 = "#F79009", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = DefBtnBg, Color2 = "#6941C6", FillType = ColorFillType.Gradians, GradientType = ColorGradientType.Lineer },
-                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#E4E7EC", FillType = ColorFillType.SingleColor },
-                new ColorSettingEntry { Color1 = DefCountdown, Color2 = "#7F56D9", FillType = ColorFillType.SingleColor }),
+                new ColorSettingEntry { Color1 = DefBg, Color2 = "#0C0A1D", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Radial },
+                new ColorSettingEntry { Color1 = DefPrimary, Color2 = "#F43F5E", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = DefSecondary, Color2 = "#F79009", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = DefBtnBg, Color2 = "#6941C6", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Linear },
+                new ColorSettingEntry { Color1 = DefBtnText, Color2 = "#E4E7EC", FillType = ColorFillType.Solid },
+                new ColorSettingEntry { Color1 = DefCountdown, Color2 = "#7F56D9", FillType = ColorFillType.Solid }),
         };
 
         ColorRows[0].Entry = bg;
@@ -716,7 +716,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
         // CloudId. Only a positive local id gives a preview. BridgeMediaAsync later reloads the
         // preview from the stored record.
         LogoPreviewSrc = (entry?.IsToggled ?? false) && entry.LocalId > 0
-            ? _mediaServer.GetMediaSrc(entry.LocalId, MediaType.Picture)
+            ? _mediaServer.GetMediaSrc(entry.LocalId, MediaType.Image)
             : null;
         await BridgeMediaAsync(entry, (dto, mediaInfo) =>
         {
@@ -769,7 +769,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
         {
             CloudId = cloudId,
             IsToggled = entry.IsToggled,
-            MediaType = entry.Type == FileType.Video ? MediaType.Video : MediaType.Picture,
+            MediaType = entry.Type == FileType.Video ? MediaType.Video : MediaType.Image,
         };
 
         PersistToWhiteLabel(dto => apply(dto, media));
@@ -805,7 +805,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             var localId = _imageService.Repository.GetByCloudId(logoInfo.CloudId)?.ResponseObject?.LocalId ?? 0;
             if (localId > 0)
             {
-                LogoPreviewSrc = _mediaServer.GetMediaSrc(localId, MediaType.Picture);
+                LogoPreviewSrc = _mediaServer.GetMediaSrc(localId, MediaType.Image);
             }
         }
         catch
@@ -855,12 +855,12 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
             {
                 return;
             }
-            if (bg.MediaType == MediaType.Picture && _imageService is not null)
+            if (bg.MediaType == MediaType.Image && _imageService is not null)
             {
                 var localId = _imageService.Repository.GetByCloudId(bg.CloudId)?.ResponseObject?.LocalId ?? 0;
                 if (localId > 0)
                 {
-                    BackgroundMediaSrc = _mediaServer.GetMediaSrc(localId, MediaType.Picture);
+                    BackgroundMediaSrc = _mediaServer.GetMediaSrc(localId, MediaType.Image);
                 }
             }
             else if (bg.MediaType == MediaType.Video)

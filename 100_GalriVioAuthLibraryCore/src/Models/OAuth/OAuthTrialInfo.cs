@@ -1,0 +1,6 @@
+namespace GalriVio.AuthLibrary.Core.Models.OAuth;
+
+public class OAuthTrialInfo
+{
+    public int RemainingDays { get; set; }
+}

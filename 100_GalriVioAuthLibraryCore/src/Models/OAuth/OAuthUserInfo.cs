@@ -1,0 +1,6 @@
+namespace GalriVio.AuthLibrary.Core.Models.OAuth;
+
+public class OAuthUserInfo
+{
+    public string? Id { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace GalriVio.AuthLibrary.Core.Models.OAuth;
+
+public enum SubscriptionOrigin
+{
+    OriginUnspecified,
+    OriginAppStore,
+    OriginWeb,
+    OriginReseller,
+    OriginDirectRc
+}

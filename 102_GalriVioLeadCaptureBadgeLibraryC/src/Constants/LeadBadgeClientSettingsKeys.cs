@@ -1,0 +1,8 @@
+namespace GalriVio.LeadCaptureBadgeLibrary.Core.Constants;
+
+/// <summary>
+/// Client setting keys of badge scanning.
+/// </summary>
+public static class LeadBadgeClientSettingsKeys
+{
+}

@@ -1,0 +1,6 @@
+namespace GalriVio.LeadCaptureBadgeLibrary.Core.Models.Providers.FieldDriveLeads;
+
+public class FieldDriveLeadsApiInfo
+{
+    public string? Token { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace GalriVio.WordPortraitLibrary.Core.Models;
+
+public enum WordPortraitModelType
+{
+    None,
+    TextOrToken
+}

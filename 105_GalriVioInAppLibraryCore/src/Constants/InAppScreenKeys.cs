@@ -1,0 +1,8 @@
+namespace GalriVio.InAppLibrary.Core.Constants;
+
+/// <summary>
+/// Setting keys of the in-app screens.
+/// </summary>
+public static class InAppScreenKeys
+{
+}
