@@ -89,11 +89,11 @@ public static class FeatureAddOnGrants
                 // row not yet started reads None. Example: row 10:00–12:00, recheck 11:00, now
                 // 11:30 gives Stale.
                 var recheckDue = snapshot.RecheckAtUtc.HasValue && now.Value < snapshot.RecheckAtUtc.Value;
-                return active.StartsAtUtc <= now.Value ? (recheckDue ? FeatureAddOnStatus.Active : FeatureAddOnStatus.Stale) : FeatureAddOnStatus.None;
+                return active.StartsAtUtc <= now.Value ? (recheckDue ? FeatureAddOnStatus.Active : FeatureAddOnStatus.Unverified) : FeatureAddOnStatus.None;
             }
 
             // Expired means the key has been seen but no row for it ends after now.
-            return _lastSeen.ContainsKey(featureKey) ? FeatureAddOnStatus.Expired : FeatureAddOnStatus.None;
+            return _lastSeen.ContainsKey(featureKey) ? FeatureAddOnStatus.Ended : FeatureAddOnStatus.None;
         }
     }
 

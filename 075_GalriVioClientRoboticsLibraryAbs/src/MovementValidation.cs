@@ -15,6 +15,22 @@ public enum MovementIssueKind
     AccelerationJump,
     /// <summary>Çarpışma.</summary>
     Collision,
+    /// <summary>Hareketin noktası yok ya da bir noktanın eklem sayısı eksik.</summary>
+    PointCount,
+    /// <summary>Hareketin bakış (hedef) noktası yok.</summary>
+    NoTarget,
+    /// <summary>Kamera noktalar arasında hedeften sapıyor.</summary>
+    AimDrift,
+    /// <summary>Kamera hedefe bakamıyor.</summary>
+    AimUnreachable,
+    /// <summary>İstenen süreler hız sınırını aştığı için hareket uzatılacak.</summary>
+    SpeedScaled,
+    /// <summary>Kamera kişinin yüzüne çok yaklaşıyor.</summary>
+    TooCloseToEye,
+    /// <summary>Kamera ya da robot zemine çok yaklaşıyor.</summary>
+    TooCloseToFloor,
+    /// <summary>Kamera ya da robot kaideye çok yaklaşıyor.</summary>
+    TooCloseToPedestal,
 }
 
 /// <summary>
@@ -26,15 +42,15 @@ public sealed class MovementIssue
     /// pointIndex, jointIndex, value and limit stay null when the issue does not concern a
     /// particular point or joint.
     /// </summary>
-    public MovementIssue(MovementIssueKind kind, bool isError, string message, int? pointIndex = null, int? jointIndex = null, double? value = null, double? limit = null)
+    public MovementIssue(MovementIssueKind kind, bool isError, string message, int? PointIndex = null, int? JointIndex = null, double? Value = null, double? Limit = null)
     {
         Kind = kind;
         IsError = isError;
         Message = message;
-        PointIndex = pointIndex;
-        JointIndex = jointIndex;
-        Value = value;
-        Limit = limit;
+        this.PointIndex = PointIndex;
+        this.JointIndex = JointIndex;
+        this.Value = Value;
+        this.Limit = Limit;
     }
 
     public MovementIssueKind Kind { get; }

@@ -63,7 +63,7 @@ public static class MovementValidator
         // complete.
         if (issues.Any(x => x.IsError)) return new MovementValidationResult(issues, null, null);
 
-        var baseOpt = baseOptions.With(roll: roll);
+        var baseOpt = baseOptions.With(rollOffsetDeg: roll);
         int wristRollIndex = profile.WristStartIndex + 2;
 
         // Without a target, roll becomes a fixed offset on the wrist-roll joint (WristStartIndex +
@@ -188,7 +188,7 @@ public static class MovementValidator
                 {
                     jointsFlagged.Add(j);
                     double lim = qi[j] < lo ? lo : hi;
-                    issues.Add(new(MovementIssueKind.JointOutOfRange, true,
+                    issues.Add(new(MovementIssueKind.JointLimit, true,
                         $"{movement}: J{j + 1} {qi[j]:F1}° sınır dışı (sınır {lim:0.#}°), " +
                         $"{point + 1}. nokta civarı.", PointIndex: point, JointIndex: j,
                         Value: qi[j], Limit: lim));
@@ -208,7 +208,7 @@ public static class MovementValidator
             }
         }
         if (worstSingDeg < profile.MinWristSingularityMarginDeg)
-            issues.Add(new(MovementIssueKind.WristSingularity, true,
+            issues.Add(new(MovementIssueKind.WristConfigurationWarning, true,
                 $"{movement}: bilek tekilliğe çok yakın (J{singAx + 1} payı " +
                 $"{worstSingDeg:F1}° < {profile.MinWristSingularityMarginDeg:F0}°), " +
                 $"{worstSing + 1}. nokta civarı.", PointIndex: worstSing, JointIndex: singAx,
@@ -325,7 +325,7 @@ public static class MovementValidator
             // Negative clearance means the parts overlap, which is an error. Clearance that is
             // positive but under the margin is only a warning.
             bool penetrated = worstSelf.ClearanceMm < 0;
-            issues.Add(new(MovementIssueKind.SelfCollision, penetrated,
+            issues.Add(new(MovementIssueKind.Collision, penetrated,
                 penetrated
                     ? $"{movement}: robot kendine çarpıyor — {worstSelf.A} ile {worstSelf.B} iç içe geçiyor " +
                       $"({-worstSelf.ClearanceMm:F0} mm), {atSelf + 1}. nokta civarı."
@@ -410,7 +410,7 @@ public static class MovementValidator
             if (q[j] < lo || q[j] > hi)
             {
                 double lim = q[j] < lo ? lo : hi;
-                issues.Add(new(MovementIssueKind.JointOutOfRange, true,
+                issues.Add(new(MovementIssueKind.JointLimit, true,
                     $"{point + 1}. nokta: J{j + 1} {q[j]:F1}° sınır dışı (sınır {lim:0.#}°).",
                     PointIndex: point, JointIndex: j, Value: q[j], Limit: lim));
             }

@@ -92,7 +92,7 @@ public sealed class RobotKinematicsProfile
     /// <summary>Bir waypoint dizisindeki her noktanın bilek jointlerini, bir önceki noktayı
     /// (ilk nokta için <paramref name="start"/>) referans alarak <see cref="WrapWristIntoLimits"/> ile
     /// sınırlar içine kaydırır.</summary>
-    public IReadOnlyList<JointWaypoint> WrapWristSequence(IReadOnlyList<JointWaypoint> waypoints, double[] start)
+    public IReadOnlyList<JointWaypoint> WrapWristSequence(IReadOnlyList<JointWaypoint> waypoints, double[] start = null)
     {
         var result = new List<JointWaypoint>(waypoints.Count);
         var reference = start;

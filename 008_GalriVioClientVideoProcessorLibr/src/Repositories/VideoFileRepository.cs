@@ -254,7 +254,7 @@ public class VideoFileRepository : CloudSyncableRepository<VideoLocalEntity>
     internal void SetErrorCloudSyncStatus(VideoLocalEntity currentVideoEntity, string processingError, string displayMessage)
     {
         // The status and error are set before Update, so one write persists both.
-        currentVideoEntity.CurrentSyncStatus = GalriVio.Client.UserDataLibrary.Models.SyncStatus.ErrorVideoProcessing;
+        currentVideoEntity.CurrentSyncStatus = GalriVio.Client.UserDataLibrary.Models.SyncStatus.SyncFailed;
         currentVideoEntity.ProcessingError = processingError;
         currentVideoEntity.SetErrorCloudSyncStatus(displayMessage);
         Update(currentVideoEntity, false);

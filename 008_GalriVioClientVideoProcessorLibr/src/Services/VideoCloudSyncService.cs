@@ -102,12 +102,12 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                 var pendingEntities = _videoRepository.GetNotSyncedEntities()?.Where(x => !IsPermanentlyRejected(x.ProcessingError)).ToList() ?? new();
                 foreach (var entity in pendingEntities)
                 {
-                    if (entity.CurrentSyncStatus == SyncStatus.SyncError)
+                    if (entity.CurrentSyncStatus == SyncStatus.SyncFailed)
                     {
                         // This reset is needed because FillLowPriorityQueue skips SyncError
                         // entities and ProcessVideo ignores them, so they would otherwise never be
                         // retried.
-                        entity.CurrentSyncStatus = SyncStatus.NotSynced;
+                        entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                         _videoRepository.Update(entity);
                     }
 
@@ -244,15 +244,15 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
         {
             // SyncError entities and oversized files are left out here; they come back only
             // through the login path.
-            var source = _videoProcessorLocalService.Repository.GetNotSyncedEntities()?.Where(x => x.CurrentSyncStatus != SyncStatus.SyncError && x.ProcessingError?.Contains("RequestEntityTooLarge", StringComparison.OrdinalIgnoreCase) != true).ToList();
+            var source = _videoProcessorLocalService.Repository.GetNotSyncedEntities()?.Where(x => x.CurrentSyncStatus != SyncStatus.SyncFailed && x.ProcessingError?.Contains("RequestEntityTooLarge", StringComparison.OrdinalIgnoreCase) != true).ToList();
             foreach (var entity in source)
             {
                 // An InProgress entity with no cloud object was interrupted during upload. Its
                 // status is reset and persisted, and filling stops at the first such entity; the
                 // rest are picked up on a later refill.
-                if (entity.CurrentSyncStatus == SyncStatus.InProgress && !entity.IsCloudObjectExist)
+                if (entity.CurrentSyncStatus == SyncStatus.Syncing && !entity.IsCloudObjectExist)
                 {
-                    entity.CurrentSyncStatus = SyncStatus.NotSynced;
+                    entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     _videoProcessorLocalService.Repository.Update(entity);
 
                     Enqueue(entity);
@@ -280,8 +280,8 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
             switch (currentVideoEntity.CurrentSyncStatus)
             {
-                case SyncStatus.NotSynced:
-                    currentVideoEntity.CurrentSyncStatus = SyncStatus.InProgress;
+                case SyncStatus.LocalOnly:
+                    currentVideoEntity.CurrentSyncStatus = SyncStatus.Syncing;
                     // The epoch is captured before the check and passed on to the upload, so an
                     // answer that arrives after a tenant change is dropped at either step.
                     long epoch0 = CurrentTenantEpoch;
@@ -308,13 +308,13 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                             // If stoppingToken is cancelled, the delay ends with an exception
                             // before the entity is queued again.
                             await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken);
-                            currentVideoEntity.CurrentSyncStatus = SyncStatus.NotSynced;
+                            currentVideoEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                             Enqueue(currentVideoEntity);
                             break;
                         }
 
                         _logger.LogWarning("Error checking remote video; will retry: {Message}", uploadAfterCheckResponse.Message);
-                        currentVideoEntity.CurrentSyncStatus = SyncStatus.NotSynced;
+                        currentVideoEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                         Enqueue(currentVideoEntity);
                         break;
                     }
@@ -322,50 +322,50 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                     await UploadVideo(currentVideoEntity, epoch0);
                     break;
 
-                case SyncStatus.Modified:
+                case SyncStatus.LocalChanged:
                     // A Modified entity with no CloudId has never reached the cloud, so it is sent
                     // back through the upload path.
                     if (string.IsNullOrEmpty(currentVideoEntity.CloudId))
                     {
-                        currentVideoEntity.CurrentSyncStatus = SyncStatus.NotSynced;
+                        currentVideoEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                         currentVideoEntity.RequestUpdateFunc?.Invoke();
 
                         break;
                     }
 
-                    currentVideoEntity.CurrentSyncStatus = SyncStatus.InProgress;
+                    currentVideoEntity.CurrentSyncStatus = SyncStatus.Syncing;
                     await UpdateVideo(currentVideoEntity, CurrentTenantEpoch);
                     break;
 
-                case SyncStatus.InProgress:
+                case SyncStatus.Syncing:
                     // Entities already in the cloud keep InProgress and are only queued again.
                     if (!currentVideoEntity.IsCloudObjectExist)
                     {
-                        currentVideoEntity.CurrentSyncStatus = SyncStatus.NotSynced;
+                        currentVideoEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     }
 
                     // Interrupted: requeue, uploading again if not yet in the cloud.
                     Enqueue(currentVideoEntity);
                     return;
 
-                case SyncStatus.NotPulled:
+                case SyncStatus.RemoteOnly:
 
                     // Shown as Pulling while the download runs.
-                    currentVideoEntity.CurrentSyncStatus = SyncStatus.Pulling;
+                    currentVideoEntity.CurrentSyncStatus = SyncStatus.PullSyncing;
                     await PullVideo(currentVideoEntity, CurrentTenantEpoch);
 
                     break;
 
-                case SyncStatus.Pulling:
+                case SyncStatus.PullSyncing:
                     // Interrupted mid-pull (shutdown): back to NotPulled so it
                     // is pulled again from the start (partial parts are per-run
                     // temp files, so nothing was left in the library).
-                    currentVideoEntity.CurrentSyncStatus = SyncStatus.NotPulled;
+                    currentVideoEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
                     Enqueue(currentVideoEntity);
                     break;
 
-                case SyncStatus.SyncError:
-                case SyncStatus.SyncComplete:
+                case SyncStatus.SyncFailed:
+                case SyncStatus.Synced:
                     break;
             }
 
@@ -433,7 +433,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                     _logger.LogError("Failed to pull video. CloudId: {CloudId}, Error: {Error}", currentVideoEntity.CloudId, response.Message);
                 }
 
-                currentVideoEntity.CurrentSyncStatus = SyncStatus.NotPulled;
+                currentVideoEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
 
                 return;
             }
@@ -448,7 +448,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
             // The Pulling status is persisted here, so a restart finds the entity in Pulling and
             // ProcessVideo resets it to NotPulled.
             currentVideoEntity.UpdateParameters(response.Video);
-            currentVideoEntity.CurrentSyncStatus = SyncStatus.Pulling;
+            currentVideoEntity.CurrentSyncStatus = SyncStatus.PullSyncing;
             _videoRepository.Update(currentVideoEntity);
 
             // The download goes to a per-run temp part file first.
@@ -482,11 +482,11 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                 {
                     MediaDiag(
                         $"pull FAIL id={currentVideoEntity.LocalId} elapsed={pullWatch.ElapsedMilliseconds}ms outcome={downloaded.FailureKind} " +
-                        $"status={downloaded.HttpStatusCode} written={downloaded.BytesWritten} exc={downloaded.Exception?.GetType().Name} msg={downloaded.ErrorMessage}");
+                        $"status={downloaded.StatusCode} written={downloaded.BytesWritten} msg={downloaded.Message}");
 
                     Enqueue(currentVideoEntity);
 
-                    currentVideoEntity.CurrentSyncStatus = SyncStatus.NotPulled;
+                    currentVideoEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
                     return;
                 }
 
@@ -494,12 +494,12 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                 // record is removed.
                 if (downloaded.BytesWritten == 0)
                 {
-                    MediaDiag($"pull EMPTY id={currentVideoEntity.LocalId} elapsed={pullWatch.ElapsedMilliseconds}ms status={downloaded.HttpStatusCode} — deleting local record");
+                    MediaDiag($"pull EMPTY id={currentVideoEntity.LocalId} elapsed={pullWatch.ElapsedMilliseconds}ms status={downloaded.StatusCode} — deleting local record");
                     _videoRepository.Delete(currentVideoEntity);
                     return;
                 }
 
-                MediaDiag($"pull ok id={currentVideoEntity.LocalId} elapsed={pullWatch.ElapsedMilliseconds}ms status={downloaded.HttpStatusCode} written={downloaded.BytesWritten} bytes");
+                MediaDiag($"pull ok id={currentVideoEntity.LocalId} elapsed={pullWatch.ElapsedMilliseconds}ms status={downloaded.StatusCode} written={downloaded.BytesWritten} bytes");
 
                 // The downloaded bytes are probed. A file that is not a readable video removes the
                 // record instead of being retried.
@@ -507,7 +507,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
                 if (!fileInfoResult.Success)
                 {
-                    MediaDiag($"pull probe-FAIL id={currentVideoEntity.LocalId} written={downloaded.BytesWritten} reason={fileInfoResult.ErrorMessage} — deleting local record");
+                    MediaDiag($"pull probe-FAIL id={currentVideoEntity.LocalId} written={downloaded.BytesWritten} reason={fileInfoResult.Message} — deleting local record");
                     _videoRepository.Delete(currentVideoEntity);
                     return;
                 }
@@ -527,7 +527,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
                 Enqueue(currentVideoEntity);
 
-                currentVideoEntity.CurrentSyncStatus = SyncStatus.NotPulled;
+                currentVideoEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
             }
             catch (TaskCanceledException)
             {
@@ -536,7 +536,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
                 Enqueue(currentVideoEntity);
 
-                currentVideoEntity.CurrentSyncStatus = SyncStatus.NotPulled;
+                currentVideoEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
             }
             catch (Exception)
             {
@@ -545,7 +545,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
                 Enqueue(currentVideoEntity);
 
-                currentVideoEntity.CurrentSyncStatus = SyncStatus.NotPulled;
+                currentVideoEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
             }
             finally
             {
@@ -588,7 +588,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                         return;
                     }
 
-                    currentVideoEntity.CurrentSyncStatus = SyncStatus.Modified;
+                    currentVideoEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
                     Enqueue(currentVideoEntity);
                     return;
                 }
@@ -600,7 +600,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
                 if (TenantChangedSince(epoch, "update-video", currentVideoEntity.LocalId))
                     return;
 
-                currentVideoEntity.CurrentSyncStatus = SyncStatus.Modified;
+                currentVideoEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
                 Enqueue(currentVideoEntity);
             }
         }
@@ -612,7 +612,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
             if (currentVideoEntity.FileBytesSize > 500 * 1024 * 1024)
             {
                 // File larger than 500 MB is considered too large for Upload
-                currentVideoEntity.CurrentSyncStatus = SyncStatus.SyncError;
+                currentVideoEntity.CurrentSyncStatus = SyncStatus.SyncFailed;
                 // The "RequestEntityTooLarge" text keeps the entity out of both the login requeue
                 // and the low-priority refill.
                 currentVideoEntity.ProcessingError = HttpStatusCode.RequestEntityTooLarge.ToString();
@@ -661,8 +661,8 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
         /// <summary>Transport-level outcomes: server may simply be unavailable.</summary>
         private static bool Unreachable(FailureKind kind) => kind is
-            FailureKind.NoConnection or
-            FailureKind.ConnectTimeout or FailureKind.TransferStalled or
+            FailureKind.NoNetwork or
+            FailureKind.Timeout or FailureKind.Transport or
             FailureKind.RateLimited or FailureKind.ServerError;
 
         /// <summary>
@@ -684,7 +684,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
         {
             ChunkDiag($"retry localId={e.LocalId}: {reason}");
             // The status is changed only on the entity instance; it is not persisted here.
-            e.CurrentSyncStatus = SyncStatus.NotSynced;
+            e.CurrentSyncStatus = SyncStatus.LocalOnly;
             Enqueue(e);
         }
 
@@ -696,7 +696,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
         {
             ChunkDiag($"FAILED localId={e.LocalId} {(int?)code} {resultCode} msg={message}");
             _logger.LogWarning("[VIDCHUNK] permanent {Status} → SyncFailed: localId={LocalId} msg={Msg}", (int?)code, e.LocalId, message);
-            e.CurrentSyncStatus = SyncStatus.SyncError;
+            e.CurrentSyncStatus = SyncStatus.SyncFailed;
             // For example, a 413 code gives "RequestEntityTooLarge", which IsPermanentlyRejected
             // matches. A null code falls back to the result code's name.
             e.ProcessingError = code?.ToString() ?? resultCode.ToString();
@@ -714,7 +714,7 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
             string error = InvalidMediaFormatError + ": " + serverMessage;
             Trace.WriteLine($"[VIDREJECT] chunked InvalidMediaFormat → SyncFailed, login retry yok: localId={e.LocalId} file={e.FileName} size={e.FileBytesSize}B msg={serverMessage}");
 
-            e.CurrentSyncStatus = SyncStatus.SyncError;
+            e.CurrentSyncStatus = SyncStatus.SyncFailed;
             // A null serverMessage falls back to the full error text.
             _videoRepository.SetErrorCloudSyncStatus(e, error, serverMessage ?? error);
 

@@ -98,7 +98,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             if (stuck.Count == 0) return;
             foreach (var e in stuck)
             {
-                e.CurrentSyncStatus = SyncStatus.PullSyncRequired;
+                e.CurrentSyncStatus = SyncStatus.RemoteOnly;
                 _imageRepository.Update(e, true);
                 // Recovered records go to the low-priority queue.
                 SecondQueue.Enqueue(e.LocalId);
@@ -131,7 +131,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
                 // Resetting the attempt count starts a revived pull from the first 10 s delay, not
                 // straight into another give-up.
                 ForgetPullTracking(e.LocalId);
-                e.CurrentSyncStatus = SyncStatus.PullSyncRequired;
+                e.CurrentSyncStatus = SyncStatus.RemoteOnly;
                 e.Error = null;
                 _imageRepository.Update(e, true);
                 Enqueue(e);
@@ -152,7 +152,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
         // A timeout requeues the image without touching _pullAttempts, so timeouts never use up
         // the back-off ladder. The image simply goes to the back of the queue.
         _pullNotBefore.TryRemove(e.LocalId, out _);
-        e.CurrentSyncStatus = SyncStatus.PullSyncRequired;
+        e.CurrentSyncStatus = SyncStatus.RemoteOnly;
         _imageRepository.Update(e, true);
         Enqueue(e);
         System.Diagnostics.Trace.WriteLine($"[IMGPULL] timeout -> siranin sonuna: localId={e.LocalId} cloudId={e.CloudId ?? "<null>"} {detail}");
@@ -364,7 +364,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
 
         switch (currentImageEntity.CurrentSyncStatus)
         {
-            case SyncStatus.UploadSyncRequired:
+            case SyncStatus.LocalOnly:
                 /* Boş hash/boyut: fiziksel dosya duruyorsa hash yeniden hesaplanır, kayda
                    yazılır, senkron devam eder; dosya yoksa yükleme atlanır. */
                 if (string.IsNullOrEmpty(currentImageEntity.LocalSha256Hash) || currentImageEntity.LocalOriginalFileSizeBytes <= 0)
@@ -418,7 +418,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
                     // The 5 s delay runs on the sync loop itself, so all queues pause during it.
                     // Cancellation throws out of ProcessImage.
                     await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken);
-                    currentImageEntity.CurrentSyncStatus = SyncStatus.UploadSyncRequired;
+                    currentImageEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     ReportGuestFailure(currentImageEntity.LocalId);
                     Enqueue(currentImageEntity);
                     return;
@@ -426,7 +426,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
                 else
                 {
                     _logger.LogWarning("Error checking remote image; will retry: {Message}", remoteImageExistCheckResult.Message);
-                    currentImageEntity.CurrentSyncStatus = SyncStatus.UploadSyncRequired;
+                    currentImageEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     ReportGuestFailure(currentImageEntity.LocalId);
                     Enqueue(currentImageEntity);
                     return;
@@ -435,7 +435,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
                 await UploadImage(currentImageEntity, imgTenantEpoch);
                 break;
 
-            case SyncStatus.PullSyncRequired:
+            case SyncStatus.RemoteOnly:
                 // The image is dequeued before its back-off has passed, so it is dropped without
                 // any status change. The delayed task in SchedulePullRetry enqueues it again once
                 // the delay ends.
@@ -451,7 +451,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
                 await PullImage(currentImageEntity, CurrentTenantEpoch);
                 break;
 
-            case SyncStatus.UpdateSyncRequired:
+            case SyncStatus.LocalChanged:
                 currentImageEntity.CurrentSyncStatus = SyncStatus.Syncing;
                 await UpdateImage(currentImageEntity, CurrentTenantEpoch);
                 break;
@@ -462,10 +462,10 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             case SyncStatus.Synced:
                 break;
 
-            case SyncStatus.Deleted:
+            case SyncStatus.LocalDeleted:
                 break;
 
-            case SyncStatus.Created:
+            case SyncStatus.CloudChanged:
                 break;
 
             case SyncStatus.PullSyncing:
@@ -474,7 +474,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             case SyncStatus.SyncFailed:
                 break;
 
-            case SyncStatus.Conflict:
+            case SyncStatus.ConflictDetected:
                 break;
         }
     }
@@ -510,7 +510,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
                     return;
                 }
 
-                currentImageEntity.CurrentSyncStatus = SyncStatus.UpdateSyncRequired;
+                currentImageEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
                 ReportGuestFailure(currentImageEntity.LocalId);
                 Enqueue(currentImageEntity);
                 return;
@@ -524,7 +524,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             {
                 return;
             }
-            currentImageEntity.CurrentSyncStatus = SyncStatus.UpdateSyncRequired;
+            currentImageEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
             ReportGuestFailure(currentImageEntity.LocalId);
             Enqueue(currentImageEntity);
         }
@@ -595,11 +595,11 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             }
 
             var pullKind = pullOutcome.FailureKind;
-            if (IsOfflineResponse(serverResponse) || pullKind == FailureKind.ConnectionRefused)
+            if (IsOfflineResponse(serverResponse) || pullKind == FailureKind.Transport)
             {
                 ReportOfflinePull();
             }
-            else if (pullKind is FailureKind.Timeout or FailureKind.Offline or FailureKind.DnsFailure)
+            else if (pullKind is FailureKind.Timeout or FailureKind.NoNetwork or FailureKind.Transport)
             {
                 /* Taşıma arızaları beklenen durum; uyarı olarak loglanır. */
                 _logger.LogWarning(
@@ -790,7 +790,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
 
         var delay = PullRetryDelays[attempt - 1];
         _pullNotBefore[e.LocalId] = DateTime.UtcNow + delay;
-        e.CurrentSyncStatus = SyncStatus.PullSyncRequired;
+        e.CurrentSyncStatus = SyncStatus.RemoteOnly;
         _imageRepository.Update(e, true);
         var localId = e.LocalId;
         // This is a fire-and-forget timer. It reloads the record by id after the delay and
@@ -802,7 +802,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             {
                 await Task.Delay(delay);
                 var re = _imageRepository.GetById(localId);
-                if (re == null || re.CurrentSyncStatus != SyncStatus.PullSyncRequired)
+                if (re == null || re.CurrentSyncStatus != SyncStatus.RemoteOnly)
                 {
                     return;
                 }
@@ -874,7 +874,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
         {
             // On cancellation the status is reset only on the object in memory. It is neither
             // stored nor requeued here.
-            currentImageEntity.CurrentSyncStatus = SyncStatus.UploadSyncRequired;
+            currentImageEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
         }
         catch (Exception ex)
         {
@@ -891,14 +891,14 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
     /// </summary>
     private static bool Unreachable(FailureKind kind) => kind switch
     {
-        FailureKind.NetworkError or FailureKind.ConnectionRefused or FailureKind.Timeout
-            or FailureKind.DnsFailure or FailureKind.TransportError => true,
+        FailureKind.NoNetwork or FailureKind.Transport or FailureKind.Timeout
+            or FailureKind.Transport or FailureKind.Transport => true,
         _ => false,
     };
 
     private void RetryUploadLater(ImageLocalEntity e, string reason, long uploadMs)
     {
-        e.CurrentSyncStatus = SyncStatus.UploadSyncRequired;
+        e.CurrentSyncStatus = SyncStatus.LocalOnly;
         // The count only grows. It is removed on success, on permanent failure, or by
         // ClearSyncState.
         int attempts = _failedUploads.AddOrUpdate(e.LocalId, 1, (_, n) => n + 1);
@@ -1012,7 +1012,7 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             // enqueued on a later refill.
             if (imageLocalEntity.CurrentSyncStatus == SyncStatus.Syncing && !imageLocalEntity.IsCloudObjectExist)
             {
-                imageLocalEntity.CurrentSyncStatus = SyncStatus.UploadSyncRequired;
+                imageLocalEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                 _imageProcessorLocalService.Repository.Update(imageLocalEntity, true);
                 SecondQueue.Enqueue(imageLocalEntity.LocalId);
                 ForceSyncNow();

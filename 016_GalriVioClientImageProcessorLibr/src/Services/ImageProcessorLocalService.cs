@@ -580,7 +580,7 @@ public class ImageProcessorLocalService :
         IsProcessed = true,
         Quality = MediaQuality.Original,
         Status = FileStatus.Ready,
-        CurrentSyncStatus = SyncStatus.New,
+        CurrentSyncStatus = SyncStatus.LocalOnly,
         Variants = new List<ImageLocalVariant>
     {
         thumbInfo,
@@ -1498,7 +1498,7 @@ public class ImageProcessorLocalService :
           // the previous files.
           CleanupExistingFiles(resultCheck);
           resultCheck.UpdateParameters(createImageResult.Image);
-          resultCheck.CurrentSyncStatus = SyncStatus.New;
+          resultCheck.CurrentSyncStatus = SyncStatus.LocalOnly;
           resultCheck.Status = FileStatus.Ready;
           resultCheck.ProcessedAt = createImageResult.Image.ProcessedAt;
         }
@@ -1755,14 +1755,14 @@ public class ImageProcessorLocalService :
         if (dbImageInfo.CloudId != resImageCloudId) MediaDiag($"[USER-VIOLATION] CloudId desync DB={dbImageInfo.CloudId} req={resImageCloudId}");
         // Synced and Ghosted rows are served from local files, so their files are checked before
         // the row is returned.
-        if (dbImageInfo.CurrentSyncStatus is SyncStatus.Synced or SyncStatus.Ghosted)
+        if (dbImageInfo.CurrentSyncStatus is SyncStatus.Synced or SyncStatus.LocalChanged)
         {
           if (!IsServableImageHealthy(dbImageInfo))
           {
             MediaDiag($"[IMGHEAL] dangling synced row yeniden-indirilecek → Pending cloud={resImageCloudId} db#{dbImageInfo.LocalId}");
             // A row whose file is missing or unreadable goes back to Pending, and the call still
             // reports success.
-            dbImageInfo.CurrentSyncStatus = SyncStatus.Pending;
+            dbImageInfo.CurrentSyncStatus = SyncStatus.RemoteOnly;
             if (highPriority) dbImageInfo.HighPriority = true;
             _imageFileRepository.Update(dbImageInfo, true);
             return new ImportImageResult(true, dbImageInfo)
@@ -1795,7 +1795,7 @@ public class ImageProcessorLocalService :
       var imageInfo = new ImageLocalEntity
       {
         CloudId = resImageCloudId,
-        CurrentSyncStatus = SyncStatus.Pending,
+        CurrentSyncStatus = SyncStatus.RemoteOnly,
         HighPriority = highPriority || guestWaiting,
         GuestWaiting = guestWaiting
       };
@@ -1874,7 +1874,7 @@ public class ImageProcessorLocalService :
       {
         // Declined, NotFound, Unauthorized and RateLimited are logged as warnings; other failure
         // kinds are logged as errors.
-        if (dlOutcome.FailureKind is ApiClientLibrary.Models.FailureKind.Declined or ApiClientLibrary.Models.FailureKind.NotFound or ApiClientLibrary.Models.FailureKind.Unauthorized or ApiClientLibrary.Models.FailureKind.RateLimited)
+        if (dlOutcome.FailureKind is ApiClientLibrary.Models.FailureKind.ServerRejected or ApiClientLibrary.Models.FailureKind.ServerRejected or ApiClientLibrary.Models.FailureKind.NotAuthenticated or ApiClientLibrary.Models.FailureKind.RateLimited)
         {
           _logger.LogWarning("Failed to download image. Kind: {Kind}, Status: {StatusCode}, Url: {ImageUrl}",
               dlOutcome.FailureKind, dlOutcome.StatusCode, imageUrl);

@@ -76,8 +76,10 @@ public static class TwoUpPrintComposer {
             // JPEG has no alpha, so clearing to white keeps any transparent source pixels white
             // rather than undefined.
             canvas.Clear(SKColors.White);
-            canvas.DrawBitmap(first, firstRect, sampling, paint);
-            canvas.DrawBitmap(second, secondRect, sampling, paint);
+            using var firstImage = SKImage.FromBitmap(first);
+            using var secondImage = SKImage.FromBitmap(second);
+            canvas.DrawImage(firstImage, firstRect, sampling, paint);
+            canvas.DrawImage(secondImage, secondRect, sampling, paint);
         }
 
         using var image = SKImage.FromBitmap(output);
@@ -123,7 +125,8 @@ public static class TwoUpPrintComposer {
                 using var paint = new SKPaint { IsAntialias = true };
                 // The destination rectangle matches the source size, so the photo is drawn at 1:1
                 // with no scaling.
-                canvas.DrawBitmap(real,
+                using var realSkImage = SKImage.FromBitmap(real);
+                canvas.DrawImage(realSkImage,
                     new SKRect(realOffsetX, realOffsetY,
                         realOffsetX + real.Width, realOffsetY + real.Height),
                     new SKSamplingOptions(SKCubicResampler.Mitchell),

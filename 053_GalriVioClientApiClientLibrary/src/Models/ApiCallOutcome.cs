@@ -20,5 +20,5 @@ public sealed class ApiCallOutcome<TResponse> where TResponse : ApiResponse
     public FailureKind FailureKind { get; init; } = FailureKind.None;
 
     /// <summary>True when the server was reachable.</summary>
-    public bool ReachedServer => FailureKind is FailureKind.None or FailureKind.MaintenanceMode or FailureKind.Server;
+    public bool ReachedServer => FailureKind is FailureKind.None or FailureKind.MaintenanceMode or FailureKind.ServerError or FailureKind.ServerRejected;
 }

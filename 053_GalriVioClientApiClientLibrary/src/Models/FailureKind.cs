@@ -16,5 +16,17 @@ public enum FailureKind
     Transport = 5,
     ServerError = 6,
     ServerRejected = 7,
-    NotAuthenticated = 8
+    NotAuthenticated = 8,
+    /// <summary>
+    /// An upload was refused before sending because no access token is present.
+    /// </summary>
+    AccessTokenRequired = 9,
+    /// <summary>
+    /// The server asked the client to slow down; retried.
+    /// </summary>
+    RateLimited = 10,
+    /// <summary>
+    /// The server answered that it is in maintenance; it was reached, and the call is retried.
+    /// </summary>
+    MaintenanceMode = 11
 }

@@ -711,6 +711,7 @@ namespace GalriVio.Client.ApiClientLibrary.Services
                 chunkRequestFactory,
                 chunkIndexes,
                 progress,
+                delay: null,
                 cancellationToken: cancellationToken);
 
         // MARK: Download

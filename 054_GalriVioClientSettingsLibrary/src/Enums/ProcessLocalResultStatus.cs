@@ -1,7 +1,7 @@
 namespace GalriVio.Client.SettingsLibrary.Enums;
 
 /// <summary>
-/// Implicit values 0 to 6 follow declaration order; inserting a member shifts every later number.
+/// Implicit values 0 to 12 follow declaration order; inserting a member shifts every later number.
 /// </summary>
 public enum ProcessLocalResultStatus
 {
@@ -11,5 +11,11 @@ public enum ProcessLocalResultStatus
     ProcessStarted,
     ProcessResultGet,
     ImportImagesStarted,
-    Completed
+    Completed,
+    ReadyToUploadInput,
+    SearchingStatus,
+    Importing,
+    Imported,
+    WaitingDownload,
+    Failed
 }

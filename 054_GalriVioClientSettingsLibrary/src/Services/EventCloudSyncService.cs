@@ -245,7 +245,7 @@ public class EventCloudSyncService : BaseVersionControlCloudSyncService<EventLoc
             || localEntity.ActiveServerVersion == 0)
         {
             // Leaves an already staged conflict or a not-ready entity untouched.
-            if (localEntity.CurrentSyncStatus == SyncStatus.ConflictPending || localEntity.NotReadyToUse)
+            if (localEntity.CurrentSyncStatus == SyncStatus.ConflictDetected || localEntity.NotReadyToUse)
             {
                 return;
             }
@@ -258,7 +258,7 @@ public class EventCloudSyncService : BaseVersionControlCloudSyncService<EventLoc
             if (localUpdateTime > serverUpdateTime)
             {
                 localEntity.ActiveServerVersion = response.ServerVersion;
-                localEntity.CurrentSyncStatus = SyncStatus.PendingSync;
+                localEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
                 EntityRepository.Update(localEntity, true);
 
                 MainQueue.Enqueue(localEntity.LocalId);
@@ -274,7 +274,7 @@ public class EventCloudSyncService : BaseVersionControlCloudSyncService<EventLoc
             localEntity.UpdateStagingParameters(response.Event, response.ServerVersion, response.ServerUpdatedAtUtc.ToUniversalTime());
 
             // ConflictPending makes later checks return early until it is resolved.
-            localEntity.CurrentSyncStatus = SyncStatus.ConflictPending;
+            localEntity.CurrentSyncStatus = SyncStatus.ConflictDetected;
             EntityRepository.Update(localEntity, true);
             ForceSyncNow();
         }

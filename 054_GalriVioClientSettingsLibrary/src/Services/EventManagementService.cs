@@ -239,11 +239,11 @@ public class EventManagementService : INotifyPropertyChanged
         // silently.
         _getOwnEventsViewsCoalescer = new LatestWinsCoalescer<UpdateRequest>(
             ProcessGetOwnEventsAsync,
-            errorHandler: _ => { });
+            onError: _ => { });
 
         _checkEventFileSettingsSyncsCoalescer = new LatestWinsCoalescer<UpdateRequest>(
             ProcessCheckEventFileSettingsSyncsAsync,
-            errorHandler: _ => { });
+            onError: _ => { });
     }
 
     /// <summary>
@@ -537,7 +537,7 @@ public class EventManagementService : INotifyPropertyChanged
             EventName = createNewEventInput.EventInformation.EventName,
             GeneratedTime = DateTime.UtcNow,
             UpdatedTime = DateTime.UtcNow,
-            CurrentSyncStatus = SyncStatus.NeverSynced,
+            CurrentSyncStatus = SyncStatus.LocalOnly,
             OutputOrientation = createNewEventInput.OutputOrientation,
             EventTypeSelection = createNewEventInput.EventTypeSelection ?? new EventTypeSelection { ClassicPhoto = true }
         };
@@ -664,7 +664,7 @@ public class EventManagementService : INotifyPropertyChanged
 
         eventToEdit.EventMotto = newInfo.EventMotto;
         eventToEdit.EventName = newInfo.EventName;
-        eventToEdit.CurrentSyncStatus = SyncStatus.LocalChangePending;
+        eventToEdit.CurrentSyncStatus = SyncStatus.LocalChanged;
 
         WithCurrentEventSettings(() => _eventLocalRepository.Update(eventToEdit));
 
@@ -690,7 +690,7 @@ public class EventManagementService : INotifyPropertyChanged
         }
 
         // Every close marks the event LocalChangePending, whether or not anything changed.
-        currentEvent.CurrentSyncStatus = SyncStatus.LocalChangePending;
+        currentEvent.CurrentSyncStatus = SyncStatus.LocalChanged;
         WithCurrentEventSettings(() => _eventLocalRepository.Update(currentEvent));
 
         lock (_lockObject)
@@ -714,7 +714,7 @@ public class EventManagementService : INotifyPropertyChanged
         // are kept.
         if (settingsEvent.CurrentSyncStatus == SyncStatus.Synced)
         {
-            settingsEvent.CurrentSyncStatus = SyncStatus.LocalChangePending;
+            settingsEvent.CurrentSyncStatus = SyncStatus.LocalChanged;
         }
 
         _eventLocalRepository.Update(settingsEvent);
@@ -936,8 +936,8 @@ public class EventManagementService : INotifyPropertyChanged
         // NeedsSync leaves the import for a later sync cycle. Media that did download are kept.
         if (anyFailed)
         {
-            entity.CurrentSyncStatus = SyncStatus.NeedsSync;
-            Repository.Update(entity, triggerSignal: true);
+            entity.CurrentSyncStatus = SyncStatus.RemoteOnly;
+            Repository.Update(entity, skipChangeTracking: false);
         }
     }
 
@@ -1271,7 +1271,7 @@ public class EventManagementService : INotifyPropertyChanged
             return;
         }
 
-        if (entity.CurrentSyncStatus != SyncStatus.NotReadyToUse)
+        if (entity.CurrentSyncStatus != SyncStatus.PullSyncing)
         {
             return;
         }
@@ -1450,7 +1450,7 @@ public class EventManagementService : INotifyPropertyChanged
                 {
                     entity.NotReadyToUse = false;
                     entity.CurrentSyncStatus = SyncStatus.Synced;
-                    Repository.Update(entity, triggerSignal: true);
+                    Repository.Update(entity, skipChangeTracking: false);
                     Repository.MarkAsPulled(entity);
                     EventImportCompleted?.Invoke(this, entity);
                     return;
@@ -1539,7 +1539,7 @@ public class EventManagementService : INotifyPropertyChanged
             entity.CurrentSyncStatus = SyncStatus.Synced;
             entity.NotReadyToUse = false;
 
-            WithCurrentEventSettings(() => Repository.Update(entity, triggerSignal: true));
+            WithCurrentEventSettings(() => Repository.Update(entity, skipChangeTracking: false));
             Repository.MarkAsPulled(entity);
 
             // The held current event is replaced by the swapped instance, so CurrentEvent readers
@@ -1660,13 +1660,13 @@ public class EventManagementService : INotifyPropertyChanged
                       ClearDanglingPlaylistReference(ev.StagingSettings?.Settings, cloudId)))
                     continue;
 
-                Repository.Update(ev, triggerSignal: true);
+                Repository.Update(ev, skipChangeTracking: false);
 
             }
 
             // Dropping a reference can leave an importing event whose remaining media are all
             // downloaded, so it is checked again and may be swapped in here.
-            if (ev.CurrentSyncStatus == SyncStatus.NotReadyToUse)
+            if (ev.CurrentSyncStatus == SyncStatus.PullSyncing)
             {
                 CheckMediasPulled(ev.LocalId);
             }
@@ -2060,10 +2060,10 @@ public class EventManagementService : INotifyPropertyChanged
 
         if (localEntity != null)
         {
-            localEntity.CurrentSyncStatus = SyncStatus.NeedsSync;
+            localEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
             localEntity.UpdatedTime = DateTime.MinValue;
             localEntity.ActiveServerVersion = -1;
-            Repository.Update(localEntity, triggerSignal: true);
+            Repository.Update(localEntity, skipChangeTracking: false);
         }
     }
 
@@ -2080,7 +2080,7 @@ public class EventManagementService : INotifyPropertyChanged
         {
             CloudId = eventCloudID,
             NotReadyToUse = true,
-            CurrentSyncStatus = SyncStatus.NeedsSync,
+            CurrentSyncStatus = SyncStatus.RemoteOnly,
             UpdatedTime = DateTime.MinValue,
             ActiveServerVersion = -1,
             EventName = eventToImport.Title,
@@ -2139,7 +2139,7 @@ public class EventManagementService : INotifyPropertyChanged
                 // The server version is recorded and the local settings are kept, marked for
                 // sending.
                 entity.ActiveServerVersion = response.ServerVersion;
-                entity.CurrentSyncStatus = SyncStatus.LocalChangePending;
+                entity.CurrentSyncStatus = SyncStatus.LocalChanged;
                 Repository.Update(entity);
                 return;
             }
@@ -2147,7 +2147,7 @@ public class EventManagementService : INotifyPropertyChanged
             // Staged, not applied. AtomicSwap applies it once the referenced media are downloaded,
             // and CheckMediasPulled only acts on events in NotReadyToUse.
             entity.UpdateStagingParameters(response.Event, response.ServerVersion, response.ServerUpdatedAtUtc.ToUniversalTime());
-            entity.CurrentSyncStatus = SyncStatus.NotReadyToUse;
+            entity.CurrentSyncStatus = SyncStatus.PullSyncing;
             Repository.Update(entity);
         }
     }

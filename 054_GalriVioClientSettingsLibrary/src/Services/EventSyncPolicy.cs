@@ -32,7 +32,7 @@ public class EventSyncPolicy
 
         var state = navigation?.CurrentNavigationState;
 
-        var isOperational = state == NavigationState.Operational;
+        var isOperational = state == NavigationState.InApp;
 
         // A missing settings service or an unset value counts as false, so only the Operational
         // state then allows reconciling.

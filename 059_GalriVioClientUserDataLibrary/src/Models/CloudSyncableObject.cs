@@ -4,7 +4,7 @@ using GalriVio.Client.LocalDatabaseLibrary.Interfaces;
 
 namespace GalriVio.Client.UserDataLibrary.Models;
 
-public class CloudSyncableObject : IDbEntityObject, INotifyPropertyChanged
+public partial class CloudSyncableObject : IDbEntityObject, INotifyPropertyChanged
 {
     private string? _cloudId;
 

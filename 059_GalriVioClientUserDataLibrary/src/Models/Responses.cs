@@ -1,6 +1,5 @@
 using System.Net;
 using GalriVio.UserDataLibrary.Core.Interfaces;
-using GalriVio.UserDataLibrary.Core.Interfaces.Responses;
 
 namespace GalriVio.Client.UserDataLibrary.Models;
 

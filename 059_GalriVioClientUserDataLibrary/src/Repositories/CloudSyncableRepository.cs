@@ -16,7 +16,7 @@ namespace GalriVio.Client.UserDataLibrary.Repositories;
 /// tracks which LocalIds are being pushed, and blocks writes from a stale sync, to organizations
 /// the user is not a member of, or for another tenant.
 /// </summary>
-public class CloudSyncableRepository<T> : BaseRepositorySQLite<T>
+public partial class CloudSyncableRepository<T> : BaseRepositorySQLite<T>
     where T : CloudSyncableObject, GalriVio.Client.LocalDatabaseLibrary.Interfaces.IDbEntityObject, new()
 {
 /// <summary>
@@ -297,7 +297,7 @@ public List<T> GetNotSyncedEntities()
         var fromDb = _collection.Find(x =>
             (int)x.CurrentSyncStatus != (int)SyncStatus.Synced
             && !x.Deleted
-            && (x.OwnerUserId == tenant || x.OwnerUserId == "system"))
+            && IsTenantMatch(x.OwnerUserId))
             .ToList();
 
         // Cached instances win over database copies with the same LocalId; only database-only rows
@@ -345,7 +345,7 @@ public void MarkAsSynced(T entity, string cloudId)
         entity.MarkAsLocalChanged();
     }
     // base.Update skips hash tracking here, so the status set above is kept.
-    base.Update(entity, skipChangeTracking: false);
+    base.Update(entity, ignoreUpdatedTime: false);
     WithConnectionLock(() =>
     {
         EnsureFastIndexes();
@@ -368,7 +368,7 @@ public RepositoryResponse<T> UpdateSyncStatus(int localId, SyncStatus fileSyncSt
 
         entity.UpdateCloudSyncStatus(fileSyncStatus, 0d);
 
-        base.Update(entity, skipChangeTracking: false);
+        base.Update(entity, ignoreUpdatedTime: false);
 
         return new RepositoryResponse<T>(true)
         {
@@ -401,7 +401,7 @@ public RepositoryResponse<T> MarkAsSynced(int localId, string cloudId)
         {
             existEntity.MarkAsLocalChanged();
         }
-        base.Update(existEntity, skipChangeTracking: false);
+        base.Update(existEntity, ignoreUpdatedTime: false);
         WithConnectionLock(() =>
         {
             EnsureFastIndexes();

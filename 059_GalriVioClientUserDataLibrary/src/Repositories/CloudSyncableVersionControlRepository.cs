@@ -1,7 +1,6 @@
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
-using GalriVio.UserDataLibrary.Core.Interfaces.Responses;
 
 namespace GalriVio.Client.UserDataLibrary.Repositories;
 

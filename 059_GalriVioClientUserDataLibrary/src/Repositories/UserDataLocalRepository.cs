@@ -14,7 +14,7 @@ public class UserDataLocalRepository : BaseRepositorySQLite<UserDataEntity>
     private const string CollectionName = "UserDatas";
 
     public UserDataLocalRepository(IAuthReadOnly auth)
-        : base(CollectionName, auth, cloudSync: false)
+        : base(CollectionName, auth, multiTenantDisabled: false)
     {
     }
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.UserDataLibrary.Core.Enums;
+using GalriVio.UserDataLibrary.Core.Models.Api;
 using GalriVio.UserDataLibrary.Core.Models.Event;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 using Newtonsoft.Json;

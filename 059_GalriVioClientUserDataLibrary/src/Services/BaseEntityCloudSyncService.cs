@@ -204,7 +204,7 @@ private async Task TryCreateSerializedAsync(TEntity entity)
         // Syncing is persisted before the cloud call so HandleSyncingTimeout can reset the entity
         // if the create stalls. The notify re-queues the id, which is then seen as Syncing.
         entity.CurrentSyncStatus = SyncStatus.Syncing;
-        EntityRepository.Update(entity, notify: true);
+        EntityRepository.Update(entity, skipChangeTracking: false);
         await CreateCloudAsync(entity);
     }
     finally { EndCreate(entity.LocalId); }
@@ -273,7 +273,7 @@ private async Task TryCreateSerializedAsync(TEntity entity)
                 entity.CurrentSyncStatus = entity.IsCloudObjectExist
                     ? SyncStatus.LocalChanged
                     : SyncStatus.LocalOnly;
-                EntityRepository.Update(entity, notify: true);
+                EntityRepository.Update(entity, skipChangeTracking: false);
             }
         }
 

@@ -135,7 +135,7 @@ namespace GalriVio.Client.UserDataLibrary.Services
                     _setSortOrder(items[i], i);
                     // Renumbering is saved with registerModifyRequest: false, the same as in
                     // ShiftExistingForNewFirst.
-                    _repository.Update(items[i], registerModifyRequest: false);
+                    _repository.Update(items[i], skipChangeTracking: true);
                 }
             }
 
@@ -197,7 +197,7 @@ namespace GalriVio.Client.UserDataLibrary.Services
                 if (_getSortOrder(existing[i]) != expected)
                 {
                     _setSortOrder(existing[i], expected);
-                    _repository.Update(existing[i], registerModifyRequest: false);
+                    _repository.Update(existing[i], skipChangeTracking: true);
                 }
             }
         }

@@ -9,7 +9,6 @@ using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
-using GalriVio.Client.UserDataLibrary.Enums;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;

@@ -97,7 +97,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
 
         switch (currentAudioEntity.CurrentSyncStatus)
         {
-            case SyncStatus.None:
+            case SyncStatus.LocalOnly:
                 // Empty-content guard: entries with an empty hash or zero size
                 // are skipped and kept retryable.
                 if (string.IsNullOrEmpty(currentAudioEntity.LocalSha256Hash) || currentAudioEntity.LocalOriginalFileSizeBytes <= 0)
@@ -107,13 +107,13 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
                         id,
                         currentAudioEntity.LocalSha256Hash ?? "<null>",
                         currentAudioEntity.LocalOriginalFileSizeBytes);
-                    currentAudioEntity.CurrentSyncStatus = SyncStatus.None;
+                    currentAudioEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     break;
                 }
 
                 // This status is set before the check. FillLowPriorityQueue resets entries stuck
                 // in it without a cloud object back to None.
-                currentAudioEntity.CurrentSyncStatus = SyncStatus.Upload_SentCheckRequest;
+                currentAudioEntity.CurrentSyncStatus = SyncStatus.Syncing;
                 var checkAudio = await CheckRemoteAudioExist(currentAudioEntity);
                 if (checkAudio.Success)
                 {
@@ -131,12 +131,12 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
                         // If stoppingToken is cancelled during this delay, the cancellation
                         // exception leaves ProcessAudio and the id is not re-queued.
                         await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken);
-                        currentAudioEntity.CurrentSyncStatus = SyncStatus.None;
+                        currentAudioEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                         MainQueue.Enqueue(id);
                         break;
                     }
                     _logger.LogWarning("Error checking remote audio; will retry: {Message}", checkAudio.Message);
-                    currentAudioEntity.CurrentSyncStatus = SyncStatus.None;
+                    currentAudioEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     // None is the result code CheckRemoteAudioExist builds when the request
                     // throws, so local exceptions are retried at once. Other server result codes
                     // are not re-queued here.
@@ -151,31 +151,31 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
                 // yet.
                 await UploadAudio(currentAudioEntity);
                 break;
-            case SyncStatus.Download_ShouldStart:
-                currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_SentRequest;
+            case SyncStatus.RemoteOnly:
+                currentAudioEntity.CurrentSyncStatus = SyncStatus.PullSyncing;
                 await PullAudio(currentAudioEntity);
 
                 break;
-            case SyncStatus.Upload_ShouldStart:
+            case SyncStatus.LocalChanged:
                 // Upload_ShouldStart pushes metadata to an existing cloud object; it does not
                 // upload the file again.
-                currentAudioEntity.CurrentSyncStatus = SyncStatus.Upload_SentCheckRequest;
+                currentAudioEntity.CurrentSyncStatus = SyncStatus.Syncing;
                 await UpdateAudio(currentAudioEntity);
 
                 break;
-            case SyncStatus.Upload_SentCheckRequest:
+            case SyncStatus.Syncing:
                 break;
-            case SyncStatus.Download_SentRequest:
+            case SyncStatus.PullSyncing:
                 break;
-            case SyncStatus.Upload_Started:
+            case SyncStatus.CloudChanged:
                 break;
-            case SyncStatus.AudioUploaded:
+            case SyncStatus.ConflictDetected:
                 break;
-            case SyncStatus.Download_Finished:
+            case SyncStatus.CloudDeleted:
                 break;
             case SyncStatus.Synced:
                 break;
-            case SyncStatus.Error:
+            case SyncStatus.SyncFailed:
                 break;
         }
     }
@@ -199,7 +199,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
             var response = await ApiClientService.SendPostRequest<SyncAudioRequest, SyncAudioResponse>("/userdata/updateaudio", request);
             if (!response.Success)
             {
-                currentAudioEntity.CurrentSyncStatus = SyncStatus.Upload_ShouldStart;
+                currentAudioEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
                 MainQueue.Enqueue(currentAudioEntity.LocalId);
                 return;
             }
@@ -208,7 +208,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
         }
         catch
         {
-            currentAudioEntity.CurrentSyncStatus = SyncStatus.Upload_ShouldStart;
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
             MainQueue.Enqueue(currentAudioEntity.LocalId);
         }
     }
@@ -241,7 +241,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
 
             MainQueue.Enqueue(currentAudioEntity.LocalId);
             _logger.LogError("Failed to pull audio. CloudId: {CloudId}, Error: {Error}", currentAudioEntity.CloudId, response.Message);
-            currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_ShouldStart;
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
             return;
         }
 
@@ -256,21 +256,21 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
         currentAudioEntity.UpdateParameters(response.Audio);
         // Metadata and the in-flight status are saved before the byte download, so a crash
         // mid-download leaves the entry with the new metadata already stored.
-        currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_SentRequest;
-        _audioRepository.Update(currentAudioEntity, updateDateTime: true);
+        currentAudioEntity.CurrentSyncStatus = SyncStatus.PullSyncing;
+        _audioRepository.Update(currentAudioEntity, skipChangeTracking: true);
 
         try
         {
             // The larger of the two sizes sets the timeout. For example, FileBytesSize 0 and a
             // local size of 8,000,000 bytes give the 8,000,000-byte timeout.
             var pullBytes = Math.Max(currentAudioEntity.FileBytesSize, currentAudioEntity.LocalOriginalFileSizeBytes);
-            var pullTimeout = DownloadTimeouts.ForBytes(pullBytes);
+            var pullTimeout = DownloadTimeouts.ForBytes(pullBytes, DownloadTimeouts.LargeMediaMaxSeconds);
             var outcome = await ApiClientService.DownloadBytesAsync(currentAudioEntity.RemoteUrl, timeoutSeconds: pullTimeout);
             if (!outcome.Success)
             {
                 AudioDiag($"pull FAILED kind={outcome.FailureKind} size={pullBytes}B timeout={pullTimeout}s localId={currentAudioEntity.LocalId} -> siranin sonuna");
                 MainQueue.Enqueue(currentAudioEntity.LocalId);
-                currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_ShouldStart;
+                currentAudioEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
                 return;
             }
             // A null payload is treated like an empty one, and the entry is deleted.
@@ -296,24 +296,24 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
                 currentAudioEntity.FileName = localAudioEntityResponse.Audio.FileName;
             }
 
-            _audioRepository.Update(currentAudioEntity, updateDateTime: true);
+            _audioRepository.Update(currentAudioEntity, skipChangeTracking: true);
             // Marked synced only after the rebuilt local file's parameters are saved.
             _audioRepository.MarkAsSynced(currentAudioEntity, currentAudioEntity.CloudId);
         }
         catch (HttpRequestException)
         {
             MainQueue.Enqueue(currentAudioEntity.LocalId);
-            currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_ShouldStart;
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
         }
         catch (TaskCanceledException)
         {
             MainQueue.Enqueue(currentAudioEntity.LocalId);
-            currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_ShouldStart;
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
         }
         catch
         {
             MainQueue.Enqueue(currentAudioEntity.LocalId);
-            currentAudioEntity.CurrentSyncStatus = SyncStatus.Download_ShouldStart;
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
         }
     }
 
@@ -323,7 +323,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
     }
 
     // Transient failures: keep the entry and retry later.
-    private static bool Unreachable(FailureKind kind) => kind is FailureKind.Timeout or FailureKind.NotFound or FailureKind.Network or FailureKind.Cancelled or FailureKind.Unauthorized;
+    private static bool Unreachable(FailureKind kind) => kind is FailureKind.Timeout or FailureKind.ServerRejected or FailureKind.NoNetwork or FailureKind.Cancelled or FailureKind.NotAuthenticated;
 
     /// <summary>
     /// Resetting to None makes the next attempt repeat the remote existence check before uploading.
@@ -331,7 +331,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
     private void AudioRetryLater(AudioLocalEntity e, string reason)
     {
         AudioDiag($"retry localId={e.LocalId}: {reason}");
-        e.CurrentSyncStatus = SyncStatus.None;
+        e.CurrentSyncStatus = SyncStatus.LocalOnly;
         MainQueue.Enqueue(e.LocalId);
     }
 
@@ -361,7 +361,7 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
         catch (OperationCanceledException)
         {
             // Cancellation (e.g. on shutdown) is not an error; leave the entry for a later sync.
-            currentAudioEntity.CurrentSyncStatus = SyncStatus.None;
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.LocalOnly;
         }
         catch (Exception ex)
         {
@@ -401,9 +401,9 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
         {
             // Only the first stuck entry is re-queued, and the fill stops there. Entries after it
             // are left for a later fill.
-            if (audio.CurrentSyncStatus == SyncStatus.Upload_SentCheckRequest && !audio.IsCloudObjectExist)
+            if (audio.CurrentSyncStatus == SyncStatus.Syncing && !audio.IsCloudObjectExist)
             {
-                audio.CurrentSyncStatus = SyncStatus.None;
+                audio.CurrentSyncStatus = SyncStatus.LocalOnly;
                 _audioProcessorLocalService.Repository.Update(audio, true);
                 MainQueue.Enqueue(audio.LocalId);
                 ForceSyncNow();

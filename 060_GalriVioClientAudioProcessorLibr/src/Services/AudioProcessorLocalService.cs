@@ -1,4 +1,3 @@
-using GalriVio.BaseClassLibrary.Core;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.AudioProcessorLibrary.Enums;
 using GalriVio.Client.AudioProcessorLibrary.Models;
@@ -280,7 +279,7 @@ public class AudioProcessorLocalService : IFileProcessorService
             CreatedAt = track.Date ?? DateTime.UtcNow,
             LastAccessedAt = DateTime.UtcNow,
             UpdatedAt = DateTime.UtcNow,
-            CurrentSyncStatus = SyncStatus.NoLink,
+            CurrentSyncStatus = SyncStatus.LocalOnly,
             FileBytesSize = originalFileInfo.OriginalFileSizeBytes,
             FileExtension = Path.GetExtension(originalFileInfo.OriginalPath),
             FileName = Path.GetFileName(originalFileInfo.OriginalPath),
@@ -410,7 +409,7 @@ public class AudioProcessorLocalService : IFileProcessorService
                 var audio = response.ResponseObject;
                 // Priority is only ever raised here, never lowered, and only for entries still
                 // partially synced. Already-synced entries keep their flag as it is.
-                if (highPriority && !audio.HighPriority && audio.CurrentSyncStatus == SyncStatus.PartiallySynced)
+                if (highPriority && !audio.HighPriority && audio.CurrentSyncStatus == SyncStatus.RemoteOnly)
                 {
                     audio.HighPriority = true;
                     _audioFileRepository.Update(audio, true);
@@ -423,7 +422,7 @@ public class AudioProcessorLocalService : IFileProcessorService
             var res = new AudioLocalEntity()
             {
                 CloudId = resAudioCloudId,
-                CurrentSyncStatus = SyncStatus.PartiallySynced,
+                CurrentSyncStatus = SyncStatus.RemoteOnly,
                 HighPriority = highPriority
             };
 

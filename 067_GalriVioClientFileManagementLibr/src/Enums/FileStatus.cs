@@ -10,5 +10,6 @@ public enum FileStatus
     Downloaded,
     Failed,
     Corrupted,
-    Deleted
+    Deleted,
+    Ready
 }

@@ -1,7 +1,6 @@
 using GalriVio.Client.FileManagementLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
-using GalriVio.UserDataLibrary.Core.Enums.Attributes;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 
 

@@ -287,7 +287,7 @@ public class ApplicationInformationService
                         info.Notes.Add(new ChangelogNoteInfo
                         {
                             Note = note.Note ?? "",
-                            Kind = note.NoteType
+                            Kind = (Enums.ChangelogNoteKind)note.NoteType
                         });
                     }
                 }

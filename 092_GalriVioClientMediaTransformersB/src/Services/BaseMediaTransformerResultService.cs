@@ -52,7 +52,7 @@ namespace GalriVio.Client.MediaTransformersBaseLibrary.Services
             var result = new TResult
             {
                 CaptureResultLocalId = captureLocalId,
-                ProcessStatus = ProcessLocalResultStatus.Pending,
+                ProcessStatus = ProcessLocalResultStatus.Initialized,
                 GeneratedTime = DateTime.UtcNow,
                 UpdatedTime = DateTime.UtcNow,
             };
@@ -179,7 +179,7 @@ namespace GalriVio.Client.MediaTransformersBaseLibrary.Services
             var media = mediaInfo.ResponseObject;
 
             // Yerel kayit var ama aktarim henuz tamamlanmadi: beklemede kal.
-            if (media.CurrentSyncStatus != SyncStatus.PushedToServer)
+            if (media.CurrentSyncStatus != SyncStatus.Synced)
                 return;
 
             // These are set before MarkAsCompleted so they are saved together with the completed

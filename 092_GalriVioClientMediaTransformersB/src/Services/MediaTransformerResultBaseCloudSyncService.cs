@@ -255,7 +255,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
         // Completed and Failed are end states and do nothing. Statuses not listed are ignored.
         switch (entity.ProcessStatus)
         {
-            case ProcessLocalResultStatus.Creating:
+            case ProcessLocalResultStatus.ReadyToStart:
                 await CreateAsync(entity);
                 break;
 
@@ -415,7 +415,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
         // then lets the first poll pass run right away; that pass only reschedules itself until
         // the initial wait has elapsed.
         entity.ProcessStatus = ProcessLocalResultStatus.SearchingStatus;
-        ResultRepository.Update(entity, forceUpdate: true);
+        ResultRepository.Update(entity);
         entity.InvokeCloudSyncCompleted();
         entity.InvokeStarted();
         ForceSyncNow();
@@ -511,7 +511,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
             {
                 // Saving here persists LastResultCheckTime even though the call failed. The
                 // timeout branch relies on that recent check time.
-                ResultRepository.Update(entity, forceUpdate: true);
+                ResultRepository.Update(entity);
                 _ = ForceAfterTimeAsync(ResultPollInterval, entity.LocalId);
                 return;
             }
@@ -520,7 +520,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
             {
                 entity.SetParameters(response.Result);
                 entity.ProcessStatus = ProcessLocalResultStatus.Importing;
-                ResultRepository.Update(entity, forceUpdate: true);
+                ResultRepository.Update(entity);
                 Trace.WriteLine($"[POLLDIAG] {GetType().Name} result={entity.LocalId} → SUCCESS after {totalPolls} polls");
                 _pollCount.TryRemove(entity.LocalId, out _);
                 _lastPollUtc.TryRemove(entity.LocalId, out _);

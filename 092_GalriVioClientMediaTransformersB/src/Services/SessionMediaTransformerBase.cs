@@ -185,7 +185,7 @@ public abstract class SessionMediaTransformerBase<
 
         var hard = IsHardFailure(result.ResultCode);
         return new SessionJobOutcome(
-            hard ? SessionJobOutcomeKind.FailedHard : SessionJobOutcomeKind.FailedSoft,
+            hard ? SessionJobOutcomeKind.HardFailure : SessionJobOutcomeKind.SoftFailure,
             result.ResultCodeName,
             result.Message);
     }

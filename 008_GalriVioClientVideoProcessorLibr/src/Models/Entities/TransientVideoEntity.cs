@@ -6,6 +6,6 @@ public sealed class TransientVideoEntity : VideoLocalEntity
     public TransientVideoEntity()
     {
         // This runs after the base constructors, so None replaces any sync status they set.
-        CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.None;
+        CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.LocalOnly;
     }
 }

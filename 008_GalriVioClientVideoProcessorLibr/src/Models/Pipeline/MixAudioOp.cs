@@ -1,4 +1,3 @@
-using GalriVio.Client.VideoProcessorLibrary.Contracts.Pipeline;
 
 namespace GalriVio.Client.VideoProcessorLibrary.Models.Pipeline;
 

@@ -1,4 +1,3 @@
-using GalriVio.Client.VideoProcessorLibrary.Contracts.Pipeline;
 using GalriVio.UserDataLibrary.Core.Enums;
 
 namespace GalriVio.Client.VideoProcessorLibrary.Models.Pipeline;

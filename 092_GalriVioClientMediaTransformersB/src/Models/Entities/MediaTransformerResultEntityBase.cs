@@ -32,7 +32,7 @@ public abstract class MediaTransformerResultEntityBase<TResultDtoModel, TGenerat
     public override bool Completed => ProcessStatus == ProcessLocalResultStatus.Completed;
 
     [JsonIgnore]
-    public override bool Started => ProcessStatus>= ProcessLocalResultStatus.ProcessStarting;
+    public override bool Started => ProcessStatus>= ProcessLocalResultStatus.ProcessStarted;
 
 	[JsonIgnore]
 	public override bool WaitingForInputUpload => ProcessStatus == ProcessLocalResultStatus.ReadyToUploadInput || InputUploading;

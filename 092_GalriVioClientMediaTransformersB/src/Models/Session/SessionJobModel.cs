@@ -1,4 +1,3 @@
-using GalriVio.UserDataLibrary.Core.Objects;
 using GalriVio.MediaTransformersBaseLibrary.Core.Models;
 
 namespace GalriVio.Client.MediaTransformersBaseLibrary.Models.Session
