@@ -1,4 +1,5 @@
 using System;
+using GalriVio.CaptureLibrary.Core.Enums;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Models;
 

@@ -1,3 +1,4 @@
+using GalriVio.CaptureLibrary.Core.Enums;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Models;
 using GalriVio.CaptureLibrary.Core.Models;

@@ -108,11 +108,11 @@ public class CaptureDeviceCloudSyncService : BaseEntityCloudSyncService<CaptureD
                     insertedDevice.CurrentSyncStatus = SyncStatus.Synced;
                     _repository.Update(insertedDevice, true);
                 }
-                else if (existingDevice.CurrentSyncStatus != SyncStatus.ServerConflict)
+                else if (existingDevice.CurrentSyncStatus != SyncStatus.ConflictDetected)
                 {
                     // Var olan cihaz. Gönderilmemiş yerel değişiklik daha yeniyse üzerine yazılmaz.
-                    if (existingDevice.CurrentSyncStatus == SyncStatus.NotSynced ||
-                        existingDevice.CurrentSyncStatus == SyncStatus.WaitingForSyncUpdate)
+                    if (existingDevice.CurrentSyncStatus == SyncStatus.LocalOnly ||
+                        existingDevice.CurrentSyncStatus == SyncStatus.LocalChanged)
                     {
                         // Pending local edits survive only if they are strictly newer. With equal
                         // timestamps the server copy wins.

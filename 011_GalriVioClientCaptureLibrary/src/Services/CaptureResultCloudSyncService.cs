@@ -85,13 +85,13 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
         }
         switch (entity.CurrentSyncStatus)
         {
-            case SyncStatus.NotSynced:
+            case SyncStatus.LocalOnly:
                 // Marked Syncing before the request. A row left in Syncing is reset by the timeout
                 // branch below.
                 entity.CurrentSyncStatus = SyncStatus.Syncing;
                 await CreateAsync(entity);
                 break;
-            case SyncStatus.WaitingForSyncUpdate:
+            case SyncStatus.LocalChanged:
                 entity.CurrentSyncStatus = SyncStatus.Syncing;
                 await UpdateAsync(entity);
                 break;
@@ -107,18 +107,18 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
                     // Rows with a cloud object go back to the update path, others to create.
                     if (entity.IsCloudObjectExist)
                     {
-                        _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.WaitingForSyncUpdate);
+                        _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalChanged);
                     }
                     else
                     {
-                        _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.NotSynced);
+                        _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalOnly);
                     }
                     ForceSyncNow();
                 }
                 break;
             case SyncStatus.Synced:
-            case SyncStatus.ServerDeleted:
-            case SyncStatus.ServerConflict:
+            case SyncStatus.CloudDeleted:
+            case SyncStatus.ConflictDetected:
             case SyncStatus.ServerVarianceApplied:
             case SyncStatus.ServerRejectedField:
             case SyncStatus.InvalidSyncRow:
@@ -146,14 +146,14 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
                 {
                     //bulutta kayıt bulunamadı; cloud kimliği atılıp yeniden oluşturma akışına verilir.
                     entity.CloudId = null;
-                    entity.CurrentSyncStatus = SyncStatus.NotSynced;
+                    entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     MainQueue.Enqueue(entity.LocalId);
-                    _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.NotSynced);
+                    _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalOnly);
                     return;
                 }
                 // Other failures keep the row queued for another update attempt.
-                entity.CurrentSyncStatus = SyncStatus.WaitingForSyncUpdate;
-                _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.WaitingForSyncUpdate);
+                entity.CurrentSyncStatus = SyncStatus.LocalChanged;
+                _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalChanged);
                 MainQueue.Enqueue(entity.LocalId);
                 return;
             }
@@ -161,9 +161,9 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
         }
         catch (Exception ex)
         {
-            entity.CurrentSyncStatus = SyncStatus.WaitingForSyncUpdate;
+            entity.CurrentSyncStatus = SyncStatus.LocalChanged;
             MainQueue.Enqueue(entity.LocalId);
-            _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.WaitingForSyncUpdate);
+            _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalChanged);
         }
     }
 
@@ -181,7 +181,7 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
 
             if (response.Success == false)
             {
-                entity.CurrentSyncStatus = SyncStatus.NotSynced;
+                entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                 MainQueue.Enqueue(entity.LocalId);
                 return;
             }
@@ -189,7 +189,7 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
         }
         catch (Exception ex)
         {
-            entity.CurrentSyncStatus = SyncStatus.NotSynced;
+            entity.CurrentSyncStatus = SyncStatus.LocalOnly;
             MainQueue.Enqueue(entity.LocalId);
         }
     }

@@ -13,7 +13,7 @@ public class NotificationLocalRepository : BaseRepositorySQLite<NotificationLoca
     /// Each logged-in user gets a separate database, so rows never mix between accounts.
     /// </summary>
     public NotificationLocalRepository(IAuthReadOnly auth)
-        : base(CollectionName, auth, dbPerUser: true)
+        : base(CollectionName, auth, multiTenantDisabled: false)
     {
     }
 

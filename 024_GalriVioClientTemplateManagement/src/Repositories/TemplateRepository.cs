@@ -1,6 +1,6 @@
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.LocalDatabaseLibrary.Abstractions;
 using GalriVio.Client.MediaTransformersBaseLibrary.Repositories;
+using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.TemplateManagementLibrary.Core.Models.Dto;
@@ -130,7 +130,7 @@ public class TemplateRepository : MediaTransformerRepository<TemplateLocalEntity
         if (string.IsNullOrEmpty(imageCloudId)) return new List<TemplateLocalEntity>();
         // Only the Pulling and Deleted checks go to the database. The StagingSettings match runs
         // in memory on the loaded rows.
-        return WithConnectionLock(() => _collection.Find(x => x.CurrentSyncStatus == SyncStatus.Pulling && !x.Deleted)
+        return WithConnectionLock(() => _collection.Find(x => x.CurrentSyncStatus == SyncStatus.PullSyncing && !x.Deleted)
             .Where(x => x.StagingSettings != null &&
                        (x.StagingSettings.CoverImageCloudId == imageCloudId ||
                         x.StagingSettings.LoadedCoverImageCloudId == imageCloudId ||

@@ -85,8 +85,8 @@ public class TemplateEventJunctionCloudSyncService :
             // Clearing TemplateCloudId makes the next ResolveCloudIds pass fill it in again from
             // the recreated template.
             junction.TemplateCloudId = null;
-            junction.CurrentSyncStatus = SyncStatus.Idle;
-            JunctionRepository.Update(junction, setStatusToPendingWrite: true);
+            junction.CurrentSyncStatus = SyncStatus.LocalOnly;
+            JunctionRepository.Update(junction, skipChangeTracking: false);
         }
         else
         {
@@ -177,7 +177,7 @@ public class TemplateEventJunctionCloudSyncService :
                 junction.TemplateCloudId = e.CloudId;
                 // Filling in a side id is a local change only, so it does not by itself queue a
                 // write to the server.
-                JunctionRepository.Update(junction, setStatusToPendingWrite: false);
+                JunctionRepository.Update(junction, skipChangeTracking: true);
             }
         }
     }
@@ -203,7 +203,7 @@ public class TemplateEventJunctionCloudSyncService :
                 junction.EventCloudId = e.CloudId;
                 // This is a local fill-in only, as on the template side, so the status is not set
                 // to pending write.
-                JunctionRepository.Update(junction, setStatusToPendingWrite: false);
+                JunctionRepository.Update(junction, skipChangeTracking: true);
             }
         }
     }

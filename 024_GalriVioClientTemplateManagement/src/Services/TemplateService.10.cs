@@ -1,6 +1,4 @@
 using GalriVio.Client.ApiClientLibrary.Interfaces;
-using GalriVio.Client.ApiClientLibrary.Models.Request;
-using GalriVio.Client.ApiClientLibrary.Models.Response;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
@@ -18,7 +16,6 @@ using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using System.Collections.Concurrent;
 using System.ComponentModel;
-using static GalriVio.Client.MediaTransformersBaseLibrary.Services.MediaTransformerBaseService;
 
 namespace GalriVio.Client.TemplateManagementLibrary.Services
 {
@@ -44,7 +41,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 			// 1) Compute entirely off-UI
 			EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
 			// Every mode except LocalOnly allows templates that need the internet.
-			IsInternetRequiredTemplatesAllowed = (eventMode != EventModeSetting.LocalOnly);
+			IsInternetRequiredTemplatesAllowed = (eventMode != EventModeSetting.Offline);
 
 			// When there is no current event, -1 is passed as the event id.
 			var junctions = TemplateEventJunctionRepository
@@ -77,7 +74,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
 			// 2) Single UI update
 			await _uiDispatcher.InvokeAsync(
-				new((Action)(() =>
+				((Action)(() =>
 				{
 
 					// Snapshot taken before any move, insert or removal, so lookups by LocalId see
@@ -179,7 +176,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 		/// Requests an update of all local video templates.
 		/// </summary>
 		/// <param name="juncId">The junction ID.</param>
-		public void RequestUpdateAllLocalVideoTemplates(int juncId)
+		public void RequestUpdateAllLocalVideoTemplates(int juncId = -1)
 		{
 			// TryAdd ignores an id already queued; the debouncer merges bursts of requests into
 			// fewer passes.
@@ -201,7 +198,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
 			// 1) Compute entirely off-UI
 			EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
-			IsInternetRequiredTemplatesAllowed = (eventMode != EventModeSetting.LocalOnly);
+			IsInternetRequiredTemplatesAllowed = (eventMode != EventModeSetting.Offline);
 
 			var junctions = TemplateEventJunctionRepository
 				.GetListByEventLocalId(currentEventInfo?.LocalId ?? -1)
@@ -223,7 +220,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
 			// 2) Single UI update
 			await _uiDispatcher.InvokeAsync(
-				new((Action)(() =>
+				((Action)(() =>
 				{
 
 					var oldByLocalId = AllLocalVideoTemplates.ToList();
@@ -299,7 +296,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 		/// Requests an update of all local video GIF templates.
 		/// </summary>
 		/// <param name="juncId">The junction ID.</param>
-		public void RequestUpdateAllLocalVideoGifTemplates(int juncId)
+		public void RequestUpdateAllLocalVideoGifTemplates(int juncId = -1)
 		{
 			// Same queue-then-debounce pattern as the local video templates, on its own id set.
 			updateAllLocalVideoGifTemplatesForceIds.TryAdd(juncId, 0);

@@ -1,6 +1,5 @@
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.Core.Helpers;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
@@ -40,7 +39,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 				return;
 
 			var eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
-			IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.EVENT_MODE_LOCAL;
+			IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
 			// Keep the junction as the single source of effects of current event.
 			List<TemplateEventJunctionLocalEntity> junctionsOfEvent = [.. TemplateEventJunctionRepository.GetListByEventLocalId(currentEventInfo?.LocalId ?? -1).OrderBy(x => x.SortOrder)];
@@ -155,7 +154,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 				return;
 
 			var eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
-			IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.EVENT_MODE_LOCAL;
+			IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
 			SortTemplatesOfCurrentEventAndGiveNewSortOrderId();
 
@@ -238,7 +237,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 				{
 					// Each template is reloaded by id because CheckCoverImage takes it by ref.
 					var tpl = TemplateRepository.GetById(s.LocalId);
-					if (tpl != null) CheckCoverImage(ref tpl, editorTemplate: false);
+					if (tpl != null) CheckCoverImage(ref tpl);
 				}
 				UpgradeLowResCoversOfCurrentEvent();
 				RequestUpdateCurrentPhotoTemplateGallery();
@@ -275,7 +274,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 					}
 					Trace.WriteLine($"[COVER] tpl={tpl.LocalId} eski kapak {coverSrc}px < {target}px - yeniden ciziliyor");
 					// forceCreate redraws even though a cover already exists.
-					CheckCoverImage(ref tpl, editorTemplate: false, forceCreate: true);
+					CheckCoverImage(ref tpl, forceCreate: true);
 				}
 				catch (Exception ex)
 				{

@@ -5,7 +5,6 @@ using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.SettingsLibrary.Models;
-using GalriVio.Client.TemplateManagementLibrary.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.UserDataLibrary.Models;

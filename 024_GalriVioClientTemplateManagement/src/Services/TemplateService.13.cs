@@ -187,7 +187,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         /// Types outside Photo, VideoPrint and VideoGif refresh nothing. An id of -1 stands for no
         /// junction or template.
         /// </summary>
-        private void RefreshGalleriesForTemplate(TemplateType type, int currentEventForceId, int allLocalForceId)
+        private void RefreshGalleriesForTemplate(TemplateType type, int currentEventForceId, int allLocalForceId = -1)
         {
             switch (type) {
                 case TemplateType.Photo:
@@ -210,7 +210,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         /// so Rendered and Loaded are not tried. Each branch that changes cover ids also saves the
         /// template.
         /// </summary>
-        private void CheckCoverImage(ref TemplateLocalEntity templateData, bool noRender = false, bool skipOnFontFallback = false)
+        private void CheckCoverImage(ref TemplateLocalEntity templateData, bool noRender = false, bool skipOnFontFallback = false, bool forceCreate = false)
         {
             if (templateData.CoverMediaType == MediaType.Video && templateData.LoadedCoverImageLocalId > 0) {
                 var videoCover = _videoService.GetByLocalId(templateData.LoadedCoverImageLocalId);
@@ -234,7 +234,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 string fingerprint = ComputeCoverFingerprint(renderInput);
 
                 // Kapak girdisi değişmediyse ve dosya kullanılabilirse yeniden çizilmez.
-                if (fingerprint != null && templateData.CoverImageLocalId > 0 && templateData.CoverRenderFingerprint == CoverFingerprintStamp(fingerprint, templateData.CoverImageLocalId)) {
+                if (!forceCreate && fingerprint != null && templateData.CoverImageLocalId > 0 && templateData.CoverRenderFingerprint == CoverFingerprintStamp(fingerprint, templateData.CoverImageLocalId)) {
                     var existingCover = _imageService.Repository.GetById(templateData.CoverImageLocalId);
                     if (existingCover != null && IsCoverFileUsable(existingCover)) {
                         Trace.WriteLine($"[COVER] tpl={templateData.LocalId} kapak guncel, yeniden cizilmedi (cover={templateData.CoverImageLocalId})");
@@ -335,7 +335,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         private async Task TryImportLayerImageAsync(string imageCloudId)
         {
             try {
-                var result = await _imageService.ImportFromCloudByCloudIdAsync(imageCloudId, saveLocal: true);
+                var result = await _imageService.ImportFromCloudByCloudIdAsync(imageCloudId);
                 if (result == null || !result.Success) {
                     // Failed imports release the cloud id so a later lookup can retry. Successful
                     // ones keep it, so the image is never fetched twice.
@@ -391,7 +391,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 }
 
                 // Değiştirilmiş durumdaki şablonun içerik özeti yenilenir.
-                if (fresh.CurrentSyncStatus == GalriVio.Client.UserDataLibrary.Models.SyncStatus.Modified) {
+                if (fresh.CurrentSyncStatus == GalriVio.Client.UserDataLibrary.Models.SyncStatus.LocalChanged) {
                     // Only templates already marked Modified get a new content hash. Other states
                     // keep theirs.
                     fresh.ContentHash = fresh.ComputeContentHash();

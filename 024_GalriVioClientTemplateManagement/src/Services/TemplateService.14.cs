@@ -8,11 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
-using GalriVio.Client.CommonLibrary.Models.Common;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Models;
-using GalriVio.Client.FileManagementLibrary.Models.DiskSettings;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
@@ -23,10 +21,8 @@ using GalriVio.Client.MediaTransformersBaseLibrary.Models.LayerEditor;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
 using GalriVio.Client.TemplateManagementLibrary.Models;
 using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
-using GalriVio.Client.TemplateManagementLibrary.Models.DataTrafficLite;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.UserDataLibrary.Models;
-using GalriVio.Client.UserDataLibrary.Models.EntityJunctionLocalEntities;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
@@ -499,7 +495,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                     clone.LoadedCoverImageCloudId = clone.CoverImageCloudId;
                 }
                 var cloneSaveResponse = SaveTemplate(
-                    clone, currentEventInfo, bringToLastSortOrderWhenThereIsMultipleItem: true);
+                    clone, currentEventInfo);
                 if (!cloneSaveResponse.Success || cloneSaveResponse.ResponseObject == null)
                 {
                     return new RepositoryResponse<TemplateEventJunctionLocalEntity>(false)

@@ -48,7 +48,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             EventCloudId = eventDBInfo.CloudId,
             GeneratedTime = DateTime.UtcNow,
             SortOrder = index,
-            CurrentSyncStatus = SyncStatus.Create,
+            CurrentSyncStatus = SyncStatus.LocalOnly,
             UpdatedTime = DateTime.UtcNow
         };
 
@@ -68,7 +68,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         // synced rather than queued for creation.
         if (!string.IsNullOrEmpty(junctionCloudId))
         {
-            newItemLocal.CurrentSyncStatus = SyncStatus.SyncCompleted;
+            newItemLocal.CurrentSyncStatus = SyncStatus.Synced;
             newItemLocal.CloudId = junctionCloudId;
         }
 

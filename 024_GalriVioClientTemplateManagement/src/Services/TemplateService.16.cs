@@ -193,7 +193,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 entity.CurrentSyncStatus = SyncStatus.Synced;
                 entity.NotReadyToUse = false;
 
-                TemplateRepository.Update(entity, forceMark: true);
+                TemplateRepository.Update(entity, skipChangeTracking: true);
                 TemplateRepository.MarkAsPulled(entity);
             }
 
@@ -264,7 +264,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                     layer.ImageCloudId = image.CloudId;
             }
 
-            TemplateRepository.Update(template, forceMark: false);
+            TemplateRepository.Update(template, skipChangeTracking: false);
             RequestUpdateCurrentPhotoTemplateGallery(-1, nameof(SetMediaCloudId));
         }
 
@@ -306,7 +306,6 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             }
         }
 
-        private enum PendingMediaState { Ready, Uploading, Unavailable }
 
         /// <summary>
         /// Sablonun cloud'a itilmesinden once bagli medyalarin CloudId'lerini cozer. Henuz yuklenmemis
@@ -383,7 +382,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             if (changed)
             {
                 template.ContentHash = template.ComputeContentHash();
-                TemplateRepository.Update(template, forceMark: true);
+                TemplateRepository.Update(template, skipChangeTracking: true);
             }
 
             if (waiting != null)
@@ -431,7 +430,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 return PendingMediaState.Ready;
             }
 
-            return media.CurrentSyncStatus == SyncStatus.CloudCreationError
+            return media.CurrentSyncStatus == SyncStatus.SyncFailed
                 ? PendingMediaState.Unavailable
                 : PendingMediaState.Uploading;
         }

@@ -1,6 +1,5 @@
 using GalriVio.BaseClassLibrary.Core.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.MediaTransformersBaseLibrary.Core.Enums;
 using GalriVio.MediaTransformersBaseLibrary.Core.Extensions;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.Client.ApiClientLibrary.Interfaces;

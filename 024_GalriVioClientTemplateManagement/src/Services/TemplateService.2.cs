@@ -1,7 +1,6 @@
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Managers;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
@@ -16,7 +15,6 @@ using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.TemplateManagementLibrary.Core.Models.Api;
 using GalriVio.TemplateManagementLibrary.Core.Models.Dto;
-using GalriVio.TemplateManagementLibrary.Core.Models.Enums;
 using GalriVio.UserDataLibrary.Core.Models;
 using Microsoft.Extensions.Logging;
 using SkiaSharp;
@@ -29,7 +27,6 @@ using Microsoft.Extensions.Logging;
 using System.Text.Json;
 using GalriVio.Client.AudioProcessorLibrary.Services;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.TemplateManagementLibrary.Core.Models.Enums;
 
 namespace GalriVio.Client.TemplateManagementLibrary.Services
 {

@@ -4,7 +4,6 @@ using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Helpers;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
@@ -15,7 +14,6 @@ using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
-using GalriVio.MediaTransformersBaseLibrary.Core.Interfaces;
 using GalriVio.MediaTransformersBaseLibrary.Core.Models;
 using GalriVio.TemplateManagementLibrary.Core.Models.Api;
 using GalriVio.TemplateManagementLibrary.Core.Models.Dto;
@@ -49,7 +47,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 TemplateLocalEntity newTemplateFromDb = new TemplateLocalEntity();
                 newTemplateFromDb.CloudId = juncFromApi.TemplateCloudId;
                 newTemplateFromDb.NotReadyToUse = true;
-                newTemplateFromDb.CurrentSyncStatus = SyncStatus.Saved;
+                newTemplateFromDb.CurrentSyncStatus = SyncStatus.RemoteOnly;
                 // The current tenant is passed explicitly here. EnsureTemplateImportedByCloudId
                 // inserts without one.
                 string myTenantId = TemplateRepository.CurrentTenant;
@@ -76,7 +74,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             TemplateLocalEntity newTemplateFromDb = new TemplateLocalEntity();
             newTemplateFromDb.CloudId = templateCloudId;
             newTemplateFromDb.NotReadyToUse = true;
-            newTemplateFromDb.CurrentSyncStatus = SyncStatus.Saved;
+            newTemplateFromDb.CurrentSyncStatus = SyncStatus.RemoteOnly;
             var addRes = TemplateRepository.Insert(newTemplateFromDb);
             // If the insert fails, the caller still gets the unsaved placeholder instead of null.
             if (!addRes.Success)
@@ -162,8 +160,8 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                     // Only rows in SynctoServer or Saved are staged. Rows in any other sync status
                     // keep their local state, even when the server version differs.
                     if (localTemplate.ActiveServerVersion != tFromApi.VersionNumber &&
-                        (localTemplate.CurrentSyncStatus == SyncStatus.SynctoServer ||
-                        localTemplate.CurrentSyncStatus == SyncStatus.Saved))
+                        (localTemplate.CurrentSyncStatus == SyncStatus.Synced ||
+                        localTemplate.CurrentSyncStatus == SyncStatus.RemoteOnly))
                     {
                         localTemplate.UpdateStagingParameters(tFromApi, tFromApi.VersionNumber, tFromApi.UpdatedAtUtc);
                         TemplateRepository.Update(localTemplate);
@@ -191,14 +189,14 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             _getEditorTemplatesCoalescer.Post(new UpdateRequest(-1));
         }
 
-        public void RequestUpdateEditorPhotoTemplates(int forceId)
+        public void RequestUpdateEditorPhotoTemplates(int forceId = -1)
         {
             // The id goes into a concurrent set before debouncing, so ids from several requests
             // that collapse into one debounced run are all kept. Duplicate ids are ignored.
             updateEditorPhotoTemplatesForceIds.TryAdd(forceId, 0);
             _editorPhotoTemplatesDebouncer.Request(forceId);
         }
-        public void RequestUpdateEditorVideoGifTemplates(int forceId)
+        public void RequestUpdateEditorVideoGifTemplates(int forceId = -1)
         {
             updateEditorVideoGifTemplatesForceIds.TryAdd(forceId, 0);
             _editorVideoGifTemplatesDebouncer.Request(forceId);
@@ -262,8 +260,8 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                         continue;
 
                     if (localTemplate.ActiveServerVersion != tFromApi.VersionNumber &&
-                        (localTemplate.CurrentSyncStatus == SyncStatus.SynctoServer ||
-                        localTemplate.CurrentSyncStatus == SyncStatus.Saved))
+                        (localTemplate.CurrentSyncStatus == SyncStatus.Synced ||
+                        localTemplate.CurrentSyncStatus == SyncStatus.RemoteOnly))
                     {
                         // IsEditor is refreshed only together with staging. A row skipped above
                         // keeps its old flag.

@@ -226,7 +226,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                         template.AspectRatio = importResult.Image.AspectRatio;
                     }
                     // No changed event is raised for these saves.
-                    TemplateRepository.Update(template, triggerChangedEvent: false);
+                    TemplateRepository.Update(template, skipChangeTracking: true);
                 }
             }
             catch

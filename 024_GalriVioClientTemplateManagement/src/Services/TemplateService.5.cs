@@ -3,7 +3,6 @@ using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models;
-using GalriVio.Client.SettingsLibrary.Managers;
 using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
 using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
@@ -12,7 +11,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text.Json;
-using CloudTemplateModel = GalriVio.TemplateManagementLibrary.Core.Models.Template;
 
 namespace GalriVio.Client.TemplateManagementLibrary.Services
 {

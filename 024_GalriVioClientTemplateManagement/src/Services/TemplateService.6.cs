@@ -1,4 +1,3 @@
-using GalriVio.Client.ApiClientLibrary.Managers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
@@ -13,8 +12,6 @@ using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
-using GalriVio.Client.UserDataLibrary.CoreReattach;
-using GalriVio.Client.UserDataLibrary.Enums;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
@@ -204,7 +201,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
         }
 
-        public void RequestUpdateCurrentPhotoTemplateGallery(int juncId,
+        public void RequestUpdateCurrentPhotoTemplateGallery(int juncId = -1,
         [CallerMemberName] string _caller = "",
         [CallerLineNumber] int _line = 0)
         {
@@ -404,7 +401,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         }
 
 
-        public void RequestUpdateCurrentVideoPrintTemplateGallery(int juncId,
+        public void RequestUpdateCurrentVideoPrintTemplateGallery(int juncId = -1,
         [CallerMemberName] string _caller = "",
         [CallerLineNumber] int _line = 0)
         {

@@ -6,7 +6,6 @@ using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.TemplateManagementLibrary.Models;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
-using GalriVio.Client.TemplateManagementLibrary.Models.Utils;
 using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
@@ -27,7 +26,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         if (!_auth.IsLoggedIn) return;
         if (currentEventInfo is null) return;
         var currentAppMode = _settingsService.GetValue<EventModeSetting>("EventMode");
-        IsInternetRequiredTemplatesAllowed = !(currentAppMode == EventModeSetting.Advanced_Offline_Mode);
+        IsInternetRequiredTemplatesAllowed = !(currentAppMode == EventModeSetting.Offline);
 
         var newJuncListOrderedOfCurrentEvent = TemplateEventJunctionRepository.GetListByEventLocalId((currentEventInfo?.LocalId ?? -1)).OrderBy(x => x.SortOrder).ToList();
         var newItemListOrderedOfCurrentEvent = TemplateRepository.GetByLocalIds(newJuncListOrderedOfCurrentEvent.Select(x => x.TemplateLocalId).ToList())
@@ -141,7 +140,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         });
     }
 
-    public void RequestUpdateCurrentVideoGifTemplateGallery(int juncId, [System.Runtime.CompilerServices.CallerMemberName] string _caller = "", [System.Runtime.CompilerServices.CallerLineNumber] int _line = 0)
+    public void RequestUpdateCurrentVideoGifTemplateGallery(int juncId = -1, [System.Runtime.CompilerServices.CallerMemberName] string _caller = "", [System.Runtime.CompilerServices.CallerLineNumber] int _line = 0)
     {
         // TryAdd ignores a junction id that is already queued; the stored value is unused.
         updateCurrentVideoGifTemplateGalleryForceIds.TryAdd(juncId, 0);

@@ -7,7 +7,6 @@ using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Services;
-using GalriVio.Client.TemplateManagementLibrary.Factories;
 using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
@@ -43,7 +42,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             "EventMode");
         // Recomputed on every pass, so a change of event mode takes effect at the next gallery
         // update.
-        IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.NoInternet;
+        IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
         // --- Data Fetching & Sorting (Background) ---
         var newJuncListOrderedOfCurrentEvent =
@@ -255,7 +254,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
     /// Requests a force update of all local photo templates for the specified event junction.
     /// </summary>
     /// <param name="juncId">Force change identifier to recalculate gallery state.</param>
-    public void RequestUpdateAllLocalPhotoTemplates(int juncId)
+    public void RequestUpdateAllLocalPhotoTemplates(int juncId = -1)
     {
         // The dictionary serves as a set. A repeated juncId is ignored, and the byte value carries
         // no meaning.

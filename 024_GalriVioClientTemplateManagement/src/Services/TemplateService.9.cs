@@ -2,16 +2,11 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
-using GalriVio.BaseClassLibrary.Core.LogWriter;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.AudioProcessorLibrary.Services;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Controllers;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
-using GalriVio.Client.FileManagementLibrary.Repositories;
-using GalriVio.Client.FileManagementLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.TemplateExport;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
@@ -27,7 +22,6 @@ using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 
 #if !IOS && !ANDROID
-using GalriVio.Desktop;
 #endif
 
 namespace GalriVio.Client.TemplateManagementLibrary.Services;
@@ -40,7 +34,7 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
             return;
 
         EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
-        IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.EventModeOffline;
+        IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
         List<TemplateEventJunctionLocalEntity> templateEventJunctions = TemplateEventJunctionRepository
             .GetListByEventLocalId(currentEventInfo?.LocalId ?? -1)
@@ -140,7 +134,7 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
             return;
 
         EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
-        IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.EventModeOffline;
+        IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
         List<TemplateEventJunctionLocalEntity> templateEventJunctions = TemplateEventJunctionRepository
             .GetListByEventLocalId(currentEventInfo?.LocalId ?? -1)

@@ -1,37 +1,25 @@
 using GalriVio.BaseClassLibrary.Core.Interfaces;
-using GalriVio.BaseClassLibrary.Services;
 using GalriVio.Client.ApiClientLibrary;
-using GalriVio.Client.ApiClientLibrary.Dto;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.AudioProcessorLibrary.Interfaces;
 using GalriVio.Client.AudioProcessorLibrary.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.CommonLibrary.Utils;
-using GalriVio.Client.FileManagementLibrary.Dto;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.LocalDatabaseLibrary.Services;
-using GalriVio.Client.MediaTransformersBaseLibrary.Models.ErrorResponse;
-using GalriVio.Client.MediaTransformersBaseLibrary.Models.Operations;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.TemplateManagementLibrary.Models;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
-using GalriVio.Client.TemplateManagementLibrary.Models.Requests;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Services;
-using GalriVio.MediaTransformersBaseLibrary.Core.Configs;
 using GalriVio.TemplateManagementLibrary.Core.Models;
 using GalriVio.TemplateManagementLibrary.Core.Models.Dto;
-using GalriVio.TemplateManagementLibrary.Core.Models.Request;
-using GalriVio.UserDataLibrary.Core.Containers;
-using GalriVio.UserDataLibrary.Core.Tags;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
@@ -47,18 +35,7 @@ using System.Text.Json;
 
 namespace GalriVio.Client.TemplateManagementLibrary.Services
 {
-    public partial class TemplateService(ILogger<TemplateService> logger, IUserDialogNotifier userDialogNotifier,
-    ImageProcessorLocalService imageService,
-    IVideoProcessorService videoService,
-    IUiDispatcher uiDispatcher,
-    ISettingsService settingsService,
-    ILocalDbService localDbService,
-    IAuthReadOnly auth,
-    IFileManagerService fileManagerService,
-    EventSyncPolicy syncPolicy,
-    IApiClientService apiClientService,
-    TemplateRender templateRender,
-    IDeviceLicenseInfoManager? licenseManager = null)
+    public partial class TemplateService
     : INotifyPropertyChanged,
     GalriVio.Client.MediaTransformersBaseLibrary.Interfaces.ITemplateLayerLookup
     {
@@ -75,10 +52,10 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         public int EditorVideoGifTemplateTotalCount { get; private set; }
         public int PendingEditorVideoGifTemplateCount { get; private set; }
 
-        private readonly TemplateRepository _templateRepository=new TemplateRepository(); 
+        private readonly TemplateRepository _templateRepository;
         public TemplateRepository TemplateRepository => _templateRepository;
 
-        private readonly TemplateEventJunctionRepository _templateEventJunctionRepository = new TemplateEventJunctionRepository();
+        private readonly TemplateEventJunctionRepository _templateEventJunctionRepository;
         public TemplateEventJunctionRepository TemplateEventJunctionRepository => _templateEventJunctionRepository;
 
         /// <summary>
@@ -92,7 +69,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             t.CloudId = null;
             t.ActiveServerVersion = 0;
             t.ActiveServerUpdatedAtUtc = default;
-            t.CurrentSyncStatus = SyncStatus.PendingCreate;
+            t.CurrentSyncStatus = SyncStatus.LocalOnly;
             _templateRepository.Update(t);
         }
 
@@ -137,7 +114,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                             _templateRepository.Update(m, false);
                         else
                         {
-                            if (m.CurrentSyncStatus == SyncStatus.Synchronized)
+                            if (m.CurrentSyncStatus == SyncStatus.Synced)
                                 m.ContentHash = m.ComputeContentHash();
                             _templateRepository.Update(m, true);
                         }
@@ -180,18 +157,18 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             }
         }
 
-        private readonly ILogger<TemplateService> _logger = logger;
+        private readonly ILogger<TemplateService> _logger;
 
-        private readonly IUserDialogNotifier _userDialogNotifier = userDialogNotifier;
-        private readonly ImageProcessorLocalService _imageService = imageService;
-        private readonly IVideoProcessorService _videoService = videoService;
-        private readonly IUiDispatcher _uiDispatcher = uiDispatcher;
-        private readonly ISettingsService _settingsService = settingsService;
-        private readonly IAuthReadOnly _auth = auth;
-        private readonly EventSyncPolicy _syncPolicy = syncPolicy;
-        private readonly IApiClientService _apiClientService = apiClientService;
-        private readonly TemplateRender _templateRender = templateRender;
-        private readonly IDeviceLicenseInfoManager? _licenseManager = licenseManager;
+        private readonly IUserDialogNotifier _userDialogNotifier;
+        private readonly ImageProcessorLocalService _imageService;
+        private readonly IVideoProcessorService _videoService;
+        private readonly IUiDispatcher _uiDispatcher;
+        private readonly ISettingsService _settingsService;
+        private readonly IAuthReadOnly _auth;
+        private readonly EventSyncPolicy _syncPolicy;
+        private readonly IApiClientService _apiClientService;
+        private readonly TemplateRender _templateRender;
+        private readonly IDeviceLicenseInfoManager? _licenseManager;
 
         private readonly List<EventTypeDefaultTemplateInfo> _eventTypeTemplates = new();
 

@@ -16,5 +16,5 @@ public sealed class NullRenderTelemetryReporter : IRenderTelemetryReporter
     /// <summary>
     /// Accepts null or empty attribute arrays and discards all input.
     /// </summary>
-    public void ReportRender(params (string AttributeName, object? AttributeValue)[] attributes) { }
+    public void ReportRender(params (string Name, object? Value)[] attributes) { }
 }

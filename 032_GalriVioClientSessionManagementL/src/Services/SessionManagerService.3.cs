@@ -13,12 +13,10 @@ using System.Threading.Tasks;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
-using GalriVio.Client.CaptureLibrary.Models.Events;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.PrintLibrary.Models.Entities;
-using GalriVio.Client.PrintLibrary.Models.Events;
 using GalriVio.Client.PrintLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Data.Models;
@@ -36,7 +34,6 @@ using GalriVio.Client.WhiteLabelingLibrary.Services;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
-using GalriVio.UserDataLibrary.Core.Models.WhiteLabelEntry;
 using Microsoft.Extensions.DependencyInjection;
 
 #endregion
@@ -85,7 +82,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
                 // skips a session that already has a processor.
                 await _uiDispatcher.InvokeAsync(() =>
                 {
-                    alreadyTracked = sessionProcessors.Any(p => p.Session?.LocalId == session.LocalId);
+                    alreadyTracked = sessionProcessors.Any(p => p.LocalId == session.LocalId);
                 });
                 if (alreadyTracked) continue;
 
@@ -286,7 +283,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
         }
 
         await _uiDispatcher.InvokeAsync(() =>
-            ApplyGalleryUpdate(request, newSessionList, pendingImportingCount, forceIds));
+            TryUpdateSessionResultGallery(newSessionList, forceIds, request, pendingImportingCount));
     }
 
     /// <summary>

@@ -5,15 +5,12 @@ using System.ComponentModel;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Data.Models;
-using GalriVio.Client.SessionManagementLibrary.Data.Models.Data;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
 using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.TemplateManagementLibrary.Repositories;
-using GalriVio.Client.UserDataLibrary.Extensions;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Services;
-using GalriVio.SessionManagementLibrary.Core.Facades;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -22,19 +19,16 @@ using GalriVio.UserDataLibrary.Core.Models.Dto;
 using Microsoft.Extensions.DependencyInjection;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Models;
-using GalriVio.Client.CommonLibrary.Enums;
 using System.Runtime.CompilerServices;
 using GalriVio.Client.CaptureLibrary.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Enums;
 using GalriVio.Client.FileManagementLibrary.Models;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.PrintLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Extensions;
-using GalriVio.Client.SessionManagementLibrary.Data.Mappers;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models;
@@ -175,7 +169,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 session.ResultCode = SessionResultCode.Success;
             }
-            _sessionRepository.Update(session, markUnsynced: false);
+            _sessionRepository.Update(session, skipChangeTracking: true);
 
             if (!image.IsCloudObjectExist)
             {
@@ -224,7 +218,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 session.ResultCode = SessionResultCode.Success;
             }
-            _sessionRepository.Update(session, markUnsynced: false);
+            _sessionRepository.Update(session, skipChangeTracking: true);
             session.InvokeResultMediaSyncCompleted();
         }
 
@@ -282,7 +276,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
             // Çizilmiş sonuç tamamlandı.
             session.ResultCode = SessionResultCode.Success;
-            _sessionRepository.Update(session, markUnsynced: false);
+            _sessionRepository.Update(session, skipChangeTracking: true);
 
             if (!newVideo.IsCloudObjectExist)
             {
@@ -470,7 +464,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             }
 
             // ResultCode'a dokunulmaz.
-            _sessionRepository.Update(session, markUnsynced: false);
+            _sessionRepository.Update(session, skipChangeTracking: true);
 
             if (!newVideo.IsCloudObjectExist)
             {
@@ -581,7 +575,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 session.ResultCode = SessionResultCode.Success;
             }
-            _sessionRepository.Update(session, markUnsynced: false);
+            _sessionRepository.Update(session, skipChangeTracking: true);
             session.InvokeResultMediaSyncCompleted();
         }
 

@@ -4,7 +4,6 @@ using GalriVio.Client.CaptureLibrary.Repositories;
 using GalriVio.Client.CommonLibrary;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
@@ -75,7 +74,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
         private void ShowTemplatePlanLocked()
         {
             _ = _userNotifier.ShowDialogMessageAsync(
-                UserDialogNotifierType.Alert,
+                UserDialogNotifierType.Warning,
                 _localization.GetTranslation("BoothFeatureLockedSub", "Settings"),
                 _localization.GetTranslation("BoothFeatureLockedTitle", "Settings"));
         }
@@ -101,7 +100,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 _templateService.SetCreditRequiredTemplates(false);
                 if (template.IsRequiredCredits)
                 {
-                    _ = _userNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Alert, $"Event Credit Limit Exceeded! Please contanct with the event owner.", "Event Credit Limit");
+                    _ = _userNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Warning, $"Event Credit Limit Exceeded! Please contanct with the event owner.", "Event Credit Limit");
                     return;
                 }
             }
@@ -113,7 +112,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 System.Diagnostics.Trace.WriteLine(
                     $"[FEATUREGATE] sablon secilmedi: templateId={template.LocalId} '{missing}' planda yok");
                 _ = _userNotifier.ShowDialogMessageAsync(
-                    UserDialogNotifierType.Alert,
+                    UserDialogNotifierType.Warning,
                     _localization.GetTranslation("BoothFeatureLockedSub", "Settings"),
                     _localization.GetTranslation("BoothFeatureLockedTitle", "Settings"));
                 return;
@@ -121,7 +120,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
             if (!_templateService.InternetRequiredTemplatesAllowed && template.IsRequiredInternet)
             {
-                _ = _userNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Alert, $"Internet required operations are not allowed! Please contanct with the event owner.", "Offline Event Mode");
+                _ = _userNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Warning, $"Internet required operations are not allowed! Please contanct with the event owner.", "Offline Event Mode");
                 return;
             }
 
@@ -232,7 +231,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             LogSessionLifecycle("ClearSession.Start", _currentSession, $"updateUi={updateUi} timedOut={timedOut}");
             // False means a dialog is showing. Ending then happens only from its callback, so
             // nothing more is done here.
-            if (await CheckCloseDialogNecessary(timedOut, EndSessionFunc) == false)
+            if (await PromptConfirmPaymentRefundsAsync(timedOut, EndSessionFunc) == false)
             {
                 LogSessionLifecycle("ClearSession.WaitingPaymentDialog", _currentSession, "end session runs from dialog callback if user confirms");
                 return;
@@ -259,7 +258,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 };
 
                 // True means no dialog was needed, so completion runs inline and reports success.
-                if (await CheckCloseDialogNecessary(timedOut, CompleteFunc))
+                if (await PromptConfirmPaymentRefundsAsync(timedOut, CompleteFunc))
                 {
                     await CompleteSessionInternal(updateUi);
                     return true;
@@ -487,7 +486,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 _currentSessionProcessor = null;
 
                 // Uses the format read before the session fields were cleared.
-                StartNewSession(CurrentSessionFormat, captureResults: reusedCaptureResults);
+                StartNewSession(CurrentSessionFormat, startCaptures: reusedCaptureResults);
             }
         }
 
@@ -591,7 +590,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 // sessions hold N silent captures and the session is only complete when all of
                 // them are accepted, so flag them all (not just the most recent).
                 var finalizedCaptures = _currentSessionProcessor?.captureResultEntities?
-                    .Where(x => x.ProcessStatus >= MediaProcessStatus.Finalized && !x.CaptureApproved)
+                    .Where(x => x.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted && !x.CaptureApproved)
                     .ToList();
 
                 // Finalized or later and not yet approved. Multi-frame sessions approve them all

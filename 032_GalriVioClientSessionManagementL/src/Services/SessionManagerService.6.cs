@@ -1,10 +1,8 @@
 using GalriVio.Client.CaptureLibrary.Services;
-using GalriVio.Client.CommonLibrary.Models.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Data.Models;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
-using GalriVio.Client.SessionManagementLibrary.Helpers;
 using GalriVio.Client.SessionManagementLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Services;
@@ -15,7 +13,6 @@ using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
 using GalriVio.Client.LocalDatabaseLibrary.Services;
-using GalriVio.Client.LocalDatabaseLibrary.Filters;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;

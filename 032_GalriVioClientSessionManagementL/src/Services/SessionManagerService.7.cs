@@ -6,17 +6,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using GalriVio.Client.CaptureLibrary.Interfaces.Capture;
-using GalriVio.Client.CaptureLibrary.Interfaces.CaptureSettings;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
 using GalriVio.Client.CaptureLibrary.Repositories;
 using GalriVio.Client.CaptureLibrary.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
-using GalriVio.Client.LocalDatabaseLibrary.Repositories.Base;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models;
 using GalriVio.Client.PrintLibrary.Interfaces;
@@ -34,7 +30,6 @@ using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
 using GalriVio.Client.VideoProcessorLibrary.Services;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
-using GalriVio.SessionManagementLibrary.Core.Services;
 
 namespace GalriVio.Client.SessionManagementLibrary.Services
 {
@@ -56,7 +51,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 return true;
 
             await _userNotifier.ShowDialogMessageAsync(
-                UserDialogNotifierType.Information,
+                UserDialogNotifierType.Info,
                 _localization.GetTranslation("PaymentWillBeCanceledMessage", "Settings"),
                 _localization.GetTranslation("AreYouSure", "Settings"),
                 _localization.GetTranslation("EndSession", "Settings"),
@@ -127,27 +122,12 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
         #region Video Delete Rejection Handling
 
-        public sealed record RejectedVideoDeleteResult(
-            bool Deleted,
-            int VideoLocalId,
-            string? VideoFileName,
-            long VideoFileBytesSize,
-            string? VideoSha256Hash,
-            string? RejectionMessage,
-            List<int> DetachedCaptureLocalIds,
-            List<int> CleanedSessionLocalIds,
-            string? Error)
-        {
-            /// <summary>Settings keys that were cleared.</summary>
-            public List<string> ClearedSettingKeys { get; init; } = [];
-        }
-
         /// <summary>
         /// Sunucu tarafından reddedilen bir videoyu media olarak kullanan yerel kayıtları
         /// temizler (ayarlar, Capture kayıtları, SessionResult ResultMedias) ve
         /// video kaydını hard-siler.
         /// </summary>
-        public async Task<RejectedVideoDeleteResult> DeleteRejectedVideoAsync(int videoLocalId)
+        public async Task<RejectedVideoDeleteResult> HardDeleteRejectedVideoAsync(int videoLocalId)
         {
             var detachedCaptureIds = new List<int>();
             var cleanedSessionIds = new List<int>();

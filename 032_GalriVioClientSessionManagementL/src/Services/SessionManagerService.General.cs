@@ -24,9 +24,6 @@ using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
 using GalriVio.MediaTransformersBaseLibrary.Core.Models;
-using GalriVio.MediaTransformersBaseLibrary.Core.Models.Entities.CloudData;
-using GalriVio.PrintLibrary.Core.Models.Base;
-using GalriVio.SessionManagementLibrary.Core.Models.Entities.CloudData;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
@@ -95,7 +92,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
 
 				if (imageBind is not null)
 				{
-					_printerService?.GeneratePrintJob(imageBind, new EntityDbInfo(sessionBind.LocalId, sessionBind.CloudId, sessionBind.GeneratedTime), declaredPrintSize: GetDeclaredPrintSize(sessionBind.SelectedTemplateLocalId),
+					_printerService?.GeneratePrintJob(imageBind, new EntityDbInfo(sessionBind.LocalId, sessionBind.CloudId, sessionBind.GeneratedTime), declaredSize: GetDeclaredPrintSize(sessionBind.SelectedTemplateLocalId),
 					use2InchCut: GetUse2InchCut(sessionBind.SelectedTemplateLocalId),
 					combineTwoUp: GetCombineTwoUp(sessionBind.SelectedTemplateLocalId),
 					printTwoAtOnce: GetPrintTwoAtOnce(sessionBind.SelectedTemplateLocalId));
@@ -434,7 +431,7 @@ public void GoBack()
                 // in the list are not imported.
                 if (!importResult.Success)
                 {
-                    entity.CurrentSyncStatus = SyncStatus.Failed;
+                    entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                     ((CloudSyncableRepository<SessionResultEntity>)Repository).Update(entity, true);
                     return;
                 }
@@ -449,7 +446,7 @@ public void GoBack()
 
                 if (!importResult.Success)
                 {
-                    entity.CurrentSyncStatus = SyncStatus.Failed;
+                    entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                     ((CloudSyncableRepository<SessionResultEntity>)Repository).Update(entity, true);
                     return;
                 }

@@ -1,4 +1,3 @@
-using GalriVio.Client.CaptureLibrary.Data;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Models;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
@@ -30,46 +29,29 @@ using System.ComponentModel;
 
 namespace GalriVio.Client.SessionManagementLibrary.Services;
 
-public partial class SessionManagerService(
-    EventManagementService eventManagement,
-    TemplateService templateService,
-    CaptureResultRepository captureResultRepository,
-    SessionRepository sessionRepository,
-    ISettingsService settingsService,
-    ImageProcessorLocalService imageService,
-    IServiceProvider serviceProvider,
-    IVideoProcessorService videoService,
-    ICaptureService captureService,
-    IEnumerable<ISessionMediaTransformer> transformers,
-    IUserDialogNotifier userNotifier,
-    ILocalizationService localization,
-    IUiDispatcher uiDispatcher,
-    PrinterServiceBase printerService,
-    WhiteLabelService whiteLabel,
-    IAuthReadOnly auth
-        ) : IReferenceOwner, INotifyPropertyChanged, ISessionSyncHost, ISessionJobBoard, ITemplateSelectionSession, IPaymentSession
+public partial class SessionManagerService : IReferenceOwner, INotifyPropertyChanged, ISessionSyncHost, ISessionJobBoard, ITemplateSelectionSession, IPaymentSession
 {
     Client.SessionManagementLibrary.Data.Models.Entities.SessionResultEntity IPaymentSession.Reload(int localId) => _sessionRepository.GetById(localId);
 
-    private readonly SessionRepository _sessionRepository = sessionRepository;
-    private readonly ICaptureService _captureService = captureService;
-    private readonly ISettingsService _settingsService = settingsService;
+    private readonly SessionRepository _sessionRepository;
+    private readonly ICaptureService _captureService;
+    private readonly ISettingsService _settingsService;
     /// <summary>
     /// Copied to a list once, so later passes do not re-enumerate the injected sequence.
     /// </summary>
-    private readonly IReadOnlyList<ISessionMediaTransformer> _transformers = transformers.ToList();
-    private readonly TemplateService _templateService = templateService;
-    private readonly CaptureResultRepository _captureResultRepository = captureResultRepository;
-    private readonly ImageProcessorLocalService _imageService = imageService;
-    private readonly IVideoProcessorService _videoService = videoService;
-    private readonly IUserDialogNotifier _userNotifier = userNotifier;
-    private readonly ILocalizationService _localization = localization;
-    private readonly EventManagementService _eventManagement = eventManagement;
-    private readonly IServiceProvider _serviceProvider = serviceProvider;
-    private readonly IUiDispatcher _uiDispatcher = uiDispatcher;
-    private readonly PrinterServiceBase _printerService = printerService;
-    private readonly WhiteLabelService _whiteLabel = whiteLabel;
-    private readonly IAuthReadOnly _auth = auth;
+    private readonly IReadOnlyList<ISessionMediaTransformer> _transformers;
+    private readonly TemplateService _templateService;
+    private readonly CaptureResultRepository _captureResultRepository;
+    private readonly ImageProcessorLocalService _imageService;
+    private readonly IVideoProcessorService _videoService;
+    private readonly IUserDialogNotifier _userNotifier;
+    private readonly ILocalizationService _localization;
+    private readonly EventManagementService _eventManagement;
+    private readonly IServiceProvider _serviceProvider;
+    private readonly IUiDispatcher _uiDispatcher;
+    private readonly PrinterServiceBase _printerService;
+    private readonly WhiteLabelService _whiteLabel;
+    private readonly IAuthReadOnly _auth;
 
     private readonly GalriVio.Client.CommonLibrary.Services.LatestWinsCoalescer<UpdateRequest> _updateGalleryCoalescer;
 
@@ -268,7 +250,7 @@ public partial class SessionManagerService(
             // Need the capture to be done before asking for template selection
             var results = captureResultEntities;
             // The video print template is asked for only after a capture has completed.
-            if (results == null || !results.Any(x => x.ProcessStatus >= CaptureProcessStatus.CaptureCompleted))
+            if (results == null || !results.Any(x => x.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted))
                 return false;
 
             // The step is skipped when the event has no video print templates, so the flow never
@@ -347,10 +329,10 @@ public partial class SessionManagerService(
 
             // A single-pose video or boomerang is finished by one completed capture. Any other
             // pending entries are not offered.
-            if (IsSinglePoseVideoOrBoomerangCapture && captureResultEntities.Any(x => x.ProcessStatus >= CaptureProcessStatus.CaptureCompleted))
+            if (IsSinglePoseVideoOrBoomerangCapture && captureResultEntities.Any(x => x.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted))
                 return null;
 
-            return captureResultEntities?.Where(x => x.ProcessStatus < CaptureProcessStatus.CaptureCompleted).FirstOrDefault();
+            return captureResultEntities?.Where(x => x.ProcessStatus < GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted).FirstOrDefault();
         }
     }
 
@@ -361,11 +343,11 @@ public partial class SessionManagerService(
             if (captureResultEntities == null) return false;
 
             if (IsSinglePoseVideoOrBoomerangCapture)
-                return !captureResultEntities.Any(x => x.ProcessStatus >= CaptureProcessStatus.CaptureCompleted);
+                return !captureResultEntities.Any(x => x.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted);
 
             // In other modes capture is needed while any entry is incomplete or has its approval
             // flag explicitly false.
-            return captureResultEntities?.Where(x => x.ProcessStatus < CaptureProcessStatus.CaptureCompleted || x.CaptureApproved == false).Count() > 0;
+            return captureResultEntities?.Where(x => x.ProcessStatus < GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted || x.CaptureApproved == false).Count() > 0;
         }
     }
 

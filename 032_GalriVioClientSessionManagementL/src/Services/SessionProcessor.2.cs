@@ -1,11 +1,9 @@
 using GalriVio.Client.CaptureLibrary.Models.Entities;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Models.Entities;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
-using GalriVio.Client.ImageProcessorLibrary.Models.Enums;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using System.Diagnostics;
@@ -40,7 +38,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             // Proceed only if at least one capture is a video that is locally saved and has a
             // stored media id; RenderVideoPrintPageAsync picks the first such capture.
             if (captureResultEntities is not { Count: > 0 } || captureResultEntities.All(x =>
-                    (int)x.ProcessStatus < (int)ProcessStatus.LocalSaved ||
+                    (int)x.ProcessStatus < (int)CaptureResultStatus.LocalCaptureCompleted ||
                     x.ResultMediaLocalId <= 0 ||
                     x.Request.MediaType != MediaType.Video))
                 return;
@@ -87,7 +85,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 return;
 
             var capture = captureResultEntities?.FirstOrDefault(x =>
-                (int)x.ProcessStatus >= (int)ProcessStatus.LocalSaved &&
+                (int)x.ProcessStatus >= (int)CaptureResultStatus.LocalCaptureCompleted &&
                 x.ResultMediaLocalId > 0 &&
                 x.Request.MediaType == MediaType.Video);
             if (capture == null)
@@ -133,7 +131,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                     // Keeps CaptureIndex within the extracted frames, e.g. with 4 frames an index
                     // of 6 uses frame 3 and -1 uses frame 0.
                     int frameIndex = Math.Clamp(layer.CaptureIndex, 0, frames.Count - 1);
-                    renderInput.Media = new ImageLocalEntity { LocalPath = frames[frameIndex], CurrentSyncStatus = SyncStatus.DontSync };
+                    renderInput.Media = new ImageLocalEntity { LocalPath = frames[frameIndex], CurrentSyncStatus = SyncStatus.LocalOnly };
                 }
                 else if (layer.LayerType is "Image" or "Logo")
                 {
@@ -321,15 +319,15 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                         UserDialogNotifierType.Error,
                         userMessage,
                         "CameraError",
-                        okButtonText: "Retry",
-                        okCompletedAction: () =>
+                        primaryButtonText: "Retry",
+                        onPrimary: () =>
                         {
                             userMadeChoice = true;
                             RequestCaptureRetry();
                             return Task.CompletedTask;
                         },
-                        cancelButtonText: "Cancel",
-                        cancelCompletedAction: () =>
+                        secondaryButtonText: "Cancel",
+                        onSecondary: () =>
                         {
                             userMadeChoice = true;
                             CaptureFailed?.Invoke(this, _session);

@@ -11,31 +11,26 @@ using System.Threading.Tasks;
 using GalriVio.Client.AudioProcessorLibrary.Services;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
 using GalriVio.Client.CaptureLibrary.Services;
-using GalriVio.Client.CommonLibrary.Extensions;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Models;
-using GalriVio.Client.ImageProcessorLibrary.Models.Common;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Session;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
 using GalriVio.Client.PrintLibrary.Enums;
-using GalriVio.Client.PrintLibrary.Models.Session;
 using GalriVio.Client.PrintLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
 using GalriVio.Client.SessionManagementLibrary.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Enums;
-using GalriVio.Client.SettingsLibrary.Extensions;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.TemplateManagementLibrary.Services;
-using GalriVio.Client.UserDataLibrary.Extensions;
 using GalriVio.Client.UserDataLibrary.Interfaces;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Services;
@@ -58,10 +53,10 @@ public partial class SessionProcessor : INotifyPropertyChanged
 			&& _session.RequestedCaptureCount == 1;
 
 		bool capturesReady = _session.SessionStartFormat == SessionStartModeFormat.Gif
-			? !captureResultEntities.Any(x => x.ProcessStatus < ProcessLocalResultStatus.Completed || !x.CaptureApproved)
+			? !captureResultEntities.Any(x => x.ProcessStatus < GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted || !x.CaptureApproved)
 			: isPrintOnlyCollageFamilySession
-				? captureResultEntities.Any(x => x.ProcessStatus >= ProcessLocalResultStatus.Completed && x.CaptureApproved)
-				: !captureResultEntities.Any(x => x.ProcessStatus < ProcessLocalResultStatus.Completed || !x.CaptureApproved);
+				? captureResultEntities.Any(x => x.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted && x.CaptureApproved)
+				: !captureResultEntities.Any(x => x.ProcessStatus < GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted || !x.CaptureApproved);
 
 		if (capturesReady)
 		{
@@ -74,7 +69,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
 		bool previewWaitCompleted = !_transformers.Any(tr =>
 			tr.PreviewWaitsForSelection &&
 			_transformerJobs.GetValueOrDefault(tr.Key) is { } jobs &&
-			jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.NotStarted));
+			jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized));
 
 		// A step counts as done when it has no jobs, or when every job is exactly Completed.
 		// Waiting, running and failed jobs all keep it open.
@@ -329,7 +324,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
     /// Waiting counts as never started, just like NotStarted.
     /// </summary>
     private static bool IsNeverStarted(ProcessLocalResultStatus status)
-	    => status == ProcessLocalResultStatus.NotStarted || status == ProcessLocalResultStatus.Waiting;
+	    => status == ProcessLocalResultStatus.Initialized || status == ProcessLocalResultStatus.RequestSet;
 
     /// <summary>
     /// Returns true only on the call that advances the stage. Callers use false to decide on the

@@ -13,7 +13,6 @@ using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
-using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces.Base;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
@@ -25,7 +24,6 @@ using GalriVio.Client.VideoProcessorLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
-using GalriVio.Client.FileManagementLibrary.Models.MediaSources;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
@@ -127,7 +125,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             try
             {
                 var capture = captureResultEntities?
-                    .FirstOrDefault(x => x.CaptureType == CaptureClassType.Video);
+                    .FirstOrDefault(x => x.Request.MediaType == MediaType.Video);
                 if (capture == null)
                     return null;
                 var captureVideo = _videoService.Repository.GetById(capture.ResultMediaLocalId);
@@ -207,7 +205,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             try
             {
                 sourceVideo = captureResultEntities?
-                    .Where(x => x.CaptureType == CaptureClassType.Video)
+                    .Where(x => x.Request.MediaType == MediaType.Video)
                     .Select(x => _videoService.Repository.GetById(x.ResultMediaLocalId))
                     .FirstOrDefault(v => v != null && !string.IsNullOrEmpty(v.LocalPath));
             }

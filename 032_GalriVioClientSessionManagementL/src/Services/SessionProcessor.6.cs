@@ -88,11 +88,11 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                             // FirstOrDefault(0) gives index 0.
                             if (sessionCaptureIndex >= captureCount
                                 || captureResultEntities![sessionCaptureIndex].ResultMediaLocalId <= 0
-                                || captureResultEntities[sessionCaptureIndex].ProcessStatus < GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultCode.SavedToLocal)
+                                || captureResultEntities[sessionCaptureIndex].ProcessStatus < GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted)
                             {
                                 sessionCaptureIndex = captureResultEntities!
                                     .Select((e, i) => (e, i))
-                                    .Where(x => x.Item1.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultCode.SavedToLocal && x.Item1.ResultMediaLocalId > 0)
+                                    .Where(x => x.Item1.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted && x.Item1.ResultMediaLocalId > 0)
                                     .Select(x => x.Item2)
                                     .FirstOrDefault(0);
                             }
@@ -137,7 +137,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                                 if (this._videoService.IsVirtualPath(sequencePath))
                                 {
                                     string renderPath = Path.Combine(this._videoService.Repository.LocalStoragePath, $"{Guid.NewGuid():N}.mkv");
-                                    this.CountRenderPass();
+                                    CountRenderPass();
                                     FileManagementLibrary.Models.MediaData mat = this._videoService.MaterializeIntermediate(sequencePath, renderPath);
                                     if (mat.Success && !string.IsNullOrEmpty(mat.FilePath))
                                     {
@@ -172,7 +172,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                                     if (this._videoService.IsVirtualPath(boomPath))
                                     {
                                         string renderPath = Path.Combine(this._videoService.Repository.LocalStoragePath, $"{Guid.NewGuid():N}.mkv");
-                                        this.CountRenderPass();
+                                        CountRenderPass();
                                         FileManagementLibrary.Models.MediaData mat = this._videoService.MaterializeIntermediate(boomPath, renderPath);
                                         if (mat.Success && !string.IsNullOrEmpty(mat.FilePath))
                                         {
@@ -334,7 +334,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 FileSettingEntry? musicSetting = this._settingService.GetValue<FileSettingEntry>("RenderMusic");
                 // Background music is used only when the setting is active and points to a
                 // positive local id.
-                string? renderMusicPath = musicSetting?.IsActive == true && musicSetting.LocalId > 0
+                string? renderMusicPath = musicSetting?.IsToggled == true && musicSetting.LocalId > 0
                     ? this._audioService.Repository.GetById(musicSetting.LocalId)?.LocalPath
                     : null;
 

@@ -1,7 +1,6 @@
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Models;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
-using GalriVio.Client.CommonLibrary.Extensions;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
 using GalriVio.Client.LocalDatabaseLibrary.Interfaces;
@@ -14,10 +13,8 @@ using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Interfaces;
 using GalriVio.Client.UserDataLibrary.Repositories;
-using GalriVio.Client.WhiteLabelingLibrary.Interfaces;
 using GalriVio.Client.PrintLibrary.Interfaces;
 using GalriVio.Client.PrintLibrary.Models.Entities;
-using GalriVio.SessionManagementLibrary.Core.Enums;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using System.ComponentModel;

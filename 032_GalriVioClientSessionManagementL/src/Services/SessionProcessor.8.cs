@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using GalriVio.Client.CaptureLibrary.Core.Helpers;
-using GalriVio.Client.CaptureLibrary.Core.Models.Configuration;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
 using GalriVio.Client.CaptureLibrary.Services;
 using GalriVio.Client.CommonLibrary.Helpers;
@@ -24,13 +22,10 @@ using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
-using GalriVio.MediaTransformersBaseLibrary.Core.Enums;
 using GalriVio.MediaTransformersBaseLibrary.Core.Models;
 using GalriVio.UserDataLibrary.Core.Enums;
-using GalriVio.UserDataLibrary.Core.Enums.Common;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using System.Diagnostics;
-using ResultStatus = GalriVio.CaptureLibrary.Core.Enums.ResultStatus;
 using FileHelper = GalriVio.Client.FileManagementLibrary.Helpers.FileHelper;
 
 namespace GalriVio.Client.SessionManagementLibrary.Services;

@@ -17,7 +17,6 @@ using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
-using GalriVio.SessionManagementLibrary.Core.Enums;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 
 namespace GalriVio.Client.SessionManagementLibrary.Services
@@ -107,7 +106,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
         internal void TransformerSessionStateChanged()
         {
-            _sessionRepository.Update(_session, announceChange: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
             SessionChanged?.Invoke(this, _session);
         }
 
@@ -131,7 +130,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                     jobs.Add(job);
                     // Finalized jobs need no completion handler. The transformer is copied to a
                     // local so the handler keeps its own step.
-                    if (job.ProcessStatus != ProcessLocalResultStatus.Finalized)
+                    if (job.ProcessStatus != ProcessLocalResultStatus.Completed)
                     {
                         var owner = transformer;
                         job.ProcessCompleted += (sender, e) => TransformerJobCompleted(owner, job);
@@ -168,7 +167,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
             // Result IDs added during creation are persisted once more here before the stuck watch
             // starts.
-            _sessionRepository.Update(_session, announceChange: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
             StartQueuedStuckWatch();
         }
 
@@ -257,7 +256,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             // The result ID is recorded and saved right after creation, so a restart can reload
             // the job through LoadTransformerJobs.
             SessionTransformerResultIds.Add(_session, transformer.Key, job.LocalId, captureLocalId);
-            _sessionRepository.Update(_session, announceChange: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
             // A step that picks its request automatically announces the selection as soon as the
             // job already has one.
             if (transformer.AnnouncesAutoSelection && job.ProcessStatus >= ProcessLocalResultStatus.RequestSet)
@@ -274,12 +273,12 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 // The status is rechecked because ProcessCompleted can be raised without the
                 // upstream job being finalized.
-                if (upstreamJob.ProcessStatus != ProcessLocalResultStatus.Finalized) return;
+                if (upstreamJob.ProcessStatus != ProcessLocalResultStatus.Completed) return;
                 job.UpstreamJob = upstreamJob;
                 AttachCaptureToTransformerJob(transformer, relatedCapture, job);
             }
 
-            if (upstreamJob.ProcessStatus == ProcessLocalResultStatus.Finalized)
+            if (upstreamJob.ProcessStatus == ProcessLocalResultStatus.Completed)
             {
                 Run();
                 return;
@@ -305,7 +304,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 return;
             }
 
-            _sessionRepository.Update(_session, announceChange: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
         }
 
         private void AttachCaptureToTransformerJob(ISessionMediaTransformer transformer, CaptureResultEntity relatedCapture, IMediaTransformerJob job)
@@ -319,7 +318,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
             // Media that is already loadable starts the job at once and no capture events are
             // subscribed.
-            if (relatedCapture.ProcessStatus >= ProcessLocalResultStatus.FileLoadable)
+            if (relatedCapture.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted)
             {
                 TryRun();
                 return;
@@ -329,8 +328,8 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             // media once it is FileLoadable.
             void TryRunCapturedFallback()
             {
-                if (transformer.RequiresFinishedMedia ? relatedCapture.ProcessStatus >= ProcessLocalResultStatus.Finalized
-                                                      : relatedCapture.ProcessStatus >= ProcessLocalResultStatus.FileLoadable)
+                if (transformer.RequiresFinishedMedia ? relatedCapture.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.ImageSyncCompleted
+                                                      : relatedCapture.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted)
                 {
                     TryRun();
                 }
@@ -342,7 +341,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             EventHandler localCapturedHandler = null;
             uploadProgressHandler = (_, _) =>
             {
-                if (relatedCapture.ProcessStatus >= ProcessLocalResultStatus.Localized)
+                if (relatedCapture.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted)
                 {
                     relatedCapture.LocalCaptureCompleted -= localCapturedHandler;
                     relatedCapture.MediaUploadProgressChanged -= uploadProgressHandler;
@@ -371,7 +370,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
             // Already localized media is tried immediately. The upload and sync handlers below
             // stay subscribed as a retry path.
-            if (relatedCapture.ProcessStatus >= ProcessLocalResultStatus.Localized)
+            if (relatedCapture.ProcessStatus >= GalriVio.CaptureLibrary.Core.Models.Dto.CaptureResultStatus.LocalCaptureCompleted)
             {
                 TryRunCapturedFallback();
             }
@@ -416,7 +415,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
                 // A job with no request yet only gets its input bound and is not started. It is
                 // started only by a later attempt that finds it in RequestSet.
-                if (job.ProcessStatus == ProcessLocalResultStatus.None)
+                if (job.ProcessStatus == ProcessLocalResultStatus.Initialized)
                 {
                     transformer.BindInput(job, input);
                     return;
@@ -487,7 +486,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
                         foreach (var job in jobs)
                         {
-                            if (job.ProcessStatus != ProcessLocalResultStatus.Finalized) anyUnfinished = true;
+                            if (job.ProcessStatus != ProcessLocalResultStatus.Completed) anyUnfinished = true;
 
                             var started = _startedJobs.Contains(job);
 

@@ -146,7 +146,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 try
                 {
-                    if (_session.ProcessStatus < Client.SessionManagementLibrary.Data.Models.Entities.ProcessStatusType.RenderCompleted) return false; // henüz tamamlanmadı
+                    if (_session.ProcessStatus < SessionProcessStatus.RenderCompleted) return false; // henüz tamamlanmadı
                     var elapsed = (DateTime.UtcNow - dtPreviewCompleted).TotalSeconds;
                     var maxEtaTemp = 0.0;
                     var foundTransformerMax = SafeMax(AllTransformerJobs().OfType<ProcessResult>());
@@ -349,7 +349,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
             // This persists the template and prices before the capture slots are built. A second
             // update below stores the capture set.
-            _sessionRepository.Update(_session, updateSynStatus: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
 
             GalriVio.UserDataLibrary.Core.Models.Dto.MediaType mediaType;
             // Interactive and Gif sessions capture photos; every other start format captures
@@ -399,7 +399,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 capture.SyncCompleted += captureHandler;
             }
 
-            _sessionRepository.Update(_session, updateSynStatus: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
             // Jobs are built only after the captures are attached and stored. ProcessResults is
             // then rebuilt from the jobs that are ProcessResult.
             InitializeTransformerJobs(templateLayers);
@@ -449,7 +449,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 template.SyncCompleted += handler;
             }
 
-            _sessionRepository.Update(_session, updateSynStatus: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
             SessionChanged?.Invoke(this, _session);
         }
 
@@ -475,7 +475,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 template.SyncCompleted += handler;
             }
 
-            _sessionRepository.Update(_session, updateSynStatus: false);
+            _sessionRepository.Update(_session, skipChangeTracking: true);
             SessionChanged?.Invoke(this, _session);
 
             // The render starts only after the template is persisted and SessionChanged has been

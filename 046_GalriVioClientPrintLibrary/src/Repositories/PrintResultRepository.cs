@@ -1,13 +1,12 @@
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.PrintLibrary.Models.Entities;
 using GalriVio.Client.UserDataLibrary.Repositories;
+using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using LiteDB;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GalriVio.Client.SessionManagementLibrary.Data.Model;
-using GalriVio.Client.UserDataLibrary.Data.DbModels;
 using GalriVio.PrintLibrary.Core.Models.Dto;
 
 namespace GalriVio.Client.PrintLibrary.Repositories
@@ -116,8 +115,8 @@ namespace GalriVio.Client.PrintLibrary.Repositories
                 // Picks only Ready jobs aimed at this device whose sync status is Ready or None,
                 // so a job in another sync state is not printed here.
                 var results = _collection.Find(x =>
-                        x.JobStatus == PrintJobStatus.Ready && x.Request.TargetDeviceUniqueIdentifier == myDeviceId &&
-                        (x.CurrentSyncStatus == UploadStatus.Ready || x.CurrentSyncStatus == UploadStatus.None) &&
+                        x.JobStatus == PrintJobStatus.Queued && x.Request.TargetDeviceUniqueIdentifier == myDeviceId &&
+                        (x.CurrentSyncStatus == SyncStatus.Synced || x.CurrentSyncStatus == SyncStatus.LocalOnly) &&
                         !x.Deleted)
                     .ToList();
                 foreach (PrintResultLocalEntity entity in results)
@@ -157,7 +156,7 @@ namespace GalriVio.Client.PrintLibrary.Repositories
             // Jobs in Error status are counted only when includeFailedResults is set.
             return WithConnectionLock(() =>
                 _collection.LongCount(p =>
-                    p.SessionLocalId == sessionLocalId && (includeFailedResults || p.JobStatus != PrintJobStatus.Error)));
+                    p.SessionLocalId == sessionLocalId && (includeFailedResults || p.JobStatus != PrintJobStatus.Failed)));
         }
 
         internal long CountByEventId(int eventLocalId, bool includeTestPrints = false, bool includeFailedResults = false)

@@ -12,7 +12,7 @@ namespace GalriVio.Client.PrintLibrary.Repositories
     {
         // Use no-auth for local hardware settings
 
-        public PrinterHardwareRepository() : base(collectionName: "PrinterHardware", syncOnCloud: true)
+        public PrinterHardwareRepository() : base(collectionName: "PrinterHardware", auth: null!, multiTenantDisabled: true)
         {}
 
         /// <summary>

@@ -77,27 +77,27 @@ namespace GalriVio.Client.PrintLibrary.Services
 
             switch (entity.CurrentSyncStatus)
             {
-                case SyncStatus.CreatePending:
+                case SyncStatus.LocalOnly:
                     // The cloud object already exists, so it is switched to an update to avoid
                     // creating it twice.
                     if (entity.IsCloudObjectExist)
                     {
-                        entity.CurrentSyncStatus = SyncStatus.UpdatePending;
+                        entity.CurrentSyncStatus = SyncStatus.LocalChanged;
                         MainQueue.Enqueue(entity.LocalId);
                         return;
                     }
                     entity.CurrentSyncStatus = SyncStatus.Syncing;
                     await CreateAsync(entity);
                     break;
-                case SyncStatus.UpdatePending:
+                case SyncStatus.LocalChanged:
                     entity.CurrentSyncStatus = SyncStatus.Syncing;
                     await UpdateAsync(entity);
                     break;
-                case SyncStatus.PullPending:
+                case SyncStatus.RemoteOnly:
                     entity.CurrentSyncStatus = SyncStatus.PullSyncing;
                     await PullImageAsync(entity);
                     break;
-                case SyncStatus.GetPending:
+                case SyncStatus.CloudChanged:
                     await GetResultAsync(entity);
                     break;
                 case SyncStatus.Syncing:
@@ -110,9 +110,9 @@ namespace GalriVio.Client.PrintLibrary.Services
                     if (t1.AddMinutes(1) < DateTime.UtcNow)
                     {
                         if (entity.IsCloudObjectExist)
-                            entity.CurrentSyncStatus = SyncStatus.UpdatePending;
+                            entity.CurrentSyncStatus = SyncStatus.LocalChanged;
                         else
-                            entity.CurrentSyncStatus = SyncStatus.CreatePending;
+                            entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                         MainQueue.Enqueue(entity.LocalId);
                         return;
                     }
@@ -124,7 +124,7 @@ namespace GalriVio.Client.PrintLibrary.Services
                     // is not enqueued here.
                     if (t2.AddMinutes(1) < DateTime.UtcNow)
                     {
-                        entity.CurrentSyncStatus = SyncStatus.PullPending;
+                        entity.CurrentSyncStatus = SyncStatus.RemoteOnly;
                     }
                     break;
             }
@@ -144,27 +144,27 @@ namespace GalriVio.Client.PrintLibrary.Services
                 string.IsNullOrEmpty(dtoData.Request.ImageCloudId) ||
                 (isFeeding && string.IsNullOrEmpty(dtoData.Request.PrinterName)))
             {
-                entity.CurrentSyncStatus = SyncStatus.CreatePending;
+                entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                 MainQueue.Enqueue(entity.LocalId);
                 return;
             }
 
             // A feeding job is never created remotely as Canceled. It is sent as InRequest.
             if (isFeeding && dtoData is not null && dtoData.JobStatus == PrintJobStatus.Canceled)
-                dtoData.JobStatus = PrintJobStatus.InRequest;
+                dtoData.JobStatus = PrintJobStatus.Queued;
 
             PrintResultGenerateApiRequest request = new() { PrintResultData = dtoData };
             var response = await ApiClientService.SendPostRequest<PrintResultGenerateApiRequest, PrintResultGenerateApiResponse>("print/generateresult", request);
 
             if (!response.Success)
             {
-                entity.CurrentSyncStatus = SyncStatus.CreatePending;
+                entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                 MainQueue.Enqueue(entity.LocalId);
                 return;
             }
 
             entity.SetParameters(response.Result);
-            _printService.Repository.Update(entity, saveToCache: true);
+            _printService.Repository.Update(entity, skipChangeTracking: true);
 
             // The response values are stored first, then the entity is marked synced under the
             // returned cloud id.
@@ -173,8 +173,8 @@ namespace GalriVio.Client.PrintLibrary.Services
             // Feeding jobs then poll the remote status of the job.
             if (isFeeding)
             {
-                entity.CurrentSyncStatus = SyncStatus.GetPending;
-                _printService.Repository.Update(entity, saveToCache: true);
+                entity.CurrentSyncStatus = SyncStatus.CloudChanged;
+                _printService.Repository.Update(entity, skipChangeTracking: true);
             }
         }
 
@@ -185,13 +185,13 @@ namespace GalriVio.Client.PrintLibrary.Services
 
             if (!response.Success)
             {
-                entity.CurrentSyncStatus = SyncStatus.UpdatePending;
+                entity.CurrentSyncStatus = SyncStatus.LocalChanged;
                 MainQueue.Enqueue(entity.LocalId);
                 return;
             }
 
             entity.SetParameters(response.Result);
-            _printService.Repository.Update(entity, saveToCache: true);
+            _printService.Repository.Update(entity, skipChangeTracking: true);
 
             _printService.Repository.MarkAsSynced(entity.LocalId, response.Result.CloudId);
 
@@ -199,11 +199,11 @@ namespace GalriVio.Client.PrintLibrary.Services
                 && entity.Request.TargetDeviceUniqueIdentifier != _printService.DeviceIdentity.DeviceUniqueIdentifier)
             {
                 // Polling continues only while the cloud still reports InRequest.
-                if (response.Result.JobStatus == PrintJobStatus.InRequest)
+                if (response.Result.JobStatus == PrintJobStatus.Queued)
                 {
-                    entity.CurrentSyncStatus = SyncStatus.GetPending;
+                    entity.CurrentSyncStatus = SyncStatus.CloudChanged;
                 }
-                _printService.Repository.Update(entity, saveToCache: true);
+                _printService.Repository.Update(entity, skipChangeTracking: true);
             }
         }
 
@@ -214,7 +214,7 @@ namespace GalriVio.Client.PrintLibrary.Services
 
             if (!response.Success)
             {
-                entity.CurrentSyncStatus = SyncStatus.GetPending;
+                entity.CurrentSyncStatus = SyncStatus.CloudChanged;
                 MainQueue.Enqueue(entity.LocalId);
                 return;
             }
@@ -227,7 +227,7 @@ namespace GalriVio.Client.PrintLibrary.Services
 
             // InProgress and Failed are saved through MarkAsSynced without SetParameters. Failed
             // also keeps the message and ends the online station print.
-            if (newJobStatus == PrintJobStatus.InProgress || newJobStatus == PrintJobStatus.Failed)
+            if (newJobStatus == PrintJobStatus.Printing || newJobStatus == PrintJobStatus.Failed)
             {
                 entity.JobStatus = newJobStatus;
                 entity.ExecutedDeviceUniqueIdentifier = newExecutedUniqueId;
@@ -252,7 +252,7 @@ namespace GalriVio.Client.PrintLibrary.Services
             entity.ExecutedDeviceUniqueIdentifier = newExecutedUniqueId;
             entity.SetParameters(response.Result);
 
-            _printService.Repository.Update(entity, saveToCache: true);
+            _printService.Repository.Update(entity, skipChangeTracking: true);
         }
 
         private async Task PullImageAsync(PrintResultLocalEntity entity)

@@ -468,7 +468,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
 
                     // NotReady puts the job back to Pending without raising PrintJobFinished. It
                     // is retried on a later pass, and the operator notice is throttled.
-                    Repository.UpdatePrintJobStatus(jobLocalId, PrintJobStatus.Pending);
+                    Repository.UpdatePrintJobStatus(jobLocalId, PrintJobStatus.Queued);
                     NotifyPixCutNotReady(printer, res.Message);
                 }
                 else
@@ -582,7 +582,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             {
                 CloudId = onlineJob.CloudId,
                 CloudSyncedTime = DateTime.UtcNow,
-                CurrentSyncStatus = SyncStatus.Pulling,
+                CurrentSyncStatus = SyncStatus.RemoteOnly,
                 UpdatedTime = DateTime.UtcNow,
                 Deleted = false,
                 EventLocalId = -1,
@@ -592,21 +592,21 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
                 ExecutedPrinterName = CurrentPrinter?.Name,
                 Request = onlineJob.Request,
                 RelatedImageLocalId = -1,
-                JobStatus = PrintJobStatus.Pending
+                JobStatus = PrintJobStatus.Queued
             };
             // Without a usable printer, the job is stored as already Failed with
-            // SyncStatus.Modified, so the result is reported back instead of sitting in the queue.
+            // SyncStatus.LocalChanged, so the result is reported back instead of sitting in the queue.
             if (CurrentPrinter is null)
             {
                 imageEntity.JobStatus = PrintJobStatus.Failed;
-                imageEntity.CurrentSyncStatus = SyncStatus.Modified;
-                imageEntity.ResultCode = PrintResultCode.NoPrinterConfigured;
+                imageEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
+                imageEntity.ResultCode = PrintResultCode.NoPrinterSelected;
             }
             else if (!CurrentPrinter.IsOnline)
             {
                 imageEntity.JobStatus = PrintJobStatus.Failed;
-                imageEntity.CurrentSyncStatus = SyncStatus.Modified;
-                imageEntity.ResultCode = PrintResultCode.PrinterOffline;
+                imageEntity.CurrentSyncStatus = SyncStatus.LocalChanged;
+                imageEntity.ResultCode = PrintResultCode.PrinterIsOffline;
             }
 
             var insertResult = _printRepository.Insert(imageEntity);
@@ -754,7 +754,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             {
                 // A failed cloud import leaves the job Pulling and saved, so a later pull can
                 // retry it.
-                entity.CurrentSyncStatus = SyncStatus.Pulling;
+                entity.CurrentSyncStatus = SyncStatus.RemoteOnly;
                 _printRepository.Update(entity, true);
                 return;
             }
@@ -1042,8 +1042,8 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             return new PrintResultLocalEntity
             {
                 JobStatus = GalriVio.PrintLibrary.Core.Models.Dto.PrintJobStatus.Failed,
-                CurrentSyncStatus = Client.UserDataLibrary.Models.SyncStatus.Pending,
-                ResultCode = GalriVio.PrintLibrary.Core.Models.Dto.PrintResultCode.NoPrinterConfigured,
+                CurrentSyncStatus = Client.UserDataLibrary.Models.SyncStatus.LocalOnly,
+                ResultCode = GalriVio.PrintLibrary.Core.Models.Dto.PrintResultCode.NoPrinterSelected,
                 ErrorMessage = "No printer selected."
             };
         }
@@ -1064,8 +1064,8 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             return new PrintResultLocalEntity
             {
                 JobStatus = GalriVio.PrintLibrary.Core.Models.Dto.PrintJobStatus.Failed,
-                CurrentSyncStatus = Client.UserDataLibrary.Models.SyncStatus.Pending,
-                ResultCode = GalriVio.PrintLibrary.Core.Models.Dto.PrintResultCode.ImageEntityNull,
+                CurrentSyncStatus = Client.UserDataLibrary.Models.SyncStatus.LocalOnly,
+                ResultCode = GalriVio.PrintLibrary.Core.Models.Dto.PrintResultCode.MediaEntityNotFound,
                 ErrorMessage = "No image data provided."
             };
         EntityDbInfo eventDbInfo = new EntityDbInfo(-1, null, null);
@@ -1106,7 +1106,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             var job = new PrintResultLocalEntity
             {
                 CloudSyncedTime = DateTime.UtcNow,
-                CurrentSyncStatus = SyncStatus.Pending,
+                CurrentSyncStatus = SyncStatus.LocalOnly,
                 UpdatedTime = DateTime.UtcNow,
                 Deleted = false,
                 EventLocalId = eventDbInfo.LocalId,
@@ -1116,7 +1116,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
                 ExecutedPrinterName = CurrentPrinter?.Name,
                 Request = request,
                 RelatedImageLocalId = resultImage.LocalId,
-                JobStatus = PrintJobStatus.Pending,
+                JobStatus = PrintJobStatus.Queued,
                 TargetPrinterId = selectedPrinter?.Id
             };
             var insertedJob = _printRepository.Insert(job).ResponseObject;
@@ -1230,7 +1230,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
                             {
                                 if (system.IsOnline)
                                 {
-                                    _userDialogNotifier.ShowDialogMessageAsync(UserDialogNotifierType.SuccessInfo, $"Printer '{selected.DisplayName}' is online", "Printer Reconnected!");
+                                    _userDialogNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Success, $"Printer '{selected.DisplayName}' is online", "Printer Reconnected!");
                                 }
                                 else
                                 {
@@ -1514,7 +1514,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             // The job is re-read because it may have paired, printed or failed while the dialog
             // was open. Only a job still Pending is printed.
             var target = Repository.GetById(jobLocalId);
-            if (target is null || target.JobStatus != PrintJobStatus.Pending) return;
+            if (target is null || target.JobStatus != PrintJobStatus.Queued) return;
             if (!TryPinPrinterForJob(target)) return;
             var p = CurrentPrinter;
             if (p is null) return;
@@ -1635,9 +1635,9 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
 
             // An image that is still downloading sends the job back to Pending to be retried on a
             // later pass.
-            if (imageResult.ResponseObject!.CurrentSyncStatus == SyncStatus.Pulling)
+            if (imageResult.ResponseObject!.CurrentSyncStatus == SyncStatus.RemoteOnly)
             {
-                entity.JobStatus = PrintJobStatus.Pending;
+                entity.JobStatus = PrintJobStatus.Queued;
                 Repository.Update(entity, false);
                 return entity;
             }
@@ -1713,7 +1713,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
         if (imageEntity.IsCloudObjectExist is false)
         {
             _printRepository.Update(entity, true);
-            _printRepository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Pending);
+            _printRepository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Queued);
             return entity;
         }
         entity.Request.TargetDeviceUniqueIdentifier = CurrentPrinter.DeviceInfo.DeviceUniqueIdentifier;

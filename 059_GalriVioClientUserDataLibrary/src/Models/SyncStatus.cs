@@ -16,5 +16,11 @@ public enum SyncStatus
     PullSyncing,
     SyncFailed,
     ConflictDetected,
-    CloudDeleted
+    CloudDeleted,
+    ServerVarianceApplied,
+    ServerRejectedField,
+    InvalidSyncRow,
+    PullFailed,
+    PullCompleted,
+    IsConflictResolved
 }

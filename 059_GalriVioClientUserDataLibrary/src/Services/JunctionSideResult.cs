@@ -14,4 +14,6 @@ public enum JunctionSideResult
     RelatedEntityMissing,
     /// <summary>Karşı taraf henüz kimlik almadı.</summary>
     NotYetAvailable,
+    /// <summary>Bulut kimliği mevcut (zaten dolu ya da bu çağrıda dolduruldu).</summary>
+    Resolved,
 }

@@ -159,15 +159,15 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
         protected override Task OnUpdateNotFound(SessionResultEntity entity)
         {
             entity.CloudId = null;
-            entity.CurrentSyncStatus = SyncStatus.NonSynced;
-            _repository.UpdateSyncStatus(entity.LocalId, SyncStatus.NonSynced);
+            entity.CurrentSyncStatus = SyncStatus.LocalOnly;
+            _repository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalOnly);
             MainQueue.Enqueue(entity.LocalId);
             return Task.CompletedTask;
         }
 
         // Pull stratejisi: aktif oturum SessionSyncHost'un tek akisinda indirilir
         protected override Task PullEntityMediaAsync(SessionResultEntity entity)
-            => _syncHost.RunPullMediasAsync(entity, forceRun: false);
+            => _syncHost.RunPullMediasAsync(entity, highPriority: false);
 
         // Oturum, gondermeye deger: etkinlik henuz senkronize olmadiysa (su an yerelde var,
         // bulut hazirligi surecinde) orphan insert olusturmaya calismayacagiz.
@@ -343,7 +343,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
                         continue;
 
                     // Kasıtlı silme/iptal işlemi devam ediyorsa (InCloudDeleting) dokunma
-                    if (del.ResponseObject.CurrentSyncStatus == SyncStatus.InCloudDeleting)
+                    if (del.ResponseObject.CurrentSyncStatus == SyncStatus.LocalDeleted)
                         continue;
 
                     var removeResult = _repository.Delete(del.ResponseObject);
@@ -373,7 +373,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
                 {
                     // A staged server copy is left alone until it is applied, so a newer listing
                     // cannot replace it halfway.
-                    if (sessionDb.ResponseObject.CurrentSyncStatus == SyncStatus.LocalUpdateStaged) continue;
+                    if (sessionDb.ResponseObject.CurrentSyncStatus == SyncStatus.PullSyncing) continue;
                     else
                     if (!sessionDb.ResponseObject.NotReadyToUse &&
                         (session.VersionNumber != sessionDb.ResponseObject.ActiveServerVersion
@@ -393,7 +393,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
                         session.UpdatedAtUtc.ToUniversalTime())
                     {
                         sessionDb.ResponseObject.ActiveServerVersion = session.VersionNumber;
-                        sessionDb.ResponseObject.CurrentSyncStatus = SyncStatus.Modified;
+                        sessionDb.ResponseObject.CurrentSyncStatus = SyncStatus.LocalChanged;
                         _repository.Update(sessionDb.ResponseObject);
                         MainQueue.Enqueue(sessionDb.ResponseObject.LocalId);
                         ForceSyncNow();
@@ -401,7 +401,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
                     else
                     {
                         sessionDb.ResponseObject.UpdateStagingParameters(session, session.VersionNumber, session.UpdatedAtUtc.ToUniversalTime());
-                        sessionDb.ResponseObject.CurrentSyncStatus = SyncStatus.LocalUpdateStaged;
+                        sessionDb.ResponseObject.CurrentSyncStatus = SyncStatus.PullSyncing;
                         _repository.Update(sessionDb.ResponseObject);
                         ForceSyncNow();
                     }
@@ -425,7 +425,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
                         ActiveServerVersion = -1,
                         ActiveServerUpdatedAtUtc = DateTime.MinValue,
 
-                        CurrentSyncStatus = SyncStatus.LocalUpdateStaged,
+                        CurrentSyncStatus = SyncStatus.PullSyncing,
                         NotReadyToUse = true,
                         EventLocalId = currentEvent.LocalId
                     };

@@ -40,6 +40,9 @@ public interface IMediaTransformerJob
 	/// <summary>The transformer's own failure-code name. Empty when it has none.</summary>
 	string ResultCodeName { get; }
 
+	/// <summary>The job whose finished result feeds this one. Null when a capture feeds it directly.</summary>
+	IMediaTransformerJob? UpstreamJob { get; set; }
+
 	/// <summary>
 	/// Raised when cloud sync completes.
 	/// </summary>

@@ -29,6 +29,12 @@ public interface ISessionMediaTransformer
 	/// <summary>What this transformer needs as input.</summary>
 	SessionInputSource InputSource { get; }
 
+	/// <summary>
+	/// True when a job may start only once its capture's media is uploaded; otherwise it starts
+	/// from the local file.
+	/// </summary>
+	bool RequiresFinishedMedia { get; }
+
 	/// <summary>Longest input the hosted pipeline accepts. Null: no limit.</summary>
 	double? MaxInputDurationSeconds { get; }
 

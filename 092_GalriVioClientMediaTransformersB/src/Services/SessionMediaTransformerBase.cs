@@ -89,6 +89,8 @@ public abstract class SessionMediaTransformerBase<
 
     public virtual SessionInputSource InputSource => SessionInputSource.Capture;
 
+    public virtual bool RequiresFinishedMedia => false;
+
     public virtual double? MaxInputDurationSeconds => null;
 
     protected IMediaProcessorService Media => _media;

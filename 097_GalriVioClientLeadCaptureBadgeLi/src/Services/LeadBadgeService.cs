@@ -6,6 +6,7 @@ using GalriVio.Client.LeadCaptureBadgeLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.LeadCaptureBadgeLibrary.Core.Enums;
 using GalriVio.LeadCaptureBadgeLibrary.Core.Models.Api;
+using GalriVio.LicensingLibrary.Core;
 
 namespace GalriVio.Client.LeadCaptureBadgeLibrary.Services;
 
@@ -51,7 +52,7 @@ public sealed class LeadBadgeService
     /// <summary>
     /// False when no licence manager was injected or no current licence is loaded.
     /// </summary>
-    public bool IsLicensed => _license?.Current?.LicenseData.IsFeatureAllowed(Features.LeadCaptureSurveys) == true;
+    public bool IsLicensed => _license?.Current?.LicenseData.IsFeatureAllowed(LicenseFeatureKeys.LeadCaptureSurveys) == true;
 
     /// <summary>
     /// A missing setting means sessions start automatically.

@@ -7,7 +7,6 @@ using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
-using GalriVio.Client.VideoProcessorLibrary.Models.Values;
 using GalriVio.Client.WhiteLabelingLibrary.Models;
 using GalriVio.Client.WhiteLabelingLibrary.Models.Entities;
 using GalriVio.Client.WhiteLabelingLibrary.Repositories;
@@ -15,7 +14,6 @@ using GalriVio.Client.WhiteLabelingLibrary.Services;
 using GalriVio.UserDataLibrary.Core.Models;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
-using GalriVio.UserDataLibrary.Extentions;
 
 using System;
 using System.Collections.Generic;

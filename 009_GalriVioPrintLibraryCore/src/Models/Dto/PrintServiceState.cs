@@ -8,7 +8,8 @@ public enum PrintJobStatus
     Queued,
     Printing,
     Success,
-    Failed
+    Failed,
+    Canceled
 }
 
 public enum PrintResultCode

@@ -394,7 +394,7 @@ public sealed class PixCutJobRunner
             // 7000 counts as a cancellation, not a failure.
             if (jState == 7)
             {
-                return done(PixCutJobOutcome.JobFailed,
+                return done(PixCutJobOutcome.Failed,
                     st.HasAlerts ? PixCutAlerts.DescribeAll(st.Alerts) : $"job failed (sub-state {jSub})",
                     st.Alerts);
             }
@@ -422,7 +422,7 @@ public sealed class PixCutJobRunner
 
             await _delay(timings.PollInterval, ct).ConfigureAwait(false);
         }
-        report(PixCutPhase.Finishing, 1, "done");
+        report(PixCutPhase.Completed, 1, "done");
         // Alerts are passed as empty so stale ones from an earlier status are not attached to a
         // success.
         return done(PixCutJobOutcome.Success, "print and cut completed", Array.Empty<int>());

@@ -19,6 +19,24 @@ public enum PixCutPhase
 
     /// <summary>A stop was requested.</summary>
     Cancelling,
+
+    /// <summary>The printer's state is being checked.</summary>
+    Checking,
+
+    /// <summary>The combined print and cut job is being declared.</summary>
+    Declaring,
+
+    /// <summary>The cut path is being uploaded.</summary>
+    UploadingCut,
+
+    /// <summary>The print image is being uploaded.</summary>
+    UploadingImage,
+
+    /// <summary>The printer waits for the operator to clear an alert.</summary>
+    ActionRequired,
+
+    /// <summary>The machine is printing.</summary>
+    Printing,
 }
 
 /// <summary>
@@ -44,6 +62,30 @@ public enum PixCutJobOutcome
 
     /// <summary>A requested stop stopped the job.</summary>
     Cancelled,
+
+    /// <summary>The job was refused before it ran (image, sticker or printer rejected it).</summary>
+    Rejected,
+
+    /// <summary>The printer was busy or not ready; the job can be retried.</summary>
+    NotReady,
+
+    /// <summary>The printer stopped answering, or the job ran past its time limit.</summary>
+    Timeout,
+
+    /// <summary>The printer reported an error state.</summary>
+    PrinterError,
+
+    /// <summary>The connection to the printer failed.</summary>
+    ConnectionLost,
+
+    /// <summary>Completion was reported but no cut phase was seen.</summary>
+    UnconfirmedCut,
+
+    /// <summary>The job transfer to the printer failed.</summary>
+    TransferFailed,
+
+    /// <summary>The printer went idle without reporting the job complete.</summary>
+    UnconfirmedCompletion,
 }
 
 /// <summary>
@@ -56,7 +98,7 @@ public sealed record PixCutJobResult(
     IReadOnlyList<int> AlertCodes,
     string Message,
     TimeSpan Elapsed,
-    PixCutStatus LastStatus)
+    PixCutStatus? LastStatus = null)
 {
     /// <summary>True only when the job succeeded.</summary>
     public bool Success => Outcome == PixCutJobOutcome.Success;

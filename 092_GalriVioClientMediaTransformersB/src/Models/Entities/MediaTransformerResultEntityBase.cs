@@ -45,6 +45,10 @@ public abstract class MediaTransformerResultEntityBase<TResultDtoModel, TGenerat
     [JsonIgnore]
     public bool HasInput => !string.IsNullOrEmpty(Request?.InputImageCloudId);
 
+    /// <summary>Set by the session when this job is chained after another; runtime only.</summary>
+    [JsonIgnore]
+    public IMediaTransformerJob? UpstreamJob { get; set; }
+
     public TGenerateRunRequest? Request { get; set; }
 
     public ProcessLocalResultStatus ProcessStatus { get; set; }

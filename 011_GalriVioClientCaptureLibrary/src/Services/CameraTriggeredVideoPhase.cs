@@ -1,0 +1,12 @@
+namespace GalriVio.Client.CaptureLibrary.Services;
+
+/// <summary>
+/// Lifecycle phase of one <see cref="CameraTriggeredVideoSession"/>.
+/// </summary>
+public enum CameraTriggeredVideoPhase
+{
+    WaitingForStart,
+    Recording,
+    Stopped,
+    Finished,
+}

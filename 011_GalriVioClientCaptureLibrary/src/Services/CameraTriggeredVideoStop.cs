@@ -1,0 +1,11 @@
+namespace GalriVio.Client.CaptureLibrary.Services;
+
+/// <summary>
+/// Why a camera-triggered recording ended.
+/// </summary>
+public enum CameraTriggeredVideoStop
+{
+    Photographer,
+    MaxDuration,
+    Cancelled,
+}

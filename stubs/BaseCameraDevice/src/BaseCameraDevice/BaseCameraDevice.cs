@@ -1,0 +1,51 @@
+// Stands in for BaseCameraDevice.BaseCameraDevice of the camera vendors' device library: the base of every
+// camera driver. The stand-in has no camera drivers and no camera is ever connected, so no instance is
+// ever made; a driver that were made would report itself not connected and refuse live view.
+using BaseCameraDevice.Classes;
+
+namespace BaseCameraDevice;
+
+public abstract class BaseCameraDevice : ICameraDevice
+{
+    public virtual string DeviceName { get; protected set; } = string.Empty;
+
+    public virtual string DisplayName => DeviceName;
+
+    public virtual string Manufacturer { get; protected set; } = string.Empty;
+
+    public virtual string SerialNumber { get; protected set; } = string.Empty;
+
+    public virtual bool IsConnected { get; protected set; }
+
+    public virtual int Battery { get; protected set; }
+
+    public virtual PropertyValue<long> Mode { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> IsoNumber { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> ShutterSpeed { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> FNumber { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> WhiteBalance { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> ExposureCompensation { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> FocusMode { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> CompressionSetting { get; protected set; } = null!;
+
+    public virtual PropertyValue<long> ExposureMeteringMode { get; protected set; } = null!;
+
+    public virtual IList<PropertyValue<long>> AdvancedProperties { get; } = new List<PropertyValue<long>>();
+
+    public event PhotoCapturedEventHandler? PhotoCaptured;
+
+    public virtual void StartLiveView() => throw NotConnected();
+
+    public virtual void StopLiveView()
+    {
+    }
+
+    protected DeviceException NotConnected() => new("The camera is not connected.", 0x2002);
+}

@@ -1,0 +1,10 @@
+// Stands in for Windows.Devices.Bluetooth.GenericAttributeProfile.GattClientCharacteristicConfigurationDescriptorValue
+// of the Windows SDK projection.
+namespace Windows.Devices.Bluetooth.GenericAttributeProfile;
+
+public enum GattClientCharacteristicConfigurationDescriptorValue
+{
+    None = 0,
+    Notify = 1,
+    Indicate = 2,
+}
