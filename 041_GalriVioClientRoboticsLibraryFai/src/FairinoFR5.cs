@@ -263,7 +263,7 @@ internal sealed class FairinoFR5 : IDisposable
               $"(error_code {fb.ErrorCode}, ana {fb.MainErrorCode}, alt {fb.SubErrorCode}). Temizlemek için ClearError.";
         // The main error code is reported when it is non-zero. Otherwise the fault falls back to
         // error_code.
-        RaiseFault(Abstractions.Interfaces.RobotFaultKind.Controller, fb.MainErrorCode != 0 ? fb.MainErrorCode : fb.ErrorCode, "8083", message);
+        RaiseFault(Abstractions.Interfaces.RobotFaultKind.ControllerAlarm, fb.MainErrorCode != 0 ? fb.MainErrorCode : fb.ErrorCode, "8083", message);
     }
 
     private async Task<FairinoReply> SendCheckedAsync(int commandId, string data, CancellationToken token)
@@ -283,7 +283,7 @@ internal sealed class FairinoFR5 : IDisposable
             if (!_dragModeReported)
             {
                 RaiseFault(
-                    Abstractions.Interfaces.RobotFaultKind.Busy,
+                    Abstractions.Interfaces.RobotFaultKind.CommandRejected,
                     errorId,
                     data,
                     "Robot sürükleme (elle öğretme) modunda olduğu için uygulama onu kontrol edemiyor. " +
@@ -299,7 +299,7 @@ internal sealed class FairinoFR5 : IDisposable
         {
             // Otomatik modun hızı 0 olduğu için komut reddedildi.
             RaiseFault(
-                Abstractions.Interfaces.RobotFaultKind.Busy,
+                Abstractions.Interfaces.RobotFaultKind.CommandRejected,
                 errorId,
                 data,
                 "Robotun otomatik mod hızı 0 olduğu için hareket edemiyor. Uygulama robota " +
@@ -309,7 +309,7 @@ internal sealed class FairinoFR5 : IDisposable
             throw new FairinoGlobalSpeedZeroException(data, reply.Data);
         }
 
-        RaiseFault(Abstractions.Interfaces.RobotFaultKind.Busy, errorId, data, $"Komut reddedildi: {data} → {reply.Data}");
+        RaiseFault(Abstractions.Interfaces.RobotFaultKind.CommandRejected, errorId, data, $"Komut reddedildi: {data} → {reply.Data}");
         throw new FairinoCommandRejectedException(errorId, data, reply.Data, $"Fairino komutu reddedildi ({errorId}): {data} → {reply.Data}");
     }
 
@@ -820,7 +820,7 @@ internal sealed class FairinoFR5 : IDisposable
             if (reply.IsError)
             {
                 RaiseFault(
-                    Abstractions.Interfaces.RobotFaultKind.Busy,
+                    Abstractions.Interfaces.RobotFaultKind.CommandRejected,
                     reply.RobotErrorCode,
                     "GetInverseKinRef",
                     "Hedef poza IK çözümü yok: " + reply.Data);

@@ -519,7 +519,7 @@ public sealed class FairinoFR5Service : IRobotService, IRobotMovementValidator, 
         // With no feedback yet, LatestFeedback is null and this check passes.
         if (LatestFeedback is { HasFault: true })
         {
-            return new PointCaptureResult(null, PointCaptureFailure.RobotFault,
+            return new PointCaptureResult(null, PointCaptureFailure.Fault,
                 "Kontrolcü hata durumunda; önce hatayı temizleyin.");
         }
 
@@ -690,7 +690,7 @@ public sealed class FairinoFR5Service : IRobotService, IRobotMovementValidator, 
                     // sample's time rather than the time it was passed.
                     if (heldFirst is { } h)
                     {
-                        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.WaypointReached,
+                        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached,
                             h.Index, fb.SampledAtUtc, (fb.SampledAtUtc - start).TotalSeconds,
                             h.DeviationDeg));
                         heldFirst = null;
@@ -708,7 +708,7 @@ public sealed class FairinoFR5Service : IRobotService, IRobotMovementValidator, 
                     }
                     else
                     {
-                        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.WaypointReached,
+                        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached,
                             index, at, (at - start).TotalSeconds, deviation));
                     }
                 }
@@ -729,7 +729,7 @@ public sealed class FairinoFR5Service : IRobotService, IRobotMovementValidator, 
                 // original timestamp.
                 if (heldFirst is { } held)
                 {
-                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.WaypointReached,
+                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached,
                         held.Index, held.At, (held.At - start).TotalSeconds, held.DeviationDeg));
                 }
 

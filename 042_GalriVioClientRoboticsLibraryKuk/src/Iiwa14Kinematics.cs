@@ -33,10 +33,10 @@ public static class Iiwa14Kinematics
 
     /// <summary>Küresel hız ve eklem ivme sınırları.</summary>
     public static readonly TrajectoryLimits Limits = new(
-        MaximumJointVelocityDegPerSec: 128.25,
-        MaximumTranslationalVelocityMmPerSec: 1900.0,
-        DefaultCorneringMm: 0.008,
-        MaximumJointAccelerationsDegPerSecSq: [80.75, 80.75, 95.0, 71.25, 123.5, 128.25, 128.25]);
+        maxJointSpeedDegPerS: 128.25,
+        maxTcpSpeedMmPerS: 1900.0,
+        samplePeriodS: 0.008,
+        perJointSpeedDegPerS: [80.75, 80.75, 95.0, 71.25, 123.5, 128.25, 128.25]);
 
     /// <summary>Eklem limitleri (deg).</summary>
     public static readonly double[][] JointLimitsDeg =

@@ -11,4 +11,10 @@ public enum MovementProgressKind
     MotionStopped,
     /// <summary>Hareket tamamlandığında raporlanır.</summary>
     Completed,
+    /// <summary>Hareket başlatıldığında (komut gönderilmeden önce) raporlanır.</summary>
+    Started,
+    /// <summary>Geri beslemede robotun gerçekten hareket ettiği görüldüğünde raporlanır.</summary>
+    MotionStarted,
+    /// <summary>Hareket hatayla sona erdiğinde raporlanır.</summary>
+    Failed,
 }

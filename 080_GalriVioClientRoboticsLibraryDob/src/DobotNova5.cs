@@ -318,7 +318,7 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
             // NotTcpMode and Alarm are de-duplicated by kind alone, other faults by kind, ErrorID
             // and command. A fault that repeats unchanged is raised only once until the signature
             // is reset.
-            string signature = kind is RobotFaultKind.NotTcpMode or RobotFaultKind.Alarm ? kind.ToString() : $"{kind}|{errorId}|{command}";
+            string signature = kind is RobotFaultKind.NotTcpMode or RobotFaultKind.ControllerAlarm ? kind.ToString() : $"{kind}|{errorId}|{command}";
             if (signature == _lastFaultSignature) return;
             _lastFaultSignature = signature;
             RobotFault?.Invoke(this, new RobotFaultEventArgs(kind, errorId, command, message));
@@ -367,7 +367,7 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
             {
                 _alarmRaised = true;
                 int mode = (int)fb.RobotMode;
-                RaiseFault(RobotFaultKind.Alarm, mode, nameof(Feedback), $"Robot alarm durumunda (RobotMode={mode}, ErrorStatus={fb.ErrorStatus}). ClearError gerekebilir.");
+                RaiseFault(RobotFaultKind.ControllerAlarm, mode, nameof(Feedback), $"Robot alarm durumunda (RobotMode={mode}, ErrorStatus={fb.ErrorStatus}). ClearError gerekebilir.");
             }
             else if (!alarm && _alarmRaised)
             {

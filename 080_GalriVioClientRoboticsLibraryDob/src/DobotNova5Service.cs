@@ -289,7 +289,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
     }
 
     private Task RunWithMovementTargetAsync(RobotMovement movement, CancellationToken cancellationToken)
-        => RunWithProgressAsync(movement, () => _robot.RunJointSequenceAsync(movement.Waypoints, cancellationToken: cancellationToken, cameraRollDeg: RollFor(movement), lookAtTargetMm: movement.LookAtTargetMm));
+        => RunWithProgressAsync(movement, () => _robot.RunJointSequenceAsync(movement.Waypoints, null, null, cancellationToken, rollOverride: RollFor(movement), lookAtOverride: movement.LookAtTargetMm));
 
     [Obsolete("DoMovementAsync(RobotMovement) kullanın.")]
     public async Task DoMovement(MovementType movementType)
@@ -330,7 +330,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
         CurrentJointsOrThrow,
         (target, speed, token) => _robot.RunJointSequenceAsync(
             new[] { new JointWaypoint(target, speed, speed) },
-            cancellationToken: token));
+            null, null, token));
 
     /// <summary>Tek eklemi jog eder; bakış açıkken yalnız J1-J3.</summary>
     public Task<double[]> JogJointAsync(int jointIndex, double deltaDeg, int speedPercent = 15, CancellationToken cancellationToken = default)
@@ -377,13 +377,13 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
     public async Task<PointCaptureResult> CaptureCurrentPointAsync(CancellationToken cancellationToken = default)
     {
         if (!IsConnected)
-            return new PointCaptureResult(null, PointCaptureFailure.Disconnected, "Robot bağlı değil.");
+            return new PointCaptureResult(null, PointCaptureFailure.NotConnected, "Robot bağlı değil.");
         if (_robot.HasAlarm)
-            return new PointCaptureResult(null, PointCaptureFailure.Alarm, "Robot alarm durumunda; önce hatayı temizleyin.");
+            return new PointCaptureResult(null, PointCaptureFailure.Fault, "Robot alarm durumunda; önce hatayı temizleyin.");
 
         var first = _robot.GetCurrentJoints();
         if (!first.IsOk || first.Age is null || first.Age.Value.TotalMilliseconds >= CaptureMaxAgeMs)
-            return new PointCaptureResult(null, PointCaptureFailure.StaleData, $"Okuma taze değil: {first}");
+            return new PointCaptureResult(null, PointCaptureFailure.Stale, $"Okuma taze değil: {first}");
 
         // Two reads 150 ms apart must both be younger than CaptureMaxAgeMs (300 ms). Cancelling
         // during the delay throws instead of returning a result.
@@ -391,7 +391,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
 
         var second = _robot.GetCurrentJoints();
         if (!second.IsOk || second.Age is null || second.Age.Value.TotalMilliseconds >= CaptureMaxAgeMs)
-            return new PointCaptureResult(null, PointCaptureFailure.StaleData, $"Okuma taze değil: {second}");
+            return new PointCaptureResult(null, PointCaptureFailure.Stale, $"Okuma taze değil: {second}");
 
         var maxDelta = Enumerable.Range(0, 6).Max(i => Math.Abs(first.Joints[i] - second.Joints[i]));
         // The comparison is inclusive: a 0.05° change on any joint counts as moving.
@@ -417,8 +417,8 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
         var speed = Math.Max(1, Math.Min(100, speedPercent));
         return _robot.RunJointSequenceAsync(
             new[] { new JointWaypoint((double[])target.Clone(), speed, speed) },
-            cancellationToken: cancellationToken,
-            cameraRollDeg: RollFor(movement), lookAtTargetMm: movement.LookAtTargetMm);
+            null, null, cancellationToken,
+            rollOverride: RollFor(movement), lookAtOverride: movement.LookAtTargetMm);
     }
 
     /// <summary>from→to noktalarıyla yeni bir <see cref="RobotMovement"/> (adım kayıpsız klon) ve
@@ -485,7 +485,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
         var start = DateTime.UtcNow;
         // Planned is raised before the run starts and uses index -1, like Moving, Finished and the
         // other non-waypoint events.
-        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.Planned, -1, start, 0, null));
+        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.Started, -1, start, 0, null));
 
         var stop = new CancellationTokenSource();
         try
@@ -510,12 +510,12 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
                     if (nonce == 7 || joints.Zip(firstJoints).Max(p => Math.Abs(p.First - p.Second)) > CaptureStillToleranceDeg)
                     {
                         moving = true;
-                        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.Moving, -1, now, (now - start).TotalSeconds, null));
+                        Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.MotionStarted, -1, now, (now - start).TotalSeconds, null));
                         // The held waypoint 0 is released right after Moving. Subscribers
                         // therefore see Planned, Moving, then PassedWaypoint 0, in that order.
                         if (heldFirst is { } held)
                         {
-                            Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PassedWaypoint, held.Index, now, (now - start).TotalSeconds, held.Joints));
+                            Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, held.Index, now, (now - start).TotalSeconds, held.Joints));
                             heldFirst = null;
                         }
                     }
@@ -525,7 +525,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
                     // While the robot is still, a match on waypoint 0 is held instead of reported.
                     // This keeps any PassedWaypoint from arriving before Moving.
                     if (!moving && index == 0) { heldFirst = (index, when, passedJoints); continue; } // wait for motion onset
-                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PassedWaypoint, index, when, (when - start).TotalSeconds, passedJoints));
+                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, index, when, (when - start).TotalSeconds, passedJoints));
                 }
             }
 
@@ -554,12 +554,12 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
                 var finishedAt = DateTime.UtcNow;
                 // Runs too short for the poller to see Moving still report the held first waypoint.
                 if (heldFirst is { } held)
-                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PassedWaypoint, held.Index, held.When, (held.When - start).TotalSeconds, held.Joints));
+                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, held.Index, held.When, (held.When - start).TotalSeconds, held.Joints));
                 // An incomplete trace is only logged. The run itself succeeded, so Finished is
                 // still raised.
                 if (!tracker.IsComplete)
                     Trace.WriteLine($"[DobotNova5Service] {movement}: ilerleme izi {tracker.NextIndex + 1}. noktada kaldı (geri besleme eksik olabilir).");
-                Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.Finished, -1, finishedAt, (finishedAt - start).TotalSeconds, null));
+                Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.Completed, -1, finishedAt, (finishedAt - start).TotalSeconds, null));
             }
             catch
             {

@@ -2,7 +2,6 @@ using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.WordPortraitLibrary.Models.Entities;
 using GalriVio.UserDataLibrary.Core.Enums;
-using GalriVio.UserDataLibrary.Core.Enums.ServerResult;
 using GalriVio.UserDataLibrary.Core.Models;
 using GalriVio.UserDataLibrary.Core.Models.Api;
 using GalriVio.UserDataLibrary.Core.Models.Dto;

@@ -73,7 +73,7 @@ namespace GalriVio.Client.WordPortraitLibrary.Services
 			foreach( WordPortraitGenerateResultLocalEntity wordPortraitResult in ResultRepository.GetAll() )
 			{
 				RepositoryResponse<MediaLocalEntity> imageResponse = _imageService.GetByLocalId(wordPortraitResult.ResultMediaLocalId);
-				if( imageResponse != null && imageResponse.Success && imageResponse.ResponseObject.CurrentSyncStatus != GalriVio.Client.UserDataLibrary.Models.SyncStatus.PendingTransfer)
+				if( imageResponse != null && imageResponse.Success && imageResponse.ResponseObject.CurrentSyncStatus != GalriVio.Client.UserDataLibrary.Models.SyncStatus.RemoteOnly)
 				{
 					// The cast throws InvalidCastException if the media entity is not an
 					// ImageLocalEntity.
@@ -96,7 +96,7 @@ namespace GalriVio.Client.WordPortraitLibrary.Services
 			FileLocalEntity image = _imageService.GetFileByCloudId(wordPortrait.ResultMediaCloudId);
 			// A result whose image is missing or still PendingTransfer is skipped here and only
 			// shows after a later login reload.
-			if( image == null || image.CurrentSyncStatus == GalriVio.Client.UserDataLibrary.Models.SyncStatus.PendingTransfer)
+			if( image == null || image.CurrentSyncStatus == GalriVio.Client.UserDataLibrary.Models.SyncStatus.RemoteOnly)
 			{
 				return;
 			}

@@ -82,6 +82,22 @@ public class ImageFileRepository : CloudSyncableRepository<ImageLocalEntity>
     }
 
     /// <summary>
+    /// The stored image with this cloud id; when there is none, a row is inserted as RemoteOnly
+    /// so the image sync pulls it from the cloud.
+    /// </summary>
+    public RepositoryResponse<ImageLocalEntity> GetByCloudIdOrPushAsNew(string cloudId)
+    {
+        var existing = GetByCloudId(cloudId);
+        if (existing?.Success == true) return existing;
+
+        return Insert(new ImageLocalEntity
+        {
+            CloudId = cloudId,
+            CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.RemoteOnly
+        });
+    }
+
+    /// <summary>
     /// Get a file by remote URL
     /// </summary>
     public ImageLocalEntity? GetImageByRemoteUrl(string url)

@@ -262,7 +262,7 @@ public class EmailService
         {
             if (email.ResultCode == EmailResultCode.EmailSuccessfullyQueued)
             {
-                await _userDialogNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Message,
+                await _userDialogNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Success,
                     _localization.GetTranslation("EmailSentMessage", "Settings"),
                     _localization.GetTranslation("EmailSentTitle", "Settings"),
                     "OK");
@@ -405,7 +405,7 @@ public class EmailService
             return false;
         }
 
-        if (!relaxToAnySyncedMedia && sessionResult.CurrentSyncStatus != SyncStatus.CloudObjectSet)
+        if (!relaxToAnySyncedMedia && sessionResult.CurrentSyncStatus != SyncStatus.Synced)
         {
             return false;
         }

@@ -73,7 +73,7 @@ public sealed class ApiRemoteControlTransport : IRemoteControlTransport, IAsyncD
 					"remote/kiosk/register",
 					new KioskRegisterRequest { EventCloudId = eventCloudId, OperatorEnabled = operatorEnabled, GuestEnabled = guestEnabled, SharedUploadEnabled = sharedUploadEnabled },
 					RegisterTimeoutSeconds,
-					headers: null)
+					customHeaders: null)
 					.WaitAsync(ct).ConfigureAwait(false);
 			}
 			catch (OperationCanceledException)
@@ -234,7 +234,7 @@ public sealed class ApiRemoteControlTransport : IRemoteControlTransport, IAsyncD
 						"remote/kiosk/unregister",
 						new KioskUnregisterRequest { KioskChannelId = channel! },
 						RegisterTimeoutSeconds,
-						headers: null)
+						customHeaders: null)
 					.ConfigureAwait(false);
 			}
 			catch (Exception ex)

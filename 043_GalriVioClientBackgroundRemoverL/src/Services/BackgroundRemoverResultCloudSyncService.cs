@@ -102,7 +102,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
                 // A missing input image ends the offline attempt with NotFound and does not fall
                 // back to the cloud.
                 if (!resultEntity.Success) 
-                    return new GenerateCreateResponse(false, default(HttpStatusCode), BackgroundRemoverResultCode.NotFound, "Input media not found");
+                    return new GenerateCreateResponse(false, default(HttpStatusCode), BackgroundRemoverResultCode.NotFound, "Input media not found", null);
                 string key = entity.Request.InputParameters.KeyColorHex;
                 int threasHold = entity.Request.InputParameters.ThreasHold;
                 var imageResult = new MediaData();
@@ -164,7 +164,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
                             resultImage.HighPriority = true;
                             imageProcessorService.Repository.Update(resultImage);
                         }
-                        entity.ProcessStatus = SettingsLibrary.Enums.ProcessLocalResultStatus.GenerationCompleted;
+                        entity.ProcessStatus = SettingsLibrary.Enums.ProcessLocalResultStatus.Completed;
                         entity.ResultMediaLocalId = resultMedia.LocalId;
                         entity.ResultMediaCloudId = resultMedia.CloudId;
                         entity.ResultMediaType = MediaType.Image;
@@ -205,7 +205,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
             // else is polled from the cloud by CloudId.
             if (entity.Request.Data.Type == BackgroundRemoverModelType.Offline && entity.IsSuccess && entity.ResultMediaLocalId > 0)
             {
-                entity.ProcessStatus = SettingsLibrary.Enums.ProcessLocalResultStatus.GenerationCompleted;
+                entity.ProcessStatus = SettingsLibrary.Enums.ProcessLocalResultStatus.Completed;
                 entity.ResultMediaType = MediaType.Image;
                 entity.ResultCode = BackgroundRemoverResultCode.Success;
                 ResultRepository.Update(entity);

@@ -7,7 +7,6 @@ using GalriVio.Client.BackgroundRemoverLibrary.Models.Entities;
 using GalriVio.Client.BackgroundRemoverLibrary.Repositories;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
-using GalriVio.Client.FileManagementLibrary.Exceptions;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;

@@ -25,5 +25,5 @@ public interface ITwilioSmsService
     /// <summary>
     /// Credentials are passed in, not taken from the connected state.
     /// </summary>
-    Task<(bool, string?)> GetFirstSmsCapablePhoneNumberAsync(string accountSid, string authToken);
+    Task<(bool Success, string? PhoneNumber)> GetFirstSmsCapablePhoneNumberAsync(string accountSid, string authToken);
 }

@@ -261,7 +261,7 @@ public partial class VideoToAiVideoService : INotifyPropertyChanged
         {
             effect.CloudId = null;
             effect.Deleted = true;
-            effect.CurrentSyncStatus = SyncStatus.Deleted;
+            effect.CurrentSyncStatus = SyncStatus.CloudDeleted;
 
             VideoToAiVideoRepository.Update(effect, false);
         }

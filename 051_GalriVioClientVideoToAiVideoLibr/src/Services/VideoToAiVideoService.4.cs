@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
@@ -16,7 +15,6 @@ using GalriVio.Client.VideoToAiVideoLibrary.Models.Entities;
 using GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels;
 using GalriVio.Client.VideoToAiVideoLibrary.Repositories;
 using GalriVio.VideoToAiVideoLibrary.Core.Models.Dto;
-using GalriVio.VideoToAiVideoLibrary.Core.Models.Enums;
 
 namespace GalriVio.Client.VideoToAiVideoLibrary.Services;
 

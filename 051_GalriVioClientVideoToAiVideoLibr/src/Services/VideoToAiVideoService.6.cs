@@ -1,27 +1,15 @@
-using GalriVio.Client.ApiClientLibrary.Services.PathService;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.Models.FileModels;
-using GalriVio.Client.FileManagementLibrary.Services.FileService;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
-using GalriVio.Client.SettingsLibrary.Services.SettingsService;
-using GalriVio.Client.UserDataLibrary.Enums;
-using GalriVio.Client.UserDataLibrary.Extentions;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
-using GalriVio.Client.UserDataLibrary.Services.UserDBService;
 using GalriVio.Client.VideoToAiVideoLibrary.Models.Entities;
 using GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels;
 using GalriVio.Client.VideoToAiVideoLibrary.Repositories;
-using GalriVio.Client.VideoToAiVideoLibrary.Services.VideoToAiVideoViewService;
-using GalriVio.MediaTransformersBaseLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
-using GalriVio.VideoToAiVideoLibrary.Core.Extentions;
-using GalriVio.VideoToAiVideoLibrary.Core.Models.Base;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.ComponentModel;
-using FileModel = GalriVio.Client.FileManagementLibrary.Models.FileModels.FileModel;
 
 namespace GalriVio.Client.VideoToAiVideoLibrary.Services
 {

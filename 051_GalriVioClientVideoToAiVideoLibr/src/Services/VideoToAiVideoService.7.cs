@@ -1,6 +1,5 @@
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
-using GalriVio.Client.FileManagementLibrary.Models.Common;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
@@ -127,7 +126,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             {
                 CloudId = juncFromApi.VideoToAiVideoCloudId,
                 NotReadyToUse = true,
-                CurrentSyncStatus = SyncStatus.CloudNotAvailable
+                CurrentSyncStatus = SyncStatus.RemoteOnly
             };
 
             VideoToAiVideoRepository.Insert(videoNotReadyToUse);
@@ -169,7 +168,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
                 EventCloudId = eventDBInfo.CloudId,
                 GeneratedTime = DateTime.UtcNow,
                 SortOrder = newLocalIndex,
-                CurrentSyncStatus = SyncStatus.NeedSyncToCloud,
+                CurrentSyncStatus = SyncStatus.LocalOnly,
                 UpdatedTime = DateTime.UtcNow
             };
 
@@ -177,7 +176,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             // NeedSyncToCloud.
             if (!string.IsNullOrEmpty(junctionCloudId))
             {
-                newJunctionEntity.CurrentSyncStatus = SyncStatus.SyncBlocked;
+                newJunctionEntity.CurrentSyncStatus = SyncStatus.Synced;
                 newJunctionEntity.CloudId = junctionCloudId;
             }
 
@@ -405,7 +404,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
         /// </summary>
         internal async Task RunPullMediaAsync(VideoToAiVideoLocalEntity entity)
         {
-            await Get(entity.Method).DownloadMedia(entity, BaseMainCategory.VideoToAiVideo);
+            await TryDownloadStagingMedias(entity);
             VideoToAiVideoRepository.Update(entity, false);
         }
         #endregion

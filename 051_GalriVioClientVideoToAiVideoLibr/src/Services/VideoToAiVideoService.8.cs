@@ -1,4 +1,3 @@
-using GalriVio.Client.ApiClientLibrary.Models.Request;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
@@ -76,7 +75,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
                             entity.CoverAspectRatio = realRatio;
                             // pushToCloud sends the corrected ratio to the cloud copy as well as
                             // saving it locally.
-                            VideoToAiVideoRepository.Update(entity, pushToCloud: true);
+                            VideoToAiVideoRepository.Update(entity, skipChangeTracking: false);
                             patched++;
                         }
                     }
@@ -340,6 +339,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             VideoToAiVideoRepository.Update(entity, false);
         }
 
+#if false // repeats AttachVideoPushSyncHandler and AttachImagePushSyncHandler of VideoToAiVideoService.9.cs, the copy built
         private void AttachVideoPushSyncHandler(VideoLocalEntity video, int entityLocalId)
         {
             if (VideoToAiVideoRepository.GetById(entityLocalId) == null) return;
@@ -394,5 +394,6 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             mediaPushJunctionRecords.Add(new MediaBindRecord(entityLocalId, MediaType.Image, image.LocalId));
             image.SyncCompleted += handler;
         }
+#endif
     }
 }

@@ -168,7 +168,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
                         .ImportFromCloudByCloudIdAsync(media.CloudId, settingsFollowsCloud);
                     if (image.Success == false)
                     {
-                        entity.CurrentSyncStatus = SyncStatus.FailedTry;
+                        entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                         VideoToAiVideoRepository.Update(entity, true);
                         return;
                     }
@@ -181,7 +181,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
                         .ImportFromCloudByCloudIdAsync(media.CloudId, settingsFollowsCloud);
                     if (video.Success == false)
                     {
-                        entity.CurrentSyncStatus = SyncStatus.FailedTry;
+                        entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                         VideoToAiVideoRepository.Update(entity, true);
                         return;
                     }

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalriVio.BaseClassLibrary.Core.Responses;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Extensions;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.CommonLibrary.Services;
@@ -18,7 +17,6 @@ using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.VideoToAiVideoLibrary.Models.Entities;
-using GalriVio.Client.VideoToAiVideoLibrary.Models.Requests;
 using GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.VideoToAiVideoLibrary.Repositories;
@@ -96,7 +94,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             local.CloudId = null;
             local.ActiveServerVersion = 0;
             local.ActiveServerUpdatedAtUtc = default;
-            local.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.None;
+            local.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.LocalOnly;
             _videoToAiVideoRepository.Update(local);
         }
 
@@ -157,49 +155,49 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             // Worker errors are passed to a handler that discards them, for every coalescer set up
             // here.
             _updateAllLocalVideoToAiVideosCoalescer = new LatestWinsCoalescer<UpdateRequest>(
-                worker: ProcessUpdateAllLocalVideoToAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessUpdateAllLocalVideoToAiVideosGalleryAsync,
+                onError: _ => { });
             // The gallery refreshes for all local, default and favorite videos go through a
             // debouncer with the same timings (1000 ms debounce, 10000 ms threshold) before
             // reaching their coalescer.
             _updateAllLocalVideoToAiVideosDebouncer = new RequestDebouncer(
-                action: id => _updateAllLocalVideoToAiVideosCoalescer.Post(new UpdateRequest(id)),
-                debounceMs: 1000,
-                thresholdMs: 10000);
+                post: id => _updateAllLocalVideoToAiVideosCoalescer.Post(new UpdateRequest(id)),
+                quietMs: 1000,
+                maxWaitMs: 10000);
 
             _videoToAiVideosOfEventOrderChangeCoalescer = new LatestWinsCoalescer<OrderChangeRequest>(
-                worker: ProcessOrderChangeVideoToAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessOrderChangeVideoToAiVideosGalleryAsync,
+                onError: _ => { });
 
             _updateCurrentVideoToAiVideosGalleryCoalescer = new LatestWinsCoalescer<UpdateRequest>(
-                worker: ProcessUpdateCurrentVideoToAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessUpdateCurrentVideoToAiVideosGalleryAsync,
+                onError: _ => { });
             _updateDefaultVideoToAiVideosCoalescer = new LatestWinsCoalescer<UpdateRequest>(
-                worker: ProcessUpdateDefaultVideoToAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessUpdateDefaultVideoToAiVideosGalleryAsync,
+                onError: _ => { });
             _updateDefaultVideoToAiVideosDebouncer = new RequestDebouncer(
-                action: id => _updateDefaultVideoToAiVideosCoalescer.Post(new UpdateRequest(id)),
-                debounceMs: 1000,
-                thresholdMs: 10000);
+                post: id => _updateDefaultVideoToAiVideosCoalescer.Post(new UpdateRequest(id)),
+                quietMs: 1000,
+                maxWaitMs: 10000);
             _updateFavoriteVideoToAiVideosCoalescer = new LatestWinsCoalescer<UpdateRequest>(
-                worker: ProcessUpdateFavoriteVideoToAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessUpdateFavoriteVideoToAiVideosGalleryAsync,
+                onError: _ => { });
             _updateFavoriteVideoToAiVideosDebouncer = new RequestDebouncer(
-                action: id => _updateFavoriteVideoToAiVideosCoalescer.Post(new UpdateRequest(id)),
-                debounceMs: 1000,
-                thresholdMs: 10000);
+                post: id => _updateFavoriteVideoToAiVideosCoalescer.Post(new UpdateRequest(id)),
+                quietMs: 1000,
+                maxWaitMs: 10000);
 
             _getOwnAiVideosCoalescer = new LatestWinsCoalescer<UpdateRequest>(
-                worker: ProcessGetOwnAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessGetOwnAiVideosGalleryAsync,
+                onError: _ => { });
 
             _getEditorAiVideosCoalescer = new LatestWinsCoalescer<UpdateRequest>(
-                worker: ProcessGetEditorAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessGetEditorAiVideosGalleryAsync,
+                onError: _ => { });
 
             _getEventAiVideosCoalescer = new LatestWinsCoalescer<GetRequest>(
-                worker: ProcessGetEventAiVideosGalleryAsync,
-                errorHandler: _ => { });
+                handler: ProcessGetEventAiVideosGalleryAsync,
+                onError: _ => { });
         }
 
         /// <summary>

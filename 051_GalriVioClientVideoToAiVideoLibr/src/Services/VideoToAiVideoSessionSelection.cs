@@ -30,16 +30,16 @@ public sealed class VideoToAiVideoSessionSelection
 
     /// <summary>Secilecek is: ilk bekleyen is.</summary>
     public VideoToAiVideoGenerateResultLocalEntity? JobToSelect =>
-        Jobs.FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Waiting);
+        Jobs.FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     /// <summary>
     /// True exactly when JobToSelect is non-null.
     /// </summary>
     public bool IsSelectionNeeded =>
-        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Waiting);
+        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     public bool IsSuccessNeeded =>
-        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Succeeded);
+        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Completed);
 
     public void SelectByJunction(int junctionLocalId)
     {
@@ -66,6 +66,6 @@ public sealed class VideoToAiVideoSessionSelection
 
         _effects.SetRequest(job, VideoToAiVideoSessionTransformer.BuildRequest(entity, layer));
         // Raised after SetRequest so the board sees the rebuilt request.
-        _board.Board.RequestChanged([job]);
+        _board.Board.RequestChanged([job], announceSelection: false);
     }
 }

@@ -113,7 +113,7 @@ public sealed class VideoToAiVideoSessionTransformer : SessionMediaTransformerBa
 
     public override IReadOnlyCollection<string> LayerTypes => Layers;
 
-    public override SessionInputSource InputSource => MediaTransformersBaseLibrary.Models.Session.SessionInputSource.Video;
+    public override SessionInputSource InputSource => MediaTransformersBaseLibrary.Models.Session.SessionInputSource.SessionVideo;
 
     public override bool IntermediateRenderWaitsForResult => false;
 
@@ -313,7 +313,7 @@ public sealed class VideoToAiVideoSessionTransformer : SessionMediaTransformerBa
             }
 
             // The updated request is saved locally only.
-            _service.ResultRepository.Update(entity, saveToCloudDb: false);
+            _service.ResultRepository.Update(entity);
         }
     }
 

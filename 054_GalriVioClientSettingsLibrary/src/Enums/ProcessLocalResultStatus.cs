@@ -17,5 +17,8 @@ public enum ProcessLocalResultStatus
     Importing,
     Imported,
     WaitingDownload,
-    Failed
+    Failed,
+    CannotLoadAllEffectImagesFromServer,
+    GalleryLocalSelection,
+    GalleryLocalSucess
 }

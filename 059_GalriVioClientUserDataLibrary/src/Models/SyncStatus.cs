@@ -22,5 +22,6 @@ public enum SyncStatus
     InvalidSyncRow,
     PullFailed,
     PullCompleted,
-    IsConflictResolved
+    IsConflictResolved,
+    WaitingParentSync
 }

@@ -8,7 +8,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Models;
 /// <c>AiMotionFrameSource? EndFrame</c> properties. Reads prefer the new typed shape when present and fall back
 /// to the legacy lists.
 /// </summary>
-public static class AiMotionFrameSources
+public static partial class AiMotionFrameSources
 {
     /// <summary>
     /// Wraps a bare cloud media id (the legacy string) as a typed <see cref="AiMotionFrameSource"/> source.

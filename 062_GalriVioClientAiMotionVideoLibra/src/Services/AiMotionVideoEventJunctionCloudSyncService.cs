@@ -82,7 +82,7 @@ public class AiMotionVideoEventJunctionCloudSyncService : BaseStandardJunctionCl
         {
             _aiMotionVideoService.InvalidatePhantomCloudIdForRecreate(junction.AiMotionVideoLocalId);
             junction.AiMotionVideoCloudId = null;
-            junction.CurrentSyncStatus = SyncStatus.Created;
+            junction.CurrentSyncStatus = SyncStatus.LocalOnly;
             JunctionRepository.Update(junction, true);
             return Task.CompletedTask;
         }

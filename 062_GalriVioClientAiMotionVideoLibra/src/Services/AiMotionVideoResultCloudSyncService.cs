@@ -75,16 +75,16 @@ public class AiMotionVideoResultCloudSyncService
     {
         AiMotionVideoGenerateRunRequest request = entity.Request;
         AiMotionVideoGenerateRunResponse response = await ApiClientService.SendPostRequest<AiMotionVideoGenerateRunRequest, AiMotionVideoGenerateRunResponse>(
-         cloudOperationPath: "aimotionvideo/generateresult",
+         endpoint: "aimotionvideo/generateresult",
          request,
-         timeoutSeconds: 60
+         TimeoutSeconds: 60
      );
         return new GenerateCreateResponse(
-         success: response.Success,
-         statusCode: response.StatusCode,
-         resultCode: response.ResultCode,
-         message: response.Message,
-         generateResult: response.GenerateResult
+         Success: response.Success,
+         StatusCode: response.StatusCode,
+         ResultCode: response.ResultCode,
+         Message: response.Message,
+         GenerateResult: response.GenerateResult
      );
     }
 
@@ -92,22 +92,22 @@ public class AiMotionVideoResultCloudSyncService
     {
         // The poll identifies the job only by the entity's CloudId.
         AiMotionVideoGenerateGetResultResponse response = await ApiClientService.SendPostRequest<AiMotionVideoGenerateGetResultRequest, AiMotionVideoGenerateGetResultResponse>(
-         cloudOperationPath: "aimotionvideo/getresult",
+         endpoint: "aimotionvideo/getresult",
          request: new AiMotionVideoGenerateGetResultRequest
          {
              ResultEntityCloudId = entity.CloudId
          },
-         timeoutSeconds: 60
+         TimeoutSeconds: 60
      );
         // A response without a result is read as not completed and not succeeded, rather than as
         // an error.
         return new GetResultPollingResponse(
-         success: response.Success,
-         obtainedResult: response.AiMotionVideoResult?.Completed ?? false,
-         generationSucceeded: response.AiMotionVideoResult?.Success ?? false,
-         message: response.AiMotionVideoResult?.Message,
-         generateResult: response.AiMotionVideoResult,
-         resultCode: response.ResultCode
+         ApiSuccess: response.Success,
+         Completed: response.AiMotionVideoResult?.Completed ?? false,
+         GenerationSuccess: response.AiMotionVideoResult?.Success ?? false,
+         Message: response.AiMotionVideoResult?.Message,
+         Result: response.AiMotionVideoResult,
+         ResultCode: response.ResultCode
      );
     }
 }

@@ -7,7 +7,6 @@ using GalriVio.Client.AiMotionVideoLibrary.Repositories;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
-using GalriVio.Client.MediaTransformersBaseLibrary.Services.Processors;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 
 namespace GalriVio.Client.AiMotionVideoLibrary.Services;

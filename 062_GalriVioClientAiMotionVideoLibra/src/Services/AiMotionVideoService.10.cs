@@ -2,16 +2,10 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
-using GalriVio.BaseClassLibrary.Core.Enums;
-using GalriVio.BaseClassLibrary.Core.Services;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.ApiClientLibrary.Services;
-using GalriVio.Client.CommonLibrary.Exceptions;
 using GalriVio.Client.CommonLibrary.Models;
-using GalriVio.Client.CommonLibrary.Models.Settings;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models;
-using GalriVio.Client.ImageProcessorLibrary.Models.DownloadSync;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.SettingsLibrary.Enums;
@@ -19,10 +13,8 @@ using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.VideoProcessorLibrary.Models;
-using GalriVio.Client.VideoProcessorLibrary.Models.DownloadSync;
 using GalriVio.Client.VideoProcessorLibrary.Services;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
-using GalriVio.UserDataLibrary.Core.Models.Enums;
 
 namespace GalriVio.Client.AiMotionVideoLibrary.Services;
 
@@ -52,13 +44,13 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             if (media.MediaType == MediaType.Image)
             {
                 var importResult = await _imageService.ImportFromCloudByCloudIdAsync(media.CloudId,
-                    isSelected: followSelected);
+                    highPriority: followSelected);
                 if (importResult.Success == false)
                 {
                     // The remaining media are not tried. A partial update persists the stopped
                     // status.
-                    entity.CurrentSyncStatus = SyncStatus.Stopped;
-                    AiMotionVideoRepository.Update(entity, partial: true);
+                    entity.CurrentSyncStatus = SyncStatus.PullFailed;
+                    AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
                     return;
                 }
 
@@ -69,11 +61,11 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             else if (media.MediaType == MediaType.Video)
             {
                 var importResult = await _videoProcessorLocalService.ImportFromCloudByCloudIdAsync(media.CloudId,
-                    isSelected: followSelected);
+                    highPriority: followSelected);
                 if (importResult.Success == false)
                 {
-                    entity.CurrentSyncStatus = SyncStatus.Stopped;
-                    AiMotionVideoRepository.Update(entity, partial: true);
+                    entity.CurrentSyncStatus = SyncStatus.PullFailed;
+                    AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
                     return;
                 }
 

@@ -5,7 +5,6 @@ using GalriVio.Client.AiMotionVideoLibrary.Repositories;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
-using GalriVio.Client.LocalDatabaseLibrary.DatabaseHelpers;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
@@ -126,7 +125,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
 
 
             // Galleries refresh only after every remote motion has been written.
-            RequestUpdateAllLocalAiMotionVideosGalleryList(page: -1);
+            RequestUpdateAllLocalAiMotionVideosGalleryList(aiMotionVideoLocalId: -1);
             RequestUpdateDefaultAiMotionsGalleryList();
         }
 

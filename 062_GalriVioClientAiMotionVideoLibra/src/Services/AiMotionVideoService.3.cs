@@ -1,12 +1,10 @@
 using GalriVio.AiMotionVideoLibrary.Core.Models.Api;
-using GalriVio.AiMotionVideoLibrary.Core.Responses;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
-using GalriVio.Client.SettingsLibrary.Services.Singleton;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.UserDataLibrary.Core.Models;
@@ -148,7 +146,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             cloudSortOrderByAiMotionVideoCloudId);
             foreach (var junc in jointList)
             {
-                AiMotionVideoEventJunctionRepository.Update(junc, asCloudSync: true);
+                AiMotionVideoEventJunctionRepository.Update(junc, skipChangeTracking: true);
             }
             if (jointList.Count > 0)
                 listChanged = true;
@@ -214,7 +212,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
         {
             effect.CloudId = null;
             effect.Deleted = true;
-            effect.CurrentSyncStatus = SyncStatus.SoftDeletedOnServer;
+            effect.CurrentSyncStatus = SyncStatus.CloudDeleted;
             AiMotionVideoRepository.Update(effect);
         }
     }

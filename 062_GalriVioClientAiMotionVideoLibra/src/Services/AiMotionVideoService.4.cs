@@ -1,13 +1,9 @@
-using GalriVio.Client.ApiClientLibrary.Models.ApiClasses;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using CommunityToolkit.Mvvm.Messaging;
 using GalriVio.Client.UserDataLibrary.Services;
-using GalriVio.AiMotionVideoLibrary.Core.Enumerations;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
-using GalriVio.Client.LocalDatabaseLibrary.Repositories.Connect.Models;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
-using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels.ViewModelFragments;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.SettingsLibrary.Services;
@@ -18,11 +14,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
-using GalriVio.AiMotionVideoLibrary.Core.Requests;
-using GalriVio.AiMotionVideoLibrary.Core.Responses;
-using GalriVio.Client.CommonLibrary.DependencyServices.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.UserDataLibrary.Models.ViewModels.ViewModelFragments;
 using System.IO.Compression;
 
 namespace GalriVio.Client.AiMotionVideoLibrary.Services;

@@ -276,7 +276,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
                                     // was created.
                                     _ = Task.Run(() =>
                                     {
-                                        AiMotionVideoEventJunctionRepository.Update(junc, doPrepareRecord: false);
+                                        AiMotionVideoEventJunctionRepository.Update(junc, skipChangeTracking: false);
                                     });
                                 }
                             };
@@ -327,7 +327,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
         {
             updateCurrentAiMotionVideoGalleryForceIds.TryAdd(juncLocalId, 0);
             // The Post result is discarded, so the caller returns before the gallery is rebuilt.
-            _ = _updateCurrentAiMotionVideosGalleryCoalescer.Post(new UpdateRequest(juncLocalId));
+            _updateCurrentAiMotionVideosGalleryCoalescer.Post(new UpdateRequest(juncLocalId));
         }
 
         public void DeleteByAiMotionVideoLocalId(int aiMotionVideoLocalId)

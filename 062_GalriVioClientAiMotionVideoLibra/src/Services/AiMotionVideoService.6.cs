@@ -4,13 +4,11 @@ using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
-using GalriVio.Client.ImageProcessorLibrary.Models.ViewModels;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
-using GalriVio.Client.VideoProcessorLibrary.Models.ViewModels;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
@@ -42,7 +40,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             // -1 marks the cover as unlinked. The change is written locally only, with syncToCloud
             // false.
             ai.CoverMediaLocalId = -1;
-            _aiAiMotionVideoRepository.Update(ai, syncToCloud: false);
+            _aiAiMotionVideoRepository.Update(ai, skipChangeTracking: true);
         }
     }
 
@@ -62,7 +60,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             // Clear the relationship but keep CoverMediaType.
             ai.CoverMediaCloudId = string.Empty;
             ai.CoverMediaLocalId = -1;
-            _aiAiMotionVideoRepository.Update(ai, syncToCloud: false);
+            _aiAiMotionVideoRepository.Update(ai, skipChangeTracking: true);
         }
     }
 
@@ -159,7 +157,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
                 if (string.IsNullOrEmpty(video.CloudId)) return;
                 entity.CoverMediaCloudId = video.CloudId;
                 entity.CoverMediaLocalId = coverMediaLocalId;
-                AiMotionVideoRepository.Update(entity, syncToCloud: false);
+                AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
             };
             video.SyncCompleted += handler;
         }
@@ -175,7 +173,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
                 if (string.IsNullOrEmpty(image.CloudId)) return;
                 entity.CoverMediaCloudId = image.CloudId;
                 entity.CoverMediaLocalId = coverMediaLocalId;
-                AiMotionVideoRepository.Update(entity, syncToCloud: false);
+                AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
             };
             image.SyncCompleted += handler;
         }
@@ -195,7 +193,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             if (string.IsNullOrEmpty(video.CloudId)) return;
             entity.InputVideoCloudId = video.CloudId;
             entity.InputVideoLocalId = inputVideoLocalId;
-            AiMotionVideoRepository.Update(entity, syncToCloud: false);
+            AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
         };
         video.SyncCompleted += handler;
     }
@@ -261,7 +259,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
 
     private void TryApplyResolvedMotionInputMediaCloudIds(AiMotionVideoLocalEntity entity)
     {
-        var resolvedImageCloudIds = LocalToCloudIds(entity.ReferenceImageLocalIds);
+        var resolvedImageCloudIds = GetImageCloudIds(entity.ReferenceImageLocalIds);
         // A missing video or an id of 0 or less maps to an empty string, so the list stays
         // index-aligned with ReferenceVideoLocalIds.
         var resolvedVideoCloudIds = entity.ReferenceVideoLocalIds?.Select(id =>
@@ -272,7 +270,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
 
         // Nothing is written until every image and video id resolves, so a partial list is never
         // saved.
-        if (HasUnresolvedCloudIds(resolvedImageCloudIds) || HasUnresolvedCloudIds(resolvedVideoCloudIds))
+        if (HasMissingCloudIds(resolvedImageCloudIds) || HasMissingCloudIds(resolvedVideoCloudIds))
             return;
 
         // A null local-id list produces a null result, which leaves the existing cloud-id list
@@ -283,7 +281,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
         if (resolvedVideoCloudIds != null)
             entity.ReferenceVideoCloudIds = resolvedVideoCloudIds;
 
-        AiMotionVideoRepository.Update(entity, syncToCloud: false);
+        AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
     }
 
     public void AddAiMotionVideoToCurrentEventByAiMotionVideoId(int aiMotionVideoLocalId)
@@ -329,7 +327,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             {
                 CloudId = juncFromApi.AiMotionVideoCloudId,
                 NotReadyToUse = true,
-                CurrentSyncStatus = SyncStatus.CloudOnlyNeedToSyncWithLocal
+                CurrentSyncStatus = SyncStatus.RemoteOnly
             };
             AiMotionVideoRepository.Insert(newAiMotionVideoLocalEntity);
             return false;
@@ -366,14 +364,14 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
             EventCloudId = eventDBInfo.CloudId,
             GeneratedTime = DateTime.UtcNow,
             SortOrder = sortOrder,
-            CurrentSyncStatus = SyncStatus.LocalOnlyNeedToSyncWithServer,
+            CurrentSyncStatus = SyncStatus.LocalOnly,
             UpdatedTime = DateTime.UtcNow
         };
         // A junction cloud id means the link came from the cloud, so the local copy is already
         // current.
         if (!string.IsNullOrEmpty(junctionCloudId))
         {
-            newJunction.CurrentSyncStatus = SyncStatus.LocalIsLatest;
+            newJunction.CurrentSyncStatus = SyncStatus.Synced;
             newJunction.CloudId = junctionCloudId;
         }
         var repositoryResponse = AiMotionVideoEventJunctionRepository.Insert(newJunction);
@@ -403,6 +401,6 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
     private void NewJunction_AiMotionVideoSyncCompleted(object? sender, AiMotionVideoEventJunctionLocalEntity e)
     {
         // Local-only save of the link once its template has synced.
-        AiMotionVideoEventJunctionRepository.Update(e, syncToCloud: false);
+        AiMotionVideoEventJunctionRepository.Update(e, skipChangeTracking: true);
     }
 }

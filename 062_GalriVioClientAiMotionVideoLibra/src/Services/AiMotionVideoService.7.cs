@@ -1,22 +1,15 @@
 using GalriVio.AiMotionVideoLibrary.Core.Models.Api;
-using GalriVio.AiMotionVideoLibrary.Core.Models.Api.Responds;
-using GalriVio.AiMotionVideoLibrary.Core.Models.Db.Responses;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
-using GalriVio.Client.AiMotionVideoLibrary.Models.Requests;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
 using GalriVio.Client.AiMotionVideoLibrary.Tasks;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
-using GalriVio.Client.ImageProcessorLibrary.Models.Constant;
-using GalriVio.Client.ImageProcessorLibrary.Models.Requests;
 using GalriVio.Client.ImageProcessorLibrary.Services;
-using GalriVio.Client.LocalDatabaseLibrary.Constants;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Enums;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
-using GalriVio.Client.VideoProcessorLibrary.Models.Requests;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.ComponentModel;
@@ -263,7 +256,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
 
     internal async Task RunPullMediaAsync(AiMotionVideoLocalEntity entity)
     {
-        var task = new AiMotionVideoPullMediasTask(entity.AiMotionVideoCloudId,entity.LocalId, AiMotionVideoRepository);
+        var task = new AiMotionVideoPullMediasTask(entity.CloudId,entity.LocalId, AiMotionVideoRepository);
         await task.RunAsync();
         // The ratio is read only after the pull has finished, so it sees the cover media the pull
         // stored.

@@ -1,17 +1,13 @@
 using System.ComponentModel;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
-using GalriVio.Client.AiMotionVideoLibrary.Models.Dto;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Models;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
-using GalriVio.Client.ApiClientLibrary.Models.ApiNodes;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
-using GalriVio.Client.FileManagementLibrary.Repositories;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
@@ -133,7 +129,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
 
                 entity.CurrentSyncStatus = SyncStatus.Synced;
                 entity.NotReadyToUse = false;
-                AiMotionVideoRepository.Update(entity, validateDate: true);
+                AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
                 AiMotionVideoRepository.MarkAsPulled(entity);
             }
         }
@@ -391,7 +387,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
                 entity.CoverMediaCloudId = image.CloudId;
                 entity.CoverMediaType = MediaType.Image;
             }
-            AiMotionVideoRepository.Update(entity, validateDate: false);
+            AiMotionVideoRepository.Update(entity, skipChangeTracking: false);
         }
 
         private void SetMediaCloudId(int entityLocalId, VideoLocalEntity video)
@@ -404,7 +400,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
                 entity.CoverMediaCloudId = video.CloudId;
                 entity.CoverMediaType = MediaType.Video;
             }
-            AiMotionVideoRepository.Update(entity, validateDate: false);
+            AiMotionVideoRepository.Update(entity, skipChangeTracking: false);
         }
 
         /// <summary>

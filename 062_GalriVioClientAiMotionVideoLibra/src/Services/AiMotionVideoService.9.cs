@@ -1,20 +1,15 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using GalriVio.BaseClassLibrary.Core.Interfaces;
-using GalriVio.Client.AiMotionVideoLibrary.Interfaces;
 using GalriVio.Client.AiMotionVideoLibrary.Models;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
-using GalriVio.Client.AiMotionVideoLibrary.Stores;
-using GalriVio.Client.AiMotionVideoLibrary.ViewModels;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
-using GalriVio.Client.ImageProcessorLibrary.Stores;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
-using GalriVio.Client.VideoProcessorLibrary.Stores;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 

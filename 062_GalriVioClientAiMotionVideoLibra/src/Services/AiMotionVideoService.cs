@@ -1,16 +1,11 @@
 using GalriVio.AiMotionVideoLibrary.Core.Models.Api;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
-using GalriVio.AiMotionVideoLibrary.Core.Models.Enum;
-using GalriVio.AiMotionVideoLibrary.Core.Models.Results;
-using GalriVio.Client.AiMotionVideoLibrary.Helpers;
-using GalriVio.Client.AiMotionVideoLibrary.Models.BaseModels;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Repositories;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.Operations;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
@@ -93,7 +88,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
         entity.ActiveServerUpdatedAtUtc = default;
         // The status alone drives the follow-up; Deleted is left unchanged, so the row stays
         // visible locally.
-        entity.CurrentSyncStatus = SyncStatus.PendingCloudUpdate;
+        entity.CurrentSyncStatus = SyncStatus.LocalOnly;
 
         _aiAiMotionVideoRepository.Update(entity, true);
     }

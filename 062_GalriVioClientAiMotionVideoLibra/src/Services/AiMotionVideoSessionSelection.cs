@@ -31,13 +31,13 @@ public sealed class AiMotionVideoSessionSelection
     /// Pending means ProcessStatus None; the first pending job in board order is chosen.
     /// </summary>
     public AiMotionVideoGenerateResultLocalEntity? JobToSelect =>
-        Jobs.FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.None);
+        Jobs.FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     public bool IsSelectionNeeded =>
-        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.None);
+        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     public bool IsSuccessNeeded =>
-        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Success);
+        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Completed);
 
     public void SelectByJunction(int junctionLocalId)
     {
@@ -79,6 +79,6 @@ public sealed class AiMotionVideoSessionSelection
                 AiEffectSessionTransformer.LayerDimension(layer, "Width"),
                 AiEffectSessionTransformer.LayerDimension(layer, "Height")));
         // Only this job is flagged as changed, and it is not restarted.
-        _board.Board.RequestChanged(new[] { job }, restart: false);
+        _board.Board.RequestChanged(new[] { job }, announceSelection: false);
     }
 }

@@ -506,7 +506,7 @@ public sealed class AiMotionVideoSessionTransformer(
     }
 
     protected override MediaLocalEntity? ResolveResultMedia(AiMotionVideoGenerateResultLocalEntity job)
-        => job.ProcessStatus == GalriVio.Client.SettingsLibrary.Enums.ProcessLocalResultStatus.Success && !string.IsNullOrEmpty(job.ResultMediaCloudId)
+        => job.ProcessStatus == GalriVio.Client.SettingsLibrary.Enums.ProcessLocalResultStatus.Completed && !string.IsNullOrEmpty(job.ResultMediaCloudId)
             ? videos.Repository.GetByCloudId(job.ResultMediaCloudId!).ResponseObject
             : null;
 

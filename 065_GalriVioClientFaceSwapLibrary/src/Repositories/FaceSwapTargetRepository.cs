@@ -1,4 +1,3 @@
-using GalriVio.Client.ApiClientLibrary.Services.RemoteApiService;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FaceSwapLibrary.Models.Entities;
 using GalriVio.Client.MediaTransformersBaseLibrary.Repositories;

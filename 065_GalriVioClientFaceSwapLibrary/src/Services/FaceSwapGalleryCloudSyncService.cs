@@ -138,7 +138,7 @@ public class FaceSwapGalleryCloudSyncService : BaseVersionControlCloudSyncServic
     }
 
     protected override Task PullEntityMediaAsync(FaceSwapGalleryLocalEntity entity)
-        => _galleryService.RunPullGalleryImageAsync(entity);
+        => _galleryService.AtomicGallerySwapAsync(entity);
 
     private DateTime _lastListReconcileUtc = DateTime.MinValue;
     private static readonly TimeSpan ListReconcileInterval = TimeSpan.FromMinutes(1);

@@ -134,7 +134,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 _galleryService.InvalidatePhantomCloudIdForRecreate(junction.GalleryLocalId);
 
                 junction.GalleryCloudId = null;
-                junction.CurrentSyncStatus = SyncStatus.LocalNotSyncedToCloud;
+                junction.CurrentSyncStatus = SyncStatus.LocalOnly;
                 JunctionRepository.Update(junction, true);
 
                 return Task.CompletedTask;

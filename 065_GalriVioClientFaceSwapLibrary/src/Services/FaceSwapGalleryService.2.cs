@@ -160,10 +160,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 _galleryRepository.Delete(faceSwapGalleryLocalEntity);
 
                 _ = _userDialogNotifier.ShowDialogMessageAsync(
-                    type: UserDialogNotifierType.OkOnly,
-                    messageText: "An error occurred while creating the gallery. Please try again later.",
-                    titleText: "Failed to create gallery",
-                    okButtonText: "OK"
+                    type: UserDialogNotifierType.Error,
+                    message: "An error occurred while creating the gallery. Please try again later.",
+                    title: "Failed to create gallery",
+                    primaryButtonText: "OK"
                     );
 
                 return new RepositoryResponse<FaceSwapGalleryLocalEntity>(false) { Message = "Failed to add gallery to event." };
@@ -203,10 +203,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             if (!result.Success)
             {
                 _ = _userDialogNotifier.ShowDialogMessageAsync(
-                        type: UserDialogNotifierType.OkOnly,
-                        messageText: "Failed to import image. Please try again.",
-                        titleText: "Error",
-                        okButtonText: "OK"
+                        type: UserDialogNotifierType.Error,
+                        message: "Failed to import image. Please try again.",
+                        title: "Error",
+                        primaryButtonText: "OK"
                         );
                 return new RepositoryResponse<FaceSwapGalleryLocalEntity>(false) { Message = "Failed to import image." };
             }
@@ -229,7 +229,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             // Only a gallery that already exists in the cloud is marked for a pending update.
             if (gallery.IsCloudObjectExist)
             {
-                gallery.CurrentSyncStatus = SyncStatus.PendingUpdate;
+                gallery.CurrentSyncStatus = SyncStatus.LocalChanged;
             }
 
             if (!image.IsCloudObjectExist)
@@ -239,10 +239,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 var galleryLocalId = gallery.LocalId;
                 var imageLocalId = image.LocalId;
                 _pushMediaSync.AttachPushHandler(
-                    entity: image,
-                    parentLocalId: galleryLocalId,
+                    media: image,
+                    entityLocalId: galleryLocalId,
                     mediaType: GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Regular,
-                    onCloudIdAssigned: cloudId =>
+                    onCloudIdReady: cloudId =>
                     {
                         // The gallery is read again by id rather than captured, because the cloud
                         // id may arrive long after this call. The cover is updated only if it
@@ -270,10 +270,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             {
                 _logger.LogError("Failed to set cover image for FaceSwapGallery: {ErrorMessage}", response.Message);
                 _ = _userDialogNotifier.ShowDialogMessageAsync(
-                        type: UserDialogNotifierType.OkOnly,
-                        messageText: "Failed to set cover image for gallery.",
-                        titleText: "Error",
-                        okButtonText: "OK"
+                        type: UserDialogNotifierType.Error,
+                        message: "Failed to set cover image for gallery.",
+                        title: "Error",
+                        primaryButtonText: "OK"
                         );
             }
 
@@ -409,7 +409,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
         {
             gallery.CloudId = null;
             gallery.Deleted = true;
-            gallery.CurrentSyncStatus = SyncStatus.DeleteCompleted;
+            gallery.CurrentSyncStatus = SyncStatus.CloudDeleted;
             _galleryRepository.Update(gallery);
         }
 

@@ -1,11 +1,8 @@
-using GalriVio.BaseClassLibrary.Core.Models.Dto;
-using GalriVio.Client.CommonLibrary.Events;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FaceSwapLibrary.Extensions;
 using GalriVio.Client.FaceSwapLibrary.Models.Entities;
-using GalriVio.Client.FaceSwapLibrary.Models.Logic;
 using GalriVio.Client.FaceSwapLibrary.Models.ViewModels;
 using GalriVio.Client.FaceSwapLibrary.Repositories;
 using GalriVio.Client.ImageProcessorLibrary.Interfaces;
@@ -133,7 +130,7 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<FaceSwapG
         return JunctionHelper.ReorderAndGetNextSortOrder(eventLocalId);
     }
 
-    public void RequestUpdateAllGalleries(int forceLocalId)
+    public void RequestUpdateAllGalleries(int forceLocalId = -1)
     {
         // The id is stored before the debounced request, because debouncing may collapse several
         // requests into one run that must still refresh every one of them.
@@ -141,7 +138,7 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<FaceSwapG
         _updateAllGalleriesDebouncer.Request(forceLocalId);
     }
 
-    public void RequestUpdateCurrentGalleryList(int forceLocalId)
+    public void RequestUpdateCurrentGalleryList(int forceLocalId = -1)
         => _updateCurrentEventGalleriesCoalescer.Post(new UpdateRequest(forceLocalId));
 
     public void RequestUpdateCurrentGalleryPopup()
@@ -176,7 +173,7 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<FaceSwapG
         // Only the user's own galleries that are ready, not deleted and not being deleted are
         // listed, newest local id first.
         var newGalleryList = allGalleries
-            .Where(x => x.CurrentSyncStatus != SyncStatus.Deleting)
+            .Where(x => x.CurrentSyncStatus != SyncStatus.LocalDeleted)
             .Where(x => !x.Deleted)
             .Where(x => !x.NotReadyToUse)
             .Where(x => x.IsOwnedByUser(_auth.UserId))

@@ -1,19 +1,14 @@
 using System.ComponentModel;
-using GalriVio.Client.ApiClientLibrary.Configuration;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
-using GalriVio.Client.ApiClientLibrary.Interfaces.RequestResults;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Interfaces;
 using GalriVio.Client.FaceSwapLibrary.Models.Entities;
 using GalriVio.Client.FaceSwapLibrary.Models.ViewModels;
 using GalriVio.Client.FaceSwapLibrary.Repositories;
-using GalriVio.Client.LocalDatabaseLibrary.Constants;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
-using GalriVio.Client.UserDataLibrary.Managers;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Services;
-using GalriVio.Client.UserDataLibrary.SyncServices;
 using GalriVio.FaceSwapLibrary.Core.Models.Dto;
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -126,8 +121,8 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<FaceSwapG
                         // the UI thread when invoked.
                         newVm.UpdateDb = () => Task.Run(() =>
                         {
-                            _galleryRepository.Update(newEntity, updateModifiedProperties: false);
-                            _junctionRepository.Update(junc, updateModifiedProperties: false);
+                            _galleryRepository.Update(newEntity, skipChangeTracking: true);
+                            _junctionRepository.Update(junc, skipChangeTracking: true);
                         });
                         // Clamping keeps Insert within range when the collection is shorter than
                         // insertOrder.

@@ -154,7 +154,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                         else
                         {
                             entity.UpdateStagingParameters(model, model.VersionNumber, model.UpdatedAtUtc.ToUniversalTime());
-                            entity.CurrentSyncStatus = SyncStatus.UpdateListRequireDownload;
+                            entity.CurrentSyncStatus = SyncStatus.PullSyncing;
                             _galleryRepository.Update(entity);
                         }
                     }

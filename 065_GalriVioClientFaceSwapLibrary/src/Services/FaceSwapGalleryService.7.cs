@@ -4,12 +4,7 @@ using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GalriVio.BaseClassLibrary.Core.Responses;
-using GalriVio.BaseClassLibrary.Core.Validation;
-using GalriVio.Client.CommonLibrary.Exceptions;
-using GalriVio.Client.CommonLibrary.Exceptions.Server;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Models.Results;
-using GalriVio.Client.CommonLibrary.Utilities;
 using GalriVio.Client.SettingsLibrary;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Services;
@@ -19,14 +14,11 @@ using Microsoft.Extensions.Logging;
 using GalriVio.Client.FaceSwapLibrary.Models.Entities;
 using GalriVio.Client.FaceSwapLibrary.Models.ViewModels;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
-using GalriVio.Client.FileManagementLibrary.Models.Results;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Repositories;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Entities;
-using GalriVio.Client.MediaTransformersBaseLibrary.Models.ViewModels;
 using GalriVio.Client.MediaTransformersBaseLibrary.Extensions;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
@@ -42,7 +34,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services;
 public partial class FaceSwapGalleryService : JunctionBoundServiceBase<
   FaceSwapGalleryLocalEntity, FaceSwapGalleryEventJunctionLocalEntity>, INotifyPropertyChanged
 {
-  public record GetRequest(EntityDbInfo DbInfo);
+  // repeats GetRequest in FaceSwapGalleryService.6.cs: public record GetRequest(EntityDbInfo DbInfo);
 
   #region Restore Default Gallery
 
@@ -72,7 +64,7 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<
   /// With no staging media the swap happens at once. Otherwise it is left to the pull handlers,
   /// which call CheckGalleryMediasPulled as each image gets a local path.
   /// </summary>
-  private async Task AtomicGallerySwapAsync(FaceSwapGalleryLocalEntity entity)
+  internal async Task AtomicGallerySwapAsync(FaceSwapGalleryLocalEntity entity)
   {
     var stagingMedias = GetGalleryEntityStagingMedias(entity);
     if (stagingMedias.Count == 0)
@@ -90,14 +82,14 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<
       if (mediaInfo.MediaType != MediaType.Image) continue;
 
       var importResult = await _imageService.ImportFromCloudByCloudIdAsync(
-        mediaInfo.CloudId, skipTransform: skipTransform);
+        mediaInfo.CloudId);
 
       // The first failed import marks the gallery Failed and stops. Handlers already attached for
       // earlier images stay attached.
       if (!importResult.Success)
       {
-        entity.CurrentSyncStatus = SyncStatus.Failed;
-        _galleryRepository.Update(entity, propagateSync: true);
+        entity.CurrentSyncStatus = SyncStatus.PullFailed;
+        _galleryRepository.Update(entity, skipChangeTracking: false);
         return;
       }
 

@@ -119,8 +119,8 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
 			gallery.CloudId = null;
 			gallery.ActiveServerVersion = 0;
 			gallery.ActiveServerUpdatedAtUtc = default;
-			gallery.CurrentSyncStatus = SyncStatus.Pending;
-			_galleryRepository.Update(gallery, markAsPending: true);
+			gallery.CurrentSyncStatus = SyncStatus.LocalOnly;
+			_galleryRepository.Update(gallery, skipChangeTracking: false);
 		}
 
 		public void OnImageRemoteDeleted(string imageCloudId)
@@ -135,7 +135,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
 				g.CoverImageCloudId = null;
 				// Not marked pending, because this change mirrors a deletion that already happened
 				// remotely.
-				_galleryRepository.Update(g, markAsPending: false);
+				_galleryRepository.Update(g, skipChangeTracking: true);
 			}
 		}
 		public ObservableCollection<FaceSwapGalleryPopupViewModel> GalleriesAll { get; } = new ObservableCollection<FaceSwapGalleryPopupViewModel>();
@@ -304,7 +304,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
 						{
 							g.AspectRatio = newRatio;
 							// Marked pending so the repaired ratio is pushed on the next sync.
-							_galleryRepository.Update(g, markAsPending: true);
+							_galleryRepository.Update(g, skipChangeTracking: false);
 							fixedCount++;
 						}
 					}

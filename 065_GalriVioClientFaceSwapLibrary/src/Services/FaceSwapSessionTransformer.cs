@@ -212,7 +212,7 @@ public sealed class FaceSwapSessionTransformer(
     /// </summary>
     protected override MediaLocalEntity? ResolveResultMedia(FaceSwapGenerateResultLocalEntity job)
     {
-        if (job.ProcessStatus == ProcessLocalResultStatus.Success
+        if (job.ProcessStatus == ProcessLocalResultStatus.Completed
             && !String.IsNullOrEmpty(job.ResultMediaCloudId))
         {
             return _images.Repository.GetByCloudId(job.ResultMediaCloudId).ResponseObject;
@@ -232,7 +232,7 @@ public sealed class FaceSwapSessionTransformer(
 
         // A succeeded job never falls back to the target image, even when its result media cannot
         // be resolved.
-        if (result.ProcessStatus == ProcessLocalResultStatus.Success) return ResolveResultMedia(result);
+        if (result.ProcessStatus == ProcessLocalResultStatus.Completed) return ResolveResultMedia(result);
 
         // A preview render shows the requested target's image until the result arrives.
         if (options.PreviewRender && !String.IsNullOrEmpty(result.Request?.Data?.ImageCloudId))

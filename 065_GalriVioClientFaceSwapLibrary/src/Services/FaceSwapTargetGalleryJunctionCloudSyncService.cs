@@ -94,8 +94,8 @@ public class FaceSwapTargetGalleryJunctionCloudSyncService : BaseJunctionCloudSy
         if (junction is null) return;
         // A link missing either cloud id is marked DELETED_FROM_LOCAL without a request and is not
         // requeued.
-        if (!junction.IsTargetCloudIdExist) { junction.CurrentSyncStatus = SyncStatus.DELETED_FROM_LOCAL; return; }
-        if (!junction.IsGalleryCloudIdExist) { junction.CurrentSyncStatus = SyncStatus.DELETED_FROM_LOCAL; return; }
+        if (!junction.IsTargetCloudIdExist) { junction.CurrentSyncStatus = SyncStatus.LocalDeleted; return; }
+        if (!junction.IsGalleryCloudIdExist) { junction.CurrentSyncStatus = SyncStatus.LocalDeleted; return; }
 
         var request = new TargetGalleryConnectionRequest { TargetGallery = junction.GetDtoModel() };
         var response = await ApiClientService.SendPostRequest<TargetGalleryConnectionRequest, TargetGalleryConnectionResponse>(
@@ -107,7 +107,7 @@ public class FaceSwapTargetGalleryJunctionCloudSyncService : BaseJunctionCloudSy
             // link DELETED_FROM_LOCAL and requeues it.
             if (response.ResultCode == GalriVio.FaceSwapLibrary.Core.Enums.FaceSwapResultCode.ConnectionAlreadyExists)
                 junction.TargetCloudId = null;
-            junction.CurrentSyncStatus = SyncStatus.DELETED_FROM_LOCAL;
+            junction.CurrentSyncStatus = SyncStatus.LocalDeleted;
             MainQueue.Enqueue(junction.LocalId);
             return;
         }
@@ -137,7 +137,7 @@ public class FaceSwapTargetGalleryJunctionCloudSyncService : BaseJunctionCloudSy
         if (!response.Success && response.ResultCode != GalriVio.FaceSwapLibrary.Core.Enums.FaceSwapResultCode.ActionNotValidYouAreNotOwner)
         {
             // Other failures return the link to SAVED_TO_LOCAL so the update is retried.
-            junction.CurrentSyncStatus = SyncStatus.SAVED_TO_LOCAL;
+            junction.CurrentSyncStatus = SyncStatus.LocalChanged;
             MainQueue.Enqueue(junction.LocalId);
             return;
         }
@@ -150,7 +150,7 @@ public class FaceSwapTargetGalleryJunctionCloudSyncService : BaseJunctionCloudSy
         junction.Name = response.TargetGallery.Name;
         // The updated time is set to now, then the link is marked synced under the server cloud
         // id.
-        JunctionRepository.Update(junction, isMarkUpdatedTimeToNow: true);
+        JunctionRepository.Update(junction, skipChangeTracking: false);
         JunctionRepository.MarkAsSynced(junction, junction.CloudId!);
     }
 
@@ -165,7 +165,7 @@ public class FaceSwapTargetGalleryJunctionCloudSyncService : BaseJunctionCloudSy
         if (!response.Success)
         {
             // A failed disconnect keeps the link pending deletion and retries it.
-            junction.CurrentSyncStatus = SyncStatus.TO_BE_DELETED_FROM_CLOUD;
+            junction.CurrentSyncStatus = SyncStatus.LocalDeleted;
             MainQueue.Enqueue(junction.LocalId);
             return;
         }
@@ -173,7 +173,7 @@ public class FaceSwapTargetGalleryJunctionCloudSyncService : BaseJunctionCloudSy
         // The cloud id is cleared before the local delete. If that delete fails, the link is
         // queued again.
         junction.CloudId = null;
-        junction.CurrentSyncStatus = SyncStatus.DELETED_FROM_CLOUD;
+        junction.CurrentSyncStatus = SyncStatus.CloudDeleted;
         var deleteResult = JunctionRepository.Delete(junction);
         if (!deleteResult.Success)
             MainQueue.Enqueue(junction.LocalId);

@@ -13,7 +13,6 @@ using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
-using GalriVio.Client.UserDataLibrary.Models.Events;
 using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.FaceSwapLibrary.Core.Enums;
 using GalriVio.FaceSwapLibrary.Core.Models.Api;
@@ -489,7 +488,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             {
                 ImageLocalId = image.LocalId,
                 ImageCloudId = image.CloudId,
-                CurrentSyncStatus = SyncStatus.Pending,
+                CurrentSyncStatus = SyncStatus.LocalOnly,
                 AspectRatio = image.Width > 0 && image.Height > 0 ? image.AspectRatio : 0
             };
 
@@ -621,7 +620,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                         {
                             // A pending junction was never uploaded, so it is removed outright.
                             // Any other gets a delete request that sync carries to the cloud.
-                            var deleteResponse = junc.CurrentSyncStatus == SyncStatus.Pending
+                            var deleteResponse = junc.CurrentSyncStatus == SyncStatus.LocalOnly
                                 ? _junctionRepository.Delete(junc)
                                 : _junctionRepository.DeleteRequest(junc);
 
@@ -679,7 +678,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                     {
                         _junctionRepository.Delete(junc);
                     }
-                    else if (junc.CurrentSyncStatus == SyncStatus.Pending)
+                    else if (junc.CurrentSyncStatus == SyncStatus.LocalOnly)
                     {
                         var deleteResponse = _junctionRepository.Delete(junc);
                         if (!deleteResponse.Success)
@@ -1226,7 +1225,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                                 // is pulled. NotReadyToUse keeps it out of the shown lists. It
                                 // goes into the dictionary so a later reply entry with the same
                                 // target cloud id reuses it and doesn't insert a second one.
-                                var stub = new FaceSwapTargetLocalEntity { CurrentSyncStatus = SyncStatus.Pulled, CloudId = dto.TargetCloudId, NotReadyToUse = true };
+                                var stub = new FaceSwapTargetLocalEntity { CurrentSyncStatus = SyncStatus.PullCompleted, CloudId = dto.TargetCloudId, NotReadyToUse = true };
                                 _targetRepository.Insert(stub);
                                 if (!string.IsNullOrEmpty(stub.CloudId))
                                     localTargetsByCloudId[stub.CloudId!] = stub;
@@ -1344,7 +1343,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                     // not tried.
                     if (!imageResult.Success)
                     {
-                        entity.CurrentSyncStatus = SyncStatus.Pulled;
+                        entity.CurrentSyncStatus = SyncStatus.PullCompleted;
                         _targetRepository.Update(entity);
                         return;
                     }
@@ -1353,8 +1352,8 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                     // Completion counts only once the image has a local path. Each completion
                     // rechecks all staging media.
                     _pullMediaSync.AttachPullHandler(imageResult.Image!, pullEntityLocalId, MediaType.Image,
-                        shouldNotify: img => !string.IsNullOrEmpty(((ImageLocalEntity)img).LocalPath),
-                        onComplete: () => CheckTargetMediasPulled(pullEntityLocalId));
+                        isDownloaded: img => !string.IsNullOrEmpty(((ImageLocalEntity)img).LocalPath),
+                        onDownloadComplete: () => CheckTargetMediasPulled(pullEntityLocalId));
                 }
             }
         }
@@ -1644,7 +1643,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 TargetCloudId = target.CloudId,
                 SortOrder = sortOrder,
                 Name = name ?? string.Empty,
-                CurrentSyncStatus = SyncStatus.Pending,
+                CurrentSyncStatus = SyncStatus.LocalOnly,
                 GeneratedTime = DateTime.UtcNow,
                 UpdatedTime = DateTime.UtcNow
             };

@@ -9,7 +9,7 @@ namespace GalriVio.Client.AiEffectLibrary.Models;
 public static class PromptImageGeneration
 {
     public const AiEffectProvider Provider = AiEffectProvider.Grok;
-    public const AiEffectQuality Quality = AiEffectQuality.Low;
+    public const AiEffectQuality Quality = AiEffectQuality.QualityLow;
 
     public static AiEffectDtoModel CreateData(string prompt)
     {

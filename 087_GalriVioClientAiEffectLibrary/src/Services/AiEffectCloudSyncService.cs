@@ -11,6 +11,7 @@ using GalriVio.Client.UserDataLibrary.Helpers;
 using GalriVio.Client.UserDataLibrary.Interfaces;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using Microsoft.Extensions.Logging;
+using Core = GalriVio.AiEffectLibrary.Core;
 
 namespace GalriVio.Client.AiEffectLibrary.Services;
 
@@ -84,7 +85,7 @@ public class AiEffectCloudSyncService : BaseVersionControlCloudSyncService<AiEff
     {
         var result = await ApiClientService.SendPostRequest<Core.Models.Api.CreateNewAiEffectRequest, Core.Models.Api.CreateNewAiEffectResponse>(
             "aieffect/createeffect",
-            payload: new Core.Models.Api.CreateNewAiEffectRequest { AiEffectDtoModel = entity.GetDtoModel() });
+            request: new Core.Models.Api.CreateNewAiEffectRequest { AiEffectDtoModel = entity.GetDtoModel() });
 
         return new CloudCreateResult<AiEffectDtoModel>
         {
@@ -121,7 +122,7 @@ public class AiEffectCloudSyncService : BaseVersionControlCloudSyncService<AiEff
         // detect an edit made elsewhere in the meantime.
         var result = await ApiClientService.SendPostRequest<Core.Models.Api.UpdateAiEffectRequest, Core.Models.Api.UpdateAiEffectResponse>(
             "aieffect/updateeffect",
-            payload: new Core.Models.Api.UpdateAiEffectRequest
+            request: new Core.Models.Api.UpdateAiEffectRequest
             {
                 AiEffectDtoModel = dtoModel,
                 ExpectedServerVersion = entity.ActiveServerVersion,
@@ -148,7 +149,7 @@ public class AiEffectCloudSyncService : BaseVersionControlCloudSyncService<AiEff
     {
         var result = await ApiClientService.SendPostRequest<Core.Models.Api.GetAiEffectRequest, Core.Models.Api.GetAiEffectResponse>(
             "aieffect/geteffect",
-            payload: new Core.Models.Api.GetAiEffectRequest
+            request: new Core.Models.Api.GetAiEffectRequest
             {
                 CloudId = entity.CloudId,
                 CurrentServerVersion = entity.ActiveServerVersion

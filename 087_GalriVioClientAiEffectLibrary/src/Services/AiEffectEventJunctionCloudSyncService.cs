@@ -60,13 +60,13 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             if (ResolveSide(junction, junction.IsEffectCloudIdExist,
                     () => _aiEffectService.AiEffectRepository.GetById(junction.EffectLocalId),
                     (j, cloudId) => j.EffectCloudId = cloudId)
-                == JunctionSideResult.Deferred)
+                == JunctionSideResult.NotYetAvailable)
                 return false;
 
             if (ResolveSide(junction, junction.IsEventCloudIdExist,
                     () => _eventManagementService.GetById(junction.EventLocalId),
                     (j, cloudId) => j.EventCloudId = cloudId)
-                == JunctionSideResult.Deferred)
+                == JunctionSideResult.NotYetAvailable)
                 return false;
 
             return true;
@@ -86,7 +86,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                 // The link drops the stale effect cloud id and goes back to AddedOffline, as if it
                 // had never been sent.
                 junction.EffectCloudId = null;
-                junction.CurrentSyncStatus = SyncStatus.AddedOffline;
+                junction.CurrentSyncStatus = SyncStatus.LocalOnly;
                 _ = JunctionRepository.Update(junction);
             }
             else

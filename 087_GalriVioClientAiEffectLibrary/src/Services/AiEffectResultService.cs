@@ -7,7 +7,6 @@ using GalriVio.Client.AiEffectLibrary.Repositories;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
-using GalriVio.Client.MediaTransformersBaseLibrary.Utility;
 
 namespace GalriVio.Client.AiEffectLibrary.Services;
 

@@ -1,19 +1,9 @@
 using System.Diagnostics;
-using GalriVio.BaseClassLibrary.Core.Models;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
-using GalriVio.Client.AiEffectLibrary.Models.Models;
-using GalriVio.Client.AiEffectLibrary.Models.Repositories;
-using GalriVio.Client.AiEffectLibrary.Models.Services;
-using GalriVio.Client.ApiClientLibrary.Interfaces.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Interfaces.Services;
-using GalriVio.Client.FileManagementLibrary.AppGlobalManager.Models;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Interfaces.AppGlobalManager.Models;
-using GalriVio.Client.FileManagementLibrary.Interfaces.AppLocationManager;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
-using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces.Repository;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
@@ -27,7 +17,6 @@ using System.ComponentModel;
 using System.Text.Json;
 using GalriVio.AiEffectLibrary.Core.Models.Dto;
 using GalriVio.AiEffectLibrary.Core.Models.Api;
-using GalriVio.AiEffectLibrary.Core.Models.Dtos;
 using GalriVio.BaseClassLibrary.Core.Extensions;
 using GalriVio.Client.ApiClientLibrary.Models;
 using GalriVio.Client.CommonLibrary.Models;
@@ -68,7 +57,7 @@ public partial class AiEffectService : INotifyPropertyChanged
         // Captures the account before the request so that a reply for a previous account is
         // dropped instead of being written into the current account's junctions.
         var requestUserId = _auth.UserId; // hesap-geçiş guard'ı
-        GetEventAiEffectsResponse response = await _apiClientService.SendPostRequest<GetEventAiEffectsRequest, GetEventAiEffectsResponse>("aieffect/geteventeffects", req, Timeout: 60);
+        GetEventAiEffectsResponse response = await _apiClientService.SendPostRequest<GetEventAiEffectsRequest, GetEventAiEffectsResponse>("aieffect/geteventeffects", req, TimeoutSeconds: 60);
         if (!string.Equals(_auth.UserId, requestUserId, StringComparison.Ordinal))
         {
             Trace.WriteLine("[TENANTGUARD] GetEventEffectJuncs cevabi atildi: istek sirasinda hesap degisti");
@@ -102,8 +91,7 @@ public partial class AiEffectService : INotifyPropertyChanged
             {
                 foreach (var toRemove in toRemoveLocally)
                 {
-                    var entityUpdated =
-                        DeleteFromEventByEffectId(toRemove.EffectCloudId, request.DbInfo.LocalId);
+                    DeleteFromEventByEffectId(toRemove.EffectCloudId, request.DbInfo.LocalId);
                 }
             }
         }
@@ -181,7 +169,7 @@ public partial class AiEffectService : INotifyPropertyChanged
                 (junc, order) => junc.SortOrder = order,
                 cloudOrderByEffect);
             foreach (var astirilan in aligned)
-                AiEffectEventJunctionRepository.Update(astirilan, requestToDatabase: true);
+                AiEffectEventJunctionRepository.Update(astirilan, skipChangeTracking: true);
 
             if (aligned.Count > 0)
                 RequestUpdateCurrentEffectGalleryList(-1);
@@ -294,7 +282,7 @@ public partial class AiEffectService : INotifyPropertyChanged
                 Count = PublicEffectRequestCount
             };
 
-            GetPublicAiEffectResponse? response = await _apiClientService.SendPostRequest<GetPublicAiEffectRequest, GetPublicAiEffectResponse>("aieffect/getpubliceffects", req, Timeout: 60);
+            GetPublicAiEffectResponse? response = await _apiClientService.SendPostRequest<GetPublicAiEffectRequest, GetPublicAiEffectResponse>("aieffect/getpubliceffects", req, TimeoutSeconds: 60);
             if (!response.Success) return;
 
             foreach (var newEffectDto in response.Effects)

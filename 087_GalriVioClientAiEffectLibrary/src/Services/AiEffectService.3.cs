@@ -214,7 +214,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                 //Kullanıcıya ait olmayan efekt sunucudan silinmez, yalnız yerelde silinmiş olarak işaretlenir
                 effect.CloudId = null;
                 effect.Deleted = true;
-                effect.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.FullSync;
+                effect.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.Synced;
                 AiEffectRepository.Update(effect, false);
                 return;
             }
@@ -235,7 +235,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                 // keeps its CloudId and state.
                 effect.CloudId = null;
                 effect.Deleted = true;
-                effect.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.FullSync;
+                effect.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.Synced;
                 AiEffectRepository.Update(effect, false);
             }
         }
@@ -284,7 +284,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
 
         public void RequestUpdateDefaultEffectsGalleryList()
         {
-            _updateDefaultEffectsDebouncer.Request();
+            _updateDefaultEffectsDebouncer.Request(-1);
         }
     }
 }

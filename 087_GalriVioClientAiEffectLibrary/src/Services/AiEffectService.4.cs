@@ -1,12 +1,8 @@
-using GalriVio.Client.ApiClientLibrary.Controllers;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Repositories;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.CommonLibrary.Settings;
-using GalriVio.Client.FileManagementLibrary.Models.ViewModels.FilePicker;
-using GalriVio.Client.FileManagementLibrary.Repositories.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Services;

@@ -1,15 +1,10 @@
 using System.Collections.Concurrent;
-using GalriVio.Client.AiEffectLibrary.Factories;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Repositories;
-using GalriVio.Client.ApiClientLibrary.Localization;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.ImageProcessorLibrary.Factories;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
-using GalriVio.Client.MediaTransformersBaseLibrary.Filters.MediaInfo;
 using GalriVio.Client.SettingsLibrary.Services;
-using GalriVio.Client.UserDataLibrary.Caching;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -1,5 +1,3 @@
-using GalriVio.Client.AiEffectLibrary.Interfaces;
-using GalriVio.Client.AiEffectLibrary.Models.Constants;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Repositories;
@@ -9,8 +7,6 @@ using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
-using GalriVio.Client.LocalDatabaseLibrary.Models.Constants;
-using GalriVio.Client.UserDataLibrary.Enums;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Services;
 using Microsoft.Extensions.Logging;

@@ -1,25 +1,14 @@
 using GalriVio.AiEffectLibrary.Core.Enums;
 using GalriVio.AiEffectLibrary.Core.Models.Dto;
-using GalriVio.Client.AiEffectLibrary.Models.Dto;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Repositories;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Constants;
-using GalriVio.Client.FileManagementLibrary.Events;
-using GalriVio.Client.FileManagementLibrary.Models.Dto;
-using GalriVio.Client.ImageProcessorLibrary.Common.Extensions;
-using GalriVio.Client.ImageProcessorLibrary.Common.Helpers;
-using GalriVio.Client.ImageProcessorLibrary.EventParams;
-using GalriVio.Client.ImageProcessorLibrary.Models.Dto;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
-using GalriVio.Client.ImageProcessorLibrary.Models.Options;
-using GalriVio.Client.ImageProcessorLibrary.Models.ViewModels;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Models;
-using GalriVio.Client.UserDataLibrary.Models.EventParams;
-using GalriVio.Client.UserDataLibrary.Models.Options;
 using GalriVio.Client.UserDataLibrary.Services;
 using Microsoft.Extensions.Logging;
 using System;
@@ -60,7 +49,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
 
                 entity.CoverImageCloudId = imageRef.CloudId;
                 entity.CoverImageLocalId = imageRef.LocalId;
-                entity.SelectedCoverImageOptionType = EffectCoverImageOptionType.LocalImage;
+                entity.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomImage;
                 // A zero width or height leaves the previous aspect ratio in place.
                 if (imageRef.Width > 0 && imageRef.Height > 0)
                     entity.CoverAspectRatio = imageRef.AspectRatio;
@@ -109,7 +98,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             var notExistEntity = new AiEffectLocalEntity();
             notExistEntity.CloudId = juncFromApi.EffectCloudId;
             notExistEntity.NotReadyToUse = true;
-            notExistEntity.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.PullWaiting;
+            notExistEntity.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.RemoteOnly;
             AiEffectRepository.Insert(notExistEntity);
 
             return false;
@@ -155,7 +144,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                     EventCloudId = eventDBInfo.CloudId,
                     GeneratedTime = DateTime.UtcNow,
                     SortOrder = newSortOrder,
-                    CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.PushWaiting,
+                    CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.LocalOnly,
                     UpdatedTime = DateTime.UtcNow
                 };
 
@@ -163,7 +152,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                 // PushWaiting, so it is not pushed as a new object.
                 if (!string.IsNullOrEmpty(junctionCloudId))
                 {
-                    effectJunctions.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.PullNeeded;
+                    effectJunctions.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.RemoteOnly;
                     effectJunctions.CloudId = junctionCloudId;
                 }
 

@@ -7,21 +7,16 @@ using GalriVio.Client.AiEffectLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Repositories;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Events;
 using GalriVio.Client.FileManagementLibrary.Helpers;
-using GalriVio.Client.FileManagementLibrary.Services;
-using GalriVio.Client.ImageProcessorLibrary.Events;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Repositories;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.SettingsLibrary.Models;
-using GalriVio.Client.UserDataLibrary.Enums;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.UserDataLibrary.Services;
-using GalriVio.MediaTransformersBaseLibrary.Core.Models.Edit;
 using GalriVio.UserDataLibrary.Core.Models.Api;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using static GalriVio.Client.AiEffectLibrary.Models.Entities.AiEffectLocalEntity;
@@ -50,14 +45,14 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                 return;
             }
 
-            if (inputImage.ResponseObject.CurrentSyncStatus != SyncStatus.Pulled)
+            if (inputImage.ResponseObject.CurrentSyncStatus != SyncStatus.Synced)
                 isInExecutionMediasAvailable = false;
 
             // If the media is not yet pulled, the entity stays uncompleted, so a later call can
             // re-check and complete it.
             if (isInExecutionMediasAvailable)
             {
-                entity.ResultCode = AiEffectResultCode.Successful;
+                entity.ResultCode = AiEffectResultCode.Success;
                 AiEffectResultRepository.MarkAsCompleted(entity);
             }
         }
@@ -131,7 +126,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             var list = _aiEffectResultRepository.GetListByIds(faceSwapResultIds);
             // Credits count for successful runs and for runs not yet completed. Completed runs
             // with any other result code add nothing. An empty id list gives 0.
-            return list.Where(f => f.ResultCode == AiEffectResultCode.Successful || !f.Completed).Sum(f => f.CreditsConsumed);
+            return list.Where(f => f.ResultCode == AiEffectResultCode.Success || !f.Completed).Sum(f => f.CreditsConsumed);
         }
 
         internal async Task RunPullImageAsync(AiEffectLocalEntity entity)
@@ -289,7 +284,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                 entityInServer.StagingSettings = null;
                 entityInServer.StagingServerVersion = null;
                 entityInServer.StagingServerUpdatedAtUtc = null;
-                entityInServer.CurrentSyncStatus = SyncStatus.Pulled;
+                entityInServer.CurrentSyncStatus = SyncStatus.Synced;
                 entityInServer.NotReadyToUse = false;
 
                 AiEffectRepository.Update(entityInServer, true);

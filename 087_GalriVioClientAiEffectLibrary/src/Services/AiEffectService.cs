@@ -1,14 +1,10 @@
 using GalriVio.AiEffectLibrary.Core.Models.Dto;
-using GalriVio.BaseClassLibrary.Core.Models.Dto.Response;
-using GalriVio.BaseClassLibrary.Core.Models.JsonResponse;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Repositories;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.Models.EntitiyDetails;
-using GalriVio.Client.FileManagementLibrary.Models.Local.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
@@ -21,7 +17,6 @@ using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using static GalriVio.Client.UserDataLibrary.Models.UserStates;
 
 namespace GalriVio.Client.AiEffectLibrary.Services
 {
@@ -120,7 +115,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             local.CloudId = null;
             local.ActiveServerVersion = 0;
             local.ActiveServerUpdatedAtUtc = default;
-            local.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.New;
+            local.CurrentSyncStatus = UserDataLibrary.Models.SyncStatus.LocalOnly;
             _aiEffectRepository.Update(local, true);
         }
 
@@ -212,19 +207,19 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             // method.
             _updateMyEffectsDebouncer = new GalleryRefreshGate(
     name: "MyEffects",
-    publishOnce: id => _updateMyEffectsCoalescer.Post(new UpdateRequest(id)),
+    post: id => _updateMyEffectsCoalescer.Post(new UpdateRequest(id)),
     1000, 10000);
 
             _updatePublicEffectsCoalescer = new LatestWinsCoalescer<UpdateRequest>(ProcessUpdatePublicEffectsGalleryAsync, _ => { });
             _updatePublicEffectsDebouncer = new GalleryRefreshGate(
     name: "PublicEffects",
-    publishOnce: id => _updatePublicEffectsCoalescer.Post(new UpdateRequest(id)),
+    post: id => _updatePublicEffectsCoalescer.Post(new UpdateRequest(id)),
     1000, 10000);
 
             _updateEditorEffectsCoalescer = new LatestWinsCoalescer<UpdateRequest>(ProcessUpdateEditorEffectsGalleryAsync, _ => { });
             _updateEditorEffectsDebouncer = new GalleryRefreshGate(
     name: "EditorEffects",
-    publishOnce: id => _updateEditorEffectsCoalescer.Post(new UpdateRequest(id)),
+    post: id => _updateEditorEffectsCoalescer.Post(new UpdateRequest(id)),
     1000, 10000);
 
             _effectsOfEventOrderChangeCoalescer = new LatestWinsCoalescer<OrderChangeRequest>(ProcessOrderChangeEffectsGalleryAsync, _ => { });
@@ -232,13 +227,13 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             _updateFavoriteEffectsCoalescer = new LatestWinsCoalescer<UpdateRequest>(ProcessUpdateFavoriteEffectsGalleryAsync, _ => { });
             _updateFavoriteEffectsDebouncer = new GalleryRefreshGate(
     name: "FavoriteEffects",
-    publishOnce: id => _updateFavoriteEffectsCoalescer.Post(new UpdateRequest(id)),
+    post: id => _updateFavoriteEffectsCoalescer.Post(new UpdateRequest(id)),
     1000, 10000);
 
             _updateDefaultEffectsCoalescer = new LatestWinsCoalescer<UpdateRequest>(ProcessUpdateDefaultEffectsGalleryAsync, _ => { });
             _updateDefaultEffectsDebouncer = new GalleryRefreshGate(
     name: "DefaultEffects",
-    publishOnce: id => _updateDefaultEffectsCoalescer.Post(new UpdateRequest(id)),
+    post: id => _updateDefaultEffectsCoalescer.Post(new UpdateRequest(id)),
     1000, 10000);
 
             _getOwnEffectsCoalescer = new LatestWinsCoalescer<UpdateRequest>(ProcessGetOwnEffectsGalleryAsync, _ => { });

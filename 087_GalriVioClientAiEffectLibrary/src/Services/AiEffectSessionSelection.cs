@@ -30,17 +30,17 @@ public sealed class AiEffectSessionSelection
         _board.Board.Jobs("aieffect").OfType<AiEffectGenerateResultLocalEntity>();
 
     public AiEffectGenerateResultLocalEntity? JobToSelect =>
-        Jobs.FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Undefined);
+        Jobs.FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     /// <summary>
     /// Gif sessions never ask for a selection.
     /// </summary>
     public bool IsSelectionNeeded =>
         _board.Board.SessionFormat != "Gif"
-        && Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Undefined);
+        && Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     public bool IsSuccessNeeded =>
-        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Success);
+        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Completed);
 
     public void SelectByJunction(int junctionLocalId)
     {
@@ -117,7 +117,7 @@ public sealed class AiEffectSessionSelection
         // choice.
         return !string.Equals(_board.Board.GetTemplateSetting("SeparateAiEffectPerLayer"),
                bool.TrueString, StringComparison.OrdinalIgnoreCase)
-            ? Jobs.Where(x => x.ProcessStatus == ProcessLocalResultStatus.Undefined).ToList()
+            ? Jobs.Where(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized).ToList()
             : new List<AiEffectGenerateResultLocalEntity>() { first };
     }
 }

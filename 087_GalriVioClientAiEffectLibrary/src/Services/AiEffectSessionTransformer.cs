@@ -233,7 +233,7 @@ public sealed class AiEffectSessionTransformer
         // There is no result media when the original is kept, processing did not succeed, or no
         // result id was stored.
         return job.UseOriginal
-               || job.ProcessStatus != ProcessLocalResultStatus.Success
+               || job.ProcessStatus != ProcessLocalResultStatus.Completed
                || string.IsNullOrEmpty(job.ResultMediaCloudId)
             ? null
             : _images.Repository.GetByCloudId(job.ResultMediaCloudId).ResponseObject;

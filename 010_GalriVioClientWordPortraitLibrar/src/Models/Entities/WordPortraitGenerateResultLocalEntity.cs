@@ -1,6 +1,5 @@
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Enums;
-using GalriVio.UserDataLibrary.Core.Enums.ServerResult;
 using GalriVio.WordPortraitLibrary.Core.Enums;
 using GalriVio.WordPortraitLibrary.Core.Models;
 using GalriVio.WordPortraitLibrary.Core.Models.Api;
@@ -35,7 +34,7 @@ namespace GalriVio.Client.WordPortraitLibrary.Models.Entities
         /// </summary>
         public WordPortraitGenerateResultLocalEntity(int captureLocalId)
         {
-            ProcessStatus = ProcessLocalResultStatus.Pending;
+            ProcessStatus = ProcessLocalResultStatus.Initialized;
             CaptureResultLocalId = captureLocalId;
             Message = string.Empty;
             GeneratedTime = DateTime.UtcNow;

@@ -44,7 +44,7 @@ public class BackgroundRemoverGenerateResultLocalEntity : MediaTransformerResult
     /// </summary>
     public BackgroundRemoverGenerateResultLocalEntity(int captureLocalId)
     {
-        ProcessStatus = ProcessLocalResultStatus.None;
+        ProcessStatus = ProcessLocalResultStatus.Initialized;
         CaptureResultLocalId = captureLocalId;
         Message = string.Empty;
         GeneratedTime = DateTime.UtcNow;
@@ -75,7 +75,7 @@ public class BackgroundRemoverGenerateResultLocalEntity : MediaTransformerResult
         CloudId = aiEffectResult.CloudId;
         Request = aiEffectResult.Request;
         ResultMediaCloudId = aiEffectResult.ResultMediaCloudId;
-        ResultMediaType = aiEffectResult.ResultMediaType;
+        ResultMediaType = aiEffectResult.ResultMediaType ?? ResultMediaType;
         Message = aiEffectResult.Message ?? string.Empty;
     }
 }

@@ -45,7 +45,7 @@ public class AiMotionVideoGenerateResultLocalEntity
     /// </summary>
     public AiMotionVideoGenerateResultLocalEntity(int captureLocalId)
     {
-        ProcessStatus = ProcessLocalResultStatus.Waiting;
+        ProcessStatus = ProcessLocalResultStatus.Initialized;
         CaptureResultLocalId = captureLocalId;
         ResultMediaCloudId = string.Empty;
         Message = string.Empty;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Enums;

@@ -1,4 +1,3 @@
-using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces.UploadInterface;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.FaceSwapLibrary.Core.Enums;
@@ -53,7 +52,7 @@ public class FaceSwapGenerateResultLocalEntity : MediaTransformerResultEntityBas
         return new()
         {
             Request = Request,
-            Completed = ProcessStatus == ProcessLocalResultStatus.AllDone,
+            Completed = ProcessStatus == ProcessLocalResultStatus.Completed,
             Success = ResultCode == FaceSwapResultCode.Success,
             ResultImageCloudId = ResultMediaCloudId,
             Message = Message,

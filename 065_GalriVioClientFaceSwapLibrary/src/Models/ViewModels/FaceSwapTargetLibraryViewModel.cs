@@ -49,10 +49,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Models.ViewModels
         {
             return new BoundingBox()
             {
-                Height = box.Height ?? 0.0,
-                Left = box.Left ?? 0.0,
-                Top = box.Top ?? 0.0,
-                Width = box.Width ?? 0.0,
+                Height = box.Height ?? 0f,
+                Left = box.Left ?? 0f,
+                Top = box.Top ?? 0f,
+                Width = box.Width ?? 0f,
             };
         }
 

@@ -55,7 +55,7 @@ public class AiEffectGenerateResultLocalEntity :
     /// </summary>
     public AiEffectGenerateResultLocalEntity(int captureLocalId)
     {
-        ProcessStatus = ProcessLocalResultStatus.NotStarted;
+        ProcessStatus = ProcessLocalResultStatus.Initialized;
         CaptureResultLocalId = captureLocalId;
         Message = string.Empty;
         GeneratedTime = DateTime.UtcNow;

@@ -13,7 +13,7 @@ namespace GalriVio.Client.AiEffectLibrary.Models.Entities;
 /// (constructor and UpdateParameters) and later server updates (UpdateCurrentParameters). A new
 /// field must be added to each path that should carry it, and to GetDtoModel to reach the server.
 /// </summary>
-public class AiEffectLocalEntity :
+public partial class AiEffectLocalEntity :
     MediaTransformerEntityBase<AiEffectDtoModel>
 {
     #region Properties

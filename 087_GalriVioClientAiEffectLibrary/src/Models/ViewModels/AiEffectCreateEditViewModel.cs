@@ -153,8 +153,8 @@ public class AiEffectCreateEditViewModel : ObservableObject
     /// <summary>
     /// Search options are offered only for the Gemini and NanaBanana providers.
     /// </summary>
-    public bool GoogleImageSearchVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.NanaBanana;
-    public bool QualityVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.OpenAi or AiEffectProvider.NanaBanana or AiEffectProvider.Grok or AiEffectProvider.NanaBanana2;
+    public bool GoogleImageSearchVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.NanoBanana;
+    public bool QualityVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.OpenAi or AiEffectProvider.NanoBanana or AiEffectProvider.Grok or AiEffectProvider.NanoBanana2;
 
     public bool IsPublic { get; set; } = false;
 
@@ -168,7 +168,7 @@ public class AiEffectCreateEditViewModel : ObservableObject
             OnPropertyChanged(nameof(IsCustomCoverImageVisible));
         }
     }
-    public bool IsCustomCoverImageVisible => SelectedCoverImageOptionType == EffectCoverImageOptionType.UploadImage;
+    public bool IsCustomCoverImageVisible => SelectedCoverImageOptionType == EffectCoverImageOptionType.CustomImage;
     public bool IsGenderDetectionVisible => false;
     public string? CoverImageCloudId { get; set; }
     public int CoverImageLocalId { get; set; }
@@ -182,7 +182,7 @@ public class AiEffectCreateEditViewModel : ObservableObject
     /// and a generated background gives 30 + 15 + 5 = 50 seconds.
     /// </summary>
     public int EstimatedGenerationTimeSeconds =>
-        Model.EstimatedGenerationTimeSeconds + (FaceSwapEnabled ? 15 : 0) + (BackgroundType == CustomBackgroundType.GenerateCustomBackground ? 5 : 0);
+        Model.EstimatedGenerationTimeSeconds + (FaceSwapEnabled ? 15 : 0) + (BackgroundType == CustomBackgroundType.WritePrompt ? 5 : 0);
     public bool IsValid => isValid;
     public string? LastTestInputImageCloudId { get; set; }
     public string? LastTestResultImageCloudId { get; set; }
@@ -202,7 +202,7 @@ public class AiEffectCreateEditViewModel : ObservableObject
     {
         Name = "New Effect";
         Prompt = "Test Prompt";
-        Quality = AiEffectQuality.Low;
+        Quality = AiEffectQuality.QualityLow;
         Provider = AiEffectProvider.Grok;
         BackgroundType = CustomBackgroundType.None;
         CustomBackgroundPrompt = null;

@@ -19,7 +19,7 @@ public class WordPortraitGenerateResultDto
 
     public string? ResultMediaCloudId { get; set; }
 
-    public MediaType? ResultMediaType { get; set; }
+    public MediaType ResultMediaType { get; set; }
 
     public WordPortraitResultCode ResultCode { get; set; }
 
