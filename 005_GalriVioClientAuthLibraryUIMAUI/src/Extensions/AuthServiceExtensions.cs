@@ -164,7 +164,7 @@ public static class AuthServiceExtensions
             // TenantContext itself is read on every call, so later tenant changes are seen.
             return new ApiClientService(
                 options, appIdentity, deviceIdentity, deviceLicenseInfoManager, httpClientFactory, logger, connectivity,
-                tenantContextResolver: () => (authReadOnly ??= provider.GetRequiredService<IAuthReadOnly>()).TenantContext);
+                tenantContextProvider: () => (authReadOnly ??= provider.GetRequiredService<IAuthReadOnly>()).TenantContext);
         });
 
         services.AddSingleton<IHandoffTokenStore, HandoffTokenStore>();

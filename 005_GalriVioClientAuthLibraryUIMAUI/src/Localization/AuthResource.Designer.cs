@@ -10,7 +10,7 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Localization {
 
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "18.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class AuthResource {
+    internal partial class AuthResource {
         
         private static global::System.Resources.ResourceManager resourceMan;
         

@@ -99,7 +99,7 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Pages
             {
                 // Uses the first window only. With no window or no page, ShowAsync returns at once
                 // without showing anything.
-                var mainWindow = Application.Current?.Windows.FirstOrDefault()?.Page;
+                var mainWindow = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
                 if (mainWindow is null)
                     return null;
 

@@ -3,7 +3,6 @@ using GalriVio.Client.AuthLibrary.Interfaces;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Interfaces;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Pages;
 using GalriVio.Client.AuthLibrary.Extensions;
-using GalriVio.Client.AuthLibrary.UI.MAUI.Utils;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Models;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.RevenueCatLibrary.UI.MAUI.Interfaces;

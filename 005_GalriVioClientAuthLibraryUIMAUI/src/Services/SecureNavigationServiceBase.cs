@@ -202,7 +202,7 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Services
             // new login page.
             await OnLeavingForAuthenticationAsync();
             await SwapRootPageAsync(ServiceHelper.GetService<AuthShell>() ?? new AuthShell());
-            NavigationState = NavigationState.Authentication;
+            NavigationState = NavigationState.Auth;
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Services
             // This is always a new page, because the parameterless page shows login. The state
             // stays Authentication, since there is no separate force-update value.
             await SwapRootPageAsync(new AuthShell(forceUpdate: true));
-            NavigationState = NavigationState.Authentication;
+            NavigationState = NavigationState.Auth;
         }
 
         /// <summary>Ürünler kendi ekranından çıkış yapabilsin diye açık arayüz üyesi.</summary>
@@ -239,7 +239,7 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Services
             // application.
             return NavigationState switch
             {
-                NavigationState.Authentication => NavigateToAuthenticationAsync(),
+                NavigationState.Auth => NavigateToAuthenticationAsync(),
                 NavigationState.Settings => NavigateToSettingsAsync(),
                 _ => NavigateToMainApplicationAsync(),
             };

@@ -1,5 +1,4 @@
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.UI.Helpers;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Models;

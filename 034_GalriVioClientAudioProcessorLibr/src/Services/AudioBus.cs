@@ -23,7 +23,7 @@ public class AudioBus : IAudioBus, IDisposable
 		_audioManager = audioManager;
 	}
 
-	public async Task<Guid> PlayAsync(AudioLocalEntity audio, bool loop = false, float volume = 1f, AudioChannel channel = AudioChannel.SFX)
+	public async Task<Guid> PlayAsync(AudioLocalEntity audio, bool loop = false, float volume = 1f, AudioChannel channel = AudioChannel.Effect)
 	{
 		if (audio is null) throw new ArgumentNullException(nameof(audio));
 		if (string.IsNullOrWhiteSpace(audio.LocalPath))

@@ -18,6 +18,7 @@ namespace GalriVio.Client.CommonLibrary.Interfaces
         Info,
         Warning,
         Error,
-        Success
+        Success,
+        None
     }
 }

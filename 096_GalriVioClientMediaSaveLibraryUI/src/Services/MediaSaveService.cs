@@ -35,7 +35,7 @@ public class MediaSaveService
         }
         catch (OperationCanceledException)
         {
-            return new MediaSaveResult(false, IsCancelled: true);
+            return new MediaSaveResult(false, Cancelled: true);
         }
         catch (Exception ex)
         {
@@ -58,7 +58,7 @@ public class MediaSaveService
         }
         catch (OperationCanceledException)
         {
-            return new MediaSaveResult(false, IsCancelled: true);
+            return new MediaSaveResult(false, Cancelled: true);
         }
         catch (Exception ex)
         {
@@ -86,7 +86,7 @@ public class MediaSaveService
         // Cancellation can arrive inside the result rather than as a thrown exception, so it is
         // checked here too.
         if (saveResult.Exception is OperationCanceledException)
-            return new MediaSaveResult(false, IsCancelled: true);
+            return new MediaSaveResult(false, Cancelled: true);
 
         // A result with no exception but no path still counts as a failure.
         if (saveResult.Exception is not null || string.IsNullOrEmpty(saveResult.FilePath))
@@ -96,7 +96,7 @@ public class MediaSaveService
         }
 
         Log($"save dialog OK file={name} -> {saveResult.FilePath}");
-        return new MediaSaveResult(true, FilePath: saveResult.FilePath);
+        return new MediaSaveResult(true, SavedLocation: saveResult.FilePath);
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ public class MediaSaveService
             var pick = await MainThread.InvokeOnMainThreadAsync(() => _folderPicker.PickAsync(ct));
 
             if (pick.Exception is OperationCanceledException)
-                return new MediaSaveManyResult(0, failed, IsCancelled: true);
+                return new MediaSaveManyResult(0, failed, Cancelled: true);
 
             if (pick.Exception is not null || pick.Folder == null)
             {
@@ -169,7 +169,7 @@ public class MediaSaveService
         }
         catch (OperationCanceledException)
         {
-            return new MediaSaveManyResult(saved, failed, IsCancelled: true);
+            return new MediaSaveManyResult(saved, failed, Cancelled: true);
         }
         catch (Exception ex)
         {

@@ -20,7 +20,7 @@ public sealed class FfmpegRunner : IFfmpegRunner
 
     public string FfmpegPath => _ffmpegPath;
 
-    public (bool Success, string Stderr, int ExitCode) Run(IReadOnlyList<string> args, int timeoutMs = 0)
+    public (bool Success, string Output, int ExitCode) Run(IReadOnlyList<string> args, int timeoutMs = 0)
     {
         if (!File.Exists(_ffmpegPath))
             return (false, $"ffmpeg.exe not found at {_ffmpegPath}", -1);

@@ -15,7 +15,7 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
     public string TempDirectory =>
         Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
 
-    public PipelineIntermediateCodec IntermediateCodec => PipelineIntermediateCodec.Lossless;
+    public PipelineIntermediateCodec IntermediateCodec => PipelineIntermediateCodec.H264Lossless;
 
     /// <summary>
     /// Always returns an NVENC encoder name, whatever hardware is present.
@@ -41,7 +41,7 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
         // requested.
         var isBoldRequest = weight is FontWeightType.Semibold or FontWeightType.Bold or FontWeightType.ExtraBold;
 
-        var embeddedPath = EmbeddedFontRegistry.GetFontFilePath(requestedFamily, isBold: isBoldRequest, isItalic: false);
+        var embeddedPath = EmbeddedFontRegistry.GetFontFilePath(requestedFamily, bold: isBoldRequest, italic: false);
         if (embeddedPath != null)
             return embeddedPath;
 

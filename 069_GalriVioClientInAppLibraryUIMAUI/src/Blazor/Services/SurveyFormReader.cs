@@ -51,8 +51,8 @@ public sealed class SurveyFormReader
         // A blank timing counts as AtStart; the match is case-sensitive, so any other spelling,
         // e.g. "atstartscreen", becomes Deferred. Timing itself keeps the raw value.
         SurveyStage stage = string.IsNullOrWhiteSpace(timing) || string.Equals(timing, TimingAtStart, StringComparison.Ordinal)
-            ? SurveyStage.AtStart
-            : SurveyStage.Deferred;
+            ? SurveyStage.BeforeGame
+            : SurveyStage.AfterGame;
 
         return new SurveyFormSnapshot
         {
@@ -139,8 +139,8 @@ public sealed class SurveyFormReader
         if (string.Equals(s, "Email", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.Email;
         if (string.Equals(s, "Phone", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.Phone;
         if (string.Equals(s, "Text", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.Text;
-        if (string.Equals(s, "Multiple", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.Multiple;
-        if (string.Equals(s, "Options", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.Options;
+        if (string.Equals(s, "Multiple", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.MultiSelect;
+        if (string.Equals(s, "Options", StringComparison.OrdinalIgnoreCase)) return LeadFieldKind.SingleSelect;
 
         return null;
     }

@@ -10,6 +10,7 @@ using GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
+using Microsoft.Maui.Controls;
 using GalriVio.UserDataLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using Microsoft.JSInterop;

@@ -9,4 +9,5 @@ namespace GalriVio.AuthLibrary.Core.Models.Api;
 public class StatusCheckResponse : ApiResponse
 {
     public AuthResultCode ResultCode { get; set; }
+    public string? AppInfoVersion { get; set; }
 }

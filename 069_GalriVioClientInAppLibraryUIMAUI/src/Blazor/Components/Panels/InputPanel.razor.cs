@@ -6,6 +6,7 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using FocusEventArgs = Microsoft.AspNetCore.Components.Web.FocusEventArgs;
 
 namespace GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Components.Panels;
 
@@ -429,7 +430,7 @@ public class InputPanel : ComponentBase
     {
         // Multi-choice toggles membership. For a single choice, tapping the already selected
         // choice clears it.
-        if (field.Kind == LeadFieldKind.MultiChoice) { field.ToggleChoice(choice); return; }
+        if (field.Kind == LeadFieldKind.MultiSelect) { field.ToggleChoice(choice); return; }
         field.Value = field.Value == choice ? string.Empty : choice;
         field.ErrorKey = null;
     }
