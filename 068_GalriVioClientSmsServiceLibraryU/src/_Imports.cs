@@ -13,12 +13,9 @@ global using GalriVio.Client.SettingsLibrary.Enums;
 global using GalriVio.Client.SettingsLibrary.Helpers;
 global using GalriVio.Client.SettingsLibrary.Interfaces;
 global using GalriVio.Client.SettingsLibrary.Models;
-global using GalriVio.Client.SettingsLibrary.Models.MethodRegistration;
-global using GalriVio.Client.SmsServiceLibrary.Enums;
 global using GalriVio.Client.SmsServiceLibrary.Helpers;
 global using GalriVio.Client.SmsServiceLibrary.Interfaces;
 global using GalriVio.Client.SmsServiceLibrary.Models;
-global using GalriVio.Client.SmsServiceLibrary.Models.TwilioWeb;
 global using GalriVio.Client.SmsServiceLibrary.Services;
 namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI
 {

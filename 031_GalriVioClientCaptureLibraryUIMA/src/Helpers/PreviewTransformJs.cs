@@ -1,3 +1,4 @@
+using GalriVio.CaptureLibrary.Core.Enums;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Helpers;
 using GalriVio.Client.CaptureLibrary.Interfaces;

@@ -493,9 +493,6 @@ public class ModalManager : IModalManager
                         case ScrollView scrollView:
                             scrollView.Content = null;
                             break;
-                        case Frame frame:
-                            frame.Content = null;
-                            break;
                         case Layout layout:
                             layout.Children.Remove(modalContent);
                             break;

@@ -12,4 +12,5 @@ public enum RobotSetupGuide
     Dobot,
     KukaIiwa,
     FairinoFR5,
+    None,
 }

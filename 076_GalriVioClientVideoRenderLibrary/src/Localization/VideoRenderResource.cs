@@ -16,7 +16,7 @@ internal static class VideoRenderResource
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void Register()
     {
-        LocalizationService.Register("VideoRender", ResourceManager, productSpecific: false);
+        LocalizationService.Register("VideoRender", ResourceManager, overwrite: false);
     }
 
     internal static ResourceManager ResourceManager

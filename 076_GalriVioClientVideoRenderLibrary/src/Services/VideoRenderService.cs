@@ -14,6 +14,7 @@ using SkiaSharp;
 
 namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
 {
+    using UserDataLibrary = GalriVio.UserDataLibrary;
     /// <summary>
     /// Most edits only append an op to the registry's render plan and return a virtual path at
     /// once. Rotation, flip, crop, chroma key, orientation baking and stream reading run ffmpeg or
@@ -966,7 +967,7 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
             catch { return null; }
         }
 
-        public Task<string> ApplyVideoCropAsync(string inputPath, Func<int, int, (int cropX, int cropY, int cropW, int cropH)> cropForDisplaySize, string outputPath = null, CancellationToken ct = default)
+        public Task<string> ApplyVideoCropAsync(string inputPath, Func<int, int, (int X, int Y, int Width, int Height)> cropForDisplaySize, string outputPath = null, CancellationToken ct = default)
         {
             if (string.IsNullOrEmpty(inputPath) || !System.IO.File.Exists(inputPath))
                 return Task.FromResult(inputPath);

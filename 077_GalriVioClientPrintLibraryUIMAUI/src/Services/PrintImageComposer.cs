@@ -85,7 +85,8 @@ internal static class PrintImageComposer
                 using var paint = new SKPaint { IsAntialias = true };
 
                 // Mitchell cubic resampling is used for the enlargement or reduction.
-                canvas.DrawBitmap(source, destination, new SKSamplingOptions(SKCubicResampler.Mitchell), paint);
+                using var sourceImage = SKImage.FromBitmap(source);
+                canvas.DrawImage(sourceImage, destination, new SKSamplingOptions(SKCubicResampler.Mitchell), paint);
             }
 
             using var image = SKImage.FromBitmap(output);

@@ -1,4 +1,4 @@
-using System.Drawing;
+using Color = System.Drawing.Color;
 using GalriVio.Client.BarcodeLibrary.Services;
 using SkiaSharp;
 

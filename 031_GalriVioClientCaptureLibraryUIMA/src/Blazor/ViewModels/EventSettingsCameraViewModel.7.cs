@@ -154,8 +154,8 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
         {
             AiProgressMessage = stage switch
             {
-                DslrAiProgressStage.Uploading => _l10n?["AiUploadingImage"] ?? "Uploading...",
-                DslrAiProgressStage.Analyzing => _l10n?["AiAnalyzing"] ?? "Analyzing...",
+                DslrAiProgressStage.UploadingImage => _l10n?["AiUploadingImage"] ?? "Uploading...",
+                DslrAiProgressStage.SendingRequest => _l10n?["AiAnalyzing"] ?? "Analyzing...",
                 _ => null,
             };
         });

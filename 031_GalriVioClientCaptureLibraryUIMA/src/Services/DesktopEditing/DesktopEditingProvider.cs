@@ -3,7 +3,6 @@ using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
-using GalriVio.Client.UserDataLibrary.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Enums;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using GalriVio.CaptureLibrary.Core.Enums;
 using GalriVio.CaptureLibrary.Core.Models;
 using GalriVio.CaptureLibrary.Core.Models.Dto;
 using GalriVio.Client.CaptureLibrary.Enums;
@@ -64,7 +65,7 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
                     "(OBS: 'Start Virtual Camera', ManyCam/XSplit: enable virtual camera output) and retry. " +
                     "The device stays listed by Windows even when the source app is closed.",
                     new InvalidOperationException($"VideoCapture.IsOpened()=false (CAP_DSHOW index {idx}, devicePath={_devicePath})"),
-                    deviceErrorCode: "VIRTUAL_CAMERA_NOT_STREAMING");
+                    errorCode: "VIRTUAL_CAMERA_NOT_STREAMING");
             }
 
             // A one-frame buffer keeps stills and preview close to the live image instead of
@@ -169,14 +170,14 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
                 // example, 5 ms becomes 5000 µs.
                 var ts = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() * 1000; // µs
                 RaisePreviewFrameReady(new PreviewFrame(
-                    Jpeg: jpeg,
+                    Data: jpeg,
                     Width: frame.Width,
                     Height: frame.Height,
-                    TimestampMicroseconds: ts,
-                    DeviceRotation: 0,
-                    MirrorX: _previewMirror == PreviewMirrorMode.Horizontal,
-                    MirrorY: _previewMirror == PreviewMirrorMode.Vertical,
-                    Orientation: 0));
+                    TimestampUs: ts,
+                    RotationDegrees: 0,
+                    FlipH: _previewMirror == PreviewMirrorMode.MirrorHorizontal,
+                    FlipV: _previewMirror == PreviewMirrorMode.MirrorVertical,
+                    DataLength: 0));
             }
             catch { }
         }

@@ -202,7 +202,7 @@ public class AiAssetTestQueueList : ComponentBase, IDisposable
                 builder.AddContent(33, Elapsed(job));
                 builder.CloseElement();
             }
-            else if (job.State == AiAssetTestState.Ready)
+            else if (job.State == AiAssetTestState.Done)
             {
                 builder.OpenElement(34, "span");
                 builder.AddContent(35, L10n["Ready"]);
@@ -277,7 +277,7 @@ public class AiAssetTestQueueList : ComponentBase, IDisposable
 
     private static string StateClass(AiAssetTestJob job) => job.State switch
     {
-        AiAssetTestState.Ready => "is-ready",
+        AiAssetTestState.Done => "is-ready",
         AiAssetTestState.Failed => "is-failed",
         _ => "is-running"
     };

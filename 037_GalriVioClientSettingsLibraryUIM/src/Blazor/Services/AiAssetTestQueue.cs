@@ -1,4 +1,5 @@
 using GalriVio.Client.AppInformationLibrary.Interfaces;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using System.Linq;
@@ -168,7 +169,7 @@ public sealed class AiAssetTestQueue
         {
             RequestOpen(job);
             return Task.CompletedTask;
-        }, success ? ToastType.Success : ToastType.Error, showDuration: success ? 8000 : 10000);
+        }, success ? ToastType.Success : ToastType.Error, durationMs: success ? 8000 : 10000);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
-using GalriVio.Client.SmsServiceLibrary.Helpers.CountryDialCodes;
+using static GalriVio.Client.SmsServiceLibrary.Helpers.CountryDialCodes;
 
 namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.Pages;
 

@@ -1,6 +1,7 @@
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.UI.MAUI;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Services;
 using GalriVio.Client.SmsServiceLibrary.Helpers;
 using GalriVio.Client.SmsServiceLibrary.Interfaces;
@@ -111,7 +112,7 @@ namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.ViewModels {
 				var storedTestFull = _settingsService.GetValue<string>("SmsTestPhoneNumber") ?? "";
 				// The stored test number may carry a dial code. Only the local part is kept, and
 				// the country comes from the separate country settings.
-				_testPhoneNumber = CountryDialCodes.Split(storedTestFull).local;
+				_testPhoneNumber = CountryDialCodes.Split(storedTestFull).National;
 
 				if (_twilioSmsService is not null) {
 					// Not awaited, so stored credentials may finish loading after this method
@@ -334,13 +335,13 @@ namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.ViewModels {
 				// A number entered with a dial code switches CountryCode and CountryIso2 to that
 				// code. Only the local part is stored.
 				var split = CountryDialCodes.Split(value);
-				if (split.code != null) {
-					CountryCode = split.code;
-					CountryIso2 = CountryDialCodes.FromDialCode(split.code)?.Iso2 ?? "";
+				if (split.DialCode != null) {
+					CountryCode = split.DialCode;
+					CountryIso2 = CountryDialCodes.FromDialCode(split.DialCode)?.Iso2 ?? "";
 				}
 
-				if (SetProperty(ref _testPhoneNumber, split.local)) {
-					_settingsService.SaveSettingAsync("SmsTestPhoneNumber", split.local);
+				if (SetProperty(ref _testPhoneNumber, split.National)) {
+					_settingsService.SaveSettingAsync("SmsTestPhoneNumber", split.National);
 				}
 			}
 		}
@@ -385,7 +386,7 @@ namespace GalriVio.Client.SmsServiceLibrary.UI.MAUI.Blazor.ViewModels {
 
 				// When the result is in this status, it is read from ResultCode immediately
 				// instead of waiting for SmsCompleted.
-				if (tempEntity.Status == Models.Entities.SmsResultLocalStatus.WaitingForApproval) {
+				if (tempEntity.Status == Models.Entities.SmsResultLocalStatus.Completed) {
 					TestSuccess = tempEntity.ResultCode == GalriVio.SmsServiceLibrary.Core.Models.Api.SmsResultCode.Success;
 					TestMessage = TestSuccess ? "TestSmsSent" : "TestSmsFailed";
 					return;

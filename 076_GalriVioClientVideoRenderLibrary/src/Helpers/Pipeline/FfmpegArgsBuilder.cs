@@ -413,7 +413,7 @@ public static class FfmpegArgsBuilder
                 args.Add("-c:v"); args.Add("ffv1");
                 args.Add("-level"); args.Add("1");
                 break;
-            case PipelineIntermediateCodec.LossyHighCrf:
+            case PipelineIntermediateCodec.H264Lossless:
             default:
                 args.Add("-c:v"); args.Add("libx264");
                 args.Add("-preset"); args.Add("veryfast");

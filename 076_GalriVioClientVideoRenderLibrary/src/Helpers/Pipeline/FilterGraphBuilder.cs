@@ -518,14 +518,14 @@ public sealed class FilterGraphBuilder
         {
             switch (step.Kind)
             {
-                case ColorFilterStepKind.FfmpegLutContrast:
+                case ColorFilterStepKind.Contrast:
                 {
                     // Scales each channel around the midpoint: amount 1.2 maps 200 to 214.5.
                     var expr = "'(val-127.5)*" + F(step.Amount) + "+127.5'";
                     sb.Append("lutrgb=r=").Append(expr).Append(":g=").Append(expr).Append(":b=").Append(expr).Append(',');
                     break;
                 }
-                case ColorFilterStepKind.FfmpegNegate:
+                case ColorFilterStepKind.Invert:
                     sb.Append("negate,");
                     break;
                 default:

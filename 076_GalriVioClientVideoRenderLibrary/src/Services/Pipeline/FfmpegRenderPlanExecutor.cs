@@ -79,7 +79,7 @@ public sealed class FfmpegRenderPlanExecutor : IRenderPlanExecutor
         var hasHw = !string.IsNullOrEmpty(hwEncoder);
         var totalDur = ComputeOutputDurationSec(plan);
         var args = FfmpegArgsBuilder.BuildOptimize(plan, builder, outputPath, options.Crf, options.Preset,
-            options.TryHwEncoder, _caps, _env, hasHw, hwEncoder: hwEncoder, totalDurationSec: totalDur,
+            options.TryHwEncoder, _caps, _env, hasHw, hwEncoderName: hwEncoder, outputDurSec: totalDur,
             codec: options.Codec, mute: options.Mute);
         MediaDiag($"optimize | hw={(hasHw ? hwEncoder : "none")} outDur={totalDur:0.###}s");
         if (!hasHw) MediaDiag("optimize | no HW encoder (FFmpeg-LGPL: rampa/yamasa/windows dahili dagitim yetersiz) -> filter_complex 2+ io=1");
@@ -101,7 +101,7 @@ public sealed class FfmpegRenderPlanExecutor : IRenderPlanExecutor
                 // log line. The fallback's result replaces the first run's, so the failure path
                 // below reports its exit code and stderr.
                 var fallbackArgs = FfmpegArgsBuilder.BuildOptimize(plan, builder, outputPath, options.Crf, options.Preset,
-                    false, _caps, _env, false, hwEncoder: string.Empty, totalDurationSec: totalDur,
+                    false, _caps, _env, false, hwEncoderName: string.Empty, outputDurSec: totalDur,
                     codec: options.Codec, mute: options.Mute);
                 MediaDiag($"optimize | {(useHevc ? "HEVC" : "H.264")} FALLBACK-> {swCodec} (CPU x86)");
                 (ok, stderr, code) = _runner.Run(fallbackArgs, 0);

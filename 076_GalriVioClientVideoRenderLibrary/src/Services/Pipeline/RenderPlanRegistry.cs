@@ -192,7 +192,7 @@ public sealed class RenderPlanRegistry : IRenderPlanRegistry
         catch
         {
             // Unreadable image -> fall back to empty info.
-            return new InputMediaInfo(Width: 0, Height: 0, DurationSec: 0, Rotation: 0, FrameRate: 30, HasAudio: true);
+            return new InputMediaInfo(Width: 0, Height: 0, DurationSec: 0, RotationDegrees: 0, Fps: 30, AudioCodec: string.Empty, IsImage: true, VideoCodec: string.Empty, HasAudio: true);
         }
     }
 }

@@ -8,6 +8,7 @@ using GalriVio.Client.PrintLibrary.Services.PixCut;
 using GalriVio.Client.PrintLibrary.Services.PixCut.Cut;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace GalriVio.Client.PrintLibrary.UI.MAUI.Blazor.ViewModels;
@@ -159,7 +160,7 @@ public partial class PixCutSettingsViewModel : ObservableObject
             {
                 var job = _printerService.BuildPixCutPreview();
                 var jpeg = PixCutStickerBuilder.RenderPreviewJpeg(
-                    job, overlayScale: 0.4f, quality: 82);
+                    job, scale: 0.4f, quality: 82);
                 var stats = job.Cut.Stats;
                 var dataUri = "data:image/jpeg;base64,"
                     + Convert.ToBase64String(jpeg);

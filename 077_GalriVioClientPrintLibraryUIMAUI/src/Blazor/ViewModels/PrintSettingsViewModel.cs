@@ -14,7 +14,7 @@ using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Diagnostics;
 using GalriVio.Client.UserDataLibrary.Models;
-using GalriVio.Client.UserDataLibrary.Entities;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
 
 namespace GalriVio.Client.PrintLibrary.UI.MAUI.Blazor.ViewModels;
 
@@ -551,7 +551,7 @@ public class PrintSettingsViewModel : ObservableObject, IDisposable
 
             // A success with no detail is treated as a failure. Both failed and cancelled show the
             // same toast and differ only in telemetry.
-            if (result != PrinterServiceBase.CutCalibrationResult.Success || string.IsNullOrWhiteSpace(detail))
+            if (result != PrinterServiceBase.CutCalibrationResult.Captured || string.IsNullOrWhiteSpace(detail))
             {
                 _telemetry.Log("print_calibrate_two_inch_result",
                     ("result", result == PrinterServiceBase.CutCalibrationResult.Cancelled ? "cancelled" : "failed"));

@@ -103,7 +103,7 @@ public class LeadBadgeScanPanel : ComponentBase, IAsyncDisposable
     /// </summary>
     private string Title => Badge.Status.State switch
     {
-        LeadBadgeScanState.Scanning => T("LB_PanelResolving"),
+        LeadBadgeScanState.Resolving => T("LB_PanelResolving"),
         LeadBadgeScanState.Registered =>
             string.IsNullOrEmpty(Badge.Status.DisplayName) ? T("LB_PanelRegisteredNoName") : string.Format(T("LB_PanelRegistered"), Badge.Status.DisplayName),
         LeadBadgeScanState.Failed => T("LB_Err_" + Badge.Status.Error),
@@ -131,7 +131,7 @@ public class LeadBadgeScanPanel : ComponentBase, IAsyncDisposable
         builder.AddAttribute(7, "class", "ak-badge-panel-text");
         builder.OpenElement(8, "div");
         builder.AddAttribute(9, "class", "ak-badge-panel-title");
-        if (Badge.Status.State == LeadBadgeScanState.Scanning)
+        if (Badge.Status.State == LeadBadgeScanState.Resolving)
         {
             builder.AddMarkupContent(10, "<span class=\"ak-badge-spinner\"></span>");
         }
@@ -172,7 +172,7 @@ public class LeadBadgeScanPanel : ComponentBase, IAsyncDisposable
     {
         // Sayfa acildiginda eskiden kalan basarili/hatali durumu sifirla. Okuma suruyorsa ya da
         // bekleyen (WaitingForSession) bir kayit varsa dokunma.
-        if (Badge.Status.State != LeadBadgeScanState.Scanning && !(Badge.Status.State == LeadBadgeScanState.Registered && Badge.Status.WaitingForSession))
+        if (Badge.Status.State != LeadBadgeScanState.Resolving && !(Badge.Status.State == LeadBadgeScanState.Registered && Badge.Status.WaitingForSession))
         {
             Badge.ResetStatus();
         }
