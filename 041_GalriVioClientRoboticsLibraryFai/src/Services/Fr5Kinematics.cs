@@ -42,21 +42,20 @@ public static class Fr5Kinematics
             throw new ArgumentException("FR5 için 6 eklem gerekir.", nameof(jointsDeg));
         }
 
-        double[,] t = Identity();
+        var t = HomogeneousTransformationMatrix.Identity;
         for (int i = 0; i < 6; i++)
         {
-            t = Multiply(t, Link(jointsDeg[i] * Math.PI / 180.0, D[i], A[i], Alpha[i]));
+            t *= Link(jointsDeg[i] * Math.PI / 180.0, D[i], A[i], Alpha[i]);
         }
 
-        var rotation = new double[3, 3];
-        for (int row = 0; row < 3; row++)
+        var r = t.Rotation;
+        var p = t.Translation;
+        return new CartesianPose(new[] { p.X, p.Y, p.Z }, new[,]
         {
-            for (int column = 0; column < 3; column++)
-            {
-                rotation[row, column] = t[row, column];
-            }
-        }
-        return new CartesianPose(new[] { t[0, 3], t[1, 3], t[2, 3] }, rotation);
+            { r.R11, r.R12, r.R13 },
+            { r.R21, r.R22, r.R23 },
+            { r.R31, r.R32, r.R33 },
+        });
     }
 
     /// <summary>Aynı hesabı tamamlanmış bir görev olarak döner.</summary>
@@ -64,42 +63,14 @@ public static class Fr5Kinematics
         => Task.FromResult(Forward(jointsDeg));
 
     /// <summary>Standart DH bağı: Rz(θ)·Tz(d)·Tx(a)·Rx(α).</summary>
-    private static double[,] Link(double theta, double d, double a, double alpha)
+    private static HomogeneousTransformationMatrix Link(double theta, double d, double a, double alpha)
     {
         double ct = Math.Cos(theta), st = Math.Sin(theta);
         double ca = Math.Cos(alpha), sa = Math.Sin(alpha);
-        return new[,]
-        {
-            { ct, -st * ca, st * sa, a * ct },
-            { st, ct * ca, -ct * sa, a * st },
-            { 0.0, sa, ca, d },
-            { 0.0, 0.0, 0.0, 1.0 },
-        };
-    }
-
-    private static double[,] Identity() => new[,]
-    {
-        { 1.0, 0.0, 0.0, 0.0 },
-        { 0.0, 1.0, 0.0, 0.0 },
-        { 0.0, 0.0, 1.0, 0.0 },
-        { 0.0, 0.0, 0.0, 1.0 },
-    };
-
-    private static double[,] Multiply(double[,] a, double[,] b)
-    {
-        var result = new double[4, 4];
-        for (int row = 0; row < 4; row++)
-        {
-            for (int column = 0; column < 4; column++)
-            {
-                double value = 0.0;
-                for (int inner = 0; inner < 4; inner++)
-                {
-                    value += a[row, inner] * b[inner, column];
-                }
-                result[row, column] = value;
-            }
-        }
-        return result;
+        return new(
+            ct, -st * ca, st * sa, a * ct,
+            st, ct * ca, -ct * sa, a * st,
+            0.0, sa, ca, d,
+            0.0, 0.0, 0.0, 1.0);
     }
 }

@@ -1,3 +1,4 @@
+using GalriVio.Client.RoboticsLibrary.Abstractions.Networking;
 using System.Globalization;
 using System.Net.Sockets;
 using System.Text;
@@ -40,21 +41,10 @@ internal sealed class FairinoCommandClient : IDisposable
     {
         Close();
         var client = new TcpClient { NoDelay = true };
-        using var timeout = CancellationTokenSource.CreateLinkedTokenSource(token);
-        timeout.CancelAfter(timeoutMs);
-        try
-        {
-            await client.ConnectAsync(host, port, timeout.Token).ConfigureAwait(false);
-        }
-        catch (OperationCanceledException) when (!token.IsCancellationRequested)
+        if (await QuietTcpConnect.ConnectAsync(client, host, port, timeoutMs, token).ConfigureAwait(false) is { } error)
         {
             client.Dispose();
-            return new TimeoutException($"{host}:{port} {timeoutMs} ms içinde bağlanmadı.");
-        }
-        catch (Exception ex) when (ex is SocketException or IOException or ObjectDisposedException)
-        {
-            client.Dispose();
-            return ex;
+            return error;
         }
 
         lock (_socketLock)
