@@ -192,6 +192,15 @@ namespace GalriVio.Client.CaptureLibrary.Helpers
              : string.Create(CultureInfo.InvariantCulture, $"{r.Width}x{r.Height}");
 
         /// <summary>
+        /// Parses a value written by <see cref="ToValue"/>; Auto when it does not parse.
+        /// </summary>
+        public static CaptureResolution Parse(string? value)
+        {
+            TryParse(value, out var r);
+            return r;
+        }
+
+        /// <summary>
         /// Parses a value written by <see cref="ToValue"/>.
         /// </summary>
         public static bool TryParse(string? value, out CaptureResolution r)

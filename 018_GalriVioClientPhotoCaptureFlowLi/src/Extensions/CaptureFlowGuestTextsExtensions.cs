@@ -13,7 +13,7 @@ internal static class CaptureFlowGuestTextsExtensions
     {
         // Each group is its own singleton and is not deduplicated, so calling this twice registers
         // every group twice. In the welcome group, GIF and Boomerang are the only texts with
-        // isMainText false. YourPhotoExperience is the only one not supported by the processor.
+        // translatable false. YourPhotoExperience is the only one not editable.
         services.AddSingleton(new GuestTextGroupInfo
         {
             Id = "welcome",
@@ -22,16 +22,16 @@ internal static class CaptureFlowGuestTextsExtensions
             Order = 15,
             Texts =
             [
-                GuestContentText.Of("TouchToStartText", "TouchToStart", "TouchToStart", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("WelcomePhotoText", "Photo", "Photo", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("WelcomeGifText", "GIF", "GIF", isMainText: false, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("WelcomeVideoText", "Video", "Video", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("WelcomeBoomerangText", "Boomerang", "Boomerang", isMainText: false, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("YourPhotoExperience", "YourPhotoExperience", "YourPhotoExperience", isMainText: true, needsLocalization: true, isSupportedByProcessor: false),
+                GuestContentText.Of("TouchToStartText", "TouchToStart", "TouchToStart", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("WelcomePhotoText", "Photo", "Photo", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("WelcomeGifText", "GIF", "GIF", translatable: false, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("WelcomeVideoText", "Video", "Video", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("WelcomeBoomerangText", "Boomerang", "Boomerang", translatable: false, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("YourPhotoExperience", "YourPhotoExperience", "YourPhotoExperience", translatable: true, seedWhenMissing: true, editable: false),
             ]
         });
 
-        // Every text in the capture group is both a main text and processor-supported.
+        // Every text in the capture group is both translatable and editable.
         services.AddSingleton(new GuestTextGroupInfo
         {
             Id = "capture",
@@ -40,19 +40,19 @@ internal static class CaptureFlowGuestTextsExtensions
             Order = 25,
             Texts =
             [
-                GuestContentText.Of("ProcessingPhotoText", "ProcessingPhoto", "ProcessingPhoto", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ProcessingVideoText", "ProcessingVideo", "ProcessingVideo", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ProcessingSubtitleText", "ProcessingSubtitle", "ProcessingSubtitle", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenShootAgain", "ShootAgain", "ShootAgain", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenContinue", "Continue", "Continue", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenStopRecording", "StopRecording", "StopRecording", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenRecordAgain", "RecordAgain", "RecordAgain", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenSelectTemplate", "SelectTemplate", "SelectTemplate", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenSelectFaceSwap", "SelectFaceSwap", "SelectFaceSwap", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenSelectAIEffect", "SelectAIEffect", "SelectAIEffect", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenSayCheese", "SayCheese", "SayCheese", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenLookAtCamera", "LookAtCamera", "LookAtCamera", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
-                GuestContentText.Of("ShootingScreenWaitingForPhotographer", "WaitingForPhotographer", "WaitingForPhotographer", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
+                GuestContentText.Of("ProcessingPhotoText", "ProcessingPhoto", "ProcessingPhoto", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ProcessingVideoText", "ProcessingVideo", "ProcessingVideo", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ProcessingSubtitleText", "ProcessingSubtitle", "ProcessingSubtitle", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenShootAgain", "ShootAgain", "ShootAgain", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenContinue", "Continue", "Continue", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenStopRecording", "StopRecording", "StopRecording", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenRecordAgain", "RecordAgain", "RecordAgain", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenSelectTemplate", "SelectTemplate", "SelectTemplate", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenSelectFaceSwap", "SelectFaceSwap", "SelectFaceSwap", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenSelectAIEffect", "SelectAIEffect", "SelectAIEffect", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenSayCheese", "SayCheese", "SayCheese", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenLookAtCamera", "LookAtCamera", "LookAtCamera", translatable: true, seedWhenMissing: true, editable: true),
+                GuestContentText.Of("ShootingScreenWaitingForPhotographer", "WaitingForPhotographer", "WaitingForPhotographer", translatable: true, seedWhenMissing: true, editable: true),
             ]
         });
 
@@ -66,7 +66,7 @@ internal static class CaptureFlowGuestTextsExtensions
             Order = 50,
             Texts =
             [
-                GuestContentText.Of("GalleryPageTitle", "GalleryTitle", "Gallery", isMainText: true, needsLocalization: true, isSupportedByProcessor: true),
+                GuestContentText.Of("GalleryPageTitle", "GalleryTitle", "Gallery", translatable: true, seedWhenMissing: true, editable: true),
             ]
         });
 

@@ -138,7 +138,7 @@ public sealed class SessionStartLauncher
             {
                 _telemetry.Log("session_mode_unsupported", ("mode", format.ToString().ToLowerInvariant()), ("source", source), ("camera_model", _captureService?.SelectedCamera?.Id?.Name ?? ""));
                 _ = _notifier?.ShowDialogMessageAsync(
-                    UserDialogNotifierType.ErrorNoCloseButtonAfterXMsAndReturnToMainForm,
+                    UserDialogNotifierType.Error,
                     "CameraErrorVideoUnsupported",
                     "CameraError",
                     "OK");

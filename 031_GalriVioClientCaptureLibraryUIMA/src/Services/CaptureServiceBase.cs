@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Globalization;
-using GalriVio.BaseClassLibrary.Core.Models;
 using GalriVio.CaptureLibrary.Core.Models;
 using GalriVio.CaptureLibrary.Core.Models.Dto;
 using GalriVio.Client.AuthLibrary.Interfaces;
@@ -34,7 +33,7 @@ using Microsoft.Maui.Storage;
 
 namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
 {
-    public abstract class CaptureServiceBase : ICaptureService
+    public abstract partial class CaptureServiceBase : ICaptureService
     {
         protected ICaptureDevice? _active;
         protected readonly ICameraProviderFactory _factory;
@@ -251,7 +250,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
                 // several threads.
                 foreach (var type in SupportedCameraTypeList)
                 {
-                    if (_factory.TryGet(type, ref provider))
+                    if (_factory.TryGet(type, out provider))
                     {
                         result.Add(type.Id);
                     }
@@ -710,7 +709,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
                 ICameraProvider? provider = null;
                 // A missing provider, an excluded virtual camera or a provider that returns no
                 // device all give null without raising CameraError.
-                if (!_factory.TryGet(id.DeviceType, ref provider) || provider == null)
+                if (!_factory.TryGet(id.DeviceType, out provider) || provider == null)
                     return null;
                 if (IsUnsupportedVirtualCamera(id.Name))
                     return null;
@@ -735,7 +734,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
                         device.SetDigitalZoom(zoom);
                     if (!resolution.IsAuto)
                         await device.SetCaptureResolutionAsync(resolution);
-                    if (entity.LiveViewQuality != LiveViewQuality.Default)
+                    if (entity.LiveViewQuality != LiveViewQuality.Normal)
                         await device.SetLiveViewQualityAsync(entity.LiveViewQuality);
                     OnCameraOpened(device, entity);
                     // The device info is filled in for rows saved without it, so other code can
@@ -1433,7 +1432,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
                 return new List<CaptureDeviceInfo>();
 
             ICameraProvider? provider = null;
-            if (!_factory.TryGet(type, ref provider) || provider == null)
+            if (!_factory.TryGet(type, out provider) || provider == null)
                 return new List<CaptureDeviceInfo>();
 
             var devices = await provider.EnumerateAsync(ct);

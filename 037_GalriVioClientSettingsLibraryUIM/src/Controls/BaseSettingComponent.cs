@@ -18,7 +18,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Controls;
 /// <summary>
 /// Base class for all setting components. Provides common functionality for data binding, service integration, and value management.
 /// </summary>
-public abstract class BaseSettingComponent : ContentView, INotifyPropertyChanged
+public abstract partial class BaseSettingComponent : ContentView, INotifyPropertyChanged
 {
     #region Events
 

@@ -106,7 +106,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			services.TryAddSingleton<SettingsAnimationGuard>();
 
 			// Transient IMauiInitializeService entries are run by MAUI during app startup.
-			services.AddTransient<Microsoft.Maui.Hosting.IMauiInitializeService, DeviceSettingsPageInitializer>();
+			services.AddTransient<Microsoft.Maui.Hosting.IMauiInitializeService, Generated.DeviceSettingsPageInitializer>();
 						
 			services.AddSingleton<IUserDialogNotifier, PopupService>();
 			
@@ -304,7 +304,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			SettingsPageViewModel.RegisterSubPage(dashboardInfo);
 		}
 		
-		public static void RegisterDynamicSubPage(IServiceProvider services, SettingsSubPageInfo subPageInfo, string titleKey, string descKey, string nameKey, string resource)
+		public static void RegisterDynamicSubPage(this IServiceProvider services, SettingsSubPageInfo subPageInfo, string titleKey, string descKey, string nameKey, string resource)
 		{
 			var titleTranslate = new TranslateExtension { Name = titleKey, Resource = resource };
 			var descTranslate = new TranslateExtension { Name = descKey, Resource = resource };

@@ -1,5 +1,4 @@
 using GalriVio.Client.AuthLibrary.Enums;
-using GalriVio.Client.LocalizationLibrary.UI.MAUI.Models;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;

@@ -25,7 +25,7 @@ public class DeletedAssetAnnouncer : IDeletedAssetAnnouncer
 
         // Announce only while the user is in the settings UI, so the dialog never
         // fires while the user is in an unrelated feature.
-        if (_navigation?.CurrentNavigationState != NavigationState.SettingsOpen)
+        if (_navigation?.CurrentNavigationState != NavigationState.Settings)
             return;
 
         var title = _l10n["AssetDeletedOnServer_Title"];
@@ -36,7 +36,7 @@ public class DeletedAssetAnnouncer : IDeletedAssetAnnouncer
 
         // Fire-and-forget: the caller does not wait for the user to close the dialog.
         _ = _dialog.ShowDialogMessageAsync(
-            UserDialogNotifierType.Notification,
+            UserDialogNotifierType.Info,
             message,
             title,
             "OK");

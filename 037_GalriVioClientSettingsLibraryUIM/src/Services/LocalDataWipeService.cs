@@ -22,17 +22,17 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Services
             if (!LocalDataWipe.RequestWipe())
                 return Task.FromResult(LocalDataWipeRequestResult.AlreadyPending);
 
-            // A throwing restart handler is logged and reported as RestartFailed instead of
+            // A throwing restart handler is logged and reported as MarkedNoRestart instead of
             // reaching the caller.
             try
             {
                 LocalDataWipe.RestartHandler?.Invoke();
-                return Task.FromResult(LocalDataWipeRequestResult.Started);
+                return Task.FromResult(LocalDataWipeRequestResult.Restarting);
             }
             catch (Exception ex)
             {
                 Trace.WriteLine($"[WIPE] yeniden baslatma BASARISIZ: {ex.Message}");
-                return Task.FromResult(LocalDataWipeRequestResult.RestartFailed);
+                return Task.FromResult(LocalDataWipeRequestResult.MarkedNoRestart);
             }
         }
 

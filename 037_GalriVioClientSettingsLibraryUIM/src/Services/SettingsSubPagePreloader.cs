@@ -38,7 +38,7 @@ public sealed class SettingsSubPagePreloader : ISettingsSubPagePreloader
 
             // Handlers are created on the main thread. Views that already have one are left alone.
             if (view.Handler is null)
-                await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync<IPlatformViewHandler>(()
+                await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(()
                     => view.ToHandler(ctx));
 
             // Yields after each page so the caller's context can run other queued work.

@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.FileProviders;
 using Plugin.Maui.Audio;
-using Sentry.Maui;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.AppInformationLibrary.Models;
 using GalriVio.Client.AppInformationLibrary.Services;
@@ -384,7 +383,7 @@ public static class PhotoBoothServiceExtension
                 IsVisibleCondition = () =>
                     glambotSettingsService is not null
                     && glambotSettingsService.IsEventSelected()
-                    && (glambotSettingsService.GetValue<BoothMode?>("BoothMode") ?? BoothMode.Photobooth)
+                    && (glambotSettingsService.GetValue<BoothMode?>("BoothMode") ?? BoothMode.Classic)
                         == BoothMode.Glambot
             },
             "Glambot", "GlambotDescription", "Glambot", "App");
@@ -507,13 +506,13 @@ public static class PhotoBoothServiceExtension
                                ?? "A newer version from the server replaced a change made on this device.";
 
                     await notificationService.AddLocalAsync(
-                        notificationType: "sync-conflict",
+                        kind: "sync-conflict",
                         title: title,
-                        description: body,
+                        body: body,
                         severity: "warning",
-                        stackId: "",
-                        path: "",
-                        raw: raw);
+                        iconKey: "",
+                        deepLinkUri: "",
+                        metadataJson: raw);
                 }
                 catch (Exception ex)
                 {
@@ -717,7 +716,7 @@ public static class PhotoBoothServiceExtension
             TokenFileLocation = Path.Combine(localFileStoragePath, "Tokens"),
         });
 
-        builder.Services.AddSingleton<CrashHandlerService>(new CrashHandlerService(Path.Combine(localFileStoragePath, "Logs", "AppLogs"), "AI_Photo_Booth_Pro"));
+        builder.Services.AddSingleton<CrashHandlerService>();
         builder.Services.AddSingleton<AppCleanupService>(new AppCleanupService(new AppCleanupOptions(Path.Combine(localFileStoragePath, "Logs"), TimeSpan.FromDays(120))));
 
         builder.Services.ApplyApiClientServiceInitialization();
@@ -977,7 +976,7 @@ public static class PhotoBoothServiceExtension
             var useTJ = false;
             if (useOnTJ)
             {
-                var mode = roboticsSettingsService.GetValue<BoothMode?>("BoothMode") ?? BoothMode.Photobooth;
+                var mode = roboticsSettingsService.GetValue<BoothMode?>("BoothMode") ?? BoothMode.Classic;
                 useTJ = mode == BoothMode.Glambot;
             }
 
@@ -1039,7 +1038,7 @@ public static class PhotoBoothServiceExtension
                     string noText = LocalizationService.GetValue("No", "Settings");
 
                     await notifier.ShowDialogMessageAsync(
-                        UserDialogNotifierType.Default, message, title, okText,
+                        UserDialogNotifierType.Info, message, title, okText,
                         async () => await roboticsService!.ApplyDiscoveredRobotAsync(discovered.IpAddress),
                         noText, null).ConfigureAwait(true);
                 }
@@ -1080,7 +1079,7 @@ public static class PhotoBoothServiceExtension
                     string title = LocalizationService.GetValue("RobotFaultTitle", "Settings");
                     string message;
                     if (fault.Kind == RobotFaultKind.CommandRejected
-                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.KukaSmartPad)
+                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.KukaIiwa)
                     {
                         message = LocalizationService.GetValue("KukaSmartPadDesc", "Settings");
                     }
@@ -1089,16 +1088,16 @@ public static class PhotoBoothServiceExtension
                         message = LocalizationService.GetValue("FairinoLookAtUnreachable", "Robotics");
                     }
                     else if (fault.ErrorId == 172
-                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.AbbDsqcRws)
+                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.FairinoFR5)
                     {
                         message = LocalizationService.GetValue("FairinoGlobalSpeedZero", "Robotics");
                     }
                     else if (fault.ErrorId == 123
-                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.AbbDsqcRws)
+                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.FairinoFR5)
                     {
                         message = LocalizationService.GetValue("FairinoDragMode", "Robotics");
                     }
-                    else if (fault.Kind == RobotFaultKind.Fanuc)
+                    else if (fault.Kind == RobotFaultKind.NotTcpMode)
                     {
                         message = LocalizationService.GetValue("RobotFaultNotTcpMode", "Settings");
                     }
@@ -1108,7 +1107,7 @@ public static class PhotoBoothServiceExtension
                     }
                     else if (fault.Kind == RobotFaultKind.CommandRejected
                         && fault.ErrorId > 0
-                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.AbbDsqcRws)
+                        && roboticsService!.SelectedRobot?.SetupGuide == RobotSetupGuide.FairinoFR5)
                     {
                         message = string.Format(LocalizationService.GetValue("FairinoCommandRejected", "Robotics"), fault.ErrorId);
                     }
@@ -1117,7 +1116,7 @@ public static class PhotoBoothServiceExtension
                         message = string.IsNullOrWhiteSpace(fault.Message) ? LocalizationService.GetValue("RobotFaultGeneric", "Settings") : fault.Message;
                     }
                     string okText = LocalizationService.GetValue("OK", "Settings");
-                    if (fault.Kind == RobotFaultKind.Fanuc)
+                    if (fault.Kind == RobotFaultKind.NotTcpMode)
                     {
                         string downloadText = LocalizationService.GetValue("Download", "Settings");
                         await notifier.ShowDialogMessageAsync(
@@ -1147,5 +1146,5 @@ public static class PhotoBoothServiceExtension
         return app;
     }
 
-    private static readonly Dictionary<string, List<LocalizationLibrary.UI.MAUI.Extensions.TranslateExtension>> TranslationStorage = [];
+    private static readonly Dictionary<string, List<Client.LocalizationLibrary.UI.MAUI.Extensions.TranslateExtension>> TranslationStorage = [];
 }

@@ -227,8 +227,8 @@ public sealed class InvalidVideoRejectionHandler
             title,
             body,
             "info",
-            entityId: "",
-            recordId: "",
-            data: notificationData);
+            iconKey: "",
+            deepLinkUri: "",
+            metadataJson: notificationData);
     }
 }

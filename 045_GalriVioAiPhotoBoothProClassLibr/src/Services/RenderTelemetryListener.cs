@@ -21,7 +21,7 @@ namespace GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services
             _telemetry = telemetry;
         }
 
-        public void ReportRender(params (string key, object? value)[] attributes)
+        public void ReportRender(params (string Name, object? Value)[] attributes)
         {
             try
             {
@@ -41,7 +41,7 @@ namespace GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services
             }
         }
 
-        public void ReportSessionEvent(string eventName, params (string key, object? value)[] attributes)
+        public void ReportSessionEvent(string eventName, params (string Name, object? Value)[] attributes)
         {
             try
             {

@@ -11,7 +11,6 @@ using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.InAppLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.AppInformationLibrary.Services;
-using GalriVio.Client.CommonLibrary.Providers;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
 using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models;

@@ -47,9 +47,9 @@ public static class FaceSwapCaptureFlowUiExtensions {
 			Order = 55,
 			Texts = [
 				GuestContentText
-					.Of("FaceSwapPageTitle", "FaceSwapTitle", "SelectPhoto", fontSize: true, bindingMode: true, matchColor: true),
+					.Of("FaceSwapPageTitle", "FaceSwapTitle", "SelectPhoto", true, true, true),
 				GuestContentText
-					.Of("FaceSwapGalleriesPageTitle", "FaceSwapGalleryTitle", "SelectFaceSwapGallery", fontSize: true, bindingMode: true, matchColor: true),
+					.Of("FaceSwapGalleriesPageTitle", "FaceSwapGalleryTitle", "SelectFaceSwapGallery", true, true, true),
 			]	
 		});
 

@@ -23,19 +23,19 @@ public static class FaceSwapSettingsUiExtensions
 			ComponentType = typeof(AiFaceSwapTab)
 		});
 
-		// Both panels serve the "FaceSwap" layer type and differ only by placement: one at the top
-		// of the side editor, one over the canvas.
+		// Both panels serve the "FaceSwap" layer type and differ only by placement: one over each
+		// gallery card, one in the layer properties.
 		services.AddLayerEditorPanel(new LayerEditorPanelInfo
 		{
 			LayerType = "FaceSwap",
-			Placement = LayerEditorPanelPlacement.SideEditorTop,
+			Placement = LayerEditorPanelPlacement.GalleryCardOverlay,
 			ComponentType = typeof(FaceSwapTargetFaceBoxes)
 		});
 
 		services.AddLayerEditorPanel(new LayerEditorPanelInfo
 		{
 			LayerType = "FaceSwap",
-			Placement = LayerEditorPanelPlacement.RightOverCanvas,
+			Placement = LayerEditorPanelPlacement.Properties,
 			ComponentType = typeof(FaceSwapLayerPropertiesPanel)
 		});
 

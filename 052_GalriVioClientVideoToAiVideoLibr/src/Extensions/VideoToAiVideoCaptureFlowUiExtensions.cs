@@ -51,11 +51,11 @@ public static class VideoToAiVideoCaptureFlowUiExtensions
             [
                 GuestContentText.Of(
                     "VideoToAiVideoPageTitle",
-                    titleKey: "AIVideoTitle",
-                    messageKey: "SelectAIVideoEffect",
-                    showTitle: true,
-                    showMessage: true,
-                    showPhotoUploadHint: true)
+                    "AIVideoTitle",
+                    "SelectAIVideoEffect",
+                    true,
+                    true,
+                    true)
             ]
         });
 

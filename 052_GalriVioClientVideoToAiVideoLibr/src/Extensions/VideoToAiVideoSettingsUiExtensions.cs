@@ -34,7 +34,7 @@ public static class VideoToAiVideoSettingsUiExtensions
         services.AddLayerEditorPanel(new LayerEditorPanelInfo
         {
             LayerType = "VideoToAiVideo",
-            Placement = LayerEditorPanelPlacement.FirstTab,
+            Placement = LayerEditorPanelPlacement.Properties,
             ComponentType = typeof(VideoToAiVideoLayerPropertiesPanel)
         });
 

@@ -12,5 +12,8 @@ public enum LocalDataWipeRequestResult
     MarkedNoRestart = 1,
 
     /// <summary>Flag saved and the app has been asked to restart. Wipe applies on next launch.</summary>
-    Restarting = 2
+    Restarting = 2,
+
+    /// <summary>A wipe was already requested and waits for the next launch; nothing new was done.</summary>
+    AlreadyPending = 3
 }

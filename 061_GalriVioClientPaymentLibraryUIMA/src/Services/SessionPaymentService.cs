@@ -514,7 +514,7 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
             QrUrl = qrUrl;
 
             session.PaymentResults.PaymentQrGenerated = true;
-            _session.SavePaymentState(session);
+            _session.SavePaymentState(session, true);
 
             int timeoutSeconds = _settingsService.GetValue<int>("QrPaymentTimeoutSeconds");
             // A zero or negative timeout falls back to 60 seconds.
@@ -633,7 +633,7 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
             // cleared here as well.
             ctsPayment?.Cancel();
             session.PaymentResults.PaymentQrGenerated = false;
-            _session.SavePaymentState(session);
+            _session.SavePaymentState(session, true);
         }
 
         public async Task SetReaderPaymentRequest(PaymentRequest paymentRequest)
@@ -682,7 +682,7 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
             }
 
             session.PaymentResults.PaymentQrGenerated = true;
-            _session.SavePaymentState(session);
+            _session.SavePaymentState(session, true);
 
             Stripe.PaymentIntent paymentIntent;
             try
@@ -701,7 +701,7 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
                 _ = _userNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Error,
                     $"{ex.Message}.", "Card Reader Payment Error", "OK", null);
                 session.PaymentResults.PaymentQrGenerated = false;
-                _session.SavePaymentState(session);
+                _session.SavePaymentState(session, true);
                 return;
             }
 
@@ -792,7 +792,7 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
             }
 
             session.PaymentResults.PaymentQrGenerated = true;
-            _session.SavePaymentState(session);
+            _session.SavePaymentState(session, true);
 
             GalriVio.PaymentLibrary.Core.Models.Platform.PaymentTerminalProcessResponse resp;
             try
@@ -827,7 +827,7 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
                 _ = _userNotifier.ShowDialogMessageAsync(UserDialogNotifierType.Error,
                     PlatformErrorText(resp), "Card Reader Payment Error", "OK", null);
                 session.PaymentResults.PaymentQrGenerated = false;
-                _session.SavePaymentState(session);
+                _session.SavePaymentState(session, true);
                 // The in-flight record is dropped only if no newer reader request replaced it.
                 if (_readerInFlight?.Cts == readerCts) _readerInFlight = null;
                 return;

@@ -64,7 +64,7 @@ public partial class AiVideoBrowseModal : ComponentBase
         // it asked.
         var count = ViewModel.SelectedBrowseCount;
         await UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.ASK,
+            UserDialogNotifierType.Warning,
             $"Delete {count} video effect(s) from the library? This cannot be undone.",
             "Delete Effects",
             L10n["Delete"], async () => { await ViewModel.DeleteSelectedFromLibraryAsync(); },

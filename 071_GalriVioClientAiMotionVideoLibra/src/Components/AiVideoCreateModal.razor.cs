@@ -10,6 +10,7 @@ using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Services;
 using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.MediaTransformersBaseLibrary.Core.Models;
@@ -1382,9 +1383,9 @@ public class AiVideoCreateModal : ComponentBase
             UserDialogNotifierType.Info,
             L10n["SaveAsDefaultInputPhotoMessage"],
             L10n["SaveAsDefaultInputTitle"],
-            onSubmitName: L10n["Save"],
-            onSubmit: () => { confirmed = true; return Task.CompletedTask; },
-            onCancelName: L10n["Cancel"]);
+            primaryButtonText: L10n["Save"],
+            onPrimary: () => { confirmed = true; return Task.CompletedTask; },
+            secondaryButtonText: L10n["Cancel"]);
         if (!confirmed) return;
 
         // The flag disables the save-as-default button while the save runs. The finally block
@@ -1478,7 +1479,7 @@ public class AiVideoCreateModal : ComponentBase
         try
         {
             // Every slot except End allows multiple files; the end frame takes a single image.
-            var fr = await FilePicker.PickAsync(FileType.Image, multiple: slot != MotionInputImageSlot.End);
+            var fr = await FilePicker.PickAsync(FileType.Image, multipleAllowed: slot != MotionInputImageSlot.End);
             if (fr == null || !fr.Success || fr.FileResults == null || fr.FileResults.Count == 0)
                 return;
             // Files are imported one at a time in the order the picker returns them. The loop
@@ -1526,8 +1527,8 @@ public class AiVideoCreateModal : ComponentBase
     /// </summary>
     private string AspectRatioLabel(AiMotionAspectRatio ar) => ar switch
     {
-        AiMotionAspectRatio.Landscape => "16:9",
-        AiMotionAspectRatio.Portrait => "9:16",
+        AiMotionAspectRatio.Landscape16x9 => "16:9",
+        AiMotionAspectRatio.Portrait9x16 => "9:16",
         _ => L10n.Text("MotionAspectRatioAuto", "AiMotionVideo"),
     };
 

@@ -2,11 +2,9 @@ using GalriVio.AiMotionVideoLibrary.Core.Models;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
 using GalriVio.AiEffectLibrary.Core.Models.Dto;
 using GalriVio.Client.AiMotionVideoLibrary.Models;
-using GalriVio.Client.AiMotionVideoLibrary.Services.Interfaces;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiEffectLibrary.Models;
 using GalriVio.Client.AiEffectLibrary.Models.Entities;
-using GalriVio.Client.AiEffectLibrary.Services.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.LocalizationLibrary;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
@@ -55,7 +53,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             if (!SupportsKeyframes) yield break;
             foreach (var frame in AllFrames())
             {
-                if (frame.FrameSourceType == AiMotionFrameSourceType.AiGenerated)
+                if (frame.FrameSourceType == AiMotionFrameSourceType.Prompt)
                     yield return PreTransformCreditsForPrompt(frame.FramePrompt);
                 else if (frame.FrameSourceType == AiMotionFrameSourceType.AiEffect)
                     yield return PreTransformCreditsForEffect(frame.FrameAiEffectCloudId);
@@ -237,7 +235,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
                     MotionInputErrorKey = "MotionFrameImageMissing";
                     return false;
                 }
-                if (frame.FrameSourceType == AiMotionFrameSourceType.AiGenerated
+                if (frame.FrameSourceType == AiMotionFrameSourceType.Prompt
                     && (frame.FramePrompt?.Trim().Length ?? 0) <= 3)
                 {
                     MotionInputErrorKey = "MotionFramePromptMissing";
@@ -446,7 +444,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             if (image != null)
                 yield return MotionInputMediaItem.FromImage(image);
             else if (!string.IsNullOrEmpty(cloudId))
-                yield return MotionInputMediaItem.FromCloudId(cloudId!);
+                yield return MotionInputMediaItem.FromCloudId(cloudId!, false);
         }
     }
 

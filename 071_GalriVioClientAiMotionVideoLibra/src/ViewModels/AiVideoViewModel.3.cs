@@ -1,14 +1,11 @@
 using GalriVio.AiEffectLibrary.Core.Models.Dto;
-using GalriVio.AiMotionVideoLibrary.Core.Configuration;
 using GalriVio.AiMotionVideoLibrary.Core.Enums;
 using GalriVio.AiMotionVideoLibrary.Core.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Api;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
-using GalriVio.Client.AiMotionVideoLibrary.Models.Responses;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
-using GalriVio.Client.AiMotionVideoLibrary.Helpers;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
@@ -61,8 +58,8 @@ public partial class AiVideoViewModel : ObservableObject, IDisposable
    public string GetModelDisplayName(AiMotionModelType m) => m switch
    {
       AiMotionModelType.GalriVio => "GalriVio",
-      AiMotionModelType.Wan30 => "Wan 3.0",
-      AiMotionModelType.Kling40 => "Kling 4.0",
+      AiMotionModelType.Wan3 => "Wan 3.0",
+      AiMotionModelType.Kling4 => "Kling 4.0",
       AiMotionModelType.GeminiOmni => "Gemini Omni",
       _ => m.ToString()
    };
@@ -187,7 +184,7 @@ public partial class AiVideoViewModel : ObservableObject, IDisposable
           toIndex < 0 || toIndex >= ActiveVideos.Count || fromIndex == toIndex) return;
       var item = ActiveVideos[fromIndex];
       _aiMotionVideoService.PutOrderToOtherAiMotionVideoOrder(
-         item.EffectEventJunc.LocalId, toIndex, setReorderAction: true);
+         item.EffectEventJunc.LocalId, toIndex, force: true);
    }
 
    // ── Edit / Clone mode ─────────────────────────────────────────────────────

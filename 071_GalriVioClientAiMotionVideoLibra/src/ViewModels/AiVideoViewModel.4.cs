@@ -315,7 +315,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             }
 
             image.HighPriority = true;
-            _imageService.Repository.Update(image, syncToCloud: true);
+            _imageService.Repository.Update(image, skipChangeTracking: false);
         }
 
         private void PromoteEditorUpload(VideoLocalEntity video)
@@ -326,7 +326,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             }
 
             video.HighPriority = true;
-            _videoService.Repository.Update(video, syncToCloud: true);
+            _videoService.Repository.Update(video, skipChangeTracking: false);
         }
 
         private async Task ImportDefaultTestInputImageAsync()
@@ -422,7 +422,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
             if (!_testInputImage.HighPriority)
             {
                 _testInputImage.HighPriority = true;
-                _imageService.Repository.Update(_testInputImage, syncToCloud: true);
+                _imageService.Repository.Update(_testInputImage, skipChangeTracking: false);
             }
 
             // Wait for cloud sync to assign CloudId before allowing Run.

@@ -6,7 +6,6 @@ using GalriVio.AiEffectLibrary.Core.Models.Dto;
 using GalriVio.AiMotionVideoLibrary.Core.Enums;
 using GalriVio.AiMotionVideoLibrary.Core.Models;
 using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
-using GalriVio.AiMotionVideoLibrary.Core.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
@@ -15,7 +14,6 @@ using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
-using GalriVio.Client.MediaTransformersBaseLibrary.Models.Messages;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.UserDataLibrary.Models;
@@ -150,7 +148,7 @@ public partial class AiVideoViewModel :ObservableObject,IDisposable
         // The elapsed counter is stopped before either outcome is shown.
         StopElapsedCounter(_testElapsedCts);
         var result = job.Result as AiMotionVideoGenerateResultLocalEntity;
-        if (job.State == AiAssetTestState.Succeeded
+        if (job.State == AiAssetTestState.Done
             && result is { ResultMediaLocalId: > 0 })
         {
             _testResultEntity = result;

@@ -8,17 +8,9 @@ using GalriVio.AiMotionVideoLibrary.Core.Models.Dto;
 using GalriVio.Client.AiMotionVideoLibrary.Models.Entities;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
-using GalriVio.Client.CommonLibrary.Contracts.Settings;
-using GalriVio.Client.CommonLibrary.Extensions;
-using GalriVio.MediaTransformersBaseLibrary.Core.Interfaces;
-using GalriVio.Client.CommonLibrary.Models.Static;
-using GalriVio.Client.CommonLibrary.Contracts.Common;
-using GalriVio.Client.FoundationLibrary.Contracts;
-using GalriVio.Client.FoundationLibrary.Extensions;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Constants;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
@@ -37,7 +29,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
         private sealed record TestFormSnapshot(AiMotionVideoLocalEntity Form, bool IsCloneMode);
 
         public static IReadOnlyList<AiMotionAspectRatio> AspectRatioOptions { get; } =
-            [AiMotionAspectRatio.Auto, AiMotionAspectRatio.SixteenByNine, AiMotionAspectRatio.NineBySixteen];
+            [AiMotionAspectRatio.Auto, AiMotionAspectRatio.Landscape16x9, AiMotionAspectRatio.Portrait9x16];
 
         /// <summary>
         /// Precedence is pending video, then pending image, then explicit removal, then the test

@@ -88,7 +88,7 @@ public partial class AiVideoViewModel
             if (AiEffectSourceRunner != null)
             {
                 var (pre, code, _) = await AiEffectSourceRunner(SelectedSourceAiEffectCloudId!, motionInput, testInteractiveParameters);
-                if (pre == null || string.IsNullOrEmpty(pre.CloudId)) { StopElapsedCounter(runElapsedCts); FailTestWithCode(code); return; }
+                if (pre == null || string.IsNullOrEmpty(pre.CloudId)) { StopElapsedCounter(runElapsedCts); SetPreTransformTestError(code); return; }
                 motionInput = pre;
             }
         }
@@ -100,7 +100,7 @@ public partial class AiVideoViewModel
             if (!string.IsNullOrEmpty(prompt) && prompt.Length > 3 && GenerativePreTransformRunner != null)
             {
                 var (pre, code, _) = await GenerativePreTransformRunner(prompt, motionInput, testInteractiveParameters);
-                if (pre == null || string.IsNullOrEmpty(pre.CloudId)) { StopElapsedCounter(runElapsedCts); FailTestWithCode(code); return; }
+                if (pre == null || string.IsNullOrEmpty(pre.CloudId)) { StopElapsedCounter(runElapsedCts); SetPreTransformTestError(code); return; }
                 motionInput = pre;
             }
         }
@@ -120,7 +120,7 @@ public partial class AiVideoViewModel
             {
                 Trace.WriteLine($"[AIMOTFRAME] TEST frame pre-transform FAILED code={failed.Result.resultCode ?? "<yok>"} → test error, motion kosmadi");
                 StopElapsedCounter(runElapsedCts);
-                FailTestWithCode(failed.Result.resultCode);
+                SetPreTransformTestError(failed.Result.resultCode);
                 return;
             }
             // middleFrameTasks was built from middleToTest in the same order, so i indexes both.
@@ -208,7 +208,7 @@ public partial class AiVideoViewModel
                 {
                     savedEntity.LastTestMediaLocalId = result.ResultMediaLocalId;
                     savedEntity.LastTestInputImageLocalId = runInputImageLocalId;
-                    _aiMotionVideoService.AiMotionVideoRepository.Update(savedEntity, syncToCloud: false);
+                    _aiMotionVideoService.AiMotionVideoRepository.Update(savedEntity, skipChangeTracking: true);
                 }
             }
         }

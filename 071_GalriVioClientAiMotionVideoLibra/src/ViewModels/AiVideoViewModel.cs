@@ -94,24 +94,11 @@ public partial class AiVideoViewModel : ObservableObject, IDisposable
     private AiMotionModelType _newVideoModelType;
     // Honoured only when SupportsAudio; cleared on model change.
     private bool _newVideoGenerateAudio = false;
-    private VideoLocalEntity? _referenceVideo;
-    // Set when the provider rejects an imported clip as shorter than the
-    // model minimum. Non-zero means "clip imported but shorter than this
-    // many seconds" — drives an inline warning that blocks the test and
-    // clears on re-import / removal.
-    private double _rejectedReferenceVideoSeconds;
     // Absolute minimum on the option list, so the dropdown can always carry
     // a short imported clip's exact duration.
     private const int AbsoluteMinReferenceSeconds = 2;
     // The create modal's default clip length.
     private const int DefaultDurationSeconds = 5;
-    private AiMotionAspectRatio _newVideoAspectRatio;
-    private bool _isReferenceVideoImporting;
-    // Server last/end frame ("only if the model supports it") — single
-    // picked image.
-    private MotionInputMediaItem? _endImage;
-    private bool _isMotionInputImporting;
-    private MotionInputMediaItem? _pendingFrameImageTarget;
     private const int ServerFallbackDurationSeconds = 5;
     // Testing flag for modal closed-source model display. Keep false until
     // server/client flags are toggled together for the target release.
@@ -156,21 +143,15 @@ public partial class AiVideoViewModel : ObservableObject, IDisposable
     /// Premium is the starting tier. It is replaced by a model's default only when the model
     /// changes.
     /// </summary>
-    private AiMotionQuality _newVideoQuality = AiMotionQuality.Premium;
-    private string _referenceVideoErrorKey = "";
+    private AiMotionQuality _newVideoQuality = AiMotionQuality.Res768p;
     private int _newVideoDuration = DefaultDurationSeconds;
 
-    // Optional middle keyframes and per-provider reference images + videos.
-    private readonly List<MotionInputMediaItem> _middleImages = new();
-    private readonly List<MotionInputMediaItem> _referenceImages = new();
-    private readonly List<MotionInputMediaItem> _referenceVideos = new();
-    private string _motionInputErrorKey = "";
 
     /// <summary>
     /// Frame-source options offered by the editor's per-frame selectors.
     /// </summary>
     public IReadOnlyList<AiMotionFrameSourceType> AvailableFrameSourceTypes { get; } =
-        new[] { AiMotionFrameSourceType.Upload, AiMotionFrameSourceType.LocalDesign, AiMotionFrameSourceType.Generated };
+        new[] { AiMotionFrameSourceType.Image, AiMotionFrameSourceType.Prompt, AiMotionFrameSourceType.AiEffect };
 
     /// <summary>Local id of the motion video being edited; -1 when creating a new one.</summary>
     private int _editingMotionVideoLocalId = -1;
@@ -358,9 +339,9 @@ public partial class AiVideoViewModel : ObservableObject, IDisposable
             // Frames aren't scanned when the model lacks keyframes, so slots from leftover frames
             // don't appear in the test editor.
             if (!SupportsKeyframes) return combined;
-            // Only LocalDesign frames contribute prompt slots, and a null frame prompt counts as
+            // Only Prompt frames contribute prompt slots, and a null frame prompt counts as
             // empty.
-            foreach (MotionInputMediaItem frame in AllFrames().Where(f => f.FrameSourceType == AiMotionFrameSourceType.LocalDesign))
+            foreach (MotionInputMediaItem frame in AllFrames().Where(f => f.FrameSourceType == AiMotionFrameSourceType.Prompt))
             {
                 // Each frame's needs are folded into the running set, which starts empty.
                 combined = InteractivePromptTestValues.Merge(
@@ -549,10 +530,10 @@ public partial class AiVideoViewModel : ObservableObject, IDisposable
     /// <summary>Provider tier → resolution label (never the tier code itself).</summary>
     public static string GetQualityDisplayName(AiMotionQuality q) => q switch
     {
-        AiMotionQuality.Standard => "480p",
-        AiMotionQuality.High => "720p",
-        AiMotionQuality.Premium => "768p",
-        AiMotionQuality.Pro => "1080p",
+        AiMotionQuality.Res480p => "480p",
+        AiMotionQuality.Res720p => "720p",
+        AiMotionQuality.Res768p => "768p",
+        AiMotionQuality.Res1080p => "1080p",
         _ => string.Empty
     };
 

@@ -187,7 +187,7 @@ public partial class AiVideoViewModel
         HasQualityOptions ? NewVideoQuality : null;
 
     // Aspect ratio for models that support it.
-    private AiMotionAspectRatio _newVideoAspectRatio = AiMotionAspectRatio.Landscape;
+    private AiMotionAspectRatio _newVideoAspectRatio = AiMotionAspectRatio.Landscape16x9;
 
     public AiMotionAspectRatio NewVideoAspectRatio
     {

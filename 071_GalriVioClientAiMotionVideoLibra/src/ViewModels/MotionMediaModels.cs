@@ -53,19 +53,19 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
 
         // Frame source: instead of uploading a local image, this slot can synthesise one at run time
         // from a prompt or from an AI effect.
-        public AiMotionFrameSourceType FrameSourceType { get; set; } = AiMotionFrameSourceType.Upload;
+        public AiMotionFrameSourceType FrameSourceType { get; set; } = AiMotionFrameSourceType.Image;
 
         public int FrameAiEffectCoverLocalId { get; set; } = 0;
 
         public static MotionInputMediaItem FromFrameSource(AiMotionFrameSourceType type) => new() { FrameSourceType = type };
 
         /// <summary>
-        /// This resets the source to Upload but leaves the prompt and effect fields as they were.
+        /// This resets the source to Image but leaves the prompt and effect fields as they were.
         /// </summary>
         public void AttachImage(ImageLocalEntity image)
         {
             Image = image;
-            FrameSourceType = AiMotionFrameSourceType.Upload;
+            FrameSourceType = AiMotionFrameSourceType.Image;
         }
 
         public string FramePrompt { get; set; } = "";

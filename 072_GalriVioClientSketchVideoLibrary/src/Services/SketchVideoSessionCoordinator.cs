@@ -259,7 +259,7 @@ namespace GalriVio.Client.SketchVideoLibrary.UI.MAUI.Services
         /// <summary>
         /// Only Failed counts as final. Any other unsynced status keeps the wait going.
         /// </summary>
-        internal static bool IsPermanentFailure(ImageLocalEntity e) => e.CurrentSyncStatus == SyncStatus.Failed;
+        internal static bool IsPermanentFailure(ImageLocalEntity e) => e.CurrentSyncStatus == SyncStatus.SyncFailed;
 
         /// <summary>
         /// Yerel gorselin buluta yuklenmesini bekler (SyncCompleted / EntityUpdated olaylari); sonuc

@@ -25,6 +25,8 @@ public sealed class RobotMovement
     /// <summary>Bu hareketin kamera dönüşü (derece); null ise bağlantının ayarı.</summary>
     public double? CameraRollDeg { get; set; }
     public VideoTimeline? VideoTimeline { get; set; }
+    /// <summary>Bu hareket için önerilen kamera ayarı; yoksa null.</summary>
+    public CameraRecommendation? CameraRecommendation { get; set; }
 
     /// <summary>
     /// <see cref="SpeedPercent"/> uygulanmış kopya: süreler ve video zaman çizelgesi 100/hız kadar
@@ -58,6 +60,7 @@ public sealed class RobotMovement
             IconKey = IconKey,
             LookAtTargetMm = LookAtTargetMm,
             CameraRollDeg = CameraRollDeg,
+            CameraRecommendation = CameraRecommendation,
             VideoTimeline = percent < 100 ? VideoTimeline?.Stretched(factor) : VideoTimeline,
         };
     }

@@ -43,7 +43,7 @@ public static class LeadCaptureBadgeUiExtensions
     /// </summary>
     /// <param name="services">Service provider</param>
     /// <param name="sectionGroup">Settings section group of the sub-page</param>
-    public static void RegisterBadgeScanningPage(IServiceProvider services, string sectionGroup = "Run")
+    public static void RegisterBadgeScanningPage(this IServiceProvider services, string sectionGroup = "Run")
     {
         services.RegisterDynamicSubPage(
             new SettingsSubPageInfo

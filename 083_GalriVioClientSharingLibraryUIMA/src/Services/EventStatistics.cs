@@ -67,7 +67,7 @@ namespace GalriVio.Client.SharingLibrary.UI.MAUI.Services
 
         private void OnEmailChanged(object? sender, EmailResultLocalEntity? e)
         {
-            if (e != null && e.Status == EmailResultLocalStatus.Success)
+            if (e != null && e.Status == EmailResultLocalStatus.Completed)
             {
                 StatisticsChanged?.Invoke(this, -1);
             }
@@ -110,14 +110,14 @@ namespace GalriVio.Client.SharingLibrary.UI.MAUI.Services
         public int GetSharesCount(int eventLocalId)
         {
             return _emailRepository.GetEmailsByEventLocalId(eventLocalId)
-                                    .Where(e => e.Status == EmailResultLocalStatus.Success)
+                                    .Where(e => e.Status == EmailResultLocalStatus.Completed)
                                     .Count();
         }
 
         public int GetEmailCount(int eventLocalId)
         {
             return _emailRepository.GetEmailsByEventLocalId(eventLocalId)
-                                    .Where(e => e.Status == EmailResultLocalStatus.Success)
+                                    .Where(e => e.Status == EmailResultLocalStatus.Completed)
                                     .Count();
         }
 

@@ -11,8 +11,6 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.WhiteLabelingLibrary.Services;
-using GalriVio.UserDataLibrary.Core.Helpers;
-using GalriVio.UserDataLibrary.Core.Repositories;
 
 namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models
 {
@@ -99,7 +97,7 @@ namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models
             this._whiteLabelService.WhiteLabelChanged += _whiteLabelService_WhiteLabelChanged;
         }
 
-        private void _whiteLabelService_WhiteLabelChanged(object? sender, UserDataLibrary.Core.Models.Dto.WhiteLabelingDtoModel? e)
+        private void _whiteLabelService_WhiteLabelChanged(object? sender, GalriVio.UserDataLibrary.Core.Models.Dto.WhiteLabelingDtoModel? e)
         {
             var cloudId = e?.AppSquareLogo?.CloudId;
             // The check skips only when the id is unchanged and either there is no id or a logo is
@@ -114,7 +112,7 @@ namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models
             CheckLogo(e);
         }
 
-        private void CheckLogo(UserDataLibrary.Core.Models.Dto.WhiteLabelingDtoModel? e)
+        private void CheckLogo(GalriVio.UserDataLibrary.Core.Models.Dto.WhiteLabelingDtoModel? e)
         {
             // Set here as well because ShowLoading and ShowPinCodePanel call CheckLogo directly.
             // This keeps the comparison key in step with the loaded logo.

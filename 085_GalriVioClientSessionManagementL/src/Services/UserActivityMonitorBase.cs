@@ -1,6 +1,5 @@
 using System;
 
-using GalriVio.Client.SessionManagementLibrary.Models.Enums;
 using GalriVio.Client.SessionManagementLibrary.Services;
 
 namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Services

@@ -36,5 +36,8 @@ public enum GoProConnectionState
     WifiLost,
 
     /// <summary>Hata oluştu</summary>
-    Error
+    Error,
+
+    /// <summary>Mevcut WiFi bağlantısı test ediliyor (GoPro HTTP keep_alive)</summary>
+    TestingWifi
 }

@@ -25,6 +25,7 @@ using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Models.ViewModels;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Helpers;
+using GalriVio.CaptureLibrary.Core.Enums;
 using GalriVio.CaptureLibrary.Core.Models;
 using GalriVio.UserDataLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
@@ -768,7 +769,7 @@ public sealed class BoothChromeViewModel : IBoothChromeSource, IDisposable
 
         var zoom = PreviewTransformJs.CameraZoom(cam);
 
-        var mirror = cam?.PreviewMirror ?? PreviewMirrorMode.Auto;
+        var mirror = cam?.PreviewMirror ?? PreviewMirrorMode.None;
 
         _ = _uiDispatcher.InvokeAsync(async () => await PreviewTransformJs.ApplyAsync(js, rot, flipH, flipV, zoom, mirror));
     }
@@ -779,13 +780,13 @@ public sealed class BoothChromeViewModel : IBoothChromeSource, IDisposable
     /// </summary>
     private int UserRotationDegrees => _captureService?.SelectedCamera?.Rotation switch
     {
-        CameraRotation.Rotation90CW => 90,
-        CameraRotation.Rotation180 => 180,
-        CameraRotation.Rotation90CCW => 270,
+        CameraRotation.Rotate90 => 90,
+        CameraRotation.Rotate180 => 180,
+        CameraRotation.Rotate270 => 270,
         _ => 0,
     };
-    private bool UserFlipH => _captureService?.SelectedCamera?.PreviewMirror == PreviewMirrorMode.Horizontal;
-    private bool UserFlipV => _captureService?.SelectedCamera?.PreviewMirror == PreviewMirrorMode.Vertical;
+    private bool UserFlipH => _captureService?.SelectedCamera?.PreviewMirror == PreviewMirrorMode.MirrorHorizontal;
+    private bool UserFlipV => _captureService?.SelectedCamera?.PreviewMirror == PreviewMirrorMode.MirrorVertical;
 
     private void OnPauseStateChanged(object? sender, bool isPaused)
     {

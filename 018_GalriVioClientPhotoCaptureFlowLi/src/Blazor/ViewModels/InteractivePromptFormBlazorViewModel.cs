@@ -312,7 +312,7 @@ namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels
             _telemetry.Event("prompt_form_back");
             _telemetry.Log("prompt_form_back");
             // Going back discards the session instead of returning to an earlier step.
-            _sessionManagerService.ClearSession(withErrors: true);
+            _sessionManagerService.ClearSession(updateUi: true);
         }
 
         private void NotifyStateChanged() => StateChanged?.Invoke();

@@ -261,7 +261,7 @@ public sealed class ScreenPreviewCamera : IScreenPreviewCamera, IDisposable
         bool flipV = _previewFlipPacked != 0xFF ? (_previewFlipPacked & 2) != 0 : UserFlipV;
 
         var zoom = PreviewTransformJs.CameraZoom(dev);
-        var mirror = dev?.PreviewMirror ?? PreviewMirrorMode.Off;
+        var mirror = dev?.PreviewMirror ?? PreviewMirrorMode.None;
         // The JS transform is applied on the UI dispatcher and is not awaited.
         _uiDispatcher.InvokeAsync(async () => await PreviewTransformJs.ApplyAsync(js, rot, flipH, flipV, zoom, mirror));
     }
@@ -281,8 +281,8 @@ public sealed class ScreenPreviewCamera : IScreenPreviewCamera, IDisposable
     /// <summary>
     /// Reads the mirror mode directly from the active camera device.
     /// </summary>
-    bool UserFlipH => _captureService?.SelectedCamera?.PreviewMirror is PreviewMirrorMode.Horizontal;
-    bool UserFlipV => _captureService?.SelectedCamera?.PreviewMirror is PreviewMirrorMode.Vertical;
+    bool UserFlipH => _captureService?.SelectedCamera?.PreviewMirror is PreviewMirrorMode.MirrorHorizontal;
+    bool UserFlipV => _captureService?.SelectedCamera?.PreviewMirror is PreviewMirrorMode.MirrorVertical;
 
     public void Dispose()
     {

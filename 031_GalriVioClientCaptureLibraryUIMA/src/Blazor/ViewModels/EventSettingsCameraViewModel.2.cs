@@ -181,13 +181,13 @@ public partial class EventSettingsCameraViewModel
     public string BrightnessDisplay => $"{(Brightness >= 0 ? "+" : "")}{Brightness}%";
     public string RotationDisplay => Rotation switch
     {
-        Enums.CameraRotation.No90 => "90°",
-        Enums.CameraRotation.No180 => "180°",
-        Enums.CameraRotation.No270 => "270°",
+        CameraRotation.Rotate90 => "90°",
+        CameraRotation.Rotate180 => "180°",
+        CameraRotation.Rotate270 => "270°",
         _ => "0°"
     };
 
-    public bool IsFlipped => Mirror != Enums.CameraMirrorOption.No;
+    public bool IsFlipped => Mirror != PreviewMirrorMode.None;
 
     public bool IsResultFlipped => _captureService?.SelectedCamera?.IsResultMirror == true;
 

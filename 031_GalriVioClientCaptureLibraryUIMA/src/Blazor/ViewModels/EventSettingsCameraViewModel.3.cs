@@ -9,10 +9,8 @@ using GalriVio.CaptureLibrary.Core.Models;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.AppInformationLibrary.Services;
 using GalriVio.Client.CaptureLibrary.Diagnostics;
-using GalriVio.Client.CaptureLibrary.GoPro;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Services;
-using GalriVio.Client.CommonLibrary.Api.Event.Models.Event;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 

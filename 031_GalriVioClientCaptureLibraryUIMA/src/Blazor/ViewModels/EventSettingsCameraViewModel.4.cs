@@ -5,7 +5,6 @@ using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Helpers;
 using GalriVio.Client.CaptureLibrary.Models;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
-using GalriVio.Client.CaptureLibrary.Models.Extensions;
 using GalriVio.Client.CaptureLibrary.Services;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Services;
@@ -15,7 +14,6 @@ using GalriVio.Client.ImageProcessorLibrary.Helpers;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
-using GalriVio.Client.SettingsLibrary.Entities.Address;
 using GalriVio.Client.SettingsLibrary.Helpers;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
@@ -94,11 +92,11 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
         var previous = Rotation;
         var next = Rotation switch
         {
-            CameraRotation.Landscape => CameraRotation.Left,
-            CameraRotation.Right => CameraRotation.Landscape,
-            CameraRotation.Inverted => CameraRotation.Right,
-            CameraRotation.Left => CameraRotation.Inverted,
-            _ => CameraRotation.Landscape
+            CameraRotation.None => CameraRotation.Rotate270,
+            CameraRotation.Rotate90 => CameraRotation.None,
+            CameraRotation.Rotate180 => CameraRotation.Rotate90,
+            CameraRotation.Rotate270 => CameraRotation.Rotate180,
+            _ => CameraRotation.None
         };
 
         var currentCamera = _captureService?.SelectedCamera;
@@ -134,7 +132,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
     public void ToggleFlip()
     {
         // Any mode other than None, not only Horizontal, switches back to None.
-        var newMode = Mirror == PreviewMirrorMode.None ? PreviewMirrorMode.Horizontal : PreviewMirrorMode.None;
+        var newMode = Mirror == PreviewMirrorMode.None ? PreviewMirrorMode.MirrorHorizontal : PreviewMirrorMode.None;
         _captureService?.SelectedCamera?.SetPreviewMirror(newMode);
         OnPropertyChanged(nameof(IsFlipped));
         UpdateJsTransform();
@@ -179,7 +177,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
 
         // Combines both rotations in degrees, e.g. 270 + 180 = 450, and 450 % 360 = 90.
         var totalRot = (_previewRotation + UserRotationDegrees) % 360;
-        var flipH = Mirror == PreviewMirrorMode.Horizontal;
+        var flipH = Mirror == PreviewMirrorMode.MirrorHorizontal;
         var zoom = PreviewTransformJs.CameraZoom(_captureService?.SelectedCamera);
         var mirror = Mirror;
 
@@ -200,16 +198,16 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
         // caller.
         if (_js == null) return;
         var totalRot = (_previewRotation + UserRotationDegrees) % 360;
-        var flipH = Mirror == PreviewMirrorMode.Horizontal;
+        var flipH = Mirror == PreviewMirrorMode.MirrorHorizontal;
         await PreviewTransformJs.ApplyAsync(_js, totalRot, flipH, false, PreviewTransformJs.CameraZoom(_captureService?.SelectedCamera), Mirror);
     }
 
     /// <summary>User rotation as degrees: Landscape=0, Right=90, Inverted=180, Left=270.</summary>
     private int UserRotationDegrees => Rotation switch
     {
-        CameraRotation.Right    => 90,
-        CameraRotation.Inverted => 180,
-        CameraRotation.Left     => 270,
+        CameraRotation.Rotate90    => 90,
+        CameraRotation.Rotate180 => 180,
+        CameraRotation.Rotate270     => 270,
         _                       => 0,
     };
 
@@ -678,7 +676,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
             DslrAiAnalysisError.Unauthorized => _l10n?["AiUnauthorized"] ?? "AI feature requires subscription",
             DslrAiAnalysisError.ServiceUnavailable => _l10n?["AiServiceUnavailable"] ?? "AI service is currently unavailable",
             DslrAiAnalysisError.UploadTimeout => _l10n?["AiUploadTimeout"] ?? "Image upload timed out — please try again",
-            DslrAiAnalysisError.NoImage => _l10n?["AiNoImage"] ?? "No captured image available",
+            DslrAiAnalysisError.NoCapturedImage => _l10n?["AiNoImage"] ?? "No captured image available",
             _ => _l10n?["AiAnalysisFailed"] ?? "AI analysis failed"
         };
         // The service message, when present, goes on a second line under the localized title.

@@ -11,13 +11,8 @@ using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Services;
-using GalriVio.Client.LocalizationLibrary.UI.MAUI.Blazor.Services;
-using GalriVio.Client.SettingsLibrary.Repository.Models;
-using GalriVio.SettingsLibrary.Core.Models;
-using GalriVio.BaseClassLibrary.Core.Enums;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Helpers;
 using GalriVio.Client.CaptureLibrary.Models;
@@ -50,7 +45,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
 
             // Only final states are logged, so connecting steps add no telemetry. With no service,
             // the state reads as Idle and nothing is logged.
-            var state = _goProService?.CurrentConnectionState ?? GoProConnectionState.Idle;
+            var state = _goProService?.CurrentConnectionState ?? GoProConnectionState.Disconnected;
             if (state is GoProConnectionState.Connected or GoProConnectionState.Error)
             {
                 _telemetry?.Log("gopro_connection_result", new[]
@@ -257,7 +252,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
             void add(DslrSettingDescriptor? d)
             {
                 if (d?.Key == null) return;
-                var label = string.IsNullOrEmpty(d.DisplayName) ? d.Key : d.DisplayName;
+                var label = string.IsNullOrEmpty(d.DisplayNameKey) ? d.Key : d.DisplayNameKey;
                 var val = string.IsNullOrEmpty(d.CurrentValue) ? "-" : d.CurrentValue;
                 parts.Add($"{label}={val}");
             }

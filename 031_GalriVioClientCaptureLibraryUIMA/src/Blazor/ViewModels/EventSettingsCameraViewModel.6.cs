@@ -6,7 +6,6 @@ using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Models;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
-using GalriVio.Client.CaptureLibrary.Models.Events;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.ApplicationModel;
@@ -48,7 +47,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.ViewModels
 
         // Maps the capture failure code to the dedicated localized message, falling back to
         // the raw message and finally the generic CameraError key.
-        private void OnCaptureServiceCameraError(object? sender, Exception ex)
+        private void ShowCameraErrorToast(Exception ex)
         {
             MainThread.BeginInvokeOnMainThread(() =>
             {
@@ -86,6 +85,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.ViewModels
             _ = Task.Run(() => completedCamera.NotifyCaptureCompletedAsync());
         }
 
+#if false // repeats TakeTestShot of EventSettingsCameraViewModel.8.cs (the copy the page and view model call), on an older capture API: KEEP out
         public async Task TakeTestShot(CameraModel? testShotCamera, TimeSpan testCountdown)
         {
             var testCamera = testShotCamera?.Device;
@@ -151,5 +151,6 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.ViewModels
                 _telemetry?.Log("camera_test_shot_result", ("camera_type", CameraTypeTag(testShotCamera)), ("is_dslr", testShotCamera?.IsDslr ?? false), ("outcome", "error"));
             }
         }
+#endif
     }
 }

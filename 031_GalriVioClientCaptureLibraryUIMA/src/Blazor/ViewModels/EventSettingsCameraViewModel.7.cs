@@ -131,7 +131,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
     /// Secili DSLR modelinden AI onerisi ister. Oneriler _stagedDslrChanges'e
     /// uygulanir; kullanici normal akistaki "Apply" butonuna basinca donanima yazilir.
     /// </summary>
-    private async Task RequestAiSuggestionAsync()
+    public async Task RequestAiSuggestionAsync()
     {
         if (!CanRequestAiSuggestion || _aiService is null) return;
         var dslr = _captureService?.SelectedCamera as IDslrAdvancedSettings;

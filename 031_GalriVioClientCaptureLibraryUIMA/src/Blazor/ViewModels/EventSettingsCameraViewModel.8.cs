@@ -1,7 +1,6 @@
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Services;
-using GalriVio.Client.CaptureLibrary.UI.MAUI.CaptureLibraryBridge;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -20,7 +19,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
     // ═══════════════════════════════════════════════════════════════
 
     [RelayCommand]
-    private async Task TakeTestShot(CameraTriggeredPhoto? bodyShot = null)
+    public async Task TakeTestShot(CameraTriggeredPhoto? bodyShot = null)
     {
         // Blocks overlapping test shots; the flag is set below and cleared by the error path and
         // the watchdog.
@@ -80,7 +79,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
 
         try
         {
-            await _captureService.SelectedCamera?.SetModeAsync(CaptureMode.Shoot, true);
+            await _captureService.SelectedCamera?.SetModeAsync(CaptureMode.Photo, true);
 
             if (!isDesktopCapture && !bodyShotWaiting)
             {
@@ -94,7 +93,7 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
                 {
                     // Not awaited: the release is scheduled to match the on-screen countdown while
                     // the loop below runs.
-                    _ = Task.Run(() => testCamera.FireShutterReleaseAsync(testCountdown));
+                    _ = Task.Run(() => testCamera.NotifyCaptureCountdownStartedAsync(testCountdown));
 
                     // Cancelled in finally, so preparation never outlives this shot.
                     _testPrepCts = new CancellationTokenSource();
@@ -160,7 +159,6 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
                 // Does nothing if the shot has already ended by another path.
                 if (!IsTakingShot) return;
                 IsTakingShot = false;
-                IsTakingCapture = false;
                 ShowCountdownOverlay = false;
                 ShowRetakeButton = true;
                 _toast?.Show(_l10n?["CaptureTimeoutMessage"] ?? "No photo was produced — please try again.", null, ToastType.Warning);

@@ -1,7 +1,6 @@
 using System;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Models;
-using GalriVio.Client.CaptureLibrary.UI.MAUI.Components.Chroma;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Services;
@@ -13,19 +12,14 @@ using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Dslr;
 using GalriVio.Client.CaptureLibrary.Enums;
 using GalriVio.Client.CaptureLibrary.Helpers;
 using GalriVio.Client.CaptureLibrary.Models.Entities;
-using GalriVio.Client.ApiClientLibrary.Extensions;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Interfaces;
-using GalriVio.Client.AuthLibrary.UI.MAUI.Paywall;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.Entities;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.UI.MAUI.Components;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalizationLibrary.UI.MAUI.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.Settings;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -40,7 +34,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using DeleteFile = GalriVio.Client.FileManagementLibrary.Services.FileManagementLocalService;
 
 namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.ViewModels
 {

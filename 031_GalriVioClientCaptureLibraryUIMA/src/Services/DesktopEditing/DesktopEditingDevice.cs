@@ -8,13 +8,11 @@ using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Models;
-using GalriVio.Client.FileManagementLibrary.Services;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Models;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Services;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
-using GalriVio.Client.VideoProcessorLibrary.Interfaces.Options;
 using GalriVio.Client.VideoProcessorLibrary.Services;
 using GalriVio.UserDataLibrary.Core.Enums;
 using ImageMagick;
@@ -33,8 +31,8 @@ internal class DesktopEditingDevice : CaptureDeviceBase
     {
         // 1. Initialize the Coalescer
         _updatePreviewCoalescer = new LatestWinsCoalescer<UpdatePreviewRequest>(
-            processFunc: ProcessUpdatePreviewCoalescerAsync,
-            errorHandler: (ex) =>
+            handler: ProcessUpdatePreviewCoalescerAsync,
+            onError: (ex) =>
             {
             }
         );
@@ -92,14 +90,14 @@ internal class DesktopEditingDevice : CaptureDeviceBase
             var w = (int)finalImageToSend.Width;
             var h = (int)finalImageToSend.Height;
 
-            if (_rotation == CameraRotation.Rot90 || _rotation == CameraRotation.Rot270)
+            if (_rotation == CameraRotation.Rotate90 || _rotation == CameraRotation.Rotate270)
             {
                 var temp = w;
                 w = h;
                 h = temp;
             }
             var frameBytes = finalImageToSend.ToByteArray();
-            RaisePreviewFrameReady(new PreviewFrame(Bgr: frameBytes, Width: w, Height: h, TsUs: tsUs));
+            RaisePreviewFrameReady(new PreviewFrame(Data: frameBytes, Width: w, Height: h, TimestampUs: tsUs));
         }
     }
     /// <summary>
@@ -110,9 +108,9 @@ internal class DesktopEditingDevice : CaptureDeviceBase
     {
         switch (r)
         {
-            case CameraRotation.Rot90: image.Rotate(90); break;
-            case CameraRotation.Rot180: image.Rotate(180); break;
-            case CameraRotation.Rot270: image.Rotate(270); break;
+            case CameraRotation.Rotate90: image.Rotate(90); break;
+            case CameraRotation.Rotate180: image.Rotate(180); break;
+            case CameraRotation.Rotate270: image.Rotate(270); break;
         }
         return image;
     }
@@ -124,8 +122,8 @@ internal class DesktopEditingDevice : CaptureDeviceBase
     {
         switch (mode)
         {
-            case PreviewMirrorMode.Horizontal: image.Flop(); break;
-            case PreviewMirrorMode.Vertical: image.Flip(); break;
+            case PreviewMirrorMode.MirrorHorizontal: image.Flop(); break;
+            case PreviewMirrorMode.MirrorVertical: image.Flip(); break;
         }
         return image;
     }
@@ -347,7 +345,7 @@ internal class DesktopEditingDevice : CaptureDeviceBase
 
             if (result != null)
             {
-                var imgBytes = await result.FullPath.ReadAllBytesAsync();
+                var imgBytes = await FileHelper.ReadAllBytesAsync(result.FullPath);
                 // An empty or unreadable file is reported as an error, not returned as an empty
                 // photo.
                 if (imgBytes == null || imgBytes.Length == 0)

@@ -16,6 +16,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Dslr
 {
     public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
     {
+#if false // repeats CapturePrep and PrepReleaseNote of DslrDevice.3.cs, whose copies are kept
         /// <summary>
         /// Capture hazırlık bloğu: countdown penceresinde kameranın şuttere hazırlanması. Tek prep canlı kalır;
         /// yeni prep/iptal öncekini serbest bırakır. Zaman aşımı (countdown süresi + marj) sonrasında otomatik serbest bırakılır.
@@ -69,6 +70,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Dslr
             public PrepReleaseNote(string reason, long ticks) { Reason = reason; Ticks = ticks; }
         }
 
+#endif
         public int? BatteryLevel
         {
             get
@@ -557,7 +559,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Dslr
                 prep.SkipReason = DecidePrepPlan(prep);
                 if (prep.SkipReason.Length == 0)
                 {
-                    await PulsePreviewAfAsync(prep).ConfigureAwait(false);
+                    await RunPreviewAfPulseAsync(prep).ConfigureAwait(false);
                     while (true)
                     {
                         // Waits in slices of at most 100 ms, so a DueTicks moved by

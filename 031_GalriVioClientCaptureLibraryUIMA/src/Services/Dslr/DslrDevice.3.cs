@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using EOSControl.Canon;
-using GalriVio.BaseClassLibrary.Core.Common;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.Services;
 using BaseCameraDevice;

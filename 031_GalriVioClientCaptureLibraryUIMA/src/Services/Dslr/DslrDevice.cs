@@ -42,7 +42,7 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
             // A failed transfer takes its code from DescribeCaptureError. A recovered transfer
             // reports its first failure code as eight hex digits, so 31 becomes 0x0000001F. A
             // clean transfer gives an empty string.
-            string errCode = !ok ? DescribeCaptureError(error!).Code
+            string errCode = !ok ? DescribeCaptureError(error!).code
                 : (xfer != null && xfer.IncompleteAttempts > 0
                     ? $"0x{xfer.FirstFailureCode:X8}" : "");
 
@@ -84,7 +84,7 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
             ("attempts", xfer?.Attempts ?? 0),
             ("incomplete_attempts", xfer?.IncompleteAttempts ?? 0),
             ("error_code", errCode),
-            ("error_type", error == null ? "" : DescribeCaptureError(error).Type),
+            ("error_type", error == null ? "" : DescribeCaptureError(error).type),
             ("failed_chunk", xfer?.FirstFailureChunk ?? -1),
             ("chunk_size", xfer?.ChunkSize ?? 0),
             ("end_transfer_rc", xfer == null ? "" : $"0x{xfer.FirstFailureEndHResult:X8}"),
@@ -169,9 +169,9 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
     /// </summary>
     static int MapToRotationDegreesInt(CameraRotation r) => r switch
     {
-        CameraRotation.Right => 90,
-        CameraRotation.Flip => 180,
-        CameraRotation.Left => 270,
+        CameraRotation.Rotate90 => 90,
+        CameraRotation.Rotate180 => 180,
+        CameraRotation.Rotate270 => 270,
         _ => 0,
     };
 
@@ -191,13 +191,13 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
         rotationCw = 0; flipH = false; flipV = false;
         switch (image.Orientation)
         {
-            case OrientationType.TopRight: flipH = true; break;
-            case OrientationType.BottomRight: rotationCw = 180; break;
-            case OrientationType.BottomLeft: rotationCw = 180; flipH = true; break;
-            case OrientationType.LeftTop: rotationCw = 270; flipH = true; break;
-            case OrientationType.RightTop: rotationCw = 90; break;
-            case OrientationType.RightBottom: rotationCw = 90; flipH = true; break;
-            case OrientationType.LeftBottom: rotationCw = 270; break;
+            case Orientation.TopRight: flipH = true; break;
+            case Orientation.BottomRight: rotationCw = 180; break;
+            case Orientation.BottomLeft: rotationCw = 180; flipH = true; break;
+            case Orientation.LeftTop: rotationCw = 270; flipH = true; break;
+            case Orientation.RightTop: rotationCw = 90; break;
+            case Orientation.RightBottom: rotationCw = 90; flipH = true; break;
+            case Orientation.LeftBottom: rotationCw = 270; break;
         }
     }
 
@@ -209,10 +209,10 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
     {
         switch (mode)
         {
-            case PreviewMirrorMode.Horizontal:
+            case PreviewMirrorMode.MirrorHorizontal:
                 image.Flop();
                 break;
-            case PreviewMirrorMode.Vertical:
+            case PreviewMirrorMode.MirrorVertical:
                 image.Flip();
                 break;
         }
@@ -323,9 +323,9 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
             // mapped to the message key.
             var root = ex is AggregateException ag && ag.InnerException != null
                 ? ag.InnerException : ex;
-            return new CaptureResult(success: false, resultCode: CaptureResultCode.ServerError,
-                captureDeviceID: _id, captureMode: CaptureMode.Video, null, null,
-                DateTimeOffset.Now, errorMessage: root is MtpTransferIncompleteException
+            return new CaptureResult(Success: false, ResultCode: CaptureResultCode.ServerError,
+                DeviceInfo: _id, Mode: CaptureMode.Video, null, null,
+                DateTimeOffset.Now, ErrorMessage: root is MtpTransferIncompleteException
                     ? "CameraErrorVideoTransferFailed" : ex.Message);
         }
         finally
@@ -451,10 +451,10 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
                 isWaitVideo = false;
                 _videoReadyTcs?.TrySetResult(null);
                 _videoReadyTcs = null;
-                return new CaptureResult(success: false,
-                    resultCode: CaptureResultCode.ServerError, captureDeviceID: _id,
-                    captureMode: CaptureMode.Video, null, null, DateTimeOffset.Now,
-                    errorMessage: "Camera disconnected during recording");
+                return new CaptureResult(Success: false,
+                    ResultCode: CaptureResultCode.ServerError, DeviceInfo: _id,
+                    Mode: CaptureMode.Video, null, null, DateTimeOffset.Now,
+                    ErrorMessage: "Camera disconnected during recording");
             }
 
             // Durdurmadan önce canlı görüntünün MTP trafiğini askıya al.
@@ -475,10 +475,10 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
                 isWaitVideo = false;
                 _videoReadyTcs?.TrySetResult(null);
                 _videoReadyTcs = null;
-                return new CaptureResult(success: false,
-                    resultCode: CaptureResultCode.ServerError, captureDeviceID: _id,
-                    captureMode: CaptureMode.Video, null, null,
-                    DateTimeOffset.Now, errorMessage: "Stop recording timed out");
+                return new CaptureResult(Success: false,
+                    ResultCode: CaptureResultCode.ServerError, DeviceInfo: _id,
+                    Mode: CaptureMode.Video, null, null,
+                    DateTimeOffset.Now, ErrorMessage: "Stop recording timed out");
             }
 
             // RunContinuationsAsynchronously keeps the thread that completes the source from
@@ -512,26 +512,26 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
             if (string.IsNullOrEmpty(videoPath))
             {
                 Trace.WriteLine("[DSLRVID] StopVideoAsync: videoPath BOS -> basarisiz sonuc donuyor");
-                return new CaptureResult(success: false,
-                    resultCode: CaptureResultCode.CanceledByUser, captureDeviceID: _id,
-                    captureMode: CaptureMode.Video, null, null, DateTimeOffset.Now,
-                    errorMessage: "videopath is null");
+                return new CaptureResult(Success: false,
+                    ResultCode: CaptureResultCode.CanceledByUser, DeviceInfo: _id,
+                    Mode: CaptureMode.Video, null, null, DateTimeOffset.Now,
+                    ErrorMessage: "videopath is null");
             }
 
             // The whole file is read into memory for the result.
             byte[] videoBytes = FileHelper.ReadAllBytes(videoPath);
-            var result = new CaptureResult(success: true,
-                resultCode: CaptureResultCode.Success,
-                captureDeviceID: _id, captureMode: CaptureMode.Video,
-                videoPath, videoBytes, DateTimeOffset.Now, errorMessage: "");
+            var result = new CaptureResult(Success: true,
+                ResultCode: CaptureResultCode.Success,
+                DeviceInfo: _id, Mode: CaptureMode.Video,
+                videoPath, videoBytes, DateTimeOffset.Now, ErrorMessage: "");
             return result;
         }
         catch (Exception ex)
         {
-            return new CaptureResult(success: false,
-                resultCode: CaptureResultCode.CanceledByUser, captureDeviceID: _id,
-                captureMode: CaptureMode.Video, null, null,
-                DateTimeOffset.Now, errorMessage: ex.Message + " - " + ex.InnerException?.Message);
+            return new CaptureResult(Success: false,
+                ResultCode: CaptureResultCode.CanceledByUser, DeviceInfo: _id,
+                Mode: CaptureMode.Video, null, null,
+                DateTimeOffset.Now, ErrorMessage: ex.Message + " - " + ex.InnerException?.Message);
         }
         finally
         {

@@ -134,7 +134,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
             {
                 // Listeners see Error even on an event-triggered scan; only the dialog is
                 // suppressed there, so opening an event never pops up a Bluetooth error.
-                FireConnectionState(GalriVio.Client.CaptureLibrary.Enums.GoProConnectionState.Error);
+                FireConnectionState(GalriVio.Client.CaptureLibrary.GoProLibrary.Models.GoProConnectionState.Error);
                 if (!isEventTrigger)
                 {
                     // The dialog task is discarded, so this method returns without waiting for the

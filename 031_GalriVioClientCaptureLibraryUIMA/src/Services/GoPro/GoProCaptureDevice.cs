@@ -5,7 +5,6 @@ using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Enums;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Interfaces;
-using GalriVio.Client.CommonLibrary.Enums;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
@@ -15,7 +14,6 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Services;
-using GalriVio.UserDataLibrary.Core.Enums.UserData;
 using CommunityToolkit.Maui.Core.Extensions;
 using GalriVio.CaptureLibrary.Core.Models;
 using GalriVio.CaptureLibrary.Core.Models.Dto;
@@ -144,14 +142,14 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
                 Log($"[GoProCapture] [Photo] T+{sw.ElapsedMilliseconds} download OK — {photoBytes.Length / 1024}KB");
 
                 return new CaptureResult(
-                    success: true,
-                    resultCode: CaptureResultCode.Success,
-                    deviceId: _id,
-                    mode: CaptureMode.Photo,
-                    filePath: null,
-                    data: photoBytes,
-                    capturedAt: DateTimeOffset.Now,
-                    deviceRecorderFeedback: "");
+                    Success: true,
+                    ResultCode: CaptureResultCode.Success,
+                    DeviceInfo: _id,
+                    Mode: CaptureMode.Photo,
+                    SavedPath: null,
+                    Payload: photoBytes,
+                    TakenAt: DateTimeOffset.Now,
+                    ErrorMessage: "");
             }
             finally
             {
@@ -227,14 +225,14 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
                 Log($"[GoProCapture] [Video] T+{sw.ElapsedMilliseconds} download OK — {bytes.Length / 1024}KB → {outputPath}");
 
                 return new CaptureResult(
-                    success: true,
-                    resultCode: CaptureResultCode.Success,
-                    deviceId: _id,
-                    mode: CaptureMode.Video,
-                    filePath: outputPath,
-                    data: bytes,
-                    capturedAt: DateTimeOffset.Now,
-                    deviceRecorderFeedback: "");
+                    Success: true,
+                    ResultCode: CaptureResultCode.Success,
+                    DeviceInfo: _id,
+                    Mode: CaptureMode.Video,
+                    SavedPath: outputPath,
+                    Payload: bytes,
+                    TakenAt: DateTimeOffset.Now,
+                    ErrorMessage: "");
             }
             finally
             {
@@ -270,18 +268,18 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
             }
             catch (Exception ex)
             {
-                // Any other failure is turned into a not_ready result carrying the exception
+                // Any other failure is turned into an UnknownError result carrying the exception
                 // message, rather than being rethrown to the caller.
                 _captureBusy = false;
                 return new CaptureResult(
-                    success: false,
-                    resultCode: CaptureResultCode.not_ready,
-                    deviceId: _id,
-                    mode: CaptureMode.Video,
-                    filePath: null,
-                    data: null,
-                    capturedAt: DateTimeOffset.Now,
-                    deviceRecorderFeedback: ex.Message);
+                    Success: false,
+                    ResultCode: CaptureResultCode.UnknownError,
+                    DeviceInfo: _id,
+                    Mode: CaptureMode.Video,
+                    SavedPath: null,
+                    Payload: null,
+                    TakenAt: DateTimeOffset.Now,
+                    ErrorMessage: ex.Message);
             }
         }
 
@@ -543,7 +541,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
                 UserDialogNotifierType.Success,
             "GoPro connected: " + msg,
             "GoPro Connected!",
-            buttonCancelText: "OK");
+            primaryButtonText: "OK");
         }
 
         private void OnConnectionFailed(object sender, string msg)
@@ -552,7 +550,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
                 UserDialogNotifierType.Error,
                 "GoPro connection failed: " + msg,
                 "GoPro Connection Failed",
-                buttonCancelText: "OK");
+                primaryButtonText: "OK");
         }
 
         private void OnConnectionLost(object sender, string msg)
@@ -568,7 +566,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
                 UserDialogNotifierType.Success,
                 "GoPro bağlantısı geri geldi!",
                 "GoPro Connected",
-                buttonCancelText: "OK");
+                primaryButtonText: "OK");
             // OnConnectionStateChanged (also fired by controller) tracks
             // _deviceConnectionState already; no per-event mutation needed here.
         }

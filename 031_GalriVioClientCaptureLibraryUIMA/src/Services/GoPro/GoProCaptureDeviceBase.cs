@@ -282,7 +282,7 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
         {
             // A stream is attempted only while WiFi is connected and live view has not been
             // force-stopped. Otherwise the loop just polls, and the watchdog supplies the card.
-            if ((_deviceConnectionState == GoProConnectionState.WifiConnected) && !_forceStop)
+            if ((_deviceConnectionState == GoProConnectionState.Connected) && !_forceStop)
             {
                 try
                 {
@@ -388,7 +388,7 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
 
         SKColor statusColor = connState switch
         {
-            GoProConnectionState.WifiConnected => new SKColor(76, 175, 80),
+            GoProConnectionState.Connected => new SKColor(76, 175, 80),
             GoProConnectionState.Disconnected => new SKColor(244, 67, 54),
             GoProConnectionState.Error => new SKColor(244, 67, 54),
             GoProConnectionState.WifiLost => new SKColor(255, 152, 0),
@@ -409,15 +409,15 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
         using var statusPaint = new SKPaint { Color = statusColor, IsAntialias = true };
         var stateStr = connState switch
         {
-            GoProConnectionState.WifiConnected => "Connected",
+            GoProConnectionState.Connected => "Connected",
             GoProConnectionState.Disconnected => "Disconnected",
             GoProConnectionState.Scanning => "Scanning...",
             GoProConnectionState.ScanComplete => "Scan Complete",
-            GoProConnectionState.Testing => "Testing...",
-            GoProConnectionState.BleConnected => "Connecting BLE...",
-            GoProConnectionState.ReadingWifi => "Reading Credentials...",
+            GoProConnectionState.TestingConnection => "Testing...",
+            GoProConnectionState.ConnectingBle => "Connecting BLE...",
+            GoProConnectionState.ReadingCredentials => "Reading Credentials...",
             GoProConnectionState.EnablingWifiAp => "Enabling WiFi AP...",
-            GoProConnectionState.WifiNetworkJoining => "Connecting WiFi...",
+            GoProConnectionState.ConnectingWifi => "Connecting WiFi...",
             GoProConnectionState.WifiLost => "WiFi Lost",
             GoProConnectionState.Error => "Error",
             _ => connState.ToString()

@@ -111,7 +111,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
     private static bool IsTelemetryWorthy(GoProConnectionState state) =>
         state == GoProConnectionState.Disconnected
         || state == GoProConnectionState.Connected
-        || state == GoProConnectionState.Failed
+        || state == GoProConnectionState.Error
         || state == GoProConnectionState.WifiLost;
 
     private void ReportStateIfWorthy(GoProConnectionState state)
@@ -126,7 +126,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
     }
 
     private static bool IsScanLifecycle(GoProConnectionState state) =>
-        state == GoProConnectionState.Scanning || state == GoProConnectionState.ScanCompleted;
+        state == GoProConnectionState.Scanning || state == GoProConnectionState.ScanComplete;
 
     protected void FireConnectionState(GoProConnectionState state)
     {
@@ -152,25 +152,25 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
                 return new GoProConnectionInfo("Disconnected", "status-gray", false, false);
             case GoProConnectionState.Scanning:
                 return new GoProConnectionInfo("Scanning for GoPro...", "status-blue", true, false);
-            case GoProConnectionState.ScanCompleted:
+            case GoProConnectionState.ScanComplete:
                 if (_lastScanCount > 0)
                     return new GoProConnectionInfo($"{_lastScanCount} GoPro found — select from camera list", "status-green", false, false);
                 return new GoProConnectionInfo("No GoPro found", "status-gray", false, false);
             case GoProConnectionState.TestingWifi:
                 return new GoProConnectionInfo("Testing WiFi connection...", "status-orange", true, false);
-            case GoProConnectionState.ConnectingBluetooth:
+            case GoProConnectionState.ConnectingBle:
                 return new GoProConnectionInfo("Pairing Bluetooth...", "status-orange", true, false);
-            case GoProConnectionState.ConnectingWifi:
+            case GoProConnectionState.ReadingCredentials:
                 return new GoProConnectionInfo("Reading WiFi credentials...", "status-orange", true, false);
-            case GoProConnectionState.ConfiguringHotspot:
+            case GoProConnectionState.EnablingWifiAp:
                 return new GoProConnectionInfo("Enabling GoPro WiFi hotspot...", "status-orange", true, false);
-            case GoProConnectionState.ConnectingGoProWifi:
+            case GoProConnectionState.ConnectingWifi:
                 return new GoProConnectionInfo("Connecting to GoPro WiFi...", "status-orange", true, false);
             case GoProConnectionState.Connected:
                 return new GoProConnectionInfo("Connected", "status-green", false, false);
             case GoProConnectionState.WifiLost:
                 return new GoProConnectionInfo("WiFi lost — reconnecting...", "status-red", true, true);
-            case GoProConnectionState.Failed:
+            case GoProConnectionState.Error:
                 return new GoProConnectionInfo("Connection failed", "status-red", false, true);
             default:
                 return new GoProConnectionInfo("Unknown", "status-gray", false, false);
@@ -280,7 +280,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
         if (_selectedDevice == null)
         {
             Log($"[GoProProvider] OpenAsync: selectedDevice is NULL");
-            FireConnectionState(GoProConnectionState.Failed);
+            FireConnectionState(GoProConnectionState.Error);
             return null;
         }
 
@@ -340,7 +340,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
         {
             Log($"[GoProProvider] ScanBluetooth: Bluetooth not available (isEventTrigger={isEventTrigger})");
             // Failed is fired even for an event-triggered scan. Only the dialog is skipped.
-            FireConnectionState(GoProConnectionState.Failed);
+            FireConnectionState(GoProConnectionState.Error);
 
             // Event trigger ile geldiyse dialog gösterme, sadece logla
             if (!isEventTrigger)
@@ -358,7 +358,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
 
             var tcs = new TaskCompletionSource<bool>();
             await _userDialogNotifier.ShowDialogMessageAsync(
-                UserDialogNotifierType.Confirm,
+                UserDialogNotifierType.Info,
                 "GoPro'ya bağlanmak için Bluetooth taraması başlatılacak.\nGoPro cihazınızın açık ve yakında olduğundan emin olun.\n\nDevam edilsin mi?",
                 "GoPro Bluetooth Scan",
                 "Scan",
@@ -388,7 +388,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
         _lastScanCount = _devices.Count;
         Log($"[GoProProvider] ScanBluetooth: Scan complete — {_lastScanCount} GoPro(s) found");
 
-        FireConnectionState(GoProConnectionState.ScanCompleted);
+        FireConnectionState(GoProConnectionState.ScanComplete);
 
         // DeviceConnectionStatusChanged ile CaptureService'i haberdar et
         foreach (var deviceModel in _devices)

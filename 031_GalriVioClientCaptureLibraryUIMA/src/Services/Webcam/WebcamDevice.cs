@@ -1299,8 +1299,8 @@ internal class WebcamDevice : CaptureDeviceBase
             var (scaledWidth, scaledHeight) = CaptureResolutionMath.FitPreview(width, height, LiveViewQuality);
             byte[] jpeg = await SoftwareBitmap2JPGEncodedBytes(bgra, scaledWidth, scaledHeight);
             RaisePreviewFrameReady(new PreviewFrame(jpeg, scaledWidth, scaledHeight, timestampUs, 0,
-                _previewMirror == PreviewMirrorMode.Horizontal,
-                _previewMirror == PreviewMirrorMode.Vertical, 0));
+                _previewMirror == PreviewMirrorMode.MirrorHorizontal,
+                _previewMirror == PreviewMirrorMode.MirrorVertical, 0));
         }
         finally
         {

@@ -1,7 +1,6 @@
 using GalriVio.Client.CaptureLibrary.Diagnostics;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Helpers;
-using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Common;
 using GalriVio.CaptureLibrary.Core.Models;
 using System;
 using System.Collections.Generic;
@@ -134,12 +133,12 @@ public partial class WebcamProvider : ICameraProvider
             catch { /* best effort */ }
 
             result.Add(new CaptureDeviceInfo(
-                id: d.Id,        // WinRT path — MediaCapture dahili olarak kullanıyor
-                model: model ?? string.Empty,
+                uniqueId: d.Id,        // WinRT path — MediaCapture dahili olarak kullanıyor
+                modelId: model ?? string.Empty,
                 name: d.Name ?? "Unknown Camera",
                 manufacturer: manufacturer ?? string.Empty,
                 position: position,
-                type: CameraType.Webcam));
+                deviceType: CameraType.Webcam));
         }
 
         // DSHOW SANAL CİHAZLAR — sadece DirectShow'da ayrı isimle görünenler
@@ -157,12 +156,12 @@ public partial class WebcamProvider : ICameraProvider
                 if (ct.IsCancellationRequested) break;
                 if (winrtNames.Contains(NormalizeName(dsDev.FriendlyName))) continue; // WinRT zaten var
                 result.Add(new CaptureDeviceInfo(
-                    id: VirtualPrefix + dsDev.DevicePath,
-                    model: string.Empty,
+                    uniqueId: VirtualPrefix + dsDev.DevicePath,
+                    modelId: string.Empty,
                     name: dsDev.FriendlyName,
                     manufacturer: string.Empty,
                     position: CameraPosition.External,
-                    type: CameraType.Webcam));
+                    deviceType: CameraType.Webcam));
             }
         }
         catch { /* DirectShow enum hatası — WinRT listesi yeterli */ }

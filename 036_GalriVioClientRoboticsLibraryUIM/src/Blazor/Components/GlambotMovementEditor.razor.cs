@@ -1641,15 +1641,15 @@ public class GlambotMovementEditor : ComponentBase, IDisposable
         var point = (i.PointIndex ?? 0) + 1;
         return i.Kind switch
         {
-            MovementIssueKind.JointOutOfRange =>
+            MovementIssueKind.JointLimit =>
                 string.Format(UiCulture, T("GlambotIssueJointOutOfRange"), point, (i.JointIndex ?? 0) + 1, i.Value ?? 0, i.Limit ?? 0),
-            MovementIssueKind.LookAtUnreachable =>
+            MovementIssueKind.AimUnreachable =>
                 string.Format(UiCulture, T("GlambotIssueLookAtUnreachable"), point),
-            MovementIssueKind.WristSingularity =>
+            MovementIssueKind.WristConfigurationWarning =>
                 string.Format(UiCulture, T("GlambotIssueWristSingularity"), point),
-            MovementIssueKind.NoValidPoints => T("GlambotIssueNoPoints"),
-            MovementIssueKind.Slowed => T("GlambotIssueSlowed"),
-            MovementIssueKind.NoLookAt => T("GlambotIssueNoLookAt"),
+            MovementIssueKind.PointCount => T("GlambotIssueNoPoints"),
+            MovementIssueKind.SpeedScaled => T("GlambotIssueSlowed"),
+            MovementIssueKind.NoTarget => T("GlambotIssueNoLookAt"),
             MovementIssueKind.AimDrift =>
                 string.Format(UiCulture, T("GlambotIssueAimDrift"), point - 1, point, i.Value ?? 0),
             _ => i.Message,

@@ -91,7 +91,7 @@ public class CoverImageUploader : ComponentBase
 
         try
         {
-            var response = await FilePickerService.PickAsync(FileType.Image, multiple: false);
+            var response = await FilePickerService.PickAsync(FileType.Image, multipleAllowed: false);
             // A cancelled or failed pick, or one with no files, leaves the cover unchanged. Only
             // the first file is used.
             if (!response.Success || response.FileResults?.FirstOrDefault() is not FileResult file)

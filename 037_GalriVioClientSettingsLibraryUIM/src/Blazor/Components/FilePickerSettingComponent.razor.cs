@@ -138,7 +138,7 @@ public class FilePickerSettingComponent : ComponentBase, IAsyncDisposable
     /// </summary>
     private bool IsSyncing => _selectedFile != null && !_isErrorState && _selectedFile.CurrentSyncStatus == SyncStatus.Syncing;
     private bool IsSyncComplete => _selectedFile != null && !_isErrorState && _selectedFile.IsCloudObjectExist;
-    private bool IsSyncWaiting => _selectedFile != null && !_isErrorState && _selectedFile.CurrentSyncStatus == SyncStatus.Waiting && !_selectedFile.IsCloudObjectExist;
+    private bool IsSyncWaiting => _selectedFile != null && !_isErrorState && _selectedFile.CurrentSyncStatus == SyncStatus.WaitingParentSync && !_selectedFile.IsCloudObjectExist;
     private bool IsProcessing => _selectedFile == null && HasFileSelected && !_isErrorState;
 
     private bool IsUploading => _isWorking || IsSyncing;
@@ -938,7 +938,7 @@ public class FilePickerSettingComponent : ComponentBase, IAsyncDisposable
                 case SyncStatus.Syncing:
                     _progress = _selectedFile.CloudSyncronizationProgress;
                     break;
-                case SyncStatus.Error:
+                case SyncStatus.SyncFailed:
                     _progress = 0;
                     // A video rejected as invalid media gets the localized message instead of the
                     // raw error.
@@ -947,7 +947,7 @@ public class FilePickerSettingComponent : ComponentBase, IAsyncDisposable
                         : _selectedFile.Error ?? "Sync failed.";
                     SetError(msg);
                     return;
-                case SyncStatus.Synchronized:
+                case SyncStatus.Synced:
                     // No save while inheriting, so the fallback's file is never written as this
                     // setting's own. Otherwise the entry is saved again, and the stored CloudId is
                     // re-read from the file after upload.

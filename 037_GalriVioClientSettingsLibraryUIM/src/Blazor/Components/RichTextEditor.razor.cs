@@ -235,7 +235,7 @@ public class RichTextEditor : ComponentBase, IDisposable
         builder.AddAttribute(126, "style", "min-height:" + (Rows * 24) + "px;width:100%;border:none;border-top:1px solid var(--neutral-200);padding:16px;font-size:14px;line-height:1.6;color:var(--neutral-700);overflow-y:auto;font-family:inherit;outline:none;background:white;");
         builder.AddAttribute(127, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, UpdateToolbarState));
         builder.AddAttribute(128, "onkeyup", EventCallback.Factory.Create<KeyboardEventArgs>(this, UpdateToolbarState));
-        builder.AddAttribute(129, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OnContentChanged));
+        builder.AddAttribute(129, "onfocusout", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, OnContentChanged));
         builder.CloseElement();
 
         if (!string.IsNullOrEmpty(HintText))

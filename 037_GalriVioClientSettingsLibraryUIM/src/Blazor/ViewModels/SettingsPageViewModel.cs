@@ -8,7 +8,6 @@ using GalriVio.Client.AuthLibrary.Extensions;
 using GalriVio.Client.AuthLibrary.Helpers;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Interfaces;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Services;
-using GalriVio.Client.CommonLibrary.Bridge;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.ImageProcessorLibrary.Models;
@@ -725,7 +724,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels
                 }
 
                 await _userDialogNotifier.ShowDialogMessageAsync(
-                    UserDialogNotifierType.ConfirmationButtons,
+                    UserDialogNotifierType.Warning,
                     LocalizationService.GetValue("DeleteAccountConfirmationMessage", "Settings"),
                     LocalizationService.GetValue("DeleteAccount", "Settings"),
                     LocalizationService.GetValue("Yes", "Settings"),
@@ -751,7 +750,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels
         public Command LogoutButtonClicked => new(async () =>
         {
             await _userDialogNotifier.ShowDialogMessageAsync(
-            UserDialogNotifierType.ConfirmationButtons,
+            UserDialogNotifierType.Warning,
             LocalizationService.GetValue("LogoutConfirmationMessage", "Settings"),
             LocalizationService.GetValue("Logout", "Settings"),
             LocalizationService.GetValue("Yes", "Settings"),

@@ -6,7 +6,7 @@ namespace GalriVio.AiMotionVideoLibrary.Core.Models.Dto
     /// </summary>
     public enum GenerativeImageSourceType { None, Prompt, AiEffect }
 
-    public enum AiMotionFrameSourceType { Image, Prompt, AiEffect, AiGenerated, Generated, LocalDesign, Upload }
+    public enum AiMotionFrameSourceType { Image, Prompt, AiEffect }
 
     /// <summary>
     /// LatestTestResult is 0, so it is the default when unset.

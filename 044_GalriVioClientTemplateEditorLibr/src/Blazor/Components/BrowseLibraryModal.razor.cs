@@ -415,10 +415,10 @@ public partial class BrowseLibraryModal : ComponentBase, IDisposable
         }
     }
 
-    // Layer-type dropdown items with NoPicker entries filtered out.
+    // Layer-type dropdown items with disabled entries filtered out.
     private List<(string Id, string Label)> AvailableLayerTypes => global::GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.LayerTypes.GetByTemplateType(FilterTemplateType)
-        .Where(t => !t.NoPicker)
-        .Select(t => (t.Id, t.Label))
+        .Where(t => !t.Disabled)
+        .Select(t => (t.Id, t.Name))
         .ToList();
 
     private void OnSearchInput(ChangeEventArgs e)
@@ -707,7 +707,7 @@ public partial class BrowseLibraryModal : ComponentBase, IDisposable
         // was pressed.
         var idsToDelete = _selectedIds.ToList();
         await UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.YesNoConfirm,
+            UserDialogNotifierType.Warning,
             L10n.F("DeleteTemplatesConfirmation", idsToDelete.Count),
             L10n.Text("DeleteTemplatesTitle", "Template"),
             L10n["Delete"],

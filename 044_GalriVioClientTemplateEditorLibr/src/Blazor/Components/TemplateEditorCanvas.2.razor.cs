@@ -3,7 +3,6 @@ using GalriVio.Client.PrintLibrary.Models;
 using GalriVio.Client.PrintLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
-using GalriVio.Client.TemplateManagementLibrary.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels;
 using Microsoft.AspNetCore.Components;
@@ -294,7 +293,7 @@ public partial class TemplateEditorCanvas
       }
       // Driver-capable and a 4x6 (or combined two-up strip) canvas — cut-ready.
       if (printers.Any(p =>
-            PrinterService.GetTwoInchCutSupport(p) == PrinterServiceBase.TwoInchCutSupport.DriverCapable
+            PrinterService.GetTwoInchCutSupport(p) == PrinterServiceBase.TwoInchCutSupport.Yes
             && (!PrinterService.TwoInchCutRequiresFourBySix(p.Id)
                 || IsFourBySixCanvas()
                 || (ViewModel.CombineTwoUpToFourBySix
@@ -304,7 +303,7 @@ public partial class TemplateEditorCanvas
         return;
       }
       // Driver-capable but the canvas isn't 4x6.
-      if (printers.Any(p => PrinterService.GetTwoInchCutSupport(p) == PrinterServiceBase.TwoInchCutSupport.DriverCapable))
+      if (printers.Any(p => PrinterService.GetTwoInchCutSupport(p) == PrinterServiceBase.TwoInchCutSupport.Yes))
       {
         Toast.Show(L10n["TwoInchCutOnlyFourBySix"], null, ToastType.Warning);
         return;

@@ -3,7 +3,6 @@ using GalriVio.Client.FileManagementLibrary.UI.MAUI.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
-using GalriVio.Client.TemplateManagementLibrary.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
@@ -551,7 +550,7 @@ public partial class TemplateEditorCanvas : ComponentBase, IAsyncDisposable
         // before navigating away.
         ViewModel.DeselectAll();
         // Save on a thread-pool thread so DB I/O never blocks the Blazor render thread.
-        await Task.Run(() => ViewModel.SaveToService(isMuted: false, origin: "GoBack"));
+        await Task.Run(() => ViewModel.SaveToService(isAutoSave: false, caller: "GoBack"));
         ViewModel.IsEditorMode = false;
 
         // Switch the templates list to the tab of the template we were editing.

@@ -2,7 +2,6 @@ using GalriVio.Client.AuthLibrary;
 using GalriVio.Client.SettingsLibrary;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels;
-using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.Core;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;

@@ -115,7 +115,7 @@ public class TemplateEditorStepEditorPick : ComponentBase, IDisposable
     /// </summary>
     private List<(string Id, string Name)> AvailableLayerTypes =>
         LayerTypes.GetByTemplateType(ViewModel.CreatingTemplateType)
-            .Where(t => !t.IsText)
+            .Where(t => t.Id != "text")
             .Select(t => (t.Id, t.Name))
             .ToList();
 

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Models;
+using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 

@@ -3,7 +3,6 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
-using GalriVio.Client.CommonLibrary.Debug;
 
 namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Services;
 

@@ -81,7 +81,7 @@ public class PreviewImageLoaderViewModel
         _panels.Where(p => p.Placement == placement &&
                            string.Equals(p.LayerType, LayerType, StringComparison.OrdinalIgnoreCase))
                .OrderBy(p => p.Order);
-    public IEnumerable<LayerEditorPanelInfo> GalleryCardPanels => Panels(LayerEditorPanelPlacement.GalleryCard);
+    public IEnumerable<LayerEditorPanelInfo> GalleryCardPanels => Panels(LayerEditorPanelPlacement.GalleryCardOverlay);
 
 
     public int PendingImageLocalId => _pendingImageLocalId;

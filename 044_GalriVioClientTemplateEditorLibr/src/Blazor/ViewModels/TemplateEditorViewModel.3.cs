@@ -11,8 +11,6 @@ using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
-using GalriVio.SettingsLibrary.Core.Models;
-using GalriVio.TemplateManagementLibrary.Core.Dtos.Templates;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using TemplateLayer = GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.TemplateLayer;
 

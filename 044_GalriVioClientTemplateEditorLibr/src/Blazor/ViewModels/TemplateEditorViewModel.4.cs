@@ -5,8 +5,6 @@ using System.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
-using GalriVio.UserDataLibrary.Core.Models.TemplateDatabaseEntry;
-using GalriVio.UserDataLibrary.Core.Models.MediaCompositionsEntry;
 using GalriVio.TemplateManagementLibrary.Core.Models;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels;
@@ -32,7 +30,7 @@ public partial class TemplateEditorViewModel : ObservableObject
             // AutoSaved fires only after this call returns without throwing, so handlers run after
             // the save has finished. If the save throws, neither the event nor the prewarm
             // happens.
-            SaveToService(suppressFollowUps: true, caller: "PerformAutoSave");
+            SaveToService(isAutoSave: true, caller: "PerformAutoSave");
             AutoSaved?.Invoke();
             // The prewarm runs only when EditingTemplateId parses as a positive integer. A null,
             // non-numeric, zero or negative id skips it without error.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
 using System.Text.Json;
-using GalriVio.Client.TemplateManagementLibrary.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Models.Dto;

@@ -5,7 +5,6 @@ using GalriVio.Client.FileManagementLibrary.Models;
 using GalriVio.TemplateManagementLibrary.Core.Constants;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.TemplateManagementLibrary.Core.Models;
-using GalriVio.TemplateManagementLibrary.Core.Services;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.TemplateManagementLibrary.Models.Blazor;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
@@ -24,7 +23,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using TemplateViewModelLayer = GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.TemplateLayer;
-using TemplateViewModelPlaceholder = GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.PlaceholderField;
 
 namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 
@@ -562,7 +560,7 @@ public partial class TemplateEditorViewModel : ObservableObject
                 {
                     var imgResponse = _imageService.GetByLocalId(tl.ImageLocalId);
                     if (imgResponse.Success)
-                        viewModelLayer.ImageData = _blazorMediaHelperService.GetMediaSrc(tl.ImageLocalId);
+                        viewModelLayer.ImageData = _blazorMediaHelperService.GetMediaSrcSmall(tl.ImageLocalId);
                 }
                 catch (Exception) { }
             }

@@ -1,5 +1,4 @@
 using GalriVio.Client.AppInformationLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Debug;
 using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Services;

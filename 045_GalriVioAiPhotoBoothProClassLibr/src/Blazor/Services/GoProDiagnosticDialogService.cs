@@ -145,8 +145,8 @@ public sealed class GoProDiagnosticDialogService : IGoProDiagnosticDialog, INoti
             _svc._showSuccessOverlay = true;
             _svc._currentStatus = GalriVio.Client.LocalizationLibrary.UI.MAUI.Services.LocalizationService.GetValue("GoProDownloadSuccess", "Settings");
             _svc.NotifyChange();
-            // NotNeeded releases the waiter after the success overlay is already set.
-            _svc.Trigger(GoProDiagnosticAction.NotNeeded);
+            // AutoSucceeded releases the waiter after the success overlay is already set.
+            _svc.Trigger(GoProDiagnosticAction.AutoSucceeded);
         }
 
         public async ValueTask DisposeAsync()

@@ -1,7 +1,6 @@
 using GalriVio.Client.SettingsLibrary.Constants;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.VideoProcessorLibrary.Constants;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using System.ComponentModel;

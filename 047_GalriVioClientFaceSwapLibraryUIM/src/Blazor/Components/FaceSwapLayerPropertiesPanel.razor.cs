@@ -4,8 +4,6 @@ using GalriVio.Client.FaceSwapLibrary.Models.Entities;
 using GalriVio.Client.FaceSwapLibrary.Models.ViewModels;
 using GalriVio.Client.FaceSwapLibrary.Services;
 using GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels;
-using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Extensions;
-using GalriVio.Client.InAppLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;

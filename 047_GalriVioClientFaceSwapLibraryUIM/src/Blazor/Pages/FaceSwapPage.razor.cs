@@ -7,7 +7,6 @@ using GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.InAppLibrary.Interfaces;
 using GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Styles;
-using GalriVio.Client.LocalizationLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.RemoteControlLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.Interfaces;

@@ -191,7 +191,7 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels
             try
             {
                 // 1) reset on the server and get the expected image count.
-                int expected = await _galleryService.RestoreDefaultGalleryAsync(g.CloudId);
+                int expected = await _galleryService.RestoreDefaultGallery(g.CloudId);
                 // When the server reports zero or less, no pull or wait happens, and the finally
                 // block drops the overlay straight away.
                 if (expected > 0)
@@ -444,7 +444,7 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels
             BrowseGallery = null;
             _selectedLibraryTargets.Clear();
             OnPropertyChanged(nameof(SelectedImageCount));
-            _targetService.RequestUpdateCurrentTargetsList(ignoreTime: "CloseAddImagesModal");
+            _targetService.RequestUpdateCurrentTargetsList(caller: "CloseAddImagesModal");
         }
 
         public void SetAddImagesStep(string step) => AddImagesStep = step;
@@ -463,7 +463,7 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels
             if (gallery == null) return;
             RefreshAddedTargetIds();
             BrowseGallery = gallery;
-            _targetService.RequestUpdateTargetsList(gallery.LocalId, ignoreTime: "OpenBrowseGallery");
+            _targetService.RequestUpdateTargetsList(gallery.LocalId, caller: "OpenBrowseGallery");
         }
 
         public void CloseBrowseGallery() => BrowseGallery = null;
@@ -473,7 +473,7 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels
         {
             var bg = BrowseGallery;
             if (bg == null) return;
-            _targetService.RequestUpdateTargetsList(bg.LocalId, ignoreTime: "RequestBrowseGalleryRefresh");
+            _targetService.RequestUpdateTargetsList(bg.LocalId, caller: "RequestBrowseGalleryRefresh");
         }
 
         public ObservableCollection<GalriVio.Client.FaceSwapLibrary.Models.ViewModels.FaceSwapTargetViewModel> GetBrowseGalleryImages()
@@ -869,7 +869,7 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.ViewModels
                     gallery.CoverImageCloudId = "";
                     gallery.UpdatedTime = DateTime.UtcNow;
                     gallery.UpdatedTime = DateTime.UtcNow;
-                    if (gallery.IsCloudObjectExist) gallery.CurrentSyncStatus = GalriVio.Client.UserDataLibrary.Models.SyncStatus.Modified;
+                    if (gallery.IsCloudObjectExist) gallery.CurrentSyncStatus = GalriVio.Client.UserDataLibrary.Models.SyncStatus.LocalChanged;
                     _galleryService.GalleryRepository.Update(gallery, false);
                 }
             }

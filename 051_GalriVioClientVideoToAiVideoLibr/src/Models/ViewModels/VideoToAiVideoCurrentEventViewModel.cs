@@ -72,6 +72,8 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels
 			}
 		}
 
+		public bool ShowTitle => !string.IsNullOrEmpty(Title);
+
 		/// <summary>
 		/// The junction's local id; writes are discarded.
 		/// </summary>

@@ -6,7 +6,7 @@ using GalriVio.Client.AiEffectLibrary.UI.MAUI.Blazor.Components.InteractivePromp
 using GalriVio.Client.AiEffectLibrary.UI.MAUI.Models;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.FileManagementLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Services;
 using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
@@ -741,7 +741,7 @@ public class VideoToAiVideoCreateModal : ComponentBase
         // for example on Cancel, whose callback is null, nothing is saved.
         var confirmed = false;
         await UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.WarningMessage,
+            UserDialogNotifierType.Warning,
             L10n["SaveAsDefaultInputVideoMessage"],
             L10n["SaveAsDefaultInputTitle"],
             L10n["Save"], () => { confirmed = true; return Task.CompletedTask; },

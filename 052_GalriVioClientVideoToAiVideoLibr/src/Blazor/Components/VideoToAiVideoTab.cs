@@ -578,7 +578,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.UI.MAUI.Blazor.Components
         // VideoToAiVideo şablonu silinecekse, silmeden ÖNCE sorulur.
         private async Task OnRemoveVideoAsync(VideoToAiVideoCurrentEventViewModel video) =>
             await UserDialogs.ShowDialogMessageAsync(
-                UserDialogNotifierType.Question,
+                UserDialogNotifierType.Warning,
                 L10n["YouCanReadFromLibraryLater"],
                 L10n.F("DeleteTemplateTitleFormat", !string.IsNullOrEmpty(video.VideoToAiVideo?.Name) ? video.VideoToAiVideo.Name : video.Title ?? string.Empty),
                 L10n["Delete"],
@@ -588,7 +588,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.UI.MAUI.Blazor.Components
         // "Remove All" butonundan: onay her zaman sorulur.
         private async Task OnRemoveAllVideosAsync() =>
             await UserDialogs.ShowDialogMessageAsync(
-                UserDialogNotifierType.Question,
+                UserDialogNotifierType.Warning,
                 L10n["RemoveAllEffectsMessage"],
                 L10n["RemoveAllEffectsTitle"],
                 L10n["Delete"],

@@ -571,13 +571,13 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
 
     /// <summary>Credits for the current test-mode settings.</summary>
     public float RequiredTestCredits => !SelectedModel.OutputMatchesInputVideo
-        ? SelectedModel.GetRequiredCredits(_newVideoDuration, isTestMode: true)
-        : SelectedModel.GetRequiredCredits(OutputSecondsFor(PricingInputSeconds), isTestMode: true, inputSeconds: PricingInputSeconds);
+        ? SelectedModel.GetRequiredCredits(_newVideoDuration, isTestRequest: true)
+        : SelectedModel.GetRequiredCredits(OutputSecondsFor(PricingInputSeconds), isTestRequest: true, inputVideoSeconds: PricingInputSeconds);
 
     /// <summary>Credits for the current normal-mode settings.</summary>
     public float RequiredCredits => !SelectedModel.OutputMatchesInputVideo
-        ? SelectedModel.GetRequiredCredits(_newVideoDuration, isTestMode: false)
-        : SelectedModel.GetRequiredCredits(OutputSecondsFor(PricingInputSeconds), isTestMode: false, inputSeconds: PricingInputSeconds);
+        ? SelectedModel.GetRequiredCredits(_newVideoDuration, isTestRequest: false)
+        : SelectedModel.GetRequiredCredits(OutputSecondsFor(PricingInputSeconds), isTestRequest: false, inputVideoSeconds: PricingInputSeconds);
 
     // ── Commands-like methods (called from Razor) ─────────────────────────────
 
@@ -1053,7 +1053,7 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
             // callers set ShowCreateModal before starting the import.
             if (!string.IsNullOrEmpty(cloudId) && ShowCreateModal && _testInputVideo is null)
             {
-                var imported = await _videoService.ImportFromCloudByCloudIdAsync(cloudId, highPriorityDownload: true);
+                var imported = await _videoService.ImportFromCloudByCloudIdAsync(cloudId, highPriority: true);
                 var video = imported.Success ? imported.Video : null;
                 if (video is not null)
                 {
@@ -1161,7 +1161,7 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
         if (!_testInputVideo.HighPriority)
         {
             _testInputVideo.HighPriority = true;
-            _videoService.Repository.Update(_testInputVideo, cloudUpdateImmediate: true);
+            _videoService.Repository.Update(_testInputVideo, true);
         }
 
         if (string.IsNullOrEmpty(_testInputVideo.CloudId))
@@ -1204,7 +1204,7 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
         if (!_testInputVideo.HighPriority)
         {
             _testInputVideo.HighPriority = true;
-            _videoService.Repository.Update(_testInputVideo, cloudUpdateImmediate: true);
+            _videoService.Repository.Update(_testInputVideo, true);
         }
 
         if (string.IsNullOrEmpty(_testInputVideo.CloudId))
@@ -1469,7 +1469,7 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
     {
         StopElapsedCounter(_testElapsedCts);
         var result = job.Result as VideoToAiVideoGenerateResultLocalEntity;
-        if (job.State == AiAssetTestState.Succeeded && result is not null && result.ResultMediaLocalId > 0)
+        if (job.State == AiAssetTestState.Done && result is not null && result.ResultMediaLocalId > 0)
         {
             _testResultEntity = result;
             var mediaUrl = MediaHelper?.GetVideoStreamUrl(result.ResultMediaLocalId) ?? "";

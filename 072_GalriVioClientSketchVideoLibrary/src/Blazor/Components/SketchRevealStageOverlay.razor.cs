@@ -342,7 +342,7 @@ public class SketchRevealStageOverlay : ComponentBase, IDisposable
                     // fill-box with a center origin rotates the path around its own bounding box
                     // instead of the SVG origin.
                     var tr = $"transform:translate({F(dx)}px,{F(dy)}px) rotate({F(rot)}deg);transform-box:fill-box;transform-origin:center;";
-                    els.Add((stroke.PathData, "m", tr + $"stroke-dasharray:{len};stroke-dashoffset:{len};" +
+                    els.Add((stroke.D, "m", tr + $"stroke-dasharray:{len};stroke-dashoffset:{len};" +
                         $"animation:sk-draw {F(dur)}s linear {F(t)}s forwards, sk-erase {F(0.3)}s ease-in {F(t + dur + 0.2)}s forwards;"));
                     // The correct stroke starts only after the wrong one has been drawn, held 0.2
                     // s and faded over 0.3 s.
@@ -351,7 +351,7 @@ public class SketchRevealStageOverlay : ComponentBase, IDisposable
                 // Dasharray and dashoffset equal to the length hide the path until sk-draw brings
                 // the offset to 0. A wrong Length leaves the path partly drawn or finishes it
                 // early.
-                els.Add((stroke.PathData, "s", $"stroke-dasharray:{len};stroke-dashoffset:{len};animation:sk-draw {F(dur)}s linear {F(t)}s forwards;"));
+                els.Add((stroke.D, "s", $"stroke-dasharray:{len};stroke-dashoffset:{len};animation:sk-draw {F(dur)}s linear {F(t)}s forwards;"));
                 t += dur + drawDur;
             }
             // Rotus gecisi: cizim bittikten sonra en uzun 6 cizgi sirayla ve surekli yeniden izlenir.
@@ -359,7 +359,7 @@ public class SketchRevealStageOverlay : ComponentBase, IDisposable
             for (var n = 0; n < retrace.Count; n++)
             {
                 var stroke = retrace[n].x;
-                els.Add((stroke.PathData, "r", $"--len:{F(stroke.Length)};stroke-dasharray:{F(stroke.Length)};stroke-dashoffset:{F(stroke.Length)};" +
+                els.Add((stroke.D, "r", $"--len:{F(stroke.Length)};stroke-dasharray:{F(stroke.Length)};stroke-dashoffset:{F(stroke.Length)};" +
                     $"animation:sk-retrace 2.6s ease-in-out {F(t + 0.3 + n * 0.45)}s infinite;"));
             }
             return new StrokePlan

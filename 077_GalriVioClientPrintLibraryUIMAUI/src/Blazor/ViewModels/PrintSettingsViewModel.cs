@@ -9,6 +9,7 @@ using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.AppInformationLibrary.Services;
 using System.Drawing.Printing;
 using System.Globalization;
+using GalriVio.PrintLibrary.Core.Constants;
 using GalriVio.PrintLibrary.Core.Models;
 using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -626,7 +627,7 @@ public class PrintSettingsViewModel : ObservableObject, IDisposable
                 image,
                 null,
                 SelectedPrinter,
-                declared: declared
+                declaredSize: declared
             );
 
             // A job that fails at creation is reported at once, without polling.
@@ -680,11 +681,11 @@ public class PrintSettingsViewModel : ObservableObject, IDisposable
     /// <summary>
     /// Elapsed time is counted in whole intervals, not by the clock, so slow repository reads
     /// stretch the real wait. With 30 s and 500 ms this is at most 60 reads. It returns the last
-    /// status seen, or Created if the row was never found.
+    /// status seen, or Queued if the row was never found.
     /// </summary>
     private async Task<GalriVio.PrintLibrary.Core.Models.Dto.PrintJobStatus> WaitForPrintJobResultAsync(int jobLocalId, TimeSpan timeout)
     {
-        var result = GalriVio.PrintLibrary.Core.Models.Dto.PrintJobStatus.Created;
+        var result = GalriVio.PrintLibrary.Core.Models.Dto.PrintJobStatus.Queued;
         var elapsed = TimeSpan.Zero;
         var interval = TimeSpan.FromMilliseconds(500);
 
@@ -745,7 +746,7 @@ public class PrintSettingsViewModel : ObservableObject, IDisposable
         {
             if (SetProperty(ref _autoPrintEnabled, value))
             {
-                _telemetry.Log("setting_changed", ("setting_key", nameof(PrinterSettingKey.PrinterAutoPrintEnabled)));
+                _telemetry.Log("setting_changed", ("setting_key", nameof(PrintSettingsKeys.PrinterAutoPrintEnabled)));
                 _settingsService.SaveSettingAsync("PrinterAutoPrintEnabled", value);
             }
         }
@@ -762,7 +763,7 @@ public class PrintSettingsViewModel : ObservableObject, IDisposable
             var clamped = Math.Clamp(value, 1, 5);
             if (SetProperty(ref _autoPrintCount, clamped))
             {
-                _telemetry.Log("setting_changed", ("setting_key", nameof(PrinterSettingKey.PrinterAutoPrintCount)));
+                _telemetry.Log("setting_changed", ("setting_key", nameof(PrintSettingsKeys.PrinterAutoPrintCount)));
                 _settingsService.SaveSettingAsync("PrinterAutoPrintCount", clamped);
             }
         }

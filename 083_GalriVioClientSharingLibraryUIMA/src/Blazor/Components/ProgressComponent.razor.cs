@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using Microsoft.AspNetCore.Components;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using GalriVio.Client.ApiClientLibrary.Helpers;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.AuthLibrary.Enums;
 using GalriVio.Client.AuthLibrary.Interfaces;

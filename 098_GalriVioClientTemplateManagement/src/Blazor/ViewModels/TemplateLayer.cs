@@ -1,7 +1,6 @@
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Models;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
-using GalriVio.Client.TemplateManagementLibrary.Extensions;
 
 namespace GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels
 {

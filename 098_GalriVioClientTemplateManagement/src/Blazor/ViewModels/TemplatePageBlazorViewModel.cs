@@ -8,7 +8,6 @@ using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.TemplateManagementLibrary.Models.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Models;
-using GalriVio.Client.LocalDatabaseLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 
 using System.Collections.ObjectModel;
@@ -106,16 +105,16 @@ public class TemplatePageBlazorViewModel : IDisposable
     }
 
     /// <summary>
-    /// Picked by the current session kind; without a session it is photo capture. VideoCapture maps
+    /// Picked by the current session kind; without a session it is photo capture. Effect maps
     /// to the GIF template list.
     /// </summary>
     public ObservableCollection<TemplateCurrentEventViewModel> Templates
     {
         get
         {
-            var kind = _selection?.CurrentKind ?? TemplateSelectionKind.PhotoCapture;
+            var kind = _selection?.CurrentKind ?? TemplateSelectionKind.Template;
             return kind switch {
-                TemplateSelectionKind.VideoCapture => _templateService.VideoCaptureGifTemplatesOfCurrentEvent,
+                TemplateSelectionKind.Effect => _templateService.VideoCaptureGifTemplatesOfCurrentEvent,
                 TemplateSelectionKind.VideoPrint => _templateService.VideoPrintTemplatesOfCurrentEvent,
                 _ => _templateService.PhotoCaptureTemplatesOfCurrentEvent
             };

@@ -47,5 +47,15 @@ public abstract class BaseCameraDevice : ICameraDevice
     {
     }
 
+    public virtual byte[]? GetLiveViewImage() => throw NotConnected();
+
+    public virtual void CapturePhoto() => throw NotConnected();
+
+    public virtual void StartRecordMovie() => throw NotConnected();
+
+    public virtual void StopRecordMovie() => throw NotConnected();
+
+    public virtual void TransferFile(object? handle, string path) => throw NotConnected();
+
     protected DeviceException NotConnected() => new("The camera is not connected.", 0x2002);
 }

@@ -44,4 +44,18 @@ public interface ICameraDevice
     void StartLiveView();
 
     void StopLiveView();
+
+    /// <summary>The current live-view frame as JPEG bytes; null when none is ready.</summary>
+    byte[]? GetLiveViewImage();
+
+    /// <summary>Releases the shutter; the picture arrives through PhotoCaptured.</summary>
+    void CapturePhoto();
+
+    void StartRecordMovie();
+
+    /// <summary>Stops recording; the movie arrives through PhotoCaptured.</summary>
+    void StopRecordMovie();
+
+    /// <summary>Copies the file the camera announced (its handle) to the path on this computer.</summary>
+    void TransferFile(object? handle, string path);
 }

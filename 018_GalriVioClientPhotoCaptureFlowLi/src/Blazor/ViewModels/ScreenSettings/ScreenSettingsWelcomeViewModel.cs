@@ -604,7 +604,7 @@ public class ScreenSettingsWelcomeViewModel : SettingsViewModelBase
         _telemetry.Log("screen_design_reset_opened", ("tab", "welcome"));
         // The reset runs only through the confirm button's callback; Cancel is given no action.
         await _userDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.DialogLevelInfo,
+            UserDialogNotifierType.Info,
             _l10n["ResetWelcomeConfirm"], _l10n["ResetToDefaults"],
             _l10n["Reset"], ApplyWelcomeResetAsync,
             _l10n["Cancel"], null);

@@ -4,6 +4,7 @@ using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.EventManagement;
 using Microsoft.AspNetCore.Components;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using Microsoft.Maui.Devices;
 

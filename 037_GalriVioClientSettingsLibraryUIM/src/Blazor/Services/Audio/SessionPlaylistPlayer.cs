@@ -111,7 +111,7 @@ public class SessionPlaylistPlayer
 
             // Blocks until the bus returns the playback id that StopAndAdvance later fades and
             // stops.
-            _playId = _bus.PlayAsync(audio, loop: false, volume: 1f, channel: AudioChannel.App).GetAwaiter().GetResult();
+            _playId = _bus.PlayAsync(audio, loop: false, volume: 1f, channel: AudioChannel.Music).GetAwaiter().GetResult();
         }
         catch (System.Exception)
         {
@@ -203,7 +203,7 @@ public class SessionPlaylistPlayer
         var progress = SessionPlaylistProgressStore.Load(_settings);
         PlaylistTrack picked;
 
-        if (playlist.Mode == PlaylistMode.Random)
+        if (playlist.Mode == PlaylistMode.Shuffle)
         {
             progress.PlayedKeys ??= new List<string>();
             // Played is matched by TrackKey, so two entries sharing a key count as played

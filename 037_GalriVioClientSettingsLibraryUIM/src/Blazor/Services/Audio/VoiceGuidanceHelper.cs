@@ -46,9 +46,9 @@ public static class VoiceGuidanceHelper
         }
 
         var bus = ServiceHelper.GetService<IAudioBus>();
-        // The Foreground channel is stopped first so a new voice line does not overlap the
+        // The Effect channel is stopped first so a new voice line does not overlap the
         // previous one. Without a registered bus this step is skipped.
-        bus?.StopAll(AudioProcessorLibrary.Enums.AudioChannel.Foreground);
+        bus?.StopAll(AudioProcessorLibrary.Enums.AudioChannel.Effect);
         try
         {
             // Not awaited, so only a synchronous throw is caught here.

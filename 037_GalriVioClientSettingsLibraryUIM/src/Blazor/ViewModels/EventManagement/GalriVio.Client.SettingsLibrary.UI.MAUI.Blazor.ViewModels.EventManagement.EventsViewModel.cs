@@ -692,7 +692,7 @@ public class EventsViewModel : ObservableObject, IDisposable
         var message = _l10n.F("DeleteEventConfirmation", eventName);
         // The delete runs from the dialog's confirm callback, after this method has returned.
         await _userDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.Delete,
+            UserDialogNotifierType.Warning,
             message,
             title,
             _l10n["Delete"],

@@ -15,7 +15,6 @@ using GalriVio.Client.SettingsLibrary.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages.Main;
 using GalriVio.Client.UserDataLibrary.Interfaces;
 using GalriVio.Client.WhiteLabelingLibrary.Services;
 using CommunityToolkit.Maui.Core;
@@ -32,7 +31,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using GalriVio.LicensingLibrary.Core;
-using GalriVio.LicensingLibrary.Core.Models;
 using GalriVio.Client.SettingsLibrary.Models;
 
 namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Main;
@@ -755,11 +753,11 @@ public class DashboardViewModel : ObservableObject, IDisposable
         var toastSvc = GalriVio.Client.CommonLibrary.Helpers.ServiceHelper.GetService<GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services.ToastService>();
         if (res == GalriVio.Client.RevenueCatLibrary.Enums.RefundRequestStatus.Submitted)
         {
-            toastSvc?.Show(GalriVio.Client.LocalizationLibrary.UI.MAUI.Services.LocalizationService.GetValue("RefundRequested", "Settings"), null, GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services.ToastType.Success);
+            toastSvc?.Show(GalriVio.Client.LocalizationLibrary.UI.MAUI.Services.LocalizationService.GetValue("RefundRequested", "Settings"), null, GalriVio.Client.FoundationLibrary.UI.MAUI.Models.ToastType.Success);
         }
         else if (res == GalriVio.Client.RevenueCatLibrary.Enums.RefundRequestStatus.Failed)
         {
-            toastSvc?.Show(GalriVio.Client.LocalizationLibrary.UI.MAUI.Services.LocalizationService.GetValue("RefundFailed", "Settings"), null, GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services.ToastType.Error);
+            toastSvc?.Show(GalriVio.Client.LocalizationLibrary.UI.MAUI.Services.LocalizationService.GetValue("RefundFailed", "Settings"), null, GalriVio.Client.FoundationLibrary.UI.MAUI.Models.ToastType.Error);
         }
     }
 
@@ -825,17 +823,17 @@ public class DashboardViewModel : ObservableObject, IDisposable
     /// </summary>
     private static string MapTagClass(GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind kind) => kind switch
     {
-        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.New => "new",
-        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Fix => "fix",
+        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Feature => "new",
+        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.BugFix => "fix",
         _ => "improve",
     };
 
     private static string MapTagLabel(GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind kind) => kind switch
     {
-        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.New => "New",
-        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Fix => "Fix",
-        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Deprecated => "Deprecated",
-        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Breaking => "Breaking",
+        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Feature => "New",
+        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.BugFix => "Fix",
+        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.Deprecation => "Deprecated",
+        GalriVio.Client.AppInformationLibrary.Enums.ChangelogNoteKind.BreakingChange => "Breaking",
         _ => "Update",
     };
 

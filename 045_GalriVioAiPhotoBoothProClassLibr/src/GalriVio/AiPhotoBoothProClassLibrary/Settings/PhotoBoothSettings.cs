@@ -1,12 +1,9 @@
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.CommonLibrary.Helpers;
-using GalriVio.Client.SettingsLibrary.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
-using GalriVio.Client.Sharing.Core.Models.ExternalConversions;
-using GalriVio.Client.Sharing.Core.Models.FileShare;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Models;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using System.Text.Json;
@@ -174,7 +171,7 @@ public class PhotoBoothSettings
         {
             // A missing BoothMode counts as ClassicPhoto and a missing photo flag counts as
             // active. A brand-new event therefore defaults to printing on.
-            var bm = _settingsService.GetValue<BoothMode?>("BoothMode") ?? BoothMode.ClassicPhoto;
+            var bm = _settingsService.GetValue<BoothMode?>("BoothMode") ?? BoothMode.Classic;
             bool isVideoMode = bm == BoothMode.Video360 || bm == BoothMode.Glambot;
 
             bool photo = _settingsService.GetValue<bool?>("PhotoOutputFormatActive") ?? true;
@@ -193,7 +190,7 @@ public class PhotoBoothSettings
     {
         // Video360 is checked before Glambot. When both are selected the result is Video360;
         // either one makes this return false.
-        BoothMode bm = t.Video360 ? BoothMode.Video360 : t.Glambot ? BoothMode.Glambot : BoothMode.ClassicPhoto;
+        BoothMode bm = t.Video360 ? BoothMode.Video360 : t.Glambot ? BoothMode.Glambot : BoothMode.Classic;
         bool isVideoMode = bm == BoothMode.Video360 || bm == BoothMode.Glambot;
         bool stillish = t.ClassicPhoto || t.Mirror || t.GreenScreen || t.AiFaceSwap || t.AiEffect || t.AiBgRemoval || t.AiVideo;
         bool gif = t.Gif;
@@ -383,13 +380,13 @@ public class PhotoBoothSettings
             await _settingsService.SaveSettingAsync("SaveDirectory", directoryPath);
         }
 
-        var eventModeSetting = EventModeSetting.Creating;
+        var eventModeSetting = EventModeSetting.Online;
 
         // Derive the BoothMode fed into the defaults below from the event's own
         // type selection.
         EventTypeSelection eventTypesForClamp = e.EventTypeSelection
             ?? new EventTypeSelection { ClassicPhoto = true };
-        BoothMode clampedBoothMode = BoothMode.ClassicPhoto; // descending fallback
+        BoothMode clampedBoothMode = BoothMode.Classic; // descending fallback
         if (eventTypesForClamp.Video360)        clampedBoothMode = BoothMode.Video360;
         else if (eventTypesForClamp.Glambot)    clampedBoothMode = BoothMode.Glambot;
 
@@ -403,7 +400,7 @@ public class PhotoBoothSettings
         await lt("BoothMode", clampedBoothMode.ToString());
         // First-use flow: a freshly-created event starts at the capture-start step;
         // ls() keeps any flow value already saved.
-        await ls("FlowType", FlowType.SessionBegin.ToString());
+        await ls("FlowType", FlowType.Single.ToString());
         await lt("AiFaceSwapActive", eventTypesForClamp.AiFaceSwap);
         await lt("AiEffectActive", eventTypesForClamp.AiEffect);
         await lt("AiVideoActive", eventTypesForClamp.AiVideo);

@@ -7,7 +7,6 @@ using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Styles.Pages;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
-using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.Components.Sharing;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.ViewModels.Sharing;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -44,6 +44,9 @@ public abstract partial class CanonSDKBase : BaseCameraDevice.BaseCameraDevice
 
     public virtual void ExitMovieMode(string reason) => throw NotConnected();
 
+    /// <summary>Puts StillsSaveTo back to where stills were saved before a movie changed it.</summary>
+    public virtual void RestoreStillsSaveTo(string reason) => throw NotConnected();
+
     /// <summary>Whether the lens focus switch is on MF; null when it cannot be read.</summary>
     public virtual bool? IsLensManualFocus() => throw NotConnected();
 

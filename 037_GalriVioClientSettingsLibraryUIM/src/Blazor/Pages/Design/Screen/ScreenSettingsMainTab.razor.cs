@@ -7,7 +7,6 @@ using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Pages.Design.Screen;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.Screen;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Interfaces.Settings;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Models;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 using Microsoft.AspNetCore.Components;
@@ -164,7 +163,7 @@ public class ScreenSettingsMainTab : ComponentBase, IDisposable
     }
 
     string GetElementPositionStyle(int index) =>
-        ScreenLayoutHelper.GetElementPositionStyle(index, logoSize: "2.08%", marginSize: "3.7%");
+        ScreenLayoutHelper.GetElementPositionStyle(index, padH: "2.08%", padV: "3.7%");
 
     async void OnCultureChanged() => await InvokeAsync(StateHasChanged);
 

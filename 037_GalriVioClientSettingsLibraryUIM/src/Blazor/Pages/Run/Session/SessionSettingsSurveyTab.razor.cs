@@ -287,7 +287,7 @@ public class SessionSettingsSurveyTab : ComponentBase, IDisposable
         // The field is removed only in the confirm callback. Cancel passes no action, so the list
         // is left as it is.
         await UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.Alert,
+            UserDialogNotifierType.Warning,
             L10n["DeleteFieldDesc"],
             title,
             L10n["Delete"],
@@ -303,7 +303,7 @@ public class SessionSettingsSurveyTab : ComponentBase, IDisposable
         string title = L10n.F("DeleteOptionTitleFormat", subItem.Value);
         // Same flow as field deletion. The title shows the option's current value.
         await UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.Alert,
+            UserDialogNotifierType.Warning,
             L10n["DeleteFieldDesc"],
             title,
             L10n["Delete"],

@@ -266,7 +266,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.Scree
                 ("background_opacity", BackgroundOpacity));
 
             await _userDialogs.ShowDialogMessageAsync(
-                UserDialogNotifierType.Warn,
+                UserDialogNotifierType.Warning,
                 _l10n["ResetMainConfirm"],
                 _l10n["ResetToDefaults"],
                 _l10n["Reset"],

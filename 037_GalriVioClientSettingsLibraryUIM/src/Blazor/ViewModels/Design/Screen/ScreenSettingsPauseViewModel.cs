@@ -379,7 +379,7 @@ public class ScreenSettingsPauseViewModel : SettingsViewModelBase
     {
         _telemetry.Log("screen_design_reset_opened", ("tab", "pause"));
         await _userDialogs.ShowDialogMessageAsync(
-            GalriVio.Client.CommonLibrary.Interfaces.UserDialogNotifierType.ConfirmationAlertModal,
+            GalriVio.Client.CommonLibrary.Interfaces.UserDialogNotifierType.Warning,
             _l10n["ResetPauseConfirm"],
             _l10n["ResetToDefaults"],
             _l10n["Reset"],

@@ -70,10 +70,10 @@ public class WhiteLabelingDomainViewModel : ObservableObject, IDisposable
         _verifyMessage = message;
         OnPropertyChanged(nameof(VerifyState));
         OnPropertyChanged(nameof(VerifyMessage));
-        _toast?.Show(message, type: ToastType.Error, durationMs: 8000);
+        _toast?.Show(message, type: GalriVio.Client.FoundationLibrary.UI.MAUI.Models.ToastType.Error, durationMs: 8000);
     }
 
-    private void OnWhiteLabelChanged(object? sender, WhiteLabelingDtoModel e)
+    private void OnWhiteLabelChanged(object? sender, GalriVio.UserDataLibrary.Core.Models.Dto.WhiteLabelingDtoModel e)
     {
         var newDomain = e?.DomainAddress ?? string.Empty;
 
@@ -347,7 +347,7 @@ public class WhiteLabelingDomainViewModel : ObservableObject, IDisposable
     /// Same read-modify-write as the app pane. Failures are swallowed, and save errors surface only
     /// through DomainSaveFailed.
     /// </summary>
-    private void PersistToWhiteLabel(Action<WhiteLabelingDtoModel> mutator)
+    private void PersistToWhiteLabel(Action<GalriVio.UserDataLibrary.Core.Models.Dto.WhiteLabelingDtoModel> mutator)
     {
         if (_whiteLabelService is null)
             return;

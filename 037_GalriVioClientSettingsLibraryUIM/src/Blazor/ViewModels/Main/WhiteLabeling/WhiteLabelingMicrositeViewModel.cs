@@ -542,7 +542,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
                 return $"--preview-bg: {DefBg}; --preview-primary: {DefPrimary}; --preview-secondary: {DefSecondary}; --preview-btn-bg: {DefBtnBg}; --preview-btn-text: {DefBtnText}; --preview-countdown: {DefCountdown}; background: {DefBg};";
             // Only the background, button and QR rows go through ToCssBackground, so they can
             // render gradients. The text rows use Color1 alone.
-            var bg = GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.ColorSettingExtensions.ToCssBackground(ColorRows[0].Entry, null, fallback: DefBg);
+            var bg = GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.ColorSettingExtensions.ToCssBackground(ColorRows[0].Entry, null, defaultColor: DefBg);
             var primary = ColorRows[1].Entry.Color1 ?? DefPrimary;
             var secondary = ColorRows[2].Entry.Color1 ?? DefSecondary;
             var btnBg = ColorRows[3].Entry.Color1 ?? DefBtnBg;
@@ -581,7 +581,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
                 return $"background: {DefBtnBg}; color: {DefBtnText};";
             var entry = ColorRows[3].Entry;
             var text = ColorRows[4].Entry.Color1 ?? DefBtnText;
-            var bg = GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.ColorSettingExtensions.ToCssBackground(entry, null, fallback: DefBtnBg);
+            var bg = GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.ColorSettingExtensions.ToCssBackground(entry, null, defaultColor: DefBtnBg);
             return $"background: {bg}; color: {text};";
         }
     }
@@ -590,7 +590,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
     {
         get => !PreviewBranded
             ? DefBtnBg
-            : GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.ColorSettingExtensions.ToCssBackground(ColorRows[6].Entry, null, fallback: DefBtnBg);
+            : GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components.ColorSettingExtensions.ToCssBackground(ColorRows[6].Entry, null, defaultColor: DefBtnBg);
     }
     #endregion
 

@@ -122,7 +122,7 @@ public class SessionSettingsPlaylistViewModel : SettingsViewModelBase
         Error = null;
         try
         {
-            var pick = await _filePicker.PickAsync(FileType.Audio, multiple: true);
+            var pick = await _filePicker.PickAsync(FileType.Audio, multipleAllowed: true);
             if (!pick.Success || pick.FileResults == null || pick.FileResults.Count == 0)
                 return;
 

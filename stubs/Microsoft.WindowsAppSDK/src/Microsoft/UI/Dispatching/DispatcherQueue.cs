@@ -22,6 +22,18 @@ public sealed class DispatcherQueue
     /// <summary>The queue of the calling thread, made on first use.</summary>
     internal static DispatcherQueue ForCurrentThread() => _forThread ??= new DispatcherQueue(SynchronizationContext.Current);
 
+    /// <summary>The queue of the calling thread; null when the thread has none.</summary>
+    public static DispatcherQueue? GetForCurrentThread() => _forThread;
+
+    /// <summary>True on the thread whose queue this is.</summary>
+    public bool HasThreadAccess => _forThread == this;
+
+    public bool TryEnqueue(DispatcherQueueHandler callback)
+    {
+        Enqueue(() => callback());
+        return true;
+    }
+
     public DispatcherQueueTimer CreateTimer() => new(this);
 
     internal void Enqueue(Action work)

@@ -1,6 +1,6 @@
 using System.Globalization;
 using GalriVio.MediaTransformersBaseLibrary.Core.Models;
-using GalriVio.Client.WordPortraitLibrary.Models.Api;
+using GalriVio.Client.WordPortraitLibrary.Models;
 using GalriVio.WordPortraitLibrary.Core.Models;
 using GalriVio.WordPortraitLibrary.Core.Models.Api;
 using Microsoft.AspNetCore.Components;

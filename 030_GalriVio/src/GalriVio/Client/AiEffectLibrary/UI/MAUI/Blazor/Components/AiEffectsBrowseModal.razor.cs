@@ -507,7 +507,7 @@ public class AiEffectsBrowseModal : ComponentBase, IDisposable
             L10n.F("DeleteEffectsConfirmation", count), L10n, TemplateLayers,
             ViewModel.SelectedBrowseCloudIdsToDelete(), false);
         await UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.Question,
+            UserDialogNotifierType.Warning,
             message,
             L10n["DeleteEffectsTitle"],
             L10n["Delete"], async () =>

@@ -7,14 +7,11 @@ using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Services;
 using GalriVio.Client.AiEffectLibrary.UI.MAUI.Models;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Extensions;
-using GalriVio.Client.CommonLibrary.Models.Api;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Services;
-using GalriVio.Client.LocalizationLibrary.UI.MAUI.Models;
 using GalriVio.Client.LocalizationLibrary.UI.MAUI.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Entities;
 using GalriVio.Client.MediaTransformersBaseLibrary.Services;
@@ -2405,7 +2402,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         StopElapsedCounter(_testElapsedCts);
         // The cast yields null for results of another type, which then take the error branch.
         var result = job.Result as AiEffectGenerateResultLocalEntity;
-        if (job.State == AiAssetTestState.Completed && result != null
+        if (job.State == AiAssetTestState.Done && result != null
             && !string.IsNullOrEmpty(result.ResultMediaCloudId))
         {
             _testResultEntity = result;

@@ -1,0 +1,91 @@
+using Microsoft.AspNetCore.Components;
+
+namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Styles.Pages;
+
+/// <summary>
+/// Stylesheet of the settings pages: the page card, the tab strip, the labelled sections and their
+/// rows (sliders, colour rows, position rows). Buttons, inputs, toggles and modals come from the
+/// foundation's ControlStyles. It renders only a style element; its rules are global.
+/// </summary>
+public class SettingsStyles : ComponentBase
+{
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+        __builder.AddMarkupContent(0, @"<style>
+/* ===== PAGE CARD ===== */
+.settings-card {
+  background: #fff;
+  border: 1px solid var(--neutral-200);
+  border-radius: var(--radius-lg, 12px);
+  margin-bottom: 16px;
+}
+.settings-card-body { padding: 16px 24px 24px; }
+.settings-card.sticky-tabs > .settings-card-body > .settings-tabs {
+  position: sticky; top: 0; z-index: 10; background: #fff;
+}
+
+/* ===== TABS ===== */
+.settings-tabs {
+  display: flex; gap: 4px;
+  border-bottom: 1px solid var(--neutral-200);
+  margin-bottom: 16px;
+}
+.settings-tab {
+  background: none; border: none; border-bottom: 2px solid transparent;
+  padding: 10px 14px; font-size: 14px; font-weight: 600; font-family: inherit;
+  color: var(--neutral-500); cursor: pointer; white-space: nowrap;
+}
+.settings-tab:hover { color: var(--neutral-700); }
+.settings-tab.active { color: var(--brand-primary-600); border-bottom-color: var(--brand-primary-600); }
+
+/* ===== SECTIONS ===== */
+.settings-section {
+  display: flex; gap: 32px; padding: 20px 0;
+  border-bottom: 1px solid var(--neutral-100);
+}
+.settings-section:last-child { border-bottom: none; }
+.settings-label { flex: 0 0 280px; max-width: 280px; }
+.settings-label-title { font-size: 14px; font-weight: 600; color: var(--neutral-800); }
+.settings-label-desc { font-size: 13px; color: var(--neutral-500); margin-top: 2px; line-height: 1.45; }
+.settings-cards { flex: 1; min-width: 0; display: flex; flex-direction: column; gap: 12px; }
+.settings-cards > .form-group { margin-bottom: 0; }
+.toggle-row + .form-label { margin-top: 8px; }
+.helper-text { font-size: 12px; color: var(--neutral-500); }
+.input-narrow { max-width: 140px; }
+.input-wide { max-width: 680px; }
+
+/* ===== SLIDERS ===== */
+.slider-row { display: flex; align-items: center; gap: 12px; max-width: 560px; }
+.range-slider { flex: 1; accent-color: var(--brand-primary-500); cursor: pointer; }
+.slider-value { min-width: 40px; font-size: 14px; font-weight: 600; color: var(--neutral-700); text-align: right; }
+.print-slider-wrap { max-width: 560px; }
+
+/* ===== COLOUR ROWS ===== */
+.color-row-list { display: flex; flex-direction: column; gap: 8px; max-width: 560px; }
+.color-row { display: flex; align-items: center; justify-content: space-between; gap: 12px; position: relative; }
+.color-row-label { font-size: 14px; color: var(--neutral-700); }
+.color-row-controls { display: flex; align-items: center; gap: 10px; }
+.color-value-label { font-size: 12px; color: var(--neutral-500); font-variant-numeric: tabular-nums; }
+.color-result-swatch {
+  width: 36px; height: 36px; border-radius: 8px; cursor: pointer;
+  border: 1px solid var(--neutral-300);
+}
+.color-result-swatch.open { box-shadow: 0 0 0 3px rgb(var(--brand-primary-500-rgb) / 0.25); }
+
+/* ===== POSITION ROWS ===== */
+.pos-row { display: flex; align-items: stretch; gap: 12px; flex-wrap: wrap; }
+
+/* ===== DASHBOARD METRICS ===== */
+.dash-metrics { display: flex; gap: 16px; flex-wrap: wrap; margin: 16px 0; }
+.dash-metric { flex: 1 1 180px; padding: 16px; border: 1px solid var(--neutral-200); border-radius: var(--radius-lg, 12px); cursor: pointer; }
+.dash-metric-value { font-size: 26px; font-weight: 700; color: var(--neutral-900); }
+
+/* ===== NARROW SCREENS ===== */
+@media (max-width: 768px) {
+  .settings-section { flex-direction: column; gap: 12px; }
+  .settings-label { flex: none; max-width: none; }
+  .settings-card-body { padding: 12px 16px 16px; }
+}
+</style>");
+    }
+}

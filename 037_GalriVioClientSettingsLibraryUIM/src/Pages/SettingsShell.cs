@@ -1,0 +1,20 @@
+using Microsoft.AspNetCore.Components.WebView.Maui;
+using Microsoft.Maui.Controls;
+
+namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
+
+/// <summary>
+/// The operator's settings screen: a page whose BlazorWebView shows the settings app
+/// (<see cref="Blazor.App"/>, routed inside SettingsLayout).
+/// </summary>
+public class SettingsShell : ContentPage
+{
+    public SettingsShell()
+    {
+        NavigationPage.SetHasNavigationBar(this, false);
+
+        var webView = new BlazorWebView { HostPage = "wwwroot/index.html" };
+        webView.RootComponents.Add(new RootComponent { Selector = "#app", ComponentType = typeof(Blazor.App) });
+        Content = webView;
+    }
+}

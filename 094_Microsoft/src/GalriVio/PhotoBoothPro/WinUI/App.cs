@@ -1,0 +1,87 @@
+using System.Runtime.InteropServices;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Dispatching;
+
+namespace GalriVio.PhotoBoothPro.WinUI;
+
+/// <summary>
+/// The Windows start of the program: takes the single-instance lock, runs the UI thread, builds the
+/// MAUI app and makes its first window, and keeps running until the window is closed.
+/// </summary>
+public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
+{
+    private const string SingleInstanceLockName = @"Local\GalriVio.PhotoBoothPro.SingleInstance";
+
+    private static Mutex? _singleInstanceLock;
+
+    private IServiceProvider _services = null!;
+    private IApplication _application = null!;
+
+    IServiceProvider IPlatformApplication.Services => _services;
+
+    IApplication IPlatformApplication.Application => _application;
+
+    [STAThread]
+    public static void Main()
+    {
+        // A second copy ends at once and leaves the running one alone.
+        if (!ReacquireSingleInstanceLock())
+            return;
+
+        DispatcherProvider.SetCurrent(new WinUIDispatcherProvider());
+        Start(_ => new App());
+    }
+
+    protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs args)
+    {
+        var mauiApp = MauiProgram.CreateMauiApp();
+        _services = mauiApp.Services;
+        IPlatformApplication.Current = this;
+        _application = _services.GetRequiredService<IApplication>();
+
+        var platformWindow = new Microsoft.UI.Xaml.Window();
+        var window = _application.CreateWindow(new ActivationState(new MauiContext(_services)));
+        platformWindow.Activate();
+        window.Created();
+        window.Activated();
+
+        // There is no close button on this host: the signals that end the process close the window.
+        var queue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread()!;
+        void Close(PosixSignalContext context)
+        {
+            context.Cancel = true;
+            queue.TryEnqueue(() =>
+            {
+                window.Deactivated();
+                window.Destroying();
+                Exit();
+            });
+        }
+        _closeSignals = [PosixSignalRegistration.Create(PosixSignal.SIGINT, Close), PosixSignalRegistration.Create(PosixSignal.SIGTERM, Close)];
+    }
+
+    private PosixSignalRegistration[]? _closeSignals;
+
+    /// <summary>Lets another process take the lock (before a restart).</summary>
+    public static void ReleaseSingleInstanceLock()
+    {
+        try { _singleInstanceLock?.ReleaseMutex(); }
+        catch (ApplicationException) { }
+        _singleInstanceLock?.Dispose();
+        _singleInstanceLock = null;
+    }
+
+    /// <summary>Takes the lock; false when another process holds it.</summary>
+    public static bool ReacquireSingleInstanceLock()
+    {
+        var mutex = new Mutex(initiallyOwned: true, SingleInstanceLockName, out bool owned);
+        if (!owned)
+        {
+            mutex.Dispose();
+            return false;
+        }
+        _singleInstanceLock = mutex;
+        return true;
+    }
+}
