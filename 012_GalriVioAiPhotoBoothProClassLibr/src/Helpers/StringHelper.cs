@@ -7,7 +7,7 @@ namespace GalriVio.AiPhotoBoothProClassLibrary.Helpers
         /// Casing depends on culture, and everything after the first character is lowered, so
         /// "hELLO wORLD" becomes "Hello world".
         /// </summary>
-        public static string ToFirstLetterUpper(string s, CultureInfo culture = null)
+        public static string ToFirstLetterUpper(this string s, CultureInfo culture = null)
         {
             // A null input yields an empty string instead of null.
             if (string.IsNullOrEmpty(s))

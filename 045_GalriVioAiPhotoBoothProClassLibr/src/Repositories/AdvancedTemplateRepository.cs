@@ -120,7 +120,7 @@ public class AdvancedTemplateRepository : CloudSyncableRepository<AdvancedTempla
                     EventLocalId = targetEventId,
                     GeneratedTime = DateTime.UtcNow,
                     UpdatedTime = DateTime.UtcNow,
-                    CurrentSyncStatus = SyncStatus.New,
+                    CurrentSyncStatus = SyncStatus.LocalOnly,
                     Layers = new List<GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Models.AdvancedEditorManagement.AdvancedTemplateLayerDto>()
                 };
 

@@ -655,8 +655,8 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
             else
             {
                 entity.UpdatedTime = DateTime.UtcNow;
-                // New rows start as Pending for sync.
-                entity.CurrentSyncStatus = Client.UserDataLibrary.Models.SyncStatus.Pending;
+                // New rows start as LocalOnly for sync.
+                entity.CurrentSyncStatus = Client.UserDataLibrary.Models.SyncStatus.LocalOnly;
                 
                 var insertResp = _advancedTemplateRepository!.Insert(entity);
                 if (insertResp.Success && insertResp.ResponseObject != null)
@@ -787,9 +787,9 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
                     layer.LivePreviewFit = layerDto.LivePreviewFit;
                     layer.PreserveImageAspectRatio = layerDto.PreserveImageAspectRatio;
                     // Assicura corretta aderenza alle regole FIT per layer legacy salvati con FIT ma coordinate piene
-                    if (layer.HasLivePreview && layer.LivePreviewFit == Client.PhotoCaptureFlowLibrary.Enums.LivePreviewFit.FIT)
+                    if (layer.HasLivePreview && layer.LivePreviewFit == Client.PhotoCaptureFlowLibrary.Enums.LivePreviewFit.Center)
                     {
-                        layer.UpdatePositionFromLivePreviewFit(Client.PhotoCaptureFlowLibrary.Enums.LivePreviewFit.FIT);
+                        layer.UpdatePositionFromLivePreviewFit(Client.PhotoCaptureFlowLibrary.Enums.LivePreviewFit.Center);
                     }
 
                     // Ripristina stili bottoni personalizzati per SessionButton
@@ -1668,7 +1668,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
                 if (dialogService != null)
                 {
                     _ = dialogService.ShowDialogMessageAsync(
-                        UserDialogNotifierType.Toast,
+                        UserDialogNotifierType.Info,
                         $"You can only add one {layerTypeName} layer. Please remove the existing one first.",
                         "Limit Reached",
                         "OK");

@@ -526,7 +526,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
         set => SetProperty(ref _mirrorLivePreview, value);
     }
 
-    private LivePreviewFit _livePreviewFit = LivePreviewFit.FullScreen;
+    private LivePreviewFit _livePreviewFit = LivePreviewFit.Fill;
     public LivePreviewFit LivePreviewFit
     {
         get => _livePreviewFit;
@@ -537,8 +537,8 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
             {
                 // Entering full screen from another fit with nothing stored remembers the current
                 // bounds, so they can be restored on leaving it.
-                if (value == LivePreviewFit.FullScreen &&
-                    oldFit != LivePreviewFit.FullScreen &&
+                if (value == LivePreviewFit.Fill &&
+                    oldFit != LivePreviewFit.Fill &&
                     _livePreviewStoredWidth == null)
                 {
                     StoreLivePreviewSize();
@@ -559,7 +559,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
                 // only the canvas size stored, or when the layer was sized by hand. Otherwise the
                 // earlier stored bounds are kept.
                 if ((_livePreviewStoredWidth == null ||
-                     (oldFit == LivePreviewFit.FullScreen && hasValidStoredSize)) ||
+                     (oldFit == LivePreviewFit.Fill && hasValidStoredSize)) ||
                     isManuallyResized)
                 {
                     if (isManuallyResized)
@@ -831,7 +831,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
 
         if (HasLivePreview && LivePreviewFit != LivePreviewFit.Custom)
         {
-            if (LivePreviewFit != LivePreviewFit.FullScreen)
+            if (LivePreviewFit != LivePreviewFit.Fill)
             {
                 UpdatePositionFromCanvasRatio();
             }
@@ -1045,7 +1045,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
 
         switch (fit)
         {
-            case LivePreviewFit.FullScreen:
+            case LivePreviewFit.Fill:
                 // The current bounds are saved first, so for a layer already full screen the
                 // stored size becomes the canvas size. The LivePreviewFit setter checks for
                 // exactly that case.

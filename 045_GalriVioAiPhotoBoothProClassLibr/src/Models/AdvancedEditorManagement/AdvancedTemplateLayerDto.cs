@@ -66,9 +66,9 @@ public class AdvancedTemplateLayerDto
 
     public bool PreserveImageAspectRatio { get; set; }
     /// <summary>
-    /// The initializer supplies FitInside for new layers. With System.Text.Json, it also applies
+    /// The initializer supplies Center for new layers. With System.Text.Json, it also applies
     /// when stored JSON omits the field, since the setter is then never called.
     /// </summary>
-    public LivePreviewFit LivePreviewFit { get; set; } = LivePreviewFit.FitInside;
+    public LivePreviewFit LivePreviewFit { get; set; } = LivePreviewFit.Center;
     public bool MirrorLivePreview { get; set; }
 }

@@ -969,7 +969,7 @@ namespace GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.Pages
 					builder.AddAttribute(388, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, EmailInputHandler));
 					builder.CloseElement();
 				}
-				else if (_inputType == FormInputType.Quantity)
+				else if (_inputType == FormInputType.Print)
 				{
 					builder.OpenElement(389, "div");
 					builder.AddAttribute(390, "class", "print-copies");

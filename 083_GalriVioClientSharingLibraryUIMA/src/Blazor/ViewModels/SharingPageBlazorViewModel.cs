@@ -185,7 +185,7 @@ public class SharingPageBlazorViewModel : IDisposable
             if (_pendingCombineJobLocalId.HasValue)
             {
                 var job = _printerService.Repository.GetById(_pendingCombineJobLocalId.Value);
-                if (job is null || job.JobStatus == PrintJobStatus.Printed || job.JobStatus == PrintJobStatus.PrintFailed)
+                if (job is null || job.JobStatus == PrintJobStatus.Success || job.JobStatus == PrintJobStatus.Failed)
                     _pendingCombineJobLocalId = null;
             }
             StateChanged?.Invoke();
@@ -771,7 +771,7 @@ public class SharingPageBlazorViewModel : IDisposable
         if (TryNavigateToPaymentForDownload()) return;
         ShowInputRequested?.Invoke(this, new ShowInputGroupEventArgs
         {
-            InputType = FormInputType.Phone,
+            InputType = FormInputType.PhoneNumber,
             TitleText = _texts.Get("YourPhoneNumber") ?? "Your phone number"
         });
     }
@@ -881,7 +881,7 @@ public class SharingPageBlazorViewModel : IDisposable
     {
         ShowInputRequested?.Invoke(this, new ShowInputGroupEventArgs
         {
-            InputType = FormInputType.PhoneSingle,
+            InputType = FormInputType.QR,
             TitleText = Upper(_settingsService.GetValue<string>("SharingScreenPhoneNumberTitle") ?? "Your phone number")
         });
     }
@@ -946,7 +946,7 @@ public class SharingPageBlazorViewModel : IDisposable
         // multiply, so it cannot overflow.
         ShowInputRequested?.Invoke(this, new ShowInputGroupEventArgs
         {
-            InputType = FormInputType.PrintCount,
+            InputType = FormInputType.Print,
             TitleText = _texts.Get("SelectQuantity") ?? "Select Quantity",
             MaxValue = (int)Math.Min(remainingAllowance, MaxPrintQuantityPerSubmit) * stripsPerPrint,
             Step = stripsPerPrint
@@ -1168,7 +1168,7 @@ public class SharingPageBlazorViewModel : IDisposable
                 // logs its own failures.
                 _ = BuildAndSendEmailAsync(email);
                 break;
-            case FormInputType.PrintCount:
+            case FormInputType.Print:
                 var currentMedia = GetCurrentMedia();
                 if (currentMedia != null && currentMedia.LocalId > 0 && _sessionManager.CurrentResult != null)
                 {
@@ -1252,7 +1252,7 @@ public class SharingPageBlazorViewModel : IDisposable
                     StateChanged?.Invoke();
                 }
                 break;
-            case FormInputType.Phone:
+            case FormInputType.PhoneNumber:
                 var fullPhoneNumber = CountryDialCodes.Combine(selectedCountry, phoneNumber);
                 // The raw number must be present, and validation runs on the number combined with
                 // the country dial code.
