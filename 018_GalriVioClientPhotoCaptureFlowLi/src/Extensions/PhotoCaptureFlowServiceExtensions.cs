@@ -10,6 +10,7 @@ using GalriVio.Client.SharingLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Models;
+using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -43,6 +44,8 @@ public static class PhotoCaptureFlowServiceExtensions
         services.TryAddSingleton<ITemplatePriceCurrency, PaymentPriceCurrency>();
         services.TryAddSingleton<SharingDataInfoService>();
         services.TryAddSingleton<SessionStartLauncher>();
+        // One instance per shooting page; the page disposes it.
+        services.TryAddTransient<ShootingPageBlazorViewModel>();
 
         services.AddLeadCaptureBadgeServices();
         services.AddRemoteControlServices();

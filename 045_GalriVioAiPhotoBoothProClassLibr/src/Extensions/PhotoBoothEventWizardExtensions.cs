@@ -24,16 +24,14 @@ public static class PhotoBoothEventWizardExtensions
         // Orientation
         services.AddSingleton(EventWizardStep.Create<EventWizardOrientationStep>(
             id: "orientation",
-            labelKey: "TemplateFormatStep",
-            order: 100,
-            showHeader: false));
+            titleKey: "TemplateFormatStep",
+            order: 100));
 
         // Event mode selection (multi); at least one mode must be selected to continue.
         services.AddSingleton(EventWizardStep.Create<EventWizardBoothModesStep>(
             id: "boothmodes",
-            labelKey: "SelectEventTypeStep",
+            titleKey: "SelectEventTypeStep",
             order: 110,
-            showHeader: true,
             canGoNext: (EventsViewModel vm) => BoothModeCatalog.HasAnySelected(vm.EventTypeSelection)));
 
         // Glambot plan gate

@@ -18,7 +18,6 @@ using GalriVio.Client.AuthLibrary.Enums;
 using GalriVio.Client.AuthLibrary.Interfaces;
 using GalriVio.Client.AuthLibrary.Models;
 using GalriVio.Client.AuthLibrary.Repositories;
-using GalriVio.Client.AuthLibrary.UI.MAUI.Enums;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Interfaces;
@@ -33,7 +32,6 @@ using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Helpers;
-using GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Services;
 using GalriVio.Client.EmailServiceLibrary.Interfaces;
 using GalriVio.Client.EmailServiceLibrary.Repositories;
 using GalriVio.Client.EmailServiceLibrary.Services;
@@ -57,7 +55,6 @@ using GalriVio.Client.NotificationLibrary.Interfaces;
 using GalriVio.Client.NotificationLibrary.Models;
 using GalriVio.Client.NotificationLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.PaymentLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.PhotoCaptureFlowLibrary.Extensions;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.PrintLibrary;
 using GalriVio.Client.PrintLibrary.Interfaces;
@@ -79,7 +76,6 @@ using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
 using GalriVio.Client.SessionManagementLibrary.Data.Services;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.SettingsLibrary.Extensions;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Entities;
@@ -178,7 +174,7 @@ public static class PhotoBoothServiceExtension
         Microsoft.Maui.Handlers.ILabelHandler handler,
         Microsoft.Maui.Controls.Label element)
     {
-        var tb = handler.PlatformView;
+        var tb = handler.PlatformView as Microsoft.UI.Xaml.Controls.TextBlock;
         if (tb is null) return;
 
         var fam = element.FontFamily;
@@ -209,7 +205,7 @@ public static class PhotoBoothServiceExtension
         Microsoft.Maui.Handlers.IButtonHandler handler,
         Microsoft.Maui.Controls.Button element)
     {
-        var px = handler.PlatformView;
+        var px = handler.PlatformView as Microsoft.UI.Xaml.Controls.Control;
         if (px is null) return;
 
         var fam = element.FontFamily;
@@ -459,7 +455,7 @@ public static class PhotoBoothServiceExtension
         services.RegisterBadgeScanningPage("Run");
 
         // Remote Control
-        services.RegisterRemoteControlPage("Run");
+        RemoteControlUiExtensions.RegisterRemoteControlPage(services, "Run");
     }
 
     static void WireSyncConflictNotifications(MauiApp app)
@@ -778,7 +774,7 @@ public static class PhotoBoothServiceExtension
         builder.Services.AddAiEffectLibraryUI();
 
         // Lead Capture Badge
-        builder.Services.AddLeadCaptureBadgeLibraryUI();
+        builder.Services.AddLeadCaptureBadgeUi();
 
         builder.Services.AddSingleton<LoginUIPageService>(provider =>
         {
@@ -821,7 +817,7 @@ public static class PhotoBoothServiceExtension
         // Print Library Service
         builder.Services.AddPrintLibraryUI();
 
-        builder.Services.AddSingleton<ICameraProviderService, GoProCameraProvider>(provider => provider.GetRequiredService<GoProCameraProvider>());
+        builder.Services.AddSingleton<ICameraProvider, GoProCameraProvider>(provider => provider.GetRequiredService<GoProCameraProvider>());
 
         builder.Services.AddSingleton<IGoProConnectionService>(provider => provider.GetRequiredService<GoProCameraProvider>());
 
@@ -838,7 +834,7 @@ public static class PhotoBoothServiceExtension
 
         Microsoft.Maui.Handlers.WindowHandler.Mapper.AppendToMapping("RootKeyboardFocus", (handler, view) =>
         {
-            if (handler.PlatformView?.Content is Microsoft.UI.Xaml.FrameworkElement root)
+            if ((handler.PlatformView as Microsoft.UI.Xaml.Window)?.Content is Microsoft.UI.Xaml.FrameworkElement root)
             {
                 root.IsTabStop = true;
                 root.Loaded += (_, __) => root.Focus(Microsoft.UI.Xaml.FocusState.Programmatic);
@@ -998,19 +994,19 @@ public static class PhotoBoothServiceExtension
         };
 
         if (faceSwapGalleryService != null)
-            faceSwapGalleryService.OnGalleryCreated += (target, gallery) => onFaceSwapGalleryReadyEvent(gallery);
+            faceSwapGalleryService.DefaultGalleryCreated += (target, gallery) => onFaceSwapGalleryReadyEvent(gallery);
 
-        EventService eventService = app.Services.GetRequiredService<EventService>();
+        EventManagementService eventService = app.Services.GetRequiredService<EventManagementService>();
         SettingsShell settingsPage = app.Services.GetRequiredService<SettingsShell>();
 
         Action onRoboticsStateChangingEvent2 = () => onRoboticsStateChangingEvent();
 
-        eventService.OnEventActiveChanged += (target, entity) => onActiveEventChanged(entity);
-        eventService.OnCreateEvent += (target, entity) => onEventCreatedEvent(entity);
+        eventService.CurrentEventChanged += (target, entity) => onActiveEventChanged(entity);
+        eventService.NewEventCreated += (target, entity) => onEventCreatedEvent(entity);
         eventService.OnEventOpened += (target, entity) => onEventOpenedEvent(entity);
-        eventService.OnEventCopied += (target, args) => onEventCopiedEvent(args);
-        eventService.OnEventDeleted += (target, entity) => onEventDeletedEvent(entity);
-        eventService.OnGetData += (target, entity) => onCreatedEvent(entity);
+        eventService.EventCopied += (target, args) => onEventCopiedEvent(args);
+        eventService.EventDeleteRequested += (target, entity) => onEventDeletedEvent(entity);
+        eventService.EventImportCompleted += (target, entity) => onCreatedEvent(entity);
 
         settingsPage.OnPageShowing += onRoboticsStateChangingEvent2;
 
@@ -1052,7 +1048,7 @@ public static class PhotoBoothServiceExtension
             });
         };
         if (roboticsService != null)
-            roboticsService.DiscoveryCompleted += (_, discovered) => onRobotDiscovered(discovered);
+            roboticsService.RobotDiscovered += (_, discovered) => onRobotDiscovered(discovered);
 
         bool faultPromptShowing = false;
         Action<RoboticsRobotFault?> onRobotFault = (RoboticsRobotFault? fault) =>
@@ -1141,7 +1137,7 @@ public static class PhotoBoothServiceExtension
             });
         };
         if (roboticsService != null)
-            roboticsService.OnRobotFault += (_, fault) => onRobotFault(fault);
+            roboticsService.RobotFault += (_, fault) => onRobotFault(fault);
 
         return app;
     }

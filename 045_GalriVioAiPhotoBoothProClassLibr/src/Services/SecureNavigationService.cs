@@ -104,7 +104,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
     }
 
     /// <summary>
-    /// The state is reset to Unknown so the next NavigateToSettingsAsync is not skipped by its
+    /// The state is reset to Auth so the next NavigateToSettingsAsync is not skipped by its
     /// early return. Then the screen from before is restored: a paused booth, the booth, or the
     /// login replay.
     /// </summary>
@@ -114,11 +114,11 @@ public class SecureNavigationService : SecureNavigationServiceBase
         var oldState = NavigationState;
         Trace.WriteLine($"[AUTHCP] OnWindowRecreated — nav guard reset (IsLoggedin={_authService.IsLoggedin}, oncekiEkran={oldState})");
         ResetLoginNavigationGuard();
-        NavigationState = NavigationState.Unknown;
+        NavigationState = NavigationState.Auth;
 
         if (!_authService.IsLoggedin) return;
 
-        if (oldState == NavigationState.Kiosk)
+        if (oldState == NavigationState.InApp)
         {
             // Duraklatılmış booth restore: duraklatma yeni pencerede de sürdürülür.
             var pauseService = ServiceHelper.GetService<Client.SettingsLibrary.UI.MAUI.Services.AppPauseManager>();
@@ -171,7 +171,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
         }
         else
         {
-            // Any state other than Kiosk, including Settings and Unknown, is restored through the
+            // Any state other than InApp, including Settings and Auth, is restored through the
             // login replay rather than by direct navigation.
             ReplayLoginStatus(true);
         }
@@ -366,7 +366,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
                 // Reset the guard first: the sweep's NavigateToSettingsAsync
                 // early-returns (`NavigationState == Settings → SKIP`) and
                 // would not re-create the shell.
-                NavigationState = NavigationState.Unknown;
+                NavigationState = NavigationState.Auth;
                 // On failure the state goes back to Settings before rethrowing, so the caller sees
                 // the state it started from.
                 try
@@ -379,7 +379,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
                     throw;
                 }
                 break;
-            case NavigationState.Kiosk:
+            case NavigationState.InApp:
                 // Duraklatılmış booth restore edilirse Kiosk yerine Pause'a dön.
                 var pauseSvc = Client.CommonLibrary.Helpers.ServiceHelper.GetService<Client.SettingsLibrary.UI.MAUI.Services.AppPauseManager>();
                 // Checked before NavigateToMainApplicationAsync, because that call clears
@@ -439,8 +439,8 @@ public class SecureNavigationService : SecureNavigationServiceBase
         await DismissModalStackAsync("auth");
         var authCP = ServiceHelper.GetService<AuthShell>();
         Application.Current!.Windows[0].Page = authCP;
-        // Unknown rather than a new state, so a later NavigateToSettingsAsync is not skipped.
-        NavigationState = NavigationState.Unknown;
+        // Auth rather than a new state, so a later NavigateToSettingsAsync is not skipped.
+        NavigationState = NavigationState.Auth;
         CleanupWebViewInBackground(oldPage, oldWebView);
     }
 
@@ -449,11 +449,11 @@ public class SecureNavigationService : SecureNavigationServiceBase
         var (oldPage, oldWebView) = CaptureOldPageWebView();
         await _telemetry.SignalShellSwapAsync();
         await DismissModalStackAsync("forceupdate");
-        // A new AuthShell built with showForceUpdate, not the one resolved from the service
+        // A new AuthShell built with forceUpdate, not the one resolved from the service
         // container.
-        var authCP = new AuthShell(showForceUpdate: true);
+        var authCP = new AuthShell(forceUpdate: true);
         Application.Current!.Windows[0].Page = authCP;
-        NavigationState = NavigationState.Unknown;
+        NavigationState = NavigationState.Auth;
         CleanupWebViewInBackground(oldPage, oldWebView);
     }
 
@@ -518,7 +518,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
 
                     // Set only after the swap succeeded. An exception from the swap leaves the
                     // previous state.
-                    NavigationState = NavigationState.Kiosk;
+                    NavigationState = NavigationState.InApp;
                     CleanupWebViewInBackground(oldPage, oldWebView);
 
                     // Kiosk restore için son event kaydı
@@ -546,12 +546,12 @@ public class SecureNavigationService : SecureNavigationServiceBase
         await DismissModalStackAsync("app");
         Application.Current!.Windows[0].Page = ServiceHelper.GetService<AppShell>();
         ((OverlayState)Application.Current!.Resources["OverlayState"]).Show();
-        NavigationState = NavigationState.Kiosk;
+        NavigationState = NavigationState.InApp;
         CleanupWebViewInBackground(oldPage, oldWebView);
     }
 
     /// <summary>
-    /// The state is Kiosk here too, so the recreate paths check IsPaused to come back to this
+    /// The state is InApp here too, so the recreate paths check IsPaused to come back to this
     /// screen. Without a KioskPage nothing is swapped, although the swap has already been
     /// signalled.
     /// </summary>
@@ -585,7 +585,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
             // Full screen is entered 200 ms after the swap, on a background task that is not
             // awaited.
             _ = Task.Run(async () => { await Task.Delay(200); await FullScreenHelper.EnterFullScreenAsync(); });
-            NavigationState = NavigationState.Kiosk;
+            NavigationState = NavigationState.InApp;
             CleanupWebViewInBackground(oldPage, oldWebView);
         }
     }
@@ -676,7 +676,7 @@ public class SecureNavigationService : SecureNavigationServiceBase
     public override bool CheckReadyForApplicationRunBackground()
     {
         var selectedCamera = _captureService.SelectedCamera;
-        Debug.WriteLine($"[AUTHCP] CheckReady: IsReconnecting={_captureService.IsReconnecting}, SelectedCamera={selectedCamera?.DeviceId ?? "NULL"}");
+        Debug.WriteLine($"[AUTHCP] CheckReady: IsReconnecting={_captureService.IsReconnecting}, SelectedCamera={selectedCamera?.Id.UniqueId ?? "NULL"}");
         if (selectedCamera == null)
             return false;
         return true;
@@ -684,8 +684,8 @@ public class SecureNavigationService : SecureNavigationServiceBase
 
     private bool CheckReadyForApplicationRun()
     {
-        CaptureItem? selectedCamera = _captureService.SelectedCamera;
-        Debug.WriteLine($"[AUTHCP] CheckReady: IsReconnecting={_captureService.IsReconnecting}, SelectedCamera={selectedCamera?.DeviceId ?? "NULL"}");
+        ICaptureDevice? selectedCamera = _captureService.SelectedCamera;
+        Debug.WriteLine($"[AUTHCP] CheckReady: IsReconnecting={_captureService.IsReconnecting}, SelectedCamera={selectedCamera?.Id.UniqueId ?? "NULL"}");
 
         if (selectedCamera == null)
         {

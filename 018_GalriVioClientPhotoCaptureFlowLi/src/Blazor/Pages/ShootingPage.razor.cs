@@ -657,7 +657,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
         await InvokeAsync(StateHasChanged);
 
         // Flaş efektinin ekrana çizilmesi için kısa bekleme (webcam'de daha uzun)
-        if (flashEnabled) await Task.Delay(ServiceHelper.GetService<ICaptureService>()?.SelectedCamera?.Id?.DeviceType == CameraType.Webcam ? 500 : 80);
+        if (flashEnabled) await Task.Delay(ServiceHelper.GetService<ICaptureService>()?.SelectedCamera?.Id?.DeviceType?.Id == CameraTypeId.Webcam ? 500 : 80);
 
         // Fotoğrafçı modunda çekim süresiz bekleyebilir — akış iptal edilirse kamera beklemesi de iptal edilir.
         using var cancelCameraWait = isCameraTriggered

@@ -13,7 +13,9 @@ using GalriVio.Client.RemoteControlLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.SketchVideoLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AuthLibrary.Interfaces;
 using GalriVio.Client.AuthLibrary.Services;
+#if WINDOWS
 using GalriVio.Client.AuthLibrary.UI.MAUI.Handlers;
+#endif
 using GalriVio.Client.CaptureLibrary.Services;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
@@ -143,10 +145,12 @@ public static class MauiProgram
 
             builder.ConfigureMauiHandlers(handlers =>
             {
+#if WINDOWS
                 handlers.AddHandler<BlazorWebView, SafeBlazorWebViewHandler>();
                 // This is a delegate rather than a value, so the handler always reads the live
                 // error count.
                 SafeBlazorWebViewHandler.DiagnosticErrorCount = () => BlazorErrorCount;
+#endif
             });
             StartupTimer.Log("ConfigureMauiHandlers tamamlandi");
 

@@ -1,0 +1,19 @@
+using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Services;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Extensions;
+
+/// <summary>
+/// DI registrations of the session management UI library.
+/// </summary>
+public static class SessionManagementUiExtensions
+{
+    /// <summary>
+    /// Registers the user activity monitor (one per app; it owns the inactivity timer).
+    /// </summary>
+    public static IServiceCollection AddSessionManagementLibraryUI(this IServiceCollection services)
+    {
+        services.AddSingleton<UserActivityMonitor>();
+        return services;
+    }
+}
