@@ -17,4 +17,13 @@ public class SettingsShell : ContentPage
         webView.RootComponents.Add(new RootComponent { Selector = "#app", ComponentType = typeof(Blazor.App) });
         Content = webView;
     }
+
+    /// <summary>Raised each time the settings page is about to be shown.</summary>
+    public event Action? OnPageShowing;
+
+    protected override void OnAppearing()
+    {
+        OnPageShowing?.Invoke();
+        base.OnAppearing();
+    }
 }

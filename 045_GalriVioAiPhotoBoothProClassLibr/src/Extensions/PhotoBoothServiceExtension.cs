@@ -10,6 +10,7 @@ using Plugin.Maui.Audio;
 using GalriVio.Client.AppInformationLibrary.Interfaces;
 using GalriVio.Client.AppInformationLibrary.Models;
 using GalriVio.Client.AppInformationLibrary.Services;
+using GalriVio.Client.AppInformationLibrary.Extensions;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.AudioProcessorLibrary.Repositories;
@@ -39,8 +40,10 @@ using GalriVio.Client.EmailServiceLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.FileManagementLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers;
+using GalriVio.Client.FileManagementLibrary.UI.MAUI.Services;
 using GalriVio.Client.ImageProcessorLibrary.Repositories;
 using GalriVio.Client.ImageProcessorLibrary.Services;
+using GalriVio.Client.ImageProcessorLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.InAppLibrary.Interfaces;
 using GalriVio.Client.LeadCaptureBadgeLibrary.Models;
 using GalriVio.Client.LeadCaptureBadgeLibrary.UI.MAUI.Extensions;
@@ -98,8 +101,12 @@ using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Services.ErrorReporting;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
+using GalriVio.Client.VideoProcessorLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.VideoRenderLibrary.UI.MAUI.Extensions;
 using GalriVio.AiPhotoBoothProClassLibrary.Settings;
 using GalriVio.Client.AiEffectLibrary.Services;
+using GalriVio.Client.AiEffectLibrary.Extensions;
+using GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AiEffectLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
 using GalriVio.Client.VideoToAiVideoLibrary.Services;
@@ -726,10 +733,10 @@ public static class PhotoBoothServiceExtension
         {
             return new AppShell();
         });
-        builder.Services.AddAuthLibraryUI<AppShell, AuthShell>();
+        builder.Services.AddAuthServices(localFileStoragePath, ApiHost, ApiBackupHost);
         builder.Services.AddPhotoBoothLibraryUI();
         builder.Services.AddMediaTransformersBaseLibraryUI();
-        builder.Services.AddAppInformationLibraryUI();
+        builder.Services.AddAppInfoServices(new() { Name = AppInfo.Name });
 
         builder.Services.AddScoped<SharingEmailViewModel>(sp => new SharingEmailViewModel(
             sp.GetRequiredService<ISettingsService>(),
@@ -750,9 +757,9 @@ public static class PhotoBoothServiceExtension
         builder.Services.AddSingleton<IVideoMotionTimingSource>(sp => (RoboticsService)sp.GetRequiredService<IRoboticsService>());
 
         builder.Services.AddAuthLibrary<IAuthLibrary, AuthLibrary>();
-        builder.Services.AddImageProcessorLibrary<IImageMaterial, Material>();
-        builder.Services.AddAudioProcessorLibrary<IAudioProcessorService, AudioProcessorService>();
-        builder.Services.AddVideoProcessorLibrary<IVideoProcessorService, VideoProcessorService>();
+        builder.Services.AddImageProcessorServices(localFileStoragePath);
+        builder.Services.TryAddSingleton<AudioProcessorLocalService>();
+        builder.Services.AddVideoProcessorServices(localFileStoragePath).AddVideoRenderServices();
 
         builder.Services.AddPaymentLibraryUI();
 
@@ -766,12 +773,12 @@ public static class PhotoBoothServiceExtension
         // GoPro camera support
         builder.Services.AddGoProCameraUI();
 
-        builder.Services.AddScoped<DeviceFilePicker>();
-        builder.Services.AddFileManagementLibraryUI<DeviceFilePicker>();
+        builder.Services.TryAddScoped<FilePickerService>();
+        builder.Services.AddFileManagementServices(localFileStoragePath);
         builder.Services.AddNotificationLibraryUI();
         builder.Services.AddSessionManagementLibraryUI();
         builder.Services.AddTemplateManagementLibraryServices();
-        builder.Services.AddAiEffectLibraryUI();
+        builder.Services.AddAiEffectServices();
 
         // Lead Capture Badge
         builder.Services.AddLeadCaptureBadgeUi();
@@ -826,11 +833,13 @@ public static class PhotoBoothServiceExtension
             provider => provider.GetRequiredService<GoProDiagnosticDialogService>());
         builder.Services.AddSingleton<IPrintService, PrinterService>(provider => provider.GetRequiredService<PrinterService>());
 
+#if WINDOWS
         builder.ConfigureMauiHandlers(handlers =>
         {
             handlers.AddHandler<Entry, Platforms.Windows.BorderlessEntryHandler>();
             handlers.AddHandler<Picker, Platforms.Windows.BorderlessPickerHandler>();
         });
+#endif
 
         Microsoft.Maui.Handlers.WindowHandler.Mapper.AppendToMapping("RootKeyboardFocus", (handler, view) =>
         {

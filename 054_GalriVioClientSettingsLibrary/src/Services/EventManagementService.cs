@@ -468,6 +468,8 @@ public class EventManagementService : INotifyPropertyChanged
     public event EventHandler<EventLocalEntity?> EventUpdateCompleted;
     public event EventHandler<EventLocalEntity?> EventDeleteRequested;
     public event EventHandler<EventLocalEntity?> NewEventCreated;
+    /// <summary>Raised after an event has been opened (selected as current), to load its linked data.</summary>
+    public event EventHandler<EventLocalEntity>? OnEventOpened;
     public int ImportPulledCount { get; private set; }
     public int ImportTotalCount { get; private set; }
     public event EventHandler ImportProgressChanged;
@@ -507,6 +509,7 @@ public class EventManagementService : INotifyPropertyChanged
         CheckEventFileSettingsSyncs(currentEvent);
 
         CurrentEventChanged?.Invoke(this, targetEvent);
+        OnEventOpened?.Invoke(this, targetEvent);
         return new RepositoryResponse<EventLocalEntity>(true) { ResponseObject = targetEvent };
     }
 
