@@ -168,6 +168,7 @@ public static class AuthServiceExtensions
         });
 
         services.AddSingleton<IHandoffTokenStore, HandoffTokenStore>();
+        services.AddSingleton<ApplicationVersionLogService>();
 
         services.AddSingleton<IAcquisitionDeviceInfo, MauiAcquisitionDeviceInfo>();
         services.AddSingleton<IInstallFlagStore, MauiInstallFlagStore>();

@@ -1,3 +1,4 @@
+using GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.InAppLibrary.Interfaces;
 using GalriVio.Client.LeadCaptureBadgeLibrary.Extensions;
 using GalriVio.Client.PrintLibrary.Services;
@@ -6,11 +7,13 @@ using GalriVio.Client.RemoteControlLibrary.Extensions;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Models;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels.ScreenSettings;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -44,8 +47,19 @@ public static class PhotoCaptureFlowServiceExtensions
         services.TryAddSingleton<ITemplatePriceCurrency, PaymentPriceCurrency>();
         services.TryAddSingleton<SharingDataInfoService>();
         services.TryAddSingleton<SessionStartLauncher>();
-        // One instance per shooting page; the page disposes it.
+        // One instance per page or settings tab; each disposes its own (the welcome one holds nothing).
         services.TryAddTransient<ShootingPageBlazorViewModel>();
+        services.TryAddTransient<DisclaimerPageBlazorViewModel>();
+        services.TryAddTransient<PhotoLeadFormPageBlazorViewModel>();
+        services.TryAddTransient<InteractivePromptFormBlazorViewModel>();
+        services.TryAddTransient<ScreenSettingsWelcomeViewModel>();
+        services.TryAddTransient<ScreenSettingsVoicesViewModel>();
+        services.TryAddTransient<ScreenSettingsAnimationsViewModel>();
+        services.TryAddTransient<WelcomeScreenViewModel>();
+        // The welcome and glambot screens share it and never dispose it; the web view's scope does.
+        services.TryAddScoped<BoothChromeViewModel>();
+        // The shooting page's live preview; AddCaptureSettingsUi registers the same camera.
+        services.TryAddSingleton<IScreenPreviewCamera, ScreenPreviewCamera>();
 
         services.AddLeadCaptureBadgeServices();
         services.AddRemoteControlServices();

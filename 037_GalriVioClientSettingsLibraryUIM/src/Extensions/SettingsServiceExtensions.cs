@@ -80,6 +80,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 						
 			services.TryAddSingleton<GalriVio.Client.UserDataLibrary.Services.ReferenceBinder>();
 						
+			services.AddSingleton<EventSyncPolicy>();
 			services.AddSingleton<EventCloudSyncService>();
 			
 			// The IFileSaver is resolved lazily, so the registration further down still satisfies

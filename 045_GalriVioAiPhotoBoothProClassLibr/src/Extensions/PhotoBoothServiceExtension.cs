@@ -15,6 +15,8 @@ using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.ApiClientLibrary.Services;
 using GalriVio.Client.AudioProcessorLibrary.Repositories;
 using GalriVio.Client.AudioProcessorLibrary.Services;
+using GalriVio.Client.AudioProcessorLibrary.Interfaces;
+using GalriVio.Client.AudioProcessorLibrary.UI.MAUI.Services;
 using GalriVio.Client.AuthLibrary.Enums;
 using GalriVio.Client.AuthLibrary.Interfaces;
 using GalriVio.Client.AuthLibrary.Models;
@@ -28,6 +30,11 @@ using GalriVio.Client.AuthLibrary.UI.MAUI.Services;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Helpers;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Interfaces;
+using GalriVio.Client.CaptureLibrary.Repositories;
+using GalriVio.Client.CaptureLibrary.Services;
+using GalriVio.Client.CaptureLibrary.UI.MAUI.Services;
+using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Dslr;
+using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Webcam;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
@@ -98,6 +105,7 @@ using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Services;
+using GalriVio.Client.UserDataLibrary.Interfaces.ErrorReporting;
 using GalriVio.Client.UserDataLibrary.Services.ErrorReporting;
 using GalriVio.Client.UserDataLibrary.Repositories;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
@@ -699,30 +707,13 @@ public static class PhotoBoothServiceExtension
             return new AudioFileRepository(repoLogger, localFileStoragePath, accountInfo);
         });
 
-        builder.Services.AddSessionScopedAudioPlayback(TimeSpan.FromMinutes(5), indexFile: "cache.json");
+        builder.Services.AddSingleton<IAudioBus, AudioBus>();
+        builder.Services.AddAudioSettingsUi();
 
-        builder.Services.AddSingleton(new ApiClientSettingsService(new ApiClientSettingsOptions
-        {
-            FilePath = Path.Combine(basePath, "appsettings.json"),
-            CanUpdateHostPreferences = false,
-            ClientVersion = AppInfo.VersionString,
-            ClientType = AppInfo.Name,
-        }));
-
-        builder.Services.AddSingleton<AppInfoManager>(new AppInfoManager(builder.Configuration));
-
-        builder.Services.AddSingleton<ApiClientServiceInformation>(new ApiClientServiceInformation
-        {
-            ApplicationInfoManager = new AppInfoManager(builder.Configuration),
-
-            CacheLocation = Path.Combine(localFileStoragePath, "Logs", "ApiLogs"),
-            TokenFileLocation = Path.Combine(localFileStoragePath, "Tokens"),
-        });
-
+        builder.Services.AddSingleton<AppCrashLogLocalRepository>();
+        builder.Services.AddSingleton<IErrorReporter>(new SendGridErrorReporter(new ErrorReportingOptions()));
         builder.Services.AddSingleton<CrashHandlerService>();
         builder.Services.AddSingleton<AppCleanupService>(new AppCleanupService(new AppCleanupOptions(Path.Combine(localFileStoragePath, "Logs"), TimeSpan.FromDays(120))));
-
-        builder.Services.ApplyApiClientServiceInitialization();
 
         builder.Services.AddSingleton<PaywallPageContainer>(provider =>
             new PaywallPageContainer(typeof(ContentPage)));
@@ -734,6 +725,7 @@ public static class PhotoBoothServiceExtension
             return new AppShell();
         });
         builder.Services.AddAuthServices(localFileStoragePath, ApiHost, ApiBackupHost);
+        builder.Services.AddSettingServices(localFileStoragePath);
         builder.Services.AddPhotoBoothLibraryUI();
         builder.Services.AddMediaTransformersBaseLibraryUI();
         builder.Services.AddAppInfoServices(new() { Name = AppInfo.Name });
@@ -756,7 +748,6 @@ public static class PhotoBoothServiceExtension
             provider.GetRequiredService<IApiClientService>()));
         builder.Services.AddSingleton<IVideoMotionTimingSource>(sp => (RoboticsService)sp.GetRequiredService<IRoboticsService>());
 
-        builder.Services.AddAuthLibrary<IAuthLibrary, AuthLibrary>();
         builder.Services.AddImageProcessorServices(localFileStoragePath);
         builder.Services.TryAddSingleton<AudioProcessorLocalService>();
         builder.Services.AddVideoProcessorServices(localFileStoragePath).AddVideoRenderServices();
@@ -824,6 +815,13 @@ public static class PhotoBoothServiceExtension
         // Print Library Service
         builder.Services.AddPrintLibraryUI();
 
+        builder.Services.AddSingleton<CaptureDeviceRepository>();
+        builder.Services.AddSingleton<CaptureResultRepository>();
+        builder.Services.AddSingleton<ICameraPermissionService, CameraPermissionService>();
+        builder.Services.AddSingleton<ICameraProviderFactory, CameraProviderFactory>();
+        builder.Services.AddSingleton<ICameraProvider, DslrProvider>();
+        builder.Services.AddSingleton<ICameraProvider, WebcamProvider>();
+        builder.Services.AddSingleton<ICaptureService, CaptureService>();
         builder.Services.AddSingleton<ICameraProvider, GoProCameraProvider>(provider => provider.GetRequiredService<GoProCameraProvider>());
 
         builder.Services.AddSingleton<IGoProConnectionService>(provider => provider.GetRequiredService<GoProCameraProvider>());
@@ -863,6 +861,7 @@ public static class PhotoBoothServiceExtension
         MauiApp app = builder.Build();
         Services = app.Services;
 
+        app.Services.InitSettingServices();
         WireSyncConflictNotifications(app);
 
         DevicePlatformHelper.CreateMediaFolders(app.Services);

@@ -1,3 +1,6 @@
+using GalriVio.Client.PrintLibrary;
+using GalriVio.Client.PrintLibrary.Repositories;
+using GalriVio.Client.PrintLibrary.Services;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Client.PrintLibrary.UI.MAUI.Extensions;
@@ -9,6 +12,10 @@ public static class PrintLibraryUiExtensions
 {
     public static IServiceCollection AddPrintLibraryUI(this IServiceCollection services)
     {
+        services.AddSingleton<PrintResultRepository>();
+        services.AddSingleton<PrinterHardwareRepository>();
+        services.AddSingleton<PrinterService>();
+        services.AddSingleton<PrinterServiceBase>(sp => sp.GetRequiredService<PrinterService>());
         return services.AddPrintSettingsUi();
     }
 }

@@ -1,3 +1,5 @@
+using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
+using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Services;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -9,10 +11,13 @@ namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Extensions;
 public static class SessionManagementUiExtensions
 {
     /// <summary>
-    /// Registers the user activity monitor (one per app; it owns the inactivity timer).
+    /// Registers the session engine with its repository, and the user activity monitor (one per
+    /// app; it owns the inactivity timer).
     /// </summary>
     public static IServiceCollection AddSessionManagementLibraryUI(this IServiceCollection services)
     {
+        services.AddSingleton<SessionRepository>();
+        services.AddSingleton<SessionManagerService>();
         services.AddSingleton<UserActivityMonitor>();
         return services;
     }

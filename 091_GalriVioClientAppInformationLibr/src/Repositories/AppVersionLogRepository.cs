@@ -4,7 +4,7 @@ using GalriVio.Client.LocalDatabaseLibrary.Repositories;
 
 namespace GalriVio.Client.AppInformationLibrary.Repositories;
 
-public class AppVersionLogRepository() : BaseRepositorySQLite<AppVersionLogEntity>(CollectionName, null)
+public class AppVersionLogRepository() : BaseRepositorySQLite<AppVersionLogEntity>(CollectionName, null, true)
 {
     private const string CollectionName = "AppVersionLogs";
 

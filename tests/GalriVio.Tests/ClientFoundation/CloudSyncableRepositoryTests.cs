@@ -1,5 +1,3 @@
-using GalriVio.Client.CommonLibrary.Interfaces;
-using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Repositories;
 using GalriVio.Client.LocalDatabaseLibrary.Services;
@@ -9,21 +7,12 @@ namespace GalriVio.Tests.ClientFoundation;
 
 public class CloudSyncableRepositoryTests
 {
-    private sealed class SignedIn(string userId) : IAuthReadOnly
-    {
-        public bool IsLoggedIn => true;
-        public string UserId => userId;
-        public TenantContext TenantContext => new(userId, null);
-        public event EventHandler<bool>? LoginStatusChanged { add { } remove { } }
-        public event EventHandler<TenantContext>? TenantChanged { add { } remove { } }
-    }
-
     [Fact]
     public void Unsynced_image_is_found_again_after_a_restart_until_it_is_synced()
     {
         var folder = Path.Combine(Path.GetTempPath(), "galrivio-tests", Guid.NewGuid().ToString("N"));
         LocalDatabaseContext.Initialize("", folder);
-        var auth = new SignedIn("user-" + Guid.NewGuid().ToString("N"));
+        var auth = new ProgramServices.SignedIn("user-" + Guid.NewGuid().ToString("N"));
 
         var repository = new ImageFileRepository(NullLogger<ImageFileRepository>.Instance, folder, auth);
         var image = repository.Insert(new ImageLocalEntity { FileName = "shot1.jpg" }).ResponseObject!;

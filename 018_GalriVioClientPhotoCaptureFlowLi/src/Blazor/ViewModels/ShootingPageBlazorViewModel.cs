@@ -136,6 +136,8 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
     {
         _telemetry.Event("capture_shoot_again_clicked");
         await _session.ReCaptureLast();
+        // A guest retake waits for new media instead of reusing the slot's old one.
+        if (IsGuestRemoteCapture) _guestMedia!.ForgetCapture(_session.CurrentCaptureIndex);
     }
 
     private async Task StopRecordingAsync()
@@ -326,7 +328,7 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
     public bool IsAutoTriggerEnabled => _settings.GetValue<bool?>("AutoTrigger") ?? false;
     public int AutoConfirmTimeoutSeconds => _settings.GetValue<int?>("AutoConfirmTimeout") ?? 30;
     public int CountdownTimerSeconds => _settings.GetValue<int?>("CountdownTimerSec") ?? 5;
-    public int RecordingDurationSeconds => _settings.GetValue<int?>("VideoDuration") ?? 10;
+    public int RecordingDurationSeconds => _settings.GetValue<int?>("VideoDuration") ?? 5;
     public bool IsResultVideoSoundOn => _settings.GetValue<bool?>("SharingVideoSound") ?? true;
 
     public bool ShowContinueButton => true;
@@ -353,15 +355,29 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
         }
     }
 
+    private CaptureResultEntity? _watchedEntity;
+
+    /// <summary>Tek bir yuva izlenir: başarısız çekimden kalan izleme yeni izlemeden önce bırakılır.</summary>
     private void WatchCompletion(CaptureResultEntity entity)
     {
-        EventHandler? handler = null;
-        handler = (_, _) =>
-        {
-            entity.LocalCaptureCompleted -= handler;
-            CaptureCompleted?.Invoke(this, entity);
-        };
-        entity.LocalCaptureCompleted += handler;
+        UnwatchCompletion();
+        _watchedEntity = entity;
+        entity.LocalCaptureCompleted += OnLocalCaptureCompleted;
+    }
+
+    private void UnwatchCompletion()
+    {
+        if (_watchedEntity != null) _watchedEntity.LocalCaptureCompleted -= OnLocalCaptureCompleted;
+        _watchedEntity = null;
+    }
+
+    private void OnLocalCaptureCompleted(object? sender, EventArgs e)
+    {
+        var entity = (CaptureResultEntity)sender!;
+        UnwatchCompletion();
+        CaptureCompleted?.Invoke(this, entity);
+        // Otomatik tetiklemede onay ekranı yok: kare Continue ile kabul edilir.
+        if (IsAutoTriggerEnabled) ContinueCommand.Execute(null);
     }
 
     private ICaptureDevice? _recordingCamera;
@@ -500,8 +516,9 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
     /// <summary>Önizleme yanıt vermediği için takıldı (meşgul katmanı).</summary>
     public bool IsPreviewStalled => Stall.ShouldShowBusyOverlay;
 
-    /// <summary>Aynalı DSLR çekim anında önizleme durdu: "Kameraya bak" uyarısı.</summary>
-    public bool IsCapturePromptVisible => Stall.IsStalled && Stall.Reason == PreviewStallReason.Capturing;
+    /// <summary>Aynalı DSLR çekim anında önizleme durdu: "Kameraya bak" uyarısı; DslrCapturePromptEnabled kapalıysa gösterilmez.</summary>
+    public bool IsCapturePromptVisible => Stall.IsStalled && Stall.Reason == PreviewStallReason.Capturing
+        && (_settings.GetValue<bool?>("DslrCapturePromptEnabled") ?? true);
 
     /// <summary>Kameranın ekrana göre konumu (CameraPosition: Up/Down/Left/Right).</summary>
     public string CapturePromptDirectionCss => (_settings.GetValue<string>("CameraPosition") ?? "Up").ToLowerInvariant() switch
@@ -717,6 +734,7 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
         }
         WatchStall(null);
         UnwatchRecording();
+        UnwatchCompletion();
         _playContinueVideo = null;
     }
 

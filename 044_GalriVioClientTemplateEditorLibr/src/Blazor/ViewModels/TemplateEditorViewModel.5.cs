@@ -104,7 +104,7 @@ public partial class TemplateEditorViewModel
 
         // Appended at the end, so a new layer starts topmost.
         Layers.Add(newLayer);
-        SelectedLayerId = newLayer.Id;
+        SelectLayer(newLayer.Id);
         NotifyLayersChanged();
         _telemetry?.Log("template_layer_added", ("layer_type", (object)type), ("layer_count", (object)Layers.Count), ("template_type", (object)_creatingTemplateType.ToString()));
     }

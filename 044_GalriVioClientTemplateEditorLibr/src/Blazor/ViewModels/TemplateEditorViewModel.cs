@@ -525,9 +525,9 @@ public partial class TemplateEditorViewModel : ObservableObject
     private double _panY;
     private bool _lockAspectRatio;
 
-    private List<string> _systemFonts = [];
+    private List<string>? _systemFonts;
 
-    private List<string> _supportedFonts = [];
+    private List<string>? _supportedFonts;
     private List<string> _missingFonts = [];
 
     private HashSet<string> _selectedIds = [];

@@ -30,6 +30,7 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
             return;
 
         DispatcherProvider.SetCurrent(new WinUIDispatcherProvider());
+        Microsoft.Maui.Essentials.Windows.EssentialsPlatform.Install();
         Start(_ => new App());
     }
 

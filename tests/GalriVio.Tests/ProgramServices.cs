@@ -1,0 +1,56 @@
+using GalriVio.Client.AuthLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.AuthLibrary.UI.MAUI.Services;
+using GalriVio.Client.CaptureLibrary.Interfaces;
+using GalriVio.Client.CaptureLibrary.Repositories;
+using GalriVio.Client.CaptureLibrary.Services;
+using GalriVio.Client.CaptureLibrary.UI.MAUI.Services;
+using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Webcam;
+using GalriVio.Client.CommonLibrary.Interfaces;
+using GalriVio.Client.CommonLibrary.Models;
+using GalriVio.Client.EmailServiceLibrary.Repositories;
+using GalriVio.Client.PrintLibrary.Repositories;
+using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
+using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.SharingLibrary.UI.MAUI.Services;
+using GalriVio.Client.TemplateManagementLibrary.Services;
+using GalriVio.Client.VideoProcessorLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.VideoRenderLibrary.UI.MAUI.Extensions;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalriVio.Tests;
+
+/// <summary>The services as PhotoBoothServiceExtension joins them, stored under a fresh folder for a signed-in user.</summary>
+internal static class ProgramServices
+{
+    internal sealed class SignedIn(string userId) : IAuthReadOnly
+    {
+        public bool IsLoggedIn => true;
+        public string UserId => userId;
+        public TenantContext TenantContext => new(userId, null);
+        public event EventHandler<bool>? LoginStatusChanged { add { } remove { } }
+        public event EventHandler<TenantContext>? TenantChanged { add { } remove { } }
+    }
+
+    public static ServiceProvider Build(string folder, string userId)
+    {
+        var services = new ServiceCollection().AddLogging();
+        services.AddAuthServices(folder, "http://127.0.0.1:9", "http://127.0.0.1:9");
+        // Registered by the host in the program; sign-in is an outside service, so a signed-in user stands in.
+        services.AddSingleton<IAppIdentity>(new AppIdentity("booth"));
+        services.AddSingleton<IAuthReadOnly>(new SignedIn(userId));
+        services.AddSettingServices(folder);
+        services.AddVideoProcessorServices(folder).AddVideoRenderServices();
+        services.AddTemplateManagementLibraryServices();
+        services.AddSingleton<SessionRepository>().AddSingleton<PrintResultRepository>().AddSingleton<EmailResultRepository>();
+        services.AddSingleton<IEventStatistics, EventStatistics>();
+        services.AddSingleton<CaptureDeviceRepository>().AddSingleton<CaptureResultRepository>();
+        services.AddSingleton<ICameraPermissionService, CameraPermissionService>();
+        services.AddSingleton<ICameraProviderFactory, CameraProviderFactory>();
+        services.AddSingleton<ICameraProvider, WebcamProvider>();
+        services.AddSingleton<ICaptureService, CaptureService>();
+        return services.BuildServiceProvider();
+    }
+
+    public static string NewFolder() => Path.Combine(Path.GetTempPath(), "galrivio-tests", Guid.NewGuid().ToString("N"));
+}
