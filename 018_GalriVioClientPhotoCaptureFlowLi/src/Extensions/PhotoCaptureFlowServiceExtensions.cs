@@ -1,4 +1,3 @@
-using GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.InAppLibrary.Interfaces;
 using GalriVio.Client.LeadCaptureBadgeLibrary.Extensions;
 using GalriVio.Client.PrintLibrary.Services;
@@ -7,7 +6,6 @@ using GalriVio.Client.RemoteControlLibrary.Extensions;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Models;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
@@ -58,8 +56,6 @@ public static class PhotoCaptureFlowServiceExtensions
         services.TryAddTransient<WelcomeScreenViewModel>();
         // The welcome and glambot screens share it and never dispose it; the web view's scope does.
         services.TryAddScoped<BoothChromeViewModel>();
-        // The shooting page's live preview; AddCaptureSettingsUi registers the same camera.
-        services.TryAddSingleton<IScreenPreviewCamera, ScreenPreviewCamera>();
 
         services.AddLeadCaptureBadgeServices();
         services.AddRemoteControlServices();

@@ -70,12 +70,12 @@ public class TemplateRepository : MediaTransformerRepository<TemplateLocalEntity
     {
         return WithConnectionLock(() =>
         {
-            var cachedEntities = Cache.Where(x => x.IsDefault && x.TemplateType == TemplateType.Video && !x.Deleted).ToList();
+            var cachedEntities = Cache.Where(x => x.IsDefault && x.TemplateType == TemplateType.GifVideo && !x.Deleted).ToList();
             List<int> cachedIds = cachedEntities.Select(x => x.LocalId).ToList();
 
             var dbEntities = _collection.Find(x => 
                 x.IsDefault && 
-                x.TemplateType == TemplateType.Video && 
+                x.TemplateType == TemplateType.GifVideo && 
                 !x.Deleted).ToList();
             var newEntities = dbEntities.Where(x => !cachedIds.Contains(x.LocalId)).ToList();
             cachedEntities.AddRange(newEntities);

@@ -45,10 +45,10 @@ public static class CaptureIconAssets
 
     public static bool HasIcon(string type, bool videoTemplate = false) => Get(type, videoTemplate) != null;
     /// <summary>
-    /// Every template type except PhotoCaptureTemplate counts as video.
+    /// Every template type except Photo counts as video.
     /// </summary>
     public static bool IsVideoTemplate(GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType templateType)
-        => templateType != GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.PhotoCaptureTemplate;
+        => templateType != GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo;
 
     public static CaptureIconData? Get(string type, bool videoTemplate = false)
         => _cache.GetOrAdd((type, videoTemplate), static k => Load(k.type, k.videoTemplate));

@@ -51,9 +51,9 @@ public static class TemplateLayerCatalog
 
     private static string ToCatalogTemplateType(TemplateType type) => type switch
     {
-        TemplateType.GifVideo or TemplateType.EditorVideoGif or TemplateType.VideoGif or TemplateType.VideoCaptureGif
+        TemplateType.GifVideo
             => LayerTypeInfo.GifVideoTemplate,
-        TemplateType.VideoPrint or TemplateType.Video_Print or TemplateType.Video or TemplateType.LocalVideo
+        TemplateType.VideoPrint
             => LayerTypeInfo.VideoPrintTemplate,
         _ => LayerTypeInfo.PhotoTemplate,
     };

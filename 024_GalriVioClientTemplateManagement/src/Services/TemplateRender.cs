@@ -725,7 +725,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             // A pose/frame slot adds a short "Pose 2" / "Frame 2" tag under its name.
             if (layerInput.PoseIndex > 0)
             {
-                var slotNoun = input.TemplateType == TemplateType.Video ? "Frame" : "Pose";
+                var slotNoun = input.TemplateType == TemplateType.GifVideo ? "Frame" : "Pose";
                 // For example, a slot named "Guest" with pose 2 in a video template is labelled
                 // "Guest\nFrame 2".
                 label = string.IsNullOrEmpty(label) ? $"{slotNoun} {layerInput.PoseIndex}" : $"{label}\n{slotNoun} {layerInput.PoseIndex}";

@@ -51,11 +51,11 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
 			var newEffectsOfCurrentEvent = TemplateRepository
 				.GetByLocalIds([.. junctions.Select(x => x.TemplateLocalId)])
-				.Where(x => x.TemplateType == TemplateType.EditorVideoGif)
+				.Where(x => x.TemplateType == TemplateType.GifVideo)
 				.ToList();
 
 			var newTemplates = TemplateRepository
-				.GetAll().Where(x => x.LocalId > 0 && x.IsEditor && x.EffectiveTemplateType == TemplateType.EditorVideoGif && IsEditorTemplateAllowed(x) && TemplateLayerCatalog.IsTemplateAllowed(x))
+				.GetAll().Where(x => x.LocalId > 0 && x.IsEditor && x.EffectiveTemplateType == TemplateType.GifVideo && IsEditorTemplateAllowed(x) && TemplateLayerCatalog.IsTemplateAllowed(x))
 				.ToList();
 
 			// Update count properties
@@ -207,13 +207,13 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
 			var newEffectsOfCurrentEvent = TemplateRepository
 				.GetByLocalIds([.. junctions.Select(x => x.TemplateLocalId)])
-				.Where(x => !x.IsDefault && x.TemplateType == TemplateType.LocalVideo)
+				.Where(x => !x.IsDefault && x.TemplateType == TemplateType.VideoPrint)
 				.ToList();
 
 			// Not-ready templates are filtered out here, and only templates owned by the current
 			// user are listed.
 			var newEffectsList = TemplateRepository
-				.GetAll().Where(x => x.LocalId > 0 && !x.IsDefault && !x.NotReadyToUse && x.TemplateType == TemplateType.LocalVideo && x.IsOwnedByUser(_auth.UserId) && TemplateLayerCatalog.IsTemplateAllowed(x))
+				.GetAll().Where(x => x.LocalId > 0 && !x.IsDefault && !x.NotReadyToUse && x.TemplateType == TemplateType.VideoPrint && x.IsOwnedByUser(_auth.UserId) && TemplateLayerCatalog.IsTemplateAllowed(x))
 				.OrderByDescending(x => x.UpdatedTime)
 				.ThenByDescending(x => x.LocalId)
 				.ToList();

@@ -46,13 +46,13 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
 			List<TemplateLocalEntity> newEffectsOfCurrentEvent = [.. TemplateRepository
 				.GetByLocalIds([.. junctionsOfEvent.Select(x => x.TemplateLocalId)])
-				.Where(x => !x.IsDefault && x.TemplateType == TemplateType.VideoCaptureGif)];
+				.Where(x => !x.IsDefault && x.TemplateType == TemplateType.GifVideo)];
 
 			// Newest updated first, ties broken by the higher LocalId; LocalId > 0 leaves out
 			// entities that are not stored yet.
 			List<TemplateLocalEntity> newEffectsList = [.. TemplateRepository.GetAll()
 				.Where(x => x.LocalId > 0 && !x.IsDefault && !x.NotReadyToUse
-					&& x.TemplateType == TemplateType.VideoCaptureGif
+					&& x.TemplateType == TemplateType.GifVideo
 					&& x.IsOwnedByUser(_auth.UserId)
 					&& TemplateLayerCatalog.IsTemplateAllowed(x))
 				.OrderByDescending(x => x.UpdatedTime).ThenByDescending(x => x.LocalId)];
@@ -164,9 +164,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 			{
 				var templatesOfCurrentEvents = request.Type switch
 				{
-					TemplateType.PhotoCapture => PhotoCaptureTemplatesOfCurrentEvent,
+					TemplateType.Photo => PhotoCaptureTemplatesOfCurrentEvent,
 					TemplateType.VideoPrint => VideoPrintTemplatesOfCurrentEvent,
-					TemplateType.VideoCaptureGif => VideoCaptureGifTemplatesOfCurrentEvent,
+					TemplateType.GifVideo => VideoCaptureGifTemplatesOfCurrentEvent,
 					_ => PhotoCaptureTemplatesOfCurrentEvent
 				};
 

@@ -148,7 +148,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         TemplateType templateType,
         string layerType)
     {
-        if (templateType == TemplateType.SingleCapture)
+        if (templateType == TemplateType.Photo)
         {
             // Layer types that the catalog does not know fall back to "capture" in the signature.
             var editorId = TemplateLayerCatalog.Get(layerType)?.EditorId ?? "capture";

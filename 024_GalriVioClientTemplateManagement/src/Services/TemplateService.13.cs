@@ -184,7 +184,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         }
 
         /// <summary>
-        /// Types outside Photo, VideoPrint and VideoGif refresh nothing. An id of -1 stands for no
+        /// Types outside Photo, VideoPrint and GifVideo refresh nothing. An id of -1 stands for no
         /// junction or template.
         /// </summary>
         private void RefreshGalleriesForTemplate(TemplateType type, int currentEventForceId, int allLocalForceId = -1)
@@ -198,7 +198,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                     RequestUpdateCurrentVideoPrintTemplateGallery(currentEventForceId);
                     RequestUpdateAllLocalVideoTemplates(allLocalForceId);
                     break;
-                case TemplateType.VideoGif:
+                case TemplateType.GifVideo:
                     RequestUpdateCurrentVideoGifTemplateGallery(currentEventForceId);
                     RequestUpdateAllLocalVideoGifTemplates(allLocalForceId);
                     break;

@@ -101,7 +101,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                 RequestUpdateCurrentVideoPrintTemplateGallery(newItemLocal.LocalId, nameof(AddTemplateToEvent), 4586);
                 RequestUpdateAllLocalVideoTemplates(templateEntity.LocalId);
                 break;
-            case TemplateType.VideoGif:
+            case TemplateType.GifVideo:
                 RequestUpdateCurrentVideoGifTemplateGallery(newItemLocal.LocalId, nameof(AddTemplateToEvent), 4590);
                 RequestUpdateAllLocalVideoGifTemplates(templateEntity.LocalId);
                 break;
@@ -229,7 +229,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             case TemplateType.VideoPrint:
                 RequestUpdateCurrentVideoPrintTemplateGallery(localId, nameof(SetFavorite), 4687);
                 break;
-            case TemplateType.VideoGif:
+            case TemplateType.GifVideo:
                 RequestUpdateCurrentVideoGifTemplateGallery(localId, nameof(SetFavorite), 4690);
                 break;
         }

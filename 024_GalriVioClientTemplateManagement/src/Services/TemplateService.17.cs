@@ -145,11 +145,11 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                 RequestUpdateCurrentPhotoTemplateGallery(entity.LocalId);
                 RequestUpdateAllLocalPhotoTemplates(entity.LocalId);
                 break;
-            case TemplateType.VideoGif:
+            case TemplateType.GifVideo:
                 RequestUpdateCurrentVideoGifTemplateGallery(entity.LocalId);
                 RequestUpdateAllLocalVideoGifTemplates(entity.LocalId);
                 break;
-            case TemplateType.VideoBook:
+            case TemplateType.VideoPrint:
                 RequestUpdateCurrentVideoPrintTemplateGallery(entity.LocalId);
                 RequestUpdateAllLocalVideoTemplates(entity.LocalId);
                 break;

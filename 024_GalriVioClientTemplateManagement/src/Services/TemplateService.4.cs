@@ -144,7 +144,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             .Where(x => x.TemplateType == TemplateType.Photo && !x.NotReadyToUse)
             .ToList();
         var eventVideoTemplatesDefaultIds = TemplateRepository.GetByLocalIds(eventTemplateJunctions.Select(x => x.TemplateLocalId).ToList())
-            .Where(x => x.TemplateType == TemplateType.Video && !x.NotReadyToUse)
+            .Where(x => x.TemplateType == TemplateType.GifVideo && !x.NotReadyToUse)
             .ToList();
 
         // Load default templates from the repository

@@ -39,7 +39,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 Name = "Default Video Template",
                 DefaultId = "photovideo1",
                 IsDefault = true,
-                TemplateType = GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Video,
+                TemplateType = GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.GifVideo,
                 OutputSize = TemplateSize.Size4x6,
                 Layers =
                 [
@@ -73,7 +73,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             TemplateRepository.Insert(defaultTemplateVideo);
             AttachImagePushSyncHandler(logoImageResult, defaultTemplateVideo.LocalId);
             AttachImagePushSyncHandler(coverImageResult, defaultTemplateVideo.LocalId);
-            // Only this method adds to the video list, matching its Video template type. Every
+            // Only this method adds to the video list, matching its GifVideo template type. Every
             // other built-in goes to the photo list.
             DefaultVideoTemplates.Add(new TemplatePopupViewModel(defaultTemplateVideo));
         }

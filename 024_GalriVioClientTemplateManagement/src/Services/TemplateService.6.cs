@@ -49,7 +49,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 Name = "Default 360 Video Template",
                 DefaultId = "video3601",
                 IsDefault = true,
-                TemplateType = TemplateType.Video360,
+                TemplateType = TemplateType.GifVideo,
                 OutputSize = TemplateSize.Size4x6,
                 Layers = new List<BlazorTemplateLayer>
                 {
@@ -90,8 +90,8 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
         }
         /// <summary>
-        /// TemplateType is AiPhoto although the first layer is "AiVideo". This places the template
-        /// with the photo defaults and lets the AiPhoto filter in the photo gallery pick it up.
+        /// TemplateType is Photo although the first layer is "AiVideo". This places the template
+        /// with the photo defaults and lets the Photo filter in the photo gallery pick it up.
         /// </summary>
         private async Task CreateDefaultTemplateAIVideoAsync()
         {
@@ -112,7 +112,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 Name = "Default AI Video Template",
                 DefaultId = "aivideo1",
                 IsDefault = true,
-                TemplateType = TemplateType.AiPhoto,
+                TemplateType = TemplateType.Photo,
                 OutputSize = TemplateSize.Size4x6,
                 Layers = new List<BlazorTemplateLayer>
                 {
@@ -166,7 +166,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 Name = "Default AI BG Removal Template",
                 DefaultId = "aibgremoval1",
                 IsDefault = true,
-                TemplateType = TemplateType.AiPhoto,
+                TemplateType = TemplateType.Photo,
                 OutputSize = TemplateSize.Size4x6,
                 Layers = new List<BlazorTemplateLayer>
                 {
@@ -249,10 +249,10 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 .GetByLocalIds(templateLocalIds)
                 .ToList();
 
-            // Only AiPhoto templates not flagged NotReadyToUse are shown. The rest show up only in
+            // Only Photo templates not flagged NotReadyToUse are shown. The rest show up only in
             // the pending count.
             var readyPhotoTemplateList = templateEntityLocalsOfCurrentEvent
-                .Where(x => x.TemplateType == TemplateType.AiPhoto && !x.NotReadyToUse)
+                .Where(x => x.TemplateType == TemplateType.Photo && !x.NotReadyToUse)
                 .ToList();
 
             // If a template has several junctions, its lowest SortOrder decides its position. A
@@ -271,7 +271,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 .GetByLocalIds(
                     newJuncListOrderedOfCurrentEvent
                         .Select(x => x.TemplateLocalId).ToList())
-                .Where(x => x.EffectiveTemplateType == TemplateType.AiPhoto)
+                .Where(x => x.EffectiveTemplateType == TemplateType.Photo)
                 .Select(x => x.LocalId)
                 .ToHashSet();
 

@@ -30,7 +30,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
 
         var newJuncListOrderedOfCurrentEvent = TemplateEventJunctionRepository.GetListByEventLocalId((currentEventInfo?.LocalId ?? -1)).OrderBy(x => x.SortOrder).ToList();
         var newItemListOrderedOfCurrentEvent = TemplateRepository.GetByLocalIds(newJuncListOrderedOfCurrentEvent.Select(x => x.TemplateLocalId).ToList())
-            .Where(x => x.TemplateType == TemplateType.Video_Print && !x.NotReadyToUse).ToList();
+            .Where(x => x.TemplateType == TemplateType.VideoPrint && !x.NotReadyToUse).ToList();
 
         // Build a lookup of sortOrder values once instead of repeated First() + IndexOf() per item
         var sortJuncListOrderedLookup = newJuncListOrderedOfCurrentEvent
@@ -45,7 +45,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         // Compute stats in background so no UI property changes happen after the dispatch below
         var videoPrintTypeTemplateIds = TemplateRepository.GetByLocalIds(
                 newJuncListOrderedOfCurrentEvent.Select(x => x.TemplateLocalId).ToList())
-            .Where(x => x.EffectiveTemplateType == TemplateType.Video_Print)
+            .Where(x => x.EffectiveTemplateType == TemplateType.VideoPrint)
             .Select(x => x.LocalId)
             .ToHashSet();
         VideoPrintTemplateTotalCount = newJuncListOrderedOfCurrentEvent

@@ -19,7 +19,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
 {
     #region private Fucntion
     /// <summary>
-    /// Rebuilds the current event's ready VideoCaptureGif templates in junction sort order. It
+    /// Rebuilds the current event's ready GifVideo templates in junction sort order. It
     /// updates the total and pending counts, then reconciles the gallery collection in place on the
     /// UI thread.
     /// </summary>
@@ -57,7 +57,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                         .Select(x => x.TemplateLocalId).ToList())
                 .Where(x => x is
                 {
-                    TemplateType: TemplateType.VideoCaptureGif,
+                    TemplateType: TemplateType.GifVideo,
                     NotReadyToUse: false
                 })
                 .ToList();
@@ -82,7 +82,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             .GetByLocalIds(
                 newJuncListOrderedOfCurrentEvent
                     .Select(x => x.TemplateLocalId).ToList())
-            .Where(x => x.EffectiveTemplateType == TemplateType.VideoCaptureGif)
+            .Where(x => x.EffectiveTemplateType == TemplateType.GifVideo)
             .Select(x => x.LocalId)
             .ToHashSet();
 

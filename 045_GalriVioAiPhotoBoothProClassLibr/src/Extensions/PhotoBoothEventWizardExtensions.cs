@@ -40,33 +40,33 @@ public static class PhotoBoothEventWizardExtensions
         // Default template per event type: each entry maps a selection flag to
         // one template (type + layer type/name + pose count).
         AddEventTypeTemplate(services, s => s.ClassicPhoto,   "Classic Photo",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "Capture", "Capture");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "Capture", "Capture");
         // Mirror gets the same template data as Classic Photo. Only the label differs.
         AddEventTypeTemplate(services, s => s.Mirror,         "Mirror",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "Capture", "Capture");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "Capture", "Capture");
         AddEventTypeTemplate(services, s => s.AiEffect,       "AI Effect",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "Effect", "AI Effect");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "Effect", "AI Effect");
         AddEventTypeTemplate(services, s => s.AiFaceSwap,     "AI Face Swap",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "FaceSwap", "Face Swap");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "FaceSwap", "Face Swap");
         AddEventTypeTemplate(services, s => s.AiBgRemoval,    "AI BG Removal",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "BgRemoval", "AI BG Removal");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "BgRemoval", "AI BG Removal");
         AddEventTypeTemplate(services, s => s.GreenScreen,    "Green Screen",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "GreenScreen", "Green Screen");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "GreenScreen", "Green Screen");
         // GIF is the only entry with more than one pose. Every other entry uses the default of 1.
         AddEventTypeTemplate(services, s => s.Gif,            "GIF",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Video, "Capture", "Capture", poseCount: 4);
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.GifVideo, "Capture", "Capture", poseCount: 4);
         AddEventTypeTemplate(services, s => s.Video,          "Video",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Video, "Capture", "Capture");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.GifVideo, "Capture", "Capture");
         AddEventTypeTemplate(services, s => s.AiVideo,        "AI Video",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Standard, "AiVideo", "AI Video");
-        // Video to AI Video uses a Video template, while AI Video uses a Standard one.
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Photo, "AiVideo", "AI Video");
+        // Video to AI Video uses a GifVideo template, while AI Video uses a Photo one.
         AddEventTypeTemplate(services, s => s.VideoToAiVideo, "Video AI Video",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Video, "VideoToAiVideo", "Video to AI Video");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.GifVideo, "VideoToAiVideo", "Video to AI Video");
         AddEventTypeTemplate(services, s => s.Video360,       "360 Video",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Video, "Capture", "Capture");
-        // Glambot uses a Video template with the plain Capture layer.
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.GifVideo, "Capture", "Capture");
+        // Glambot uses a GifVideo template with the plain Capture layer.
         AddEventTypeTemplate(services, s => s.Glambot,        "Glambot",
-            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.Video, "Capture", "Capture");
+            GalriVio.TemplateManagementLibrary.Core.Enums.TemplateType.GifVideo, "Capture", "Capture");
 
         return services;
     }

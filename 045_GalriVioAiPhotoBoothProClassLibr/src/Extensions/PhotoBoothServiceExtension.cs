@@ -3,6 +3,7 @@ using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Repositories;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using CommunityToolkit.Maui;
 using Microsoft.AspNetCore.Components.WebView.Maui;
+using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.FileProviders;
@@ -725,7 +726,16 @@ public static class PhotoBoothServiceExtension
             return new AppShell();
         });
         builder.Services.AddAuthServices(localFileStoragePath, ApiHost, ApiBackupHost);
+        // The router finds the pages of these libraries besides the settings library's own.
+        var routing = new BlazorRoutingConfiguration();
+        routing.AddTemplateSettingsRoutes();
+        routing.AddPrintSettingsRoutes();
+        routing.AddRemoteControlRoutes();
+        routing.AddLeadCaptureBadgeRoutes();
+        routing.AdditionalAssemblies.Add(typeof(SharingLibraryUiExtensions).Assembly);
+        builder.Services.AddSingleton(routing);
         builder.Services.AddSettingServices(localFileStoragePath);
+        builder.Services.AddLocalDataWipe(localFileStoragePath);
         builder.Services.AddPhotoBoothLibraryUI();
         builder.Services.AddMediaTransformersBaseLibraryUI();
         builder.Services.AddAppInfoServices(new() { Name = AppInfo.Name });

@@ -16,6 +16,7 @@ public static class SharingLibraryUiExtensions
         // SharingPage and DrawingPage inject it within the same web view, so both see one instance.
         services.AddScoped<SharingPageBlazorViewModel>();
         services.AddTransient<SharingActivationViewModel>();
+        services.AddTransient<SharingSettingsViewModel>();
         services.AddTransient<ScreenSettingsSharingDesignViewModel>();
         services.AddEventGallery();
         services.AddSharingGuestTexts();

@@ -27,7 +27,7 @@ public static class LayerCaptureIcons
     private static readonly ConcurrentDictionary<(string Type, bool Video, int SizePx), string> _menuCache = new();
 
     /// <summary>Slot ikonu: path verisinden kurulan inline SVG (video şablonlarında video varyantı). Asset yoksa boş.</summary>
-    public static string Svg(string type, TemplateType templateType = TemplateType.Image)
+    public static string Svg(string type, TemplateType templateType = TemplateType.Photo)
     {
         if (string.IsNullOrEmpty(type)) return string.Empty;
         bool video = CaptureIconAssets.IsVideoTemplate(templateType);

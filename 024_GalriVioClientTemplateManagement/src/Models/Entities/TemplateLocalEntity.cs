@@ -25,7 +25,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Models.Entities
         public string Name { get; set; } = "";
 
         [TrackedContent]
-        public TemplateType TemplateType { get; set; } = TemplateType.Product;
+        public TemplateType TemplateType { get; set; } = TemplateType.Photo;
 
         [JsonIgnore]
         public TemplateType EffectiveTemplateType => (this.NotReadyToUse && this.StagingSettings != null) ? this.StagingSettings.TemplateType : TemplateType;

@@ -386,7 +386,7 @@ public partial class BrowseLibraryModal : ComponentBase, IDisposable
     // Şu an arka plan işleme iş'i devam eden kart sayısı (info yazısı için)
     private int _editorPending => isVideoPrint ? 0 : (isVideo ? ViewModel.PendingEditorVideoGifTemplateCount : ViewModel.PendingEditorPhotoTemplateCount);
 
-    private TemplateType FilterTemplateType => isVideoPrint ? TemplateType.Print : isVideo ? TemplateType.Video : TemplateType.Photo;
+    private TemplateType FilterTemplateType => isVideoPrint ? TemplateType.VideoPrint : isVideo ? TemplateType.GifVideo : TemplateType.Photo;
 
     private bool HasAnyCards => _cards.Count > 0;
 

@@ -78,14 +78,14 @@ public class TemplateEditorStepEditorPick : ComponentBase, IDisposable
     {
         get
         {
-            // SocialMedia always yields an empty list, so that type always shows the "no templates
+            // VideoPrint always yields an empty list, so that type always shows the "no templates
             // yet" state.
             return ViewModel.CreatingTemplateType switch
             {
                 // Küçük resimler aynı video/gif şablonunun aynı frame'inden üretilir → her şablonu bir kez göster.
-                TemplateType.Video =>
+                TemplateType.GifVideo =>
                     ViewModel.EditorVideoGifTemplates.DistinctBy(c => c.LocalId).ToList(),
-                TemplateType.SocialMedia =>
+                TemplateType.VideoPrint =>
                     new List<TemplatePopupViewModel>(),
                 _ =>
                     ViewModel.EditorPhotoTemplates.DistinctBy(c => c.LocalId).ToList(),

@@ -85,7 +85,7 @@ public class TemplateModeSuggestionService
                     yield return ("GifOutputFormatActive", false, "EnableGifModeTitle", "EnableGifModeMessage");
                 }
                 break;
-            case TemplateType.VideoGif:
+            case TemplateType.GifVideo:
             case TemplateType.VideoPrint:
                 yield return ("VideoOutputFormatActive", false, "EnableVideoModeTitle", "EnableVideoModeMessage");
                 break;

@@ -129,8 +129,8 @@ public class EventSettingsOutputViewModel : SettingsViewModelBase {
         // layers. If it has one, it is reported under that layer's label instead.
         bool photo = templates.Any(t => t.TemplateType == TemplateType.Photo
             && !labeled.Any(info => UsesAnalysisLayer(t, info.Key)));
-        bool hasGenericAnalysis = templates.Any(t => t.TemplateType == TemplateType.VideoMerge);
-        bool gifSlowMo = templates.Any(t => t.TemplateType == TemplateType.VideoGif);
+        bool hasGenericAnalysis = templates.Any(t => t.TemplateType == TemplateType.GifVideo);
+        bool gifSlowMo = templates.Any(t => t.TemplateType == TemplateType.VideoPrint);
 
         var parts = new List<string>();
         if (photo) parts.Add(_l10n["Photo"]);

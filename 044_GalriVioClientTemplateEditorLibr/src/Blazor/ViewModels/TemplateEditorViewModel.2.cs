@@ -475,7 +475,7 @@ public partial class TemplateEditorViewModel : ObservableObject
         CurrentStep = 1;
         IsEditorMode = false;
         SelectedEditorTemplateLocalId = null;
-        _creatingTemplateType = TemplateType.DefaultSingle;
+        _creatingTemplateType = TemplateType.Photo;
 
         IsTypeChosen = true;
 

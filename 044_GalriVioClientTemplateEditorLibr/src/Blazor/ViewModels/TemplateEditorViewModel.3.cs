@@ -256,15 +256,15 @@ public partial class TemplateEditorViewModel : ObservableObject
         int customH)
     {
         // Mode ids are sorted ordinally, so picking the same modes in a different order gives the
-        // same signature. For example, a Standard template with format "custom", layout grid4,
+        // same signature. For example, a Photo template with format "custom", layout grid4,
         // modes m2 and m1, theme fun, QR on, logo off and size 1200×1800 gives
         // "templateWizard:v3:custom:grid4:m1,m2:fun:qr=1:logo=0:1200x1800".
         var modesKey = string.Join(",", modes.Select(m => m.Id).OrderBy(x => x, StringComparer.Ordinal));
-        // Standard templates have no type segment, and the size suffix appears only for the
+        // Photo templates have no type segment, and the size suffix appears only for the
         // "custom" format. Any change to this layout gives different strings for the same choices,
         // so signatures built before the change will no longer match.
         return
-            $"templateWizard:v3:{(templateType == TemplateType.Standard ? "" : $"{templateType}:")}{format.Id}:{layout.Id}:{modesKey}:{theme?.Id ?? "none"}:qr={(enableQr ? 1 : 0)}:logo={(enableLogo ? 1 : 0)}{(format.Id == "custom" ? $":{customW}x{customH}" : "")}";
+            $"templateWizard:v3:{(templateType == TemplateType.Photo ? "" : $"{templateType}:")}{format.Id}:{layout.Id}:{modesKey}:{theme?.Id ?? "none"}:qr={(enableQr ? 1 : 0)}:logo={(enableLogo ? 1 : 0)}{(format.Id == "custom" ? $":{customW}x{customH}" : "")}";
     }
 
     /// <summary>Theme edge inset; zero when no theme is selected.</summary>

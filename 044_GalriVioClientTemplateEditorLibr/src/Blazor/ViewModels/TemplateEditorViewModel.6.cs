@@ -482,7 +482,7 @@ public partial class TemplateEditorViewModel : ObservableObject
         // Other template types trigger no refresh.
         switch (entity.TemplateType)
         {
-            case TemplateType.PhotoPrint:
+            case TemplateType.Photo:
                 _templateService.RequestUpdateCurrentPhotoTemplateGallery(-1, nameof(RefreshGalleryAfterSave));
                 _templateService.RequestUpdateAllLocalPhotoTemplates(entity.LocalId);
                 break;
@@ -490,7 +490,7 @@ public partial class TemplateEditorViewModel : ObservableObject
                 _templateService.RequestUpdateCurrentVideoPrintTemplateGallery(-1, nameof(RefreshGalleryAfterSave));
                 _templateService.RequestUpdateAllLocalVideoTemplates(entity.LocalId);
                 break;
-            case TemplateType.VideoGif:
+            case TemplateType.GifVideo:
                 _templateService.RequestUpdateCurrentVideoGifTemplateGallery(-1, nameof(RefreshGalleryAfterSave));
                 _templateService.RequestUpdateAllLocalVideoGifTemplates(entity.LocalId);
                 break;

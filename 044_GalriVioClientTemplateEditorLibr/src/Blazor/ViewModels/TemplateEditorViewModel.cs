@@ -105,11 +105,11 @@ public partial class TemplateEditorViewModel : ObservableObject
         // Sadece aktif modun tipiyle uyumlu sekmede aç.
         BrowseTab = _creatingTemplateType switch
         {
-            TemplateType.Video => "video",
+            TemplateType.GifVideo => "video",
             TemplateType.VideoPrint => "videoprint",
             _ => "photo"
         };
-        // Every open starts on the library source. Types other than Video and VideoPrint open on
+        // Every open starts on the library source. Types other than GifVideo and VideoPrint open on
         // the photo tab.
         BrowseSource = "library";
         ShowBrowseModal = true;

@@ -115,7 +115,7 @@ public class TemplatesViewModel : ObservableObject
         var activeTemplateCount = template.Template.TemplateType switch
         {
             TemplateType.Photo => _photoVm?.Templates.Count ?? 0,
-            TemplateType.VideoGif => _videoGifVm?.Templates.Count ?? 0,
+            TemplateType.GifVideo => _videoGifVm?.Templates.Count ?? 0,
             TemplateType.VideoPrint => _videoPrintVm?.Templates.Count ?? 0,
             _ => 0,
         };
@@ -165,7 +165,7 @@ public class TemplatesViewModel : ObservableObject
                     if (_photoVm != null)
                         await _photoVm.DeleteTemplateAsync(TemplateToDelete);
                     break;
-                case TemplateType.VideoGif:
+                case TemplateType.GifVideo:
                     if (_videoGifVm != null)
                         await _videoGifVm.DeleteTemplateAsync(TemplateToDelete);
                     break;
@@ -193,7 +193,7 @@ public class TemplatesViewModel : ObservableObject
                 case TemplateType.Photo:
                     _photoVm?.RemoveTemplateFromEvent(TemplateToDelete);
                     break;
-                case TemplateType.VideoGif:
+                case TemplateType.GifVideo:
                     _videoGifVm?.RemoveTemplateFromEvent(TemplateToDelete);
                     break;
                 case TemplateType.VideoPrint:

@@ -581,7 +581,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
             {
                 Name = Name,
                 OutputSize = ConvertAdvanceToTemplateSize(SelectedTemplateSize, SelectedTemplateSizeType),
-                TemplateType = TemplateType.Client,
+                TemplateType = TemplateType.Photo,
                 CoverImageLocalId = CoverImageLocalId,
                 SelectedCoverImageOptionType = SelectedCoverImageOptionType,
                 Favorite = false,

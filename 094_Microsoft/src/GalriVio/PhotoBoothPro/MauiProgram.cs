@@ -154,6 +154,8 @@ public static class MauiProgram
             });
             StartupTimer.Log("ConfigureMauiHandlers tamamlandi");
 
+            builder.Services.AddSketchVideoUi();
+
             // This call also builds the app. ServiceHelper, and everything resolved through it
             // below, works only after the initialization that follows.
             var app = builder.AddPhotoBoothServices();

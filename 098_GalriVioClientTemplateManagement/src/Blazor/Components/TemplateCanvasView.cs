@@ -60,9 +60,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.Components
                 var camGradient = LayerCaptureBackgrounds.Css(lyr.Type);
                 if (camGradient.Length == 0) camGradient = LayerTypes.GetGradient(lyr.Type);
 
-                // The label appears only for PoseIndex above 0. It reads "Frame" for Image2
+                // The label appears only for PoseIndex above 0. It reads "Frame" for GifVideo
                 // templates and "Pose" otherwise.
-                var poseLabel = lyr.PoseIndex > 0 ? $"{L10n[CreatingTemplateType == TemplateType.Image2 ? "Frame" : "Pose"]} {lyr.PoseIndex}" : "";
+                var poseLabel = lyr.PoseIndex > 0 ? $"{L10n[CreatingTemplateType == TemplateType.GifVideo ? "Frame" : "Pose"]} {lyr.PoseIndex}" : "";
 
                 builder.OpenElement(1, "div");
                 builder.AddAttribute(2, "class", "te-layer-obj " + extraClass);
