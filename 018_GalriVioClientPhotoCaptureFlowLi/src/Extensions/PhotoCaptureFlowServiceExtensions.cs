@@ -10,6 +10,7 @@ using GalriVio.Client.SharingLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.TemplateManagementLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Models;
+using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Pages.ScreenSettings;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels.ScreenSettings;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Services;
@@ -53,6 +54,11 @@ public static class PhotoCaptureFlowServiceExtensions
         services.TryAddTransient<ScreenSettingsWelcomeViewModel>();
         services.TryAddTransient<ScreenSettingsVoicesViewModel>();
         services.TryAddTransient<ScreenSettingsAnimationsViewModel>();
+        // Screen design tabs of the capture flow, between the settings library's main (10), capture
+        // (30), sharing (40) and pause (50) tabs; plain AddSingleton, so a second call duplicates them.
+        services.AddSingleton(new ScreenSettingsTabInfo { Id = "welcome", LabelKey = "WelcomeTab", Order = 20, ComponentType = typeof(ScreenSettingsWelcomeTab) });
+        services.AddSingleton(new ScreenSettingsTabInfo { Id = "voices", LabelKey = "VoicesTab", Order = 60, ComponentType = typeof(ScreenSettingsVoicesTab) });
+        services.AddSingleton(new ScreenSettingsTabInfo { Id = "animations", LabelKey = "AnimationsTab", Order = 70, ComponentType = typeof(ScreenSettingsAnimationsTab) });
         services.TryAddTransient<WelcomeScreenViewModel>();
         // The welcome and glambot screens share it and never dispose it; the web view's scope does.
         services.TryAddScoped<BoothChromeViewModel>();

@@ -20,6 +20,7 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Repositories;
 using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Pages.Design.Screen;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.AiAssets;
@@ -76,6 +77,10 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 					: null 
 			});
 			
+			// One shared pause state: the pause run mode above, the remote pause and the navigation
+			// service all read this instance.
+			services.TryAddSingleton<AppPauseManager>();
+
 			services.AddSingleton<EventLocalRepository>();
 						
 			services.TryAddSingleton<GalriVio.Client.UserDataLibrary.Services.ReferenceBinder>();
@@ -126,6 +131,14 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			services.AddTransient<EventSettingsMainViewModel>();
 			services.AddTransient<EventSettingsKioskViewModel>();
 			services.AddTransient<ScreenSettingsViewModel>();
+			services.AddTransient<ScreenSettingsMainViewModel>();
+			services.AddTransient<ScreenSettingsCaptureViewModel>();
+			services.AddTransient<ScreenSettingsPauseViewModel>();
+			// Screen design tabs, each its own singleton like the session tabs; the capture flow and
+			// sharing libraries add the welcome (20), sharing (40), voices (60) and animations (70) tabs.
+			services.AddSingleton(new ScreenSettingsTabInfo { Id = "main", LabelKey = "MainTab", Order = 10, ComponentType = typeof(ScreenSettingsMainTab) });
+			services.AddSingleton(new ScreenSettingsTabInfo { Id = "capture", LabelKey = "CaptureTab", Order = 30, ComponentType = typeof(ScreenSettingsCaptureTab) });
+			services.AddSingleton(new ScreenSettingsTabInfo { Id = "pause", LabelKey = "PauseTab", Order = 50, ComponentType = typeof(ScreenSettingsPauseTab) });
 			services.AddTransient<SessionSettingsViewModel>();
 			services.AddTransient<SessionSettingsMainViewModel>();
 			services.AddTransient<SessionSettingsSurveyViewModel>();

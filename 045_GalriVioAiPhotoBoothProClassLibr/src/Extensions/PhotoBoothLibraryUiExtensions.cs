@@ -1,5 +1,6 @@
 using GalriVio.Client.AiEffectLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AiMotionVideoLibrary.Extensions;
+using GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.EmailServiceLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.FaceSwapLibrary.Extensions;
@@ -39,6 +40,8 @@ public static class PhotoBoothLibraryUiExtensions
         services.AddAiEffectSettingsUi();
         services.AddAiEffectCaptureFlowUi();
         services.AddAiMotionVideoServices();
+        services.AddAiMotionVideoSettingsUi();
+        services.AddAiMotionVideoCaptureFlowUi();
         services.AddFaceSwapServices();
         services.AddFaceSwapSettingsUi();
         services.AddFaceSwapCaptureFlowUi();

@@ -733,6 +733,7 @@ public static class PhotoBoothServiceExtension
         routing.AddRemoteControlRoutes();
         routing.AddLeadCaptureBadgeRoutes();
         routing.AdditionalAssemblies.Add(typeof(SharingLibraryUiExtensions).Assembly);
+        routing.AdditionalAssemblies.Add(typeof(RoboticsLibraryExtensions).Assembly);
         builder.Services.AddSingleton(routing);
         builder.Services.AddSettingServices(localFileStoragePath);
         builder.Services.AddLocalDataWipe(localFileStoragePath);

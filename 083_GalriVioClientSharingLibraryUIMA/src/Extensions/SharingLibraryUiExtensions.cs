@@ -1,3 +1,5 @@
+using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.Pages.ScreenSettings;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.ViewModels.ScreenSettings;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.ViewModels.Sharing;
@@ -18,6 +20,8 @@ public static class SharingLibraryUiExtensions
         services.AddTransient<SharingActivationViewModel>();
         services.AddTransient<SharingSettingsViewModel>();
         services.AddTransient<ScreenSettingsSharingDesignViewModel>();
+        // The sharing screen's tab of the screen design page, after the capture tab (30).
+        services.AddSingleton(new ScreenSettingsTabInfo { Id = "sharing", LabelKey = "SharingDesignTab", Order = 40, ComponentType = typeof(ScreenSettingsSharingTab) });
         services.AddEventGallery();
         services.AddSharingGuestTexts();
         return services;

@@ -43,9 +43,6 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
 
         var platformWindow = new Microsoft.UI.Xaml.Window();
         var window = _application.CreateWindow(new ActivationState(new MauiContext(_services)));
-        platformWindow.Activate();
-        window.Created();
-        window.Activated();
 
         // There is no close button on this host: the signals that end the process close the window.
         var queue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread()!;
@@ -60,6 +57,10 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
             });
         }
         _closeSignals = [PosixSignalRegistration.Create(PosixSignal.SIGINT, Close), PosixSignalRegistration.Create(PosixSignal.SIGTERM, Close)];
+
+        platformWindow.Activate();
+        window.Created();
+        window.Activated();
     }
 
     private PosixSignalRegistration[]? _closeSignals;
