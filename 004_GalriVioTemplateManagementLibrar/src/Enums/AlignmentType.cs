@@ -27,12 +27,5 @@ public enum AlignmentType
     [Description("BottomCenter")]
     BottomCenter, 
     [Description("BottomRight")]
-    BottomRight,
-    Bottom,
-    Free,
-    MiddleCenter,
-    MiddleLeft,
-    MiddleRight,
-    None,
-    Right
+    BottomRight
 };

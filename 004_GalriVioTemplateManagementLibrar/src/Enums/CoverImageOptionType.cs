@@ -10,11 +10,5 @@ public enum CoverImageOptionType
     [Description("LatestRender")]
     LatestRender,
     [Description("CustomImage")]
-    CustomImage,
-    LoadCoverImage,
-    Loaded,
-    None,
-    Rendered,
-    SelectCoverImage,
-    ShowCustomImage
+    CustomImage
 }

@@ -25,6 +25,5 @@ public enum LeadAnswerType
     Answer8, 
     [Description("Lead Answer 9")]
     Answer9,
-    NoQuestion,
-    None
+    NoQuestion
 }

@@ -22,7 +22,5 @@ public enum ShapeType
     Hexagon, 
     [Description("Arrow")]
     Arrow,
-    None,
-    Rect,
-    Square
+    None
 }

@@ -80,8 +80,5 @@ public enum TemplateResultCode
     Unauthorized,
     [Description("Entity was deleted on the server (tombstone) — remove local copy")]
     Deleted,
-    AccessDenied,
-    AlreadyDeleted,
-    DoesNotExist,
     UnknownRelatedEntityPassed
 }

@@ -13,9 +13,6 @@ public enum AiEffectResultCode
     [Description("Successful")]
     Success,
 
-    Successful,
-    Generated,
-    GenerationSucceeded,
     InputFileNotFound,
     OriginalApp,
     TimeoutError,

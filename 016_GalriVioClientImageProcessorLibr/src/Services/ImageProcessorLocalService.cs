@@ -1922,7 +1922,7 @@ public class ImageProcessorLocalService :
   /// Returns the file type for an extension supported by this processor.
   /// </summary>
   public FileType? GetFileTypeByExtention(string extension)
-  => (string.IsNullOrWhiteSpace(extension) || !IsSupportedFormat(extension)) ? FileType.Unknown : FileType.Media;
+  => (string.IsNullOrWhiteSpace(extension) || !IsSupportedFormat(extension)) ? FileType.Unknown : FileType.Image;
 
   /// <summary>
   /// Relies on IsSupportedFormat, where an entry counts when it contains the argument
@@ -2214,7 +2214,7 @@ public class ImageProcessorLocalService :
 
   public FileType GetFileType()
   {
-    return FileType.Media;
+    return FileType.Image;
   }
 
   /// <summary>

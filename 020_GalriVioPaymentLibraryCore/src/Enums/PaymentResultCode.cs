@@ -19,7 +19,5 @@ public enum PaymentResultCode
     InvalidRequest,
     InvalidRegistrationCode,
     NotSandbox,
-    NotPresentable,
-    ProviderNotActive,
-    BelowMinimumAmount
+    NotPresentable
 }

@@ -74,7 +74,7 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
                     return Color.FromArgb("#3B82F6");
                 case FileType.Document:
                     return Color.FromArgb("#F5F5F5");
-                case FileType.Xml:
+                case FileType.Pdf:
                     return Color.FromArgb("#FFCDD2");
                 case FileType.Audio:
                     return Color.FromArgb("#FFF9C4");
@@ -110,7 +110,7 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
 
                 case FileType.Document:
                 // Each of these three types builds a filter for its own formats only.
-                case FileType.Xml:
+                case FileType.Pdf:
                 case FileType.Archive:
                     return BuildDocumentPickerType(filetype);
 
@@ -343,7 +343,7 @@ namespace GalriVio.Client.FileManagementLibrary.UI.MAUI.Helpers
                         break;
 
                     case FileType.Document:
-                    case FileType.Xml:
+                    case FileType.Pdf:
                     case FileType.Archive:
                         var docPicker = BuildDocumentPickerType(ft);
                         var docExtensions = DocumentFormats.All.Where(f => f.FileType == ft).Select(f => f.Extension);

@@ -53,9 +53,9 @@ public class TemplateCloudSyncService : BaseVersionControlCloudSyncService<
     /// <summary>
     /// These map the base class's generic outcomes onto template-specific result codes.
     /// </summary>
-    protected override TemplateResultCode NotFoundResultCode => TemplateResultCode.DoesNotExist;
-    protected override TemplateResultCode UnauthorizedResultCode => TemplateResultCode.AccessDenied;
-    protected override TemplateResultCode? DeletedResultCode => TemplateResultCode.AlreadyDeleted;
+    protected override TemplateResultCode NotFoundResultCode => TemplateResultCode.TemplateNotFound;
+    protected override TemplateResultCode UnauthorizedResultCode => TemplateResultCode.Unauthorized;
+    protected override TemplateResultCode? DeletedResultCode => TemplateResultCode.Deleted;
 
     // MARK: - Constructor
 

@@ -48,7 +48,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         /// </summary>
         private static readonly ColorSettingEntry TransparentFill = new()
         {
-            FillType = ColorFillType.none,
+            FillType = ColorFillType.Solid,
             Color1 = "#00000000",
         };
 
@@ -475,8 +475,8 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             if (shapeBytes == null || shapeBytes.Length == 0)
                 return;
 
-            // Only squares keep the corner radius. Other shapes use their own outline.
-            var shapeCornerRadius = layerInput.ShapeType == ShapeType.Square ? layerInput.CornerRadius : 0;
+            // Only rectangles keep the corner radius. Other shapes use their own outline.
+            var shapeCornerRadius = layerInput.ShapeType == ShapeType.Rectangle ? layerInput.CornerRadius : 0;
             if (target.IsImage)
             {
                 _imageService.DrawImageLayer(target.Image!, shapeBytes, MediaDisplayMode.Fill, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Rotation, shapeCornerRadius, layerInput.Opacity);
@@ -570,7 +570,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             if (!HasShadow(layerInput) || string.IsNullOrEmpty(text))
                 return;
 
-            var canvasBytes = _imageService.CreateBlankImage((int)layerInput.Width, (int)layerInput.Height, new ColorSettingEntry { FillType = ColorFillType.none, Color1 = "#00000000" });
+            var canvasBytes = _imageService.CreateBlankImage((int)layerInput.Width, (int)layerInput.Height, new ColorSettingEntry { FillType = ColorFillType.Solid, Color1 = "#00000000" });
             // The shadow source is drawn at full opacity. The layer opacity is applied once, when
             // the shadow is composited.
             var media = _imageService.OverlayText(canvasBytes, text!, 0, 0, (int)layerInput.Width, (int)layerInput.Height, layerInput.FontFamily, layerInput.FontSize, layerInput.FontStyle, layerInput.TextColor, layerInput.TextAlign, false, 100, null, 0, layerInput.Italic, 1);

@@ -207,7 +207,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
         /// <summary>
         /// A video cover with a loaded id takes precedence and returns even when its lookup fails,
-        /// so Rendered and Loaded are not tried. Each branch that changes cover ids also saves the
+        /// so LatestRender and CustomImage are not tried. Each branch that changes cover ids also saves the
         /// template.
         /// </summary>
         private void CheckCoverImage(ref TemplateLocalEntity templateData, bool noRender = false, bool skipOnFontFallback = false, bool forceCreate = false)
@@ -217,7 +217,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 if (videoCover.Success && videoCover.ResponseObject != null) {
                     templateData.CoverImageLocalId = videoCover.ResponseObject.LocalId;
                     templateData.CoverImageCloudId = videoCover.ResponseObject.CloudId;
-                    // The render stamp is cleared so a later Rendered check cannot skip drawing
+                    // The render stamp is cleared so a later LatestRender check cannot skip drawing
                     // because of an old stamp.
                     templateData.CoverRenderFingerprint = null;
                     ApplyTemplateAspectRatio(templateData);
@@ -226,9 +226,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 return;
             }
 
-            // With noRender a Rendered template leaves its cover untouched, because the else-if
-            // only handles Loaded.
-            if (templateData.SelectedCoverImageOptionType == CoverImageOptionType.Rendered && !noRender) {
+            // With noRender a LatestRender template leaves its cover untouched, because the else-if
+            // only handles CustomImage.
+            if (templateData.SelectedCoverImageOptionType == CoverImageOptionType.LatestRender && !noRender) {
                 var renderInput = BuildPreviewRenderInput(templateData);
                 // A null fingerprint always redraws and stores no stamp.
                 string fingerprint = ComputeCoverFingerprint(renderInput);
@@ -265,7 +265,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                     AttachImagePushSyncHandler(importResult.Image, templateData.LocalId);
                     TemplateRepository.Update(templateData, false);
                 }
-            } else if (templateData.SelectedCoverImageOptionType == CoverImageOptionType.Loaded) {
+            } else if (templateData.SelectedCoverImageOptionType == CoverImageOptionType.CustomImage) {
                 var loadedCover = _imageService.GetByLocalId(templateData.LoadedCoverImageLocalId);
                 // If the loaded image is not found, the current cover is kept.
                 if (loadedCover.Success) {

@@ -51,7 +51,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                     return;
 
                 var template = TemplateRepository.GetById(templateLocalId);
-                if (template == null || template.SelectedCoverImageOptionType != CoverImageOptionType.None)
+                if (template == null || template.SelectedCoverImageOptionType != CoverImageOptionType.LatestRender)
                     return;
 
                 var renderInput = new TemplateRenderInput(template) { DrawEmptyTemplateMediaPlaceholders = true };
@@ -293,7 +293,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             {
                 // Only automatic image covers are checked. A chosen cover option, a video cover, a
                 // missing cover id or an empty canvas returns false.
-                if (template.SelectedCoverImageOptionType != CoverImageOptionType.None ||
+                if (template.SelectedCoverImageOptionType != CoverImageOptionType.LatestRender ||
                     template.CoverMediaType == MediaType.Video ||
                     template.CoverImageLocalId <= 0 || expectedLongSide <= 0)
                     return false;

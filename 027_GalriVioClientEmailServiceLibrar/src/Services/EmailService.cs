@@ -387,7 +387,7 @@ public class EmailService
 
     private static bool IsSessionStillProcessing(SessionResultEntity? session) =>
         session is not null
-        && (session.ProcessStatus == SessionProcessStatus.Processing
+        && (session.ProcessStatus == SessionProcessStatus.ProcessingStarted
             || session.ProcessStatus == SessionProcessStatus.Pending);
 
     private bool UpdateMediaUrlCore(SessionResultEntity sessionResult, EmailResultLocalEntity emailResult, bool relaxToAnySyncedMedia, bool fromQueue)

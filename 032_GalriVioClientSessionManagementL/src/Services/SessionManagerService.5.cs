@@ -49,9 +49,9 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 return format switch
                 {
-                    SessionStartModeFormat.PhotoCapture =>
+                    SessionStartModeFormat.Photo =>
                         AllLocked(_templateService.PhotoCaptureTemplatesOfCurrentEvent),
-                    SessionStartModeFormat.PhotoCaptureAndVideoGIF =>
+                    SessionStartModeFormat.Gif =>
                         AllLocked(_templateService.PhotoCaptureTemplatesOfCurrentEvent)
                         || AllLocked(_templateService.VideoCaptureGifTemplatesOfCurrentEvent),
                     _ =>
@@ -322,7 +322,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
         private void EndSession(bool updateUi)
         {
-            if (_currentSession.ProcessStatus >= SessionProcessStatus.Processing)
+            if (_currentSession.ProcessStatus >= SessionProcessStatus.ProcessingStarted)
             {
                 LogSessionLifecycle("EndSession.RouteToCompleteSession", _currentSession, $"processStatus={_currentSession.ProcessStatus} (processing started — CompleteSession path)");
             }
@@ -332,7 +332,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             }
             // Once processing has started, the session is completed rather than cancelled, so its
             // result code is never overwritten with Canceled.
-            if (_currentSession.ProcessStatus >= SessionProcessStatus.Processing)
+            if (_currentSession.ProcessStatus >= SessionProcessStatus.ProcessingStarted)
             {
                 CompleteSession(updateUi);
                 return;
@@ -609,9 +609,9 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                     lastCapturedEntity.ApproveCaptureImage();
                     _captureResultRepository.Update(lastCapturedEntity);
                 }
-                // The session moves to Processing even on the fallback path. From then on,
+                // The session moves to ProcessingStarted even on the fallback path. From then on,
                 // EndSession routes to CompleteSession instead of cancelling.
-                _currentSession.ProcessStatus = SessionProcessStatus.Processing;
+                _currentSession.ProcessStatus = SessionProcessStatus.ProcessingStarted;
                 _sessionRepository.Update(_currentSession);
                 _currentSessionProcessor?.CheckSessionPreparationCompleted();
                 SessionChanged?.Invoke(this, _currentSession);

@@ -123,7 +123,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
 	/// </summary>
 	public void BackFromPayment()
 	{
-		if ((_currentSession.PaymentOptions.PaymentTimingOption == PageTimingOption.PreCaptureSession) || _currentSession.PaymentResults?.SessionPricePaid == true)
+		if ((_currentSession.PaymentOptions.PaymentTimingOption == PageTimingOption.AtStartScreen) || _currentSession.PaymentResults?.SessionPricePaid == true)
 		{
 			SessionChanged?.Invoke(this, _currentSession);
 			return;
@@ -264,7 +264,7 @@ public void GoBack()
 			{
 				ResultRenderCompleted?.Invoke(this, _currentSession);
 			}
-			else if (_currentSession.ProcessStatus == SessionProcessStatus.Previewed)
+			else if (_currentSession.ProcessStatus == SessionProcessStatus.PreviewReady)
 			{
 				PreviewRenderCompleted?.Invoke(this, _currentSession);
 			}
@@ -294,9 +294,9 @@ public void GoBack()
 	{
 		if (_currentSession is not null)
 		{
-			// This relies on the enum order: from InProcess onward the session is completed so
+			// This relies on the enum order: from ProcessingStarted onward the session is completed so
 			// captured work is kept. Earlier states are simply cleared.
-			if (_currentSession.ProcessStatus >= SessionProcessStatus.InProcess)
+			if (_currentSession.ProcessStatus >= SessionProcessStatus.ProcessingStarted)
 			{
 				LogSessionLifecycle("SetTimeOut", _currentSession, "→ CompleteSession (processing started)");
 				// Not awaited; SetTimeOut returns before completion finishes.

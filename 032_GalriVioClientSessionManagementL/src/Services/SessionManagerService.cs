@@ -71,7 +71,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
     /// payment page still pending, so a paid flow is not done until the finish button is clicked.
     /// </summary>
     public bool IsSessionCompleted => _currentSession != null &&
-                                       _currentSession.ProcessStatus == SessionProcessStatus.SessionCompleted &&
+                                       _currentSession.ProcessStatus == SessionProcessStatus.Completed &&
                                        _currentSession.ResultMedias?.Count > 0 &&
                                        !IsAfterCapturePaymentNeeded &&
                                        !IsStartScreenPaymentQrPageNeeded &&
@@ -190,7 +190,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
                 return false;
 
             // Payment timing is not after capture
-            if (session.PaymentOptions.PaymentTimingOption != PageTimingOption.AfterCapture)
+            if (session.PaymentOptions.PaymentTimingOption != PageTimingOption.AtSharingScreen)
                 return false;
 
             // Payment already completed or started
@@ -201,7 +201,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
     /// <summary>
     /// Falls back to Single when there is no session.
     /// </summary>
-    public SessionStartModeFormat SessionStartModeFormat => _currentSession?.SessionStartFormat ?? SessionStartModeFormat.Single;
+    public SessionStartModeFormat SessionStartModeFormat => _currentSession?.SessionStartFormat ?? SessionStartModeFormat.Photo;
 
     public bool IsTemplateNeeded
     {
@@ -224,8 +224,8 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
             if (session == null)
                 return false;
 
-            // GIF template needed for Slot mode unless GIF generation is turned off
-            if (!session.GenerateNoGif && session.SessionStartFormat == SessionStartModeFormat.Slot)
+            // GIF template needed for Gif mode unless GIF generation is turned off
+            if (!session.GenerateNoGif && session.SessionStartFormat == SessionStartModeFormat.Gif)
             {
                 return session.SelectedGifTemplateLocalId == null && string.IsNullOrEmpty(session.SelectedGifTemplateCloudId);
             }
@@ -270,13 +270,13 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
         {
             SessionResultEntity? session = CurrentResult;
             if (session is null) return TemplateSelectionKind.Template;
-            // Slot asks for the template first, then the effect. Video and boomerang show the
+            // Gif asks for the template first, then the effect. Video and boomerang show the
             // effect picker unless the template is chosen and a video print template is still
             // needed.
             return session.SessionStartFormat switch
             {
-                SessionStartModeFormat.Single => TemplateSelectionKind.Template,
-                SessionStartModeFormat.Slot => IsTemplateNeeded ? TemplateSelectionKind.Template : TemplateSelectionKind.Effect,
+                SessionStartModeFormat.Photo => TemplateSelectionKind.Template,
+                SessionStartModeFormat.Gif => IsTemplateNeeded ? TemplateSelectionKind.Template : TemplateSelectionKind.Effect,
                 SessionStartModeFormat.Video or SessionStartModeFormat.Boomerang =>
                     (IsTemplateNeeded || !IsVideoPrintTemplateNeeded) ? TemplateSelectionKind.Effect : TemplateSelectionKind.VideoPrint,
                 _ => TemplateSelectionKind.Template,
@@ -307,8 +307,8 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
 
             // Once print preparation is past, a prompt is needed only while the processor is
             // waiting for one. A completed session or a missing processor always gives false.
-            if (session.ProcessStatus > SessionProcessStatus.SessionPrintPrepareCompleted)
-                return session.ProcessStatus == SessionProcessStatus.SessionCompleted ? false : (_currentSessionProcessor?.IsWaitingForInteractivePrompt() ?? false);
+            if (session.ProcessStatus > SessionProcessStatus.PreviewReady)
+                return session.ProcessStatus == SessionProcessStatus.Completed ? false : (_currentSessionProcessor?.IsWaitingForInteractivePrompt() ?? false);
 
             if (session.ResultMediaPrepareStarted) // render timeout - after render we do not need interactive prompt anymore
                 return false;
@@ -369,7 +369,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
                 return false;
 
             // Check if after-capture timing is selected
-            if (_settingsService.GetValue<PageTimingOption>("CaptureLeadTiming") != PageTimingOption.AfterCapture)
+            if (_settingsService.GetValue<PageTimingOption>("CaptureLeadTiming") != PageTimingOption.AtSharingScreen)
                 return false;
 
             // Check if this session has lead form with after-capture timing
@@ -378,7 +378,7 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
 
             // Both the global timing setting and the session's own timing must be AfterCapture for
             // the form to show here.
-            if (session.LeadFormOptions.TimingOption != PageTimingOption.AfterCapture)
+            if (session.LeadFormOptions.TimingOption != PageTimingOption.AtSharingScreen)
                 return false;
 
             // Check if already submitted

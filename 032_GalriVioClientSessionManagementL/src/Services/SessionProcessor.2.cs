@@ -342,8 +342,8 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
 
         private void RequestCaptureRetry()
         {
-            // The result code is reset to View and saved before listeners are told to retry.
-            _session.ResultCode = SessionResultCode.View;
+            // The result code is reset to None and saved before listeners are told to retry.
+            _session.ResultCode = SessionResultCode.None;
             _sessionRepository.Update(_session, false);
             CaptureRetryRequested?.Invoke(this, _session);
         }

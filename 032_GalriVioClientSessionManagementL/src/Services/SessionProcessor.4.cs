@@ -366,16 +366,16 @@ public partial class SessionProcessor : INotifyPropertyChanged
 
             _session.LoadingPreviewImageLocalId = image.LocalId;
 
-            //if preview image render completed earlier than result, update session status to PreviewRenderCompleted phase
-            if(_session.ProcessStatus != SessionProcessStatus.RenderCompleted)
+            //if preview image render completed earlier than result, update session status to PreviewReady phase
+            if(_session.ProcessStatus != SessionProcessStatus.Completed)
             {
-                _session.ProcessStatus = SessionProcessStatus.PreviewRenderCompleted;
+                _session.ProcessStatus = SessionProcessStatus.PreviewReady;
                 dtPreviewCompleted = DateTime.UtcNow;
 
                 PreviewRenderCompleted?.Invoke(this, _session);
             }
 
-            // SessionProcessStatus changed above (Preview/RenderCompleted); persist so
+            // SessionProcessStatus changed above (PreviewReady); persist so
             // other instances and reloads read the current phase.
             _sessionRepository.Update(_session);
         }

@@ -348,7 +348,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 if (!(_session.PaymentResults?.SessionPricePaid ?? false) &&
                     _session.PaymentOptions.FeaturePricingOption != FeaturePricingOption.PricePerFeature)
                 {
-                    if (_session.PaymentOptions?.PaymentTimingOption != PageTimingOption.DuringProcess)
+                    if (_session.PaymentOptions?.PaymentTimingOption != PageTimingOption.AtSharingScreen)
                     {
                         EventHandler<SessionPaymentResults>? paymentHandler = null;
 

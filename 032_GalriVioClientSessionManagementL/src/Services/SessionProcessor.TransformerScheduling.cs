@@ -474,7 +474,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 var paymentStepBlocking = session?.PaymentOptions?.PaymentActive == true &&
                     session.PaymentResults?.SessionPricePaid != true &&
                     session.PaymentOptions.FeaturePricingOption != FeaturePricingOption.NoCharge &&
-                    session.PaymentOptions.PaymentTimingOption != PageTimingOption.AfterCaptureBeforeProcess;
+                    session.PaymentOptions.PaymentTimingOption != PageTimingOption.AtSharingScreen;
 
                 var promptPending = IsInteractivePromptPending();
 

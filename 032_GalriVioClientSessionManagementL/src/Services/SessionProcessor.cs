@@ -133,7 +133,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
         }
 
         /// <summary>
-        /// Stays false until ProcessStatus reaches RenderCompleted. After that it compares the
+        /// Stays false until ProcessStatus reaches Completed. After that it compares the
         /// seconds since dtPreviewCompleted with the largest EstimatedGenerationTimeSeconds among
         /// the transformer jobs that are ProcessResult. For example, with estimates of 20 and 45
         /// seconds it turns true once more than 45 seconds have passed. With no such jobs the
@@ -146,7 +146,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             {
                 try
                 {
-                    if (_session.ProcessStatus < SessionProcessStatus.RenderCompleted) return false; // henüz tamamlanmadı
+                    if (_session.ProcessStatus < SessionProcessStatus.Completed) return false; // henüz tamamlanmadı
                     var elapsed = (DateTime.UtcNow - dtPreviewCompleted).TotalSeconds;
                     var maxEtaTemp = 0.0;
                     var foundTransformerMax = SafeMax(AllTransformerJobs().OfType<ProcessResult>());
@@ -352,9 +352,9 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
             _sessionRepository.Update(_session, skipChangeTracking: true);
 
             GalriVio.UserDataLibrary.Core.Models.Dto.MediaType mediaType;
-            // Interactive and Gif sessions capture photos; every other start format captures
+            // Photo and Gif sessions capture photos; every other start format captures
             // video.
-            if (_session.SessionStartFormat == SessionStartModeFormat.Interactive || _session.SessionStartFormat == SessionStartModeFormat.Gif)
+            if (_session.SessionStartFormat == SessionStartModeFormat.Photo || _session.SessionStartFormat == SessionStartModeFormat.Gif)
                 mediaType = GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Image;
             else
                 mediaType = GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Video;

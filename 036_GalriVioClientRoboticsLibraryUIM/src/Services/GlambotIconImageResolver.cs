@@ -68,13 +68,13 @@ public sealed class GlambotIconImageResolver
         {
             var local = localId > 0 ? _images.GetFile(localId) : null;
             if (local != null && (string.IsNullOrEmpty(cloud) || local.CloudId == cloud)) // farkli bulut kimligi: ayni yerel ID baska dosya
-                return _media.GetMediaSrc(local.LocalId, FileType.ProfilePicture);
+                return _media.GetMediaSrc(local.LocalId, FileType.Image);
 
             if (!string.IsNullOrEmpty(cloud))
             {
                 var byCloud = _images.GetFileByCloudId(cloud);
                 if (byCloud != null)
-                    return _media.GetMediaSrc(byCloud.LocalId, FileType.ProfilePicture);
+                    return _media.GetMediaSrc(byCloud.LocalId, FileType.Image);
 
                 // Add returns false for an id that is already pulling, so repeated renders start
                 // only one pull.

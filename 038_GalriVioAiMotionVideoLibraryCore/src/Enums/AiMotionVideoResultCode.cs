@@ -90,22 +90,11 @@ namespace GalriVio.AiMotionVideoLibrary.Core.Enums
         FeatureNotInPlan,
         [Description("The input or output was rejected by the content safety filter.")]
         ContentRejected,
-        AiMotionVideoCloudSyncService_GenerationFailed,
-        AiMotionVideoCloudSyncService_IsRunningNotCheckedEnough,
         AiMotionVideoCloudSyncService_OtherRequestAlreadyRunning,
         AiMotionVideoCloudSyncService_ResultIsError,
-        AiMotionVideoResponse_GeneralAiMotionVideoError_PrimaryEntityNotFound,
-        AiMotionVideoResultCloudSyncService_EntityNotFound,
         AiMotionVideoResultCloudSyncService_GenerateResult_LocalTimeout,
-        AiMotionVideoResultService_EntityNotFound,
-        Completed,
-        ContentPolicyRejected,
-        ItemDeleted,
-        ItemNotFound,
-        ItemVersionConflict,
         None,
-        PreTransformFailed,
-        UserNotAuthorized
+        PreTransformFailed
         
         
         

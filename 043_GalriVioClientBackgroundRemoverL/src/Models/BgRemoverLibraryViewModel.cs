@@ -81,7 +81,7 @@ public class BgRemoverLibraryViewModel : ObservableObject, IGalleryItemBase
 
     public FileType FileType
     {
-        get => FileType.Png;
+        get => FileType.Image;
     }
 
     public bool ShowTitle => !string.IsNullOrEmpty(Title);

@@ -37,7 +37,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
             BackgroundRemoverModel>
             ResultRepository => _resultService.ResultRepository;
 
-        protected override BackgroundRemoverResultCode NotFoundResultCode => BackgroundRemoverResultCode.NotFound;
+        protected override BackgroundRemoverResultCode NotFoundResultCode => BackgroundRemoverResultCode.ResultNotFound;
 
         public BackgroundRemoverResultCloudSyncService(
             BackgroundRemoverResultService resultService,
@@ -63,7 +63,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
             ChromeKeyParameters,
             BackgroundRemoverModel>
             ResultService => _resultService;
-        protected override BackgroundRemoverResultCode GenerationFailedResultCode => BackgroundRemoverResultCode.GenerationFailed;
+        protected override BackgroundRemoverResultCode GenerationFailedResultCode => BackgroundRemoverResultCode.TaskFailed;
 
         /// <summary>
         /// Treat both Queued and Timeout as non-failures
@@ -77,11 +77,11 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
             || code == BackgroundRemoverResultCode.GetResultTimeout;
 
         /// <summary>
-        /// Only GenerationFailed and AccessDenied are terminal. Other failure codes, such as
-        /// NotFound, are not treated as terminal here.
+        /// Only TaskFailed and NotAuthorized are terminal. Other failure codes, such as
+        /// ResultNotFound, are not treated as terminal here.
         /// </summary>
         protected override bool IsTerminalFailureCode(BackgroundRemoverResultCode code) 
-            => code == BackgroundRemoverResultCode.GenerationFailed || code == BackgroundRemoverResultCode.AccessDenied;
+            => code == BackgroundRemoverResultCode.TaskFailed || code == BackgroundRemoverResultCode.NotAuthorized;
 
         protected override double GetEstimatedGenerationTimeSeconds(BackgroundRemoverGenerateResultLocalEntity entity)
         {
@@ -99,10 +99,10 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
             if (entity.Request.Data.Type == BackgroundRemoverModelType.Offline)
             {
                 var resultEntity = _fileTypeMapper.GetMediaProcessorService(MediaType.Image).GetByLocalId(entity.InputMediaLocalId);
-                // A missing input image ends the offline attempt with NotFound and does not fall
+                // A missing input image ends the offline attempt with ResultNotFound and does not fall
                 // back to the cloud.
                 if (!resultEntity.Success) 
-                    return new GenerateCreateResponse(false, default(HttpStatusCode), BackgroundRemoverResultCode.NotFound, "Input media not found", null);
+                    return new GenerateCreateResponse(false, default(HttpStatusCode), BackgroundRemoverResultCode.ResultNotFound, "Input media not found", null);
                 string key = entity.Request.InputParameters.KeyColorHex;
                 int threasHold = entity.Request.InputParameters.ThreasHold;
                 var imageResult = new MediaData();

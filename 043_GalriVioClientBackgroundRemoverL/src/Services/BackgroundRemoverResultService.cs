@@ -44,7 +44,7 @@ public class BackgroundRemoverResultService
     public ObservableCollection<IGalleryItemBase> AllGreenScreenResults { get; } = new ObservableCollection<IGalleryItemBase>();
     public override BackgroundRemoverResultRepository ResultRepository => _resultRepository;
     public override BackgroundRemoverResultCode NotFoundResultCode => BackgroundRemoverResultCode.ResultNotFound;
-    public override BackgroundRemoverResultCode SuccessResultCode => BackgroundRemoverResultCode.Completed;
+    public override BackgroundRemoverResultCode SuccessResultCode => BackgroundRemoverResultCode.Success;
     public BackgroundRemoverResultService(
         BackgroundRemoverResultRepository resultRepository,
         ImageProcessorLocalService imageService,
@@ -67,7 +67,7 @@ public class BackgroundRemoverResultService
 
     private void ResultRepository_ResultCompleted(object? sender, BackgroundRemoverGenerateResultLocalEntity e)
     {
-        if (e.ResultCode == BackgroundRemoverResultCode.Completed)
+        if (e.ResultCode == BackgroundRemoverResultCode.Success)
         {
             AddToAllResults(e);
         }

@@ -76,7 +76,7 @@ public sealed class BackgroundRemoverSessionTransformer
     /// Only these two codes count as hard failures.
     /// </summary>
     protected override bool IsHardFailure(BackgroundRemoverResultCode code)
-        => code == BackgroundRemoverResultCode.BackendGenerationFailed
+        => code == BackgroundRemoverResultCode.TaskFailed
            || code == BackgroundRemoverResultCode.GenerationFailedUnexpected;
 
     protected override MediaLocalEntity? ResolveResultMedia(

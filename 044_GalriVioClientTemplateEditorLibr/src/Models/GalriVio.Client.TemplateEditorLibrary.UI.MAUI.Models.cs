@@ -32,7 +32,7 @@ namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Models
         /// background.
         /// </summary>
         [JsonPropertyName("backgroundColor")]
-        public ColorSettingEntry BackgroundColor { get; set; } = new ColorSettingEntry { Color1 = "#FFFFFF", Color2 = "#FFFFFF", FillType = ColorFillType.Solid, GradientType = ColorGradientType.None };
+        public ColorSettingEntry BackgroundColor { get; set; } = new ColorSettingEntry { Color1 = "#FFFFFF", Color2 = "#FFFFFF", FillType = ColorFillType.Solid, GradientType = ColorGradientType.Linear };
 
         [JsonPropertyName("layers")]
         public List<AkTemplateLayer> Layers { get; set; } = new();

@@ -426,7 +426,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.UI.MAUI.Services
             // Only a positive LocalId reaches the media server; otherwise the caller falls back.
             if (entity.LocalId <= 0) return null;
 
-            return _mediaServer.GetMediaSrc(entity.LocalId, MediaType.Logo);
+            return _mediaServer.GetMediaSrc(entity.LocalId, MediaType.Image);
         }
     }
 }

@@ -155,7 +155,7 @@ namespace GalriVio.Client.UserDataLibrary.Services
                     // Only a stale-version rejection on the first attempt loops back; the next
                     // pass re-reads the list and its VersionNumber. Any other failure, or a second
                     // conflict, returns at once.
-                    if (response?.ResultCode == UserDataResultCode.NoObjectFoundWithSpecifiedVersionNumber && attempt == 0)
+                    if (response?.ResultCode == UserDataResultCode.Conflict && attempt == 0)
                     {
                         continue; // version raced — re-read and retry once
                     }

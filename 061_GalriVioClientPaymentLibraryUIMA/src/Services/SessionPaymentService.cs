@@ -390,11 +390,11 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
         private static string PlatformErrorText(GalriVio.PaymentLibrary.Core.Models.Platform.PaymentResponseBase resp)
             => resp.ResultCode switch
             {
-                GalriVio.PaymentLibrary.Core.Enums.PaymentResultCode.ProviderNotActive =>
+                GalriVio.PaymentLibrary.Core.Enums.PaymentResultCode.NotConfigured =>
                     "GalriVio payments are not active yet.",
                 GalriVio.PaymentLibrary.Core.Enums.PaymentResultCode.UnsupportedCurrency =>
                     "This currency is not supported by GalriVio payments.",
-                GalriVio.PaymentLibrary.Core.Enums.PaymentResultCode.BelowMinimumAmount =>
+                GalriVio.PaymentLibrary.Core.Enums.PaymentResultCode.InvalidAmount =>
                     "The payment amount is below the minimum for this currency.",
                 GalriVio.PaymentLibrary.Core.Enums.PaymentResultCode.ReaderNotFound =>
                     "The card reader was not found. Please check the payment settings.",
@@ -407,10 +407,10 @@ namespace GalriVio.Client.PaymentLibrary.UI.MAUI.Services
         private (int PrintCount, int DownloadCount) NormalizePaymentCounts(PaymentRequest request)
         {
             var option = CurrentSession?.PaymentOptions?.FeaturePricingOption ?? default;
-            bool printActive = option == FeaturePricingOption.PrintForFree
-                               || option == FeaturePricingOption.BothFree;
-            bool downloadActive = option == FeaturePricingOption.DownloadForFree
-                                  || option == FeaturePricingOption.BothFree;
+            bool printActive = option == FeaturePricingOption.PrintOnly
+                               || option == FeaturePricingOption.PrintDownload;
+            bool downloadActive = option == FeaturePricingOption.DownloadOnly
+                                  || option == FeaturePricingOption.PrintDownload;
             return (printActive ? request.PrintCount : 0, downloadActive ? request.DownloadCount : 0);
         }
 

@@ -32,10 +32,10 @@ public class AiMotionVideoCloudSyncService : BaseVersionControlCloudSyncService<
     protected override CloudSyncableRepository<AiMotionVideoLocalEntity> EntityRepository
         => _aiMotionVideoService.AiMotionVideoRepository;
 
-    protected override AiMotionVideoResultCode ConflictResultCode => AiMotionVideoResultCode.ItemVersionConflict;
-    protected override AiMotionVideoResultCode NotFoundResultCode => AiMotionVideoResultCode.ItemNotFound;
-    protected override AiMotionVideoResultCode UnauthorizedResultCode => AiMotionVideoResultCode.UserNotAuthorized;
-    protected override AiMotionVideoResultCode? DeletedResultCode => AiMotionVideoResultCode.ItemDeleted;
+    protected override AiMotionVideoResultCode ConflictResultCode => AiMotionVideoResultCode.Conflict;
+    protected override AiMotionVideoResultCode NotFoundResultCode => AiMotionVideoResultCode.AiMotionVideoNotFound;
+    protected override AiMotionVideoResultCode UnauthorizedResultCode => AiMotionVideoResultCode.Unauthorized;
+    protected override AiMotionVideoResultCode? DeletedResultCode => AiMotionVideoResultCode.Deleted;
 
     public AiMotionVideoCloudSyncService(
         AiMotionVideoService aiMotionVideoService,

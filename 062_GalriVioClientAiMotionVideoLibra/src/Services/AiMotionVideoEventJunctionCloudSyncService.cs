@@ -99,7 +99,7 @@ public class AiMotionVideoEventJunctionCloudSyncService : BaseStandardJunctionCl
             Success = response.Success,
             Dto = response.Junc,
             StatusCode = response.StatusCode,
-            RelatedEntityMissing = response.ResultCode == AiMotionVideoResultCode.AiMotionVideoResponse_GeneralAiMotionVideoError_PrimaryEntityNotFound
+            RelatedEntityMissing = response.ResultCode == AiMotionVideoResultCode.AiMotionVideoNotFound
         };
     }
 
@@ -112,7 +112,7 @@ public class AiMotionVideoEventJunctionCloudSyncService : BaseStandardJunctionCl
             Success = response.Success,
             Dto = response.Junc,
             StatusCode = response.StatusCode,
-            RelatedEntityMissing = response.ResultCode == AiMotionVideoResultCode.AiMotionVideoResponse_GeneralAiMotionVideoError_PrimaryEntityNotFound
+            RelatedEntityMissing = response.ResultCode == AiMotionVideoResultCode.AiMotionVideoNotFound
         };
     }
 
@@ -125,7 +125,7 @@ public class AiMotionVideoEventJunctionCloudSyncService : BaseStandardJunctionCl
             Success = response.Success,
             Dto = response.Junc,
             StatusCode = response.StatusCode,
-            RelatedEntityMissing = response.ResultCode == AiMotionVideoResultCode.AiMotionVideoResponse_GeneralAiMotionVideoError_PrimaryEntityNotFound
+            RelatedEntityMissing = response.ResultCode == AiMotionVideoResultCode.AiMotionVideoNotFound
         };
     }
 

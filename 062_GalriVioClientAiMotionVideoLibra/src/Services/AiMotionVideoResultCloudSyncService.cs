@@ -26,7 +26,7 @@ public class AiMotionVideoResultCloudSyncService
 {
     readonly AiMotionVideoResultService _resultService;
     protected override MediaTransformerResultRepository<AiMotionVideoGenerateResultLocalEntity, AiMotionVideoGenerateResultDto, AiMotionVideoGenerateRunRequest, AiMotionVideoResultCode, AiMotionVideoGenerateInputParameters, AiMotionVideoDtoModel> ResultRepository { get => _resultService.ResultRepository; }
-    protected override AiMotionVideoResultCode NotFoundResultCode { get => AiMotionVideoResultCode.AiMotionVideoResultCloudSyncService_EntityNotFound; }
+    protected override AiMotionVideoResultCode NotFoundResultCode { get => AiMotionVideoResultCode.ResultNotFound; }
 
     public AiMotionVideoResultCloudSyncService(AiMotionVideoResultService resultService, ILogger<AiMotionVideoResultCloudSyncService> logger, IApiClientService apiClientService, IAuthReadOnly authService)
      : base(logger, apiClientService, authService)
@@ -43,15 +43,15 @@ public class AiMotionVideoResultCloudSyncService
 
 
     protected override BaseMediaTransformerResultService<AiMotionVideoGenerateResultLocalEntity, AiMotionVideoGenerateResultDto, AiMotionVideoGenerateRunRequest, AiMotionVideoResultCode, AiMotionVideoGenerateInputParameters, AiMotionVideoDtoModel> ResultService { get => _resultService; }
-    protected override AiMotionVideoResultCode GenerationFailedResultCode { get => AiMotionVideoResultCode.AiMotionVideoCloudSyncService_GenerationFailed; }
+    protected override AiMotionVideoResultCode GenerationFailedResultCode { get => AiMotionVideoResultCode.TaskFailed; }
     /// <summary>
-    /// Running-not-checked-enough and another-request-already-running are grouped with Success and
+    /// Processing and another-request-already-running are grouped with Success and
     /// None as non-failure codes.
     /// </summary>
     protected override bool IsNonFailureCode(AiMotionVideoResultCode code) =>
      code == AiMotionVideoResultCode.Success ||
      code == AiMotionVideoResultCode.None ||
-     code == AiMotionVideoResultCode.AiMotionVideoCloudSyncService_IsRunningNotCheckedEnough ||
+     code == AiMotionVideoResultCode.Processing ||
      code == AiMotionVideoResultCode.AiMotionVideoCloudSyncService_OtherRequestAlreadyRunning;
 
     /// <summary>
@@ -59,7 +59,7 @@ public class AiMotionVideoResultCloudSyncService
     /// nor terminal.
     /// </summary>
     protected override bool IsTerminalFailureCode(AiMotionVideoResultCode code) =>
-     code == AiMotionVideoResultCode.AiMotionVideoCloudSyncService_GenerationFailed ||
+     code == AiMotionVideoResultCode.TaskFailed ||
      code == AiMotionVideoResultCode.AiMotionVideoCloudSyncService_ResultIsError;
 
     /// <summary>

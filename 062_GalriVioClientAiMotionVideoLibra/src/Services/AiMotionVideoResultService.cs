@@ -23,7 +23,7 @@ public class AiMotionVideoResultService
     readonly ImageProcessorLocalService _imageService;
 
     public override AiMotionVideoResultRepository ResultRepository => _resultRepository;
-    public override AiMotionVideoResultCode NotFoundResultCode => AiMotionVideoResultCode.AiMotionVideoResultService_EntityNotFound;
+    public override AiMotionVideoResultCode NotFoundResultCode => AiMotionVideoResultCode.ResultNotFound;
     public override AiMotionVideoResultCode SuccessResultCode => AiMotionVideoResultCode.Success;
 
     public AiMotionVideoResultService(AiMotionVideoResultRepository resultRepository, IVideoProcessorService videoProcessorLocalService, ImageProcessorLocalService imageService)

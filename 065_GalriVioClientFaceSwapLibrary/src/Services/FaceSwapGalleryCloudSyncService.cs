@@ -28,10 +28,10 @@ public class FaceSwapGalleryCloudSyncService : BaseVersionControlCloudSyncServic
     /// <summary>
     /// These codes tell the base class how to classify each server outcome for galleries.
     /// </summary>
-    protected override FaceSwapResultCode ConflictResultCode => FaceSwapResultCode.GalleryVersionConflict;
+    protected override FaceSwapResultCode ConflictResultCode => FaceSwapResultCode.Conflict;
     protected override FaceSwapResultCode NotFoundResultCode => FaceSwapResultCode.GalleryNotFound;
-    protected override FaceSwapResultCode UnauthorizedResultCode => FaceSwapResultCode.GalleryAccessDenied;
-    protected override FaceSwapResultCode? DeletedResultCode => FaceSwapResultCode.GalleryDeleted;
+    protected override FaceSwapResultCode UnauthorizedResultCode => FaceSwapResultCode.Unauthorized;
+    protected override FaceSwapResultCode? DeletedResultCode => FaceSwapResultCode.Deleted;
 
     public FaceSwapGalleryCloudSyncService(
         FaceSwapGalleryService galleryService,

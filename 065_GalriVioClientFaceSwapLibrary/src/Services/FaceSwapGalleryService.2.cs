@@ -241,7 +241,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 _pushMediaSync.AttachPushHandler(
                     media: image,
                     entityLocalId: galleryLocalId,
-                    mediaType: GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Regular,
+                    mediaType: GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Image,
                     onCloudIdReady: cloudId =>
                     {
                         // The gallery is read again by id rather than captured, because the cloud
@@ -391,7 +391,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             // local row is finalized. Any other 4xx is finalized too, because resending the same
             // request would get the same rejection. 5xx and transport failures leave the gallery
             // in its deletion-requested state.
-            if (result.Success || result.ResultCode == FaceSwapResultCode.FaceSwapGalleryNotFound)
+            if (result.Success || result.ResultCode == FaceSwapResultCode.GalleryNotFound)
             {
                 FinalizeLocalDelete(gallery);
             }

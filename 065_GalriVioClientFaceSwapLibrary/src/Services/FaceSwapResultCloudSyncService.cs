@@ -21,9 +21,9 @@ public class FaceSwapResultCloudSyncService : MediaTransformerResultBaseCloudSyn
     protected override BaseMediaTransformerResultService<FaceSwapGenerateResultLocalEntity, FaceSwapGenerateResultDto, FaceSwapGenerateRunRequest, FaceSwapResultCode, FaceSwapGenerateInputParameters, FaceSwapTargetDtoModel> ResultService => _resultService;
     protected override MediaTransformerResultRepository<FaceSwapGenerateResultLocalEntity, FaceSwapGenerateResultDto, FaceSwapGenerateRunRequest, FaceSwapResultCode, FaceSwapGenerateInputParameters, FaceSwapTargetDtoModel> ResultRepository => _resultService.ResultRepository;
     /// <summary>
-    /// NotDefined doubles as the not-found code, matching FaceSwapResultService.
+    /// ResultNotFound doubles as the not-found code, matching FaceSwapResultService.
     /// </summary>
-    protected override FaceSwapResultCode NotFoundResultCode => FaceSwapResultCode.NotDefined;
+    protected override FaceSwapResultCode NotFoundResultCode => FaceSwapResultCode.ResultNotFound;
     public FaceSwapResultCloudSyncService(FaceSwapResultService resultService, ILogger<FaceSwapResultCloudSyncService> logger, IApiClientService apiClientService, IAuthReadOnly authService)
         : base(logger, apiClientService, authService)
     {
@@ -34,20 +34,20 @@ public class FaceSwapResultCloudSyncService : MediaTransformerResultBaseCloudSyn
     }
 
     protected override FaceSwapResultCode TimeoutResultCode => FaceSwapResultCode.GenerationTimedOut;
-    protected override FaceSwapResultCode GenerationFailedResultCode => FaceSwapResultCode.GenerationFailed;
+    protected override FaceSwapResultCode GenerationFailedResultCode => FaceSwapResultCode.GenerateRunFailed;
 
     /// <summary>
     /// Pending is not a failure, so a job that is still generating is not treated as failed.
     /// </summary>
     protected override bool IsNonFailureCode(FaceSwapResultCode code)
-        => code == FaceSwapResultCode.NoError || code == FaceSwapResultCode.Pending;
+        => code == FaceSwapResultCode.Success || code == FaceSwapResultCode.Pending;
 
     /// <summary>
     /// Only these three codes count as terminal failures. GenerationTimedOut is not among them.
     /// </summary>
     protected override bool IsTerminalFailureCode(FaceSwapResultCode code)
-        => code == FaceSwapResultCode.GenerationFailed
-        || code == FaceSwapResultCode.BadRequestError
+        => code == FaceSwapResultCode.GenerateRunFailed
+        || code == FaceSwapResultCode.RequestIsNotValid
         || code == FaceSwapResultCode.TransformerNotSupportAudio;
 
     protected override double GetEstimatedGenerationTimeSeconds(FaceSwapGenerateResultLocalEntity entity)

@@ -19,10 +19,10 @@ public class FaceSwapResultService : BaseMediaTransformerResultService<FaceSwapG
     private readonly ImageProcessorLocalService _imageService;
     public override FaceSwapGenerateResultRepository ResultRepository => _resultRepository;
     /// <summary>
-    /// NotDefined doubles as the not-found code, and the cloud sync service uses the same value.
+    /// ResultNotFound doubles as the not-found code, and the cloud sync service uses the same value.
     /// </summary>
-    public override FaceSwapResultCode NotFoundResultCode => FaceSwapResultCode.NotDefined;
-    public override FaceSwapResultCode SuccessResultCode => FaceSwapResultCode.NoError;
+    public override FaceSwapResultCode NotFoundResultCode => FaceSwapResultCode.ResultNotFound;
+    public override FaceSwapResultCode SuccessResultCode => FaceSwapResultCode.Success;
 
     public FaceSwapResultService(FaceSwapGenerateResultRepository resultRepository, ImageProcessorLocalService imageService)
         : base(imageService)

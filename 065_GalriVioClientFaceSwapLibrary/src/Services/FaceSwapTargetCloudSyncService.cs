@@ -58,7 +58,7 @@ public class FaceSwapTargetCloudSyncService : BaseEntityCloudSyncService<FaceSwa
         {
             // A missing face is final: the target is reported as failed and is not requeued. Every
             // other failure is retried.
-            if (response.ResultCode == GalriVio.FaceSwapLibrary.Core.Enums.FaceSwapResultCode.ImageHasNoFace)
+            if (response.ResultCode == GalriVio.FaceSwapLibrary.Core.Enums.FaceSwapResultCode.NoFaceFound)
             {
                 _targetService.FaceSwapTargetGenerateFailed(target, response.ResultCode);
                 return;

@@ -897,7 +897,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                         ar = (double)img.Height / img.Width;
                     aspectRatioDict[img.LocalId] = ar;
 
-                    var thumb = img.Variants?.FirstOrDefault(v => v.VariantType == ImageVariantType.Thumbs150x150);
+                    var thumb = img.Variants?.FirstOrDefault(v => v.VariantType == ImageVariantType.Thumb);
                     if (thumb != null && !string.IsNullOrEmpty(thumb.LocalPath))
                     {
                         // The thumbnail path is rebuilt from the file name under the current

@@ -184,7 +184,7 @@ public class AiVideoTab : ComponentBase, IDisposable
                 ? ""
                 : isVideo
                     ? MediaHelper.GetVideoCoverSrc(video.MediaLocalId)
-                    : MediaHelper.GetMediaSrc(video.MediaLocalId, FileType.Thumbnail);
+                    : MediaHelper.GetMediaSrc(video.MediaLocalId, FileType.Image);
             // The stream URL goes into data-video only for video media. Otherwise the attribute is
             // an empty string.
             string videoUrl = isVideo ? MediaHelper.GetVideoStreamUrl(video.MediaLocalId) : "";

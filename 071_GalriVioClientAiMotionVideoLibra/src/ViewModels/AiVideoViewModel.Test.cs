@@ -217,7 +217,7 @@ public partial class AiVideoViewModel
             _testVideoErrorResultCode = result.ResultCode.ToString();
             TestVideoState = "error";
             TestVideoErrorMessage = result.Message ?? "";
-            _testVideoContentRejected = result.ResultCode == AiMotionVideoResultCode.ContentPolicyRejected;
+            _testVideoContentRejected = result.ResultCode == AiMotionVideoResultCode.ContentRejected;
         }
         // The job is completed whether or not this run is still the one on screen.
         CompleteTestJob(job, result, result.ResultCode.ToString(), result.Message ?? "", isCurrentRun);

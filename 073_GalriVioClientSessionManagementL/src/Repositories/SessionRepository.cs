@@ -139,7 +139,7 @@ public class SessionRepository : CloudSyncableVersionControlRepository<SessionRe
     }
 
     /// <summary>
-    /// Gallery rule: visible on device, ready to use, at least uploaded, with a successful or unknown result code,
+    /// Gallery rule: visible on device, ready to use, at least PreviewReady, with a successful or no recorded (None) result code,
     /// and either a produced result with a last result media or a preview image.
     /// Ordered by UpdatedTime, newest first, then by LocalId.
     /// </summary>
@@ -151,15 +151,15 @@ public class SessionRepository : CloudSyncableVersionControlRepository<SessionRe
                 if (x.HiddenOnDevice) return false;
                 if (x.NotReadyToUse) return false;
 
-                // This compares enum values, so every status declared at or after Uploaded passes.
-                if (x.ProcessStatus < SessionProcessStatus.Uploaded) return false;
+                // This compares enum values, so every status declared at or after PreviewReady passes.
+                if (x.ProcessStatus < SessionProcessStatus.PreviewReady) return false;
 
-                // Unknown is accepted as well as Success.
-                if (x.ResultCode is not (SessionResultCode.Success or SessionResultCode.Unknown)) return false;
+                // None is accepted as well as Success.
+                if (x.ResultCode is not (SessionResultCode.Success or SessionResultCode.None)) return false;
 
                 // Only the last result media is checked; a null ResultMedias makes the comparison
                 // false, so such a session shows only if it has a preview image.
-                return (x.ProcessStatus == SessionProcessStatus.ResultProduced && x.ResultMedias?.LastOrDefault()?.LocalId > 0)
+                return (x.ProcessStatus == SessionProcessStatus.Completed && x.ResultMedias?.LastOrDefault()?.LocalId > 0)
                     || x.LoadingPreviewImageLocalId > 0;
             })
             .OrderByDescending(x => x.UpdatedTime)
@@ -172,7 +172,7 @@ public class SessionRepository : CloudSyncableVersionControlRepository<SessionRe
         return WithConnectionLock(() => {
             var sessions = _collection.Find(x =>
                     x.NotReadyToUse != true &&
-                    x.ProcessStatus == SessionProcessStatus.ResultProduced &&
+                    x.ProcessStatus == SessionProcessStatus.Completed &&
                     x.ResultCode == SessionResultCode.Success &&
                     x.EventLocalId == eventLocalId &&
                     !x.Deleted)
@@ -203,7 +203,7 @@ public class SessionRepository : CloudSyncableVersionControlRepository<SessionRe
     {
         return WithConnectionLock(() =>
         {
-            var sessions = _collection.Find(x => x.NotReadyToUse != true && x.ProcessStatus == SessionProcessStatus.ResultProduced && !x.Deleted)
+            var sessions = _collection.Find(x => x.NotReadyToUse != true && x.ProcessStatus == SessionProcessStatus.Completed && !x.Deleted)
                 .OrderByDescending(x => x.GeneratedTime)
                 .ToList();
 
@@ -231,7 +231,7 @@ public class SessionRepository : CloudSyncableVersionControlRepository<SessionRe
     private SessionResultEntity GetNewest()
     {
         SessionResultEntity result = _collection
-            .Find(x => x.NotReadyToUse != true && x.ProcessStatus == SessionProcessStatus.ResultProduced && !x.Deleted)
+            .Find(x => x.NotReadyToUse != true && x.ProcessStatus == SessionProcessStatus.Completed && !x.Deleted)
             .OrderByDescending(x => x.GeneratedTime)
             .FirstOrDefault();
 

@@ -58,7 +58,6 @@ public enum UserDataResultCode
 
     [Description("Document not found")]
     DocumentNotFound,
-    NoObjectFoundWithSpecifiedVersionNumber,
     None,
 }
 
@@ -73,17 +72,7 @@ public enum FileType
     Document,
     Pdf,
     Audio,
-    Archive,
-    Aisk,
-    Background,
-    Media,
-    Png,
-    ProfilePicture,
-    Thumbnail,
-    UploadImage,
-    VideoTracker,
-    Xml,
-    insiderImage,
+    Archive
 }
 
 public enum MediaDisplayMode

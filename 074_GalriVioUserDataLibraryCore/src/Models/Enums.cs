@@ -30,5 +30,4 @@ public enum FontWeightType
     Black = 4,
     [Description("Normal")]
     Normal = 5,
-    ExtraBold = 6,
 }

@@ -77,14 +77,9 @@ namespace GalriVio.BackgroundRemoverLibrary.Core.Enums
         ImageImportFailed = 37,
         [Description("The input or output was rejected by the content safety filter.")]
         ContentRejected = 38,
-        AccessDenied = 39,
-        BackendGenerationFailed = 40,
-        Completed = 41,
-        GenerationFailed = 42,
         GenerationFailedUnexpected = 43,
         GetResultTimeout = 44,
         None = 45,
-        NotFound = 46,
         Queued = 47,
         Timeout = 48,
     }

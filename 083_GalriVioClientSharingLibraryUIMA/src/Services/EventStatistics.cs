@@ -57,7 +57,7 @@ namespace GalriVio.Client.SharingLibrary.UI.MAUI.Services
         {
             // Only fully completed sessions raise a notice, so intermediate status updates stay
             // silent.
-            if (e != null && e.ProcessStatus == SessionProcessStatus.FullyCompleted)
+            if (e != null && e.ProcessStatus == SessionProcessStatus.Completed)
             {
                 // Every notice carries -1 rather than an event id, so subscribers cannot tell
                 // which event changed.

@@ -28,11 +28,11 @@ public class AiEffectResultResponse : AiEffectResponse
     }
 
     /// <summary>
-    /// Shorthand for a stored successful generation: GenerationSucceeded, HTTP 200, carrying the
+    /// Shorthand for a stored successful generation: Success, HTTP 200, carrying the
     /// result entity.
     /// </summary>
     public static AiEffectResultResponse SuccessResponse(AiEffectGenerateResultLocalEntity result, DateTime dtStart) =>
-        new(AiEffectResultCode.GenerationSucceeded, true, HttpStatusCode.OK, dtStart)
+        new(AiEffectResultCode.Success, true, HttpStatusCode.OK, dtStart)
         {
             AiEffectResult = result
         };

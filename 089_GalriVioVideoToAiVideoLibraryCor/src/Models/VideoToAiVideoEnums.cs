@@ -12,10 +12,7 @@ public enum VideoToAiVideoQuality
 {
     Default = 0,
     Res720p = 1,
-    Res1080p = 2,
-    None = 3,
-    P720p = 4,
-    P1080p = 5
+    Res1080p = 2
 }
 
 /// <summary>

@@ -1,4 +1,5 @@
 // Stands in for MAUI Essentials' Windows platform start-up: hands this machine's implementations to MAUI's internal setters.
+// Call it on the UI thread, inside its message loop: that thread becomes MainThread.
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -26,6 +27,11 @@ public static class EssentialsPlatform
         Set(typeof(FilePicker), "SetDefault", new FilePickerImplementation());
         Set(typeof(Share), "SetDefault", new ShareImplementation());
         Set(typeof(Connectivity), "SetCurrent", new ConnectivityImplementation());
+
+        int uiThread = Environment.CurrentManagedThreadId;
+        var uiDispatcher = Dispatching.Dispatcher.GetForCurrentThread()!;
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null,
+            [(Func<bool>)(() => Environment.CurrentManagedThreadId == uiThread), (Action<Action>)(action => uiDispatcher.Dispatch(action))]);
     }
 
     static void Set(Type essential, string setter, object implementation) =>

@@ -63,7 +63,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Models.Entities
 
         [TrackedContent]
         public double? OverridePrintPrice { get; set; } = 0;
-        public CoverImageOptionType SelectedCoverImageOptionType => LoadedCoverImageLocalId > 0 ? CoverImageOptionType.LoadCoverImage : CoverImageOptionType.SelectCoverImage;
+        public CoverImageOptionType SelectedCoverImageOptionType => LoadedCoverImageLocalId > 0 ? CoverImageOptionType.CustomImage : CoverImageOptionType.LatestRender;
         public double AspectRatio { get; set; } = 0;
 
         [TrackedContent]

@@ -266,7 +266,7 @@ public partial class BrowseLibraryModal : ComponentBase, IDisposable
                 var isVideoCard = card.MediaType == MediaType.Video;
                 // Video cards show their cover image. The stream URL goes into data-video for the
                 // hover preview JS, and photo cards get an empty data-video.
-                var srcUrl = isVideoCard ? MediaHelper.GetVideoCoverSrc(card.MediaLocalId) : MediaHelper.GetMediaSrc(card.MediaLocalId, card.FileType, ImageVariantType.Preview);
+                var srcUrl = isVideoCard ? MediaHelper.GetVideoCoverSrc(card.MediaLocalId) : MediaHelper.GetMediaSrc(card.MediaLocalId, card.FileType, ImageVariantType.Thumb);
                 var videoUrl = isVideoCard ? MediaHelper.GetVideoStreamUrl(card.MediaLocalId) : "";
                 __builder.OpenElement(115, "div");
                 __builder.AddAttribute(116, "class", "masonry-item template-card " + ((isSel) ? "browse-selected" : "") + " " + ((isAdded) ? "browse-added" : ""));

@@ -148,6 +148,9 @@ public partial class TemplateEditorViewModel : ObservableObject
         // id is loaded again.
         Interlocked.Increment(ref _editorSessionSeq);
         _lastManualSaveSnapshot = null;
+        // One editor instance serves every template: the undo history belongs to the one left.
+        _undoStack.Clear();
+        _redoStack.Clear();
         // The pending auto-save is cancelled before EditingTemplateId is replaced and the entity
         // is loaded.
         CancelPendingAutoSave();

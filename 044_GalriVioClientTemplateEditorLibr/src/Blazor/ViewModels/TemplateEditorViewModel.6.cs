@@ -365,8 +365,8 @@ public partial class TemplateEditorViewModel : ObservableObject
         // Resolve ImageData src to a local entity id so cloud sync can upload the actual image file.
         var imgEntity = _blazorMediaHelperService.GetEntity(bl.ImageData);
         // TextAlign and ObjectFit parse ignoring case (defaults Left and Cover).
-        // SelectedLeadAnswerNumber parses case-sensitively (default None). ImageAlignment None is
-        // stored as Free. An unresolved image stores ImageLocalId -1. A resolved video cloud id is
+        // SelectedLeadAnswerNumber parses case-sensitively (default NoQuestion). ImageAlignment is
+        // stored as is. An unresolved image stores ImageLocalId -1. A resolved video cloud id is
         // used only when non-empty; otherwise the layer's own value is kept.
         var entity = new BlazorTemplateLayer
         {
@@ -413,11 +413,11 @@ public partial class TemplateEditorViewModel : ObservableObject
             PoseIndex = bl.PoseIndex,
             AspectRatio = bl.AspectRatio,
             SelectedAiContentType = bl.SelectedAiContentType,
-            ImageAlignment = bl.ImageAlignment == AlignmentType.None ? AlignmentType.Free : bl.ImageAlignment,
+            ImageAlignment = bl.ImageAlignment == AlignmentType.Custom ? AlignmentType.Custom : bl.ImageAlignment,
             ChromeKeyColor = bl.ChromeKeyColor,
             ChromeKeyThreshold = bl.ChromeKeyThreshold,
             ClearBackground = bl.ClearBackground,
-            SelectedLeadAnswerNumber = Enum.TryParse<LeadAnswerType>(bl.SelectedLeadAnswerNumber, out var la) ? la : LeadAnswerType.None,
+            SelectedLeadAnswerNumber = Enum.TryParse<LeadAnswerType>(bl.SelectedLeadAnswerNumber, out var la) ? la : LeadAnswerType.NoQuestion,
             LayerSettingsJson = bl.LayerSettingsJsonRaw,
         };
 

@@ -1197,7 +1197,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
     }
     
     public bool IsCustomCoverImageVisible => 
-        SelectedCoverImageOptionType == CoverImageOptionType.ShowCustomImage;
+        SelectedCoverImageOptionType == CoverImageOptionType.CustomImage;
     
     public int CoverImageLocalId { get; set; }
     
@@ -1606,7 +1606,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
             var galleryLayer = Layers.FirstOrDefault(l => l.LayerType == AdvancedLayerType.GalleryButton);
             if (galleryLayer != null)
             {
-                var align = _settingsService?.GetValue<AlignmentType>("GalleryButtonAlignment") ?? AlignmentType.MiddleRight;
+                var align = _settingsService?.GetValue<AlignmentType>("GalleryButtonAlignment") ?? AlignmentType.CenterRight;
                 galleryLayer.SelectedAlignmentType = align;
             }
 

@@ -932,7 +932,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
 
         // Alignment and a fixed live-preview fit then take precedence over the anchor-zone
         // position.
-        if (SelectedAlignmentType != AlignmentType.None)
+        if (SelectedAlignmentType != AlignmentType.Custom)
         {
             UpdatePositionFromAlignment(SelectedAlignmentType);
         }
@@ -946,7 +946,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Snaps the layer to one of nine canvas positions and locks movement; None only unlocks it.
+    /// Snaps the layer to one of nine canvas positions and locks movement; Custom only unlocks it.
     /// Positions use ScaledWidth and ScaledHeight, so CustomScale counts: a 200-wide layer at
     /// CustomScale 2, right-aligned on 1920, gets ScaleX 1520. Size is not changed.
     /// </summary>
@@ -954,7 +954,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
     {
         if (CanvasWidth <= 0 || CanvasHeight <= 0) return;
 
-        if (alignment == AlignmentType.None)
+        if (alignment == AlignmentType.Custom)
         {
             IsMovementLocked = false;
             return;
@@ -985,17 +985,17 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
                 scaleY = 0;
                 break;
 
-            case AlignmentType.MiddleLeft:
+            case AlignmentType.CenterLeft:
                 scaleX = 0;
                 scaleY = (CanvasHeight - height) / 2;
                 break;
 
-            case AlignmentType.MiddleCenter:
+            case AlignmentType.Center:
                 scaleX = (CanvasWidth - width) / 2;
                 scaleY = (CanvasHeight - height) / 2;
                 break;
 
-            case AlignmentType.MiddleRight:
+            case AlignmentType.CenterRight:
                 scaleX = CanvasWidth - width;
                 scaleY = (CanvasHeight - height) / 2;
                 break;

@@ -13,7 +13,6 @@ public sealed class FontWeight
     public static readonly FontWeight Medium = new(FontWeightType.Medium, "Medium");
     public static readonly FontWeight SemiBold = new(FontWeightType.Semibold, "SemiBold");
     public static readonly FontWeight Bold = new(FontWeightType.Bold, "Bold");
-    public static readonly FontWeight ExtraBold = new(FontWeightType.ExtraBold, "ExtraBold");
     public static readonly FontWeight Black = new(FontWeightType.Black, "Black");
 
     private FontWeight(FontWeightType type, string displayName)
@@ -32,7 +31,6 @@ public sealed class FontWeight
         FontWeightType.Medium => Medium,
         FontWeightType.Semibold => SemiBold,
         FontWeightType.Bold => Bold,
-        FontWeightType.ExtraBold => ExtraBold,
         FontWeightType.Black => Black,
         _ => Regular,
     };

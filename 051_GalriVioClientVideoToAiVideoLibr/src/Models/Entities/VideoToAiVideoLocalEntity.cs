@@ -11,7 +11,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.Entities
 {
 	/// <summary>
 	/// Local stored form of an effect. It converts to and from the cloud DTO, where a quality of
-	/// None stands for "no quality".
+	/// Default stands for "no quality".
 	/// </summary>
 	public class VideoToAiVideoLocalEntity : MediaTransformerEntityBase<VideoToAiVideoDtoModel>, IDbEntityObject
 	{
@@ -56,9 +56,9 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.Entities
             DefaultId = newModel.DefaultId;
             IsDefault = newModel.IsDefault;
             ModelType = newModel.ModelType;
-            // The DTO's None becomes null here, and GetDtoModel turns null back into None, so a
+            // The DTO's Default becomes null here, and GetDtoModel turns null back into Default, so a
             // missing quality survives the round trip.
-            Quality = newModel.Quality == VideoToAiVideoQuality.None ? null : newModel.Quality;
+            Quality = newModel.Quality == VideoToAiVideoQuality.Default ? null : newModel.Quality;
             Duration = newModel.Duration;
         }
 
@@ -95,7 +95,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.Entities
                 IsDefault = IsDefault,
                 DefaultId = DefaultId,
                 ModelType = ModelType,
-                Quality = Quality ?? VideoToAiVideoQuality.None,
+                Quality = Quality ?? VideoToAiVideoQuality.Default,
                 Duration = Duration
             };
         }
@@ -121,7 +121,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.Entities
         }
 
         /// <summary>
-        /// Applies a cloud update. A None quality or a null duration keeps the local value instead
+        /// Applies a cloud update. A Default quality or a null duration keeps the local value instead
         /// of clearing it. Local-only ids such as CoverMediaLocalId are left untouched.
         /// </summary>
         public override void UpdateCurrentParameters(VideoToAiVideoDtoModel effectDto)
@@ -139,7 +139,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.Entities
             DefaultId = effectDto.DefaultId;
             IsDefault = effectDto.IsDefault;
             ModelType = effectDto.ModelType;
-            if (effectDto.Quality != VideoToAiVideoQuality.None)
+            if (effectDto.Quality != VideoToAiVideoQuality.Default)
             {
                 Quality = effectDto.Quality;
             }

@@ -25,7 +25,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels
 		public CoverMediaOptionType SelectedCoverMediaOptionType { get; set; }
 
 		/// <summary>
-		/// A missing quality is sent as None, as the local entity does.
+		/// A missing quality is sent as Default, as the local entity does.
 		/// </summary>
 		public VideoToAiVideoDtoModel GetDtoModel()
 		{
@@ -37,7 +37,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels
 				DefaultId = DefaultId,
 				IsDefault = IsDefault,
 				ModelType = ModelType,
-				Quality = Quality ?? VideoToAiVideoQuality.None,
+				Quality = Quality ?? VideoToAiVideoQuality.Default,
 				Duration = Duration,
 				CoverMediaCloudId = CoverMediaCloudId,
 				SelectedCoverMediaOptionType = SelectedCoverMediaOptionType,

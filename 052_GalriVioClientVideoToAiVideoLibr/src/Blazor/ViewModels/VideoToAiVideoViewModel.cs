@@ -486,8 +486,8 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
 
     public static string GetQualityDisplayName(VideoToAiVideoQuality q) => q switch
     {
-        VideoToAiVideoQuality.P720p => "720p",
-        VideoToAiVideoQuality.P1080p => "1080p",
+        VideoToAiVideoQuality.Res720p => "720p",
+        VideoToAiVideoQuality.Res1080p => "1080p",
         _ => string.Empty
     };
 

@@ -37,9 +37,9 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
         var fontsRoot = Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
 
         var requestedFamily = string.IsNullOrEmpty(fontFamily) ? "Arial" : fontFamily;
-        // SemiBold and ExtraBold count as bold here, but Medium does not. Italic is never
+        // SemiBold and Black count as bold here, but Medium does not. Italic is never
         // requested.
-        var isBoldRequest = weight is FontWeightType.Semibold or FontWeightType.Bold or FontWeightType.ExtraBold;
+        var isBoldRequest = weight is FontWeightType.Semibold or FontWeightType.Bold or FontWeightType.Black;
 
         var embeddedPath = EmbeddedFontRegistry.GetFontFilePath(requestedFamily, bold: isBoldRequest, italic: false);
         if (embeddedPath != null)
@@ -50,7 +50,7 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
             return skiaPath;
 
         // "Times New Roman" becomes "timesnewroman.ttf". Bold file names are tried only for
-        // exactly Bold; SemiBold and ExtraBold fall to the regular names.
+        // exactly Bold; SemiBold and Black fall to the regular names.
         var family = requestedFamily.ToLowerInvariant().Replace(" ", "");
         var candidates = weight == FontWeightType.Bold
             ? new[] { family + "bd.ttf", family + "-bold.ttf", family + "b.ttf" }
@@ -76,7 +76,7 @@ public sealed class WindowsFfmpegEnvironment : IFfmpegEnvironment
             var skWeight = weight switch
             {
                 FontWeightType.Bold => SKFontStyleWeight.Bold,
-                FontWeightType.ExtraBold => SKFontStyleWeight.Black,
+                FontWeightType.Black => SKFontStyleWeight.Black,
                 FontWeightType.Semibold => SKFontStyleWeight.SemiBold,
                 FontWeightType.Medium => SKFontStyleWeight.Medium,
                 _ => SKFontStyleWeight.Normal,

@@ -24,7 +24,7 @@ public class AiMotionVideoGenerateResultLocalEntity
     /// <summary>
     /// Success depends only on the result code, not on ProcessStatus.
     /// </summary>
-    [JsonIgnore] public override bool IsSuccess => ResultCode == AiMotionVideoResultCode.Completed;
+    [JsonIgnore] public override bool IsSuccess => ResultCode == AiMotionVideoResultCode.Success;
 
     [JsonIgnore]
     public override string PreviewImageCloudId
@@ -63,7 +63,7 @@ public class AiMotionVideoGenerateResultLocalEntity
         {
             Request = Request,
             Completed = ProcessStatus == ProcessLocalResultStatus.Completed,
-            Success = ResultCode == AiMotionVideoResultCode.Completed,
+            Success = ResultCode == AiMotionVideoResultCode.Success,
             ResultVideoCloudId = ResultMediaCloudId,
             Message = Message,
             CloudId = CloudId,

@@ -41,10 +41,10 @@ public class FaceSwapGalleryLocalEntity : MediaTransformerEntityBase<FaceSwapGal
     public MediaType MediaType { get => MediaType.Image; }
     
     /// <summary>
-    /// MediaType is always Image here, so this always yields Aisk.
+    /// MediaType is always Image here, so this always yields Image.
     /// </summary>
     [JsonIgnore]
-    public FileType FileType { get => MediaType == MediaType.Video ? FileType.VideoTracker : FileType.Aisk; }
+    public FileType FileType { get => MediaType == MediaType.Video ? FileType.Video : FileType.Image; }
     
     [JsonIgnore]
     public bool IsCloudNotSynced { get => !IsCloudObjectExist; }

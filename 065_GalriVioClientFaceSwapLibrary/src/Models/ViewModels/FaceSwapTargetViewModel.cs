@@ -198,7 +198,7 @@ public class FaceSwapTargetViewModel : ObservableObject, IGalleryItemBox, IGalle
     }
 
     public MediaType MediaType { get => MediaType.Image; }
-    public FileType FileType { get => FileType.Aisk; }
+    public FileType FileType { get => FileType.Image; }
     public bool ShowTitle { get => !string.IsNullOrEmpty(Title); }
     public bool Favorite { get; set; }
 

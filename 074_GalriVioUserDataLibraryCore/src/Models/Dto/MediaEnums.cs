@@ -25,11 +25,7 @@ public enum MediaType
     Unknown = 0,
     Image = 1,
     Video = 2,
-    Document = 3,
-    CloudReference = 4,
-    Logo = 5,
-    MasterPicture = 6,
-    Regular = 7,
+    Document = 3
 }
 
 public enum MediaQuality
@@ -63,9 +59,7 @@ public enum ImageVariantType
     Small = 2,
     Medium = 3,
     Large = 4,
-    Blur = 5,
-    Preview = 6,
-    Thumbs150x150 = 7,
+    Blur = 5
 }
 
 public enum VideoProcessingStatus

@@ -6,13 +6,11 @@ namespace GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 public enum ColorFillType
 {
     Solid = 0,
-    Gradient = 1,
-    none = 2,
+    Gradient = 1
 }
 
 public enum ColorGradientType
 {
     Linear = 0,
-    Radial = 1,
-    None = 2,
+    Radial = 1
 }

@@ -627,8 +627,8 @@ public class SharingPageBlazorViewModel : IDisposable
 
     private FeaturePricingOption SelectedFeaturePricingOption => _settingsService.GetValue<FeaturePricingOption>("FeaturePricingOption");
 
-    private bool IsDownloadOfferAllowed => SelectedFeaturePricingOption == FeaturePricingOption.PricingPerDownloadableMedia
-                                           || SelectedFeaturePricingOption == FeaturePricingOption.PricingPerSessionAndPrint;
+    private bool IsDownloadOfferAllowed => SelectedFeaturePricingOption == FeaturePricingOption.DownloadOnly
+                                           || SelectedFeaturePricingOption == FeaturePricingOption.PrintDownload;
 
     public bool IsDownloadPaymentNeeded
     {
@@ -651,7 +651,7 @@ public class SharingPageBlazorViewModel : IDisposable
             var options = _sessionManager.CurrentResult?.PaymentOptions;
             if (options is not { PaymentActive: true }) return false;
             // The minimum print fee applies only under the session-and-print pricing option.
-            if (SelectedFeaturePricingOption != FeaturePricingOption.PricingPerSessionAndPrint) return false;
+            if (SelectedFeaturePricingOption != FeaturePricingOption.PrintDownload) return false;
             // A positive session price means the download gate above applies instead, so this gate
             // is off.
             if ((options.SessionPrice ?? 0) > 0) return false; // session price fee covers unlimited prints
@@ -694,10 +694,10 @@ public class SharingPageBlazorViewModel : IDisposable
         LoadBackgroundMedia();
         LoadWatermarkMedia();
         var current = _sessionManager.CurrentResult;
-        // Only a cloud-completed session with media is cached as the displayed result. Any other
+        // Only a completed session with media is cached as the displayed result. Any other
         // current session shows its loading preview.
         if (current != null && current.ResultMedias?.Count > 0
-            && current.ProcessStatus == GalriVio.SessionManagementLibrary.Core.Models.Dto.SessionProcessStatus.CloudCompleted)
+            && current.ProcessStatus == GalriVio.SessionManagementLibrary.Core.Models.Dto.SessionProcessStatus.Completed)
         {
             _cachedSession = current;
             _resultCount = current.ResultMedias.Count;
@@ -707,7 +707,7 @@ public class SharingPageBlazorViewModel : IDisposable
             UpdateVideoVisibilityFromCache();
         }
         else if (current != null
-            && current.ProcessStatus != GalriVio.SessionManagementLibrary.Core.Models.Dto.SessionProcessStatus.CloudCompleted)
+            && current.ProcessStatus != GalriVio.SessionManagementLibrary.Core.Models.Dto.SessionProcessStatus.Completed)
         {
             _isResultLoadingVisible = true;
             if (current.LoadingPreviewImageLocalId > 0)
@@ -1346,9 +1346,9 @@ public class SharingPageBlazorViewModel : IDisposable
     private void OnSessionTemplateSelected(object? a, SessionResultEntity started)
     {
         var current = _sessionManager.CurrentResult;
-        // SessionStarted can fire while a finished, cloud-completed result is on screen. In that
+        // SessionStarted can fire while a finished, completed result is on screen. In that
         // case the displayed result and its QR are kept instead of being wiped.
-        var alreadyFinal = current is { ProcessStatus: GalriVio.SessionManagementLibrary.Core.Models.Dto.SessionProcessStatus.CloudCompleted }
+        var alreadyFinal = current is { ProcessStatus: GalriVio.SessionManagementLibrary.Core.Models.Dto.SessionProcessStatus.Completed }
                            && current.ResultMedias?.Count > 0;
         if (alreadyFinal) return;
         _cachedSession = null;

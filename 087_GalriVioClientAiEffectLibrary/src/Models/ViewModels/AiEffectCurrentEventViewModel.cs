@@ -19,7 +19,7 @@ public class AiEffectCurrentEventViewModel : ObservableObject, IGalleryItemBase
     readonly LatestWinsCoalescer<SaveRequest> _saveCoalescer;
     bool addedToCurrentEvent;
 
-    public FileType FileType => FileType.UploadImage;
+    public FileType FileType => FileType.Image;
     public AiEffectLocalEntity? AiEffect { get; set; }
     public AiEffectEventJunctionLocalEntity EffectEventJunc { get; set; }
     public List<object> FaceTargets { get; } = new();

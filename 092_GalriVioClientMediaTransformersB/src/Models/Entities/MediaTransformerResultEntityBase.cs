@@ -120,7 +120,7 @@ public abstract class MediaTransformerResultEntityBase<TResultDtoModel, TGenerat
     /// </summary>
     public int ResultMediaLocalId { get; set; } = -1;
 
-    public MediaType ResultMediaType { get; set; } = MediaType.MasterPicture;
+    public MediaType ResultMediaType { get; set; } = MediaType.Image;
 
     [Obsolete]
     public string? ResultImageCloudId { get; set; } = null;

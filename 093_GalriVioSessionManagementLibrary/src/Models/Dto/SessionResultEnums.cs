@@ -21,11 +21,6 @@ public enum SessionStartModeFormat
     Game = 4,
     ActivationCam = 5,
     ActivationProCam = 6,
-    Interactive = 7,
-    PhotoCapture = 8,
-    PhotoCaptureAndVideoGIF = 9,
-    Single = 10,
-    Slot = 11,
     SlowMotion = 12,
 }
 
@@ -48,18 +43,7 @@ public enum SessionProcessStatus
     ProcessingStarted = 2,
     PreviewReady = 3,
     Completed = 4,
-    CloudCompleted = 5,
-    FullyCompleted = 6,
-    InProcess = 7,
     Pending = 8,
-    PreviewRenderCompleted = 9,
-    Previewed = 10,
-    Processing = 11,
-    RenderCompleted = 12,
-    ResultProduced = 13,
-    SessionCompleted = 14,
-    SessionPrintPrepareCompleted = 15,
-    Uploaded = 16,
 }
 
 /// <summary>
@@ -133,8 +117,6 @@ public enum SessionResultCode
     ErrorOriginalFileNotFound = 19,
     MediaItemUnavailable = 20,
     NoSharableProduct = 21,
-    Unknown = 22,
-    View = 23,
 }
 
 /// <summary>
@@ -169,12 +151,7 @@ public enum PageTimingOption
 {
     AtStartScreen = 0,
     AtSharingScreen = 1,
-    AfterSharingScreen = 2,
-    AfterCapture = 3,
-    AfterCaptureBeforeProcess = 4,
-    DuringBefore = 5,
-    DuringProcess = 6,
-    PreCaptureSession = 7,
+    AfterSharingScreen = 2
 }
 
 /// <summary>
@@ -191,15 +168,9 @@ public enum FeaturePricingOption
 
     /// <summary>Pricing covers digital download only; print is free.</summary>
     DownloadOnly = 2,
-    BothFree = 3,
-    DownloadForFree = 4,
     NoCharge = 5,
     Option1 = 6,
     Option3 = 7,
-    PerSession = 8,
     PerSessionOnly = 9,
     PricePerFeature = 10,
-    PricingPerDownloadableMedia = 11,
-    PricingPerSessionAndPrint = 12,
-    PrintForFree = 13,
 }

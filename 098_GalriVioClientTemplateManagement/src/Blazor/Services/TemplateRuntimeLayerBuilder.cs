@@ -69,7 +69,7 @@ public sealed class TemplateRuntimeLayerBuilder
                     runtimeLayer.ImageData = _mediaHelper.GetMediaSrc
                     (
                         image.LocalId,
-                        FileType.insiderImage,
+                        FileType.Image,
                         ImageVariantType.Original
                     );
                 }

@@ -30,12 +30,12 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
             return;
 
         DispatcherProvider.SetCurrent(new WinUIDispatcherProvider());
-        Microsoft.Maui.Essentials.Windows.EssentialsPlatform.Install();
         Start(_ => new App());
     }
 
     protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs args)
     {
+        Microsoft.Maui.Essentials.Windows.EssentialsPlatform.Install();
         var mauiApp = MauiProgram.CreateMauiApp();
         _services = mauiApp.Services;
         IPlatformApplication.Current = this;

@@ -79,18 +79,9 @@ public enum FaceSwapResultCode
   [Description("The input or output was rejected by the content safety filter.")]
   ContentRejected,
   ActionNotValidYouAreNotOwner,
-  BadRequestError,
   ConnectionAlreadyExists,
   DurianRuntimeError,
-  FaceSwapGalleryNotFound,
-  GalleryAccessDenied,
-  GalleryDeleted,
-  GalleryVersionConflict,
-  GenerationFailed,
   GenerationTimedOut,
-  ImageHasNoFace,
-  NoError,
-  NotDefined,
   Pending,
   RelatedEntityNotFound,
   TransformerNotSupportAudio

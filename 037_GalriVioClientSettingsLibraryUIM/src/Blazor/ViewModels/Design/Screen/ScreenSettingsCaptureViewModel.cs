@@ -406,7 +406,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.Scree
             {
                 Key       = "CaptureScreenExtraBackground",
                 IsToggled = true,
-                Type      = GalriVio.UserDataLibrary.Core.Enums.FileType.Png,
+                Type      = GalriVio.UserDataLibrary.Core.Enums.FileType.Image,
                 LocalId   = -1,
                 CloudId   = ""
             });

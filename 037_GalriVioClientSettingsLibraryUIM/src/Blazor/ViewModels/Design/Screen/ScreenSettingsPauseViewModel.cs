@@ -409,7 +409,7 @@ public class ScreenSettingsPauseViewModel : SettingsViewModelBase
         {
             Key = "PauseScreenBackground",
             IsToggled = true,
-            Type = FileType.Background,
+            Type = FileType.Image,
             LocalId = -1,
             CloudId = ""
         });

@@ -200,7 +200,7 @@ public class WhiteLabelingAppViewModel : ObservableObject, IDisposable
         {
             CloudId = cloudId,
             IsToggled = entry.IsToggled,
-            MediaType = MediaType.CloudReference
+            MediaType = MediaType.Image
         };
         // This is saved even with an empty CloudId.
         PersistToWhiteLabel(dto => apply(dto, media));

@@ -66,7 +66,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Models.ViewModels
 
         public bool IsLoadingVisible
         {
-            get => Session.ProcessStatus == SessionProcessStatus.Processing;
+            get => Session.ProcessStatus == SessionProcessStatus.ProcessingStarted;
         }
 
         public Action UpdateDb { get; set; }

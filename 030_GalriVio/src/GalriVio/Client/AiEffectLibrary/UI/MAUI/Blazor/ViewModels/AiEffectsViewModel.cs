@@ -1382,9 +1382,9 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         var shownInWindow = Alive();
 
         string state;
-        // Success needs both the Generated code and a media cloud id. Generated with an empty id
-        // goes to the error branch and is reported with the code "Generated".
-        if (completed.ResultCode == AiEffectResultCode.Generated && !string.IsNullOrEmpty(completed.ResultMediaCloudId))
+        // Success needs both the Success code and a media cloud id. Success with an empty id
+        // goes to the error branch and is reported with the code "Success".
+        if (completed.ResultCode == AiEffectResultCode.Success && !string.IsNullOrEmpty(completed.ResultMediaCloudId))
         {
             state = "done";
             var imageRepoResult = _imageService.Repository.GetByCloudId(completed.ResultMediaCloudId);
@@ -1524,7 +1524,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
     /// RunAiEffectSourceAsync; only the request construction upstream differs.</summary>
     private (ImageLocalEntity?, string?, string?) ToPreTransformResult(AiEffectGenerateResultLocalEntity completed)
     {
-        if (completed.ResultCode != AiEffectResultCode.Generated || string.IsNullOrEmpty(completed.ResultMediaCloudId))
+        if (completed.ResultCode != AiEffectResultCode.Success || string.IsNullOrEmpty(completed.ResultMediaCloudId))
             return (null, completed.ResultCode.ToString(), completed.Message);
         var imageRepoResult = _imageService.Repository.GetByCloudId(completed.ResultMediaCloudId);
         if (imageRepoResult.Success && imageRepoResult.ResponseObject != null)
@@ -2301,8 +2301,8 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         string? failureCode, string failureMessage, bool shownInWindow)
     {
         if (job == null || _testQueue == null) return;
-        // Success uses the same rule as the run: Generated plus a non-empty media cloud id.
-        var success = result != null && result.ResultCode == AiEffectResultCode.Generated
+        // Success uses the same rule as the run: Success plus a non-empty media cloud id.
+        var success = result != null && result.ResultCode == AiEffectResultCode.Success
             && !string.IsNullOrEmpty(result.ResultMediaCloudId);
         job.Result = result;
         job.FailureCode = success ? null : failureCode;
