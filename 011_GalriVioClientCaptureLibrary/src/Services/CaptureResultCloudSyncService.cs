@@ -142,7 +142,7 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
             {
                 // The server no longer has the row. Clearing CloudId sends it through create on
                 // the next pass.
-                if (response.ResultCode == CaptureResultCode.NotFoundOnCloud)
+                if (response.ResultCode == CaptureResultCode.CaptureNotFound)
                 {
                     //bulutta kayıt bulunamadı; cloud kimliği atılıp yeniden oluşturma akışına verilir.
                     entity.CloudId = null;

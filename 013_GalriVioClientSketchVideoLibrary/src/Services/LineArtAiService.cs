@@ -52,8 +52,8 @@ public sealed class LineArtAiService
             InputParameters = AspectHint(lineArt),
             Data = new()
             {
-                Provider = AiEffectProvider.OpenAI,
-                Quality = AiEffectQuality.Low,
+                Provider = AiEffectProvider.GptImage2,
+                Quality = AiEffectQuality.QualityLow,
             },
             InteractivePromptParameters = new(),
         };

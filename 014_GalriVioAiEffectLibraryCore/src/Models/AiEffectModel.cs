@@ -397,13 +397,13 @@ public class AiEffectModel
             return NanoBananaV21_1K;
         }
 
-        // Lite and NanoBanana1 ignore the requested quality entirely.
+        // Lite and NanoBanana ignore the requested quality entirely.
         if (provider == AiEffectProvider.NanoBanana2Lite)
         {
             return NanoBanana2Lite;
         }
 
-        if (provider == AiEffectProvider.NanoBanana1)
+        if (provider == AiEffectProvider.NanoBanana)
         {
             return NanoBanana;
         }

@@ -2154,7 +2154,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
         protected void CheckResultMediaExist(MediaLocalEntity media, CaptureResultEntity entity)
         {
             // Completed results and results pointing at other media are left alone. Media that can
-            // no longer be found completes the result as MediaNotFound.
+            // no longer be found completes the result as ImageNotfound.
             if (entity.ProcessStatus == CaptureResultStatus.Completed)
                 return;
             if (entity.ResultMediaLocalId != media.LocalId)
@@ -2163,7 +2163,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
             var response = _fileTypeMapper.GetMediaProcessorService(entity.Request.MediaType).GetByLocalId(entity.ResultMediaLocalId);
             if (!response.Success)
             {
-                CaptureResultRepository.MarkAsCompleted(entity, CaptureResultCode.MediaNotFound);
+                CaptureResultRepository.MarkAsCompleted(entity, CaptureResultCode.ImageNotfound);
                 return;
             }
 

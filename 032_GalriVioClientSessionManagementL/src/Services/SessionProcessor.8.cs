@@ -79,7 +79,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
     {
         var layerType = layer.LayerType;
         int layerOrdinal;
-        if (transformer.InputSource == SessionInputSource.VideoLayer)
+        if (transformer.InputSource == SessionInputSource.SessionVideo)
         {
             // Video katmanı ekranda nasıl görünüyorsa (önizleme/bitmiş fotoğraf) oradan alınır.
             var sourceLayer = layer;

@@ -149,7 +149,7 @@ namespace GalriVio.Client.PrintLibrary.Services
                 return;
             }
 
-            // A feeding job is never created remotely as Canceled. It is sent as InRequest.
+            // A feeding job is never created remotely as Canceled. It is sent as Queued.
             if (isFeeding && dtoData is not null && dtoData.JobStatus == PrintJobStatus.Canceled)
                 dtoData.JobStatus = PrintJobStatus.Queued;
 

@@ -86,7 +86,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             entity.CoverMediaCloudId = cloudId;
             entity.CoverMediaLocalId = coverMediaLocalId;
             entity.CoverMediaType = coverMediaType;
-            entity.SelectedCoverMediaOptionType = CoverMediaOptionType.MediaInfo;
+            entity.SelectedCoverMediaOptionType = CoverMediaOptionType.Custom;
             // All cover fields are set before ApplyCoverAspectRatio reads the entity.
             ApplyCoverAspectRatio(entity);
 

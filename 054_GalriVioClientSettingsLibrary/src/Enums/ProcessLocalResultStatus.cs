@@ -1,7 +1,7 @@
 namespace GalriVio.Client.SettingsLibrary.Enums;
 
 /// <summary>
-/// Implicit values 0 to 12 follow declaration order; inserting a member shifts every later number.
+/// Implicit values 0 to 9 follow declaration order; inserting a member shifts every later number.
 /// </summary>
 public enum ProcessLocalResultStatus
 {
@@ -12,13 +12,7 @@ public enum ProcessLocalResultStatus
     ProcessResultGet,
     ImportImagesStarted,
     Completed,
-    ReadyToUploadInput,
-    SearchingStatus,
-    Importing,
-    Imported,
-    WaitingDownload,
     Failed,
     CannotLoadAllEffectImagesFromServer,
-    GalleryLocalSelection,
     GalleryLocalSucess
 }

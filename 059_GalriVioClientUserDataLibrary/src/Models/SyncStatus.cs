@@ -20,8 +20,6 @@ public enum SyncStatus
     ServerVarianceApplied,
     ServerRejectedField,
     InvalidSyncRow,
-    PullFailed,
-    PullCompleted,
     IsConflictResolved,
     WaitingParentSync
 }

@@ -49,7 +49,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
                 {
                     // The remaining media are not tried. A partial update persists the stopped
                     // status.
-                    entity.CurrentSyncStatus = SyncStatus.PullFailed;
+                    entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                     AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
                     return;
                 }
@@ -64,7 +64,7 @@ public partial class AiMotionVideoService : INotifyPropertyChanged
                     highPriority: followSelected);
                 if (importResult.Success == false)
                 {
-                    entity.CurrentSyncStatus = SyncStatus.PullFailed;
+                    entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                     AiMotionVideoRepository.Update(entity, skipChangeTracking: true);
                     return;
                 }

@@ -88,7 +88,7 @@ public partial class FaceSwapGalleryService : JunctionBoundServiceBase<
       // earlier images stay attached.
       if (!importResult.Success)
       {
-        entity.CurrentSyncStatus = SyncStatus.PullFailed;
+        entity.CurrentSyncStatus = SyncStatus.SyncFailed;
         _galleryRepository.Update(entity, skipChangeTracking: false);
         return;
       }

@@ -10,7 +10,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services;
 /// The FaceSwap leg of the free-result flow, for the selection screens:
 /// the job waiting for its gallery and target, and the pickers that set them.
 ///
-/// The job is not asked for (§2.2): it is the first one at GalleryLocalSelection.
+/// The job is not asked for (§2.2): it is the first one at Initialized.
 /// </summary>
 public sealed class FaceSwapSessionSelection
 {
@@ -39,14 +39,14 @@ public sealed class FaceSwapSessionSelection
 
     /// <summary>The job the screen works on (§2.2 — not asked for).</summary>
     public FaceSwapGenerateResultLocalEntity? JobToSelect => Jobs
-        .FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.GalleryLocalSelection);
+        .FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     /// <summary>
-    /// The gallery screen shows only while the job at GalleryLocalSelection has no gallery yet;
+    /// The gallery screen shows only while the job at Initialized has no gallery yet;
     /// once SelectGallery stores one, it is skipped.
     /// </summary>
     public bool IsGallerySelectionNeeded =>
-        (Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.GalleryLocalSelection)
+        (Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized)
             && JobToSelect?.FaceSwapGalleryLocalId == null);
 
     public bool IsGallerySuccessNeeded =>
@@ -57,7 +57,7 @@ public sealed class FaceSwapSessionSelection
     /// Unlike the gallery check, this stays true while a job waits, even after its gallery is set.
     /// </summary>
     public bool IsTargetSelectionNeeded =>
-        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.GalleryLocalSelection);
+        Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
     public bool IsTargetSuccessNeeded =>
         Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.GalleryLocalSucess);

@@ -1225,7 +1225,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                                 // is pulled. NotReadyToUse keeps it out of the shown lists. It
                                 // goes into the dictionary so a later reply entry with the same
                                 // target cloud id reuses it and doesn't insert a second one.
-                                var stub = new FaceSwapTargetLocalEntity { CurrentSyncStatus = SyncStatus.PullCompleted, CloudId = dto.TargetCloudId, NotReadyToUse = true };
+                                var stub = new FaceSwapTargetLocalEntity { CurrentSyncStatus = SyncStatus.Synced, CloudId = dto.TargetCloudId, NotReadyToUse = true };
                                 _targetRepository.Insert(stub);
                                 if (!string.IsNullOrEmpty(stub.CloudId))
                                     localTargetsByCloudId[stub.CloudId!] = stub;
@@ -1343,7 +1343,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                     // not tried.
                     if (!imageResult.Success)
                     {
-                        entity.CurrentSyncStatus = SyncStatus.PullCompleted;
+                        entity.CurrentSyncStatus = SyncStatus.Synced;
                         _targetRepository.Update(entity);
                         return;
                     }

@@ -129,7 +129,7 @@ namespace GalriVio.Client.MediaTransformersBaseLibrary.Services
         /// Sonuc tamamlandiginda sonucun olusturulan medya kaydinin gercekten yerelde var oldugunu kontrol eder:
         /// - Onceden tamamlanmissa atlar.
         /// - Medya cloud id'si Empty ise kapatir (cloud'da bos donmus).
-        /// - Medya lokal kaydi yok ise WaitingDownload'a alir; deneme limiti asilirsa kapatir.
+        /// - Medya lokal kaydi yok ise ProcessResultGet'a alir; deneme limiti asilirsa kapatir.
         /// - Lokalde kayit var ama PushedToServer degilse beklemede kalir.
         /// - Kayit PushedToServer ise sonucu tamamlanmis olarak isaretler.
         /// </summary>
@@ -168,7 +168,7 @@ namespace GalriVio.Client.MediaTransformersBaseLibrary.Services
                 }
 
                 Trace.WriteLine($"[RESULTPULL] {typeof(TResult).Name} result={entity.LocalId} yerel medya kaydi yok -> indirme yeniden isteniyor (deneme {attempts}/{MaxReimportAttempts}) cid={entity.ResultMediaCloudId}");
-                entity.ProcessStatus = ProcessLocalResultStatus.WaitingDownload;
+                entity.ProcessStatus = ProcessLocalResultStatus.ProcessResultGet;
                 ResultRepository.Update(entity, true);
                 return;
             }

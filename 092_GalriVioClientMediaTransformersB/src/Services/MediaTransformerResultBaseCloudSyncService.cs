@@ -259,15 +259,15 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
                 await CreateAsync(entity);
                 break;
 
-            case ProcessLocalResultStatus.SearchingStatus:
+            case ProcessLocalResultStatus.ProcessStarted:
                 await GetResultAsync(entity);
                 break;
 
-            case ProcessLocalResultStatus.Importing:
+            case ProcessLocalResultStatus.ProcessResultGet:
                 await ImportMediaAsync(entity);
                 break;
 
-            case ProcessLocalResultStatus.Imported:
+            case ProcessLocalResultStatus.ImportImagesStarted:
                 await CheckMediaAsync(entity);
                 break;
 
@@ -281,7 +281,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
 
     /// <summary>
     /// Lokal generation request'ini cloud'a gonderir. Server yanitina gore entity
-    /// asagidaki durumlardan birine tasinir: SearchingStatus (poll'e hazir),
+    /// asagidaki durumlardan birine tasinir: ProcessStarted (poll'e hazir),
     /// Failed (kalici basarisiz), veya gecici hatada Creating'de kalip tekrar denenir.
     /// </summary>
     private async Task CreateAsync(TResult entity)
@@ -411,10 +411,10 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
         entity.ProcessRunTime = DateTime.UtcNow;
         // [AITIME] Local asama-log: server kabul etti, CloudId alindi.
         Trace.WriteLine($"[AITIME] {DateTime.UtcNow:yyyy-MM-ddTHH:mm:ss.fffZ} {GetType().Name} create-ok result={entity.LocalId} cloudId={entity.CloudId} est={GetEstimatedGenerationTimeSeconds(entity)}s");
-        // The status is set before Update so the SearchingStatus transition is saved. ForceSyncNow
+        // The status is set before Update so the ProcessStarted transition is saved. ForceSyncNow
         // then lets the first poll pass run right away; that pass only reschedules itself until
         // the initial wait has elapsed.
-        entity.ProcessStatus = ProcessLocalResultStatus.SearchingStatus;
+        entity.ProcessStatus = ProcessLocalResultStatus.ProcessStarted;
         ResultRepository.Update(entity);
         entity.InvokeCloudSyncCompleted();
         entity.InvokeStarted();
@@ -424,7 +424,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
     /// <summary>
     /// Cloud'daki result'u sorgular. Tahmini surenin bir kismi (InitialWaitFactor)
     /// dolana kadar bekler, timeout sinirina (GiveUpFactor) kadar poll eder;
-    /// basarili sonucta Importing'e, basarisiz veya zaman asiminda Failed'a tasir.
+    /// basarili sonucta ProcessResultGet'e, basarisiz veya zaman asiminda Failed'a tasir.
     ///
     /// Ayni entity icin ayni anda tek poll calisir ve iki poll arasinda en az
     /// <see cref="ResultPollInterval"/> beklenir.
@@ -519,7 +519,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
             if (response.Completed && response.GenerationSuccess)
             {
                 entity.SetParameters(response.Result);
-                entity.ProcessStatus = ProcessLocalResultStatus.Importing;
+                entity.ProcessStatus = ProcessLocalResultStatus.ProcessResultGet;
                 ResultRepository.Update(entity);
                 Trace.WriteLine($"[POLLDIAG] {GetType().Name} result={entity.LocalId} → SUCCESS after {totalPolls} polls");
                 _pollCount.TryRemove(entity.LocalId, out _);
@@ -559,7 +559,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
     /// <summary>
     /// Generation tamamlandiktan sonra result media dosyasinin cloud'dan lokal media
     /// kaydina (<see cref="MediaLocalEntity"/>) indirilmesini ister, sonucu loglar ve
-    /// entity'yi <see cref="ProcessLocalResultStatus.Imported"/>'a tasir.
+    /// entity'yi <see cref="ProcessLocalResultStatus.ImportImagesStarted"/>'a tasir.
     /// </summary>
     private async Task ImportMediaAsync(TResult entity)
     {
@@ -572,7 +572,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
         // Start the undelivered clock for this entity at the import request.
         _importStartedUtc[entity.LocalId] = DateTime.UtcNow;
 
-        entity.ProcessStatus = ProcessLocalResultStatus.Imported;
+        entity.ProcessStatus = ProcessLocalResultStatus.ImportImagesStarted;
         ResultRepository.Update(entity, true);
     }
 
@@ -632,7 +632,7 @@ public abstract class MediaTransformerResultBaseCloudSyncService<
         _lastUndeliveredCountUtc = DateTime.UtcNow;
 
         List<TResult> waiting = notCompleted
-            .Where(e => e.ProcessStatus == ProcessLocalResultStatus.Imported)
+            .Where(e => e.ProcessStatus == ProcessLocalResultStatus.ImportImagesStarted)
             .ToList();
 
         // Cleanup: dictionary entries of entities that got their result can be removed.

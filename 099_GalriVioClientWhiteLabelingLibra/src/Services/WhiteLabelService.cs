@@ -359,7 +359,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services
 
         /// <summary>
         /// With no staged media the swap happens at once. Otherwise the swap waits for
-        /// CheckMediasPulled, and the first failed import marks PullFailed and stops, leaving
+        /// CheckMediasPulled, and the first failed import marks SyncFailed and stops, leaving
         /// handlers on media already started.
         /// </summary>
         internal async Task RunPullImageAsync(WhiteLabelingLocalEntity? entity)
@@ -381,7 +381,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services
                         var importResult = await _imageService.ImportFromCloudByCloudIdAsync(item.CloudId);
                         if (importResult.Success == false)
                         {
-                            entity.CurrentSyncStatus = SyncStatus.PullFailed;
+                            entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                             Repository.Update(entity, true);
                             return;
                         }
@@ -395,7 +395,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services
                         var importResult = await _videoService.ImportFromCloudByCloudIdAsync(item.CloudId);
                         if (importResult.Success == false)
                         {
-                            entity.CurrentSyncStatus = SyncStatus.PullFailed;
+                            entity.CurrentSyncStatus = SyncStatus.SyncFailed;
                             Repository.Update(entity, true);
                             return;
                         }
@@ -435,7 +435,7 @@ namespace GalriVio.Client.WhiteLabelingLibrary.Services
                 entity.StagingServerUpdatedAtUtc = null;
 
                 entity.IsDirty = false;
-                entity.CurrentSyncStatus = SyncStatus.PullCompleted;
+                entity.CurrentSyncStatus = SyncStatus.Synced;
                 // Persist first, then mark as pulled, then notify, so listeners see the stored
                 // state.
                 Repository.Update(entity, true);

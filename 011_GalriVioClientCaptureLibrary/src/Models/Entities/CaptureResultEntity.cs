@@ -81,7 +81,7 @@ public class CaptureResultEntity : CloudSyncableObject, IDbEntityObject
     {
         ResultCode = resultCode;
         IsError = resultCode != CaptureResultCode.Success;
-        ProcessStatus = CaptureResultStatus.ProcessCompleted;
+        ProcessStatus = CaptureResultStatus.Completed;
         ProcessCompleted?.Invoke(this, EventArgs.Empty);
     }
     public void MarkAsRecordingCompleted()

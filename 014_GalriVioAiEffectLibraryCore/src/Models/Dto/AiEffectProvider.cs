@@ -24,17 +24,6 @@ public enum AiEffectProvider
     GptImage25Flare = 8,
     [Description("GPT Image 2.5 Sunburst")]
     GptImage25Sunburst = 9,
-    NanoBanana1 = 10,
     Gemini = 11,
-    Google = 12,
     Grok = 13,
-    NanaBanana = 14,
-    NanaBanana2 = 15,
-    OpenAI = 16,
-    OpenAi = 17,
-    OpenAi2 = 18,
-    OpenAi3 = 19,
-    OpenAiV25Flare = 20,
-    OpenAiV25Sunburst = 21,
-    Replicate = 22,
 }

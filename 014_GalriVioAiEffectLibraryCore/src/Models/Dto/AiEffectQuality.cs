@@ -15,13 +15,5 @@ public enum AiEffectQuality
     [Description("High")] QualityHigh = 6,
     [Description("XHigh")] QualityXHigh = 7,
     [Description("Max")] QualityMax = 8,
-    High = 9,
-    High2K = 10,
-    Low = 11,
-    Max = 12,
-    Max4K = 13,
-    Medium = 14,
-    Regular1K = 15,
-    XHigh = 16,
     NotSelected = 0,
 }

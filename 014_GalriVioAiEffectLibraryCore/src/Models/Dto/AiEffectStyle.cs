@@ -8,5 +8,4 @@ public enum AiEffectStyle
     Stylized = 0,
     UltraHDStylized = 1,
     Realistic = 2,
-    RealisticUhd = 3,
 }

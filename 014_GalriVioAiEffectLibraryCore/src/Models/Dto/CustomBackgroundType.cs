@@ -8,7 +8,4 @@ public enum CustomBackgroundType
     None = 0,
     UploadImage = 1,
     WritePrompt = 2,
-    GenerateCustomBackground = 3,
-    Photo = 4,
-    Prompt = 5,
 }

@@ -7,8 +7,4 @@ public enum EffectCoverImageOptionType
     /// </summary>
     LatestTestResult = 0,
     CustomImage = 1,
-    CustomCoverImageUpload = 2,
-    LocalImage = 3,
-    TestResultImageCoverModel = 4,
-    UploadImage = 5,
 }

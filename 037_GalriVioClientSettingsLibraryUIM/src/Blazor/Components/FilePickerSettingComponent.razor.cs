@@ -138,7 +138,7 @@ public class FilePickerSettingComponent : ComponentBase, IAsyncDisposable
     /// </summary>
     private bool IsSyncing => _selectedFile != null && !_isErrorState && _selectedFile.CurrentSyncStatus == SyncStatus.Syncing;
     private bool IsSyncComplete => _selectedFile != null && !_isErrorState && _selectedFile.IsCloudObjectExist;
-    private bool IsSyncWaiting => _selectedFile != null && !_isErrorState && _selectedFile.CurrentSyncStatus == SyncStatus.WaitingParentSync && !_selectedFile.IsCloudObjectExist;
+    private bool IsSyncWaiting => _selectedFile != null && !_isErrorState && _selectedFile.CurrentSyncStatus == SyncStatus.LocalOnly && !_selectedFile.IsCloudObjectExist;
     private bool IsProcessing => _selectedFile == null && HasFileSelected && !_isErrorState;
 
     private bool IsUploading => _isWorking || IsSyncing;

@@ -1641,14 +1641,14 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
             vm.CoverMediaLocalId = 0;
             vm.CoverMediaCloudId = string.Empty;
             vm.CoverMediaType = FileType.Video;
-            vm.SelectedCoverMediaOptionType = CoverMediaOptionType.None;
+            vm.SelectedCoverMediaOptionType = CoverMediaOptionType.LatestTestResult;
         }
         else if (_testResultEntity?.ResultMediaLocalId > 0 && !string.IsNullOrEmpty(_testResultEntity.ResultMediaCloudId))
         {
             vm.CoverMediaLocalId = _testResultEntity.ResultMediaLocalId;
             vm.CoverMediaCloudId = _testResultEntity.ResultMediaCloudId;
             vm.CoverMediaType = FileType.Video;
-            vm.SelectedCoverMediaOptionType = CoverMediaOptionType.None;
+            vm.SelectedCoverMediaOptionType = CoverMediaOptionType.LatestTestResult;
         }
     }
 
@@ -1673,14 +1673,14 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
             entity.CoverMediaLocalId = 0;
             entity.CoverMediaCloudId = string.Empty;
             entity.CoverMediaType = MediaType.Video;
-            entity.SelectedCoverMediaOptionType = CoverMediaOptionType.None;
+            entity.SelectedCoverMediaOptionType = CoverMediaOptionType.LatestTestResult;
         }
         else if (_testResultEntity?.ResultMediaLocalId > 0 && !string.IsNullOrEmpty(_testResultEntity.ResultMediaCloudId))
         {
             entity.CoverMediaLocalId = _testResultEntity.ResultMediaLocalId;
             entity.CoverMediaCloudId = _testResultEntity.ResultMediaCloudId;
             entity.CoverMediaType = MediaType.Video;
-            entity.SelectedCoverMediaOptionType = CoverMediaOptionType.None;
+            entity.SelectedCoverMediaOptionType = CoverMediaOptionType.LatestTestResult;
         }
     }
 

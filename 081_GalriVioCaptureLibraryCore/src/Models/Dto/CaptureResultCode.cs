@@ -25,12 +25,9 @@ public enum CaptureResultCode
     DeviceNotFound = 16,
     UnknownError = 17,
     Timeout = 18,
-    MediaNotFound = 19,
     ServerError = 20,
     ApiLlmSettingsAnalysisFailed = 21,
     ApiLlmSettingsInvalidResponse = 22,
     ApiLlmBudgetExceeded = 23,
     TemplateMediaMissing = 24,
-    SavedToLocal = 25,
-    NotFoundOnCloud = 26,
 }

@@ -11,5 +11,4 @@ public enum CaptureResultStatus
     MediaSyncStarted,
     ImageSyncCompleted,
     Completed,
-    ProcessCompleted,
 }

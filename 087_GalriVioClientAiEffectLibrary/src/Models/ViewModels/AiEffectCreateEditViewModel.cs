@@ -151,10 +151,10 @@ public class AiEffectCreateEditViewModel : ObservableObject
     public bool GoogleSearch { get; set; } = false;
     public bool ImageSearch { get; set; } = false;
     /// <summary>
-    /// Search options are offered only for the Gemini and NanaBanana providers.
+    /// Search options are offered only for the Gemini and NanoBanana providers.
     /// </summary>
     public bool GoogleImageSearchVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.NanoBanana;
-    public bool QualityVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.OpenAi or AiEffectProvider.NanoBanana or AiEffectProvider.Grok or AiEffectProvider.NanoBanana2;
+    public bool QualityVisible => Provider is AiEffectProvider.Gemini or AiEffectProvider.GptImage2 or AiEffectProvider.NanoBanana or AiEffectProvider.Grok or AiEffectProvider.NanoBanana2;
 
     public bool IsPublic { get; set; } = false;
 

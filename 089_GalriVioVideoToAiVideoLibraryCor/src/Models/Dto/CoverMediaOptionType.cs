@@ -6,7 +6,5 @@ namespace GalriVio.VideoToAiVideoLibrary.Core.Models.Dto;
 public enum CoverMediaOptionType
 {
     LatestTestResult = 0,
-    Custom = 1,
-    MediaInfo = 2,
-    None = 3
+    Custom = 1
 }

@@ -35,7 +35,7 @@ public abstract class MediaTransformerResultEntityBase<TResultDtoModel, TGenerat
     public override bool Started => ProcessStatus>= ProcessLocalResultStatus.ProcessStarted;
 
 	[JsonIgnore]
-	public override bool WaitingForInputUpload => ProcessStatus == ProcessLocalResultStatus.ReadyToUploadInput || InputUploading;
+	public override bool WaitingForInputUpload => ProcessStatus == ProcessLocalResultStatus.RequestSet || InputUploading;
 
 	public TProcessResultCode? ResultCode { get; set; } 
     

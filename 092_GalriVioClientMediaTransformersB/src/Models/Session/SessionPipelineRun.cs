@@ -11,9 +11,6 @@ public enum SessionInputSource
 	/// <summary>The layer's pipeline transforms the session's video.</summary>
 	SessionVideo,
 
-	/// <summary>The layer transforms a video layer as it shows in the render.</summary>
-	VideoLayer,
-
 }
 
 /// <summary>

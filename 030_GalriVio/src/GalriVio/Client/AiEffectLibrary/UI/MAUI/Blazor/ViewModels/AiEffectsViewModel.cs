@@ -201,7 +201,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
 
     public IReadOnlyList<AiEffectStyle> StyleOptions { get; } = new[]
     {
-        AiEffectStyle.Stylized, AiEffectStyle.RealisticUhd, AiEffectStyle.Realistic
+        AiEffectStyle.Stylized, AiEffectStyle.UltraHDStylized, AiEffectStyle.Realistic
     };
 
     public AiEffectProvider NewEffectProvider
@@ -242,21 +242,21 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
             }
         }
     }
-    private AiEffectProvider _newEffectProvider = AiEffectProvider.OpenAiV25Flare;
+    private AiEffectProvider _newEffectProvider = AiEffectProvider.GptImage25Flare;
 
     public AiEffectQuality NewEffectQuality
     {
         get => _newEffectQuality;
         set => SetProperty(ref _newEffectQuality, value);
     }
-    private AiEffectQuality _newEffectQuality = AiEffectQuality.Low;
+    private AiEffectQuality _newEffectQuality = AiEffectQuality.QualityLow;
 
     public bool NewEffectQualityVisible => ProviderHasTiers(NewEffectProvider);
 
     private static bool IsGptImage25Family(AiEffectProvider p) =>
-        p is AiEffectProvider.OpenAiV25Flare or AiEffectProvider.OpenAiV25Sunburst;
+        p is AiEffectProvider.GptImage25Flare or AiEffectProvider.GptImage25Sunburst;
     private static bool IsNanoBananaTierFamily(AiEffectProvider p) =>
-        p is AiEffectProvider.NanoBanana2 or AiEffectProvider.Replicate
+        p is AiEffectProvider.NanoBanana2 or AiEffectProvider.NanoBananaPro
           or AiEffectProvider.NanoBananaV21;
     private static bool ProviderHasTiers(AiEffectProvider p) =>
         IsNanoBananaTierFamily(p) || IsGptImage25Family(p);
@@ -270,31 +270,31 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         if (!ProviderHasTiers(provider)) return current;
         if (IsGptImage25Family(provider))
         {
-            // For the effort family, the resolution tiers map to the nearest effort tier: High2K →
-            // Medium, Max4K → High, anything else (Regular1K, NotSelected) → Low.
+            // For the effort family, the resolution tiers map to the nearest effort tier: Quality2K →
+            // QualityMedium, Quality4K → QualityHigh, anything else (Quality1K, NotSelected) → QualityLow.
             if (EffortTiers.Contains(current)) return current;
             return current switch
             {
-                AiEffectQuality.High2K => AiEffectQuality.Medium,
-                AiEffectQuality.Max4K => AiEffectQuality.High,
-                _ => AiEffectQuality.Low
+                AiEffectQuality.Quality2K => AiEffectQuality.QualityMedium,
+                AiEffectQuality.Quality4K => AiEffectQuality.QualityHigh,
+                _ => AiEffectQuality.QualityLow
             };
         }
-        // For the resolution family: Medium → High2K; High, XHigh or Max → Max4K; Low or
-        // NotSelected → Regular1K. So Max4K → High → Max4K round-trips.
+        // For the resolution family: QualityMedium → Quality2K; QualityHigh, QualityXHigh or QualityMax → Quality4K;
+        // QualityLow or NotSelected → Quality1K. So Quality4K → QualityHigh → Quality4K round-trips.
         if (ResolutionTiers.Contains(current)) return current;
         return current switch
         {
-            AiEffectQuality.Medium => AiEffectQuality.High2K,
-            AiEffectQuality.High or AiEffectQuality.XHigh or AiEffectQuality.Max => AiEffectQuality.Max4K,
-            _ => AiEffectQuality.Regular1K
+            AiEffectQuality.QualityMedium => AiEffectQuality.Quality2K,
+            AiEffectQuality.QualityHigh or AiEffectQuality.QualityXHigh or AiEffectQuality.QualityMax => AiEffectQuality.Quality4K,
+            _ => AiEffectQuality.Quality1K
         };
     }
 
     private static readonly AiEffectQuality[] ResolutionTiers =
-        { AiEffectQuality.Regular1K, AiEffectQuality.High2K, AiEffectQuality.Max4K };
+        { AiEffectQuality.Quality1K, AiEffectQuality.Quality2K, AiEffectQuality.Quality4K };
     private static readonly AiEffectQuality[] EffortTiers =
-        { AiEffectQuality.Low, AiEffectQuality.Medium, AiEffectQuality.High, AiEffectQuality.XHigh, AiEffectQuality.Max };
+        { AiEffectQuality.QualityLow, AiEffectQuality.QualityMedium, AiEffectQuality.QualityHigh, AiEffectQuality.QualityXHigh, AiEffectQuality.QualityMax };
 
     public string QualitySectionLabelKey => IsGptImage25Family(NewEffectProvider) ? "QualityTier" : "Resolution";
     public string QualitySectionHintKey => IsGptImage25Family(NewEffectProvider) ? "QualityTierHint" : "ResolutionHint";
@@ -304,28 +304,27 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
 
     public string GetQualityLabel(AiEffectQuality q) => q switch
     {
-        AiEffectQuality.Regular1K => "1K",
-        AiEffectQuality.High2K    => "2K",
-        AiEffectQuality.Max4K     => "4K",
-        AiEffectQuality.Low       => "Low",
-        AiEffectQuality.Medium    => "Medium",
-        AiEffectQuality.High      => "High",
-        AiEffectQuality.XHigh     => "XHigh",
-        AiEffectQuality.Max       => "Max",
+        AiEffectQuality.Quality1K => "1K",
+        AiEffectQuality.Quality2K    => "2K",
+        AiEffectQuality.Quality4K     => "4K",
+        AiEffectQuality.QualityLow       => "Low",
+        AiEffectQuality.QualityMedium    => "Medium",
+        AiEffectQuality.QualityHigh      => "High",
+        AiEffectQuality.QualityXHigh     => "XHigh",
+        AiEffectQuality.QualityMax       => "Max",
         _ => q.ToString()
     };
 
     public string GetProviderDisplayName(AiEffectProvider provider) => provider switch
     {
-        AiEffectProvider.Google           => "Nano Banana",
+        AiEffectProvider.NanoBanana           => "Nano Banana",
         AiEffectProvider.NanoBanana2       => "Nano Banana 2",
         AiEffectProvider.NanoBanana2Lite   => "Nano Banana 2 Lite",
         AiEffectProvider.NanoBananaV21     => "Nano Banana 2.1",
-        AiEffectProvider.Replicate         => "Nano Banana Pro",
-        AiEffectProvider.OpenAi3           => "GPT Image 2",
-        AiEffectProvider.OpenAiV25Flare    => "GPT Image 2.5 Flare",
-        AiEffectProvider.OpenAiV25Sunburst => "GPT Image 2.5 Sunburst",
-        _ when provider == AiEffectProvider.OpenAi2 => "GPT Image 2",
+        AiEffectProvider.NanoBananaPro         => "Nano Banana Pro",
+        AiEffectProvider.GptImage2           => "GPT Image 2",
+        AiEffectProvider.GptImage25Flare    => "GPT Image 2.5 Flare",
+        AiEffectProvider.GptImage25Sunburst => "GPT Image 2.5 Sunburst",
         _ => provider.ToString()
     };
 
@@ -333,15 +332,14 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
     {
         var key = provider switch
         {
-            AiEffectProvider.Google           => "ProviderDescNanoBanana",
+            AiEffectProvider.NanoBanana           => "ProviderDescNanoBanana",
             AiEffectProvider.NanoBanana2       => "ProviderDescNanoBanana2",
             AiEffectProvider.NanoBanana2Lite   => "ProviderDescNanoBanana2Lite",
             AiEffectProvider.NanoBananaV21     => "ProviderDescNanoBananaV21",
-            AiEffectProvider.Replicate         => "ProviderDescNanoBananaPro",
-            AiEffectProvider.OpenAi3           => "ProviderDescGptImage2",
-            AiEffectProvider.OpenAiV25Flare    => "ProviderDescGptImage25Flare",
-            AiEffectProvider.OpenAiV25Sunburst => "ProviderDescGptImage25Sunburst",
-            _ when provider == AiEffectProvider.OpenAi2 => "ProviderDescGptImage2",
+            AiEffectProvider.NanoBananaPro         => "ProviderDescNanoBananaPro",
+            AiEffectProvider.GptImage2           => "ProviderDescGptImage2",
+            AiEffectProvider.GptImage25Flare    => "ProviderDescGptImage25Flare",
+            AiEffectProvider.GptImage25Sunburst => "ProviderDescGptImage25Sunburst",
             _ => null
         };
         return key != null ? LocalizationService.GetValue(key, category: "Settings") : "";
@@ -354,9 +352,9 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
     public (int EstimatedGenerationTimeSeconds, int RequiredTestCredits, int RequiredCredits) GetProviderModelInfo(
         AiEffectProvider provider, AiEffectQuality quality)
     {
-        // NotSelected is estimated as Regular1K, the same default the form uses when it loads an
+        // NotSelected is estimated as Quality1K, the same default the form uses when it loads an
         // effect.
-        var q = quality == AiEffectQuality.NotSelected ? AiEffectQuality.Regular1K : quality;
+        var q = quality == AiEffectQuality.NotSelected ? AiEffectQuality.Quality1K : quality;
         // The figures come from the model a throwaway create/edit view model builds for this
         // provider and quality.
         var vm = new AiEffectCreateEditViewModel { Provider = provider, Quality = q };
@@ -418,14 +416,14 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
 
     public int NewEffectMaxRefImages => NewEffectProvider switch
     {
-        AiEffectProvider.Google            => 2,
+        AiEffectProvider.NanoBanana            => 2,
         AiEffectProvider.NanoBanana2       => 6,
         AiEffectProvider.NanoBanana2Lite   => 14,
         AiEffectProvider.NanoBananaV21     => 6,
-        AiEffectProvider.Replicate         => 8,
-        AiEffectProvider.OpenAi3           => 6,
-        AiEffectProvider.OpenAiV25Flare    => 6,
-        AiEffectProvider.OpenAiV25Sunburst => 6,
+        AiEffectProvider.NanoBananaPro         => 8,
+        AiEffectProvider.GptImage2           => 6,
+        AiEffectProvider.GptImage25Flare    => 6,
+        AiEffectProvider.GptImage25Sunburst => 6,
         _ => 0
     };
 
@@ -447,7 +445,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
     public string GetStyleLabel(AiEffectStyle s) => s switch
     {
         AiEffectStyle.Stylized  => "Stylized",
-        AiEffectStyle.RealisticUhd => "Ultra HD",
+        AiEffectStyle.UltraHDStylized => "Ultra HD",
         AiEffectStyle.Realistic => "Realistic",
         _ => s.ToString()
     };
@@ -497,14 +495,14 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
     public List<CustomBackgroundType> BackgroundTypeOptions { get; } = new()
     {
         CustomBackgroundType.None,
-        CustomBackgroundType.Photo,
-        CustomBackgroundType.Prompt
+        CustomBackgroundType.UploadImage,
+        CustomBackgroundType.WritePrompt
     };
 
     public string GetBackgroundTypeLabel(CustomBackgroundType type) => type switch
     {
-        CustomBackgroundType.Photo  => LocalizationService.GetValue("Photo",  category: "Settings"),
-        CustomBackgroundType.Prompt => LocalizationService.GetValue("Prompt", category: "Settings"),
+        CustomBackgroundType.UploadImage  => LocalizationService.GetValue("Photo",  category: "Settings"),
+        CustomBackgroundType.WritePrompt => LocalizationService.GetValue("Prompt", category: "Settings"),
         _                           => LocalizationService.GetValue("None",   category: "Settings")
     };
 
@@ -603,14 +601,14 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
 
     private static readonly List<AiEffectProvider> SelectableProviders = new()
     {
-        AiEffectProvider.Google,
+        AiEffectProvider.NanoBanana,
         AiEffectProvider.NanoBanana2,
         AiEffectProvider.NanoBanana2Lite,
         AiEffectProvider.NanoBananaV21,
-        AiEffectProvider.Replicate,
-        AiEffectProvider.OpenAi3,
-        AiEffectProvider.OpenAiV25Flare,
-        AiEffectProvider.OpenAiV25Sunburst
+        AiEffectProvider.NanoBananaPro,
+        AiEffectProvider.GptImage2,
+        AiEffectProvider.GptImage25Flare,
+        AiEffectProvider.GptImage25Sunburst
     };
 
     public IReadOnlyList<AiEffectProvider> AiProviders
@@ -628,11 +626,11 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
     public bool NewEffectRetiredProviderWarningVisible => !SelectableProviders.Contains(NewEffectProvider);
 
     /// <summary>
-    /// OpenAi2 effects open as OpenAi3. Both display the same name and description.
+    /// GptImage2 effects open as GptImage2, so every stored provider is kept as it is.
     /// </summary>
     private static AiEffectProvider NormalizeProvider(AiEffectProvider provider) => provider switch
     {
-        AiEffectProvider.OpenAi2 => AiEffectProvider.OpenAi3,
+        AiEffectProvider.GptImage2 => AiEffectProvider.GptImage2,
         _ => provider
     };
 
@@ -778,8 +776,8 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         _cloneSourceLocalId = -1;
         CloneModalIsEditMode = false;
         NewEffectName = "";
-        NewEffectProvider = AiEffectProvider.OpenAiV25Flare;
-        NewEffectQuality = AiEffectQuality.Low;
+        NewEffectProvider = AiEffectProvider.GptImage25Flare;
+        NewEffectQuality = AiEffectQuality.QualityLow;
         NewEffectFaceSwap = false;
         NewEffectReferenceOriginal = false;
         NewEffectStyle = AiEffectStyle.Stylized;
@@ -1233,7 +1231,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         {
             createEditVm.CoverImageCloudId = _customCoverImage.CloudId;
             createEditVm.CoverImageLocalId = _customCoverImage.LocalId;
-            createEditVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomCoverImageUpload;
+            createEditVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomImage;
         }
 
         await RunTestEffectCore(createEditVm);
@@ -1807,13 +1805,13 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         // Only the fields of the chosen type are kept. The others are emptied, so switching type
         // never sends stale data.
         vm.BackgroundType = NewEffectBackgroundType;
-        if (NewEffectBackgroundType == CustomBackgroundType.Prompt)
+        if (NewEffectBackgroundType == CustomBackgroundType.WritePrompt)
         {
             vm.CustomBackgroundPrompt = NewEffectBackgroundPrompt?.Trim() ?? "";
             vm.CustomBackgroundImageCloudId = "";
             vm.CustomBackgroundImageLocalId = 0;
         }
-        else if (NewEffectBackgroundType == CustomBackgroundType.Photo)
+        else if (NewEffectBackgroundType == CustomBackgroundType.UploadImage)
         {
             vm.CustomBackgroundPrompt = "";
             var cloudId = ResolveBackgroundImageCloudId();
@@ -1841,7 +1839,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         // A pending attach is registered only for a Photo background whose newly picked image
         // still has no CloudId. In every other case the id was already written into the view
         // model.
-        if (entity == null || NewEffectBackgroundType != CustomBackgroundType.Photo
+        if (entity == null || NewEffectBackgroundType != CustomBackgroundType.UploadImage
             || _customBackgroundImage == null || !string.IsNullOrEmpty(_customBackgroundImage.CloudId))
             return;
         _aiEffectService.AttachPendingBackgroundImageCloudIdSync(entity, _customBackgroundImage.LocalId);
@@ -1959,7 +1957,7 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         {
             editVm.CoverImageCloudId = _customCoverImage.CloudId ?? "";
             editVm.CoverImageLocalId = _customCoverImage.LocalId;
-            editVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomCoverImageUpload;
+            editVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomImage;
         }
         else if (_coverExplicitlyRemoved)
         {
@@ -2051,8 +2049,8 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         CloneModalIsEditMode = isEditMode;
         NewEffectName = name;
         NewEffectProvider = NormalizeProvider(aiEffect.Provider);
-        // Older effects with NotSelected open as Regular1K.
-        NewEffectQuality = aiEffect.Quality == AiEffectQuality.NotSelected ? AiEffectQuality.Regular1K : aiEffect.Quality;
+        // Older effects with NotSelected open as Quality1K.
+        NewEffectQuality = aiEffect.Quality == AiEffectQuality.NotSelected ? AiEffectQuality.Quality1K : aiEffect.Quality;
         NewEffectFaceSwap = aiEffect.FaceSwapEnabled;
         NewEffectReferenceOriginal = aiEffect.ReferenceOriginalEnabled;
         NewEffectStyle = aiEffect.Style;
@@ -2074,9 +2072,9 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
         var backgroundType = aiEffect.BackgroundType;
         // A background type without its data is downgraded to None: Photo with no image cloud id,
         // or Prompt with blank text.
-        if (backgroundType == CustomBackgroundType.Photo && string.IsNullOrEmpty(aiEffect.CustomBackgroundImageCloudId))
+        if (backgroundType == CustomBackgroundType.UploadImage && string.IsNullOrEmpty(aiEffect.CustomBackgroundImageCloudId))
             backgroundType = CustomBackgroundType.None;
-        else if (backgroundType == CustomBackgroundType.Prompt && string.IsNullOrWhiteSpace(aiEffect.CustomBackgroundPrompt))
+        else if (backgroundType == CustomBackgroundType.WritePrompt && string.IsNullOrWhiteSpace(aiEffect.CustomBackgroundPrompt))
             backgroundType = CustomBackgroundType.None;
         NewEffectBackgroundType = backgroundType;
         NewEffectBackgroundPrompt = aiEffect.CustomBackgroundPrompt ?? "";
@@ -2252,12 +2250,12 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
             // pending upload to the entity.
             createEditVm.CoverImageCloudId = _customCoverImage.CloudId ?? "";
             createEditVm.CoverImageLocalId = _customCoverImage.LocalId;
-            createEditVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomCoverImageUpload;
+            createEditVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.CustomImage;
         }
         else if (_testResultEntity != null && !string.IsNullOrEmpty(_testResultEntity.ResultMediaCloudId))
         {
             createEditVm.CoverImageCloudId = _testResultEntity.ResultMediaCloudId;
-            createEditVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.TestResultImageCoverModel;
+            createEditVm.SelectedCoverImageOptionType = EffectCoverImageOptionType.LatestTestResult;
             var img = _imageService.Repository.GetByCloudId(_testResultEntity.ResultMediaCloudId);
             if (img.Success && img.ResponseObject != null)
                 createEditVm.CoverImageLocalId = img.ResponseObject.LocalId;
