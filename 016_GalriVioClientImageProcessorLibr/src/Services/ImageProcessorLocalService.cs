@@ -1872,9 +1872,9 @@ public class ImageProcessorLocalService :
       var dlOutcome = await _apiClientService.DownloadBytesAsync(imageUrl, null, 300);
       if (!dlOutcome.Success)
       {
-        // Declined, NotFound, Unauthorized and RateLimited are logged as warnings; other failure
+        // Rejected, unauthenticated and rate-limited downloads are logged as warnings; other failure
         // kinds are logged as errors.
-        if (dlOutcome.FailureKind is ApiClientLibrary.Models.FailureKind.ServerRejected or ApiClientLibrary.Models.FailureKind.ServerRejected or ApiClientLibrary.Models.FailureKind.NotAuthenticated or ApiClientLibrary.Models.FailureKind.RateLimited)
+        if (dlOutcome.FailureKind is ApiClientLibrary.Models.FailureKind.ServerRejected or ApiClientLibrary.Models.FailureKind.NotAuthenticated or ApiClientLibrary.Models.FailureKind.RateLimited)
         {
           _logger.LogWarning("Failed to download image. Kind: {Kind}, Status: {StatusCode}, Url: {ImageUrl}",
               dlOutcome.FailureKind, dlOutcome.StatusCode, imageUrl);
