@@ -9,7 +9,11 @@ using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Webcam;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.EmailServiceLibrary.Repositories;
+using GalriVio.Client.EmailServiceLibrary.Services;
+using GalriVio.Client.PaymentLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.PrintLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
+using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions;
@@ -24,6 +28,10 @@ namespace GalriVio.Tests;
 /// <summary>The services as PhotoBoothServiceExtension joins them, stored under a fresh folder for a signed-in user.</summary>
 internal static class ProgramServices
 {
+    /// <summary>The program's services keep process-wide state (the local database folder, the webcam
+    /// stand-in's folder): the tests that build them run one at a time.</summary>
+    public const string Collection = "Program services";
+
     internal sealed class SignedIn(string userId) : IAuthReadOnly
     {
         public bool IsLoggedIn => true;
@@ -47,6 +55,9 @@ internal static class ProgramServices
         services.AddTemplateManagementLibraryServices();
         services.AddSingleton<EmailResultRepository>();
         services.AddSingleton<IEventStatistics, EventStatistics>();
+        services.AddPaymentLibraryUI();
+        services.AddEmailServiceLibrary();
+        services.AddSingleton<IPaymentSession>(sp => sp.GetRequiredService<SessionManagerService>());
         services.AddPrintLibraryUI();
         services.AddSingleton<CaptureDeviceRepository>().AddSingleton<CaptureResultRepository>();
         services.AddSingleton<ICameraPermissionService, CameraPermissionService>();

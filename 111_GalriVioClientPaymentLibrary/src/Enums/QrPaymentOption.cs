@@ -7,6 +7,5 @@ namespace GalriVio.Client.PaymentLibrary.Enums;
 public enum QrPaymentOption
 {
     Disabled,
-    Enabled,
-    Off
+    Enabled
 }

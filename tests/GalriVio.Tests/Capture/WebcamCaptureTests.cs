@@ -8,6 +8,7 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Capture;
 
+[Collection(ProgramServices.Collection)]
 public class WebcamCaptureTests
 {
     [Fact]

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace GalriVio.Tests.ClientFoundation;
 
+[Collection(ProgramServices.Collection)]
 public class CloudSyncableRepositoryTests
 {
     [Fact]

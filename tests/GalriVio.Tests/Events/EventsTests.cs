@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.Events;
 
+[Collection(ProgramServices.Collection)]
 public class EventsTests
 {
     [Fact]

@@ -13,6 +13,7 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Session;
 
+[Collection(ProgramServices.Collection)]
 public class GuestSessionTests
 {
     [Fact]

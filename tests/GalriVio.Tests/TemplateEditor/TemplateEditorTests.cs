@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.TemplateEditor;
 
+[Collection(ProgramServices.Collection)]
 public class TemplateEditorTests
 {
     [Fact]

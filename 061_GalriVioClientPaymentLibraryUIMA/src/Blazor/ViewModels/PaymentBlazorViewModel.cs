@@ -219,7 +219,7 @@ public class PaymentBlazorViewModel : IDisposable
     private QrPaymentOption QrPaymentSelection =>
         _settingsService.GetValue<QrPaymentOption>("QrPaymentActive");
 
-    private bool IsPaymentOptionsEnabled => QrPaymentSelection != QrPaymentOption.Off;
+    private bool IsPaymentOptionsEnabled => QrPaymentSelection != QrPaymentOption.Disabled;
 
     private GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption SelectedFeaturePricingOption =>
         _settingsService.GetValue<GalriVio.SessionManagementLibrary.Core.Models.Dto.FeaturePricingOption>("FeaturePricingOption");

@@ -1,0 +1,36 @@
+using GalriVio.Client.EmailServiceLibrary.Models.Entities;
+using GalriVio.Client.EmailServiceLibrary.Repositories;
+using GalriVio.Client.EmailServiceLibrary.Services;
+using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
+using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
+using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SettingsLibrary.Models.Api;
+using GalriVio.Client.SettingsLibrary.Services;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalriVio.Tests.Sharing;
+
+[Collection(ProgramServices.Collection)]
+public class EmailSharingTests
+{
+    [Fact]
+    public async Task A_session_result_asked_for_by_email_offline_is_kept_pending_also_after_a_restart()
+    {
+        var (folder, user) = (ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var sp = ProgramServices.Build(folder, user);
+        var events = sp.GetRequiredService<EventManagementService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Mail" } }, "")!.LocalId);
+        var settings = sp.GetRequiredService<ISettingsService>();
+        foreach (var (key, value) in new[] { ("EmailProvider", "Smtp"), ("SenderEmailAddress", "booth@example.com"), ("SenderEmailHost", "127.0.0.1"), ("SmtpPassword", "secret") })
+            await settings.SaveSettingAsync(key, value);
+        var session = sp.GetRequiredService<SessionRepository>().Insert(new SessionResultEntity()).ResponseObject;
+
+        // As the sharing page's e-mail button does.
+        var email = sp.GetRequiredService<EmailService>();
+        email.GenerateEmailResult(await email.BuildEmailRequestAsync("guest@example.com"), session, null);
+
+        var kept = Assert.Single(ProgramServices.Build(folder, user).GetRequiredService<EmailResultRepository>().GetAll());
+        Assert.Equal((session.LocalId, EmailResultLocalStatus.Initialized, "guest@example.com"), (kept.SessionResultLocalId, kept.Status, kept.Request?.ToEmailAddress));
+    }
+}
