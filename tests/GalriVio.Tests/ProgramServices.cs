@@ -1,35 +1,25 @@
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.AuthLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.AuthLibrary.UI.MAUI.Services;
-using GalriVio.Client.CaptureLibrary.Interfaces;
-using GalriVio.Client.CaptureLibrary.Repositories;
-using GalriVio.Client.CaptureLibrary.Services;
-using GalriVio.Client.CaptureLibrary.UI.MAUI.Services;
-using GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Webcam;
+using GalriVio.Client.AdAttributionLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
-using GalriVio.Client.EmailServiceLibrary.Repositories;
-using GalriVio.Client.EmailServiceLibrary.Services;
-using GalriVio.Client.PaymentLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.PrintLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
-using GalriVio.Client.SessionManagementLibrary.Services;
-using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.SettingsLibrary.Interfaces;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.SharingLibrary.UI.MAUI.Services;
-using GalriVio.Client.TemplateManagementLibrary.Services;
-using GalriVio.Client.VideoProcessorLibrary.UI.MAUI.Extensions;
-using GalriVio.Client.VideoRenderLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.SketchVideoLibrary.UI.MAUI.Extensions;
+using GalriVio.PhotoBoothPro.WinUI;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Essentials.Windows;
+using Microsoft.Maui.Hosting;
+using Microsoft.UI.Dispatching;
 
 namespace GalriVio.Tests;
 
-/// <summary>The services as PhotoBoothServiceExtension joins them, stored under a fresh folder for a signed-in user.</summary>
+/// <summary>The services as the program joins them (MauiProgram's registrations and AddPhotoBoothServices), built on a
+/// UI thread as the start class builds them, stored under a fresh folder, for a signed-in user.</summary>
 internal static class ProgramServices
 {
-    /// <summary>The program's services keep process-wide state (the local database folder, the webcam
-    /// stand-in's folder): the tests that build them run one at a time.</summary>
+    /// <summary>The program's services keep process-wide state (the working directory that holds the booth's data,
+    /// the webcam stand-in's folder, ServiceHelper): the tests that build them run one at a time.</summary>
     public const string Collection = "Program services";
 
     internal sealed class SignedIn(string userId) : IAuthReadOnly
@@ -41,30 +31,54 @@ internal static class ProgramServices
         public event EventHandler<TenantContext>? TenantChanged { add { } remove { } }
     }
 
-    public static ServiceProvider Build(string folder, string userId)
+    /// <summary>The UI thread: the WinUI stand-in's message loop with this machine's Essentials installed on it, as
+    /// the start class (094 WinUI/App.cs) runs it. Its app data (preferences, secure storage) is this run's own.</summary>
+    private static readonly Lazy<DispatcherQueue> UiThread = new(() =>
     {
-        var services = new ServiceCollection().AddLogging();
-        services.AddAuthServices(folder, "http://127.0.0.1:9", "http://127.0.0.1:9");
-        // Registered by the host in the program; sign-in is an outside service, so a signed-in user stands in.
-        services.AddSingleton<IAppIdentity>(new AppIdentity("booth"));
-        services.AddSingleton<IAuthReadOnly>(new SignedIn(userId));
-        services.AddSettingServices(folder);
-        services.AddPhotoBoothEventWizard();
-        services.AddVideoProcessorServices(folder).AddVideoRenderServices();
-        services.AddSessionManagementLibraryUI();
-        services.AddTemplateManagementLibraryServices();
-        services.AddSingleton<EmailResultRepository>();
-        services.AddSingleton<IEventStatistics, EventStatistics>();
-        services.AddPaymentLibraryUI();
-        services.AddEmailServiceLibrary();
-        services.AddSingleton<IPaymentSession>(sp => sp.GetRequiredService<SessionManagerService>());
-        services.AddPrintLibraryUI();
-        services.AddSingleton<CaptureDeviceRepository>().AddSingleton<CaptureResultRepository>();
-        services.AddSingleton<ICameraPermissionService, CameraPermissionService>();
-        services.AddSingleton<ICameraProviderFactory, CameraProviderFactory>();
-        services.AddSingleton<ICameraProvider, WebcamProvider>();
-        services.AddSingleton<ICaptureService, CaptureService>();
-        return services.BuildServiceProvider();
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(NewFolder()).FullName);
+        DispatcherProvider.SetCurrent(new WinUIDispatcherProvider());
+        var ready = new TaskCompletionSource<DispatcherQueue>();
+        new Thread(() => Microsoft.UI.Xaml.Application.Start(_ => new UiHost(ready))) { IsBackground = true, Name = "UI" }.Start();
+        return ready.Task.GetAwaiter().GetResult();
+    });
+
+    private sealed class UiHost(TaskCompletionSource<DispatcherQueue> ready) : Microsoft.UI.Xaml.Application
+    {
+        protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs args)
+        {
+            EssentialsPlatform.Install();
+            ready.SetResult(DispatcherQueue.GetForCurrentThread()!);
+        }
+    }
+
+    public static IServiceProvider Build(string folder, string userId) => OnUiThread(() =>
+    {
+        // The booth keeps its data at the Windows path the code names, a relative path here: the test's folder holds it.
+        Environment.CurrentDirectory = Directory.CreateDirectory(folder).FullName;
+        var builder = MauiApp.CreateBuilder();
+        builder.Services.AddAdAttribution();
+        builder.Services.AddMauiBlazorWebView();
+        builder.Services.AddSketchVideoUi();
+        // Sign-in is an outside service: a signed-in user stands in, over the program's own registrations.
+        builder.ConfigureContainer(new DefaultServiceProviderFactory(),
+            services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
+        var app = builder.AddPhotoBoothServices();
+        ServiceHelper.Initialize(app.Services);
+        // The program's Application and its first window, as the start class makes them.
+        app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(new MauiContext(app.Services)));
+        return app.Services;
+    });
+
+    /// <summary>Runs the work on the UI thread and waits for its result.</summary>
+    public static T OnUiThread<T>(Func<T> work)
+    {
+        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        UiThread.Value.TryEnqueue(() =>
+        {
+            try { done.SetResult(work()); }
+            catch (Exception ex) { done.SetException(ex); }
+        });
+        return done.Task.GetAwaiter().GetResult();
     }
 
     public static string NewFolder() => Path.Combine(Path.GetTempPath(), "galrivio-tests", Guid.NewGuid().ToString("N"));

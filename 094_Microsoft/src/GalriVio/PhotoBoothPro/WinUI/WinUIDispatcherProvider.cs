@@ -6,7 +6,7 @@ using Microsoft.UI.Dispatching;
 
 namespace GalriVio.PhotoBoothPro.WinUI;
 
-internal sealed class WinUIDispatcherProvider : IDispatcherProvider
+public sealed class WinUIDispatcherProvider : IDispatcherProvider
 {
     public IDispatcher? GetForCurrentThread() =>
         DispatcherQueue.GetForCurrentThread() is { } queue ? new QueueDispatcher(queue) : null;
