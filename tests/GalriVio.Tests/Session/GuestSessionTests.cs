@@ -31,13 +31,9 @@ public class GuestSessionTests
         var (events, templates, session) = (sp.GetRequiredService<EventManagementService>(), sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
         var capture = sp.GetRequiredService<ICaptureService>();
         Assert.NotNull(await capture.OpenAsync(Assert.Single(await capture.EnumerateAllAsync())));
-        // A GIF event, current; the template and session calls are those of the program's event callbacks.
+        // A GIF event, current; the program's event callbacks give it its templates and make it the session's event.
         var ev = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Gif night" }, EventTypeSelection = new EventTypeSelection { Gif = true } }, "")!;
-        var info = new EntityDbInfo(ev.LocalId, ev.CloudId, ev.GeneratedTime);
-        templates.InitializeNewEvent(info, ev.EventTypeSelection, ev.OutputOrientation);
         events.SetCurrentEvent(ev.LocalId);
-        templates.SetCurrentEvent(info);
-        session.SetCurrentEvent(info);
         var done = new TaskCompletionSource<SessionResultEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
         session.SessionCompleted += (_, s) => done.TrySetResult(s);
 
