@@ -426,6 +426,9 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
 
         private async Task ScanAndAnnounceAsync(CancellationToken token)
         {
+            // A loopback address names a robot on this machine: there is no network to search for it.
+            if (IPAddress.TryParse(ipAddress, out IPAddress? configured) && IPAddress.IsLoopback(configured)) return;
+
             var subnets = GetLocalSubnetsPrioritized();
             if (subnets.Count == 0) return;
 

@@ -12,6 +12,9 @@ using GalriVio.Client.EmailServiceLibrary.Repositories;
 using GalriVio.Client.EmailServiceLibrary.Services;
 using GalriVio.Client.PaymentLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.PrintLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.RoboticsLibrary.Interfaces;
+using GalriVio.Client.RoboticsLibrary.Services;
+using GalriVio.Client.RoboticsLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.SessionManagementLibrary.Data.Interfaces;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Extensions;
@@ -64,6 +67,8 @@ internal static class ProgramServices
         services.AddSingleton<ICameraProviderFactory, CameraProviderFactory>();
         services.AddSingleton<ICameraProvider, WebcamProvider>();
         services.AddSingleton<ICaptureService, CaptureService>();
+        services.AddSingleton<IVideoMotionTimingSource>(sp => (RoboticsService)sp.GetRequiredService<IRoboticsService>());
+        services.AddRoboticsLibrary<RoboticsService>();
         return services.BuildServiceProvider();
     }
 

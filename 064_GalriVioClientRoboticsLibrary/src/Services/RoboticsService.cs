@@ -34,7 +34,7 @@ public sealed class RoboticsService : IRoboticsService, IVideoMotionTimingSource
     private const int DefaultLiveSpeedPercent = 15;
 
     /// <summary>
-    /// Sıra RobotIpAddress1…3 anahtarlarını belirler; değerler kurulu 3D modellerin anahtarlarıdır.
+    /// Desteklenen robotlar; değerler kurulu 3D modellerin anahtarlarıdır.
     /// </summary>
     private static readonly RoboticsRobotDescriptor[] Catalog =
     [
@@ -150,13 +150,19 @@ public sealed class RoboticsService : IRoboticsService, IVideoMotionTimingSource
     private static RoboticsRobotDescriptor? Find(string? value)
         => Catalog.FirstOrDefault(r => string.Equals(r.Value, value, StringComparison.OrdinalIgnoreCase));
 
-    private static string IpAddressKey(RoboticsRobotDescriptor robot)
-        => RoboticsSettingsKeys.RobotIpAddressPrefix + (Array.IndexOf(Catalog, robot) + 1);
+    /// <summary>Robot adresinin dört parçasının anahtarları: RobotIpAddress1…4 ("192", "168", "5", "1").</summary>
+    private static string IpOctetKey(int octet) => RoboticsSettingsKeys.RobotIpAddressPrefix + (octet + 1);
 
+    /// <summary>
+    /// Ayarlardaki adres (dört parçası da doluysa); yoksa robotun varsayılanı. GALRIVIO_ROBOT_IP_ADDRESS
+    /// verilmişse varsayılanın yerine o adres kullanılır.
+    /// </summary>
     private string IpAddressFor(RoboticsRobotDescriptor robot)
     {
-        var saved = _settings.GetValue<string>(IpAddressKey(robot));
-        return string.IsNullOrWhiteSpace(saved) ? robot.DefaultIpAddress : saved.Trim();
+        var octets = Enumerable.Range(0, 4).Select(i => _settings.GetValue<string>(IpOctetKey(i))?.Trim()).ToArray();
+        if (octets.All(o => !string.IsNullOrEmpty(o)))
+            return string.Join('.', octets);
+        return Environment.GetEnvironmentVariable("GALRIVIO_ROBOT_IP_ADDRESS") is { Length: > 0 } address ? address : robot.DefaultIpAddress;
     }
 
     /// <summary>
@@ -211,13 +217,17 @@ public sealed class RoboticsService : IRoboticsService, IVideoMotionTimingSource
         (old as IDisposable)?.Dispose();
     }
 
-    /// <summary>Keşfedilen adresi seçili robotun adresi olarak kaydeder; etkinse o adrese yeniden bağlanır.</summary>
+    /// <summary>Keşfedilen adresi robotun adresi olarak (dört parçası) kaydeder; etkinse o adrese yeniden bağlanır.</summary>
     public async Task ApplyDiscoveredRobotAsync(string ipAddress)
     {
         if (string.IsNullOrWhiteSpace(ipAddress))
             return;
         ipAddress = ipAddress.Trim();
-        await _settings.SaveSettingAsync(IpAddressKey(_selected), ipAddress);
+        var octets = ipAddress.Split('.');
+        if (octets.Length != 4)
+            return;
+        for (var i = 0; i < octets.Length; i++)
+            await _settings.SaveSettingAsync(IpOctetKey(i), octets[i]);
 
         var driver = _driver;
         if (driver is not null)

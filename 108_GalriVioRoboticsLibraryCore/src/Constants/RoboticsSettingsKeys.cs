@@ -8,7 +8,7 @@ public static class RoboticsSettingsKeys
     /// <summary>Seçili robotun değeri (ör. "nova5"); kullanıcı tercihi.</summary>
     public const string SelectedRobot = "SelectedRobot";
 
-    /// <summary>Robot adresi; sonuna robotun katalogdaki sırası (1'den) eklenir: RobotIpAddress1…4.</summary>
+    /// <summary>Robot adresinin dört parçası; sonuna parçanın sırası (1'den) eklenir: RobotIpAddress1…4 ("192", "168", "5", "1").</summary>
     public const string RobotIpAddressPrefix = "RobotIpAddress";
 
     /// <summary>Klasik hareketlerde taban eklemine (J1) eklenen ince ayar (derece).</summary>

@@ -14,6 +14,7 @@ public class ProgramStartTests
         string program = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "GalriVio.Tests"), "094_Microsoft"), "GalriVio.PhotoBoothPro.dll");
         string workDir = Directory.CreateTempSubdirectory().FullName;
         var start = new ProcessStartInfo("dotnet", [program]) { WorkingDirectory = workDir, RedirectStandardOutput = true };
+        start.Environment["GALRIVIO_ROBOT_IP_ADDRESS"] = "127.0.0.1";
         using var process = Process.Start(start)!;
         var output = new List<string>();
         var started = Task.Run(() =>

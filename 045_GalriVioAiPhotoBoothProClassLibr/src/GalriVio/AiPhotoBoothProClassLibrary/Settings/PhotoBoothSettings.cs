@@ -526,11 +526,13 @@ public class PhotoBoothSettings
         // Feed the UI-culture service so the guest screens render in the newly-seeded language.
         ContentLocalizationService.Instance.SetLanguage(_settingsService.GetValue<string>("ClientLanguage") ?? DetectDefaultClientLanguage());
         await ls("Disclaimer", false, false);
-        // The four octets are stored as separate strings; together they read 192.168.5.1.
-        await ls("RobotIpAddress1", "192", alsoUserPref: true);
-        await ls("RobotIpAddress2", "168", alsoUserPref: true);
-        await ls("RobotIpAddress3", "5", alsoUserPref: true);
-        await ls("RobotIpAddress4", "1", alsoUserPref: true);
+        // The four octets are stored as separate strings; together they read 192.168.5.1, or the
+        // address GALRIVIO_ROBOT_IP_ADDRESS gives.
+        string[] robotIp = Environment.GetEnvironmentVariable("GALRIVIO_ROBOT_IP_ADDRESS")?.Split('.') is { Length: 4 } octets ? octets : ["192", "168", "5", "1"];
+        await ls("RobotIpAddress1", robotIp[0], alsoUserPref: true);
+        await ls("RobotIpAddress2", robotIp[1], alsoUserPref: true);
+        await ls("RobotIpAddress3", robotIp[2], alsoUserPref: true);
+        await ls("RobotIpAddress4", robotIp[3], alsoUserPref: true);
     }
 
     /// <summary>

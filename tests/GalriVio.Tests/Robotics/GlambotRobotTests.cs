@@ -1,0 +1,201 @@
+using System.Diagnostics;
+using System.Net;
+using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
+using GalriVio.Client.CommonLibrary.Interfaces;
+using GalriVio.Client.CommonLibrary.Models;
+using GalriVio.Client.RoboticsLibrary.Abstractions.Models;
+using GalriVio.Client.RoboticsLibrary.Interfaces;
+using GalriVio.Client.RoboticsLibrary.Models;
+using GalriVio.Client.RoboticsLibrary.Services;
+using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SettingsLibrary.Models.Api;
+using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.LicensingLibrary.Core;
+using Microsoft.Extensions.DependencyInjection;
+using RobotArm;
+
+namespace GalriVio.Tests.Robotics;
+
+/// <summary>
+/// The glambot against the robot arm stand-in on loopback. The drivers use their arms' fixed ports, so these
+/// tests run one at a time with the other tests that build the program's services.
+/// </summary>
+[Collection(ProgramServices.Collection)]
+public class GlambotRobotTests
+{
+    /// <summary>The code's default robot address is replaced by a loopback address nothing listens on: the
+    /// arm is reached only through the robot address settings.</summary>
+    private const string AddressSetting = "GALRIVIO_ROBOT_IP_ADDRESS";
+
+    private static readonly double[][] Sweep = [[10, -20, 30, 0, -90, 0], [40, -30, 60, 10, -80, 5], [70, -10, 40, 0, -90, 0]];
+
+    [Theory]
+    [InlineData(RoboticsService.Nova5)]
+    [InlineData(RoboticsService.Fr5)]
+    [InlineData(RoboticsService.IiwaFourteen)]
+    public async Task The_arm_connects_and_runs_a_table_movement_to_its_end(string robot)
+    {
+        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        using var booth = await Booth.OpenAsync(robot);
+        var faults = new List<RoboticsRobotFault>();
+        booth.Robotics.RobotFault += (_, f) => faults.Add(f);
+
+        booth.Robotics.SetActive(true);
+        await Until(() => booth.Robotics.IsConnected, "the arm to connect");
+
+        if (robot == RoboticsService.IiwaFourteen)
+        {
+            // The iiwa runs its own programs (no joint feedback): the table's movement starts program 1.
+            await booth.Robotics.RunDataMovementAsync("HalfCircle");
+            Assert.Equal(["1"], arm.Kuka.Commands);
+            Assert.Empty(faults);
+            return;
+        }
+
+        await booth.Robotics.RunDataMovementAsync("sweep");
+
+        // The slow-motion segments follow the measured arrivals at points 0, 1 and 2 (the table's 100-103 s
+        // stand until a point is reached), and the record ends with the movement's measured end.
+        var timing = booth.Services.GetRequiredService<IVideoMotionTimingSource>();
+        var segments = timing.GetMotionEffectSegments();
+        Assert.Equal(2, segments.Count);
+        Assert.True(segments[0].End == segments[1].Start && segments[1].End < 100, $"points not all reached: {string.Join(" ", segments.Select(s => $"{s.Start:F2}-{s.End:F2}"))}");
+        Assert.True(timing.GetMotionRecordEndSeconds() >= segments[1].End, "the movement's end was not measured");
+        var joints = await booth.Robotics.ReadLiveJointsAsync();
+        Assert.Equal(Sweep[^1], joints!, (a, b) => Math.Abs(a - b) < 1e-6);
+        Assert.Empty(faults);
+    }
+
+    [Theory]
+    [InlineData(RoboticsService.Nova5, "[DobotNova5] Bağlanılamadı: 127.0.0.1:30003")]
+    [InlineData(RoboticsService.Fr5, "[FairinoFR5] Bağlanılamadı: 127.0.0.1:8080")]
+    [InlineData(RoboticsService.IiwaFourteen, null)]
+    public async Task With_the_arm_stopped_connecting_fails_with_the_drivers_error(string robot, string? connectError)
+    {
+        using var booth = await Booth.OpenAsync(robot);
+        var faults = new List<RoboticsRobotFault>();
+        booth.Robotics.RobotFault += (_, f) => faults.Add(f);
+        var trace = new TraceLines();
+        Trace.Listeners.Add(trace);
+        try
+        {
+            booth.Robotics.SetActive(true);
+            if (connectError is null)
+            {
+                // The iiwa's UDP link has no connection: its command goes unanswered.
+                await booth.Robotics.RunDataMovementAsync("HalfCircle");
+                Assert.Contains(faults, f => f.Command == "1");
+                return;
+            }
+
+            await Until(() => trace.Has(connectError), connectError);
+            Assert.False(booth.Robotics.IsConnected);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => booth.Robotics.RunDataMovementAsync("sweep"));
+        }
+        finally
+        {
+            Trace.Listeners.Remove(trace);
+        }
+    }
+
+    private static async Task Until(Func<bool> condition, string what)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "timed out waiting for " + what);
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>The program's services with a signed-in user whose plan has the glambot, an event whose robot
+    /// is <c>robot</c> at 127.0.0.1 and, for the six-axis arms, a three-point movement in the event's table.</summary>
+    private sealed class Booth : IDisposable
+    {
+        private readonly string? _savedAddress = Environment.GetEnvironmentVariable(AddressSetting);
+
+        private Booth(ServiceProvider services)
+        {
+            Services = services;
+            Robotics = services.GetRequiredService<IRoboticsService>();
+        }
+
+        public ServiceProvider Services { get; }
+        public IRoboticsService Robotics { get; }
+
+        public static async Task<Booth> OpenAsync(string robot)
+        {
+            Environment.SetEnvironmentVariable(AddressSetting, "127.0.0.2");
+            var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+            var gate = sp.GetRequiredService<GlambotPlanGate>();
+            var licence = sp.GetRequiredService<IDeviceLicenseInfoManager>();
+            licence.Clear();
+            Assert.False(gate.IsAllowed);
+            // Sign-in holds the user's licence for this run; its plan carries the glambot.
+            licence.SetValues(new LocalTokenInfo
+            {
+                Plan = new LicensePlan { AllowedFeaturesList = { LicenseFeatureKeys.GlambotRobotArm } },
+                Subscription = new LocalSubscriptionInfo { CurrentPeriodEnd = DateTime.UtcNow.AddDays(30) },
+            }, false);
+            Assert.True(gate.IsAllowed);
+
+            var events = sp.GetRequiredService<EventManagementService>();
+            events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Glambot" } }, "")!.LocalId);
+            var settings = sp.GetRequiredService<ISettingsService>();
+            string[] octets = ["127", "0", "0", "1"];
+            for (var i = 0; i < octets.Length; i++)
+                await settings.SaveSettingAsync("RobotIpAddress" + (i + 1), octets[i]);
+
+            var booth = new Booth(sp);
+            await booth.Robotics.SelectRobotAsync(robot);
+            if (robot != RoboticsService.IiwaFourteen)
+            {
+                await booth.Robotics.SaveMovementTableAsync(new RobotMovementTable
+                {
+                    Movements =
+                    {
+                        new RobotMovement("sweep", "Sweep", Sweep.Select(j => new JointWaypoint(j, 50, 50)).ToList())
+                        {
+                            VideoTimeline = new VideoTimeline
+                            {
+                                Segments =
+                                {
+                                    new SlowMotionSegment { FromSeconds = 100, ToSeconds = 101, FromPointIndex = 0, ToPointIndex = 1 },
+                                    new SlowMotionSegment { FromSeconds = 102, ToSeconds = 103, FromPointIndex = 1, ToPointIndex = 2 },
+                                },
+                            },
+                        },
+                    },
+                });
+            }
+            return booth;
+        }
+
+        public void Dispose()
+        {
+            Robotics.SetActive(false);
+            Services.Dispose();
+            Environment.SetEnvironmentVariable(AddressSetting, _savedAddress);
+        }
+    }
+
+    private sealed class TraceLines : TraceListener
+    {
+        private readonly List<string> _lines = new();
+
+        public override void Write(string? message) { }
+
+        public override void WriteLine(string? message)
+        {
+            lock (_lines)
+                _lines.Add(message ?? "");
+        }
+
+        public bool Has(string text)
+        {
+            lock (_lines)
+                return _lines.Any(l => l.Contains(text, StringComparison.Ordinal));
+        }
+    }
+}
