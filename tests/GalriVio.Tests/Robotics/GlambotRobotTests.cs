@@ -3,6 +3,7 @@ using System.Net;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
+using GalriVio.Client.RoboticsLibrary.Abstractions.Interfaces;
 using GalriVio.Client.RoboticsLibrary.Abstractions.Models;
 using GalriVio.Client.RoboticsLibrary.Interfaces;
 using GalriVio.Client.RoboticsLibrary.Models;
@@ -68,6 +69,22 @@ public class GlambotRobotTests
     }
 
     [Theory]
+    [InlineData(RoboticsService.Nova5)]
+    [InlineData(RoboticsService.Fr5)]
+    public async Task A_point_beyond_a_joint_limit_is_refused_by_the_arm_and_reported(string robot)
+    {
+        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        using var booth = await Booth.OpenAsync(robot, [Sweep[0], [10, -20, 170, 0, -90, 0]]);
+        var faults = new List<RoboticsRobotFault>();
+        booth.Robotics.RobotFault += (_, f) => faults.Add(f);
+        booth.Robotics.SetActive(true);
+        await Until(() => booth.Robotics.IsConnected, "the arm to connect");
+
+        await Assert.ThrowsAnyAsync<InvalidOperationException>(() => booth.Robotics.RunDataMovementAsync("sweep"));
+        Assert.Contains(faults, f => f.Kind == RobotFaultKind.CommandRejected);
+    }
+
+    [Theory]
     [InlineData(RoboticsService.Nova5, "[DobotNova5] Bağlanılamadı: 127.0.0.1:30003")]
     [InlineData(RoboticsService.Fr5, "[FairinoFR5] Bağlanılamadı: 127.0.0.1:8080")]
     [InlineData(RoboticsService.IiwaFourteen, null)]
@@ -110,7 +127,8 @@ public class GlambotRobotTests
     }
 
     /// <summary>The program's services with a signed-in user whose plan has the glambot, an event whose robot
-    /// is <c>robot</c> at 127.0.0.1 and, for the six-axis arms, a three-point movement in the event's table.</summary>
+    /// is <c>robot</c> at 127.0.0.1 and, for the six-axis arms, a movement through <c>points</c> (by default
+    /// three points) in the event's table.</summary>
     private sealed class Booth : IDisposable
     {
         private readonly string? _savedAddress = Environment.GetEnvironmentVariable(AddressSetting);
@@ -124,7 +142,7 @@ public class GlambotRobotTests
         public ServiceProvider Services { get; }
         public IRoboticsService Robotics { get; }
 
-        public static async Task<Booth> OpenAsync(string robot)
+        public static async Task<Booth> OpenAsync(string robot, double[][]? points = null)
         {
             Environment.SetEnvironmentVariable(AddressSetting, "127.0.0.2");
             var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
@@ -155,7 +173,7 @@ public class GlambotRobotTests
                 {
                     Movements =
                     {
-                        new RobotMovement("sweep", "Sweep", Sweep.Select(j => new JointWaypoint(j, 50, 50)).ToList())
+                        new RobotMovement("sweep", "Sweep", (points ?? Sweep).Select(j => new JointWaypoint(j, 50, 50)).ToList())
                         {
                             VideoTimeline = new VideoTimeline
                             {
