@@ -130,9 +130,11 @@ namespace GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Extensions;
 
 public static class PhotoBoothServiceExtension
 {
-    private const string ApiHost = "https://v3-2.api.booth-vendor.example";
+    // The settings GALRIVIO_API_HOST and GALRIVIO_API_BACKUP_HOST point the program at another API (the
+    // stand-in on this machine); unset, the product's own hosts are used.
+    private static string ApiHost => Environment.GetEnvironmentVariable("GALRIVIO_API_HOST") ?? "https://v3-2.api.booth-vendor.example";
 
-    private const string ApiBackupHost = "https://v3-2-backup.api.booth-vendor.example";
+    private static string ApiBackupHost => Environment.GetEnvironmentVariable("GALRIVIO_API_BACKUP_HOST") ?? "https://v3-2-backup.api.booth-vendor.example";
 
     private const string GlambotIconSvg =
         "<svg viewBox='0 0 24 24' fill='none' stroke='currentColor' stroke-width='1.8' " +

@@ -98,6 +98,15 @@ public class InternetConnectivityService : IInternetConnectivityService
         try
         {
             using var ping = new Ping();
+            // The setting GALRIVIO_CONNECTIVITY_PING_HOSTS (comma-separated; empty: no ping) replaces
+            // the two DNS servers below, in that order.
+            var hosts = Environment.GetEnvironmentVariable("GALRIVIO_CONNECTIVITY_PING_HOSTS")?
+                .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            if (hosts != null)
+            {
+                return hosts.Any(host => ping.Send(host, 1000)?.Status == IPStatus.Success);
+            }
+
             // Google DNS sunucusu IP'si
             var reply = ping.Send("8.8.8.8", 1000); // 1 saniye zaman aşımı
 
@@ -130,7 +139,9 @@ public class InternetConnectivityService : IInternetConnectivityService
             // Headers set here apply to every request sent through this client instance.
             client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true, NoStore = true };
 
-            using var response = await client.GetAsync("https://www.google.com", HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            // The setting GALRIVIO_CONNECTIVITY_URL replaces the web site checked.
+            var url = Environment.GetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL") ?? "https://www.google.com";
+            using var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
             return response.IsSuccessStatusCode;
         }
         catch

@@ -1,0 +1,58 @@
+// Part of the API stand-in (ApiStandIn.cs): the AI jobs (AI effect, face swap, background remover, AI
+// motion video, video to AI video, word portrait). No model runs here: a job is complete at once, with
+// the input media as its result, so the client's generate, poll, import path runs end to end.
+using System.Text.Json.Nodes;
+
+namespace ApiServer;
+
+internal static class JobEndpoints
+{
+    /// <summary>
+    /// Each job family: its path prefix, its library's success and not-found codes, the field the poll
+    /// answer carries the result in, and how the result names its media.
+    /// </summary>
+    private sealed record Job(string Prefix, int Ok, int NotFound, string PollField, Action<JsonObject, string> SetResult);
+
+    private const int ImageMediaType = 1;
+
+    private static readonly Job[] Jobs =
+    [
+        new("aieffect", Ok: 1, NotFound: 11, "aiEffectResult", (r, media) => r["resultImagesCloudIds"] = new JsonArray(media)),
+        new("faceswap", Ok: 0, NotFound: 32, "faceSwapResult", (r, media) => { r["resultImageCloudId"] = media; r["faceSwapCount"] = 1; }),
+        new("backgroundremover", Ok: 19, NotFound: 27, "backgroundRemoverResult", (r, media) => { r["resultMediaCloudId"] = media; r["resultMediaType"] = ImageMediaType; }),
+        new("aimotionvideo", Ok: 19, NotFound: 31, "aiMotionVideoResult", (r, media) => r["resultVideoCloudId"] = media),
+        new("videotoaivideo", Ok: 19, NotFound: 31, "videoToAiVideoResult", (r, media) => r["resultVideoCloudId"] = media),
+        new("wordportrait", Ok: 1, NotFound: 6, "wordPortraitResult", (r, media) => { r["resultMediaCloudId"] = media; r["resultMediaType"] = ImageMediaType; }),
+    ];
+
+    public static void Map(Routes r, Store store)
+    {
+        foreach (var job in Jobs)
+        {
+            string kind = "job-" + job.Prefix;
+            r.Add($"{job.Prefix}/generateresult", c =>
+            {
+                // The input: the video for video to AI video, else the image; it must be the user's.
+                string? input = (string?)c.Body["inputVideoCloudId"] is { Length: > 0 } video ? video : (string?)c.Body["inputImageCloudId"];
+                if (MediaEndpoints.Dto(store, c.User, input) is null)
+                    return Answer.Fail(404, job.NotFound, "The input media is not on the server.");
+                var result = new JsonObject
+                {
+                    ["cloudId"] = Store.NewId(),
+                    ["request"] = c.Body.DeepClone(),
+                    ["completed"] = true,
+                    ["success"] = true,
+                    ["creditsConsumed"] = 0,
+                    ["message"] = "",
+                    ["resultCode"] = job.Ok,
+                };
+                job.SetResult(result, input!);
+                store.Put(c.User, kind, (string)result["cloudId"]!, result);
+                return Answer.Ok(job.Ok, new JsonObject { ["generateResult"] = result.DeepClone() });
+            });
+            r.Add($"{job.Prefix}/getresult", c => store.Get(c.User, kind, (string?)c.Body["resultEntityCloudId"]) is JsonObject result
+                ? Answer.Ok(job.Ok, new JsonObject { [job.PollField] = result })
+                : Answer.Fail(404, job.NotFound, "Result not found."));
+        }
+    }
+}
