@@ -39,6 +39,7 @@ public static class ApiStandIn
         MediaEndpoints.Map(routes, store);
         JobEndpoints.Map(routes, store);
         ServiceEndpoints.Map(routes, store);
+        GuestEndpoints.Map(routes, store, app.Services.GetRequiredService<Microsoft.AspNetCore.SignalR.IHubContext<RemoteHub>>());
 
         app.MapGet("/", () => Results.Text("API stand-in: the product's API on this machine.\n"));
         MediaEndpoints.MapDownloads(app, store);
