@@ -51,7 +51,8 @@ internal static class ProgramServices
         }
     }
 
-    public static IServiceProvider Build(string folder, string userId) => OnUiThread(() =>
+    /// <summary>The program's services; with no <paramref name="userId"/>, signed out as the program starts.</summary>
+    public static IServiceProvider Build(string folder, string? userId) => OnUiThread(() =>
     {
         // The booth keeps its data at the Windows path the code names, a relative path here: the test's folder holds it.
         Environment.CurrentDirectory = Directory.CreateDirectory(folder).FullName;
@@ -60,8 +61,9 @@ internal static class ProgramServices
         builder.Services.AddMauiBlazorWebView();
         builder.Services.AddSketchVideoUi();
         // Sign-in is an outside service: a signed-in user stands in, over the program's own registrations.
-        builder.ConfigureContainer(new DefaultServiceProviderFactory(),
-            services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
+        if (userId != null)
+            builder.ConfigureContainer(new DefaultServiceProviderFactory(),
+                services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
         var app = builder.AddPhotoBoothServices();
         ServiceHelper.Initialize(app.Services);
         // The program's Application and its first window, as the start class makes them.
