@@ -1,12 +1,14 @@
 // Stands in for Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebViewHandler of the MAUI Blazor package: the
 // handler of a BlazorWebView. This host has no native web view (the package's Windows build puts a WinUI WebView2
-// here), so the platform view is a plain object and the page side is the StandInWebViewManager's to serve; the
-// manager, from the served Microsoft.AspNetCore.Components.WebView package, holds the root components and
-// navigates to the start path.
+// here), so the platform view is a plain object and the pages are served to a browser on loopback
+// (StandInWebViewServer, its address in the trace); the manager, from the served
+// Microsoft.AspNetCore.Components.WebView package, holds the root components and navigates to the start path.
 using System.Collections.Specialized;
+using System.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Maui;
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
 
@@ -14,9 +16,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui;
 
 public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
 {
-    // The origin that MAUI gives the pages on Windows.
-    private static readonly Uri AppBaseUri = new("https://0.0.0.1/");
-
     private static readonly PropertyMapper<BlazorWebView, BlazorWebViewHandler> BlazorWebViewMapper = new(ViewMapper)
     {
         [nameof(BlazorWebView.HostPage)] = MapStartProperty,
@@ -24,6 +23,7 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
     };
 
     private StandInWebViewManager? _webViewManager;
+    private StandInWebViewServer? _server;
     private BlazorWebView? _connectedView;
 
     public BlazorWebViewHandler() : base(BlazorWebViewMapper)
@@ -49,6 +49,12 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
         {
             _connectedView.RootComponents.CollectionChanged -= OnRootComponentsChanged;
             _connectedView = null;
+        }
+        if (_server is not null)
+        {
+            _server.Dispose();
+            Log($"closed: {_server.BaseUri}");
+            _server = null;
         }
         if (_webViewManager is not null)
         {
@@ -79,8 +85,11 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
             : Dispatcher.CreateDefault();
 
         VirtualView.OnBlazorWebViewInitializing(new BlazorWebViewInitializingEventArgs());
-        _webViewManager = new StandInWebViewManager(services, dispatcher, AppBaseUri, fileProvider,
+        // The manager takes only the messages of pages under its base address: the served one.
+        _server = new StandInWebViewServer();
+        _webViewManager = new StandInWebViewManager(services, dispatcher, _server.BaseUri, fileProvider,
             VirtualView.JSComponents, hostPageRelativePath);
+        _server.Serve(_webViewManager);
         VirtualView.OnBlazorWebViewInitialized(new BlazorWebViewInitializedEventArgs());
 
         // No page is attached yet, so the manager only records them.
@@ -88,6 +97,19 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
             _ = rootComponent.AddToWebViewManagerAsync(_webViewManager);
 
         _webViewManager.Navigate(VirtualView.StartPath);
+        Log($"open: {_webViewManager.RequestedUri}");
+    }
+
+    // "[WEBVIEW] <page> (<root components>) <what>", to the console and the trace as the start's [STARTUP] lines.
+    private void Log(string what)
+    {
+        Element? page = VirtualView;
+        while (page is not null and not Page)
+            page = page.Parent;
+        string components = string.Join(", ", VirtualView.RootComponents.Select(c => c.ComponentType?.Name));
+        string line = $"[WEBVIEW] {page?.GetType().Name ?? "no page"} ({components}) {what}";
+        Console.WriteLine(line);
+        Trace.WriteLine(line);
     }
 
     private void OnRootComponentsChanged(object? sender, NotifyCollectionChangedEventArgs e)
@@ -108,10 +130,13 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
     }
 
     // The pages' files from the host page's folder beside the app, as the package does for an unpackaged Windows
-    // app; where that folder is missing every request is answered "not found".
+    // app (where that folder is missing, none), then the package's _framework files that an app's Razor build
+    // would add (embedded in this stand-in).
     private static IFileProvider CreateFileProvider(string contentRootDir)
     {
         var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, contentRootDir));
-        return Directory.Exists(root) ? new PhysicalFileProvider(root) : new NullFileProvider();
+        return new CompositeFileProvider(
+            Directory.Exists(root) ? new PhysicalFileProvider(root) : new NullFileProvider(),
+            new EmbeddedFileProvider(typeof(BlazorWebViewHandler).Assembly, typeof(BlazorWebViewHandler).Namespace));
     }
 }

@@ -1,7 +1,8 @@
 // Stands in for the platform web view managers of the MAUI Blazor package (WinUIWebViewManager and the others):
 // the served WebViewManager does the real work (root components, navigation, rendering, the pages' files); there
 // is no native web view on this host, so navigation and the messages for the page go to whoever listens to the
-// events below, and the page's messages and file requests come in through ReceiveMessage and TryGetResponse.
+// events below, and the page's messages and file requests come in through ReceiveMessage and TryGetResponse (the
+// StandInWebViewServer does both for a browser).
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.FileProviders;
 

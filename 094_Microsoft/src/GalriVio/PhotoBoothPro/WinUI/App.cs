@@ -1,13 +1,16 @@
 using System.Runtime.InteropServices;
+using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Platform;
 
 namespace GalriVio.PhotoBoothPro.WinUI;
 
 /// <summary>
 /// The Windows start of the program: takes the single-instance lock, runs the UI thread, builds the
-/// MAUI app and makes its first window, and keeps running until the window is closed.
+/// MAUI app and makes its first window and its web views' handlers, and keeps running until the window is closed.
 /// </summary>
 public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
 {
@@ -42,7 +45,9 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
         _application = _services.GetRequiredService<IApplication>();
 
         var platformWindow = new Microsoft.UI.Xaml.Window();
-        var window = _application.CreateWindow(new ActivationState(new MauiContext(_services)));
+        var mauiContext = new MauiContext(_services);
+        var window = _application.CreateWindow(new ActivationState(mauiContext));
+        ConnectWebViews((Element)window, mauiContext);
 
         // There is no close button on this host: the signals that end the process close the window.
         var queue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread()!;
@@ -64,6 +69,25 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
     }
 
     private PosixSignalRegistration[]? _closeSignals;
+
+    // Plain net10.0 MAUI makes no handlers. The platform's part for the web views is done here: each BlazorWebView
+    // in the window (its page, the pages that replace it, modal pages) gets its handler with the window's
+    // MauiContext, and one that leaves the window is disconnected.
+    private static void ConnectWebViews(Element window, IMauiContext mauiContext)
+    {
+        window.DescendantAdded += (_, e) =>
+        {
+            if (e.Element is BlazorWebView webView)
+                webView.ToHandler(mauiContext);
+        };
+        window.DescendantRemoved += (_, e) =>
+        {
+            if (e.Element is BlazorWebView webView)
+                webView.Handler?.DisconnectHandler();
+        };
+        foreach (var webView in ((IVisualTreeElement)window).GetVisualTreeDescendants().OfType<BlazorWebView>())
+            webView.ToHandler(mauiContext);
+    }
 
     /// <summary>Lets another process take the lock (before a restart).</summary>
     public static void ReleaseSingleInstanceLock()
