@@ -30,6 +30,7 @@ public static class PhotoBoothLibraryUiExtensions
         services.AddPhotoBoothEventSetupUi();
         services.AddPhotoBoothShellTexts();
         services.AddPhotoBoothEventSettingsUi();
+        services.AddPhotoBoothRunModes();
         services.AddPhotoBoothEventWizard();
         services.AddInAppServices();
         services.AddRemoteControlUi();

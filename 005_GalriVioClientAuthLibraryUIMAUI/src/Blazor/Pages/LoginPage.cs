@@ -173,6 +173,10 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Pages
             }
 
             __builder.CloseElement(); // auth-page
+
+            // Dialogs opened while the sign-in screen is shown (the paywall notices).
+            __builder.OpenComponent<GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Components.UserDialogHost>(45);
+            __builder.CloseComponent();
         }
 
         private void BuildLanguagePicker(RenderTreeBuilder __builder)

@@ -1,3 +1,4 @@
+using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Models;
 using Microsoft.AspNetCore.Components;
@@ -18,6 +19,9 @@ public class CaptureFlowHost : ComponentBase, IDisposable
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         var step = Nav.CurrentStep;
+        // The dialogs opened while the booth is shown, over any step.
+        __builder.OpenComponent<UserDialogHost>(2);
+        __builder.CloseComponent();
         // With no current step nothing is rendered; the next RouteChanged triggers another render.
         if (step == null) return;
         __builder.OpenComponent<DynamicComponent>(0);
