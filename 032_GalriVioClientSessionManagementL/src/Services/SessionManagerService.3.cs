@@ -452,8 +452,13 @@ public partial class SessionManagerService : IReferenceOwner, INotifyPropertyCha
 
                 if (_templateService.VideoCaptureGifTemplatesOfCurrentEvent.Count != 0)
                     if (_templateService.VideoCaptureGifTemplatesOfCurrentEvent.Count == 1)
-                        _currentSessionProcessor.SetTemplate(
-                            _templateService.VideoCaptureGifTemplatesOfCurrentEvent[0].Template);
+                    {
+                        var template = _templateService.VideoCaptureGifTemplatesOfCurrentEvent[0].Template;
+                        _currentSessionProcessor.SetTemplate(template);
+                        // The GIF render of a Gif session takes the same template, set as Video mode sets its GIF template.
+                        if (sessionOutputFormat == SessionStartModeFormat.Gif)
+                            _currentSessionProcessor.SetGifTemplate(template);
+                    }
 
                 if (_templateService.VideoPrintTemplatesOfCurrentEvent.Count == 1)
                 {

@@ -102,6 +102,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                             if (captureResultEntities![sessionCaptureIndex].Request.MediaType == MediaType.Image && !gifRender)
                             {
                                 layerRender.Media = this._imageService.Repository.GetById(captureResultEntities![sessionCaptureIndex].ResultMediaLocalId);
+                                templateRender.LayerInputs.Add(layerRender);
                                 continue;
                             }
 
@@ -157,6 +158,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                             if (previewRender)
                             {
                                 layerRender.Media = this._imageService.Repository.GetById(resultMedia.CoverImageLocalId);
+                                templateRender.LayerInputs.Add(layerRender);
                                 continue;
                             }
 
@@ -218,6 +220,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                                 }
 
                                 layerRender.Media = fb;
+                                templateRender.LayerInputs.Add(layerRender);
                                 continue;
                             }
 

@@ -197,6 +197,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			));
 
 			services.TryAddSingleton<AudioProcessorLocalService>();
+			services.TryAddSingleton<AudioCloudSyncService>();
 			services.TryAddSingleton<UserDataLocalRepository>();
 			services.TryAddSingleton<AccountSettingsService>();
 			services.TryAddSingleton<IUserDataService>(p => new UserDataService(
@@ -207,6 +208,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			));
 			services.TryAddSingleton<WhiteLabelLocalRepository>();
 			services.TryAddSingleton<WhiteLabelService>();
+			services.TryAddSingleton<WhiteLabelCloudSyncService>();
 			services.TryAddSingleton<NotificationLocalRepository>();
             services.TryAddSingleton<INotificationService, NotificationService>();
             // These static subscriptions run while services are being registered, not when the

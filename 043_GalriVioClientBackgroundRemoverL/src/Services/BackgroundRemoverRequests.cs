@@ -35,7 +35,7 @@ public static class BackgroundRemoverRequests
             : 100;
         return new BackgroundRemoverGenerateRunRequest
         {
-            Data = new BackgroundRemoverModel(BackgroundRemoverModelType.ChromaKey),
+            Data = new BackgroundRemoverModel(BackgroundRemoverModelType.ChromeKeyRemover),
             InputParameters = new ChromeKeyParameters(color, threshold)
         };
     }

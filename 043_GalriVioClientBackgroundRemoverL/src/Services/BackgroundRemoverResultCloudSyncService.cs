@@ -96,7 +96,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
         /// <returns></returns>
         protected override async Task<GenerateCreateResponse> SendGenerateRequestAsync(BackgroundRemoverGenerateResultLocalEntity entity)
         {
-            if (entity.Request.Data.Type == BackgroundRemoverModelType.Offline)
+            if (entity.Request.Data.Type == BackgroundRemoverModelType.ChromeKeyRemover)
             {
                 var resultEntity = _fileTypeMapper.GetMediaProcessorService(MediaType.Image).GetByLocalId(entity.InputMediaLocalId);
                 // A missing input image ends the offline attempt with ResultNotFound and does not fall
@@ -178,7 +178,7 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
                     }
                 }
             }
-            // Every model type other than Offline is always sent to the cloud service.
+            // Every model type other than the chroma key remover is always sent to the cloud service.
             return await SendGenerateToServer(entity);
         }
         /// <summary>
@@ -200,10 +200,10 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
         /// <returns></returns>
         protected override async Task<GetResultPollingResponse> SendGetResultRequestAsync(BackgroundRemoverGenerateResultLocalEntity entity)
         {
-            // Offline jobs that were finished on the device are completed here without a network
+            // Chroma key jobs that were finished on the device are completed here without a network
             // call. This needs both IsSuccess and a stored result media id above zero; anything
             // else is polled from the cloud by CloudId.
-            if (entity.Request.Data.Type == BackgroundRemoverModelType.Offline && entity.IsSuccess && entity.ResultMediaLocalId > 0)
+            if (entity.Request.Data.Type == BackgroundRemoverModelType.ChromeKeyRemover && entity.IsSuccess && entity.ResultMediaLocalId > 0)
             {
                 entity.ProcessStatus = SettingsLibrary.Enums.ProcessLocalResultStatus.Completed;
                 entity.ResultMediaType = MediaType.Image;

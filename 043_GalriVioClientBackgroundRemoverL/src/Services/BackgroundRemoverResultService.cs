@@ -105,11 +105,11 @@ public class BackgroundRemoverResultService
                     if (res.ResponseObject!.CurrentSyncStatus != SyncStatus.WaitingParentSync)
                     {
                         // A request type other than AiModel or GreenScreen goes into neither list.
-                        if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.AiModel)
+                        if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.AiRemover)
                         {
                             bgVms.Add(new BgRemoverLibraryViewModel(bgremoved, (ImageLocalEntity)res.ResponseObject));
                         }
-                        else if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.GreenScreen)
+                        else if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.ChromeKeyRemover)
                         {
                             greenVms.Add(new BgRemoverLibraryViewModel(bgremoved, (ImageLocalEntity)res.ResponseObject));
                         }
@@ -140,7 +140,7 @@ public class BackgroundRemoverResultService
         if (media == null || media.CurrentSyncStatus == SyncStatus.WaitingParentSync)
             return;
 
-        if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.AiModel)
+        if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.AiRemover)
         {
             var vm = new BgRemoverLibraryViewModel(bgremoved, (ImageLocalEntity)media);
             _uiDispatcher.InvokeAsync(() =>
@@ -153,7 +153,7 @@ public class BackgroundRemoverResultService
                 }
             });
         }
-        else if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.GreenScreen)
+        else if (bgremoved.Request.Data.Type == BackgroundRemoverModelType.ChromeKeyRemover)
         {
             var vm = new BgRemoverLibraryViewModel(bgremoved, (ImageLocalEntity)media);
             _uiDispatcher.InvokeAsync(() =>

@@ -66,8 +66,8 @@ public sealed class BackgroundRemoverSessionTransformer
         // A job with no request or data matches neither layer.
         return layerType switch
         {
-            AiLayer => jobType == BackgroundRemoverModelType.AiModel,
-            GreenScreenLayer => jobType == BackgroundRemoverModelType.GreenScreen,
+            AiLayer => jobType == BackgroundRemoverModelType.AiRemover,
+            GreenScreenLayer => jobType == BackgroundRemoverModelType.ChromeKeyRemover,
             _ => false,
         };
     }
@@ -84,7 +84,7 @@ public sealed class BackgroundRemoverSessionTransformer
     {
         // Green screen results are reread from the repository, so ids written after this job
         // object was taken are seen. If the entry is gone, the passed job is used.
-        if (job.Request?.Data?.Type == BackgroundRemoverModelType.GreenScreen)
+        if (job.Request?.Data?.Type == BackgroundRemoverModelType.ChromeKeyRemover)
         {
             var current = _service.ResultRepository.GetById(job.LocalId) ?? job;
 

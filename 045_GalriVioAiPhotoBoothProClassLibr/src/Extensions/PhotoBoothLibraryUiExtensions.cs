@@ -1,6 +1,7 @@
 using GalriVio.Client.AiEffectLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AiMotionVideoLibrary.Extensions;
 using GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.BackgroundRemoverLibrary.Extensions;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.EmailServiceLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.FaceSwapLibrary.Extensions;
@@ -48,6 +49,7 @@ public static class PhotoBoothLibraryUiExtensions
         services.AddVideoToAiVideoServices();
         services.AddVideoToAiVideoSettingsUi();
         services.AddVideoToAiVideoCaptureFlowUi();
+        services.AddBackgroundRemoverServices();
         services.AddEmailSharingUi();
         services.AddSmsSharingUi();
         return services;

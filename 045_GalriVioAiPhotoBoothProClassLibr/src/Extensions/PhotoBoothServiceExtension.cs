@@ -540,6 +540,30 @@ public static class PhotoBoothServiceExtension
         Wire(app.Services.GetService<AiMotionVideoCloudSyncService>());
         Wire(app.Services.GetService<VideoToAiVideoCloudSyncService>());
         Wire(app.Services.GetService<FaceSwapGalleryCloudSyncService>());
+
+        // The syncs that move media, AI jobs, event junctions, mail, SMS, print, capture and
+        // white-label records: created here as the ones above, each starts at the sign-in.
+        app.Services.GetService<ImageCloudSyncService>();
+        app.Services.GetService<GalriVio.Client.VideoProcessorLibrary.Services.VideoCloudSyncService>();
+        app.Services.GetService<AudioCloudSyncService>();
+        app.Services.GetService<AiEffectResultCloudSyncService>();
+        app.Services.GetService<FaceSwapResultCloudSyncService>();
+        app.Services.GetService<GalriVio.Client.BackgroundRemoverLibrary.Services.BackgroundRemoverResultCloudSyncService>();
+        app.Services.GetService<AiMotionVideoResultCloudSyncService>();
+        app.Services.GetService<VideoToAiVideoResultCloudSyncService>();
+        app.Services.GetService<TemplateEventJunctionCloudSyncService>();
+        app.Services.GetService<AiEffectEventJunctionCloudSyncService>();
+        app.Services.GetService<AiMotionVideoEventJunctionCloudSyncService>();
+        app.Services.GetService<VideoToAiVideoEventJunctionCloudSyncService>();
+        app.Services.GetService<FaceSwapGalleryEventJunctionCloudSyncService>();
+        app.Services.GetService<FaceSwapTargetCloudSyncService>();
+        app.Services.GetService<FaceSwapTargetGalleryJunctionCloudSyncService>();
+        app.Services.GetService<EmailResultCloudSyncService>();
+        app.Services.GetService<SmsResultCloudSyncService>();
+        app.Services.GetService<GalriVio.Client.PrintLibrary.Services.PrintCloudSyncService>();
+        app.Services.GetService<CaptureResultCloudSyncService>();
+        app.Services.GetService<CaptureDeviceCloudSyncService>();
+        app.Services.GetService<GalriVio.Client.WhiteLabelingLibrary.Services.WhiteLabelCloudSyncService>();
     }
 
     internal static bool IsExpectedMauiDisposalException(Exception? x) =>
@@ -694,7 +718,9 @@ public static class PhotoBoothServiceExtension
 
         string appIdentifier = AppInfo.PackageName;
 
-        string localFileStoragePath = @"C:\ProgramData\GalriVio\AiPhotoBoothPro";
+        // A full path: the video pipeline hands these paths to ffmpeg, and a host that has no drive letters reads a
+        // relative "C:..." as a protocol name (on Windows the path is already full and stays as it is).
+        string localFileStoragePath = Path.GetFullPath(@"C:\ProgramData\GalriVio\AiPhotoBoothPro");
 
         builder.Services.AddScoped<IAppIdentity, AppIdentity>(provider =>
         {
@@ -828,6 +854,8 @@ public static class PhotoBoothServiceExtension
 
         builder.Services.AddSingleton<CaptureDeviceRepository>();
         builder.Services.AddSingleton<CaptureResultRepository>();
+        builder.Services.AddSingleton<CaptureResultCloudSyncService>();
+        builder.Services.AddSingleton<CaptureDeviceCloudSyncService>();
         builder.Services.AddSingleton<ICameraPermissionService, CameraPermissionService>();
         builder.Services.AddSingleton<ICameraProviderFactory, CameraProviderFactory>();
         builder.Services.AddSingleton<ICameraProvider, DslrProvider>();

@@ -16,6 +16,7 @@ public static class PrintLibraryUiExtensions
         services.AddSingleton<PrinterHardwareRepository>();
         services.AddSingleton<PrinterService>();
         services.AddSingleton<PrinterServiceBase>(sp => sp.GetRequiredService<PrinterService>());
+        services.AddSingleton<PrintCloudSyncService>();
         return services.AddPrintSettingsUi();
     }
 }

@@ -5,11 +5,7 @@ namespace GalriVio.BackgroundRemoverLibrary.Core.Models
     public enum BackgroundRemoverModelType
     {
         ChromeKeyRemover = 0,
-        AiRemover = 1,
-        AiModel = 2,
-        ChromaKey = 3,
-        GreenScreen = 4,
-        Offline = 5
+        AiRemover = 1
     }
     public class BackgroundRemoverModel
     {

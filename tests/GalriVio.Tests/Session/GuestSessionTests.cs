@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.Globalization;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
@@ -7,23 +9,64 @@ using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
+using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using GalriVio.UserDataLibrary.Core.Models.Dto;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 
 namespace GalriVio.Tests.Session;
 
+/// <summary>Guest sessions from the mode button to their result, with the webcam stand-in showing one teal
+/// picture; clips are rendered by ffmpeg (Debian's, linked beside the tests by the build).</summary>
 [Collection(ProgramServices.Collection)]
 public class GuestSessionTests
 {
+    private static readonly SKColor Teal = SKColors.Teal;
+
     [Fact]
-    public async Task A_gif_session_captured_with_the_webcam_completes_with_its_result_media()
+    public async Task A_photo_session_draws_the_captured_picture_into_its_template()
+    {
+        var (sp, result) = await RunSession(new EventTypeSelection { ClassicPhoto = true }, SessionStartModeFormat.Photo);
+
+        var media = Assert.Single(result.ResultMedias);
+        Assert.Equal(MediaType.Image, media.MediaType);
+        AssertShowsCapture(ImagePath(sp, media.LocalId));
+    }
+
+    /// <summary>GIF: the four stills looped three times over the VideoDuration setting (5 s unset), besides the
+    /// still; boomerang: three forward-and-back cycles of 1.5 s; video: the recording, which lasts the capture's
+    /// 5 s and the half second the camera keeps recording.</summary>
+    [Theory]
+    [InlineData(SessionStartModeFormat.Gif, 15.0, 15.3)]
+    [InlineData(SessionStartModeFormat.Boomerang, 4.5, 4.8)]
+    [InlineData(SessionStartModeFormat.Video, 5.4, 6.2)]
+    public async Task A_clip_session_renders_the_captures_into_a_clip_of_the_expected_length(SessionStartModeFormat mode, double min, double max)
+    {
+        var selection = mode == SessionStartModeFormat.Gif ? new EventTypeSelection { Gif = true } : new EventTypeSelection { Video = true };
+        var (sp, result) = await RunSession(selection, mode);
+
+        var clip = Assert.Single(result.ResultMedias, m => m.MediaType == MediaType.Video);
+        string path = sp.GetRequiredService<IVideoProcessorService>().Repository.GetById(clip.LocalId).LocalPath;
+        double seconds = double.Parse(Run("ffprobe", "-v", "error", "-show_entries", "format=duration", "-of", "csv=p=0", path), CultureInfo.InvariantCulture);
+        Assert.InRange(seconds, min, max);
+        string frame = Path.Combine(Directory.CreateDirectory(ProgramServices.NewFolder()).FullName, "middle.png");
+        Run("ffmpeg", "-v", "error", "-ss", (seconds / 2).ToString(CultureInfo.InvariantCulture), "-i", path, "-frames:v", "1", frame);
+        AssertShowsCapture(frame);
+        foreach (var still in result.ResultMedias.Where(m => m.MediaType == MediaType.Image))
+            AssertShowsCapture(ImagePath(sp, still.LocalId));
+        Assert.Equal(mode == SessionStartModeFormat.Gif ? 2 : 1, result.ResultMedias.Count);
+    }
+
+    /// <summary>An event of the given modes made current as the program's event callbacks do, and one session in
+    /// the mode: the template picked as the template page does, every capture taken with the webcam, accepted.</summary>
+    private static async Task<(IServiceProvider, SessionResultEntity)> RunSession(EventTypeSelection modes, SessionStartModeFormat mode)
     {
         var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
         using (var frame = new SKBitmap(64, 48))
         using (var file = File.Create(Path.Combine(pictures, "frame.png")))
         {
-            frame.Erase(SKColors.Teal);
+            frame.Erase(Teal);
             frame.Encode(file, SKEncodedImageFormat.Png, 100);
         }
         Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", pictures);
@@ -31,27 +74,60 @@ public class GuestSessionTests
         var (events, templates, session) = (sp.GetRequiredService<EventManagementService>(), sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
         var capture = sp.GetRequiredService<ICaptureService>();
         Assert.NotNull(await capture.OpenAsync(Assert.Single(await capture.EnumerateAllAsync())));
-        // A GIF event, current; the template and session calls are those of the program's event callbacks.
-        var ev = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Gif night" }, EventTypeSelection = new EventTypeSelection { Gif = true } }, "")!;
+        var ev = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Guests" }, EventTypeSelection = modes }, "")!;
         var info = new EntityDbInfo(ev.LocalId, ev.CloudId, ev.GeneratedTime);
         templates.InitializeNewEvent(info, ev.EventTypeSelection, ev.OutputOrientation);
         events.SetCurrentEvent(ev.LocalId);
         templates.SetCurrentEvent(info);
         session.SetCurrentEvent(info);
+        // The event's template galleries fill on the UI thread before a guest reaches the mode buttons.
+        var wait = Stopwatch.StartNew();
+        while (templates.PhotoCaptureTemplatesOfCurrentEvent.Count + templates.VideoCaptureGifTemplatesOfCurrentEvent.Count == 0)
+        {
+            Assert.True(wait.Elapsed < TimeSpan.FromSeconds(20), "the event's templates never reached its galleries");
+            await Task.Delay(50);
+        }
         var done = new TaskCompletionSource<SessionResultEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
         session.SessionCompleted += (_, s) => done.TrySetResult(s);
 
-        session.StartNewSession(SessionStartModeFormat.Gif);
-        // Chosen on the template page by its event junction.
-        session.SetTemplateByJuncId(Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId);
-        Assert.Equal(4, session.RequestedCaptureCount);
+        session.StartNewSession(mode);
+        // The template step shows while a template is still to be chosen: the event's one junction.
+        int junction = Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId;
+        for (int picks = 0; picks < 3 && (session.IsTemplateNeeded || session.IsGifTemplateNeeded); picks++)
+            session.SetTemplateByJuncId(junction);
+        Assert.False(session.IsTemplateNeeded || session.IsGifTemplateNeeded, "no template was chosen");
         while (session.CaptureResultToComplete != null) await session.CaptureAsync();
         session.AcceptCapture();
 
-        var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(120));
         Assert.Equal((SessionProcessStatus.Completed, SessionResultCode.Success), (result.ProcessStatus, result.ResultCode));
         Assert.True(session.IsSessionCompleted, "the capture flow would not see the session done");
-        var media = Assert.Single(result.ResultMedias);
-        Assert.True(File.Exists(sp.GetRequiredService<ImageProcessorLocalService>().GetByLocalId(media.LocalId).ResponseObject?.LocalPath));
+        return (sp, result);
+    }
+
+    private static string ImagePath(IServiceProvider sp, int localId) =>
+        sp.GetRequiredService<ImageProcessorLocalService>().GetByLocalId(localId).ResponseObject!.LocalPath;
+
+    /// <summary>The template's one capture layer fills the output: its middle is the webcam's picture (a bare
+    /// template is white there).</summary>
+    private static void AssertShowsCapture(string imagePath)
+    {
+        using var image = SKBitmap.Decode(imagePath);
+        Assert.NotNull(image);
+        var middle = image.GetPixel(image.Width / 2, image.Height / 2);
+        Assert.True(Math.Abs(middle.Red - Teal.Red) + Math.Abs(middle.Green - Teal.Green) + Math.Abs(middle.Blue - Teal.Blue) < 30,
+            $"{imagePath}: the middle is {middle}, not the captured {Teal}");
+    }
+
+    private static string Run(string program, params string[] arguments)
+    {
+        var start = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var argument in arguments) start.ArgumentList.Add(argument);
+        using var process = Process.Start(start)!;
+        string output = process.StandardOutput.ReadToEnd();
+        string errors = process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        Assert.True(process.ExitCode == 0, $"{program} failed: {errors}");
+        return output.Trim();
     }
 }

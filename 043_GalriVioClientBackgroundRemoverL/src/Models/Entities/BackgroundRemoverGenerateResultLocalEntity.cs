@@ -20,7 +20,7 @@ public class BackgroundRemoverGenerateResultLocalEntity : MediaTransformerResult
     /// Remover".
     /// </summary>
     public override string Name
-        => Request?.Data?.Type == BackgroundRemoverModelType.ChromaKey ? "Green Screen" : "Background Remover";
+        => Request?.Data?.Type == BackgroundRemoverModelType.ChromeKeyRemover ? "Green Screen" : "Background Remover";
 
     public BackgroundRemoverGenerateResultLocalEntity() { }
 

@@ -109,9 +109,9 @@ public static class FfmpegArgsBuilder
         {
             foreach (string p in paths)
             {
-                // Backslashes become forward slashes. Each ' closes the quote, is escaped, and
+                // Directory separators become forward slashes. Each ' closes the quote, is escaped, and
                 // reopens it, so it's becomes it'\''s.
-                string escaped = p.Replace('\\', '/').Replace("'", "'\\''");
+                string escaped = p.Replace(Path.DirectorySeparatorChar, '/').Replace("'", "'\\''");
                 sb.Append("file '").Append(escaped).AppendLine("'");
                 sb.Append("duration ").AppendLine(
                     durPerItem.ToString("0.######", Inv));
@@ -123,7 +123,7 @@ public static class FfmpegArgsBuilder
         if (paths.Count > 0)
         {
             // Uses the same escaping as the body. An empty path list leaves only the header line.
-            string last = paths[paths.Count - 1].Replace('\\', '/').Replace("'", "'\\''");
+            string last = paths[paths.Count - 1].Replace(Path.DirectorySeparatorChar, '/').Replace("'", "'\\''");
             sb.Append("file '").Append(last).AppendLine("'");
         }
         File.WriteAllText(tmp, sb.ToString());

@@ -2,8 +2,8 @@
 // on a camera. The only camera of the stand-in host is the picture-folder webcam (the setting
 // STUB_WEBCAM_FOLDER, see PictureFolderWebcam); initializing on any other device fails as on
 // Windows with no capture device. The session offers one colour frame source, photos (the next
-// picture, encoded as JPEG by SkiaSharp) and no recording: the host has no video encoder, so
-// StartRecordToStreamAsync fails.
+// picture, encoded as JPEG by SkiaSharp) and video recording of those pictures (an MP4 that the
+// host's ffmpeg encodes, see PictureFolderRecording).
 using Windows.Foundation;
 using Windows.Graphics.Imaging;
 using Windows.Media.Capture.Frames;
@@ -19,6 +19,7 @@ public sealed class MediaCapture : IDisposable
 
     private readonly Dictionary<string, MediaFrameSource> _frameSources = new();
     private volatile bool _disposed;
+    private PictureFolderRecording? _recording;
 
     public MediaCapture()
     {
@@ -80,11 +81,33 @@ public sealed class MediaCapture : IDisposable
         });
     }
 
-    public IAsyncAction StartRecordToStreamAsync(MediaEncodingProfile encodingProfile, IRandomAccessStream stream) =>
-        TaskAsyncAction.Failed(new NotSupportedException("This host has no video encoder: recording is not available."));
+    /// <summary>Starts recording the webcam's frames; StopRecordAsync writes the clip (MP4) into the stream.</summary>
+    public IAsyncAction StartRecordToStreamAsync(MediaEncodingProfile encodingProfile, IRandomAccessStream stream)
+    {
+        if (Webcam is not { } webcam)
+            return TaskAsyncAction.Failed(new InvalidOperationException("The capture session is not initialized."));
+        if (stream is not InMemoryRandomAccessStream target)
+            return TaskAsyncAction.Failed(new ArgumentException("The stream does not come from this host."));
+        if (_recording is not null)
+            return TaskAsyncAction.Failed(new InvalidOperationException("A recording is already in progress."));
+        try
+        {
+            _recording = PictureFolderRecording.Start(webcam, target);
+        }
+        catch (Exception e)
+        {
+            return TaskAsyncAction.Failed(e);
+        }
+        return TaskAsyncAction.Completed();
+    }
 
-    public IAsyncAction StopRecordAsync() =>
-        TaskAsyncAction.Failed(new InvalidOperationException("No recording is in progress."));
+    public IAsyncAction StopRecordAsync()
+    {
+        PictureFolderRecording? recording = Interlocked.Exchange(ref _recording, null);
+        return recording is null
+            ? TaskAsyncAction.Failed(new InvalidOperationException("No recording is in progress."))
+            : TaskAsyncAction.Run(recording.StopAsync);
+    }
 
     public void SetPreviewRotation(VideoRotation value) => PreviewRotation = value;
 
@@ -92,6 +115,7 @@ public sealed class MediaCapture : IDisposable
     {
         _disposed = true;
         Webcam = null;
+        Interlocked.Exchange(ref _recording, null)?.Abort();
     }
 
     /// <summary>The device failed while a reader ran: raises Failed as Windows does.</summary>
