@@ -1,3 +1,4 @@
+using GalriVio.Client.CaptureLibrary.GoProLibrary.Services;
 using GalriVio.Client.CaptureLibrary.Services;
 using Newtonsoft.Json;
 
@@ -12,8 +13,8 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Helpers
         private const int PresetGroupVideo = 1000;
         private const int PresetGroupPhoto = 1001;
 
-        private static readonly Uri BaseUri = new("http://10.5.5.9:8080/");   // keep_alive, shutter, presets, media
-        private static readonly Uri StreamControlUri = new("http://10.5.5.9/gp/gpControl/"); // mode, stream (live preview)
+        private static Uri BaseUri => new(GoProAddress.Http("http://10.5.5.9:8080/"));   // keep_alive, shutter, presets, media
+        private static Uri StreamControlUri => new(GoProAddress.Http("http://10.5.5.9/gp/gpControl/")); // mode, stream (live preview)
         /// <summary>
         /// This five-second timeout bounds every request sent through the default client, including
         /// the first response of a media download.

@@ -411,7 +411,7 @@ private async Task<bool> TryConnectWifiWithRetryAsync(string ssid, int maxRetrie
         ConnectionLost?.Invoke(this, "GoPro bağlantısı kesildi. Arka planda yeniden bağlanma deneniyor...");
     }
 
-    private string BaseUrl => "http://10.5.5.9/gp/gpControl";
+    private string BaseUrl => GoProAddress.Http("http://10.5.5.9/gp/gpControl");
 
     public void PauseKeepAlive() => _keepAlive?.Pause();
     public void ResumeKeepAlive() => _keepAlive?.Resume();
@@ -597,7 +597,7 @@ private async Task<bool> TryConnectWifiWithRetryAsync(string ssid, int maxRetrie
         try
         {
             FLog("[GoProController] StartPreviewStream: Sending gpStream restart...");
-            var url = "http://10.5.5.9/gp/gpControl/execute?p1=gpStream&c1=restart";
+            var url = GoProAddress.Http("http://10.5.5.9/gp/gpControl/execute?p1=gpStream&c1=restart");
             var res = await _http.GetAsync(url);
             var body = await res.Content.ReadAsStringAsync();
             FLog($"[GoProController] StartPreviewStream: {res.StatusCode} — {body}");
@@ -618,7 +618,7 @@ private async Task<bool> TryConnectWifiWithRetryAsync(string ssid, int maxRetrie
         try
         {
             FLog("[GoProController] StopPreviewStream: Sending gpStream stop...");
-            var url = "http://10.5.5.9/gp/gpControl/execute?p1=gpStream&c1=stop";
+            var url = GoProAddress.Http("http://10.5.5.9/gp/gpControl/execute?p1=gpStream&c1=stop");
             var res = await _http.GetAsync(url);
             FLog($"[GoProController] StopPreviewStream: {res.StatusCode}");
             return res.IsSuccessStatusCode;
@@ -647,7 +647,7 @@ private async Task<bool> TryConnectWifiWithRetryAsync(string ssid, int maxRetrie
     /// </summary>
     public async Task<string?> GetMediaListAsync(int maxAttempts, CancellationToken ct)
     {
-        const string url = "http://10.5.5.9:8080/gopro/media/list";
+        var url = GoProAddress.Http("http://10.5.5.9:8080/gopro/media/list");
         var delayMs = 1000;
 
         for (var attempt = 1; attempt <= maxAttempts; attempt++)
@@ -718,7 +718,7 @@ private async Task<bool> TryConnectWifiWithRetryAsync(string ssid, int maxRetrie
             FLog("[GoProController] DownloadMedia: folder or filename is null/empty — abort");
             return null;
         }
-        var url = $"http://10.5.5.9:8080/videos/DCIM/{folder}/{file}";
+        var url = GoProAddress.Http($"http://10.5.5.9:8080/videos/DCIM/{folder}/{file}");
         // maxAttempts <= 0 = grenzenlos (bis zum Abbruch/Erfolg).
         var unbounded = maxAttempts <= 0;
         var delayMs = 1000;
@@ -874,7 +874,7 @@ private async Task<bool> TryConnectWifiWithRetryAsync(string ssid, int maxRetrie
             // clients. Timeout, cancellation and any exception all return false.
             using var probeHttp = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
             var res = await probeHttp
-                .GetAsync("http://10.5.5.9:8080/gopro/camera/keep_alive", ct)
+                .GetAsync(GoProAddress.Http("http://10.5.5.9:8080/gopro/camera/keep_alive"), ct)
                 .ConfigureAwait(false);
             var ok = res.IsSuccessStatusCode;
             FLog("[GoProController] Probe: " + (ok ? "OK" : $"HTTP {(int)res.StatusCode}"));

@@ -215,7 +215,7 @@ public class GoProKeepAliveService
     {
         try
         {
-            var url = "http://10.5.5.9:8080/gopro/camera/keep_alive";
+            var url = GoProAddress.Http("http://10.5.5.9:8080/gopro/camera/keep_alive");
             // Any non-2xx status counts as failure. Exceptions, including the 3s timeout, land in
             // the catch and return false.
             var response = await _client.GetAsync(url);

@@ -25,6 +25,7 @@ public static class EssentialsPlatform
         Set(typeof(Browser), "SetDefault", new BrowserImplementation());
         Set(typeof(Clipboard), "SetDefault", new ClipboardImplementation());
         Set(typeof(FilePicker), "SetDefault", new FilePickerImplementation());
+        FileBaseImplementation.Install();
         Set(typeof(Share), "SetDefault", new ShareImplementation());
         Set(typeof(Connectivity), "SetCurrent", new ConnectivityImplementation());
 

@@ -184,7 +184,7 @@ public abstract class GoProProviderBase : ICameraProvider, IGoProConnectionServi
             // A timeout, a refused connection or any other exception counts as not connected. The
             // 3 s limit bounds how long OpenAsync waits before starting the full flow.
             using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(3) };
-            var response = await client.GetAsync("http://10.5.5.9:8080/gopro/camera/keep_alive");
+            var response = await client.GetAsync(GalriVio.Client.CaptureLibrary.GoProLibrary.Services.GoProAddress.Http("http://10.5.5.9:8080/gopro/camera/keep_alive"));
             Log($"[GoProProvider] TestWifiConnection: {response.StatusCode}");
             return response.IsSuccessStatusCode;
         }

@@ -1,6 +1,7 @@
 // Stands in for BaseCameraDevice.BaseCameraDevice of the camera vendors' device library: the base of every
-// camera driver. The stand-in has no camera drivers and no camera is ever connected, so no instance is
-// ever made; a driver that were made would report itself not connected and refuse live view.
+// camera driver. The stand-in has none of the vendors' drivers; its one camera is the device manager's
+// picture-folder camera. A driver that does not override them reports itself not connected and refuses
+// live view, capture, movies and transfers.
 using BaseCameraDevice.Classes;
 
 namespace BaseCameraDevice;
@@ -58,4 +59,7 @@ public abstract class BaseCameraDevice : ICameraDevice
     public virtual void TransferFile(object? handle, string path) => throw NotConnected();
 
     protected DeviceException NotConnected() => new("The camera is not connected.", 0x2002);
+
+    /// <summary>Announces a file the camera made (a driver raises PhotoCaptured through this).</summary>
+    protected void OnPhotoCaptured(PhotoCapturedEventArgs eventArgs) => PhotoCaptured?.Invoke(this, eventArgs);
 }

@@ -1,7 +1,8 @@
 // Stands in for CameraDeviceManager.CameraDeviceManager of the camera vendors' device manager: finds the
 // cameras connected (Canon EDSDK, WIA, MTP), connects them and reports them. The stand-in has none of
-// these drivers: a scan finds no camera, so no camera is ever connected, selected or reported busy; each
-// scan is reported (ScanReported) as one that found nothing.
+// these drivers: a scan finds only the picture-folder camera that STUB_DSLR_FOLDER names (see
+// PictureFolderCamera), raising CameraConnected when it appears and CameraDisconnected when it goes; no
+// camera is ever reported busy. Each scan is reported (ScanReported) with no Canon body found.
 using System.Diagnostics;
 using BaseCameraDevice;
 
@@ -38,10 +39,24 @@ public class CameraDeviceManager
 
     public void RescanCameras() => Scan("rescan");
 
+    private PictureFolderCamera? _pictureFolderCamera;
+
     private void Scan(string reason)
     {
         var sw = Stopwatch.StartNew();
-        // No driver is present, so nothing is found; nothing is connected or raised.
+        var found = PictureFolderCamera.Find(_pictureFolderCamera);
+        if (!ReferenceEquals(found, _pictureFolderCamera))
+        {
+            var gone = _pictureFolderCamera;
+            _pictureFolderCamera = found;
+            if (gone is not null)
+            {
+                gone.Disconnect();
+                CameraDisconnected?.Invoke(gone);
+            }
+            if (found is not null)
+                CameraConnected?.Invoke(found);
+        }
         sw.Stop();
         ScanReported?.Invoke(new CameraScanReport(reason, sw.ElapsedMilliseconds,
             canonSdkError: "Canon EDSDK is not available on this machine"));

@@ -1,11 +1,13 @@
 // Stands in for Windows.Devices.Enumeration.DeviceInformation of the Windows SDK projection: a
 // device and the lookups that find devices.
 //
-// The stand-in host has no devices: every lookup finds none, with one exception. The environment
+// The stand-in host has no devices: every lookup finds none, with two exceptions. The environment
 // variable STUB_WEBCAM_FOLDER, set to a folder of picture files on this machine (.jpg .jpeg .png
 // .bmp .gif .webp), adds one video-capture device, the picture-folder webcam: it is listed for
 // DeviceClass.VideoCapture and a MediaCapture opened on its Id delivers the pictures as frames
-// (see Windows.Media.Capture.PictureFolderWebcam).
+// (see Windows.Media.Capture.PictureFolderWebcam). The GoPro stand-in's setting adds its camera to
+// Bluetooth LE scans (see Windows.Devices.Bluetooth.GoProStandInDevice).
+using Windows.Devices.Bluetooth;
 using Windows.Foundation;
 using Windows.Media.Capture;
 
@@ -60,11 +62,15 @@ public sealed class DeviceInformation
     public static DeviceWatcher CreateWatcher(DeviceClass deviceClass) => new(() => Present(deviceClass));
 
     /// <summary>
-    /// AQS queries (Bluetooth LE association endpoints and the like) find nothing: this host has no
-    /// such devices.
+    /// AQS queries find nothing but the GoPro stand-in's camera, a Bluetooth LE association endpoint
+    /// while its setting is set (GoProStandInDevice): this host has no other such devices.
     /// </summary>
     public static DeviceWatcher CreateWatcher(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind) =>
-        new(() => Array.Empty<DeviceInformation>());
+        new(() => kind == DeviceInformationKind.AssociationEndpoint && aqsFilter.Contains(BluetoothLeProtocolId, StringComparison.OrdinalIgnoreCase)
+            && GoProStandInDevice.Current is { } goPro ? new[] { goPro } : Array.Empty<DeviceInformation>());
+
+    /// <summary>The Bluetooth LE protocol of association endpoints (System.Devices.Aep.ProtocolId).</summary>
+    private const string BluetoothLeProtocolId = "{bb7bb05e-5972-42b5-94fc-76eaa7084d49}";
 
     /// <summary>The devices present now of a class: the picture-folder webcam when it is set, else none.</summary>
     private static IReadOnlyList<DeviceInformation> Present(DeviceClass deviceClass)

@@ -1,14 +1,18 @@
 // Stands in for Windows.Devices.Radios.Radio of the Windows SDK projection. The stand-in host has no
-// radios (no Wi-Fi, no Bluetooth): GetRadiosAsync finds none. Access itself is not restricted (no
-// privacy settings), so RequestAccessAsync reports Allowed.
+// radios (no Wi-Fi, no Bluetooth): GetRadiosAsync finds none, except while the GoPro stand-in's
+// setting is set (GoProStandInDevice): then a Bluetooth and a Wi-Fi radio, both on. Access itself is
+// not restricted (no privacy settings), so RequestAccessAsync reports Allowed.
+using Windows.Devices.Bluetooth;
 using Windows.Foundation;
 
 namespace Windows.Devices.Radios;
 
 public sealed class Radio
 {
-    private Radio()
+    internal Radio(RadioKind kind, RadioState state)
     {
+        Kind = kind;
+        State = state;
     }
 
     public RadioKind Kind { get; }
@@ -19,5 +23,7 @@ public sealed class Radio
         TaskAsyncOperation<RadioAccessStatus>.FromResult(RadioAccessStatus.Allowed);
 
     public static IAsyncOperation<IReadOnlyList<Radio>> GetRadiosAsync() =>
-        TaskAsyncOperation<IReadOnlyList<Radio>>.FromResult(Array.Empty<Radio>());
+        TaskAsyncOperation<IReadOnlyList<Radio>>.FromResult(GoProStandInDevice.Current is null
+            ? Array.Empty<Radio>()
+            : new[] { new Radio(RadioKind.Bluetooth, RadioState.On), new Radio(RadioKind.WiFi, RadioState.On) });
 }
