@@ -21,5 +21,9 @@ internal static class LoopbackSettings
         // web check alone decides, so the program is offline unless a test points it at a stand-in.
         Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_PING_HOSTS", ",");
         Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", Nowhere);
+        // The GoPro's 10.5.5.9: nothing listens on loopback port 9, so the camera is absent unless a test starts its stand-in.
+        Environment.SetEnvironmentVariable("GALRIVIO_GOPRO_ADDRESS", GoProAbsent);
     }
+
+    internal const string GoProAbsent = "127.0.0.1:9";
 }
