@@ -542,6 +542,10 @@ public static class PhotoBoothServiceExtension
         Wire(app.Services.GetService<AiMotionVideoCloudSyncService>());
         Wire(app.Services.GetService<VideoToAiVideoCloudSyncService>());
         Wire(app.Services.GetService<FaceSwapGalleryCloudSyncService>());
+
+        // The image sync, created here as the ones above, starts at the sign-in: it pulls the images
+        // imported by their cloud id (a guest's media from remote control).
+        app.Services.GetService<ImageCloudSyncService>();
     }
 
     internal static bool IsExpectedMauiDisposalException(Exception? x) =>

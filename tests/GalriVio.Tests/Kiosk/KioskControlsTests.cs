@@ -1,0 +1,87 @@
+using Bunit;
+using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Blazor;
+using GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.SessionManagementLibrary.Services;
+using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.EventManagement;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
+using GalriVio.LicensingLibrary.Core;
+using GalriVio.Tests.Booth;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls;
+
+namespace GalriVio.Tests.Kiosk;
+
+/// <summary>The booth's own controls: the operator's PIN in front of the settings and the idle session timeout.</summary>
+[Collection(ProgramServices.Collection)]
+public class KioskControlsTests
+{
+    /// <summary>The operator, the booth started from the settings as the sidebar's run button starts it.</summary>
+    private static async Task<IServiceProvider> BoothAsync()
+    {
+        var sp = await SignedInOperator.StartAsync(LicenseFeatureKeys.Webcam);
+        var layout = sp.GetRequiredService<SettingsLayoutViewModel>();
+        await ProgramServices.OnUiThread(() => layout.StartRunModeAsync(layout.RunModes.Single(m => m.TitleKey == "RunAsPhotoBooth")));
+        Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);
+        return sp;
+    }
+
+    private static BunitContext Web(IServiceProvider sp)
+    {
+        var web = new BunitContext();
+        web.JSInterop.Mode = JSRuntimeMode.Loose;
+        web.Services.AddFallbackServiceProvider(sp);
+        return web;
+    }
+
+    [Fact]
+    public async Task The_right_PIN_opens_the_settings_and_a_wrong_one_is_refused()
+    {
+        var sp = await BoothAsync();
+        await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("PinCode", "2468");
+        using var web = Web(sp);
+        var lockIcon = web.Render<DashboardButtonComponent>();
+        void Enter(string pin)
+        {
+            for (var i = 0; i < pin.Length; i++)
+                lockIcon.FindAll(".pin-input")[i].Input(pin[i].ToString());
+        }
+
+        lockIcon.Find(".booth-lock").Click();
+        Enter("1357");
+        lockIcon.WaitForAssertion(() => Assert.NotNull(lockIcon.Find(".pin-error")));
+        Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);
+
+        Enter("2468");
+        await SignedInOperator.Until(() => Application.Current!.Windows[0].Page is SettingsShell);
+        Assert.Empty(lockIcon.FindAll(".pin-overlay"));
+    }
+
+    [Fact]
+    public async Task An_idle_session_ends_at_the_timeout_and_activity_on_the_page_postpones_it()
+    {
+        var sp = await BoothAsync();
+        // The kiosk tab's session timeout, its shortest: 11 s, the warning 10 s before it.
+        sp.GetRequiredService<EventSettingsKioskViewModel>().SessionTimeoutSeconds = "11";
+        var sessions = sp.GetRequiredService<SessionManagerService>();
+        var welcome = sp.GetRequiredService<WelcomeScreenViewModel>();
+        using var web = Web(sp);
+        var timeoutBar = web.Render<TimeoutBar>(p => p.Add(b => b.IsRunning, true));
+        var ended = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        sessions.SessionCompleted += (_, _) => ended.TrySetResult();
+
+        // The guest's tap on the photo button, on the UI thread as the page's events run.
+        ProgramServices.OnUiThread(() => { welcome.StartPhotoSession(); return 0; });
+        Assert.NotNull(sessions.CurrentResult);
+        var started = DateTime.UtcNow;
+        await Task.Delay(TimeSpan.FromSeconds(6));
+        // The page reports the guest's touch (TimeoutBar.js calls it): the countdown starts again.
+        await timeoutBar.InvokeAsync(timeoutBar.Instance.OnUserActivity);
+
+        await ended.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(16), "the activity did not postpone the timeout");
+        Assert.Null(sessions.CurrentResult);
+    }
+}
