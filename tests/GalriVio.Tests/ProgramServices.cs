@@ -27,8 +27,10 @@ internal static class ProgramServices
         public bool IsLoggedIn => true;
         public string UserId => userId;
         public TenantContext TenantContext => new(userId, null);
-        public event EventHandler<bool>? LoginStatusChanged { add { } remove { } }
+        public event EventHandler<bool>? LoginStatusChanged;
         public event EventHandler<TenantContext>? TenantChanged { add { } remove { } }
+        /// <summary>Tells the services that watch the sign-in that the user signed in, as the sign-in tells them.</summary>
+        public void SignIn() => LoginStatusChanged?.Invoke(this, true);
     }
 
     /// <summary>The UI thread: the WinUI stand-in's message loop with this machine's Essentials installed on it, as

@@ -1,7 +1,7 @@
 // Part of the API stand-in (ApiStandIn.cs): the account's defaults, e-mail and text messages (written to
 // the outbox and the console), print records, payments, remote control, notifications, telemetry and
-// lead badges. Payments are billing: a checkout is made and stays awaiting payment. Services outside
-// the product's API (a badge provider, DNS checks of a domain, card readers) answer that none is here.
+// lead badges (LeadBadges.cs). Payments are billing: a checkout is made and stays awaiting payment.
+// Services outside the product's API (DNS checks of a domain, card readers) answer that none is here.
 using System.Text.Json.Nodes;
 
 namespace ApiServer;
@@ -20,7 +20,6 @@ internal static class ServiceEndpoints
     private const int NotSandbox = 10;
     private const int RemoteOk = 0;
     private const int KioskNotFound = 5;
-    private const int LeadBadgeNotConfigured = 4;
     private const int CaptureOk = 1;
     private const int AwaitingPayment = 0;
     private const int Paid = 2;
@@ -236,8 +235,7 @@ internal static class ServiceEndpoints
         r.Add("me/notifications/dismiss", c => Answer.Ok(0));
 
         r.Add("telemetry/funnelevent", c => Answer.Ok(0, new JsonObject { ["recorded"] = true }));
-        // Badges are read by the event's registration provider, an outside service: none is configured here.
-        r.Add("leadbadge/resolve", c => Answer.Ok(LeadBadgeNotConfigured, new JsonObject { ["message"] = "No badge provider is configured." }));
+        r.Add("leadbadge/resolve", c => LeadBadges.Resolve(store, c));
         // Camera-setting suggestions come from a language model: none runs here, so there are no suggestions.
         r.Add("capture/analyze-settings", c => Answer.Ok(CaptureOk, new JsonObject { ["suggestions"] = new JsonObject(), ["overallReasoning"] = "" }));
     }
