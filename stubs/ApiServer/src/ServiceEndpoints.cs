@@ -23,6 +23,7 @@ internal static class ServiceEndpoints
     private const int CaptureOk = 1;
     private const int AwaitingPayment = 0;
     private const int Paid = 2;
+    private const int Expired = 3;
     private const int Canceled = 4;
 
     public static void Map(Routes r, Store store)
@@ -138,14 +139,15 @@ internal static class ServiceEndpoints
         r.Add("payments/status", c =>
         {
             var payments = store.All(c.User, "payment").Where(p => (string?)p["paymentId"] == (string?)c.Body["paymentId"]
-                || (c.Body["paymentId"] is null && (string?)p["sessionCloudId"] == (string?)c.Body["sessionCloudId"]));
+                || (c.Body["paymentId"] is null && (string?)p["sessionCloudId"] == (string?)c.Body["sessionCloudId"]))
+                .Select(p => Expire(store, c.User, p));
             return Answer.Ok(PaymentOk, new JsonObject { ["payments"] = new JsonArray(payments.Select(p => (JsonNode)p).ToArray()) });
         });
         r.Add("payments/cancel", c =>
         {
             if (store.Get(c.User, "payment", (string?)c.Body["paymentId"]) is not JsonObject payment)
                 return Answer.Fail(404, PaymentNotFound, "Payment not found.");
-            if ((int?)payment["status"] == AwaitingPayment)
+            if ((int?)Expire(store, c.User, payment)["status"] == AwaitingPayment)
             {
                 payment["status"] = Canceled;
                 store.Put(c.User, "payment", (string)payment["paymentId"]!, payment);
@@ -245,9 +247,22 @@ internal static class ServiceEndpoints
     {
         if (store.Find("payment", paymentId) is not { } found) return;
         var (userId, payment) = found;
+        // Only a checkout still awaiting payment can be paid: not one that expired or was cancelled.
+        if ((int?)Expire(store, userId, payment)["status"] != AwaitingPayment) return;
         payment["status"] = Paid;
         payment["paidAtUtc"] = Store.Date(DateTime.UtcNow);
         store.Put(userId, "payment", paymentId, payment);
+    }
+
+    /// <summary>A checkout still awaiting payment past its expiry time is expired (and stored so).</summary>
+    private static JsonObject Expire(Store store, string userId, JsonObject payment)
+    {
+        if ((int?)payment["status"] == AwaitingPayment && DateTime.Parse((string)payment["expiresAtUtc"]!, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal) < DateTime.UtcNow)
+        {
+            payment["status"] = Expired;
+            store.Put(userId, "payment", (string)payment["paymentId"]!, payment);
+        }
+        return payment;
     }
 
     private static string DefaultsId(Call c) => string.Concat(((string?)c.Body["appIdentifier"] ?? "app").Where(char.IsLetterOrDigit));

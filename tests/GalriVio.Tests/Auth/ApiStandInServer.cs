@@ -41,6 +41,9 @@ internal sealed class ApiStandInServer : IAsyncDisposable
         return System.Text.RegularExpressions.Regex.Match(mail, @"code is (\d{6})").Groups[1].Value;
     }
 
+    /// <summary>The guest pays the checkout: the test's own call, the only one that marks a payment paid.</summary>
+    public void MarkPaymentPaid(string paymentId) => ApiStandIn.MarkPaymentPaidForTest(_app, paymentId);
+
     public async ValueTask DisposeAsync()
     {
         LoopbackSettings.Set();
