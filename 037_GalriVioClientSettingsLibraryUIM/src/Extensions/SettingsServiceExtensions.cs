@@ -207,6 +207,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			));
 			services.TryAddSingleton<WhiteLabelLocalRepository>();
 			services.TryAddSingleton<WhiteLabelService>();
+			services.TryAddSingleton<WhiteLabelCloudSyncService>();
 			services.TryAddSingleton<NotificationLocalRepository>();
             services.TryAddSingleton<INotificationService, NotificationService>();
             // These static subscriptions run while services are being registered, not when the

@@ -542,6 +542,12 @@ public static class PhotoBoothServiceExtension
         Wire(app.Services.GetService<AiMotionVideoCloudSyncService>());
         Wire(app.Services.GetService<VideoToAiVideoCloudSyncService>());
         Wire(app.Services.GetService<FaceSwapGalleryCloudSyncService>());
+
+        // The syncs that move images, AI effect runs and white-label records: created here as the
+        // ones above, each starts at the sign-in.
+        app.Services.GetService<ImageCloudSyncService>();
+        app.Services.GetService<AiEffectResultCloudSyncService>();
+        app.Services.GetService<GalriVio.Client.WhiteLabelingLibrary.Services.WhiteLabelCloudSyncService>();
     }
 
     internal static bool IsExpectedMauiDisposalException(Exception? x) =>

@@ -49,6 +49,10 @@ public static class ApiStandIn
         return app;
     }
 
+    /// <summary>Posts a notification to the user's account (Notifications.cs); returns its id.</summary>
+    public static string Notify(WebApplication app, string userId, string title, string body)
+        => Notifications.Post(app.Services.GetRequiredService<Store>(), userId, title, body);
+
     /// <summary>Marks a checkout paid. Billing stays unpaid otherwise: only a test's own call comes here.</summary>
     public static void MarkPaymentPaidForTest(WebApplication app, string paymentId)
         => ServiceEndpoints.MarkPaid(app.Services.GetRequiredService<Store>(), paymentId);

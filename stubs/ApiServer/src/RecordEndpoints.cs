@@ -43,9 +43,10 @@ internal static class RecordEndpoints
                 }).ToArray()),
         }));
         r.Add("userdata/events/byapp", c => Answer.Ok(Event.Ok, new JsonObject { ["events"] = Own(store, c, Event) }));
-        r.Add("userdata/getwhitelabeling", c => Single(store, c, WhiteLabel) is JsonObject w
-            ? Answer.Ok(WhiteLabel.Ok, Versioned("whiteLabel", w))
-            : Answer.Fail(404, WhiteLabel.NotFound, "No white labelling is saved."));
+        // Nothing saved yet is server version 0 with no settings: the client then keeps its own.
+        r.Add("userdata/getwhitelabeling", c => Answer.Ok(WhiteLabel.Ok, Single(store, c, WhiteLabel) is JsonObject w
+            ? Versioned("whiteLabel", w)
+            : new JsonObject { ["serverVersion"] = 0 }));
         r.Add("userdata/upsertwhitelabeling", c =>
         {
             // One white labelling per user, under the user's own id.

@@ -1,6 +1,7 @@
 // Part of the API stand-in (ApiStandIn.cs): the account's defaults, e-mail and text messages (written to
-// the outbox and the console), print records, payments, remote control, notifications, telemetry and
-// lead badges (LeadBadges.cs). Payments are billing: a checkout is made and stays awaiting payment.
+// the outbox and the console), print records, payments, remote control, notifications (Notifications.cs),
+// telemetry and lead badges (LeadBadges.cs). Payments are billing: a checkout is made and stays awaiting
+// payment until it expires or is cancelled.
 // Services outside the product's API (DNS checks of a domain, card readers) answer that none is here.
 using System.Text.Json.Nodes;
 
@@ -229,12 +230,7 @@ internal static class ServiceEndpoints
             ? Answer.Ok(RemoteOk, new JsonObject { ["sharedUploadEnabled"] = (bool?)channel["sharedUploadEnabled"], ["kioskOnline"] = RemoteHub.IsOnline((string)channel["kioskChannelId"]!), ["allowedMedia"] = 3 })
             : Answer.Fail(404, KioskNotFound, "Kiosk channel not found."));
 
-        // Notifications (015): the stand-in has none to tell.
-        r.Add("me/notifications/list", c => Answer.Ok(0, new JsonObject { ["unreadCount"] = 0, ["items"] = new JsonArray() }));
-        r.Add("me/notifications/unread-count", c => Answer.Ok(0, new JsonObject { ["unreadCount"] = 0 }));
-        r.Add("me/notifications/read", c => Answer.Ok(0));
-        r.Add("me/notifications/opened", c => Answer.Ok(0));
-        r.Add("me/notifications/dismiss", c => Answer.Ok(0));
+        Notifications.Map(r, store);
 
         r.Add("telemetry/funnelevent", c => Answer.Ok(0, new JsonObject { ["recorded"] = true }));
         r.Add("leadbadge/resolve", c => LeadBadges.Resolve(store, c));
@@ -268,7 +264,7 @@ internal static class ServiceEndpoints
     private static string DefaultsId(Call c) => string.Concat(((string?)c.Body["appIdentifier"] ?? "app").Where(char.IsLetterOrDigit));
 
     private static JsonObject Defaults(Store store, Call c)
-        => store.Get(c.User, "defaults", DefaultsId(c)) ?? new JsonObject { ["settings"] = new JsonArray(), ["accountSettings"] = new JsonArray(), ["versionNumber"] = 0 };
+        => store.Get(c.User, "defaults", DefaultsId(c)) ?? new JsonObject { ["settings"] = new JsonArray(), ["accountSettings"] = new JsonArray(), ["versionNumber"] = 0L };
 
     private static JsonObject? Channel(Store store, Call c) => store.Get(c.User, "kiosk", (string?)c.Body["kioskChannelId"]);
 

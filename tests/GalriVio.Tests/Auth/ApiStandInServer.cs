@@ -44,6 +44,9 @@ internal sealed class ApiStandInServer : IAsyncDisposable
     /// <summary>The guest pays the checkout: the test's own call, the only one that marks a payment paid.</summary>
     public void MarkPaymentPaid(string paymentId) => ApiStandIn.MarkPaymentPaidForTest(_app, paymentId);
 
+    /// <summary>Posts a notification to the user's account; returns its id.</summary>
+    public string Notify(string userId, string title, string body) => ApiStandIn.Notify(_app, userId, title, body);
+
     public async ValueTask DisposeAsync()
     {
         LoopbackSettings.Set();

@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using GalriVio.Client.ApiClientLibrary.Interfaces;
+using GalriVio.Client.AuthLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models;
@@ -35,6 +36,40 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
     public async Task<IServiceProvider> StartAsync(string folder, params string[] planFeatures)
     {
         var sp = ProgramServices.Build(folder, userId);
+        StoreSession(sp, planFeatures);
+        var connectivity = sp.GetRequiredService<IInternetConnectivityService>();
+        await SignedInOperator.Until(() => connectivity.IsConnected);
+        ((ProgramServices.SignedIn)sp.GetRequiredService<IAuthReadOnly>()).SignIn();
+        return sp;
+    }
+
+    /// <summary>
+    /// An install whose sign-in is the program's own (so that it can sign out): its services signed out as the
+    /// program starts, the session stored, resumed at start as the sign-in page resumes it while the check for a
+    /// connection fails (the stand-in's account is behind the paywall, so a refresh would not sign it in), then
+    /// online once the check (every 15 s) reaches the stand-in.
+    /// </summary>
+    public async Task<IServiceProvider> StartWithOwnSignInAsync(string folder, params string[] planFeatures)
+    {
+        Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", LoopbackSettings.Nowhere);
+        var sp = ProgramServices.Build(folder, userId: null);
+        StoreSession(sp, planFeatures);
+        sp.GetRequiredService<ISecureNavigationService>();
+        var auth = sp.GetRequiredService<IAuthService>();
+        await auth.AutoLoginAsync();
+        Assert.True(auth.IsLoggedin);
+        Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", api.Url);
+        var connectivity = sp.GetRequiredService<IInternetConnectivityService>();
+        for (var waited = 0; !connectivity.IsConnected; waited += 100)
+        {
+            Assert.True(waited < 30_000, "the connectivity check did not reach the stand-in");
+            await Task.Delay(100);
+        }
+        return sp;
+    }
+
+    private void StoreSession(IServiceProvider sp, params string[] planFeatures)
+    {
         var plan = new LicensePlan();
         plan.AllowedFeaturesList.AddRange(planFeatures);
         Assert.True(sp.GetRequiredService<IDeviceLicenseInfoManager>().SetValues(new LocalTokenInfo
@@ -48,10 +83,6 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
             Plan = plan,
         }, remember: true).Success);
         sp.GetRequiredService<IAccountInfoManager>().SetValues(new AccountInfo { UserId = userId, Email = "ada@example.com", Name = "Ada", Surname = "Operator" });
-        var connectivity = sp.GetRequiredService<IInternetConnectivityService>();
-        await SignedInOperator.Until(() => connectivity.IsConnected);
-        ((ProgramServices.SignedIn)sp.GetRequiredService<IAuthReadOnly>()).SignIn();
-        return sp;
     }
 
     /// <summary>A new event, current, once the sync has made it on the stand-in (it has its cloud id).</summary>
