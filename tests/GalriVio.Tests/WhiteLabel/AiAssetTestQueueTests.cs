@@ -13,7 +13,7 @@ namespace GalriVio.Tests.WhiteLabel;
 public class AiAssetTestQueueTests
 {
     [Fact]
-    public async Task A_test_run_of_a_new_effect_completes_in_the_queue_with_the_server_s_result()
+    public async Task A_test_run_of_a_new_effect_completes_in_the_queue_with_the_server_s_result_and_the_saved_effect_is_on_the_server()
     {
         await using var api = await ApiStandInServer.StartAsync();
         var op = await CloudOperator.SignInAsync(api);
@@ -37,5 +37,14 @@ public class AiAssetTestQueueTests
         var onServer = await op.PostAsync("aieffect/getresult", new { resultEntityCloudId = result.CloudId });
         Assert.Equal((string)onServer["aiEffectResult"]!["resultImagesCloudIds"]![0]!, result.ResultMediaCloudId);
         Assert.Equal("done", page.TestEffectState);
+
+        // Saved, the effect is the account's on the server.
+        Assert.True(await page.SaveEffect());
+        for (var waited = 0; !(await op.PostAsync("aieffect/getowneffects", new { exceptIds = Array.Empty<object>() }))["effects"]!.AsArray()
+                 .Any(e => (string?)e!["name"] == "Oil painting"); waited += 500)
+        {
+            Assert.True(waited < 30_000, "the effect did not reach the stand-in");
+            await Task.Delay(500);
+        }
     }
 }
