@@ -3,7 +3,6 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.EventManagement;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Booth;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -34,7 +33,7 @@ public class CloudEventImportTests
         var page = second.GetRequiredService<EventsViewModel>();
         await page.InitializeAsync();
         page.OpenCloudModal();
-        await SignedInOperator.Until(() => page.CloudEvents.Any(e => e.CloudId == ev.CloudId));
+        await CloudOperator.Until(() => page.CloudEvents.Any(e => e.CloudId == ev.CloudId));
         var listed = page.CloudEvents.Single(e => e.CloudId == ev.CloudId);
         Assert.Equal("Wedding", listed.Title);
 

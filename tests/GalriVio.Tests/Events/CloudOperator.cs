@@ -11,7 +11,6 @@ using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.LicensingLibrary.Core;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Booth;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.Events;
@@ -21,13 +20,15 @@ namespace GalriVio.Tests.Events;
 /// and the sign-in announced to the services that wait for it.</summary>
 internal sealed class CloudOperator(ApiStandInServer api, string userId, string accessToken, string refreshToken)
 {
+    private const string Email = "ada@example.com";
+
     public string UserId => userId;
 
-    public static async Task<CloudOperator> SignInAsync(ApiStandInServer api, string email = "ada@example.com")
+    public static async Task<CloudOperator> SignInAsync(ApiStandInServer api)
     {
         using var http = new HttpClient { BaseAddress = new Uri(api.Url) };
-        (await http.PostAsJsonAsync("auth/sendotp", new { email })).EnsureSuccessStatusCode();
-        var session = (await (await http.PostAsJsonAsync("auth/verifyotp", new { email, code = api.LastCodeSentTo(email) }))
+        (await http.PostAsJsonAsync("auth/sendotp", new { email = Email })).EnsureSuccessStatusCode();
+        var session = (await (await http.PostAsJsonAsync("auth/verifyotp", new { email = Email, code = api.LastCodeSentTo(Email) }))
             .Content.ReadFromJsonAsync<JsonObject>())!;
         return new CloudOperator(api, (string)session["user"]!["id"]!, (string)session["accessToken"]!, (string)session["refreshToken"]!);
     }
@@ -38,7 +39,7 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
         var sp = ProgramServices.Build(folder, userId);
         StoreSession(sp, planFeatures);
         var connectivity = sp.GetRequiredService<IInternetConnectivityService>();
-        await SignedInOperator.Until(() => connectivity.IsConnected);
+        await Until(() => connectivity.IsConnected);
         ((ProgramServices.SignedIn)sp.GetRequiredService<IAuthReadOnly>()).SignIn();
         return sp;
     }
@@ -60,11 +61,7 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
         Assert.True(auth.IsLoggedin);
         Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", api.Url);
         var connectivity = sp.GetRequiredService<IInternetConnectivityService>();
-        for (var waited = 0; !connectivity.IsConnected; waited += 100)
-        {
-            Assert.True(waited < 30_000, "the connectivity check did not reach the stand-in");
-            await Task.Delay(100);
-        }
+        await Until(() => connectivity.IsConnected);
         return sp;
     }
 
@@ -78,11 +75,11 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
             AccessToken = accessToken,
             RefreshToken = refreshToken,
             ExpiresAt = DateTime.UtcNow.AddHours(1),
-            User = new LocalUserInfo { Id = userId, Email = "ada@example.com", FirstName = "Ada", LastName = "Operator" },
+            User = new LocalUserInfo { Id = userId, Email = Email, FirstName = "Ada", LastName = "Operator" },
             Subscription = new LocalSubscriptionInfo { CurrentPeriodEnd = DateTime.UtcNow.AddDays(30) },
             Plan = plan,
         }, remember: true).Success);
-        sp.GetRequiredService<IAccountInfoManager>().SetValues(new AccountInfo { UserId = userId, Email = "ada@example.com", Name = "Ada", Surname = "Operator" });
+        sp.GetRequiredService<IAccountInfoManager>().SetValues(new AccountInfo { UserId = userId, Email = Email, Name = "Ada", Surname = "Operator" });
     }
 
     /// <summary>A new event, current, once the sync has made it on the stand-in (it has its cloud id).</summary>
@@ -91,8 +88,18 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
         var events = sp.GetRequiredService<EventManagementService>();
         var ev = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = name }, EventTypeSelection = new EventTypeSelection { ClassicPhoto = true } }, "")!;
         events.SetCurrentEvent(ev.LocalId);
-        await SignedInOperator.Until(() => !string.IsNullOrEmpty(events.CurrentEvent?.CloudId));
+        await Until(() => !string.IsNullOrEmpty(events.CurrentEvent?.CloudId));
         return events.CurrentEvent!;
+    }
+
+    /// <summary>Waits for what the sync loops and the connectivity check do (they turn every 10 and 15 s).</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var waited = 0; !condition(); waited += 100)
+        {
+            Assert.True(waited < 45_000, "timed out");
+            await Task.Delay(100);
+        }
     }
 
     /// <summary>Waits until the event on the stand-in holds the setting with this value, as the kiosk saved it.</summary>
@@ -103,7 +110,7 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
             var ev = await PostAsync("userdata/getevent", new { cloudId });
             if ((ev["event"]?["settings"] as JsonArray)?.Any(s => (string?)s?["key"] == key && (string?)s?["value"] == value) == true)
                 return;
-            Assert.True(waited < 30_000, $"the event's {key} did not reach the stand-in");
+            Assert.True(waited < 45_000, $"the event's {key} did not reach the stand-in");
             await Task.Delay(500);
         }
     }

@@ -3,7 +3,6 @@ using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Main.WhiteLabeli
 using GalriVio.Client.WhiteLabelingLibrary.Services;
 using GalriVio.LicensingLibrary.Core;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Booth;
 using GalriVio.Tests.Events;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -36,7 +35,7 @@ public class WhiteLabelingTests
 
         var second = await op.StartAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.WhiteLabeling);
         var branding = second.GetRequiredService<WhiteLabelService>();
-        await SignedInOperator.Until(() => branding.GetCurrent().ResponseObject?.ActiveSettings?.AppName == "Acme Booth");
+        await CloudOperator.Until(() => branding.GetCurrent().ResponseObject?.ActiveSettings?.AppName == "Acme Booth");
         Assert.True(branding.GetCurrent().ResponseObject!.ActiveSettings!.Enabled);
         Assert.False(branding.GetCurrent().ResponseObject!.IsDirty);
     }
