@@ -1,7 +1,8 @@
 // Part of the API stand-in (ApiStandIn.cs): the account's defaults, e-mail and text messages (written to
-// the outbox and the console), print records, payments, remote control, notifications, telemetry and
-// lead badges. Payments are billing: a checkout is made and stays awaiting payment. Services outside
-// the product's API (a badge provider, DNS checks of a domain, card readers) answer that none is here.
+// the outbox and the console), print records, payments, remote control, notifications (Notifications.cs),
+// telemetry and lead badges (LeadBadges.cs). Payments are billing: a checkout is made and stays awaiting
+// payment until it expires or is cancelled.
+// Services outside the product's API (DNS checks of a domain, card readers) answer that none is here.
 using System.Text.Json.Nodes;
 
 namespace ApiServer;
@@ -20,10 +21,10 @@ internal static class ServiceEndpoints
     private const int NotSandbox = 10;
     private const int RemoteOk = 0;
     private const int KioskNotFound = 5;
-    private const int LeadBadgeNotConfigured = 4;
     private const int CaptureOk = 1;
     private const int AwaitingPayment = 0;
     private const int Paid = 2;
+    private const int Expired = 3;
     private const int Canceled = 4;
 
     public static void Map(Routes r, Store store)
@@ -139,14 +140,15 @@ internal static class ServiceEndpoints
         r.Add("payments/status", c =>
         {
             var payments = store.All(c.User, "payment").Where(p => (string?)p["paymentId"] == (string?)c.Body["paymentId"]
-                || (c.Body["paymentId"] is null && (string?)p["sessionCloudId"] == (string?)c.Body["sessionCloudId"]));
+                || (c.Body["paymentId"] is null && (string?)p["sessionCloudId"] == (string?)c.Body["sessionCloudId"]))
+                .Select(p => Expire(store, c.User, p));
             return Answer.Ok(PaymentOk, new JsonObject { ["payments"] = new JsonArray(payments.Select(p => (JsonNode)p).ToArray()) });
         });
         r.Add("payments/cancel", c =>
         {
             if (store.Get(c.User, "payment", (string?)c.Body["paymentId"]) is not JsonObject payment)
                 return Answer.Fail(404, PaymentNotFound, "Payment not found.");
-            if ((int?)payment["status"] == AwaitingPayment)
+            if ((int?)Expire(store, c.User, payment)["status"] == AwaitingPayment)
             {
                 payment["status"] = Canceled;
                 store.Put(c.User, "payment", (string)payment["paymentId"]!, payment);
@@ -228,16 +230,10 @@ internal static class ServiceEndpoints
             ? Answer.Ok(RemoteOk, new JsonObject { ["sharedUploadEnabled"] = (bool?)channel["sharedUploadEnabled"], ["kioskOnline"] = RemoteHub.IsOnline((string)channel["kioskChannelId"]!), ["allowedMedia"] = 3 })
             : Answer.Fail(404, KioskNotFound, "Kiosk channel not found."));
 
-        // Notifications (015): the stand-in has none to tell.
-        r.Add("me/notifications/list", c => Answer.Ok(0, new JsonObject { ["unreadCount"] = 0, ["items"] = new JsonArray() }));
-        r.Add("me/notifications/unread-count", c => Answer.Ok(0, new JsonObject { ["unreadCount"] = 0 }));
-        r.Add("me/notifications/read", c => Answer.Ok(0));
-        r.Add("me/notifications/opened", c => Answer.Ok(0));
-        r.Add("me/notifications/dismiss", c => Answer.Ok(0));
+        Notifications.Map(r, store);
 
         r.Add("telemetry/funnelevent", c => Answer.Ok(0, new JsonObject { ["recorded"] = true }));
-        // Badges are read by the event's registration provider, an outside service: none is configured here.
-        r.Add("leadbadge/resolve", c => Answer.Ok(LeadBadgeNotConfigured, new JsonObject { ["message"] = "No badge provider is configured." }));
+        r.Add("leadbadge/resolve", c => LeadBadges.Resolve(store, c));
         // Camera-setting suggestions come from a language model: none runs here, so there are no suggestions.
         r.Add("capture/analyze-settings", c => Answer.Ok(CaptureOk, new JsonObject { ["suggestions"] = new JsonObject(), ["overallReasoning"] = "" }));
     }
@@ -247,15 +243,28 @@ internal static class ServiceEndpoints
     {
         if (store.Find("payment", paymentId) is not { } found) return;
         var (userId, payment) = found;
+        // Only a checkout still awaiting payment can be paid: not one that expired or was cancelled.
+        if ((int?)Expire(store, userId, payment)["status"] != AwaitingPayment) return;
         payment["status"] = Paid;
         payment["paidAtUtc"] = Store.Date(DateTime.UtcNow);
         store.Put(userId, "payment", paymentId, payment);
     }
 
+    /// <summary>A checkout still awaiting payment past its expiry time is expired (and stored so).</summary>
+    private static JsonObject Expire(Store store, string userId, JsonObject payment)
+    {
+        if ((int?)payment["status"] == AwaitingPayment && DateTime.Parse((string)payment["expiresAtUtc"]!, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal) < DateTime.UtcNow)
+        {
+            payment["status"] = Expired;
+            store.Put(userId, "payment", (string)payment["paymentId"]!, payment);
+        }
+        return payment;
+    }
+
     private static string DefaultsId(Call c) => string.Concat(((string?)c.Body["appIdentifier"] ?? "app").Where(char.IsLetterOrDigit));
 
     private static JsonObject Defaults(Store store, Call c)
-        => store.Get(c.User, "defaults", DefaultsId(c)) ?? new JsonObject { ["settings"] = new JsonArray(), ["accountSettings"] = new JsonArray(), ["versionNumber"] = 0 };
+        => store.Get(c.User, "defaults", DefaultsId(c)) ?? new JsonObject { ["settings"] = new JsonArray(), ["accountSettings"] = new JsonArray(), ["versionNumber"] = 0L };
 
     private static JsonObject? Channel(Store store, Call c) => store.Get(c.User, "kiosk", (string?)c.Body["kioskChannelId"]);
 

@@ -41,6 +41,12 @@ internal sealed class ApiStandInServer : IAsyncDisposable
         return System.Text.RegularExpressions.Regex.Match(mail, @"code is (\d{6})").Groups[1].Value;
     }
 
+    /// <summary>The guest pays the checkout: the test's own call, the only one that marks a payment paid.</summary>
+    public void MarkPaymentPaid(string paymentId) => ApiStandIn.MarkPaymentPaidForTest(_app, paymentId);
+
+    /// <summary>Posts a notification to the user's account; returns its id.</summary>
+    public string Notify(string userId, string title, string body) => ApiStandIn.Notify(_app, userId, title, body);
+
     public async ValueTask DisposeAsync()
     {
         LoopbackSettings.Set();
