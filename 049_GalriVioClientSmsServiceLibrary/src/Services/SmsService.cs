@@ -95,7 +95,9 @@ public class SmsService
         public SmsSendRequest BuildSmsRequest(string toPhoneNumber, string message)
         {
             var selectedProviderName = _settingsService.GetValue<string>("SmsProvider");
-            var provider = ParseProvider(selectedProviderName);
+            // A missing provider setting means Twilio, the provider the SMS tab shows when none is
+            // saved. Without this default, ParseProvider(null) would select Custom.
+            var provider = ParseProvider(selectedProviderName ?? nameof(SmsProvider.Twilio));
             var request = new SmsSendRequest
             {
                 Provider = provider,

@@ -299,6 +299,11 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
             if (currentEvent == null)
                 return;
 
+            // The host keeps the event as it was when it became current; a new event gets its
+            // CloudId later, so a missing one is looked up as the sessions' own event references are.
+            if (string.IsNullOrWhiteSpace(currentEvent.CloudId))
+                currentEvent = currentEvent with { CloudId = Lookup(currentEvent.LocalId).CloudId };
+
             if (string.IsNullOrWhiteSpace(currentEvent.CloudId))
                 return;
             // Only sessions already in the cloud are sent, with their versions, so the server can

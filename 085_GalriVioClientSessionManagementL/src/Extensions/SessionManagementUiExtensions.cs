@@ -1,4 +1,5 @@
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
+using GalriVio.Client.SessionManagementLibrary.Data.Services;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,6 +18,7 @@ public static class SessionManagementUiExtensions
     public static IServiceCollection AddSessionManagementLibraryUI(this IServiceCollection services)
     {
         services.AddSingleton<SessionRepository>();
+        services.AddSingleton<SessionCloudSyncService>();
         services.AddSingleton<SessionManagerService>();
         services.AddSingleton<UserActivityMonitor>();
         return services;

@@ -78,9 +78,12 @@ internal static class ServiceEndpoints
         {
             var result = (JsonObject)c.Body.DeepClone();
             var request = c.Body["request"];
+            // The template's tokens are filled as the product's API fills them: the media shown, and its link.
+            string link = MediaLink(store, c, (string?)c.Body["selectedMediaCloudId"]);
+            string html = ((string?)request?["htmlContent"] ?? "").Replace("{{media}}", $"<img src=\"{link}\">").Replace("{{cloud_link}}", link);
             store.Send("mail", (string?)request?["toEmailAddress"] ?? "", $"From: {(string?)request?["senderName"]} <{(string?)request?["senderEmailAddress"]}>\n"
-                + $"Subject: {(string?)request?["emailSubject"]}\n{(string?)request?["htmlContent"]}\n"
-                + $"Media: {MediaLink(store, c, (string?)c.Body["selectedMediaCloudId"])}");
+                + $"Subject: {(string?)request?["emailSubject"]}\n{html}\n"
+                + $"Media: {link}");
             if (string.IsNullOrEmpty((string?)result["cloudId"])) result["cloudId"] = Store.NewId();
             result["resultCode"] = EmailOk;
             return Answer.Ok(EmailOk, new JsonObject { ["result"] = result });
@@ -89,7 +92,10 @@ internal static class ServiceEndpoints
         {
             var result = (JsonObject)c.Body.DeepClone();
             var request = c.Body["request"];
-            store.Send("sms", (string?)request?["toPhoneNumber"] ?? "", (string?)request?["message"] ?? "");
+            // The text's link token becomes the link to the session's last media.
+            var medias = store.Get(c.User, RecordEndpoints.Session.Kind, (string?)c.Body["sessionResultCloudId"])?["resultMedias"] as JsonArray;
+            string link = MediaLink(store, c, (string?)medias?.LastOrDefault()?["cloudId"]);
+            store.Send("sms", (string?)request?["toPhoneNumber"] ?? "", ((string?)request?["message"] ?? "").Replace("{{cloud_link}}", link));
             if (string.IsNullOrEmpty((string?)result["cloudId"])) result["cloudId"] = Store.NewId();
             result["resultCode"] = SmsOk;
             return Answer.Ok(SmsOk, new JsonObject { ["result"] = result });

@@ -1,6 +1,7 @@
 using GalriVio.Client.EmailServiceLibrary.Models.Entities;
 using GalriVio.Client.EmailServiceLibrary.Repositories;
 using GalriVio.Client.EmailServiceLibrary.Services;
+using GalriVio.Client.EmailServiceLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
 using GalriVio.Client.SettingsLibrary.Interfaces;
@@ -32,5 +33,24 @@ public class EmailSharingTests
 
         var kept = Assert.Single(ProgramServices.Build(folder, user).GetRequiredService<EmailResultRepository>().GetAll());
         Assert.Equal((session.LocalId, EmailResultLocalStatus.Initialized, "guest@example.com"), (kept.SessionResultLocalId, kept.Status, kept.Request?.ToEmailAddress));
+    }
+
+    [Fact]
+    public async Task Gmail_sign_in_never_authorizes_here_and_the_e_mail_tab_s_test_send_says_the_token_is_missing()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var events = sp.GetRequiredService<EventManagementService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Mail" } }, "")!.LocalId);
+        await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("EmailTestAddress", "guest@example.com");
+        using var scope = sp.CreateScope();
+        var tab = scope.ServiceProvider.GetRequiredService<SharingEmailViewModel>();
+        tab.LoadSettings();
+        Assert.Equal("Gmail", tab.EmailProvider);
+
+        await tab.ConnectGmailAsync();
+        Assert.False(tab.IsGmailOAuthConnected);
+        await tab.SendTestEmailAsync();
+
+        Assert.Equal((false, "OAuthAccessTokenMissing"), (tab.TestSuccess, tab.TestMessage));
     }
 }

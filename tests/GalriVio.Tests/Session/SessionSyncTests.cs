@@ -1,0 +1,59 @@
+using System.Text.Json.Nodes;
+using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
+using GalriVio.Client.SessionManagementLibrary.Data.Services;
+using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.UserDataLibrary.Models;
+using GalriVio.Tests.Auth;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalriVio.Tests.Session;
+
+/// <summary>A finished session synced to the API stand-in with its media, and edited afterwards.</summary>
+[Collection(ProgramServices.Collection)]
+public class SessionSyncTests
+{
+    [Fact]
+    public async Task A_finished_session_reaches_the_stand_in_with_its_media_and_an_edit_goes_up_with_its_version_or_takes_the_server_s_copy_on_a_conflict()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        var booth = await CloudBooth.StartAsync(api);
+        var sessions = booth.Services.GetRequiredService<SessionRepository>();
+        int localId = (await booth.RunPhotoSessionAsync()).LocalId;
+        await CloudBooth.Until(() => sessions.GetById(localId).CurrentSyncStatus == SyncStatus.Synced);
+
+        var local = sessions.GetById(localId);
+        var stored = (await booth.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
+        Assert.Equal(booth.Services.GetRequiredService<EventManagementService>().CurrentEvent!.CloudId, (string?)stored["eventCloudId"]);
+        string mediaCloudId = Assert.Single(local.ResultMedias).CloudId;
+        Assert.Equal(mediaCloudId, (string?)stored["resultMedias"]![0]!["cloudId"]);
+        Assert.True((bool)(await booth.PostAsync("userdata/pullimage", new { cloudId = mediaCloudId }))["success"]!);
+        string captureCloudId = Assert.Single(local.CaptureResultCloudIds);
+        Assert.True(File.Exists(Path.Combine(api.Folder, "records", booth.UserId, "capture", captureCloudId + ".json")));
+
+        // The operator hides it in the event's gallery: the edit goes up as the next version.
+        long version = local.ActiveServerVersion;
+        var gallery = booth.Services.GetRequiredService<EventGalleryPageViewModel>();
+        gallery.HideSession(localId);
+        await CloudBooth.Until(() => sessions.GetById(localId) is { CurrentSyncStatus: SyncStatus.Synced, HiddenOnDevice: true } s && s.ActiveServerVersion > version);
+        stored = (await booth.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
+        Assert.Equal((true, version + 1), ((bool)stored["hiddenOnDevice"]!, (long)stored["versionNumber"]!));
+
+        // Edited on the booth while another install changes it on the server: the booth's update meets the
+        // conflict answer, and the booth takes the server's copy.
+        var sync = booth.Services.GetRequiredService<SessionCloudSyncService>();
+        sync.PauseSync();
+        var edited = sessions.GetById(localId);
+        edited.HiddenOnDevice = false;
+        sessions.Update(edited);
+        var elsewhere = (JsonObject)stored.DeepClone();
+        elsewhere["message"] = "Edited on another install";
+        await booth.PostAsync("session/updatesession", new { session = elsewhere, expectedServerVersion = version + 1 });
+        sync.ResumeSync();
+        await CloudBooth.Until(() => sessions.GetById(localId) is { CurrentSyncStatus: SyncStatus.Synced } s && s.ActiveServerVersion == version + 2);
+        local = sessions.GetById(localId);
+        Assert.Equal(("Edited on another install", true), (local.Message, local.HiddenOnDevice));
+        stored = (await booth.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
+        Assert.Equal(version + 2, (long)stored["versionNumber"]!);
+    }
+}
