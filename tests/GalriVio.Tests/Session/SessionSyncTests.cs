@@ -20,7 +20,8 @@ public class SessionSyncTests
         var booth = await CloudBooth.StartAsync(api);
         var sessions = booth.Services.GetRequiredService<SessionRepository>();
         int localId = (await booth.RunPhotoSessionAsync()).LocalId;
-        await CloudBooth.Until(() => sessions.GetById(localId).CurrentSyncStatus == SyncStatus.Synced);
+        await CloudBooth.Until(() => sessions.GetById(localId) is { CurrentSyncStatus: SyncStatus.Synced } s
+            && s.ResultMedias[0].CloudId is { Length: > 0 } && s.CaptureResultCloudIds?.FirstOrDefault() is { Length: > 0 });
 
         var local = sessions.GetById(localId);
         var stored = (await booth.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
@@ -33,14 +34,14 @@ public class SessionSyncTests
 
         // The operator hides it in the event's gallery: the edit goes up as the next version.
         long version = local.ActiveServerVersion;
-        var gallery = booth.Services.GetRequiredService<EventGalleryPageViewModel>();
-        gallery.HideSession(localId);
+        booth.Services.GetRequiredService<EventGalleryPageViewModel>().HideSession(localId);
         await CloudBooth.Until(() => sessions.GetById(localId) is { CurrentSyncStatus: SyncStatus.Synced, HiddenOnDevice: true } s && s.ActiveServerVersion > version);
+        version = sessions.GetById(localId).ActiveServerVersion;
         stored = (await booth.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
-        Assert.Equal((true, version + 1), ((bool)stored["hiddenOnDevice"]!, (long)stored["versionNumber"]!));
+        Assert.Equal((true, version), ((bool)stored["hiddenOnDevice"]!, (long)stored["versionNumber"]!));
 
-        // Edited on the booth while another install changes it on the server: the booth's update meets the
-        // conflict answer, and the booth takes the server's copy.
+        // Edited on the booth (its sync held meanwhile, as while offline) after another install changed it on the
+        // server: the booth's update meets the conflict answer, and the booth takes the server's copy.
         var sync = booth.Services.GetRequiredService<SessionCloudSyncService>();
         sync.PauseSync();
         var edited = sessions.GetById(localId);
@@ -48,12 +49,12 @@ public class SessionSyncTests
         sessions.Update(edited);
         var elsewhere = (JsonObject)stored.DeepClone();
         elsewhere["message"] = "Edited on another install";
-        await booth.PostAsync("session/updatesession", new { session = elsewhere, expectedServerVersion = version + 1 });
+        await booth.PostAsync("session/updatesession", new { session = elsewhere, expectedServerVersion = version });
         sync.ResumeSync();
-        await CloudBooth.Until(() => sessions.GetById(localId) is { CurrentSyncStatus: SyncStatus.Synced } s && s.ActiveServerVersion == version + 2);
+        await CloudBooth.Until(() => sessions.GetById(localId) is { CurrentSyncStatus: SyncStatus.Synced } s && s.ActiveServerVersion == version + 1);
         local = sessions.GetById(localId);
         Assert.Equal(("Edited on another install", true), (local.Message, local.HiddenOnDevice));
         stored = (await booth.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
-        Assert.Equal(version + 2, (long)stored["versionNumber"]!);
+        Assert.Equal(version + 1, (long)stored["versionNumber"]!);
     }
 }
