@@ -27,8 +27,10 @@ internal static class ProgramServices
         public bool IsLoggedIn => true;
         public string UserId => userId;
         public TenantContext TenantContext => new(userId, null);
-        public event EventHandler<bool>? LoginStatusChanged { add { } remove { } }
+        public event EventHandler<bool>? LoginStatusChanged;
         public event EventHandler<TenantContext>? TenantChanged { add { } remove { } }
+        /// <summary>Tells the services that watch the sign-in that the user signed in, as the sign-in tells them.</summary>
+        public void SignIn() => LoginStatusChanged?.Invoke(this, true);
     }
 
     /// <summary>The UI thread: the WinUI stand-in's message loop with this machine's Essentials installed on it, as
@@ -51,8 +53,9 @@ internal static class ProgramServices
         }
     }
 
-    /// <summary>The program's services; with no <paramref name="userId"/>, signed out as the program starts.</summary>
-    public static IServiceProvider Build(string folder, string? userId) => OnUiThread(() =>
+    /// <summary>The program's services; with no <paramref name="userId"/>, signed out as the program starts. A library
+    /// that no page of the program reaches joins with its own <paramref name="registrations"/>.</summary>
+    public static IServiceProvider Build(string folder, string? userId, Action<IServiceCollection>? registrations = null) => OnUiThread(() =>
     {
         // The booth keeps its data at the Windows path the code names, a relative path here: the test's folder holds it.
         Environment.CurrentDirectory = Directory.CreateDirectory(folder).FullName;
@@ -60,12 +63,14 @@ internal static class ProgramServices
         builder.Services.AddAdAttribution();
         builder.Services.AddMauiBlazorWebView();
         builder.Services.AddSketchVideoUi();
+        registrations?.Invoke(builder.Services);
         // Sign-in is an outside service: a signed-in user stands in, over the program's own registrations.
         if (userId != null)
             builder.ConfigureContainer(new DefaultServiceProviderFactory(),
                 services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
         var app = builder.AddPhotoBoothServices();
         ServiceHelper.Initialize(app.Services);
+        app.Services.StartSketchVideo();
         // The program's Application and its first window, as the start class makes them.
         app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(new MauiContext(app.Services)));
         return app.Services;

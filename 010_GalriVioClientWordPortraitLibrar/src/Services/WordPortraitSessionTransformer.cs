@@ -42,9 +42,14 @@ public sealed class WordPortraitSessionTransformer
     private readonly WordPortraitResultService _service;
     private readonly ImageProcessorLocalService _images;
 
+    /// <summary>
+    /// The session manager takes its transformers when the booth starts, before the sign-in: the
+    /// result sync that sends this transformer's jobs is made with it, so it runs from the sign-in on.
+    /// </summary>
     public WordPortraitSessionTransformer(
         WordPortraitResultService service,
-        ImageProcessorLocalService images)
+        ImageProcessorLocalService images,
+        WordPortraitResultCloudSyncService resultSync)
         : base(service, images)
     {
         _service = service;

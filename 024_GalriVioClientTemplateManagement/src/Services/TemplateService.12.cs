@@ -340,7 +340,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                 // drop it along with the other non-DTO image fields above. Re-attach via the canonical
                 // Clone so a copy-on-write template's shape keeps its custom color instead of snapping
                 // back to the layer-type default the editor would otherwise apply on load.
-                c.FillColor = l.FillColor.Clone();
+                c.FillColor = l.FillColor?.Clone();
                 return c;
             })
             .Where(c => c != null)

@@ -144,10 +144,11 @@ public partial class SessionProcessor : INotifyPropertyChanged
 			lock (_renderLock)
 			{
 				// The lock plus the stage check let only one caller start the final render. The
-				// stage is persisted before the task runs, so a restart can see it.
-				if (_session.RenderStarted < RenderStage.OriginalCaptureGeneration)
+				// stage is persisted before the task runs, so a restart can see it. It follows the
+				// originals and the preview, which an AI session renders while its jobs run.
+				if (_session.RenderStarted < RenderStage.FinalRender)
 				{
-					_session.RenderStarted = RenderStage.OriginalCaptureGeneration;
+					_session.RenderStarted = RenderStage.FinalRender;
 					_session.ConsumedCredits = AllTransformerJobs().Sum(x => x.CreditsConsumed);
 					_sessionRepository.Update(_session, false);
 

@@ -397,9 +397,11 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                 }
                 else
                 {
-                    var capture = job.HasInput ? captureResultEntities?.FirstOrDefault(c => c.LocalId == job.CaptureResultLocalId) : null;
+                    var capture = captureResultEntities?.FirstOrDefault(c => c.LocalId == job.CaptureResultLocalId);
 
-                    if (capture == null) return;
+                    // The capture becomes the job's input once its media is uploaded: the request
+                    // names it by its cloud id.
+                    if (string.IsNullOrEmpty(capture?.ResultMediaCloudId)) return;
 
                     input = new SessionJobInput(capture.ResultMediaLocalId, capture.ResultMediaCloudId, false);
                     _jobInputs[job] = input;

@@ -205,6 +205,12 @@ namespace GalriVio.Client.BackgroundRemoverLibrary.Services
             // else is polled from the cloud by CloudId.
             if (entity.Request.Data.Type == BackgroundRemoverModelType.ChromeKeyRemover && entity.IsSuccess && entity.ResultMediaLocalId > 0)
             {
+                // The keyed image is the result by its cloud id, which the import and the delivery
+                // check read: the poll waits until it is uploaded.
+                var keyed = _fileTypeMapper.GetMediaProcessorService(MediaType.Image).GetByLocalId(entity.ResultMediaLocalId).ResponseObject;
+                if (keyed?.IsCloudObjectExist != true)
+                    return new GetResultPollingResponse(true, false, false, "", null, BackgroundRemoverResultCode.Queued);
+                entity.ResultMediaCloudId = keyed.CloudId;
                 entity.ProcessStatus = SettingsLibrary.Enums.ProcessLocalResultStatus.Completed;
                 entity.ResultMediaType = MediaType.Image;
                 entity.ResultCode = BackgroundRemoverResultCode.Success;

@@ -175,7 +175,8 @@ public class VideoProcessorService : IVideoProcessorService
         try
         {
             var checkSum = FileHelper.GetSHA256Hash(data);
-            if (_videoFileRepository.CheckExist(checkSum, data.Length) is { } existing)
+            // A pulled record is stored already, with the server's hash: only a new import can be a copy.
+            if (videoLocalEntity.LocalId == 0 && _videoFileRepository.CheckExist(checkSum, data.Length) is { } existing)
                 return new ImportVideoResult(true, existing) { Message = "Video already exists in the repository." };
 
             var extension = string.IsNullOrWhiteSpace(videoLocalEntity.FileExtension) ? ".mp4" : videoLocalEntity.FileExtension!;

@@ -57,11 +57,11 @@ internal static class SignedInOperator
         return sp;
     }
 
-    public static async Task Until(Func<bool> condition)
+    public static async Task Until(Func<bool> condition, int seconds = 20)
     {
         for (var waited = 0; !condition(); waited += 50)
         {
-            Assert.True(waited < 20_000, "timed out");
+            Assert.True(waited < seconds * 1000, "timed out");
             await Task.Delay(50);
         }
     }

@@ -140,7 +140,8 @@ public enum RenderStage
     MediaTransformersAppliedGeneration = 3,
     /// <summary>Final composited image is being written to disk for sharing/printing.</summary>
     FinalRender = 4,
-    Originals = 5,
+    /// <summary>The originals (the captures without AI) rendered early: the original capture canvas.</summary>
+    Originals = OriginalCaptureGeneration,
 }
 
 /// <summary>

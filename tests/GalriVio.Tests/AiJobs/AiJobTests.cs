@@ -1,0 +1,168 @@
+using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
+using GalriVio.Client.AiEffectLibrary.Services;
+using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
+using GalriVio.Client.AiMotionVideoLibrary.Services;
+using GalriVio.Client.CaptureLibrary.Interfaces;
+using GalriVio.Client.FaceSwapLibrary.Services;
+using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
+using GalriVio.Client.MediaTransformersBaseLibrary.Models.Session;
+using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
+using GalriVio.Client.SessionManagementLibrary.Services;
+using GalriVio.Client.SettingsLibrary.Enums;
+using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SettingsLibrary.Models.Api;
+using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.TemplateManagementLibrary.Services;
+using GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels;
+using GalriVio.Client.VideoToAiVideoLibrary.Services;
+using GalriVio.Client.WordPortraitLibrary.Extensions;
+using GalriVio.Client.WordPortraitLibrary.Models;
+using GalriVio.Client.WordPortraitLibrary.UI.MAUI.Extensions;
+using GalriVio.LicensingLibrary.Core;
+using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using GalriVio.Tests.Auth;
+using GalriVio.Tests.Booth;
+using GalriVio.Tests.Events;
+using GalriVio.UserDataLibrary.Core.Models.Dto;
+using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
+
+namespace GalriVio.Tests.AiJobs;
+
+/// <summary>The AI jobs of guest sessions against the API stand-in (which completes a job with its input as the
+/// result), the operator signed in with the plan's AI feature and the webcam stand-in showing one teal picture.</summary>
+[Collection(ProgramServices.Collection)]
+public class AiJobTests
+{
+    /// <summary>A booth mode's event, with what the operator gives it (an effect, a motion, an AI video; the face-swap
+    /// targets the program seeds at the sign-in; a word portrait layer in the editor), and one guest session: its AI
+    /// job takes the uploaded capture through generate, poll and import to the result the session shows.</summary>
+    [Theory]
+    [InlineData(nameof(EventTypeSelection.AiEffect), "aieffect")]
+    [InlineData(nameof(EventTypeSelection.AiFaceSwap), "faceswap")]
+    [InlineData(nameof(EventTypeSelection.AiBgRemoval), "backgroundremover")]
+    [InlineData(nameof(EventTypeSelection.GreenScreen), "backgroundremover")]
+    [InlineData(nameof(EventTypeSelection.AiVideo), "aimotionvideo")]
+    [InlineData(nameof(EventTypeSelection.VideoToAiVideo), "videotoaivideo")]
+    [InlineData("WordPortrait", "wordportrait")]
+    public async Task A_session_s_AI_job_takes_its_capture_through_the_API_to_the_session_s_result(string mode, string step)
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        var sp = await SignedInAsync(api, mode == "WordPortrait" ? s => s.AddWordPortraitServices().AddWordPortraitSettingsUi() : null);
+        if (mode == nameof(EventTypeSelection.AiFaceSwap))
+        {
+            // The default gallery the program makes at the sign-in, with its target on the server.
+            var (galleries, targets) = (sp.GetRequiredService<FaceSwapGalleryService>(), sp.GetRequiredService<FaceSwapTargetService>());
+            await SignedInOperator.Until(() => galleries.GalleryRepository.GetDefault() is { } g && targets.GetTargetsOfGallery(g).Any(t => t.IsCloudObjectExist), 180);
+        }
+        var modes = new EventTypeSelection { ClassicPhoto = mode == "WordPortrait" };
+        typeof(EventTypeSelection).GetProperty(mode)?.SetValue(modes, true);
+        NewEvent(sp, modes);
+        await (mode switch
+        {
+            nameof(EventTypeSelection.AiEffect) => AddedAsync(sp.GetRequiredService<AiEffectService>().GenerateNewAiEffectAsync(new AiEffectCreateEditViewModel { Name = "Comic", Prompt = "a comic drawing" }),
+                () => sp.GetRequiredService<AiEffectService>().AiEffectsOfCurrentEvent.Count == 1),
+            nameof(EventTypeSelection.AiVideo) => AddedAsync(sp.GetRequiredService<AiMotionVideoService>().GenerateNewAiMotionVideoAsync(new AiMotionVideoCreateEditViewModel { Name = "Waves", Prompt = "waves roll in" }),
+                () => sp.GetRequiredService<AiMotionVideoService>().AiMotionVideosOfCurrentEvent.Count == 1),
+            nameof(EventTypeSelection.VideoToAiVideo) => AddedAsync(sp.GetRequiredService<VideoToAiVideoService>().GenerateNewVideoToAiVideoAsync(new VideoToAiVideoCreateEditViewModel { Name = "Anime", Prompt = "anime style" }),
+                () => sp.GetRequiredService<VideoToAiVideoService>().VideoToAiVideosOfCurrentEvent.Count == 1),
+            "WordPortrait" => AddWordPortraitLayerAsync(sp),
+            _ => Task.CompletedTask,
+        });
+
+        var result = await RunSessionAsync(sp, mode == nameof(EventTypeSelection.VideoToAiVideo) ? SessionStartModeFormat.Video : SessionStartModeFormat.Photo);
+
+        var entry = Assert.Single(result.TransformerResults);
+        var transformer = sp.GetServices<ISessionMediaTransformer>().Single(t => t.Key == step);
+        await SignedInOperator.Until(() => transformer.Load(entry.LocalId).ProcessStatus == ProcessLocalResultStatus.Completed, 60);
+        var job = transformer.Load(entry.LocalId);
+        Assert.Equal(SessionJobOutcomeKind.Success, transformer.Evaluate(job).Kind);
+        // The result the API named is imported into the booth, and the session's result shows it.
+        Assert.Equal(job.ResultMediaCloudId, transformer.ResolveResultMedia(job)?.CloudId);
+        Assert.Contains(result.ResultMedias, m => m.MediaType == (mode is nameof(EventTypeSelection.AiVideo) or nameof(EventTypeSelection.VideoToAiVideo) ? MediaType.Video : MediaType.Image));
+    }
+
+    /// <summary>With the sketch video shared, a photo session's result is drawn again from the line-art AI effect the
+    /// program asks for, once the photo is uploaded, and the clip joins the session.</summary>
+    [Fact]
+    public async Task A_photo_session_gets_its_sketch_video_from_the_line_art_effect()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        var sp = await SignedInAsync(api);
+        NewEvent(sp, new EventTypeSelection { ClassicPhoto = true });
+        // As the session settings' sketch video tab saves it.
+        await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("sketchvideo.share", true);
+
+        var result = await RunSessionAsync(sp, SessionStartModeFormat.Photo);
+
+        await SignedInOperator.Until(() => result.ResultMedias.Any(m => m.MediaType == MediaType.Video), 180);
+        var lineArt = Assert.Single(sp.GetRequiredService<AiEffectService>().AiEffectResultRepository.GetAll());
+        Assert.True(lineArt.IsSuccess);
+        Assert.Equal("6a99fec65e28762bcc5eb1ea", lineArt.Request!.MediaTransformerEntityCloudId);
+    }
+
+    /// <summary>The operator signed in against the stand-in with the AI feature, the webcam stand-in open.</summary>
+    private static async Task<IServiceProvider> SignedInAsync(ApiStandInServer api, Action<IServiceCollection>? library = null)
+    {
+        var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
+        using (var frame = new SKBitmap(64, 48))
+        using (var file = File.Create(Path.Combine(pictures, "frame.png")))
+        {
+            frame.Erase(SKColors.Teal);
+            frame.Encode(file, SKEncodedImageFormat.Png, 100);
+        }
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", pictures);
+        var op = await CloudOperator.SignInAsync(api);
+        var sp = await op.StartAsync(ProgramServices.NewFolder(), library, LicenseFeatureKeys.AiFeatures);
+        var capture = sp.GetRequiredService<ICaptureService>();
+        Assert.NotNull(await capture.OpenAsync(Assert.Single(await capture.EnumerateAllAsync())));
+        return sp;
+    }
+
+    private static void NewEvent(IServiceProvider sp, EventTypeSelection modes)
+    {
+        var events = sp.GetRequiredService<EventManagementService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "AI party" }, EventTypeSelection = modes }, "")!.LocalId);
+    }
+
+    private static async Task AddedAsync<T>(Task<T> created, Func<bool> inEvent)
+    {
+        await created;
+        await SignedInOperator.Until(inEvent);
+    }
+
+    /// <summary>The event's template in the editor with a word portrait layer on the capture, its words typed in the
+    /// layer's panel, saved.</summary>
+    private static async Task AddWordPortraitLayerAsync(IServiceProvider sp)
+    {
+        var templates = sp.GetRequiredService<TemplateService>();
+        await SignedInOperator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count > 0);
+        var editor = ActivatorUtilities.CreateInstance<TemplateEditorViewModel>(sp);
+        editor.Initialize();
+        editor.LoadTemplateForEditing(Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).TemplateLocalId);
+        editor.AddLayer("WordPortrait");
+        var layer = editor.SelectedLayer!;
+        layer.LayerSettingsJsonRaw = WordPortraitLayerSettingsJson.Serialize(WordPortraitLayerSettingsJson.Deserialize(layer.LayerSettingsJsonRaw), "sun, sea, sky");
+        editor.SaveToService(false);
+    }
+
+    /// <summary>A guest session in the mode: the event's template picked, every capture taken and accepted.</summary>
+    private static async Task<SessionResultEntity> RunSessionAsync(IServiceProvider sp, SessionStartModeFormat mode)
+    {
+        var (templates, session) = (sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
+        await SignedInOperator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count + templates.VideoCaptureGifTemplatesOfCurrentEvent.Count > 0);
+        var done = new TaskCompletionSource<SessionResultEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
+        session.SessionCompleted += (_, s) => done.TrySetResult(s);
+        session.StartNewSession(mode);
+        int junction = Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId;
+        for (int picks = 0; picks < 3 && (session.IsTemplateNeeded || session.IsGifTemplateNeeded); picks++)
+            session.SetTemplateByJuncId(junction);
+        while (session.CaptureResultToComplete != null) await session.CaptureAsync();
+        session.AcceptCapture();
+        var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(180));
+        Assert.Equal((SessionProcessStatus.Completed, SessionResultCode.Success), (result.ProcessStatus, result.ResultCode));
+        return result;
+    }
+}
