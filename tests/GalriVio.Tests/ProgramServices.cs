@@ -53,8 +53,9 @@ internal static class ProgramServices
         }
     }
 
-    /// <summary>The program's services; with no <paramref name="userId"/>, signed out as the program starts.</summary>
-    public static IServiceProvider Build(string folder, string? userId) => OnUiThread(() =>
+    /// <summary>The program's services; with no <paramref name="userId"/>, signed out as the program starts. A library
+    /// that no page of the program reaches joins with its own <paramref name="registrations"/>.</summary>
+    public static IServiceProvider Build(string folder, string? userId, Action<IServiceCollection>? registrations = null) => OnUiThread(() =>
     {
         // The booth keeps its data at the Windows path the code names, a relative path here: the test's folder holds it.
         Environment.CurrentDirectory = Directory.CreateDirectory(folder).FullName;
@@ -62,12 +63,14 @@ internal static class ProgramServices
         builder.Services.AddAdAttribution();
         builder.Services.AddMauiBlazorWebView();
         builder.Services.AddSketchVideoUi();
+        registrations?.Invoke(builder.Services);
         // Sign-in is an outside service: a signed-in user stands in, over the program's own registrations.
         if (userId != null)
             builder.ConfigureContainer(new DefaultServiceProviderFactory(),
                 services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
         var app = builder.AddPhotoBoothServices();
         ServiceHelper.Initialize(app.Services);
+        app.Services.StartSketchVideo();
         // The program's Application and its first window, as the start class makes them.
         app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(new MauiContext(app.Services)));
         return app.Services;

@@ -34,9 +34,12 @@ internal sealed class CloudOperator(ApiStandInServer api, string userId, string 
     }
 
     /// <summary>The program's services in <paramref name="folder"/> (an install), signed in with the plan's features.</summary>
-    public async Task<IServiceProvider> StartAsync(string folder, params string[] planFeatures)
+    public Task<IServiceProvider> StartAsync(string folder, params string[] planFeatures) => StartAsync(folder, null, planFeatures);
+
+    /// <summary>The same, with a library that no page of the program reaches joined by its own registrations.</summary>
+    public async Task<IServiceProvider> StartAsync(string folder, Action<IServiceCollection>? registrations, params string[] planFeatures)
     {
-        var sp = ProgramServices.Build(folder, userId);
+        var sp = ProgramServices.Build(folder, userId, registrations);
         StoreSession(sp, planFeatures);
         var connectivity = sp.GetRequiredService<IInternetConnectivityService>();
         await Until(() => connectivity.IsConnected);
