@@ -68,8 +68,12 @@ internal static class ProgramServices
                 services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
         var app = builder.AddPhotoBoothServices();
         ServiceHelper.Initialize(app.Services);
-        // The program's Application and its first window, as the start class makes them.
-        app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(new MauiContext(app.Services)));
+        // The program's Application and its first window with its handler, as the start class makes them.
+        var mauiContext = new MauiContext(app.Services);
+        var window = app.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(mauiContext));
+        var windowHandler = new WinUIWindowHandler(new Microsoft.UI.Xaml.Window());
+        windowHandler.SetMauiContext(mauiContext);
+        window.Handler = windowHandler;
         return app.Services;
     });
 

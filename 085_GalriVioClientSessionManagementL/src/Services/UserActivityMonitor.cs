@@ -61,14 +61,11 @@ public class UserActivityMonitor : UserActivityMonitorBase
     private void InitializeService(Microsoft.Maui.Controls.Window w)
     {
         // The handler's PlatformView is a WinUI object, so it is read on the main thread. _root is
-        // set only when this delegate runs, which can be after the method returns. A window with no
-        // platform window or content (the start class makes handlers only for the web views) has no
-        // input to hook: the activity comes from the pages (TimeoutBar).
+        // set only when this delegate runs, which can be after the method returns.
         Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() =>
         {
-            if (w.Handler?.PlatformView is not Microsoft.UI.Xaml.Window { Content: FrameworkElement content })
-                return;
-            this._root = content;
+            var platformWindow = (Microsoft.UI.Xaml.Window)w.Handler!.PlatformView!;
+            this._root = (FrameworkElement)platformWindow.Content;
             this._root.PointerPressed += this.RootOnPointerActivity;
             this._root.PointerMoved += this.RootOnPointerActivity;
             this._root.PointerReleased += this.RootOnPointerActivity;

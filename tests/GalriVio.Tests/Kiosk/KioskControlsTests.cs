@@ -60,28 +60,23 @@ public class KioskControlsTests
     }
 
     [Fact]
-    public async Task An_idle_session_ends_at_the_timeout_and_activity_on_the_page_postpones_it()
+    public async Task An_idle_session_ends_at_the_timeout()
     {
         var sp = await BoothAsync();
         // The kiosk tab's session timeout, its shortest: 11 s, the warning 10 s before it.
         sp.GetRequiredService<EventSettingsKioskViewModel>().SessionTimeoutSeconds = "11";
         var sessions = sp.GetRequiredService<SessionManagerService>();
         var welcome = sp.GetRequiredService<WelcomeScreenViewModel>();
-        using var web = Web(sp);
-        var timeoutBar = web.Render<TimeoutBar>(p => p.Add(b => b.IsRunning, true));
         var ended = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         sessions.SessionCompleted += (_, _) => ended.TrySetResult();
 
-        // The guest's tap on the photo button, on the UI thread as the page's events run.
+        // The guest's tap on the photo button, on the UI thread as the page's events run; then nothing.
         ProgramServices.OnUiThread(() => { welcome.StartPhotoSession(); return 0; });
         Assert.NotNull(sessions.CurrentResult);
         var started = DateTime.UtcNow;
-        await Task.Delay(TimeSpan.FromSeconds(6));
-        // The page reports the guest's touch (TimeoutBar.js calls it): the countdown starts again.
-        await timeoutBar.InvokeAsync(timeoutBar.Instance.OnUserActivity);
 
         await ended.Task.WaitAsync(TimeSpan.FromSeconds(30));
-        Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(16), "the activity did not postpone the timeout");
+        Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(10), "the session ended before its timeout");
         Assert.Null(sessions.CurrentResult);
     }
 }

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using GalriVio.Client.SettingsLibrary.Interfaces;
-using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Services;
 
 namespace GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Components;
 
@@ -10,7 +9,6 @@ public partial class TimeoutBar : ComponentBase, IAsyncDisposable
     /// <summary>JS temas/geçiş saati kontrolü — Hook: TimeoutBar.attach/detach.</summary>
     [Inject] private IJSRuntime JS { get; set; } = null!;
     [Inject] private ISettingsService SettingsService { get; set; } = null!;
-    [Inject] private UserActivityMonitor ActivityMonitor { get; set; } = null!;
 
     // Defaults — InitWebView.SettingsService eğer "SessionTimeoutEnabled" / "TimeInSeconds"
     // önceden set etmemişse (örneğin BootstrapSettingsAsync henüz settings.json'dan ham
@@ -157,8 +155,6 @@ public partial class TimeoutBar : ComponentBase, IAsyncDisposable
     {
         if (!IsRunning || !_isEnabled) return;
         RestartTimer();
-        // The session's idle timer hears the same activity: the page is where the input is seen.
-        ActivityMonitor.NotifyActivity();
         _ = InvokeAsync(StateHasChanged);
     }
 

@@ -10,7 +10,7 @@ namespace GalriVio.PhotoBoothPro.WinUI;
 
 /// <summary>
 /// The Windows start of the program: takes the single-instance lock, runs the UI thread, builds the
-/// MAUI app and makes its first window and its web views' handlers, and keeps running until the window is closed.
+/// MAUI app and makes its first window, its handler and its web views' handlers, and keeps running until the window is closed.
 /// </summary>
 public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
 {
@@ -47,6 +47,9 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
         var platformWindow = new Microsoft.UI.Xaml.Window();
         var mauiContext = new MauiContext(_services);
         var window = _application.CreateWindow(new ActivationState(mauiContext));
+        var windowHandler = new WinUIWindowHandler(platformWindow);
+        windowHandler.SetMauiContext(mauiContext);
+        window.Handler = windowHandler;
         ConnectWebViews((Element)window, mauiContext);
 
         // There is no close button on this host: the signals that end the process close the window.
