@@ -1,9 +1,11 @@
+using Bunit;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AdAttributionLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
 using GalriVio.Client.SketchVideoLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.PhotoBoothPro.WinUI;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -11,6 +13,7 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Essentials.Windows;
 using Microsoft.Maui.Hosting;
 using Microsoft.UI.Dispatching;
+using SkiaSharp;
 
 namespace GalriVio.Tests;
 
@@ -21,6 +24,25 @@ internal static class ProgramServices
     /// <summary>The program's services keep process-wide state (the working directory that holds the booth's data,
     /// the webcam stand-in's folder, ServiceHelper): the tests that build them run one at a time.</summary>
     public const string Collection = "Program services";
+
+    /// <summary>The services built for the running test.</summary>
+    private static readonly List<IAsyncDisposable> Built = new();
+
+    /// <summary>When a test of the collection ends, the booths it built stop, as the program's services end when its
+    /// window closes (the sync loops drained, the services disposed), so that no booth of an earlier test works on
+    /// beside a later one.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    internal sealed class StopsBoothsAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void After(System.Reflection.MethodInfo methodUnderTest)
+        {
+            CloudSyncServiceBase.DrainAllAsync(TimeSpan.FromSeconds(5)).Wait(TimeSpan.FromSeconds(15));
+            IAsyncDisposable[] built;
+            lock (Built) { built = Built.ToArray(); Built.Clear(); }
+            foreach (var services in built)
+                Task.Run(async () => { try { await services.DisposeAsync(); } catch { } }).Wait(TimeSpan.FromSeconds(10));
+        }
+    }
 
     internal sealed class SignedIn(string userId) : IAuthReadOnly
     {
@@ -69,6 +91,7 @@ internal static class ProgramServices
             builder.ConfigureContainer(new DefaultServiceProviderFactory(),
                 services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
         var app = builder.AddPhotoBoothServices();
+        lock (Built) Built.Add((IAsyncDisposable)app.Services);
         ServiceHelper.Initialize(app.Services);
         app.Services.StartSketchVideo();
         // The program's Application and its first window with its handler, as the start class makes them.
@@ -93,4 +116,24 @@ internal static class ProgramServices
     }
 
     public static string NewFolder() => Path.Combine(Path.GetTempPath(), "galrivio-tests", Guid.NewGuid().ToString("N"));
+
+    /// <summary>A new folder holding one 64x48 picture of the colour (frame.png), as a camera stand-in's folder.</summary>
+    public static string PictureFolder(SKColor colour)
+    {
+        var folder = Directory.CreateDirectory(NewFolder()).FullName;
+        using var frame = new SKBitmap(64, 48);
+        frame.Erase(colour);
+        using var file = File.Create(Path.Combine(folder, "frame.png"));
+        frame.Encode(file, SKEncodedImageFormat.Png, 100);
+        return folder;
+    }
+
+    /// <summary>A bUnit context for the program's web components, the program's services as its fallback.</summary>
+    public static BunitContext Web(IServiceProvider sp)
+    {
+        var web = new BunitContext();
+        web.JSInterop.Mode = JSRuntimeMode.Loose;
+        web.Services.AddFallbackServiceProvider(sp);
+        return web;
+    }
 }

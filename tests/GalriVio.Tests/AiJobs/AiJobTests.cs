@@ -2,11 +2,9 @@ using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Services;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
-using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.FaceSwapLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Session;
-using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Enums;
 using GalriVio.Client.SettingsLibrary.Interfaces;
@@ -23,8 +21,6 @@ using GalriVio.Client.WordPortraitLibrary.UI.MAUI.Extensions;
 using GalriVio.LicensingLibrary.Core;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Booth;
-using GalriVio.Tests.Events;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
@@ -33,7 +29,7 @@ namespace GalriVio.Tests.AiJobs;
 
 /// <summary>The AI jobs of guest sessions against the API stand-in (which completes a job with its input as the
 /// result), the operator signed in with the plan's AI feature and the webcam stand-in showing one teal picture.</summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class AiJobTests
 {
     /// <summary>A booth mode's event, with what the operator gives it (an effect, a motion, an AI video; the face-swap
@@ -55,7 +51,7 @@ public class AiJobTests
         {
             // The default gallery the program makes at the sign-in, with its target on the server.
             var (galleries, targets) = (sp.GetRequiredService<FaceSwapGalleryService>(), sp.GetRequiredService<FaceSwapTargetService>());
-            await SignedInOperator.Until(() => galleries.GalleryRepository.GetDefault() is { } g && targets.GetTargetsOfGallery(g).Any(t => t.IsCloudObjectExist), 180);
+            await Operator.Until(() => galleries.GalleryRepository.GetDefault() is { } g && targets.GetTargetsOfGallery(g).Any(t => t.IsCloudObjectExist), 180);
         }
         var modes = new EventTypeSelection { ClassicPhoto = mode == "WordPortrait" };
         typeof(EventTypeSelection).GetProperty(mode)?.SetValue(modes, true);
@@ -72,11 +68,11 @@ public class AiJobTests
             _ => Task.CompletedTask,
         });
 
-        var result = await RunSessionAsync(sp, mode == nameof(EventTypeSelection.VideoToAiVideo) ? SessionStartModeFormat.Video : SessionStartModeFormat.Photo);
+        var result = await Operator.RunSessionAsync(sp, mode == nameof(EventTypeSelection.VideoToAiVideo) ? SessionStartModeFormat.Video : SessionStartModeFormat.Photo, 180);
 
         var entry = Assert.Single(result.TransformerResults);
         var transformer = sp.GetServices<ISessionMediaTransformer>().Single(t => t.Key == step);
-        await SignedInOperator.Until(() => transformer.Load(entry.LocalId).ProcessStatus == ProcessLocalResultStatus.Completed, 60);
+        await Operator.Until(() => transformer.Load(entry.LocalId).ProcessStatus == ProcessLocalResultStatus.Completed, 60);
         var job = transformer.Load(entry.LocalId);
         Assert.Equal(SessionJobOutcomeKind.Success, transformer.Evaluate(job).Kind);
         // The result the API named is imported into the booth, and the session's result shows it.
@@ -95,9 +91,9 @@ public class AiJobTests
         // As the session settings' sketch video tab saves it.
         await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("sketchvideo.share", true);
 
-        var result = await RunSessionAsync(sp, SessionStartModeFormat.Photo);
+        var result = await Operator.RunSessionAsync(sp, SessionStartModeFormat.Photo, 180);
 
-        await SignedInOperator.Until(() => result.ResultMedias.Any(m => m.MediaType == MediaType.Video), 180);
+        await Operator.Until(() => result.ResultMedias.Any(m => m.MediaType == MediaType.Video), 180);
         var lineArt = Assert.Single(sp.GetRequiredService<AiEffectService>().AiEffectResultRepository.GetAll());
         Assert.True(lineArt.IsSuccess);
         Assert.Equal("6a99fec65e28762bcc5eb1ea", lineArt.Request!.MediaTransformerEntityCloudId);
@@ -106,18 +102,9 @@ public class AiJobTests
     /// <summary>The operator signed in against the stand-in with the AI feature, the webcam stand-in open.</summary>
     private static async Task<IServiceProvider> SignedInAsync(ApiStandInServer api, Action<IServiceCollection>? library = null)
     {
-        var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
-        using (var frame = new SKBitmap(64, 48))
-        using (var file = File.Create(Path.Combine(pictures, "frame.png")))
-        {
-            frame.Erase(SKColors.Teal);
-            frame.Encode(file, SKEncodedImageFormat.Png, 100);
-        }
-        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", pictures);
-        var op = await CloudOperator.SignInAsync(api);
-        var sp = await op.StartAsync(ProgramServices.NewFolder(), library, LicenseFeatureKeys.AiFeatures);
-        var capture = sp.GetRequiredService<ICaptureService>();
-        Assert.NotNull(await capture.OpenAsync(Assert.Single(await capture.EnumerateAllAsync())));
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
+        var sp = await (await Operator.SignInAsync(api)).StartAsync(ProgramServices.NewFolder(), library, LicenseFeatureKeys.AiFeatures);
+        await Operator.OpenWebcamAsync(sp);
         return sp;
     }
 
@@ -130,7 +117,7 @@ public class AiJobTests
     private static async Task AddedAsync<T>(Task<T> created, Func<bool> inEvent)
     {
         await created;
-        await SignedInOperator.Until(inEvent);
+        await Operator.Until(inEvent);
     }
 
     /// <summary>The event's template in the editor with a word portrait layer on the capture, its words typed in the
@@ -138,7 +125,7 @@ public class AiJobTests
     private static async Task AddWordPortraitLayerAsync(IServiceProvider sp)
     {
         var templates = sp.GetRequiredService<TemplateService>();
-        await SignedInOperator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count > 0);
+        await Operator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count > 0);
         var editor = ActivatorUtilities.CreateInstance<TemplateEditorViewModel>(sp);
         editor.Initialize();
         editor.LoadTemplateForEditing(Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).TemplateLocalId);
@@ -146,23 +133,5 @@ public class AiJobTests
         var layer = editor.SelectedLayer!;
         layer.LayerSettingsJsonRaw = WordPortraitLayerSettingsJson.Serialize(WordPortraitLayerSettingsJson.Deserialize(layer.LayerSettingsJsonRaw), "sun, sea, sky");
         editor.SaveToService(false);
-    }
-
-    /// <summary>A guest session in the mode: the event's template picked, every capture taken and accepted.</summary>
-    private static async Task<SessionResultEntity> RunSessionAsync(IServiceProvider sp, SessionStartModeFormat mode)
-    {
-        var (templates, session) = (sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
-        await SignedInOperator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count + templates.VideoCaptureGifTemplatesOfCurrentEvent.Count > 0);
-        var done = new TaskCompletionSource<SessionResultEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
-        session.SessionCompleted += (_, s) => done.TrySetResult(s);
-        session.StartNewSession(mode);
-        int junction = Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId;
-        for (int picks = 0; picks < 3 && (session.IsTemplateNeeded || session.IsGifTemplateNeeded); picks++)
-            session.SetTemplateByJuncId(junction);
-        while (session.CaptureResultToComplete != null) await session.CaptureAsync();
-        session.AcceptCapture();
-        var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(180));
-        Assert.Equal((SessionProcessStatus.Completed, SessionResultCode.Success), (result.ProcessStatus, result.ResultCode));
-        return result;
     }
 }

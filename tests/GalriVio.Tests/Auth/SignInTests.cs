@@ -4,7 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GalriVio.Tests.Auth;
 
 /// <summary>Sign-in by e-mail code and the start-up version check, against the API stand-in.</summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class SignInTests
 {
     [Fact]

@@ -10,23 +10,15 @@ using Microsoft.Maui.Controls;
 
 namespace GalriVio.Tests.Booth;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class DialogTests
 {
-    private static BunitContext Web(IServiceProvider sp)
-    {
-        var web = new BunitContext();
-        web.JSInterop.Mode = JSRuntimeMode.Loose;
-        web.Services.AddFallbackServiceProvider(sp);
-        return web;
-    }
-
     [Fact]
     public async Task The_dialog_component_shows_each_dialog_in_turn_and_its_buttons_end_the_wait()
     {
         var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
         var dialogs = sp.GetRequiredService<BlazorUserDialogService>();
-        using var web = Web(sp);
+        using var web = ProgramServices.Web(sp);
         var host = web.Render<UserDialogHost>();
         var answers = new List<string>();
 
@@ -54,8 +46,8 @@ public class DialogTests
     [Fact]
     public async Task Signing_out_from_the_settings_header_asks_and_once_confirmed_shows_the_sign_in_page()
     {
-        var sp = await SignedInOperator.StartAsync();
-        using var web = Web(sp);
+        var sp = await Operator.Offline().StartBoothAsync();
+        using var web = ProgramServices.Web(sp);
         var layout = web.Render<SettingsLayout>(p => p.Add(l => l.Body, (RenderFragment)(_ => { })));
 
         layout.Find(".user-menu").Click();
@@ -64,7 +56,7 @@ public class DialogTests
         Assert.Equal("Yes", layout.Find(".user-dialog-primary").TextContent);
         layout.Find(".user-dialog-primary").Click();
 
-        await SignedInOperator.Until(() => Application.Current!.Windows[0].Page is AuthShell);
+        await Operator.Until(() => Application.Current!.Windows[0].Page is AuthShell);
         Assert.False(sp.GetRequiredService<GalriVio.Client.AuthLibrary.Interfaces.IAuthService>().IsLoggedin);
         Assert.True(string.IsNullOrEmpty(sp.GetRequiredService<IDeviceLicenseInfoManager>().Current?.LicenseData?.AccessToken));
     }

@@ -4,7 +4,6 @@ using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Interfaces;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
 using GalriVio.LicensingLibrary.Core;
 using Microsoft.Extensions.DependencyInjection;
@@ -12,30 +11,23 @@ using Microsoft.Maui.Controls;
 
 namespace GalriVio.Tests.Booth;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class RunModeTests
 {
-    /// <summary>Starts the mode as the settings sidebar's run button does, on the UI thread.</summary>
-    private static Task StartAsync(IServiceProvider sp, string titleKey)
-    {
-        var layout = sp.GetRequiredService<SettingsLayoutViewModel>();
-        return ProgramServices.OnUiThread(() => layout.StartRunModeAsync(layout.RunModes.Single(m => m.TitleKey == titleKey)));
-    }
-
     [Fact]
     public async Task Run_as_Photo_Booth_opens_the_booth_at_the_first_step_and_Run_as_Sharing_Screen_as_the_sharing_station()
     {
-        var sp = await SignedInOperator.StartAsync(LicenseFeatureKeys.Webcam);
+        var sp = await Operator.Offline().StartBoothAsync(LicenseFeatureKeys.Webcam);
         var window = Application.Current!.Windows[0];
         var flow = sp.GetRequiredService<ICaptureFlowNavigator>();
         var booth = sp.GetRequiredService<PhotoBoothSettings>();
 
-        await StartAsync(sp, "RunAsPhotoBooth");
+        await Operator.StartRunModeAsync(sp, "RunAsPhotoBooth");
         Assert.IsType<KioskPage>(window.Page);
         Assert.Equal("welcomescreen", flow.CurrentRoute);
         Assert.False(booth.SharingStationMode);
 
-        await StartAsync(sp, "RunAsSharingScreen");
+        await Operator.StartRunModeAsync(sp, "RunAsSharingScreen");
         Assert.IsType<KioskPage>(window.Page);
         Assert.True(booth.SharingStationMode);
         Assert.Equal("gallery", flow.CurrentRoute);
@@ -44,13 +36,13 @@ public class RunModeTests
     [Fact]
     public async Task A_glambot_event_does_not_start_without_the_glambot_plan_feature()
     {
-        var sp = await SignedInOperator.StartAsync(LicenseFeatureKeys.Webcam);
+        var sp = await Operator.Offline().StartBoothAsync(LicenseFeatureKeys.Webcam);
         await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("BoothMode", nameof(BoothMode.Glambot));
         var dialogs = sp.GetRequiredService<BlazorUserDialogService>();
 
-        await StartAsync(sp, "RunAsPhotoBooth");
+        await Operator.StartRunModeAsync(sp, "RunAsPhotoBooth");
 
-        await SignedInOperator.Until(() => dialogs.Active is not null);
+        await Operator.Until(() => dialogs.Active is not null);
         Assert.Equal(sp.GetRequiredService<GlambotPlanGate>().LockedTitle, dialogs.Active!.Title);
         Assert.IsType<SettingsShell>(Application.Current!.Windows[0].Page);
         // Cancel: the dialogs are shown one at a time, so none is left open.

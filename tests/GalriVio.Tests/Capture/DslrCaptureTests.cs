@@ -15,19 +15,13 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Capture;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class DslrCaptureTests
 {
     [Fact]
     public async Task A_photo_session_captured_with_the_dslr_completes_with_its_picture()
     {
-        var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
-        using (var frame = new SKBitmap(64, 48))
-        using (var file = File.Create(Path.Combine(pictures, "frame.png")))
-        {
-            frame.Erase(SKColors.Crimson);
-            frame.Encode(file, SKEncodedImageFormat.Png, 100);
-        }
+        var pictures = ProgramServices.PictureFolder(SKColors.Crimson);
         // The DSLR is the only camera, so the event's own camera choice opens none over it.
         var webcam = Environment.GetEnvironmentVariable("STUB_WEBCAM_FOLDER");
         Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", null);

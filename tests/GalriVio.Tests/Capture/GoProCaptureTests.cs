@@ -12,7 +12,7 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Capture;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class GoProCaptureTests
 {
     [Fact]

@@ -8,20 +8,13 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Capture;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class WebcamCaptureTests
 {
     [Fact]
     public async Task A_photo_taken_with_the_selected_webcam_is_stored_in_the_media_library()
     {
-        var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
-        using (var frame = new SKBitmap(64, 48))
-        using (var file = File.Create(Path.Combine(pictures, "frame.png")))
-        {
-            frame.Erase(SKColors.Orange);
-            frame.Encode(file, SKEncodedImageFormat.Png, 100);
-        }
-        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", pictures);
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Orange));
         var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
         var capture = sp.GetRequiredService<ICaptureService>();
 

@@ -8,21 +8,22 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.Events;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class CloudEventImportTests
 {
     [Fact]
     public async Task An_event_saved_on_one_install_is_imported_on_another_with_its_screen_design_and_session_settings()
     {
         await using var api = await ApiStandInServer.StartAsync();
-        var first = await (await CloudOperator.SignInAsync(api)).StartWithOwnSignInAsync(ProgramServices.NewFolder());
-        var ev = await CloudOperator.NewEventAsync(first, "Wedding");
+        var firstOperator = await Operator.SignInAsync(api);
+        var first = await firstOperator.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        var ev = await firstOperator.NewEventAsync(first, "Wedding");
         // As the screen-design page (its main tab) and the session page save them.
         var settings = first.GetRequiredService<ISettingsService>();
         await settings.SaveSettingAsync("UIColorsBackground", new ColorSettingEntry { Color1 = "#112233", FillType = ColorFillType.Solid });
         await settings.SaveSettingAsync("ShowNoInternetBadge", false);
         await settings.SaveSettingAsync("AutoTrigger", true);
-        var op = await CloudOperator.SignInAsync(api);
+        var op = await Operator.SignInAsync(api);
         await op.UntilEventSettingAsync(ev.CloudId, "AutoTrigger", "true");
         // The first install signs out (its data stays in its own folder).
         await first.GetRequiredService<IAuthService>().LogoutAsync();
@@ -33,7 +34,7 @@ public class CloudEventImportTests
         var page = second.GetRequiredService<EventsViewModel>();
         await page.InitializeAsync();
         page.OpenCloudModal();
-        await CloudOperator.Until(() => page.CloudEvents.Any(e => e.CloudId == ev.CloudId));
+        await Operator.Until(() => page.CloudEvents.Any(e => e.CloudId == ev.CloudId));
         var listed = page.CloudEvents.Single(e => e.CloudId == ev.CloudId);
         Assert.Equal("Wedding", listed.Title);
 

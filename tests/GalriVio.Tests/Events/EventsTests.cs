@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.Events;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class EventsTests
 {
     [Fact]

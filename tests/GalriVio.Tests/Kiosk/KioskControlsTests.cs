@@ -4,36 +4,25 @@ using GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.EventManagement;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
 using GalriVio.LicensingLibrary.Core;
-using GalriVio.Tests.Booth;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 
 namespace GalriVio.Tests.Kiosk;
 
 /// <summary>The booth's own controls: the operator's PIN in front of the settings and the idle session timeout.</summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class KioskControlsTests
 {
     /// <summary>The operator, the booth started from the settings as the sidebar's run button starts it.</summary>
     private static async Task<IServiceProvider> BoothAsync()
     {
-        var sp = await SignedInOperator.StartAsync(LicenseFeatureKeys.Webcam);
-        var layout = sp.GetRequiredService<SettingsLayoutViewModel>();
-        await ProgramServices.OnUiThread(() => layout.StartRunModeAsync(layout.RunModes.Single(m => m.TitleKey == "RunAsPhotoBooth")));
+        var sp = await Operator.Offline().StartBoothAsync(LicenseFeatureKeys.Webcam);
+        await Operator.StartRunModeAsync(sp, "RunAsPhotoBooth");
         Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);
         return sp;
-    }
-
-    private static BunitContext Web(IServiceProvider sp)
-    {
-        var web = new BunitContext();
-        web.JSInterop.Mode = JSRuntimeMode.Loose;
-        web.Services.AddFallbackServiceProvider(sp);
-        return web;
     }
 
     [Fact]
@@ -41,7 +30,7 @@ public class KioskControlsTests
     {
         var sp = await BoothAsync();
         await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("PinCode", "2468");
-        using var web = Web(sp);
+        using var web = ProgramServices.Web(sp);
         var lockIcon = web.Render<DashboardButtonComponent>();
         void Enter(string pin)
         {
@@ -55,7 +44,7 @@ public class KioskControlsTests
         Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);
 
         Enter("2468");
-        await SignedInOperator.Until(() => Application.Current!.Windows[0].Page is SettingsShell);
+        await Operator.Until(() => Application.Current!.Windows[0].Page is SettingsShell);
         Assert.Empty(lockIcon.FindAll(".pin-overlay"));
     }
 

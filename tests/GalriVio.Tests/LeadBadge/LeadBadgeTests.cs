@@ -6,21 +6,20 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.LeadCaptureBadgeLibrary.Core.Enums;
 using GalriVio.LicensingLibrary.Core;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Events;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.LeadBadge;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class LeadBadgeTests
 {
     [Fact]
     public async Task A_scanned_offline_badge_becomes_the_new_session_s_lead_rows_and_an_unknown_code_is_not_found()
     {
         await using var api = await ApiStandInServer.StartAsync();
-        var op = await CloudOperator.SignInAsync(api);
+        var op = await Operator.SignInAsync(api);
         var sp = await op.StartAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.LeadCaptureSurveys);
-        var ev = await CloudOperator.NewEventAsync(sp, "Expo");
+        var ev = await op.NewEventAsync(sp, "Expo");
         // As the badge-scanning page saves them.
         await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("LeadBadgeScanningEnabled", true);
         var badge = sp.GetRequiredService<LeadBadgeService>();

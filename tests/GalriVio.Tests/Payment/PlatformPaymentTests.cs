@@ -1,4 +1,3 @@
-using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.PaymentLibrary.Enums;
 using GalriVio.Client.PaymentLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.PaymentLibrary.UI.MAUI.Services;
@@ -6,11 +5,8 @@ using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Services;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Booth;
-using GalriVio.Tests.Events;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 
@@ -18,24 +14,19 @@ namespace GalriVio.Tests.Payment;
 
 /// <summary>The booth's QR payment through the platform (the product's payment API, the stand-in's billing: unpaid
 /// unless the test pays).</summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class PlatformPaymentTests
 {
     /// <summary>A priced event paid through the platform, the booth started as the settings' run button starts it,
     /// and a guest's session started at the welcome screen: the flow stands at the payment step.</summary>
-    private static async Task<(IServiceProvider Sp, CloudOperator Op, ICaptureFlowNavigator Flow)> AtThePaymentStepAsync(ApiStandInServer api, int timeoutSeconds)
+    private static async Task<(IServiceProvider Sp, Operator Op, ICaptureFlowNavigator Flow)> AtThePaymentStepAsync(ApiStandInServer api, int timeoutSeconds)
     {
-        var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
-        using (var frame = new SKBitmap(64, 48))
-        using (var file = File.Create(Path.Combine(pictures, "frame.png")))
-            frame.Encode(file, SKEncodedImageFormat.Png, 100);
-        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", pictures);
-        var op = await CloudOperator.SignInAsync(api);
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
+        var op = await Operator.SignInAsync(api);
         var sp = await op.StartAsync(ProgramServices.NewFolder());
-        await CloudOperator.NewEventAsync(sp, "Gala");
+        await op.NewEventAsync(sp, "Gala");
         // The booth runs with a camera: the webcam stand-in's.
-        var capture = sp.GetRequiredService<ICaptureService>();
-        Assert.NotNull(await capture.OpenAsync(Assert.Single(await capture.EnumerateAllAsync())));
+        await Operator.OpenWebcamAsync(sp);
         // As the session settings' payments tab saves them.
         var settings = sp.GetRequiredService<ISettingsService>();
         await settings.SaveSettingAsync("QrPaymentActive", QrPaymentOption.Enabled);
@@ -44,8 +35,7 @@ public class PlatformPaymentTests
         await settings.SaveSettingAsync("PricingTimingOption", PageTimingOption.AtStartScreen);
         await settings.SaveSettingAsync<double?>("DownloadPrice", 8);
         await settings.SaveSettingAsync("QrPaymentTimeoutSeconds", timeoutSeconds);
-        var layout = sp.GetRequiredService<SettingsLayoutViewModel>();
-        await ProgramServices.OnUiThread(() => layout.StartRunModeAsync(layout.RunModes.Single(m => m.TitleKey == "RunAsPhotoBooth")));
+        await Operator.StartRunModeAsync(sp, "RunAsPhotoBooth");
         var flow = sp.GetRequiredService<ICaptureFlowNavigator>();
         Assert.Equal("welcomescreen", flow.CurrentRoute);
 
@@ -63,7 +53,7 @@ public class PlatformPaymentTests
         var payment = sp.GetRequiredService<SessionPaymentService>();
 
         page.PayButtonCommand.Execute(null);
-        await SignedInOperator.Until(() => flow.CurrentRoute == "paymentqr");
+        await Operator.Until(() => flow.CurrentRoute == "paymentqr");
         Assert.NotNull(payment.QrData);
         string paymentId = payment.QrUrl[(payment.QrUrl.LastIndexOf('/') + 1)..];
         Assert.StartsWith(api.Url + "pages/checkout/", payment.QrUrl);
@@ -75,7 +65,7 @@ public class PlatformPaymentTests
         Assert.Equal("paymentqr", flow.CurrentRoute);
 
         api.MarkPaymentPaid(paymentId);
-        await SignedInOperator.Until(() => flow.CurrentRoute == "paymentsuccess");
+        await Operator.Until(() => flow.CurrentRoute == "paymentsuccess");
         Assert.True(sp.GetRequiredService<SessionManagerService>().CurrentResult!.PaymentResults.SessionPricePaid);
         page.SuccesQrTappedCommand.Execute(null);
         Assert.Equal("shooting", flow.CurrentRoute);
@@ -89,15 +79,11 @@ public class PlatformPaymentTests
         var payment = sp.GetRequiredService<SessionPaymentService>();
 
         sp.GetRequiredService<PaymentBlazorViewModel>().PayButtonCommand.Execute(null);
-        await SignedInOperator.Until(() => flow.CurrentRoute == "paymentqr");
+        await Operator.Until(() => flow.CurrentRoute == "paymentqr");
         string paymentId = payment.QrUrl[(payment.QrUrl.LastIndexOf('/') + 1)..];
 
-        await SignedInOperator.Until(() => flow.CurrentRoute == "photopayment");
-        for (var waited = 0; (int)(await op.PostAsync("payments/status", new { paymentId }))["payments"]![0]!["status"]! != 4; waited += 200)
-        {
-            Assert.True(waited < 10_000, "the checkout was not cancelled");
-            await Task.Delay(200);
-        }
+        await Operator.Until(() => flow.CurrentRoute == "photopayment", 20);
+        await Operator.Until(async () => (int)(await op.PostAsync("payments/status", new { paymentId }))["payments"]![0]!["status"]! == 4, 10, "the checkout to be cancelled");
         Assert.False(sp.GetRequiredService<SessionManagerService>().CurrentResult!.PaymentResults.SessionPricePaid);
     }
 }

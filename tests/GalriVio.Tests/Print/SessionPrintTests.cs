@@ -20,7 +20,7 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Print;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class SessionPrintTests
 {
     [Fact]

@@ -22,7 +22,7 @@ namespace GalriVio.Tests.Robotics;
 /// The glambot against the robot arm stand-in on loopback. The drivers use their arms' fixed ports, so these
 /// tests run one at a time with the other tests that build the program's services.
 /// </summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class GlambotRobotTests
 {
     /// <summary>The code's default robot address is replaced by a loopback address nothing listens on: the
@@ -43,7 +43,7 @@ public class GlambotRobotTests
         booth.Robotics.RobotFault += (_, f) => faults.Add(f);
 
         booth.Robotics.SetActive(true);
-        await Until(() => booth.Robotics.IsConnected, "the arm to connect");
+        await Operator.Until(() => booth.Robotics.IsConnected, 30, "the arm to connect");
 
         if (robot == RoboticsService.IiwaFourteen)
         {
@@ -78,7 +78,7 @@ public class GlambotRobotTests
         var faults = new List<RoboticsRobotFault>();
         booth.Robotics.RobotFault += (_, f) => faults.Add(f);
         booth.Robotics.SetActive(true);
-        await Until(() => booth.Robotics.IsConnected, "the arm to connect");
+        await Operator.Until(() => booth.Robotics.IsConnected, 30, "the arm to connect");
 
         await Assert.ThrowsAnyAsync<InvalidOperationException>(() => booth.Robotics.RunDataMovementAsync("sweep"));
         Assert.Contains(faults, f => f.Kind == RobotFaultKind.CommandRejected);
@@ -106,23 +106,13 @@ public class GlambotRobotTests
                 return;
             }
 
-            await Until(() => trace.Has(connectError), connectError);
+            await Operator.Until(() => trace.Has(connectError), 30, connectError);
             Assert.False(booth.Robotics.IsConnected);
             await Assert.ThrowsAsync<InvalidOperationException>(() => booth.Robotics.RunDataMovementAsync("sweep"));
         }
         finally
         {
             Trace.Listeners.Remove(trace);
-        }
-    }
-
-    private static async Task Until(Func<bool> condition, string what)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(30);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < deadline, "timed out waiting for " + what);
-            await Task.Delay(50);
         }
     }
 

@@ -1,13 +1,10 @@
 using System.Diagnostics;
 using System.Globalization;
-using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
-using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
-using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
@@ -18,7 +15,7 @@ namespace GalriVio.Tests.Session;
 
 /// <summary>Guest sessions from the mode button to their result, with the webcam stand-in showing one teal
 /// picture; clips are rendered by ffmpeg (Debian's, linked beside the tests by the build).</summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class GuestSessionTests
 {
     private static readonly SKColor Teal = SKColors.Teal;
@@ -58,47 +55,17 @@ public class GuestSessionTests
     }
 
     /// <summary>An event of the given modes made current as the program's event callbacks do, and one session in
-    /// the mode: the template picked as the template page does, every capture taken with the webcam, accepted.</summary>
+    /// the mode, every capture taken with the webcam.</summary>
     private static async Task<(IServiceProvider, SessionResultEntity)> RunSession(EventTypeSelection modes, SessionStartModeFormat mode)
     {
-        var pictures = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
-        using (var frame = new SKBitmap(64, 48))
-        using (var file = File.Create(Path.Combine(pictures, "frame.png")))
-        {
-            frame.Erase(Teal);
-            frame.Encode(file, SKEncodedImageFormat.Png, 100);
-        }
-        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", pictures);
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(Teal));
         var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
-        var (events, templates, session) = (sp.GetRequiredService<EventManagementService>(), sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
-        var capture = sp.GetRequiredService<ICaptureService>();
-        Assert.NotNull(await capture.OpenAsync(Assert.Single(await capture.EnumerateAllAsync())));
+        var events = sp.GetRequiredService<EventManagementService>();
+        await Operator.OpenWebcamAsync(sp);
         var ev = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Guests" }, EventTypeSelection = modes }, "")!;
         // The program's event callbacks give it its templates and make it the session's event.
         events.SetCurrentEvent(ev.LocalId);
-        // The event's template galleries fill on the UI thread before a guest reaches the mode buttons.
-        var wait = Stopwatch.StartNew();
-        while (templates.PhotoCaptureTemplatesOfCurrentEvent.Count + templates.VideoCaptureGifTemplatesOfCurrentEvent.Count == 0)
-        {
-            Assert.True(wait.Elapsed < TimeSpan.FromSeconds(20), "the event's templates never reached its galleries");
-            await Task.Delay(50);
-        }
-        var done = new TaskCompletionSource<SessionResultEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
-        session.SessionCompleted += (_, s) => done.TrySetResult(s);
-
-        session.StartNewSession(mode);
-        // The template step shows while a template is still to be chosen: the event's one junction.
-        int junction = Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId;
-        for (int picks = 0; picks < 3 && (session.IsTemplateNeeded || session.IsGifTemplateNeeded); picks++)
-            session.SetTemplateByJuncId(junction);
-        Assert.False(session.IsTemplateNeeded || session.IsGifTemplateNeeded, "no template was chosen");
-        while (session.CaptureResultToComplete != null) await session.CaptureAsync();
-        session.AcceptCapture();
-
-        var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(120));
-        Assert.Equal((SessionProcessStatus.Completed, SessionResultCode.Success), (result.ProcessStatus, result.ResultCode));
-        Assert.True(session.IsSessionCompleted, "the capture flow would not see the session done");
-        return (sp, result);
+        return (sp, await Operator.RunSessionAsync(sp, mode));
     }
 
     private static string ImagePath(IServiceProvider sp, int localId) =>

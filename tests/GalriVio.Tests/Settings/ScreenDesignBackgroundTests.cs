@@ -15,7 +15,7 @@ using SkiaSharp;
 
 namespace GalriVio.Tests.Settings;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class ScreenDesignBackgroundTests
 {
     [Fact]

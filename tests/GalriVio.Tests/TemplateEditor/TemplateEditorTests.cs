@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.TemplateEditor;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class TemplateEditorTests
 {
     [Fact]

@@ -3,22 +3,21 @@ using GalriVio.Client.AiEffectLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.LicensingLibrary.Core;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Events;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.WhiteLabel;
 
 /// <summary>The AI assets page's test runs (its effects tab) against the stand-in's AI jobs.</summary>
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class AiAssetTestQueueTests
 {
     [Fact]
     public async Task A_test_run_of_a_new_effect_completes_in_the_queue_with_the_server_s_result_and_the_saved_effect_is_on_the_server()
     {
         await using var api = await ApiStandInServer.StartAsync();
-        var op = await CloudOperator.SignInAsync(api);
+        var op = await Operator.SignInAsync(api);
         var sp = await op.StartAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.AiFeatures);
-        await CloudOperator.NewEventAsync(sp, "Studio");
+        await op.NewEventAsync(sp, "Studio");
         var queue = sp.GetRequiredService<AiAssetTestQueue>();
         var completed = new TaskCompletionSource<AiAssetTestJob>();
         queue.Completed += job => completed.TrySetResult(job);
@@ -40,11 +39,7 @@ public class AiAssetTestQueueTests
 
         // Saved, the effect is the account's on the server.
         Assert.True(await page.SaveEffect());
-        for (var waited = 0; !(await op.PostAsync("aieffect/getowneffects", new { exceptIds = Array.Empty<object>() }))["effects"]!.AsArray()
-                 .Any(e => (string?)e!["name"] == "Oil painting"); waited += 500)
-        {
-            Assert.True(waited < 30_000, "the effect did not reach the stand-in");
-            await Task.Delay(500);
-        }
+        await Operator.Until(async () => (await op.PostAsync("aieffect/getowneffects", new { exceptIds = Array.Empty<object>() }))["effects"]!.AsArray()
+            .Any(e => (string?)e!["name"] == "Oil painting"), 30, "the effect to reach the stand-in");
     }
 }

@@ -3,39 +3,32 @@ using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Main.WhiteLabeli
 using GalriVio.Client.WhiteLabelingLibrary.Services;
 using GalriVio.LicensingLibrary.Core;
 using GalriVio.Tests.Auth;
-using GalriVio.Tests.Events;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.WhiteLabel;
 
-[Collection(ProgramServices.Collection)]
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
 public class WhiteLabelingTests
 {
     [Fact]
     public async Task Branding_saved_on_the_white_labelling_page_is_on_the_server_and_read_back_by_another_install()
     {
         await using var api = await ApiStandInServer.StartAsync();
-        var first = await (await CloudOperator.SignInAsync(api)).StartWithOwnSignInAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.WhiteLabeling);
+        var first = await (await Operator.SignInAsync(api)).StartWithOwnSignInAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.WhiteLabeling);
         // The page's app tab.
         var app = first.GetRequiredService<WhiteLabelingAppViewModel>();
         app.LoadSettings();
         app.AppName = "Acme Booth";
         app.WhiteLabelEnabled = true;
 
-        var op = await CloudOperator.SignInAsync(api);
-        for (var waited = 0; ; waited += 500)
-        {
-            var saved = (await op.PostAsync("userdata/getwhitelabeling", new { currentServerVersion = 0 }))["whiteLabel"];
-            if ((string?)saved?["appName"] == "Acme Booth" && (bool?)saved?["enabled"] == true)
-                break;
-            Assert.True(waited < 30_000, "the branding did not reach the stand-in");
-            await Task.Delay(500);
-        }
+        var op = await Operator.SignInAsync(api);
+        await Operator.Until(async () => (await op.PostAsync("userdata/getwhitelabeling", new { currentServerVersion = 0 }))["whiteLabel"] is { } saved
+            && (string?)saved["appName"] == "Acme Booth" && (bool?)saved["enabled"] == true, 30, "the branding to reach the stand-in");
         await first.GetRequiredService<IAuthService>().LogoutAsync();
 
         var second = await op.StartAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.WhiteLabeling);
         var branding = second.GetRequiredService<WhiteLabelService>();
-        await CloudOperator.Until(() => branding.GetCurrent().ResponseObject?.ActiveSettings?.AppName == "Acme Booth");
+        await Operator.Until(() => branding.GetCurrent().ResponseObject?.ActiveSettings?.AppName == "Acme Booth");
         Assert.True(branding.GetCurrent().ResponseObject!.ActiveSettings!.Enabled);
         Assert.False(branding.GetCurrent().ResponseObject!.IsDirty);
     }
