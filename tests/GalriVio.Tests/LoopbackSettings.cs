@@ -23,6 +23,8 @@ internal static class LoopbackSettings
         Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", Nowhere);
         // The GoPro's 10.5.5.9: nothing listens on loopback port 9, so the camera is absent unless a test starts its stand-in.
         Environment.SetEnvironmentVariable("GALRIVIO_GOPRO_ADDRESS", GoProAbsent);
+        // The robots' private defaults (and a new event's 192.168.5.1): the arm is on this machine, absent unless a test starts its stand-in.
+        Environment.SetEnvironmentVariable("GALRIVIO_ROBOT_IP_ADDRESS", "127.0.0.1");
     }
 
     internal const string GoProAbsent = "127.0.0.1:9";
