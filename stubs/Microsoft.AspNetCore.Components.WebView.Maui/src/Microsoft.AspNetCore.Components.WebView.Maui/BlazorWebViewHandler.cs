@@ -58,11 +58,24 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
         }
         if (_webViewManager is not null)
         {
-            // Blocks until the components' own disposal has run.
-            _webViewManager.DisposeAsync().AsTask().ConfigureAwait(false).GetAwaiter().GetResult();
+            // Not waited for: the components' disposal runs on the manager's dispatcher, the thread that disconnects
+            // the handler, so waiting here could block that thread for good.
+            _ = DisposeWebViewManagerAsync(_webViewManager);
             _webViewManager = null;
         }
         base.DisconnectHandler(platformView);
+    }
+
+    private static async Task DisposeWebViewManagerAsync(StandInWebViewManager manager)
+    {
+        try
+        {
+            await manager.DisposeAsync();
+        }
+        catch (Exception e)
+        {
+            Trace.WriteLine($"[WEBVIEW] disposal failed: {e}");
+        }
     }
 
     private static void MapStartProperty(BlazorWebViewHandler handler, BlazorWebView view) =>

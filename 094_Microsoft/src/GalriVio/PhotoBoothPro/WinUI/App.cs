@@ -76,7 +76,7 @@ public sealed class App : Microsoft.UI.Xaml.Application, IPlatformApplication
     // Plain net10.0 MAUI makes no handlers. The platform's part for the web views is done here: each BlazorWebView
     // in the window (its page, the pages that replace it, modal pages) gets its handler with the window's
     // MauiContext, and one that leaves the window is disconnected.
-    private static void ConnectWebViews(Element window, IMauiContext mauiContext)
+    public static void ConnectWebViews(Element window, IMauiContext mauiContext)
     {
         window.DescendantAdded += (_, e) =>
         {
