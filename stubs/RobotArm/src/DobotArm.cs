@@ -4,13 +4,17 @@
 // (robot mode, joint angles, flange pose, robot type). The arm is disabled (mode 4) until EnableRobot(), enabled
 // and idle (mode 5) after it, running (mode 7) while moves are queued. JointMovJ queues a move, Sync() answers
 // once the queue is done, ResetRobot() stops. A joint outside the Nova 5 limits is refused with -4000n (the n-th
-// parameter out of range); a stored script project (RunScript) is not on this arm.
+// parameter out of range). RunScript(project) runs a script project stored on the arm: the booth's four projects,
+// under the names the driver runs its built-in movements by, each the glambot's factory joint sequence for that
+// movement (GlambotDefaultSequences), queued as one move per point; any other project is not on this arm (-1).
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using GalriVio.Client.RoboticsLibrary.Abstractions.Interfaces;
 using GalriVio.Client.RoboticsLibrary.DobotLibrary.Services;
+using GalriVio.Client.RoboticsLibrary.Models;
 
 namespace RobotArm;
 
@@ -22,6 +26,15 @@ public sealed class DobotArm : IDisposable
 
     private const int PacketSize = 1440;
     private const int NovaFiveRobotType = 103;
+
+    /// <summary>The script projects stored on the arm, by name, and the movement each one runs.</summary>
+    private static readonly Dictionary<string, MovementType> Projects = new()
+    {
+        ["Portrait"] = MovementType.HalfCircle,
+        ["PortraitTers"] = MovementType.ZigZag,
+        ["Landscape"] = MovementType.HalfCircleReverse,
+        ["LandscapeTers"] = MovementType.ZoomIn,
+    };
 
     private readonly List<TcpListener> _listeners = new();
     private readonly CancellationTokenSource _stop = new();
@@ -142,8 +155,7 @@ public sealed class DobotArm : IDisposable
             "JointMovJ" => Joints(args, 6, Motion.Enqueue),
             "ServoJ" => Joints(args, 6, Motion.Servo),
             "Sync" => 0,
-            // A script project is stored on a real controller; none is stored on this arm.
-            "RunScript" => -1,
+            "RunScript" => RunScript(args),
             _ => -10000,
         };
         if (name == "Sync")
@@ -164,6 +176,18 @@ public sealed class DobotArm : IDisposable
         if (!int.TryParse(args[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int ratio))
             return -30001;
         return ratio < min || ratio > 100 ? -40001 : 0;
+    }
+
+    /// <summary>Queues the stored project's points; the arm must be enabled and the project stored.</summary>
+    private int RunScript(string[] args)
+    {
+        if (!_enabled || args.Length != 1 || !Projects.TryGetValue(args[0], out MovementType movement))
+            return -1;
+        var points = GlambotDefaultSequences.For(movement).Waypoints.Select(w => w.Joints!).ToList();
+        if (points.Any(p => Motion.JointOutOfLimits(p) >= 0))
+            return -1;
+        points.ForEach(Motion.Enqueue);
+        return 0;
     }
 
     /// <summary>Six joint angles and optional "Key=value" options; the pose is checked against the limits.</summary>

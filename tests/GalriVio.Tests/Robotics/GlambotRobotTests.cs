@@ -8,6 +8,7 @@ using GalriVio.Client.RoboticsLibrary.Abstractions.Models;
 using GalriVio.Client.RoboticsLibrary.Interfaces;
 using GalriVio.Client.RoboticsLibrary.Models;
 using GalriVio.Client.RoboticsLibrary.Services;
+using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
@@ -68,6 +69,23 @@ public class GlambotRobotTests
         Assert.Empty(faults);
     }
 
+    [Fact]
+    public async Task The_glambot_pages_test_movement_runs_the_dobots_script_to_its_last_point()
+    {
+        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        using var booth = await Booth.OpenAsync(RoboticsService.Nova5, withTable: false);
+        booth.Robotics.SetActive(true);
+        await Operator.Until(() => booth.Robotics.IsConnected, 30, "the arm to connect");
+
+        // The page offers the table the Dobot comes with: its movements are the scripts stored on the arm.
+        var page = booth.Services.GetRequiredService<GlambotViewModel>();
+        page.RunDataMovement(page.DataMovements.Single(m => m.Id == "ZoomIn").Id);
+
+        var last = GlambotDefaultSequences.ZoomInDefaults()[^1].Joints;
+        await Operator.Until(() => !arm.Dobot.Motion.Moving && arm.Dobot.Motion.Joints.SequenceEqual(last), 30, "the arm to end at the movement's last point");
+        Assert.Equal(last, (await booth.Robotics.ReadLiveJointsAsync())!);
+    }
+
     [Theory]
     [InlineData(RoboticsService.Nova5)]
     [InlineData(RoboticsService.Fr5)]
@@ -118,7 +136,7 @@ public class GlambotRobotTests
 
     /// <summary>The program's services with a signed-in user whose plan has the glambot, an event whose robot
     /// is <c>robot</c> at 127.0.0.1 and, for the six-axis arms, a movement through <c>points</c> (by default
-    /// three points) in the event's table.</summary>
+    /// three points) in the event's table (without <c>withTable</c>, the table the robot comes with).</summary>
     private sealed class Booth : IDisposable
     {
         private readonly string? _savedAddress = Environment.GetEnvironmentVariable(AddressSetting);
@@ -132,7 +150,7 @@ public class GlambotRobotTests
         public IServiceProvider Services { get; }
         public IRoboticsService Robotics { get; }
 
-        public static async Task<Booth> OpenAsync(string robot, double[][]? points = null)
+        public static async Task<Booth> OpenAsync(string robot, double[][]? points = null, bool withTable = true)
         {
             Environment.SetEnvironmentVariable(AddressSetting, "127.0.0.2");
             var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
@@ -157,7 +175,7 @@ public class GlambotRobotTests
 
             var booth = new Booth(sp);
             await booth.Robotics.SelectRobotAsync(robot);
-            if (robot != RoboticsService.IiwaFourteen)
+            if (robot != RoboticsService.IiwaFourteen && withTable)
             {
                 await booth.Robotics.SaveMovementTableAsync(new RobotMovementTable
                 {
