@@ -13,7 +13,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.ViewModels;
 
 public partial class EventSettingsCameraViewModel : ObservableObject, IDisposable
 {
-    private async Task ApplyStagedDslrChangesAsync(string? source = null)
+    public async Task ApplyStagedDslrChangesAsync(string? source = null)
     {
         // Reset before any early return, so a caller reading the flag sees false when nothing was
         // applied or there was no DSLR.
