@@ -1,3 +1,5 @@
+using GalriVio.Client.CommonLibrary.Helpers;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Maui.Controls;
 
@@ -16,6 +18,8 @@ public class SettingsShell : ContentPage
         var webView = new BlazorWebView { HostPage = "wwwroot/index.html" };
         webView.RootComponents.Add(new RootComponent { Selector = "#app", ComponentType = typeof(Blazor.App) });
         Content = webView;
+        // The settings app's load handler runs on every load of this page.
+        Loaded += (sender, e) => ServiceHelper.GetService<SettingsPageViewModel>()?.OnPageLoaded(sender!, e);
     }
 
     /// <summary>Raised each time the settings page is about to be shown.</summary>

@@ -4,10 +4,12 @@ using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
 using GalriVio.LicensingLibrary.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
+using SkiaSharp;
 
 namespace GalriVio.Tests.Booth;
 
@@ -31,6 +33,24 @@ public class RunModeTests
         Assert.IsType<KioskPage>(window.Page);
         Assert.True(booth.SharingStationMode);
         Assert.Equal("gallery", flow.CurrentRoute);
+    }
+
+    [Fact]
+    public async Task After_a_restart_the_event_the_store_lists_first_is_current_and_with_Run_on_start_up_the_booth_starts_by_itself()
+    {
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
+        var (op, folder) = (Operator.Offline(), ProgramServices.NewFolder());
+        var before = await op.StartWithOwnSignInAsync(folder, LicenseFeatureKeys.Webcam);
+        await op.NewEventAsync(before, "Launch party");
+        // The store lists the event edited last first.
+        var last = await op.NewEventAsync(before, "After party");
+        await Operator.OpenWebcamAsync(before);
+        await before.GetRequiredService<ISettingsService>().SaveSettingAsync("RunOnStartup", true);
+
+        var sp = await op.StartWithOwnSignInAsync(folder, LicenseFeatureKeys.Webcam);
+
+        await Operator.Until(() => Application.Current!.Windows[0].Page is KioskPage, 30, "the booth to start");
+        Assert.Equal(last.LocalId, sp.GetRequiredService<EventManagementService>().CurrentEvent?.LocalId);
     }
 
     [Fact]

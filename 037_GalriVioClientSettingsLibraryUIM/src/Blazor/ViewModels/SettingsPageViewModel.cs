@@ -853,7 +853,9 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels
                                     {
                                         await MainThread.InvokeOnMainThreadAsync(() =>
                                         {
-                                            _secureNavigationService.NavigateToMainApplicationAsync();
+                                            // Started as the sidebar's "Run as photo booth" starts it (the KioskPage,
+                                            // behind the plan check); with no parameters only AppShell's loading page opens.
+                                            _serviceProvider.GetRequiredService<SettingsLayoutViewModel>().StartRunModeByIdAsync("photobooth");
                                         });
                                         break;
                                     }
