@@ -3,6 +3,7 @@ using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FileManagementLibrary.Helpers;
 using GalriVio.Client.FileManagementLibrary.Models;
 using GalriVio.Client.FileManagementLibrary.Models.Entities;
+using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.LocalDatabaseLibrary.Models;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
@@ -33,6 +34,7 @@ public class VideoProcessorService : IVideoProcessorService
     private readonly IFfprobeService _ffprobe;
     private readonly IFfmpegRunner _ffmpeg;
     private readonly IFileResourceService _fileResourceService;
+    private readonly ImageProcessorLocalService _imageService;
     private readonly SemaphoreSlim _semaphorePullVideo = new(1, 1);
 
     public VideoProcessorService(
@@ -41,7 +43,8 @@ public class VideoProcessorService : IVideoProcessorService
         IVideoRenderService render,
         IFfprobeService ffprobe,
         IFfmpegRunner ffmpeg,
-        IFileResourceService fileResourceService)
+        IFileResourceService fileResourceService,
+        ImageProcessorLocalService imageService)
     {
         _logger = logger;
         _videoFileRepository = videoFileRepository;
@@ -49,6 +52,7 @@ public class VideoProcessorService : IVideoProcessorService
         _ffprobe = ffprobe;
         _ffmpeg = ffmpeg;
         _fileResourceService = fileResourceService;
+        _imageService = imageService;
     }
 
     public VideoFileRepository Repository => _videoFileRepository;
@@ -192,6 +196,7 @@ public class VideoProcessorService : IVideoProcessorService
             videoLocalEntity.LocalSha256Hash = checkSum;
             videoLocalEntity.FileType = FileType.Video;
             FillFromProbe(videoLocalEntity, localPath);
+            SetCoverImage(videoLocalEntity);
 
             var insert = _videoFileRepository.Insert(videoLocalEntity);
             if (!insert.Success)
@@ -466,6 +471,23 @@ public class VideoProcessorService : IVideoProcessorService
         {
             _logger.LogWarning(ex, "ffprobe failed for {Path}", path);
         }
+    }
+
+    /// <summary>
+    /// The video's cover picture, its first frame imported through the image service: the session, the
+    /// gallery and the media server show the video by it. Without a frame the cover stays -1.
+    /// </summary>
+    private void SetCoverImage(VideoLocalEntity entity)
+    {
+        using var frame = GetFrameAtIndex(entity, 0);
+        if (frame is null)
+            return;
+        var cover = _imageService.ImportFromSKImage(frame);
+        if (cover?.Success != true || cover.Image is null)
+            return;
+        entity.CoverImageLocalId = cover.Image.LocalId;
+        entity.CoverImageFrameTime = TimeSpan.Zero;
+        cover.Image.SyncStatusUpdated += entity.CoverImageSyncStatusUpdated;
     }
 
     private static void TryDelete(string path)

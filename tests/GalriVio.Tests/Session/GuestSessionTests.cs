@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Globalization;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SettingsLibrary.Models;
@@ -32,7 +33,7 @@ public class GuestSessionTests
 
     /// <summary>GIF: the four stills looped three times over the VideoDuration setting (5 s unset), besides the
     /// still; boomerang: three forward-and-back cycles of 1.5 s; video: the recording, which lasts the capture's
-    /// 5 s and the half second the camera keeps recording.</summary>
+    /// 5 s and the half second the camera keeps recording. The media server serves the clip's cover picture.</summary>
     [Theory]
     [InlineData(SessionStartModeFormat.Gif, 15.0, 15.3)]
     [InlineData(SessionStartModeFormat.Boomerang, 4.5, 4.8)]
@@ -49,6 +50,10 @@ public class GuestSessionTests
         string frame = Path.Combine(Directory.CreateDirectory(ProgramServices.NewFolder()).FullName, "middle.png");
         Run("ffmpeg", "-v", "error", "-ss", (seconds / 2).ToString(CultureInfo.InvariantCulture), "-i", path, "-frames:v", "1", frame);
         AssertShowsCapture(frame);
+        string cover = Path.Combine(Path.GetDirectoryName(frame)!, "cover.jpg");
+        using (var http = new HttpClient())
+            File.WriteAllBytes(cover, await http.GetByteArrayAsync(sp.GetRequiredService<BlazorMediaHelperService>().GetVideoCoverSrcFullSize(clip.LocalId)));
+        AssertShowsCapture(cover);
         foreach (var still in result.ResultMedias.Where(m => m.MediaType == MediaType.Image))
             AssertShowsCapture(ImagePath(sp, still.LocalId));
         Assert.Equal(mode == SessionStartModeFormat.Gif ? 2 : 1, result.ResultMedias.Count);
