@@ -785,6 +785,8 @@ public static class PhotoBoothServiceExtension
             provider.GetRequiredService<PrintResultRepository>(),
             provider.GetRequiredService<EmailResultRepository>(),
             provider.GetRequiredService<IApiClientService>()));
+        // The events page's figures and export read the program's statistics; the settings library's no-op stays for other hosts.
+        builder.Services.AddSingleton<IEventStatistics>(provider => provider.GetRequiredService<EventStatistics>());
         builder.Services.AddSingleton<IVideoMotionTimingSource>(sp => (RoboticsService)sp.GetRequiredService<IRoboticsService>());
 
         builder.Services.AddImageProcessorServices(localFileStoragePath);
@@ -903,6 +905,7 @@ public static class PhotoBoothServiceExtension
         Services = app.Services;
 
         app.Services.InitSettingServices();
+        RegisterSubPagesWithDynamicLocalization(app.Services);
         WireSyncConflictNotifications(app);
 
         DevicePlatformHelper.CreateMediaFolders(app.Services);

@@ -1,7 +1,18 @@
+using System.IO.Compression;
+using Bunit;
+using GalriVio.Client.ImageProcessorLibrary.Services;
+using GalriVio.Client.PrintLibrary;
+using GalriVio.Client.PrintLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.EventManagement;
+using GalriVio.Client.UserDataLibrary.Models;
+using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using GalriVio.Tests.Session;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using EventsPage = GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Pages.EventManagement.Events;
 
 namespace GalriVio.Tests.Events;
 
@@ -28,5 +39,55 @@ public class EventsTests
             Assert.True(services.GetRequiredService<ISettingsService>().IsEventSelected());
             Assert.Equal("Summer party", services.GetRequiredService<EventManagementService>().CurrentEvent?.EventName);
         }
+    }
+
+    [Fact]
+    public async Task A_printed_guest_session_is_counted_in_the_events_figures_and_its_result_is_in_the_events_export()
+    {
+        var (paper, documents) = (ProgramServices.NewFolder(), Directory.CreateDirectory(ProgramServices.NewFolder()).FullName);
+        Environment.SetEnvironmentVariable(PrinterService.FolderSetting, paper);
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
+        try
+        {
+            var (sp, session) = await GuestSessionTests.RunSession(new EventTypeSelection { ClassicPhoto = true }, SessionStartModeFormat.Photo);
+            var image = sp.GetRequiredService<ImageProcessorLocalService>().GetImage(Assert.Single(session.ResultMedias).LocalId);
+            var printer = sp.GetRequiredService<PrinterServiceBase>();
+            await Operator.Until(() => printer.SelectedPrinters.Count > 0, 20, "the folder printer");
+            var finished = new TaskCompletionSource<PrinterServiceBase.PrintJobFinishedArg>(TaskCreationOptions.RunContinuationsAsynchronously);
+            printer.PrintJobFinished += (_, e) => finished.TrySetResult(e);
+            // As the sharing page's print button does.
+            printer.GeneratePrintJob(image, new EntityDbInfo(session.LocalId, session.CloudId));
+            Assert.Equal("success", (await finished.Task.WaitAsync(TimeSpan.FromSeconds(30))).Status);
+
+            var page = sp.GetRequiredService<EventsViewModel>();
+            await page.InitializeAsync();
+            Assert.Equal((1, 1), (page.SelectedEvent!.MediaCount, page.SelectedEvent.PrintCount));
+            // The export dialog: create the package, then download it.
+            page.OpenExportModal(page.SelectedEvent.LocalId);
+            await page.StartExportAsync();
+            await page.DownloadExportAsync();
+            using var zip = ZipFile.OpenRead(Assert.Single(Directory.GetFiles(documents, "*.zip")));
+            using var entry = new MemoryStream();
+            using (var stream = Assert.Single(zip.Entries).Open()) stream.CopyTo(entry);
+            Assert.Equal(File.ReadAllBytes(image.LocalPath), entry.ToArray());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(PrinterService.FolderSetting, null);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+        }
+    }
+
+    [Fact]
+    public async Task The_create_event_dialog_holds_its_body_and_footer()
+    {
+        var sp = await Operator.Offline().StartAsync(ProgramServices.NewFolder());
+        using var web = ProgramServices.Web(sp);
+
+        web.Services.GetRequiredService<NavigationManager>().NavigateTo("/events?create=true");
+        var page = web.Render<EventsPage>();
+
+        var dialog = page.WaitForElement(".modal-overlay > .modal");
+        Assert.Equal(new[] { "modal-header", "modal-body wizard-modal-body", "modal-footer" }, dialog.Children.Select(c => c.ClassName!));
     }
 }

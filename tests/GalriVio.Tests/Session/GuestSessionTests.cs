@@ -56,7 +56,7 @@ public class GuestSessionTests
 
     /// <summary>An event of the given modes made current as the program's event callbacks do, and one session in
     /// the mode, every capture taken with the webcam.</summary>
-    private static async Task<(IServiceProvider, SessionResultEntity)> RunSession(EventTypeSelection modes, SessionStartModeFormat mode)
+    internal static async Task<(IServiceProvider, SessionResultEntity)> RunSession(EventTypeSelection modes, SessionStartModeFormat mode)
     {
         Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(Teal));
         var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));

@@ -656,7 +656,7 @@ public class Events : ComponentBase, IDisposable
 
     // ── Shared pieces ─────────────────────────────────────────────────────────
 
-    /// <summary>Opens overlay, dialog and header; <see cref="CloseModal"/> closes overlay and dialog.</summary>
+    /// <summary>Opens a region with overlay, dialog and header; <see cref="CloseModal"/> closes dialog, overlay and the region.</summary>
     private void OpenModal(RenderTreeBuilder builder, int sequence, string title, string subtitle, EventCallback<MouseEventArgs> onClose)
     {
         builder.OpenRegion(sequence);
@@ -685,13 +685,13 @@ public class Events : ComponentBase, IDisposable
         builder.AddContent(19, "×");
         builder.CloseElement();
         builder.CloseElement();
-        builder.CloseRegion();
     }
 
     private static void CloseModal(RenderTreeBuilder builder)
     {
         builder.CloseElement();
         builder.CloseElement();
+        builder.CloseRegion();
     }
 
     private static void AddButton(RenderTreeBuilder builder, int sequence, string cssClass, string text,
