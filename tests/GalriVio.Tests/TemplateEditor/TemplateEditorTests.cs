@@ -1,7 +1,16 @@
+using Bunit;
+using GalriVio.Client.ImageProcessorLibrary.Services;
+using GalriVio.Client.SettingsLibrary.Models;
+using GalriVio.Client.SettingsLibrary.Models.Api;
+using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
+using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
 
 namespace GalriVio.Tests.TemplateEditor;
 
@@ -31,5 +40,46 @@ public class TemplateEditorTests
         Assert.Equal("Party", reopened.TemplateName);
         var back = Assert.Single(reopened.Layers);
         Assert.Equal(("Title", "text", 120d, 80d, 400d, 90d), (back.Name, back.Type, back.X, back.Y, back.Width, back.Height));
+    }
+
+    /// <summary>The event's photo template opened from the templates page, a text layer added from the canvas's add
+    /// menu, its text, fill, size and place set in the properties panel, saved by the back button; a guest's
+    /// session then draws the text over the capture.</summary>
+    [Fact]
+    public async Task A_text_layer_added_in_the_canvas_is_saved_and_drawn_into_a_guest_session()
+    {
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        await Operator.OpenWebcamAsync(sp);
+        var events = sp.GetRequiredService<EventManagementService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Words" }, EventTypeSelection = new EventTypeSelection { ClassicPhoto = true } }, "")!.LocalId);
+        var templates = sp.GetRequiredService<TemplateService>();
+        await Operator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count > 0);
+        var editor = sp.GetRequiredService<TemplateEditorViewModel>();
+        editor.LoadTemplateForEditing(Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).TemplateLocalId);
+
+        using var web = ProgramServices.Web(sp);
+        web.JSInterop.Setup<int>("eval", "window.innerWidth").SetResult(1280);
+        var canvas = web.Render<TemplateEditorCanvas>();
+        canvas.Find(".te-add-btn").Click();
+        canvas.Find(".te-add-menu [data-layer-type=text]").Click();
+        canvas.Find("textarea.te-text-content").Change("HHHH");
+        canvas.Find("input.te-text-color").Change("#ff0000");
+        canvas.Find("input.te-font-size").Change("160");
+        canvas.Find("input.te-x").Change("100");
+        canvas.Find("input.te-y").Change("300");
+        canvas.Find("input.te-w").Change("800");
+        canvas.Find("input.te-h").Change("300");
+        await canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs());
+
+        var session = await Operator.RunSessionAsync(sp, SessionStartModeFormat.Photo);
+        using var image = SKBitmap.Decode(sp.GetRequiredService<ImageProcessorLocalService>().GetByLocalId(Assert.Single(session.ResultMedias).LocalId).ResponseObject!.LocalPath);
+        // The text's red, inside the layer's box at the output's scale, over the teal capture.
+        double scale = (double)image.Width / editor.CanvasWidth;
+        int red = 0;
+        for (int x = (int)(100 * scale); x < (int)(900 * scale); x++)
+            for (int y = (int)(300 * scale); y < (int)(600 * scale); y++)
+                if (image.GetPixel(x, y) is var p && p.Red > 200 && p.Green < 60 && p.Blue < 60) red++;
+        Assert.True(red > 100, $"{red} red pixels in the text layer's box");
     }
 }

@@ -97,7 +97,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels
         {
             Id = Id, Name = Name, Type = Type, IsVisible = IsVisible, IsLocked = IsLocked,
             X = X, Y = Y, Width = Width, Height = Height, Rotation = Rotation,
-            Fill = Fill.Clone(), Opacity = Opacity, BorderRadius = BorderRadius,
+            Fill = Fill?.Clone(), Opacity = Opacity, BorderRadius = BorderRadius,
             TextContent = TextContent, FontSize = FontSize, FontFamily = FontFamily,
             FontStyle = FontStyle, TextColor = TextColor, TextAlign = TextAlign,
             ImageData = ImageData, ImageCloudId = ImageCloudId, ObjectFit = ObjectFit,
