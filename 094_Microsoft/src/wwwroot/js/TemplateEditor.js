@@ -371,12 +371,24 @@
             var g = S.live[ids[0]];
             if (d.kind === 'move') call('JsUpdateLayerPosition', ids[0], r1(g.x), r1(g.y));
             else call('JsUpdateLayerSize', ids[0], r1(g.x), r1(g.y), r1(g.w), r1(g.h));
+        } else if (d.kind === 'move' && isWholeGroup(d.id, ids)) {
+            // A group dragged by one member: that member's place and the shift of the others.
+            var m = S.live[d.id], s0 = d.start[d.id];
+            call('JsUpdateGroupDrag', d.id, r1(m.x), r1(m.y), r1(m.x - s0.x), r1(m.y - s0.y));
         } else {
             call('JsUpdateGroupSize', JSON.stringify(ids.map(function (k) {
                 var g = S.live[k];
                 return { id: k, x: r1(g.x), y: r1(g.y), w: r1(g.w), h: r1(g.h) };
             })));
         }
+    }
+
+    // True when ids are exactly the members of the dragged layer's group.
+    function isWholeGroup(id, ids) {
+        var l = S.layers[id], gid = l && l.groupId;
+        if (!gid || ids.indexOf(id) < 0) return false;
+        var members = Object.keys(S.layers).filter(function (k) { return S.layers[k].groupId === gid; });
+        return members.length === ids.length && ids.every(function (k) { return S.layers[k].groupId === gid; });
     }
 
     function onClickCapture(e) {
