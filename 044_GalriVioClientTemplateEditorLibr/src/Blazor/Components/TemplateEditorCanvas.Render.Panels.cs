@@ -577,7 +577,7 @@ public partial class TemplateEditorCanvas
     {
         builder.OpenRegion(seq);
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "style", "position:relative; display:flex; align-items:center; gap:6px;");
+        builder.AddAttribute(1, "style", "position:relative; display:flex; flex-wrap:wrap; align-items:center; gap:6px;");
         builder.OpenElement(2, "button");
         builder.AddAttribute(3, "class", "te-swatch " + cssClass);
         builder.AddAttribute(4, "style", "background:" + (string.IsNullOrEmpty(entry?.Color1) || string.Equals(entry.Color1, NoFillColor, StringComparison.OrdinalIgnoreCase)

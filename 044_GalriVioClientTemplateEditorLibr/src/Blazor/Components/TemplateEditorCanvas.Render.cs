@@ -107,7 +107,7 @@ public partial class TemplateEditorCanvas
         {
             builder.OpenElement(21, "aside");
             builder.AddAttribute(22, "class", "te-panel-left");
-            builder.AddAttribute(23, "style", "width:220px; overflow:auto; padding:8px;");
+            builder.AddAttribute(23, "style", "width:220px; flex-shrink:0; overflow:auto; padding:8px;");
             if (_isSmallScreen) builder.AddMarkupContent(230, "<div class=\"te-sheet-handle\"></div>");
             builder.OpenElement(231, "div");
             builder.AddAttribute(232, "class", "te-panel-title");
@@ -159,7 +159,7 @@ public partial class TemplateEditorCanvas
         // Canvas
         builder.OpenElement(32, "div");
         builder.AddAttribute(33, "class", "te-canvas-area");
-        builder.AddAttribute(34, "style", "flex:1; overflow:auto; display:flex; align-items:center; justify-content:center; padding:24px;");
+        builder.AddAttribute(34, "style", "flex:1; min-width:0; overflow:auto; display:flex; align-items:center; justify-content:center; padding:24px;");
         builder.OpenElement(35, "div");
         builder.AddAttribute(36, "id", "te-canvas");
         builder.AddAttribute(37, "class", "te-canvas");
@@ -212,7 +212,7 @@ public partial class TemplateEditorCanvas
         {
             builder.OpenElement(47, "aside");
             builder.AddAttribute(48, "class", "te-panel-right");
-            builder.AddAttribute(49, "style", "width:260px; overflow:auto; padding:12px; display:flex; flex-direction:column; gap:8px;");
+            builder.AddAttribute(49, "style", "width:260px; flex-shrink:0; overflow:auto; padding:12px; display:flex; flex-direction:column; gap:8px;");
             if (_isSmallScreen) builder.AddMarkupContent(248, "<div class=\"te-sheet-handle\"></div>");
             if (ViewModel.IsMultiSelected)
                 RenderMultiProperties(builder, 249);
@@ -270,7 +270,7 @@ public partial class TemplateEditorCanvas
                 (string.IsNullOrEmpty(lyr.FontFamily) ? "" : $"font-family:'{lyr.FontFamily}'; ") +
                 (lyr.FontStyle.Contains("bold") ? "font-weight:bold; " : "") +
                 (lyr.FontStyle.Contains("italic") ? "font-style:italic; " : "") +
-                "white-space:pre-wrap; overflow:hidden; box-sizing:border-box; " + TextBgStyle(lyr));
+                "white-space:pre-wrap; overflow:hidden; box-sizing:border-box; " + (string.IsNullOrEmpty(lyr.Fill?.Color1) ? "" : TextBgStyle(lyr)));
             builder.AddContent(10, lyr.Type == "leadanswer" && int.TryParse(lyr.SelectedLeadAnswerNumber.Replace("Answer", ""), out var n)
                 ? GetLeadAnswerLabel(n) : lyr.TextContent);
             builder.CloseElement();

@@ -110,6 +110,7 @@ public class TemplateEditorStyles : ComponentBase
         .te-swatch { width: 28px; height: 28px; border-radius: 8px; border: 1px solid rgba(0,0,0,0.2); cursor: pointer; flex-shrink: 0;
             background-image: linear-gradient(45deg, #ddd 25%, transparent 25%), linear-gradient(-45deg, #ddd 25%, transparent 25%); background-size: 8px 8px; }
         .te-hint { font-size: 12px; opacity: 0.6; }
+        .te-panel-right .color-popover { position: static; width: 100%; box-sizing: border-box; }
         .te-modal-backdrop { position: fixed; inset: 0; z-index: 300; display: flex; align-items: center; justify-content: center; background: rgba(0,0,0,0.45); }
         .te-modal { width: min(420px, 92vw); max-height: 80vh; overflow: auto; padding: 16px; border-radius: 12px;
             background: var(--brand-surface, #1d1d27); color: var(--brand-text-primary, #fff); }
