@@ -415,21 +415,24 @@ public partial class TemplateEditorCanvas
         builder.CloseRegion();
     }
 
+    /// <summary>
+    /// Opens a dialog's backdrop and box with its title row; the caller adds the body and closes
+    /// both with <see cref="CloseDialog"/> (so no region here: a region cannot close around open elements).
+    /// </summary>
     private void OpenDialog(RenderTreeBuilder builder, int seq, string title, Action close)
     {
-        builder.OpenRegion(seq);
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "te-modal-backdrop");
-        builder.OpenElement(2, "div");
-        builder.AddAttribute(3, "class", "te-modal");
-        builder.OpenElement(4, "div");
-        builder.AddAttribute(5, "style", "display:flex; align-items:center; justify-content:space-between; margin-bottom:12px;");
-        builder.OpenElement(6, "strong");
-        builder.AddContent(7, title);
+        builder.OpenElement(1000, "div");
+        builder.AddAttribute(1001, "class", "te-modal-backdrop");
+        builder.OpenElement(1002, "div");
+        builder.AddAttribute(1003, "class", "te-modal");
+        builder.AddAttribute(1004, "data-dialog", seq);
+        builder.OpenElement(1005, "div");
+        builder.AddAttribute(1006, "style", "display:flex; align-items:center; justify-content:space-between; margin-bottom:12px;");
+        builder.OpenElement(1007, "strong");
+        builder.AddContent(1008, title);
         builder.CloseElement();
-        IconButton(builder, 8, "✕", "te-modal-close", close);
+        IconButton(builder, 1009, "✕", "te-modal-close", close);
         builder.CloseElement();
-        builder.CloseRegion();
     }
 
     private static void CloseDialog(RenderTreeBuilder builder)
