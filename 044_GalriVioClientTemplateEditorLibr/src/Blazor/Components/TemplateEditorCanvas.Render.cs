@@ -41,7 +41,7 @@ public partial class TemplateEditorCanvas
             builder.OpenElement(7, "input");
             builder.AddAttribute(8, "class", "te-template-name-input");
             builder.AddAttribute(9, "value", ViewModel.TemplateName);
-            builder.AddAttribute(10, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => ViewModel.TemplateName = e.Value?.ToString() ?? ""));
+            builder.AddAttribute(10, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => ViewModel.TemplateName = e.Value?.ToString() ?? ""));
             builder.AddAttribute(200, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnNameKey));
             builder.AddAttribute(201, "onblur", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, () => _editingName = false));
             builder.CloseElement();
