@@ -52,8 +52,8 @@ public partial class TemplateEditorCanvas
             builder.AddAttribute(203, "class", "te-template-name");
             builder.AddAttribute(204, "title", L10n["ClickToRename"]);
             builder.AddAttribute(205, "style", "font-weight:600; cursor:text;");
-            builder.AddAttribute(206, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _editingName = true));
-            builder.AddContent(207, ViewModel.TemplateName);
+            builder.AddAttribute(206, "ondblclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _editingName = true));
+            builder.AddContent(207, string.IsNullOrEmpty(ViewModel.TemplateName) ? L10n["ClickToRename"] : ViewModel.TemplateName);
             builder.CloseElement();
         }
         if (_showSavedBadge)
@@ -241,7 +241,7 @@ public partial class TemplateEditorCanvas
 
     /// <summary>
     /// What a layer shows inside its box: its image or video when it has one, its text for text
-    /// layers, otherwise its fill (or the type's gradient) with the type name.
+    /// layers, otherwise its fill (or, with none, the type's gradient) with the type name.
     /// </summary>
     private void RenderLayerContent(RenderTreeBuilder builder, TemplateLayer lyr, double zoom)
     {
@@ -277,7 +277,8 @@ public partial class TemplateEditorCanvas
         }
         else
         {
-            var bg = IsNoFill(lyr) ? LayerTypes.GetGradient(lyr.Type) : lyr.Fill.ToCssBackground(default, "#cccccc");
+            // A layer with no fill colour (a capture slot, an AI layer) shows its kind's gradient.
+            var bg = IsNoFill(lyr) || string.IsNullOrEmpty(lyr.Fill?.Color1) ? LayerTypes.GetGradient(lyr.Type) : lyr.Fill.ToCssBackground(default, "#cccccc");
             builder.OpenElement(11, "div");
             builder.AddAttribute(12, "style",
                 $"width:100%; height:100%; display:flex; align-items:center; justify-content:center; font-size:12px; color:#fff; " +
