@@ -28,6 +28,10 @@ internal static class ProgramServices
     /// <summary>The services built for the running test.</summary>
     private static readonly List<IAsyncDisposable> Built = new();
 
+    /// <summary>The services built last, which the program's crash handlers (process-wide, 045) ask: those of a test
+    /// that ended are disposed only once the next services have replaced them there (retired).</summary>
+    private static IAsyncDisposable? _last, _retired;
+
     /// <summary>When a test of the collection ends, the booths it built stop, as the program's services end when its
     /// window closes (the sync loops drained, the services disposed), so that no booth of an earlier test works on
     /// beside a later one.</summary>
@@ -39,9 +43,15 @@ internal static class ProgramServices
             CloudSyncServiceBase.DrainAllAsync(TimeSpan.FromSeconds(5)).Wait(TimeSpan.FromSeconds(15));
             IAsyncDisposable[] built;
             lock (Built) { built = Built.ToArray(); Built.Clear(); }
-            foreach (var services in built)
-                Task.Run(async () => { try { await services.DisposeAsync(); } catch { } }).Wait(TimeSpan.FromSeconds(10));
+            _retired = built.Contains(_last) ? _last : _retired;
+            Dispose(built.Where(services => services != _retired));
         }
+    }
+
+    private static void Dispose(IEnumerable<IAsyncDisposable> built)
+    {
+        foreach (var services in built)
+            Task.Run(async () => { try { await services.DisposeAsync(); } catch { } }).Wait(TimeSpan.FromSeconds(10));
     }
 
     internal sealed class SignedIn(string userId) : IAuthReadOnly
@@ -77,7 +87,15 @@ internal static class ProgramServices
 
     /// <summary>The program's services; with no <paramref name="userId"/>, signed out as the program starts. A library
     /// that no page of the program reaches joins with its own <paramref name="registrations"/>.</summary>
-    public static IServiceProvider Build(string folder, string? userId, Action<IServiceCollection>? registrations = null) => OnUiThread(() =>
+    public static IServiceProvider Build(string folder, string? userId, Action<IServiceCollection>? registrations = null)
+    {
+        var services = OnUiThread(() => BuildOnUiThread(folder, userId, registrations));
+        if (Interlocked.Exchange(ref _retired, null) is { } retired)
+            Dispose([retired]);
+        return services;
+    }
+
+    private static IServiceProvider BuildOnUiThread(string folder, string? userId, Action<IServiceCollection>? registrations)
     {
         // The booth keeps its data at the Windows path the code names, a relative path here: the test's folder holds it.
         Environment.CurrentDirectory = Directory.CreateDirectory(folder).FullName;
@@ -91,7 +109,7 @@ internal static class ProgramServices
             builder.ConfigureContainer(new DefaultServiceProviderFactory(),
                 services => services.AddSingleton<IAuthReadOnly>(new SignedIn(userId)));
         var app = builder.AddPhotoBoothServices();
-        lock (Built) Built.Add((IAsyncDisposable)app.Services);
+        lock (Built) Built.Add(_last = (IAsyncDisposable)app.Services);
         ServiceHelper.Initialize(app.Services);
         app.Services.StartSketchVideo();
         // The program's Application and its first window with its handler, as the start class makes them.
@@ -101,7 +119,7 @@ internal static class ProgramServices
         windowHandler.SetMauiContext(mauiContext);
         window.Handler = windowHandler;
         return app.Services;
-    });
+    }
 
     /// <summary>Runs the work on the UI thread and waits for its result.</summary>
     public static T OnUiThread<T>(Func<T> work)
