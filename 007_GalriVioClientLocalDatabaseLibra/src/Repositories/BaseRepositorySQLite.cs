@@ -1355,6 +1355,7 @@ LIMIT 1")
         // transaction.
         if (mismatches.Count > 0)
         {
+            using var _ = EnterConnection();
             _conn.RunInTransaction(() =>
             {
                 foreach (var (rowLocalId, healedJson) in mismatches)

@@ -905,6 +905,8 @@ public static class PhotoBoothServiceExtension
         Services = app.Services;
 
         app.Services.InitSettingServices();
+        // The booth's own texts (the PIN panel's), under the set name its pages ask for.
+        LocalizationService.Register("App", GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Localization.InAppResource.ResourceManager);
         RegisterSubPagesWithDynamicLocalization(app.Services);
         WireSyncConflictNotifications(app);
 

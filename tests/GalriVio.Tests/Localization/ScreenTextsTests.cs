@@ -1,9 +1,11 @@
 using Bunit;
+using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models;
 using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Pages;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Layout;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Pages.Main;
 using GalriVio.LicensingLibrary.Core;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Maui.Controls;
 
 namespace GalriVio.Tests.Localization;
 
@@ -31,5 +33,7 @@ public class ScreenTextsTests
         welcome.WaitForAssertion(() => Assert.Contains("Touch to start", welcome.Markup));
         Assert.DoesNotContain("[TouchToStart]", welcome.Markup);
         Assert.DoesNotContain("[Photo]", welcome.Markup);
+        // The booth's PIN panel (the booth's own set, "App").
+        Assert.Equal("Login to Dashboard", ((OverlayState)Application.Current!.Resources["OverlayState"]).PinPanelTitle);
     }
 }
