@@ -21,6 +21,8 @@ internal static class LoopbackSettings
         // web check alone decides, so the program is offline unless a test points it at a stand-in.
         Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_PING_HOSTS", ",");
         Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", Nowhere);
+        // Twilio's API (the SMS tab's account check): the API stand-in's, when a test starts it.
+        Environment.SetEnvironmentVariable("GALRIVIO_TWILIO_API_HOST", Nowhere);
         // The GoPro's 10.5.5.9: nothing listens on loopback port 9, so the camera is absent unless a test starts its stand-in.
         Environment.SetEnvironmentVariable("GALRIVIO_GOPRO_ADDRESS", GoProAbsent);
         // The robots' private defaults (and a new event's 192.168.5.1): the arm is on this machine, absent unless a test starts its stand-in.

@@ -33,6 +33,9 @@ namespace GalriVio.Client.SmsServiceLibrary.Services
 
         public event EventHandler ConnectionChanged;
 
+        // The setting GALRIVIO_TWILIO_API_HOST replaces Twilio's API host (the Twilio stand-in on this machine).
+        private static string ApiHost => (Environment.GetEnvironmentVariable("GALRIVIO_TWILIO_API_HOST") ?? "https://api.twilio.com").TrimEnd('/');
+
         public TwilioSmsService(ISettingsService settingsService)
         {
             _settingsService = settingsService;
@@ -124,7 +127,7 @@ namespace GalriVio.Client.SmsServiceLibrary.Services
             try
             {
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get,
-                    "https://api.twilio.com/2010-04-01/Accounts/" + accountSid + ".json");
+                    ApiHost + "/2010-04-01/Accounts/" + accountSid + ".json");
                 // Basic auth value is the UTF-8 bytes of "sid:token" in base64.
                 string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(accountSid + ":" + authToken));
                 request.Headers.Authorization = new AuthenticationHeaderValue("Basic", credentials);
@@ -167,7 +170,7 @@ namespace GalriVio.Client.SmsServiceLibrary.Services
             try
             {
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get,
-                    "https://api.twilio.com/2010-04-01/Accounts/" + accountSid + "/IncomingPhoneNumbers.json?PageSize=50");
+                    ApiHost + "/2010-04-01/Accounts/" + accountSid + "/IncomingPhoneNumbers.json?PageSize=50");
                 string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(accountSid + ":" + authToken));
                 request.Headers.Authorization = new AuthenticationHeaderValue("Basic", credentials);
 

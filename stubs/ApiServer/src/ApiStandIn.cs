@@ -6,7 +6,8 @@
 // account has no plan, no subscription, no trial and no add-ons, so the paywall is always required.
 // Records are kept per user with version numbers, uploads as files served back at their streamUrl,
 // AI jobs complete at once with their input media as the result (no model runs), and the mail and
-// text messages it would send go to its outbox folder and its console. Payments stay unpaid.
+// text messages it would send go to its outbox folder and its console. Payments stay unpaid. Twilio's
+// API, which the SMS settings call for an account, stands in beside it (Twilio.cs).
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -43,6 +44,7 @@ public static class ApiStandIn
 
         app.MapGet("/", () => Results.Text("API stand-in: the product's API on this machine.\n"));
         MediaEndpoints.MapDownloads(app, store);
+        Twilio.Map(app, store);
         app.MapGet("/pages/{**what}", (string what) => Results.Content(Pages.For(what), "text/html"));
         app.MapHub<RemoteHub>("/hubs/remote");
         app.MapPost("/{**path}", (HttpContext http, string path) => routes.DispatchAsync(http, path, store));

@@ -10,7 +10,9 @@ namespace ApiServer;
 internal static class ServiceEndpoints
 {
     private const int UserDataOk = 2;
-    private const int EmailOk = 1;
+    // 101 EmailResultCode: the e-mail library reads a mail the API accepted (it sends it from its queue) as
+    // EmailSuccessfullyQueued (027 EmailService's sent dialog); the envelope answers the same code.
+    private const int EmailQueued = 4;
     private const int SmsOk = 1;
     private const int PrintOk = 1;
     private const int PrintResultNotFound = 9;
@@ -86,8 +88,8 @@ internal static class ServiceEndpoints
                 + $"Subject: {(string?)request?["emailSubject"]}\n{html}\n"
                 + $"Media: {link}");
             if (string.IsNullOrEmpty((string?)result["cloudId"])) result["cloudId"] = Store.NewId();
-            result["resultCode"] = EmailOk;
-            return Answer.Ok(EmailOk, new JsonObject { ["result"] = result });
+            result["resultCode"] = EmailQueued;
+            return Answer.Ok(EmailQueued, new JsonObject { ["result"] = result });
         });
         r.Add("sms/sendsms", c =>
         {
@@ -96,7 +98,8 @@ internal static class ServiceEndpoints
             // The text's link token becomes the link to the session's last media.
             var medias = store.Get(c.User, RecordEndpoints.Session.Kind, (string?)c.Body["sessionResultCloudId"])?["resultMedias"] as JsonArray;
             string link = MediaLink(store, c, (string?)medias?.LastOrDefault()?["cloudId"]);
-            store.Send("sms", (string?)request?["toPhoneNumber"] ?? "", ((string?)request?["message"] ?? "").Replace("{{cloud_link}}", link));
+            store.Send("sms", (string?)request?["toPhoneNumber"] ?? "", $"From: {(string?)request?["senderPhoneNumber"]} (account {(string?)request?["accountSid"]})\n"
+                + ((string?)request?["message"] ?? "").Replace("{{cloud_link}}", link));
             if (string.IsNullOrEmpty((string?)result["cloudId"])) result["cloudId"] = Store.NewId();
             result["resultCode"] = SmsOk;
             return Answer.Ok(SmsOk, new JsonObject { ["result"] = result });

@@ -28,7 +28,7 @@ internal sealed class ApiStandInServer : IAsyncDisposable
         var app = ApiStandIn.Create("http://127.0.0.1:0", folder, minimumSupportedVersion);
         await app.StartAsync();
         string url = app.Urls.Single().TrimEnd('/') + "/";
-        foreach (string setting in new[] { "GALRIVIO_API_HOST", "GALRIVIO_API_BACKUP_HOST", "GALRIVIO_CONNECTIVITY_URL" })
+        foreach (string setting in new[] { "GALRIVIO_API_HOST", "GALRIVIO_API_BACKUP_HOST", "GALRIVIO_CONNECTIVITY_URL", "GALRIVIO_TWILIO_API_HOST" })
             Environment.SetEnvironmentVariable(setting, url);
         return new ApiStandInServer(app, folder, url);
     }

@@ -8,6 +8,9 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
+using GalriVio.Client.CommonLibrary.Interfaces;
+using GalriVio.Tests.Auth;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.Sharing;
@@ -33,6 +36,30 @@ public class EmailSharingTests
 
         var kept = Assert.Single(ProgramServices.Build(folder, user).GetRequiredService<EmailResultRepository>().GetAll());
         Assert.Equal((session.LocalId, EmailResultLocalStatus.Initialized, "guest@example.com"), (kept.SessionResultLocalId, kept.Status, kept.Request?.ToEmailAddress));
+    }
+
+    [Fact]
+    public async Task A_test_mail_through_custom_smtp_reaches_the_outbox_and_the_operator_is_told_it_was_sent()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        var op = await Operator.SignInAsync(api);
+        var sp = await op.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        await op.NewEventAsync(sp, "Mail");
+        using var scope = sp.CreateScope();
+        var tab = scope.ServiceProvider.GetRequiredService<SharingEmailViewModel>();
+        tab.LoadSettings();
+        (tab.EmailEnabled, tab.EmailProvider) = (true, "Custom SMTP");
+        var settings = sp.GetRequiredService<ISettingsService>();
+        foreach (var (key, value) in new[] { ("SenderEmailAddress", "booth@example.com"), ("SenderEmailHost", "127.0.0.1"), ("SmtpPassword", "secret"), ("EmailTestAddress", "guest@example.com") })
+            await settings.SaveSettingAsync(key, value);
+        var dialogs = sp.GetRequiredService<BlazorUserDialogService>();
+
+        await tab.SendTestEmailAsync();
+
+        await Operator.Until(() => dialogs.Active is not null);
+        Assert.Equal(UserDialogNotifierType.Success, dialogs.Active!.Type);
+        Assert.Single(Directory.GetFiles(Path.Combine(api.Folder, "outbox"), "*-mail-guestexamplecom*"));
+        await dialogs.ConfirmPrimaryAsync();
     }
 
     [Fact]

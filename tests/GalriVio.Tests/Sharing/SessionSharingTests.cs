@@ -75,6 +75,40 @@ public class SessionSharingTests
     }
 
     [Fact]
+    public async Task A_twilio_account_connected_on_the_sms_tab_sends_the_guest_s_text_and_a_wrong_token_is_refused()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        // The account as the README adds one to the stand-in.
+        Directory.CreateDirectory(Path.Combine(api.Folder, "twilio"));
+        File.WriteAllText(Path.Combine(api.Folder, "twilio", "AC0123.json"), """{"authToken": "secret", "phoneNumbers": ["+15550100"]}""");
+        var op = await Operator.SignInAsync(api);
+        var booth = await op.StartBoothAsync();
+        using var scope = booth.CreateScope();
+        var smsTab = scope.ServiceProvider.GetRequiredService<SharingSmsViewModel>();
+        smsTab.LoadSettings();
+        smsTab.SmsEnabled = true;
+        // As the tab's "Manual Entry" dialog connects: first with a wrong token, then with the right one.
+        smsTab.OpenConnectModal();
+        (smsTab.ModalAccountSid, smsTab.ModalAuthToken, smsTab.ModalFromPhone) = ("AC0123", "wrong", "+1 555 0100");
+        Assert.False(await smsTab.ConnectTwilioAsync());
+        Assert.True(smsTab.TwilioConnectFailed);
+        smsTab.ModalAuthToken = "secret";
+        Assert.True(await smsTab.ConnectTwilioAsync());
+        Assert.Equal("+15550100", smsTab.ConnectedPhoneNumber);
+
+        var sessions = booth.GetRequiredService<SessionRepository>();
+        int localId = (await Operator.RunSessionAsync(booth, SessionStartModeFormat.Photo)).LocalId;
+        var page = scope.ServiceProvider.GetRequiredService<SharingPageBlazorViewModel>();
+        page.Initialize();
+        await Operator.Until(() => sessions.GetById(localId).ResultMedias[0].CloudId is { Length: > 0 });
+        page.SubmitInput(FormInputType.PhoneNumber, "555 0123", "+1", null, 0);
+
+        string outbox = Path.Combine(api.Folder, "outbox");
+        await Operator.Until(() => Directory.GetFiles(outbox, "*-sms-15550123*").Length > 0);
+        Assert.Contains("From: +15550100 (account AC0123)", File.ReadAllText(Directory.GetFiles(outbox, "*-sms-15550123*").Single()));
+    }
+
+    [Fact]
     public async Task The_qr_names_the_synced_session_s_link_and_the_gallery_lists_the_event_s_sessions()
     {
         await using var api = await ApiStandInServer.StartAsync();
