@@ -235,8 +235,15 @@ public class SettingsService : ISettingsService
             }
             else
             {
-                entry.Value = valueString;
-                entry.Type = typeName;
+                // A new entry in the old one's place: the event's stored list (the last save's snapshot) holds
+                // the same entries, and a change made in place would reach it, and the cloud, before a key
+                // added just before it, which reaches it only with the debounced save below.
+                settings[settings.IndexOf(entry)] = new SettingEntry
+                {
+                    Key = key,
+                    Value = valueString,
+                    Type = typeName,
+                };
             }
         });
 
@@ -263,8 +270,8 @@ public class SettingsService : ISettingsService
             // snapshot from the third.
             _saveSettingsCts?.Cancel();
             cts = _saveSettingsCts = new CancellationTokenSource();
-            // Copies the list but not the entries, so later value edits to existing entries still
-            // reach the pending save.
+            // Copies the list, not the entries; a save replaces an entry rather than editing it, so a
+            // snapshot keeps the values it was taken with.
             snapshot = CurrentSettingsLocked().ToList();
         });
 
