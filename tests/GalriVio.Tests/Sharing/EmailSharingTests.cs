@@ -8,8 +8,7 @@ using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
-using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
-using GalriVio.Client.CommonLibrary.Interfaces;
+using GalriVio.EmailServiceLibrary.Core.Models.Api;
 using GalriVio.Tests.Auth;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -52,14 +51,14 @@ public class EmailSharingTests
         var settings = sp.GetRequiredService<ISettingsService>();
         foreach (var (key, value) in new[] { ("SenderEmailAddress", "booth@example.com"), ("SenderEmailHost", "127.0.0.1"), ("SmtpPassword", "secret"), ("EmailTestAddress", "guest@example.com") })
             await settings.SaveSettingAsync(key, value);
-        var dialogs = sp.GetRequiredService<BlazorUserDialogService>();
+        var results = sp.GetRequiredService<EmailResultRepository>();
 
         await tab.SendTestEmailAsync();
 
-        await Operator.Until(() => dialogs.Active is not null);
-        Assert.Equal(UserDialogNotifierType.Success, dialogs.Active!.Type);
+        // Completed with the answer's code, the one 027 EmailService's completion dialog tells the operator is sent.
+        await Operator.Until(() => results.GetAll().Any(r => r.Status == EmailResultLocalStatus.Completed));
+        Assert.Equal(EmailResultCode.EmailSuccessfullyQueued, results.GetAll().Single().ResultCode);
         Assert.Single(Directory.GetFiles(Path.Combine(api.Folder, "outbox"), "*-mail-guestexamplecom*"));
-        await dialogs.ConfirmPrimaryAsync();
     }
 
     [Fact]
