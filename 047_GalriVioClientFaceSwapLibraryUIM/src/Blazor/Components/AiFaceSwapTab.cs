@@ -19,9 +19,11 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.Components;
 public class AiFaceSwapTab : ComponentBase, IDisposable
 {
     private bool _disposed;
+    // Index of the gallery or card being dragged, for the drop that reorders it.
+    private int _dragGalleryIndex = -1;
+    private int _dragCardIndex = -1;
 
     [Inject] private AiFaceSwapViewModel ViewModel { get; set; } = default!;
-    [Inject] private BlazorUserDialogService UserDialogs { get; set; } = default!;
     [Inject] private FilePickerService FilePicker { get; set; } = default!;
     [Inject] private SettingsL10n L10n { get; set; } = default!;
     [Inject] private BlazorMediaHelperService MediaHelper { get; set; } = default!;
@@ -73,12 +75,16 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
 
         builder.OpenElement(34, "div");
         builder.AddAttribute(35, "class", "gallery-grid");
-        foreach (var gallery in ViewModel.Galleries.ToList())
+        var galleries = ViewModel.Galleries.ToList();
+        for (var i = 0; i < galleries.Count; i++)
         {
+            var gallery = galleries[i];
+            var index = i;
             builder.OpenElement(36, "div");
             builder.AddAttribute(37, "class", "gallery-card" + (gallery == ViewModel.SelectedGallery ? " selected" : ""));
             builder.SetKey(gallery.LocalId);
             builder.AddAttribute(38, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewModel.SelectGallery(gallery)));
+            Draggable(builder, 42, () => _dragGalleryIndex = index, () => ViewModel.ReorderGalleryByIndex(_dragGalleryIndex, index));
             Cover(builder, 39, gallery.MediaLocalId, gallery.Title);
             Text(builder, 40, "div", "gallery-card-input", $"{gallery.Title} ({ViewModel.GetTargetCountByGallery(gallery.LocalId)})");
             builder.CloseElement();
@@ -102,19 +108,33 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
             Button(builder, 58, "btn-outline", L10n["EditGallery"],
                 () => { ViewModel.OpenEditGalleryModal(gallery.MediaLocalId > 0 ? MediaHelper.GetMediaSrc(gallery.MediaLocalId, FileType.Image) : ""); return Task.CompletedTask; });
             if (ViewModel.SelectedGalleryIsDefault)
-                Button(builder, 59, "btn-outline", L10n["RestoreDefaultGallery"], OnRestoreDefaultAsync);
-            Button(builder, 60, "btn-outline", L10n["DeleteGallery"], OnDeleteGalleryAsync);
+                Button(builder, 59, "btn-outline", L10n["RestoreDefaultGallery"], () => { ViewModel.OpenRestoreConfirm(); return Task.CompletedTask; });
+            Button(builder, 60, "btn-outline", L10n["DeleteGallery"], () => { ViewModel.OpenDeleteConfirmModal(); return Task.CompletedTask; });
             builder.CloseElement();
             builder.CloseElement();
             if (ViewModel.IsRestoringDefault)
-                Text(builder, 61, "div", "pending-importing", $"{L10n["Loading"]} {ViewModel.RestoreProgressText}");
+            {
+                builder.OpenElement(61, "div");
+                builder.AddAttribute(65, "class", "pending-importing");
+                builder.AddContent(66, $"{L10n["Loading"]} {ViewModel.RestoreProgressText} ");
+                Button(builder, 67, "modal-close", "×", () => { ViewModel.DismissRestoreOverlay(); return Task.CompletedTask; });
+                builder.CloseElement();
+            }
 
             builder.OpenElement(62, "div");
             builder.AddAttribute(63, "class", "gallery-grid");
-            foreach (var card in ViewModel.Cards.DistinctBy(c => c.LocalId).ToList())
-                RenderCard(builder, card);
+            var cards = ViewModel.Cards.DistinctBy(c => c.LocalId).ToList();
+            for (var i = 0; i < cards.Count; i++)
+                RenderCard(builder, cards[i], i);
             foreach (var pending in ViewModel.PendingUploads.ToList())
-                Text(builder, 64, "div", "gallery-card ai-motion-skel-card", pending.FileName);
+            {
+                // The image shows as soon as its record is claimed; the face detection follows.
+                builder.OpenElement(64, "div");
+                builder.AddAttribute(68, "class", "gallery-card ai-motion-skel-card");
+                Cover(builder, 69, pending.MediaLocalId, pending.FileName);
+                builder.AddContent(70, pending.FileName);
+                builder.CloseElement();
+            }
             builder.CloseElement();
             builder.CloseElement();
         }
@@ -126,6 +146,15 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
 
         if (ViewModel.ShowNewGalleryModal) RenderNewGalleryModal(builder);
         if (ViewModel.ShowEditGalleryModal) RenderEditGalleryModal(builder);
+        if (ViewModel.ShowDeleteConfirmModal)
+            RenderConfirm(builder, 80, L10n["DeleteGallery"], L10n["DeleteGalleryConfirmation"], L10n["Cancel"], ViewModel.CloseDeleteConfirmModal,
+                L10n["Delete"], ViewModel.DeleteSelectedGallery);
+        if (ViewModel.ShowRestoreConfirm)
+            RenderConfirm(builder, 81, L10n["RestoreDefaultGalleriesTitle"], L10n["RestoreDefaultGalleryConfirmation"], L10n["Back"], ViewModel.CloseRestoreConfirm,
+                L10n["Restore"], () => { ViewModel.CloseRestoreConfirm(); return ViewModel.RestoreDefaultGalleryAsync(); });
+        if (ViewModel.ShowExistingDeleteConfirm)
+            RenderConfirm(builder, 82, L10n["DeleteGallery"], L10n["DeleteGalleryConfirmation"], L10n["Cancel"], ViewModel.CloseExistingDeleteConfirm,
+                $"{L10n["Delete"]} ({ViewModel.SelectedDeletableExistingCount})", ViewModel.DeleteSelectedExistingGalleriesAsync);
 
         // The new-gallery instance renders on top of the new-gallery form.
         builder.OpenComponent<AiFaceSwapAddImagesModal>(73);
@@ -135,11 +164,12 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
         builder.CloseComponent();
     }
 
-    private void RenderCard(RenderTreeBuilder builder, FaceSwapTargetViewModel card)
+    private void RenderCard(RenderTreeBuilder builder, FaceSwapTargetViewModel card, int index)
     {
         builder.OpenElement(100, "div");
         builder.AddAttribute(101, "class", "gallery-card");
         builder.SetKey(card.LocalId);
+        Draggable(builder, 119, () => _dragCardIndex = index, () => ViewModel.ReorderCardByIndex(_dragCardIndex, index));
         builder.OpenElement(102, "div");
         builder.AddAttribute(103, "class", "gallery-card-image");
         builder.AddAttribute(104, "style", "position:relative;");
@@ -193,6 +223,8 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
             builder.OpenElement(217, "div");
             builder.AddAttribute(218, "class", "modal-footer");
             Button(builder, 219, "btn-outline", L10n["Back"], () => { ViewModel.ShowNgStep("choose"); return Task.CompletedTask; });
+            if (ViewModel.SelectedDeletableExistingCount > 0)
+                Button(builder, 221, "btn-outline", L10n["Delete"], () => { ViewModel.OpenExistingDeleteConfirm(); return Task.CompletedTask; });
             Button(builder, 220, "btn-purple", $"{L10n["AddSelected"]} ({ViewModel.SelectedExistingCount})", ViewModel.AddExistingGalleries);
         }
         else
@@ -206,6 +238,11 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
             builder.AddAttribute(235, "class", "form-group");
             Text(builder, 236, "div", "form-hint",
                 $"{L10n["Images"]}: {ViewModel.NewGalleryPendingImages.Count + ViewModel.NewGalleryPendingTargets.Count}");
+            // The staged images and library images, each with its remove button.
+            foreach (var img in ViewModel.NewGalleryPendingImages.ToList())
+                Button(builder, 243, "gallery-action-btn remove", $"{img.Name} ×", () => { ViewModel.RemoveNewGalleryPendingImage(img); return Task.CompletedTask; });
+            foreach (var target in ViewModel.NewGalleryPendingTargets.ToList())
+                Button(builder, 244, "gallery-action-btn remove", $"{target.Name} ×", () => { ViewModel.RemoveNewGalleryPendingTarget(target); return Task.CompletedTask; });
             Button(builder, 237, "btn-outline", L10n["AddImages"], () => { ViewModel.OpenAddImagesModalForNewGallery(); return Task.CompletedTask; });
             Button(builder, 238, "btn-outline", L10n["UseExisting"], () => { ViewModel.ShowNgStep("existing"); return Task.CompletedTask; });
             builder.CloseElement();
@@ -237,6 +274,31 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
+    }
+
+    private void RenderConfirm(RenderTreeBuilder b, int seq, string title, string message, string cancelText, Action cancel, string confirmText, Func<Task> confirm)
+    {
+        b.OpenRegion(seq);
+        OpenModal(b, 0, title, cancel);
+        Text(b, 10, "p", null, message);
+        b.CloseElement();
+        b.OpenElement(11, "div");
+        b.AddAttribute(12, "class", "modal-footer");
+        Button(b, 13, "btn-outline", cancelText, () => { cancel(); return Task.CompletedTask; });
+        Button(b, 14, "btn-purple", confirmText, confirm);
+        b.CloseElement();
+        b.CloseElement();
+        b.CloseElement();
+        b.CloseRegion();
+    }
+
+    // A card that is dragged onto another takes its place.
+    private void Draggable(RenderTreeBuilder b, int seq, Action dragStart, Action drop)
+    {
+        b.AddAttribute(seq, "draggable", "true");
+        b.AddAttribute(seq + 1, "ondragstart", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.DragEventArgs>(this, dragStart));
+        b.AddEventPreventDefaultAttribute(seq + 2, "ondragover", true);
+        b.AddAttribute(seq + 3, "ondrop", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.DragEventArgs>(this, drop));
     }
 
     // Opens overlay, dialog, header and body; the caller closes body (then its footer), dialog and overlay.
@@ -326,27 +388,13 @@ public class AiFaceSwapTab : ComponentBase, IDisposable
             if (forNewGallery)
                 ViewModel.AddNewGalleryPendingImage(name, file.FullPath);
             else
-                await ViewModel.AddCardFromPath(file.FullPath, galleryLocalId, ViewModel.AddPendingUpload(name));
+            {
+                var pending = ViewModel.AddPendingUpload(name);
+                pending.MediaLocalId = ViewModel.ImportImageOnly(file.FullPath);
+                await ViewModel.AddCardFromPath(file.FullPath, galleryLocalId, pending);
+            }
         }
     }
-
-    private Task OnDeleteGalleryAsync() =>
-        UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.Warning,
-            L10n["DeleteGalleryConfirmation"],
-            L10n["DeleteGallery"],
-            L10n["Delete"],
-            ViewModel.DeleteSelectedGallery,
-            L10n["Cancel"]);
-
-    private Task OnRestoreDefaultAsync() =>
-        UserDialogs.ShowDialogMessageAsync(
-            UserDialogNotifierType.Warning,
-            L10n["RestoreDefaultGalleryConfirmation"],
-            L10n["RestoreDefaultGalleriesTitle"],
-            L10n["Restore"],
-            ViewModel.RestoreDefaultGalleryAsync,
-            L10n["Cancel"]);
 
     // ─── Lifecycle ───
 
