@@ -1,4 +1,5 @@
 using Bunit;
+using GalriVio.Client.AiEffectLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.FaceSwapLibrary.Services;
 using GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
@@ -37,6 +38,33 @@ public class AiAssetsTabTests
 
         tab.WaitForAssertion(() => Assert.DoesNotContain(galleries.GalleriesOfCurrentEvent, g => g.LocalId == id), TimeSpan.FromSeconds(30));
         Assert.Empty(tab.FindAll(".modal-overlay"));
+    }
+
+    [Fact]
+    public async Task The_effect_form_s_background_image_is_picked_with_its_upload_button_and_removed_with_its_remove_button()
+    {
+        var op = Operator.Offline();
+        var sp = await op.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        await op.NewEventAsync(sp, "Launch party");
+        var l10n = sp.GetRequiredService<SettingsL10n>();
+        Environment.SetEnvironmentVariable("STUB_FILE_PICKER_FOLDER", ProgramServices.PictureFolder(SkiaSharp.SKColors.Navy));
+        try
+        {
+            using var web = ProgramServices.Web(sp);
+            var tab = web.Render<AiEffectsTab>();
+            Button(tab, l10n["CreateNew"]).Click();
+            tab.WaitForElement("[data-tour=ae-background] select").Change("UploadImage");
+
+            tab.WaitForElement("[data-tour=ae-background] button").Click();
+            var image = tab.WaitForElement("[data-tour=ae-background] img", TimeSpan.FromSeconds(30));
+            Assert.False(string.IsNullOrEmpty(image.GetAttribute("src")));
+            tab.FindAll("[data-tour=ae-background] button").Single(b => b.TextContent == l10n["Remove"]).Click();
+            tab.WaitForAssertion(() => Assert.Empty(tab.FindAll("[data-tour=ae-background] img")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("STUB_FILE_PICKER_FOLDER", null);
+        }
     }
 
     private static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> c, string text) where T : Microsoft.AspNetCore.Components.IComponent

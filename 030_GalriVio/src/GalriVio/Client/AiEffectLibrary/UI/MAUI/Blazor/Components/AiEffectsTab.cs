@@ -23,6 +23,8 @@ public class AiEffectsTab : ComponentBase, IDisposable
 {
     private bool _disposed;
     private bool _tourActive;
+    // Index in ActiveEffects of the card being dragged, for the drop that reorders it.
+    private int _dragIndex = -1;
 
     [Inject] private AiEffectsViewModel ViewModel { get; set; } = default!;
     [Inject] private AiAssetTestQueue TestQueue { get; set; } = default!;
@@ -109,6 +111,13 @@ public class AiEffectsTab : ComponentBase, IDisposable
         builder.OpenElement(100, "div");
         builder.AddAttribute(101, "class", "gallery-card");
         builder.SetKey(effect.LocalId);
+        // A card dragged onto another takes its place in the event's order.
+        builder.AddAttribute(121, "draggable", "true");
+        builder.AddAttribute(122, "ondragstart", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.DragEventArgs>(this,
+            () => _dragIndex = ViewModel.ActiveEffects.IndexOf(effect)));
+        builder.AddEventPreventDefaultAttribute(123, "ondragover", true);
+        builder.AddAttribute(124, "ondrop", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.DragEventArgs>(this,
+            () => ViewModel.ReorderEffect(_dragIndex, ViewModel.ActiveEffects.IndexOf(effect))));
         builder.OpenElement(102, "div");
         builder.AddAttribute(103, "class", "gallery-card-image");
         builder.AddAttribute(104, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewModel.OpenCloneModal(effect)));
@@ -177,6 +186,9 @@ public class AiEffectsTab : ComponentBase, IDisposable
 
         Group(builder, 240, "ae-options", L10n["AIModel"], false);
         Select(builder, 245, ViewModel.AiProviders, ViewModel.NewEffectProvider, ViewModel.GetProviderDisplayName, v => ViewModel.NewEffectProvider = v);
+        Text(builder, 238, "div", "form-hint", ViewModel.GetProviderDescription(ViewModel.NewEffectProvider));
+        if (ViewModel.NewEffectStyleVisible)
+            Select(builder, 239, ViewModel.StyleOptions, ViewModel.NewEffectStyle, ViewModel.GetStyleLabel, v => ViewModel.NewEffectStyle = v);
         if (ViewModel.NewEffectQualityVisible)
         {
             Text(builder, 246, "label", "form-label", L10n[ViewModel.QualitySectionLabelKey]);
@@ -204,6 +216,21 @@ public class AiEffectsTab : ComponentBase, IDisposable
             builder.CloseElement();
         }
 
+        Group(builder, 300, "ae-background", L10n["Background"], false);
+        Select(builder, 305, ViewModel.BackgroundTypeOptions, ViewModel.NewEffectBackgroundType, ViewModel.GetBackgroundTypeLabel, v => ViewModel.NewEffectBackgroundType = v);
+        if (ViewModel.NewEffectBackgroundType == GalriVio.AiEffectLibrary.Core.Models.Dto.CustomBackgroundType.WritePrompt)
+            Input(builder, 306, "textarea", ViewModel.NewEffectBackgroundPrompt, v => ViewModel.NewEffectBackgroundPrompt = v, L10n["Prompt"]);
+        else if (ViewModel.NewEffectBackgroundType == GalriVio.AiEffectLibrary.Core.Models.Dto.CustomBackgroundType.UploadImage)
+        {
+            if (!string.IsNullOrEmpty(ViewModel.NewEffectBackgroundImageUrl))
+            {
+                Image(builder, 307, ViewModel.NewEffectBackgroundImageUrl);
+                Button(builder, 308, "btn-outline", L10n["Remove"], () => { ViewModel.RemoveBackgroundImage(); return Task.CompletedTask; });
+            }
+            Button(builder, 309, "btn-outline", L10n["UploadPhoto"], PickBackgroundImageAsync);
+        }
+        builder.CloseElement();
+
         Group(builder, 260, "ae-test", L10n["InputPhoto"], false);
         if (!string.IsNullOrEmpty(ViewModel.NewEffectInputPhotoUrl))
             Image(builder, 265, ViewModel.NewEffectInputPhotoUrl);
@@ -226,6 +253,9 @@ public class AiEffectsTab : ComponentBase, IDisposable
             Image(builder, 285, ViewModel.NewEffectCoverUrl);
         if (ViewModel.CanUseTestResultAsCover)
             Button(builder, 286, "btn-outline", L10n["UseAsCover"], () => { ViewModel.UseTestResultAsCover(); return Task.CompletedTask; });
+        Button(builder, 287, "btn-outline", L10n["PickCoverMedia"], PickCoverAsync);
+        if (!string.IsNullOrEmpty(ViewModel.NewEffectCoverUrl))
+            Button(builder, 288, "btn-outline", L10n["RemoveCover"], () => ViewModel.SetCustomCoverFromDataUrlAsync(""));
         builder.CloseElement();
         builder.CloseElement();
 
@@ -376,6 +406,26 @@ public class AiEffectsTab : ComponentBase, IDisposable
         var file = picked.FileResults[0];
         var (localId, dataUrl) = ViewModel.ImportRefImage(file.FullPath);
         if (localId > 0) ViewModel.AddNewEffectRefImage(Path.GetFileName(file.FullPath), dataUrl, localId);
+    }
+
+    private async Task PickBackgroundImageAsync()
+    {
+        var picked = await FilePicker.PickAsync(FileType.Image);
+        if (!picked.Success || picked.FileResults == null || picked.FileResults.Count == 0) return;
+        var url = ViewModel.ImportBackgroundImage(picked.FileResults[0].FullPath);
+        if (!string.IsNullOrEmpty(url)) ViewModel.NewEffectBackgroundImageUrl = url;
+    }
+
+    /// <summary>A picked picture becomes the effect's own cover, shown as its data URL.</summary>
+    private async Task PickCoverAsync()
+    {
+        var picked = await FilePicker.PickAsync(FileType.Image);
+        if (!picked.Success || picked.FileResults == null || picked.FileResults.Count == 0) return;
+        var path = picked.FileResults[0].FullPath;
+        var mime = Path.GetExtension(path).ToLowerInvariant() switch { ".png" => "image/png", ".webp" => "image/webp", ".gif" => "image/gif", _ => "image/jpeg" };
+        var dataUrl = $"data:{mime};base64,{Convert.ToBase64String(await File.ReadAllBytesAsync(path))}";
+        ViewModel.NewEffectCoverUrl = dataUrl;
+        await ViewModel.SetCustomCoverFromDataUrlAsync(dataUrl);
     }
 
     private Task OnRemoveAsync(AiEffectCurrentEventViewModel effect) =>
