@@ -191,6 +191,10 @@ namespace GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Pages
             __builder.CloseElement();
             if (ViewModel.IsLangDropdownOpen)
             {
+                __builder.OpenElement(113, "div");
+                __builder.AddAttribute(114, "class", "auth-lang-backdrop");
+                __builder.AddAttribute(115, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ViewModel.CloseLangDropdown));
+                __builder.CloseElement();
                 __builder.OpenElement(107, "ul");
                 __builder.AddAttribute(108, "class", "auth-lang-menu");
                 foreach (var lang in Languages)

@@ -102,6 +102,8 @@ public class AuthStyles : ComponentBase
   min-width: 160px; background: #1A1632; border: 1px solid rgba(255,255,255,0.12); border-radius: 10px;
 }
 .auth-lang-menu li { padding: 8px 10px; border-radius: 6px; font-size: 13px; cursor: pointer; }
+/* Under the open menu: a click anywhere else closes it. */
+.auth-lang-backdrop { position: fixed; inset: 0; z-index: -1; }
 .auth-lang-menu li:hover, .auth-lang-menu li.selected { background: rgba(255,255,255,0.08); }
 .auth-overlay {
   position: fixed; inset: 0; z-index: 50;
