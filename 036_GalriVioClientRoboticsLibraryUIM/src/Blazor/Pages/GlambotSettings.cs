@@ -3,7 +3,9 @@ using GalriVio.Client.RoboticsLibrary.Abstractions.Interfaces;
 using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.Styles;
 using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.RoboticsLibrary.Core.Constants;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Styles.Pages;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
@@ -24,6 +26,7 @@ public class GlambotSettings : ComponentBase, IDisposable
     [Inject] private SettingsL10n L10n { get; set; } = default!;
     [Inject] private GlambotViewModel ViewModel { get; set; } = default!;
     [Inject] private SettingsLayoutViewModel Layout { get; set; } = default!;
+    [Inject] private ISettingsService Settings { get; set; } = default!;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -96,6 +99,11 @@ public class GlambotSettings : ComponentBase, IDisposable
                 b.CloseElement();
             });
         }
+
+        // A robot that runs joint sequences plays the built-in movements from their waypoints: the fine
+        // adjustment added to the first joint, and each waypoint to go to.
+        if (ViewModel.IsConnected && ViewModel.SupportsJointTuning)
+            AddSection(builder, 24, "GlambotWaypoints", "GlambotWaypointsDesc", AddWaypoints);
 
         AddSection(builder, 17, "VideoDuration", "GlambotVideoDesc", AddVideoTiming);
 
@@ -194,6 +202,32 @@ public class GlambotSettings : ComponentBase, IDisposable
         builder.CloseElement();
     }
 
+    private void AddWaypoints(RenderTreeBuilder builder)
+    {
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "glambot-slider-group");
+        AddSlider(builder, 2, T("GlambotMovementOffset"), Settings.GetValue<double?>(RoboticsSettingsKeys.RobotMovementOffset) ?? 0, -20, 20, 1,
+            v => _ = ViewModel.SetRobotMovementOffsetAsync(v), "°");
+        builder.CloseElement();
+        foreach (var type in Enum.GetValues<MovementType>())
+        {
+            var movement = type;
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "glambot-test-buttons");
+            builder.AddAttribute(5, "data-movement", movement.ToString());
+            builder.OpenElement(6, "span");
+            builder.AddAttribute(7, "class", "form-label");
+            builder.AddContent(8, movement.ToString());
+            builder.CloseElement();
+            for (var i = 0; i < ViewModel.GetMovementWaypoints(movement).Count; i++)
+            {
+                var index = i;
+                AddButton(builder, 9, "P" + (index + 1), () => ViewModel.GoToWaypoint(movement, index));
+            }
+            builder.CloseElement();
+        }
+    }
+
     private void OnRobotChanged(ChangeEventArgs e)
     {
         var value = e.Value?.ToString();
@@ -226,14 +260,14 @@ public class GlambotSettings : ComponentBase, IDisposable
         builder.CloseRegion();
     }
 
-    private void AddSlider(RenderTreeBuilder builder, int sequence, string label, double value, double min, double max, double step, Action<double> onChanged)
+    private void AddSlider(RenderTreeBuilder builder, int sequence, string label, double value, double min, double max, double step, Action<double> onChanged, string unit = "s")
     {
         builder.OpenRegion(sequence);
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "form-group");
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "class", "form-label");
-        builder.AddContent(4, label + " " + value.ToString("0.#") + " s");
+        builder.AddContent(4, label + " " + value.ToString("0.#") + " " + unit);
         builder.CloseElement();
         builder.OpenComponent<FilledRangeSlider>(5);
         builder.AddComponentParameter(6, "Min", min);
