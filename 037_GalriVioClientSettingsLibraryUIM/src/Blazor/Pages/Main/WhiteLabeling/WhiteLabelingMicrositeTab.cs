@@ -49,7 +49,11 @@ public class WhiteLabelingMicrositeTab : ComponentBase, IDisposable
             builder.OpenElement(10, "button");
             builder.AddAttribute(11, "type", "button");
             builder.AddAttribute(12, "class", "btn btn-outline btn-md");
-            builder.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ViewModel.OpenMicrositeAsync));
+            builder.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+            {
+                ViewModel.LogMicrositePreviewOpened();
+                return ViewModel.OpenMicrositeAsync();
+            }));
             builder.AddContent(14, ViewModel.MicrositeUrl);
             builder.CloseElement();
         }
@@ -135,6 +139,7 @@ public class WhiteLabelingMicrositeTab : ComponentBase, IDisposable
             builder.AddComponentParameter(16, "EntryChanged", EventCallback.Factory.Create<ColorSettingEntry>(this, _ =>
             {
                 ViewModel.SaveColorRow(index);
+                ViewModel.NotifyColorPreview();
                 ViewModel.LogColorChanged(index);
             }));
             builder.AddComponentParameter(17, "OnDismiss", EventCallback.Factory.Create(this, ViewModel.ClosePopover));
