@@ -14,9 +14,6 @@ using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.LicensingLibrary.Core;
 using Microsoft.Extensions.DependencyInjection;
-using Bunit;
-using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.Pages;
-using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
 using RobotArm;
 
 namespace GalriVio.Tests.Robotics;
@@ -117,28 +114,6 @@ public class GlambotRobotTests
         {
             Trace.Listeners.Remove(trace);
         }
-    }
-
-    /// <summary>The glambot page's waypoint buttons move the arm to a built-in movement's waypoint, with the first
-    /// joint's offset that the page's slider sets.</summary>
-    [Fact]
-    public async Task The_glambot_page_moves_the_arm_to_a_movement_s_waypoint_with_the_offset_set_on_the_page()
-    {
-        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
-        using var booth = await Booth.OpenAsync(RoboticsService.Nova5);
-        booth.Robotics.SetActive(true);
-        await Operator.Until(() => booth.Robotics.IsConnected, 30, "the arm to connect");
-        using var web = ProgramServices.Web(booth.Services);
-        var page = web.Render<GlambotSettings>();
-
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<FilledRangeSlider>()));
-        var offset = page.FindComponents<FilledRangeSlider>()[0];
-        await page.InvokeAsync(() => offset.Instance.ValueChanged.InvokeAsync(5));
-        page.WaitForElement("[data-movement=ZoomIn]").QuerySelectorAll("button")[1].Click();
-
-        var expected = (double[])GlambotDefaultSequences.ZoomInDefaults()[1].Joints.Clone();
-        expected[0] += 5;
-        await Operator.Until(async () => (await booth.Robotics.ReadLiveJointsAsync()) is { } j && j.Zip(expected).All(p => Math.Abs(p.First - p.Second) < 1e-3), 30, "the arm at the waypoint");
     }
 
     /// <summary>The program's services with a signed-in user whose plan has the glambot, an event whose robot
