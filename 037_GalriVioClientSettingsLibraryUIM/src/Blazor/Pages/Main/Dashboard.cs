@@ -292,7 +292,9 @@ public class Dashboard : ComponentBase, IDisposable
         builder.AddAttribute(1, "type", "button");
         builder.AddAttribute(2, "class", cls);
         builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
-        builder.AddContent(4, text);
+        // A product card's own click (Discover) does not run as well.
+        builder.AddEventStopPropagationAttribute(4, "onclick", true);
+        builder.AddContent(5, text);
         builder.CloseElement();
         builder.CloseRegion();
     }
