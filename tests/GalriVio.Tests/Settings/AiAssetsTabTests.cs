@@ -1,0 +1,72 @@
+using Bunit;
+using GalriVio.Client.AiEffectLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.Client.FaceSwapLibrary.Services;
+using GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalriVio.Tests.Settings;
+
+/// <summary>The AI-assets tabs' controls, through the program's services and the tabs as bUnit renders them.</summary>
+[Collection(ProgramServices.Collection), ProgramServices.StopsBooths]
+public class AiAssetsTabTests
+{
+    [Fact]
+    public async Task The_face_swap_gallery_s_delete_asks_and_once_confirmed_deletes_the_gallery()
+    {
+        var op = Operator.Offline();
+        var sp = await op.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        await op.NewEventAsync(sp, "Launch party");
+        var l10n = sp.GetRequiredService<SettingsL10n>();
+        var galleries = sp.GetRequiredService<FaceSwapGalleryService>();
+        using var web = ProgramServices.Web(sp);
+        var tab = web.Render<AiFaceSwapTab>();
+
+        Button(tab, l10n["CreateNewGallery"]).Click();
+        tab.Find(".modal .form-input").Input("Pirates");
+        Button(tab, l10n["CreateGallery"]).Click();
+        tab.WaitForAssertion(() => Assert.Contains(tab.FindAll("h2"), h => h.TextContent == "Pirates"), TimeSpan.FromSeconds(30));
+        var id = galleries.GalleriesOfCurrentEvent.Single(g => g.Title == "Pirates").LocalId;
+
+        Button(tab, l10n["DeleteGallery"]).Click();
+        // Nothing is deleted before the answer; Cancel keeps the gallery.
+        tab.WaitForElement(".modal-overlay");
+        Button(tab, l10n["Cancel"]).Click();
+        Assert.Contains(galleries.GalleriesOfCurrentEvent, g => g.LocalId == id);
+        Button(tab, l10n["DeleteGallery"]).Click();
+        tab.WaitForElement(".modal-footer .btn-purple").Click();
+
+        tab.WaitForAssertion(() => Assert.DoesNotContain(galleries.GalleriesOfCurrentEvent, g => g.LocalId == id), TimeSpan.FromSeconds(30));
+        Assert.Empty(tab.FindAll(".modal-overlay"));
+    }
+
+    [Fact]
+    public async Task The_effect_form_s_background_image_is_picked_with_its_upload_button_and_removed_with_its_remove_button()
+    {
+        var op = Operator.Offline();
+        var sp = await op.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        await op.NewEventAsync(sp, "Launch party");
+        var l10n = sp.GetRequiredService<SettingsL10n>();
+        Environment.SetEnvironmentVariable("STUB_FILE_PICKER_FOLDER", ProgramServices.PictureFolder(SkiaSharp.SKColors.Navy));
+        try
+        {
+            using var web = ProgramServices.Web(sp);
+            var tab = web.Render<AiEffectsTab>();
+            Button(tab, l10n["CreateNew"]).Click();
+            tab.WaitForElement("[data-tour=ae-background] select").Change("UploadImage");
+
+            tab.WaitForElement("[data-tour=ae-background] button").Click();
+            var image = tab.WaitForElement("[data-tour=ae-background] img", TimeSpan.FromSeconds(30));
+            Assert.False(string.IsNullOrEmpty(image.GetAttribute("src")));
+            tab.FindAll("[data-tour=ae-background] button").Single(b => b.TextContent == l10n["Remove"]).Click();
+            tab.WaitForAssertion(() => Assert.Empty(tab.FindAll("[data-tour=ae-background] img")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("STUB_FILE_PICKER_FOLDER", null);
+        }
+    }
+
+    private static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> c, string text) where T : Microsoft.AspNetCore.Components.IComponent
+        => c.FindAll("button").Single(b => b.TextContent == text);
+}
