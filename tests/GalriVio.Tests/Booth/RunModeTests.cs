@@ -46,10 +46,14 @@ public class RunModeTests
         var last = await op.NewEventAsync(before, "After party");
         await Operator.OpenWebcamAsync(before);
         await before.GetRequiredService<ISettingsService>().SaveSettingAsync("RunOnStartup", true);
+        await before.GetRequiredService<ISettingsService>().ForceSaveAsync();
 
         var sp = await op.StartWithOwnSignInAsync(folder, LicenseFeatureKeys.Webcam);
 
-        await Operator.Until(() => Application.Current!.Windows[0].Page is KioskPage, 30, "the booth to start");
+        var events = sp.GetRequiredService<EventManagementService>();
+        var capture = sp.GetRequiredService<GalriVio.Client.CaptureLibrary.Interfaces.ICaptureService>();
+        await Operator.Until(() => Application.Current!.Windows[0].Page is KioskPage, 30,
+            $"the booth to start (current event {events.CurrentEvent?.LocalId}, run on start up {sp.GetRequiredService<ISettingsService>().GetValue<bool>("RunOnStartup")}, camera {capture.SelectedCamera != null})");
         Assert.Equal(last.LocalId, sp.GetRequiredService<EventManagementService>().CurrentEvent?.LocalId);
     }
 

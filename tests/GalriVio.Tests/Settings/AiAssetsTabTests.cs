@@ -37,7 +37,7 @@ public class AiAssetsTabTests
         tab.WaitForElement(".modal-footer .btn-purple").Click();
 
         tab.WaitForAssertion(() => Assert.DoesNotContain(galleries.GalleriesOfCurrentEvent, g => g.LocalId == id), TimeSpan.FromSeconds(30));
-        Assert.Empty(tab.FindAll(".modal-overlay"));
+        tab.WaitForAssertion(() => Assert.Empty(tab.FindAll(".modal-overlay")), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
