@@ -11,7 +11,8 @@ internal static class ServiceEndpoints
 {
     private const int UserDataOk = 2;
     // 101 EmailResultCode: the e-mail library reads a mail the API accepted (it sends it from its queue) as
-    // EmailSuccessfullyQueued (027 EmailService's sent dialog); the envelope answers the same code.
+    // EmailSuccessfullyQueued (027 EmailService's sent dialog) and MediaProcessingSuccess (066's test send), one
+    // value; the envelope answers the same code.
     private const int EmailQueued = 4;
     private const int SmsOk = 1;
     private const int PrintOk = 1;
@@ -22,6 +23,7 @@ internal static class ServiceEndpoints
     private const int InvalidRegistrationCode = 9;
     private const int NotSandbox = 10;
     private const int RemoteOk = 0;
+    private const int FeatureDisabled = 4;
     private const int KioskNotFound = 5;
     private const int CaptureOk = 1;
     private const int AwaitingPayment = 0;
@@ -223,9 +225,12 @@ internal static class ServiceEndpoints
             store.Remove(c.User, "ticket", (string?)c.Body["ticketId"] ?? "");
             return Answer.Ok(RemoteOk);
         });
-        r.Add("remote/operator/link", c => Channel(store, c) is JsonObject channel
-            ? Answer.Ok(RemoteOk, new JsonObject { ["operatorUrl"] = c.BaseUrl + "pages/operator/" + (string)channel["kioskChannelId"]!, ["operatorEnabled"] = (bool?)channel["operatorEnabled"] })
-            : Answer.Fail(404, KioskNotFound, "Kiosk channel not found."));
+        // A channel registered without operator control has no operator link.
+        r.Add("remote/operator/link", c => Channel(store, c) is not JsonObject channel
+            ? Answer.Fail(404, KioskNotFound, "Kiosk channel not found.")
+            : (bool?)channel["operatorEnabled"] != true
+                ? Answer.Fail(400, FeatureDisabled, "Operator control is off for this kiosk.")
+                : Answer.Ok(RemoteOk, new JsonObject { ["operatorUrl"] = c.BaseUrl + "pages/operator/" + (string)channel["kioskChannelId"]!, ["operatorEnabled"] = true }));
         r.Add("remote/shared/link", c => Channel(store, c) is JsonObject channel
             ? Answer.Ok(RemoteOk, new JsonObject
             {

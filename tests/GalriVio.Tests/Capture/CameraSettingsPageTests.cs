@@ -28,9 +28,11 @@ public class CameraSettingsPageTests
             var dslr = page.WaitForElement(".add-printer-modal .printer-modal-item", TimeSpan.FromSeconds(20));
             Assert.StartsWith("Picture folder DSLR", dslr.QuerySelector(".printer-modal-name")!.TextContent);
 
-            dslr.Click();
+            // The list is drawn again as the search goes on: found and clicked in one turn of the renderer.
+            await page.InvokeAsync(() => page.Find(".add-printer-modal .printer-modal-item").Click());
             page.WaitForAssertion(() => Assert.Equal("DSLR", sp.GetRequiredService<ICaptureService>().SelectedCamera?.Id?.DeviceType?.Value), TimeSpan.FromSeconds(20));
-            page.WaitForElement(".camera-preview-actions button:not([disabled])", TimeSpan.FromSeconds(20)).Click();
+            page.WaitForElement(".camera-preview-actions button:not([disabled])", TimeSpan.FromSeconds(20));
+            await page.InvokeAsync(() => page.Find(".camera-preview-actions button:not([disabled])").Click());
             // The shot is shown in the preview, and the test shot offers its retake.
             page.WaitForAssertion(() => Assert.Single(web.JSInterop.Invocations, i => i.Identifier == "CameraManager.showCapture"), TimeSpan.FromSeconds(30));
             page.WaitForElement(".camera-preview-actions .btn-outline");

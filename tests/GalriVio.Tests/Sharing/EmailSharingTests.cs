@@ -55,9 +55,10 @@ public class EmailSharingTests
 
         await tab.SendTestEmailAsync();
 
-        // Completed with the answer's code, the one 027 EmailService's completion dialog tells the operator is sent.
-        await Operator.Until(() => results.GetAll().Any(r => r.Status == EmailResultLocalStatus.Completed));
+        // Completed with the answer's code: 027 EmailService's completion dialog and the tab's status line both say sent.
+        await Operator.Until(() => results.GetAll().Any(r => r.Status == EmailResultLocalStatus.Completed) && !tab.IsSendingTest);
         Assert.Equal(EmailResultCode.EmailSuccessfullyQueued, results.GetAll().Single().ResultCode);
+        Assert.Equal((true, "TestEmailSent"), (tab.TestSuccess, tab.TestMessage));
         Assert.Single(Directory.GetFiles(Path.Combine(api.Folder, "outbox"), "*-mail-guestexamplecom*"));
     }
 

@@ -8,8 +8,12 @@ public enum EmailResultCode
     Null,
     OK,
     Success,
-    MediaProcessingSuccess,
-    EmailSuccessfullyQueued,
+    /// <summary>
+    /// A mail the API accepted. The send path reads it under both names: the e-mail tab's test send
+    /// as MediaProcessingSuccess, the send service's completion dialog as EmailSuccessfullyQueued.
+    /// </summary>
+    MediaProcessingSuccess = 4,
+    EmailSuccessfullyQueued = MediaProcessingSuccess,
     InvalidSenderEmailAddress,
     InvalidToEmailAddress,
     OAuthAccessTokenMissing,
