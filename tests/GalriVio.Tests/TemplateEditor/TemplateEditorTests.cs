@@ -8,6 +8,7 @@ using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
@@ -40,6 +41,40 @@ public class TemplateEditorTests
         Assert.Equal("Party", reopened.TemplateName);
         var back = Assert.Single(reopened.Layers);
         Assert.Equal(("Title", "text", 120d, 80d, 400d, 90d), (back.Name, back.Type, back.X, back.Y, back.Width, back.Height));
+    }
+
+    /// <summary>A photo template made with the templates page's wizard (6×4, the 2×2 grid): the editor opens on its
+    /// four photo slots, and saved by the back button it is one of the event's templates.</summary>
+    [Fact]
+    public async Task A_template_made_with_the_wizard_opens_in_the_editor_and_is_saved_into_the_event()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var events = sp.GetRequiredService<EventManagementService>();
+        var eventId = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Grid" }, EventTypeSelection = new EventTypeSelection { ClassicPhoto = true } }, "")!.LocalId;
+        events.SetCurrentEvent(eventId);
+        var editor = sp.GetRequiredService<TemplateEditorViewModel>();
+
+        using var web = ProgramServices.Web(sp);
+        web.JSInterop.Setup<int>("eval", "window.innerWidth").SetResult(1280);
+        var page = web.Render<Templates>();
+        page.Find(".te-create-template").Click();
+        page.FindAll(".te-type-card")[0].Click();                // Photo
+        page.Find(".te-wizard-next").Click();
+        page.Find(".te-wizard-next").Click();                    // no library template to start from
+        page.Find("[data-format-id='6x4']").Click();
+        page.Find(".te-wizard-next").Click();
+        page.FindAll(".te-layout-card")[8].Click();              // Grid 2×2
+        page.Find(".te-wizard-next").Click();
+        page.Find(".te-wizard-create").Click();
+
+        Assert.EndsWith("/templateeditor", web.Services.GetRequiredService<NavigationManager>().Uri);
+        var canvas = web.Render<GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components.TemplateEditor>();
+        Assert.Equal((1800, 1200), (editor.CanvasWidth, editor.CanvasHeight));
+        Assert.Equal(4, canvas.FindAll(".te-layer").Count(e => editor.FindLayer(e.GetAttribute("data-layer-id")!)?.Type == "capture"));
+        await canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs());
+
+        var saved = int.Parse(editor.EditingTemplateId!);
+        Assert.Contains(sp.GetRequiredService<TemplateService>().TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == eventId && j.TemplateLocalId == saved);
     }
 
     /// <summary>The event's photo template opened from the templates page, a text layer added from the canvas's add

@@ -12,8 +12,8 @@ using System.ComponentModel;
 namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components;
 
 /// <summary>
-/// Templates page: one tab per enabled kind, the list for the active tab, and two delete
-/// confirmations driven by view model flags.
+/// Templates page: one tab per enabled kind, the list for the active tab, two delete
+/// confirmations driven by view model flags, and the create button with its wizard.
 /// </summary>
 [Route("/templates")]
 public class Templates : ComponentBase, System.IDisposable
@@ -22,6 +22,7 @@ public class Templates : ComponentBase, System.IDisposable
     [Inject] private SettingsL10n L10n { get; set; } = null!;
     [Inject] private TemplatesViewModel ViewModel { get; set; } = null!;
     [Inject] private SettingsLayoutViewModel Layout { get; set; } = null!;
+    [Inject] private TemplateEditorViewModel Editor { get; set; } = null!;
 
     /// <summary>
     /// Default options until OnInitialized resolves them; they are resolved only once per page
@@ -108,6 +109,12 @@ public class Templates : ComponentBase, System.IDisposable
             builder.AddContent(28, L10n["VideoPrint"]);
             builder.CloseElement();
         }
+        builder.OpenElement(86, "button");
+        builder.AddAttribute(87, "class", "btn btn-purple-solid btn-md te-create-template");
+        builder.AddAttribute(88, "style", "margin-left: auto;");
+        builder.AddAttribute(89, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Editor.OpenWizardModal));
+        builder.AddContent(90, L10n["CreateNew"]);
+        builder.CloseElement();
         builder.CloseElement();
 
         // Only the active tab's component is rendered; switching tabs removes the previous tab
@@ -214,6 +221,9 @@ public class Templates : ComponentBase, System.IDisposable
             builder.CloseElement();
             builder.CloseElement();
         }
+
+        builder.OpenComponent<TemplateEditorWizardModal>(91);
+        builder.CloseComponent();
 
         builder.CloseElement();
         builder.CloseElement();

@@ -13,6 +13,7 @@ using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 using GalriVio.TemplateManagementLibrary.Core.Enums;
 using TemplateLayer = GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.TemplateLayer;
+using LayerTypes = GalriVio.Client.TemplateManagementLibrary.UI.MAUI.Blazor.ViewModels.LayerTypes;
 
 namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 
@@ -241,6 +242,67 @@ public partial class TemplateEditorViewModel : ObservableObject
     {
         get => _shouldNavigateToEditor;
         set => SetProperty(ref _shouldNavigateToEditor, value);
+    }
+
+    /// <summary>
+    /// Finishes the wizard: a new template of the chosen type on the chosen format, one slot per
+    /// position of the chosen layout (the selected modes in turn), the style's background and
+    /// decorations, and the QR and logo layers as chosen. The editor opens on it unsaved; its first
+    /// save inserts it with the wizard's signature.
+    /// </summary>
+    public void CreateTemplateFromWizard()
+    {
+        var format = SelectedFormat;
+        var layout = LayoutOptions.FirstOrDefault(IsLayoutSelected);
+        if (format == null || layout == null) return;
+        var theme = StyleThemes.FirstOrDefault(IsThemeSelected);
+        var modes = ModeOptions.Where(m => m.IsSelected).ToList();
+        var (cw, ch) = format.Id == "custom" ? (CustomWidth, CustomHeight) : (format.Width, format.Height);
+        // 20 px on a 1200 px side, the gap the slot and decoration examples above use.
+        var gap = Math.Min(cw, ch) / 60.0;
+
+        var layers = new List<TemplateLayer>();
+        foreach (var (x, y, w, h) in CalculateSlotPositions(layout.Id, layout.PhotoSlots, cw, ch, gap, ThemeEdgePadding(theme!, gap)))
+        {
+            var type = modes.Count > 0 ? modes[layers.Count % modes.Count].Id : "capture";
+            // Each kind's slots count their own poses, as the designs' capture and effect slots do.
+            layers.Add(new TemplateLayer { Name = LayerTypes.GetName(type), Type = type, X = x, Y = y, Width = w, Height = h,
+                PoseIndex = layers.Count(l => l.Type == type) + 1, ObjectFit = "cover" });
+        }
+        AddThemeDecorations(layers, theme, cw, ch, gap, layers.Count);
+        if (EnableQr)
+            layers.Add(new TemplateLayer { Name = "QR Code", Type = "qr", X = cw - 130, Y = ch - 130, Width = 100, Height = 100 });
+        if (EnableLogo)
+            layers.Add(new TemplateLayer { Name = "Logo", Type = "logo", X = 30, Y = ch - 80, Width = 150, Height = 50, ObjectFit = "contain",
+                ImageData = _wizardLogo != null ? _blazorMediaHelperService?.GetMediaSrcSmall(_wizardLogo.LocalId) : null });
+
+        // A new editor session, as LoadTemplateForEditing starts one, on a template not yet stored.
+        Interlocked.Increment(ref _editorSessionSeq);
+        _undoStack.Clear();
+        _redoStack.Clear();
+        _loadedStateSnapshot = null;
+        _lastManualSaveSnapshot = null;
+        _eagerReuseJunctionLocalId = 0;
+        _eagerReuseTemplateLocalId = 0;
+        _use2InchCut = _combineTwoUpToFourBySix = _printTwoAtOnce = false;
+        EditingTemplateId = null;
+        _pendingWizardSignature = BuildTemplateWizardSignature(_creatingTemplateType, format, layout, modes, theme!,
+            EnableQr, EnableLogo, cw, ch);
+        _pendingIsWizardGenerated = true;
+        CanvasWidth = cw;
+        CanvasHeight = ch;
+        BackgroundColor = MakeSolidBg(theme?.BackgroundColor ?? "#FFFFFF");
+        Layers = layers;
+        SelectedLayerId = null;
+        ZoomPercent = 100;
+        ComputeMissingFonts();
+        ShowWizardModal = false;
+        IsEditorMode = true;
+        ShouldNavigateToEditor = true;
+        // The background set above queued an auto-save; the template is stored when it is saved or
+        // the editor is left.
+        CancelPendingAutoSave();
+        _userEditedSinceInit = false;
     }
 
     /// <summary>Stable fingerprint for duplicate detection.</summary>
