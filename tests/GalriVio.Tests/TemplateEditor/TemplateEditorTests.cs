@@ -77,6 +77,32 @@ public class TemplateEditorTests
         Assert.Contains(sp.GetRequiredService<TemplateService>().TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == eventId && j.TemplateLocalId == saved);
     }
 
+    /// <summary>The templates page's library lists the first event's photo template for a second event; chosen and
+    /// added, it is one of the second event's templates.</summary>
+    [Fact]
+    public async Task A_template_of_the_library_is_added_to_the_event_from_the_templates_page()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var events = sp.GetRequiredService<EventManagementService>();
+        var templates = sp.GetRequiredService<TemplateService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "First" }, EventTypeSelection = new EventTypeSelection { ClassicPhoto = true } }, "")!.LocalId);
+        await Operator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count > 0);
+        var template = Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).TemplateLocalId;
+        var second = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Second" } }, "")!.LocalId;
+        events.SetCurrentEvent(second);
+
+        using var web = ProgramServices.Web(sp);
+        var page = web.Render<Templates>();
+        // The page's library loads the local templates once it is on screen.
+        await Operator.Until(() => templates.AllLocalPhotoTemplates.Count > 0);
+        page.Find(".te-browse-library").Click();
+        page.WaitForElement(".template-card:not(.browse-added)", TimeSpan.FromSeconds(20)).Click();
+        // Added before the page offers to switch on the photo mode that the second event lacks.
+        page.FindAll(".modal-footer .btn-update-now")[^1].Click();
+
+        Assert.Contains(templates.TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == second && j.TemplateLocalId == template);
+    }
+
     /// <summary>The event's photo template opened from the templates page, a text layer added from the canvas's add
     /// menu, its text, fill, size and place set in the properties panel, saved by the back button; a guest's
     /// session then draws the text over the capture.</summary>

@@ -4,6 +4,7 @@ using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Styles;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Models;
+using GalriVio.TemplateManagementLibrary.Core.Enums;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -13,7 +14,7 @@ namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components;
 
 /// <summary>
 /// Templates page: one tab per enabled kind, the list for the active tab, two delete
-/// confirmations driven by view model flags, and the create button with its wizard.
+/// confirmations driven by view model flags, the create button with its wizard, and the template library.
 /// </summary>
 [Route("/templates")]
 public class Templates : ComponentBase, System.IDisposable
@@ -109,9 +110,20 @@ public class Templates : ComponentBase, System.IDisposable
             builder.AddContent(28, L10n["VideoPrint"]);
             builder.CloseElement();
         }
+        // The library opens on the active tab's kind, as the view model opens it for the kind being created.
+        builder.OpenElement(92, "button");
+        builder.AddAttribute(93, "class", "btn btn-secondary btn-md te-browse-library");
+        builder.AddAttribute(94, "style", "margin-left: auto;");
+        builder.AddAttribute(95, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+        {
+            Editor.SetCreatingTemplateType(ActiveTab switch { "videogif" => TemplateType.GifVideo, "videoprint" => TemplateType.VideoPrint, _ => TemplateType.Photo });
+            Editor.OpenBrowseModal();
+        }));
+        builder.AddContent(96, L10n["BrowseLibrary"]);
+        builder.CloseElement();
         builder.OpenElement(86, "button");
         builder.AddAttribute(87, "class", "btn btn-purple-solid btn-md te-create-template");
-        builder.AddAttribute(88, "style", "margin-left: auto;");
+        builder.AddAttribute(88, "style", "margin-left: 8px;");
         builder.AddAttribute(89, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Editor.OpenWizardModal));
         builder.AddContent(90, L10n["CreateNew"]);
         builder.CloseElement();
@@ -223,6 +235,9 @@ public class Templates : ComponentBase, System.IDisposable
         }
 
         builder.OpenComponent<TemplateEditorWizardModal>(91);
+        builder.CloseComponent();
+        builder.OpenComponent<BrowseLibraryModal>(97);
+        builder.AddComponentParameter(98, "ViewModel", Editor);
         builder.CloseComponent();
 
         builder.CloseElement();
