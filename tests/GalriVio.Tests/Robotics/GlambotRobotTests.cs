@@ -86,6 +86,25 @@ public class GlambotRobotTests
         Assert.Equal(last, (await booth.Robotics.ReadLiveJointsAsync())!);
     }
 
+    /// <summary>The glambot page's movement offset, then a point's button: the arm goes to that point of the
+    /// movement with the offset added to its first joint.</summary>
+    [Fact]
+    public async Task The_glambot_pages_point_button_moves_the_arm_to_the_point_turned_by_the_movement_offset()
+    {
+        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        using var booth = await Booth.OpenAsync(RoboticsService.Nova5, withTable: false);
+        booth.Robotics.SetActive(true);
+        await Operator.Until(() => booth.Robotics.IsConnected, 30, "the arm to connect");
+
+        var page = booth.Services.GetRequiredService<GlambotViewModel>();
+        await page.SetRobotMovementOffsetAsync(5);
+        page.GoToWaypoint(MovementType.ZoomIn, 1);
+
+        var point = GlambotDefaultSequences.ZoomInDefaults()[1].Joints;
+        var turned = point.Select((joint, i) => i == 0 ? joint + 5 : joint).ToArray();
+        await Operator.Until(() => !arm.Dobot.Motion.Moving && arm.Dobot.Motion.Joints.SequenceEqual(turned), 30, "the arm to reach the turned point");
+    }
+
     [Theory]
     [InlineData(RoboticsService.Nova5)]
     [InlineData(RoboticsService.Fr5)]
