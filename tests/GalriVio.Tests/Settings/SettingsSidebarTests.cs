@@ -1,6 +1,9 @@
+using Bunit;
 using GalriVio.AiPhotoBoothProClassLibrary.Settings;
 using GalriVio.Client.SettingsLibrary.Interfaces;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Layout;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GalriVio.Tests.Settings;
@@ -32,5 +35,21 @@ public class SettingsSidebarTests
         await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("BoothMode", nameof(BoothMode.Glambot));
         layout.BuildGroupedNavItems();
         Assert.Equal(glambots + 1, Section("").Count(id => id == "glambot"));
+    }
+
+    /// <summary>The white-labelling page needs its plan feature, which the operator's plan lacks: the layout draws
+    /// no page at its address, while a page that needs no feature is drawn.</summary>
+    [Fact]
+    public async Task A_page_whose_plan_feature_the_licence_lacks_is_not_drawn_in_the_settings_layout()
+    {
+        var sp = await Operator.Offline().StartAsync(ProgramServices.NewFolder());
+        using var web = ProgramServices.Web(sp);
+        var nav = web.Services.GetRequiredService<NavigationManager>();
+        var body = (RenderFragment)(b => b.AddMarkupContent(0, "<p class=\"the-page\">page</p>"));
+
+        nav.NavigateTo("/whitelabeling");
+        Assert.Empty(web.Render<SettingsLayout>(p => p.Add(l => l.Body, body)).FindAll("main .the-page"));
+        nav.NavigateTo("/devicesettings");
+        Assert.Single(web.Render<SettingsLayout>(p => p.Add(l => l.Body, body)).FindAll("main .the-page"));
     }
 }

@@ -1,7 +1,9 @@
 using System.ComponentModel;
 using System.Windows.Input;
+using GalriVio.Client.AuthLibrary.Helpers;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Interfaces;
+using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles;
 using GalriVio.Client.NotificationLibrary.Interfaces;
@@ -31,6 +33,7 @@ public class SettingsLayout : LayoutComponentBase, IDisposable
     [Inject] private SettingsPageViewModel PageViewModel { get; set; } = default!;
     [Inject] private INotificationService Notifications { get; set; } = default!;
     [Inject] private IAccountDeletionService AccountDeletion { get; set; } = default!;
+    [Inject] private IDeviceLicenseInfoManager License { get; set; } = default!;
 
     protected override void OnInitialized()
     {
@@ -40,6 +43,18 @@ public class SettingsLayout : LayoutComponentBase, IDisposable
         Notifications.NotificationsChanged += OnNotificationsChanged;
         L10n.CultureChanged += OnCultureChanged;
         ViewModel.IsShellVisible = true;
+    }
+
+    /// <summary>
+    /// A registered page whose plan features the licence lacks is not shown, as the settings page's
+    /// own page switch (<see cref="SettingsPageViewModel"/>) keeps its content out. The first segment
+    /// of the address is the page's id.
+    /// </summary>
+    private bool IsPageAllowed()
+    {
+        var id = Nav.ToBaseRelativePath(Nav.Uri).Split('/', '?', '#')[0];
+        var page = SettingsPageViewModel.SettingsSubPageInfos.ToArray().FirstOrDefault(p => string.Equals(p.Id, id, StringComparison.OrdinalIgnoreCase));
+        return page is null || LicenseValidator.HasRequiredFeatures(License.Current?.LicenseData, page.RequiredFeatures);
     }
 
     protected override void OnAfterRender(bool firstRender)
@@ -79,7 +94,7 @@ public class SettingsLayout : LayoutComponentBase, IDisposable
         RenderHeader(builder);
         builder.OpenElement(11, "main");
         builder.AddAttribute(12, "class", "settings-content");
-        builder.AddContent(13, Body);
+        builder.AddContent(13, IsPageAllowed() ? Body : null);
         builder.CloseElement();
         builder.CloseElement();
 
