@@ -24,11 +24,9 @@ public class CameraSettingsPageTests
             using var web = ProgramServices.Web(sp);
             var page = web.Render<EventSettingsCamera>();
 
-            page.Find("[data-tour=camera-select]").Click();
-            var dslr = page.WaitForElement(".add-printer-modal .printer-modal-item", TimeSpan.FromSeconds(20));
-            Assert.StartsWith("Picture folder DSLR", dslr.QuerySelector(".printer-modal-name")!.TextContent);
-
-            // The list is drawn again as the search goes on: found and clicked in one turn of the renderer.
+            await page.InvokeAsync(() => page.Find("[data-tour=camera-select]").Click());
+            // The list is drawn again as the search goes on: read and clicked each in one turn of the renderer.
+            page.WaitForAssertion(() => Assert.StartsWith("Picture folder DSLR", page.Find(".add-printer-modal .printer-modal-item .printer-modal-name").TextContent), TimeSpan.FromSeconds(20));
             await page.InvokeAsync(() => page.Find(".add-printer-modal .printer-modal-item").Click());
             page.WaitForAssertion(() => Assert.Equal("DSLR", sp.GetRequiredService<ICaptureService>().SelectedCamera?.Id?.DeviceType?.Value), TimeSpan.FromSeconds(20));
             page.WaitForElement(".camera-preview-actions button:not([disabled])", TimeSpan.FromSeconds(20));

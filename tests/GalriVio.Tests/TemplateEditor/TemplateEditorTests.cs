@@ -96,9 +96,10 @@ public class TemplateEditorTests
         // The page's library loads the local templates once it is on screen.
         await Operator.Until(() => templates.AllLocalPhotoTemplates.Count > 0);
         page.Find(".te-browse-library").Click();
-        page.WaitForElement(".template-card:not(.browse-added)", TimeSpan.FromSeconds(20)).Click();
+        page.WaitForElement(".template-card:not(.browse-added)", TimeSpan.FromSeconds(20));
+        await page.InvokeAsync(() => page.Find(".template-card:not(.browse-added)").Click());
         // Added before the page offers to switch on the photo mode that the second event lacks.
-        page.FindAll(".modal-footer .btn-update-now")[^1].Click();
+        await page.InvokeAsync(() => page.FindAll(".modal-footer .btn-update-now")[^1].Click());
 
         Assert.Contains(templates.TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == second && j.TemplateLocalId == template);
     }
