@@ -30,13 +30,13 @@ public class DialogTests
         host.WaitForAssertion(() => Assert.Equal("Delete event", host.Find("h3").TextContent));
         Assert.Equal("Delete the event?", host.Find("p").TextContent);
         Assert.Equal(["Cancel", "Delete"], host.FindAll("button").Select(b => b.TextContent));
-        host.Find(".user-dialog-primary").Click();
+        await host.InvokeAsync(() => host.Find(".user-dialog-primary").Click());
         await first.WaitAsync(TimeSpan.FromSeconds(10));
 
         // The later dialog waited behind the first and is shown once it is answered.
         host.WaitForAssertion(() => Assert.Equal("Start App Error", host.Find("h3").TextContent));
         Assert.Equal(["OK"], host.FindAll("button").Select(b => b.TextContent));
-        host.Find(".user-dialog-primary").Click();
+        await host.InvokeAsync(() => host.Find(".user-dialog-primary").Click());
         await second.WaitAsync(TimeSpan.FromSeconds(10));
 
         Assert.Equal(["delete", "ok"], answers);
@@ -50,11 +50,11 @@ public class DialogTests
         using var web = ProgramServices.Web(sp);
         var layout = web.Render<SettingsLayout>(p => p.Add(l => l.Body, (RenderFragment)(_ => { })));
 
-        layout.Find(".user-menu").Click();
-        layout.FindAll(".user-dropdown-link").Single(b => b.TextContent == "Logout").Click();
+        await layout.InvokeAsync(() => layout.Find(".user-menu").Click());
+        await layout.InvokeAsync(() => layout.FindAll(".user-dropdown-link").Single(b => b.TextContent == "Logout").Click());
         layout.WaitForAssertion(() => Assert.Equal("Logout", layout.Find(".user-dialog h3").TextContent));
         Assert.Equal("Yes", layout.Find(".user-dialog-primary").TextContent);
-        layout.Find(".user-dialog-primary").Click();
+        await layout.InvokeAsync(() => layout.Find(".user-dialog-primary").Click());
 
         await Operator.Until(() => Application.Current!.Windows[0].Page is AuthShell);
         Assert.False(sp.GetRequiredService<GalriVio.Client.AuthLibrary.Interfaces.IAuthService>().IsLoggedin);

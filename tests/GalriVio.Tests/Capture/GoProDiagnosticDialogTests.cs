@@ -24,7 +24,7 @@ public class GoProDiagnosticDialogTests
         foreach (var (button, action) in new[] { (".gopro-retry", GoProDiagnosticAction.Retry), (".gopro-reconnect", GoProDiagnosticAction.ForceReconnect), (".gopro-skip", GoProDiagnosticAction.Skip) })
         {
             var wait = handle.WaitForUserActionAsync(CancellationToken.None);
-            dialog.Find(button).Click();
+            await dialog.InvokeAsync(() => dialog.Find(button).Click());
             Assert.Equal(action, await wait.WaitAsync(TimeSpan.FromSeconds(10)));
         }
 

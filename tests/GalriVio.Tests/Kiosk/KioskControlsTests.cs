@@ -38,7 +38,7 @@ public class KioskControlsTests
                 lockIcon.FindAll(".pin-input")[i].Input(pin[i].ToString());
         }
 
-        lockIcon.Find(".booth-lock").Click();
+        await lockIcon.InvokeAsync(() => lockIcon.Find(".booth-lock").Click());
         Enter("1357");
         lockIcon.WaitForAssertion(() => Assert.NotNull(lockIcon.Find(".pin-error")));
         Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);

@@ -35,9 +35,9 @@ public class ShootingReviewTests
         var first = page.WaitForElement(".review-overlay .review-photo img", TimeSpan.FromSeconds(30)).GetAttribute("src");
         // The guest steps aside: the camera now sees gold.
         File.WriteAllBytes(Path.Combine(lens, "frame.png"), File.ReadAllBytes(Path.Combine(ProgramServices.PictureFolder(SKColors.Gold), "frame.png")));
-        page.Find(".review-actions .retake").Click();
+        await page.InvokeAsync(() => page.Find(".review-actions .retake").Click());
         page.WaitForAssertion(() => Assert.NotEqual(first, page.Find(".review-overlay .review-photo img").GetAttribute("src")), TimeSpan.FromSeconds(30));
-        page.Find(".review-actions .use").Click();
+        await page.InvokeAsync(() => page.Find(".review-actions .use").Click());
 
         var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.Equal((SessionProcessStatus.Completed, SessionResultCode.Success), (result.ProcessStatus, result.ResultCode));

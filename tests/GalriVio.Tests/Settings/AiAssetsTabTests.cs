@@ -22,19 +22,20 @@ public class AiAssetsTabTests
         using var web = ProgramServices.Web(sp);
         var tab = web.Render<AiFaceSwapTab>();
 
-        Button(tab, l10n["CreateNewGallery"]).Click();
-        tab.Find(".modal .form-input").Input("Pirates");
-        Button(tab, l10n["CreateGallery"]).Click();
+        await Click(tab, l10n["CreateNewGallery"]);
+        await tab.InvokeAsync(() => tab.Find(".modal .form-input").Input("Pirates"));
+        await Click(tab, l10n["CreateGallery"]);
         tab.WaitForAssertion(() => Assert.Contains(tab.FindAll("h2"), h => h.TextContent == "Pirates"), TimeSpan.FromSeconds(30));
         var id = galleries.GalleriesOfCurrentEvent.Single(g => g.Title == "Pirates").LocalId;
 
-        Button(tab, l10n["DeleteGallery"]).Click();
+        await Click(tab, l10n["DeleteGallery"]);
         // Nothing is deleted before the answer; Cancel keeps the gallery.
         tab.WaitForElement(".modal-overlay");
-        Button(tab, l10n["Cancel"]).Click();
+        await Click(tab, l10n["Cancel"]);
         Assert.Contains(galleries.GalleriesOfCurrentEvent, g => g.LocalId == id);
-        Button(tab, l10n["DeleteGallery"]).Click();
-        tab.WaitForElement(".modal-footer .btn-purple").Click();
+        await Click(tab, l10n["DeleteGallery"]);
+        tab.WaitForElement(".modal-footer .btn-purple");
+        await tab.InvokeAsync(() => tab.Find(".modal-footer .btn-purple").Click());
 
         tab.WaitForAssertion(() => Assert.DoesNotContain(galleries.GalleriesOfCurrentEvent, g => g.LocalId == id), TimeSpan.FromSeconds(30));
         tab.WaitForAssertion(() => Assert.Empty(tab.FindAll(".modal-overlay")), TimeSpan.FromSeconds(10));
@@ -52,13 +53,15 @@ public class AiAssetsTabTests
         {
             using var web = ProgramServices.Web(sp);
             var tab = web.Render<AiEffectsTab>();
-            Button(tab, l10n["CreateNew"]).Click();
-            tab.WaitForElement("[data-tour=ae-background] select").Change("UploadImage");
+            await Click(tab, l10n["CreateNew"]);
+            tab.WaitForElement("[data-tour=ae-background] select");
+            await tab.InvokeAsync(() => tab.Find("[data-tour=ae-background] select").Change("UploadImage"));
 
-            tab.WaitForElement("[data-tour=ae-background] button").Click();
+            tab.WaitForElement("[data-tour=ae-background] button");
+            await tab.InvokeAsync(() => tab.Find("[data-tour=ae-background] button").Click());
             var image = tab.WaitForElement("[data-tour=ae-background] img", TimeSpan.FromSeconds(30));
             Assert.False(string.IsNullOrEmpty(image.GetAttribute("src")));
-            tab.FindAll("[data-tour=ae-background] button").Single(b => b.TextContent == l10n["Remove"]).Click();
+            await Click(tab, l10n["Remove"], "[data-tour=ae-background] button");
             tab.WaitForAssertion(() => Assert.Empty(tab.FindAll("[data-tour=ae-background] img")));
         }
         finally
@@ -67,6 +70,8 @@ public class AiAssetsTabTests
         }
     }
 
-    private static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> c, string text) where T : Microsoft.AspNetCore.Components.IComponent
-        => c.FindAll("button").Single(b => b.TextContent == text);
+    /// <summary>Finds the button by its text and clicks it in one turn of the renderer, which draws the tab again
+    /// as its data loads.</summary>
+    private static Task Click<T>(IRenderedComponent<T> c, string text, string buttons = "button") where T : Microsoft.AspNetCore.Components.IComponent
+        => c.InvokeAsync(() => c.FindAll(buttons).Single(b => b.TextContent == text).Click());
 }
