@@ -32,18 +32,22 @@ public class KioskControlsTests
         await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("PinCode", "2468");
         using var web = ProgramServices.Web(sp);
         var lockIcon = web.Render<DashboardButtonComponent>();
-        void Enter(string pin)
+        // Each digit is found and typed in one turn of the renderer: the panel draws itself again as it opens.
+        async Task Enter(string pin)
         {
             for (var i = 0; i < pin.Length; i++)
-                lockIcon.FindAll(".pin-input")[i].Input(pin[i].ToString());
+            {
+                var digit = i;
+                await lockIcon.InvokeAsync(() => lockIcon.FindAll(".pin-input")[digit].Input(pin[digit].ToString()));
+            }
         }
 
         await lockIcon.InvokeAsync(() => lockIcon.Find(".booth-lock").Click());
-        Enter("1357");
+        await Enter("1357");
         lockIcon.WaitForAssertion(() => Assert.NotNull(lockIcon.Find(".pin-error")));
         Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);
 
-        Enter("2468");
+        await Enter("2468");
         await Operator.Until(() => Application.Current!.Windows[0].Page is SettingsShell);
         Assert.Empty(lockIcon.FindAll(".pin-overlay"));
     }

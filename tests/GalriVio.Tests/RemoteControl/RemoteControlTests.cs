@@ -41,11 +41,11 @@ public class RemoteControlTests
 
     /// <summary>The operator switches on operator and guest control on the Remote Control page (/remotecontrol);
     /// the page shows the operator link's QR once the kiosk is connected.</summary>
-    private static AngleSharp.Dom.IElement SwitchOn(BunitContext web)
+    private static async Task<AngleSharp.Dom.IElement> SwitchOn(BunitContext web)
     {
         var page = web.Render<RemoteControlSettings>();
-        page.FindAll(".toggle-switch input")[0].Change(true);
-        page.FindAll(".toggle-switch input")[1].Change(true);
+        await page.InvokeAsync(() => page.FindAll(".toggle-switch input")[0].Change(true));
+        await page.InvokeAsync(() => page.FindAll(".toggle-switch input")[1].Change(true));
         return page.WaitForElement("img[alt=QR]", TimeSpan.FromSeconds(20));
     }
 
@@ -62,7 +62,7 @@ public class RemoteControlTests
         var pause = sp.GetRequiredService<AppPauseManager>();
         using var web = ProgramServices.Web(sp);
         // The operator scans the link's QR on the Remote Control page: the link's code joins the remote to this kiosk.
-        var operatorQr = SwitchOn(web);
+        var operatorQr = await SwitchOn(web);
         var channel = ChannelOf(sp);
         Assert.Equal(QrOf(api.Url + "pages/operator/" + channel, Color.Black, Color.White), operatorQr.GetAttribute("src"));
         await using var remote = await OperatorRemote.ConnectAsync(api, channel);
@@ -92,7 +92,7 @@ public class RemoteControlTests
         await using var api = await ApiStandInServer.StartAsync();
         var sp = await KioskAsync(api);
         using var web = ProgramServices.Web(sp);
-        SwitchOn(web);
+        await SwitchOn(web);
         await Operator.StartRunModeAsync(sp, "RunAsPhotoBooth");
         await using var remote = await OperatorRemote.ConnectAsync(api, ChannelOf(sp));
         var welcome = web.Render<WelcomeScreen>();

@@ -32,7 +32,8 @@ public class ShootingReviewTests
         using var web = ProgramServices.Web(sp);
         var page = web.Render<ShootingPage>();
 
-        var first = page.WaitForElement(".review-overlay .review-photo img", TimeSpan.FromSeconds(30)).GetAttribute("src");
+        string? first = null;
+        page.WaitForAssertion(() => first = page.Find(".review-overlay .review-photo img").GetAttribute("src"), TimeSpan.FromSeconds(30));
         // The guest steps aside: the camera now sees gold.
         File.WriteAllBytes(Path.Combine(lens, "frame.png"), File.ReadAllBytes(Path.Combine(ProgramServices.PictureFolder(SKColors.Gold), "frame.png")));
         await page.InvokeAsync(() => page.Find(".review-actions .retake").Click());

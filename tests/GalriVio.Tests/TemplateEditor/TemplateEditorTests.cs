@@ -57,21 +57,21 @@ public class TemplateEditorTests
         using var web = ProgramServices.Web(sp);
         web.JSInterop.Setup<int>("eval", "window.innerWidth").SetResult(1280);
         var page = web.Render<Templates>();
-        page.Find(".te-create-template").Click();
-        page.FindAll(".te-type-card")[0].Click();                // Photo
-        page.Find(".te-wizard-next").Click();
-        page.Find(".te-wizard-next").Click();                    // no library template to start from
-        page.Find("[data-format-id='6x4']").Click();
-        page.Find(".te-wizard-next").Click();
-        page.FindAll(".te-layout-card")[8].Click();              // Grid 2×2
-        page.Find(".te-wizard-next").Click();
-        page.Find(".te-wizard-create").Click();
+        await page.InvokeAsync(() => page.Find(".te-create-template").Click());
+        await page.InvokeAsync(() => page.FindAll(".te-type-card")[0].Click());                // Photo
+        await page.InvokeAsync(() => page.Find(".te-wizard-next").Click());
+        await page.InvokeAsync(() => page.Find(".te-wizard-next").Click());                    // no library template to start from
+        await page.InvokeAsync(() => page.Find("[data-format-id='6x4']").Click());
+        await page.InvokeAsync(() => page.Find(".te-wizard-next").Click());
+        await page.InvokeAsync(() => page.FindAll(".te-layout-card")[8].Click());              // Grid 2×2
+        await page.InvokeAsync(() => page.Find(".te-wizard-next").Click());
+        await page.InvokeAsync(() => page.Find(".te-wizard-create").Click());
 
         Assert.EndsWith("/templateeditor", web.Services.GetRequiredService<NavigationManager>().Uri);
         var canvas = web.Render<GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components.TemplateEditor>();
         Assert.Equal((1800, 1200), (editor.CanvasWidth, editor.CanvasHeight));
         Assert.Equal(4, canvas.FindAll(".te-layer").Count(e => editor.FindLayer(e.GetAttribute("data-layer-id")!)?.Type == "capture"));
-        await canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs());
+        await canvas.InvokeAsync(() => canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs()));
 
         var saved = int.Parse(editor.EditingTemplateId!);
         Assert.Contains(sp.GetRequiredService<TemplateService>().TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == eventId && j.TemplateLocalId == saved);
@@ -95,7 +95,7 @@ public class TemplateEditorTests
         var page = web.Render<Templates>();
         // The page's library loads the local templates once it is on screen.
         await Operator.Until(() => templates.AllLocalPhotoTemplates.Count > 0);
-        page.Find(".te-browse-library").Click();
+        await page.InvokeAsync(() => page.Find(".te-browse-library").Click());
         page.WaitForElement(".template-card:not(.browse-added)", TimeSpan.FromSeconds(20));
         await page.InvokeAsync(() => page.Find(".template-card:not(.browse-added)").Click());
         // Added before the page offers to switch on the photo mode that the second event lacks.
@@ -123,16 +123,16 @@ public class TemplateEditorTests
         using var web = ProgramServices.Web(sp);
         web.JSInterop.Setup<int>("eval", "window.innerWidth").SetResult(1280);
         var canvas = web.Render<TemplateEditorCanvas>();
-        canvas.Find(".te-add-btn").Click();
-        canvas.Find(".te-add-menu [data-layer-type=text]").Click();
-        canvas.Find("textarea.te-text-content").Change("HHHH");
-        canvas.Find("input.te-text-color").Change("#ff0000");
-        canvas.Find("input.te-font-size").Change("160");
-        canvas.Find("input.te-x").Change("100");
-        canvas.Find("input.te-y").Change("300");
-        canvas.Find("input.te-w").Change("800");
-        canvas.Find("input.te-h").Change("300");
-        await canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs());
+        await canvas.InvokeAsync(() => canvas.Find(".te-add-btn").Click());
+        await canvas.InvokeAsync(() => canvas.Find(".te-add-menu [data-layer-type=text]").Click());
+        await canvas.InvokeAsync(() => canvas.Find("textarea.te-text-content").Change("HHHH"));
+        await canvas.InvokeAsync(() => canvas.Find("input.te-text-color").Change("#ff0000"));
+        await canvas.InvokeAsync(() => canvas.Find("input.te-font-size").Change("160"));
+        await canvas.InvokeAsync(() => canvas.Find("input.te-x").Change("100"));
+        await canvas.InvokeAsync(() => canvas.Find("input.te-y").Change("300"));
+        await canvas.InvokeAsync(() => canvas.Find("input.te-w").Change("800"));
+        await canvas.InvokeAsync(() => canvas.Find("input.te-h").Change("300"));
+        await canvas.InvokeAsync(() => canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs()));
 
         var session = await Operator.RunSessionAsync(sp, SessionStartModeFormat.Photo);
         using var image = SKBitmap.Decode(sp.GetRequiredService<ImageProcessorLocalService>().GetByLocalId(Assert.Single(session.ResultMedias).LocalId).ResponseObject!.LocalPath);
