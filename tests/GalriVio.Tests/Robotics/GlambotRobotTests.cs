@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Net;
+using Bunit;
+using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
@@ -119,6 +121,42 @@ public class GlambotRobotTests
 
         await Assert.ThrowsAnyAsync<InvalidOperationException>(() => booth.Robotics.RunDataMovementAsync("sweep"));
         Assert.Contains(faults, f => f.Kind == RobotFaultKind.CommandRejected);
+    }
+
+    /// <summary>The FR5 runs the glambot's factory points (the Dobot's) as its driver sends them: the arm refuses the
+    /// first beyond its joint limits (HalfCircle's third, J4 97.5° past 85°) and the operator, on the settings, is
+    /// shown the fault.</summary>
+    [Fact]
+    public async Task The_fr5_stops_a_factory_movement_at_a_point_beyond_its_joint_limits_and_the_operator_is_shown_the_fault()
+    {
+        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        var savedAddress = Environment.GetEnvironmentVariable(AddressSetting);
+        Environment.SetEnvironmentVariable(AddressSetting, "127.0.0.1");
+        var robotOperator = Operator.Offline();
+        var sp = await robotOperator.StartWithOwnSignInAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.GlambotRobotArm);
+        var robotics = sp.GetRequiredService<IRoboticsService>();
+        try
+        {
+            await robotOperator.NewEventAsync(sp, "Glambot");
+            await robotics.SelectRobotAsync(RoboticsService.Fr5);
+            robotics.SetActive(true);
+            await Operator.Until(() => robotics.IsConnected, 30, "the arm to connect");
+            using var web = ProgramServices.Web(sp);
+            var dialogs = web.Render<UserDialogHost>();
+
+            sp.GetRequiredService<GlambotViewModel>().RunMovement(MovementType.HalfCircle);
+
+            dialogs.WaitForAssertion(() => Assert.Contains("MoveJ(-75.3088,", dialogs.Find(".user-dialog p").TextContent), TimeSpan.FromSeconds(30));
+            // The movement stopped where the refusal found it, before the refused point.
+            var points = GlambotDefaultSequences.PhotoBoothDefaults().Select(w => w.Joints).ToList();
+            await Operator.Until(() => !arm.Fairino.Motion.Moving, 30, "the arm to stop");
+            Assert.Contains(points.Take(2), p => p.SequenceEqual(arm.Fairino.Motion.Joints));
+        }
+        finally
+        {
+            robotics.SetActive(false);
+            Environment.SetEnvironmentVariable(AddressSetting, savedAddress);
+        }
     }
 
     [Theory]
