@@ -1,6 +1,7 @@
 using Bunit;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Extensions;
 using GalriVio.Client.AdAttributionLibrary.UI.MAUI.Extensions;
+using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.CommonLibrary.Helpers;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
@@ -44,7 +45,20 @@ internal static class ProgramServices
             IAsyncDisposable[] built;
             lock (Built) { built = Built.ToArray(); Built.Clear(); }
             _retired = built.Contains(_last) ? _last : _retired;
+            DismissDialogs(built);
             Dispose(built.Where(services => services != _retired));
+        }
+    }
+
+    /// <summary>A booth's dialogs close with it, as with the program's window: one left unanswered would hold the
+    /// program's one-dialog-at-a-time gate (process-wide) from the later tests' dialogs.</summary>
+    private static void DismissDialogs(IAsyncDisposable[] built)
+    {
+        var dialogs = built.OfType<IServiceProvider>().Select(services => services.GetService<BlazorUserDialogService>()).OfType<BlazorUserDialogService>().ToList();
+        for (int quiet = 0, turns = 0; quiet < 4 && turns < 200; turns++)
+        {
+            Thread.Sleep(25);
+            quiet = dialogs.Count(dialog => dialog.DismissActive(_ => true, "test ended")) > 0 ? 0 : quiet + 1;
         }
     }
 

@@ -140,7 +140,8 @@ public class GlambotRobotTests
             await robotOperator.NewEventAsync(sp, "Glambot");
             await robotics.SelectRobotAsync(RoboticsService.Fr5);
             robotics.SetActive(true);
-            await Operator.Until(() => robotics.IsConnected, 30, "the arm to connect");
+            // Ready: connected, switched to automatic and enabled, before the operator presses the button.
+            await Operator.Until(() => robotics.ConnectionState == RobotConnectionState.Ready, 30, "the arm to be ready");
             using var web = ProgramServices.Web(sp);
             var dialogs = web.Render<UserDialogHost>();
 
