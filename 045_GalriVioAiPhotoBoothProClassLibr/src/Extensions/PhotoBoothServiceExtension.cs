@@ -801,6 +801,7 @@ public static class PhotoBoothServiceExtension
 
         // Robotics Library
         builder.Services.AddRoboticsLibrary<RoboticsService>();
+        builder.Services.AddSingleton<ICaptureCountdownObserver, RoboticsCaptureCountdownObserver>();
 
         // GoPro camera support
         builder.Services.AddGoProCameraUI();

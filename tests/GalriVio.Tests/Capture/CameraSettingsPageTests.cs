@@ -1,6 +1,8 @@
 using Bunit;
 using GalriVio.Client.CaptureLibrary.Interfaces;
 using GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.Pages;
+using GalriVio.Client.FoundationLibrary.UI.MAUI.Models;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 
@@ -34,6 +36,8 @@ public class CameraSettingsPageTests
             // The shot is shown in the preview, and the test shot offers its retake.
             page.WaitForAssertion(() => Assert.Single(web.JSInterop.Invocations, i => i.Identifier == "CameraManager.showCapture"), TimeSpan.FromSeconds(30));
             page.WaitForElement(".camera-preview-actions .btn-outline");
+            // A shot that was taken ends with no warning that no photo was produced.
+            Assert.DoesNotContain(sp.GetRequiredService<ToastService>().Toasts, t => t.Type == ToastType.Warning);
         }
         finally
         {

@@ -1,9 +1,12 @@
+using Bunit;
 using GalriVio.Client.PaymentLibrary.Enums;
+using GalriVio.Client.PaymentLibrary.UI.MAUI.Blazor.Pages;
 using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -28,5 +31,25 @@ public class SessionPaymentTests
 
         Assert.Equal(8, session.CurrentResult?.PaymentOptions.SessionPrice);
         Assert.True(session.IsStartScreenPaymentNeeded, "the capture flow would skip the payment page");
+    }
+
+    /// <summary>The session settings' QR payments tab: QR payments switched on and a print price typed there; the tab
+    /// opened again shows the price it saved.</summary>
+    [Fact]
+    public async Task A_price_typed_on_the_payments_tab_is_shown_when_the_tab_opens_again()
+    {
+        var op = Operator.Offline();
+        var sp = await op.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        await op.NewEventAsync(sp, "Paid");
+        var printPrice = sp.GetRequiredService<SettingsL10n>()["PrintPrice"];
+        using var web = ProgramServices.Web(sp);
+        var tab = web.Render<SessionSettingsPaymentsTab>();
+        await tab.InvokeAsync(() => tab.Find(".toggle-switch input").Change(true));
+        tab.WaitForElement(".form-group");
+        await tab.InvokeAsync(() => tab.FindAll(".form-group").Single(g => g.TextContent.StartsWith(printPrice)).QuerySelector("input")!.Input("2.50"));
+        await web.DisposeComponentsAsync();
+
+        var again = web.Render<SessionSettingsPaymentsTab>();
+        Assert.Equal("2.50", again.FindAll(".form-group").Single(g => g.TextContent.StartsWith(printPrice)).QuerySelector("input")!.GetAttribute("value"));
     }
 }

@@ -5,19 +5,25 @@ using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.CommonLibrary.Interfaces;
 using GalriVio.Client.CommonLibrary.Models;
+using GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Pages;
 using GalriVio.Client.RoboticsLibrary.Abstractions.Interfaces;
 using GalriVio.Client.RoboticsLibrary.Abstractions.Models;
 using GalriVio.Client.RoboticsLibrary.Interfaces;
 using GalriVio.Client.RoboticsLibrary.Models;
 using GalriVio.Client.RoboticsLibrary.Services;
+using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.Pages;
 using GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.LicensingLibrary.Core;
+using GalriVio.SessionManagementLibrary.Core.Models.Dto;
 using Microsoft.Extensions.DependencyInjection;
 using RobotArm;
+using SkiaSharp;
 
 namespace GalriVio.Tests.Robotics;
 
@@ -143,6 +149,8 @@ public class GlambotRobotTests
             // Ready: connected, switched to automatic and enabled, before the operator presses the button.
             await Operator.Until(() => robotics.ConnectionState == RobotConnectionState.Ready, 30, "the arm to be ready");
             using var web = ProgramServices.Web(sp);
+            var page = web.Render<GlambotSettings>();
+            page.WaitForAssertion(() => Assert.Equal("Connected", page.Find(".glambot-badge").TextContent));
             var dialogs = web.Render<UserDialogHost>();
 
             sp.GetRequiredService<GlambotViewModel>().RunMovement(MovementType.HalfCircle);
@@ -152,6 +160,41 @@ public class GlambotRobotTests
             var points = GlambotDefaultSequences.PhotoBoothDefaults().Select(w => w.Joints).ToList();
             await Operator.Until(() => !arm.Fairino.Motion.Moving, 30, "the arm to stop");
             Assert.Contains(points.Take(2), p => p.SequenceEqual(arm.Fairino.Motion.Joints));
+        }
+        finally
+        {
+            robotics.SetActive(false);
+            Environment.SetEnvironmentVariable(AddressSetting, savedAddress);
+        }
+    }
+
+    /// <summary>A guest's session at a glambot event through the shooting page (template, countdown, capture): the
+    /// countdown runs the event's selected movement on the arm to its last point.</summary>
+    [Fact]
+    public async Task A_glambot_guest_session_runs_the_events_selected_movement_on_the_arm()
+    {
+        using var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        var savedAddress = Environment.GetEnvironmentVariable(AddressSetting);
+        Environment.SetEnvironmentVariable(AddressSetting, "127.0.0.1");
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
+        var sp = await Operator.Offline().StartWithOwnSignInAsync(ProgramServices.NewFolder(), LicenseFeatureKeys.GlambotRobotArm);
+        var robotics = sp.GetRequiredService<IRoboticsService>();
+        try
+        {
+            var events = sp.GetRequiredService<EventManagementService>();
+            events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Glambot" }, EventTypeSelection = new EventTypeSelection { Glambot = true } }, "")!.LocalId);
+            await Operator.OpenWebcamAsync(sp);
+            await robotics.SaveMovementTableAsync(new RobotMovementTable { Movements = { new RobotMovement("sweep", "Sweep", Sweep.Select(j => new JointWaypoint(j, 50, 50)).ToList()) } });
+            robotics.SetActive(true);
+            await Operator.Until(() => robotics.IsConnected, 30, "the arm to connect");
+            var (templates, session) = (sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
+            await Operator.Until(() => templates.VideoCaptureGifTemplatesOfCurrentEvent.Count > 0, 20, "the event's templates");
+            session.StartNewSession(SessionStartModeFormat.Video);
+            session.SetTemplateByJuncId(Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId);
+            using var web = ProgramServices.Web(sp);
+            web.Render<ShootingPage>();
+
+            await Operator.Until(() => !arm.Dobot.Motion.Moving && arm.Dobot.Motion.Joints.SequenceEqual(Sweep[^1]), 60, "the arm to end at the movement's last point");
         }
         finally
         {

@@ -43,8 +43,9 @@ public class TemplateEditorTests
         Assert.Equal(("Title", "text", 120d, 80d, 400d, 90d), (back.Name, back.Type, back.X, back.Y, back.Width, back.Height));
     }
 
-    /// <summary>A photo template made with the templates page's wizard (6×4, the 2×2 grid): the editor opens on its
-    /// four photo slots, and saved by the back button it is one of the event's templates.</summary>
+    /// <summary>A photo template made with the templates page's wizard (6×4, the 2×2 grid, the Neon style): the editor
+    /// opens on its four photo slots and the style's glow border, a rectangle without fill, drawn as its border alone;
+    /// saved by the back button it is one of the event's templates.</summary>
     [Fact]
     public async Task A_template_made_with_the_wizard_opens_in_the_editor_and_is_saved_into_the_event()
     {
@@ -65,12 +66,16 @@ public class TemplateEditorTests
         await page.InvokeAsync(() => page.Find(".te-wizard-next").Click());
         await page.InvokeAsync(() => page.FindAll(".te-layout-card")[8].Click());              // Grid 2×2
         await page.InvokeAsync(() => page.Find(".te-wizard-next").Click());
+        await page.InvokeAsync(() => page.FindAll(".te-style-section .te-type-card").Single(c => c.TextContent == "Neon").Click());
         await page.InvokeAsync(() => page.Find(".te-wizard-create").Click());
 
         Assert.EndsWith("/templateeditor", web.Services.GetRequiredService<NavigationManager>().Uri);
         var canvas = web.Render<GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components.TemplateEditor>();
         Assert.Equal((1800, 1200), (editor.CanvasWidth, editor.CanvasHeight));
         Assert.Equal(4, canvas.FindAll(".te-layer").Count(e => editor.FindLayer(e.GetAttribute("data-layer-id")!)?.Type == "capture"));
+        var glow = canvas.Find("#layer-" + editor.Layers.Single(l => l.Name == "Glow Border").Id);
+        Assert.Empty(glow.Children);
+        Assert.Contains("box-shadow", glow.GetAttribute("style"));
         await canvas.InvokeAsync(() => canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs()));
 
         var saved = int.Parse(editor.EditingTemplateId!);

@@ -45,6 +45,7 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
     private readonly FileTypeMauiMapper? _fileTypeMapper;
     private readonly BlazorMediaHelperService? _mediaServer;
     private readonly TemplateRuntimeLayerBuilder? _templateBuilder;
+    private readonly IEnumerable<ICaptureCountdownObserver> _countdownObservers;
 
     private IJSRuntime? _js;
     private Func<Task>? _playContinueVideo;
@@ -73,7 +74,8 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
         RemoteGuestMediaService? guestMedia = null,
         FileTypeMauiMapper? fileTypeMapper = null,
         BlazorMediaHelperService? mediaServer = null,
-        TemplateService? templateService = null)
+        TemplateService? templateService = null,
+        IEnumerable<ICaptureCountdownObserver>? countdownObservers = null)
     {
         _settings = settings;
         _session = session;
@@ -86,6 +88,7 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
         _guestMedia = guestMedia;
         _fileTypeMapper = fileTypeMapper;
         _mediaServer = mediaServer;
+        _countdownObservers = countdownObservers ?? [];
         if (templateService != null && mediaServer != null)
             _templateBuilder = new TemplateRuntimeLayerBuilder(templateService, mediaServer);
 
@@ -648,9 +651,10 @@ public sealed class ShootingPageBlazorViewModel : IDisposable
         _ => "11.3vw"
     };
 
-    /// <summary>Geri sayım başladı: kamera sıfırdaki çekime hazırlanır.</summary>
+    /// <summary>Geri sayım başladı: gözlemcilere (robot) bildirilir, kamera sıfırdaki çekime hazırlanır.</summary>
     public void MainCountdown_CountDownStarted(object sender, double seconds, CancellationToken ct)
     {
+        foreach (var observer in _countdownObservers) observer.OnCaptureCountdownStarted(seconds);
         var cam = _capture?.SelectedCamera;
         if (cam == null) return;
         var until = TimeSpan.FromSeconds(Math.Max(0, seconds));

@@ -154,10 +154,10 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
             _testShotWatchdog?.Cancel();
             _testShotWatchdog = new CancellationTokenSource();
             var watchdogToken = _testShotWatchdog.Token;
-            _ = Task.Delay(TimeSpan.FromSeconds(65), watchdogToken).ContinueWith(_ =>
+            _ = Task.Delay(TimeSpan.FromSeconds(65), watchdogToken).ContinueWith(t =>
             {
-                // Does nothing if the shot has already ended by another path.
-                if (!IsTakingShot) return;
+                // Does nothing if the watchdog was cancelled or the shot has already ended by another path.
+                if (t.IsCanceled || !IsTakingShot) return;
                 IsTakingShot = false;
                 ShowCountdownOverlay = false;
                 ShowRetakeButton = true;

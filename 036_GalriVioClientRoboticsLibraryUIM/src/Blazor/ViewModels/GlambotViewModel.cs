@@ -87,14 +87,14 @@ public class GlambotViewModel : ObservableObject, IDisposable
         RobotConnectionState.Disconnected => "Disconnected",
         RobotConnectionState.Searching => "Searching...",
         RobotConnectionState.Connecting => "Connecting...",
-        RobotConnectionState.Connected => "Connected",
+        RobotConnectionState.Connected or RobotConnectionState.Ready => "Connected",
         RobotConnectionState.Error => "Error",
         _ => "Disconnected"
     };
 
     public string ConnectionStatusCssClass => ConnectionState switch
     {
-        RobotConnectionState.Connected => "status-green",
+        RobotConnectionState.Connected or RobotConnectionState.Ready => "status-green",
         RobotConnectionState.Searching or RobotConnectionState.Connecting => "status-amber",
         RobotConnectionState.Error => "status-red",
         _ => "status-gray"
@@ -104,7 +104,7 @@ public class GlambotViewModel : ObservableObject, IDisposable
 
     public bool IsSearching => ConnectionState == RobotConnectionState.Searching;
 
-    public bool ShowClearError => ConnectionState is RobotConnectionState.Connected or RobotConnectionState.Error;
+    public bool ShowClearError => ConnectionState is RobotConnectionState.Connected or RobotConnectionState.Ready or RobotConnectionState.Error;
 
     /// <summary>
     /// The exposed start is the stored value plus 0.5 (stored 1.0 shows as 1.5), and the end is the

@@ -241,7 +241,8 @@ public partial class TemplateEditorCanvas
 
     /// <summary>
     /// What a layer shows inside its box: its image or video when it has one, its text for text
-    /// layers, otherwise its fill (or, with none, the type's gradient) with the type name.
+    /// layers, nothing for a shape or colour layer without fill, otherwise its fill (or, with none,
+    /// the type's gradient) with the type name.
     /// </summary>
     private void RenderLayerContent(RenderTreeBuilder builder, TemplateLayer lyr, double zoom)
     {
@@ -274,6 +275,10 @@ public partial class TemplateEditorCanvas
             builder.AddContent(10, lyr.Type == "leadanswer" && int.TryParse(lyr.SelectedLeadAnswerNumber.Replace("Answer", ""), out var n)
                 ? GetLeadAnswerLabel(n) : lyr.TextContent);
             builder.CloseElement();
+        }
+        else if (lyr.Type is "shape" or "color" && (IsNoFill(lyr) || string.IsNullOrEmpty(lyr.Fill?.Color1)))
+        {
+            // A shape or colour layer with no fill is see-through: only its border, drawn on its box, shows.
         }
         else
         {

@@ -47,11 +47,9 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "settings-section");
-        Label(builder, L10n["QRPayments"]);
+        Section(builder, L10n["QRPayments"]);
         Switch(builder, ViewModel.QrPaymentsEnabled, v => ViewModel.QrPaymentsEnabled = v);
-        builder.CloseElement();
+        EndSection(builder);
 
         if (ViewModel.QrPaymentsEnabled)
         {
@@ -66,9 +64,7 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
     private void BuildProvider(RenderTreeBuilder builder)
     {
         builder.OpenRegion(0);
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "settings-section");
-        Label(builder, L10n["PaymentProvider"]);
+        Section(builder, L10n["PaymentProvider"]);
         Choices(builder, new[] { "Stripe", PaymentProviders.GalriVio },
             v => string.Equals(ViewModel.SelectedProvider, v, StringComparison.OrdinalIgnoreCase),
             v => ViewModel.SelectedProvider = v, v => v);
@@ -80,7 +76,8 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
         }
         else
         {
-            Label(builder, L10n["ConnectionMethod"]);
+            EndSection(builder);
+            Section(builder, L10n["ConnectionMethod"]);
             Choices(builder, new[] { SessionSettingsPaymentsViewModel.ConnectionModeOAuth, SessionSettingsPaymentsViewModel.ConnectionModeManual },
                 v => ViewModel.ConnectionMode == v, v => ViewModel.ConnectionMode = v, v => L10n[v]);
 
@@ -110,35 +107,37 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
                 });
             }
             if (ViewModel.ShowStatus && !string.IsNullOrEmpty(ViewModel.ConnectionError))
-                Error(builder, ViewModel.ConnectionError);
+                Error(builder, L10n[ViewModel.ConnectionError]);
         }
 
-        Label(builder, L10n["Currency"]);
-        builder.OpenElement(5, "select");
-        builder.AddAttribute(6, "class", "settings-select");
-        builder.AddAttribute(7, "value", ViewModel.Currency);
-        builder.AddAttribute(8, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
+        EndSection(builder);
+        Section(builder, L10n["Currency"]);
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", "select-wrapper");
+        builder.OpenElement(7, "select");
+        builder.AddAttribute(8, "class", "form-select");
+        builder.AddAttribute(9, "value", ViewModel.Currency);
+        builder.AddAttribute(10, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
             e => ViewModel.Currency = e.Value?.ToString() ?? ViewModel.Currency));
         foreach (var code in Enum.GetNames<SupportedCurrency>())
         {
-            builder.OpenElement(9, "option");
-            builder.AddAttribute(10, "value", code);
-            builder.AddContent(11, code);
+            builder.OpenElement(11, "option");
+            builder.AddAttribute(12, "value", code);
+            builder.AddContent(13, code);
             builder.CloseElement();
         }
         builder.CloseElement();
+        builder.CloseElement();
         if (ViewModel.PlatformCurrencyUnsupported)
             Error(builder, L10n["UnsupportedCurrency"]);
-        builder.CloseElement();
+        EndSection(builder);
         builder.CloseRegion();
     }
 
     private void BuildPricing(RenderTreeBuilder builder)
     {
         builder.OpenRegion(0);
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "settings-section");
-        Label(builder, L10n["PaymentOptions"]);
+        Section(builder, L10n["PaymentOptions"]);
         Choices(builder, PricingOptions, v => ViewModel.PaymentOption == v, v => ViewModel.PaymentOption = v, v => L10n[v]);
         Choices(builder, TimingOptions, v => ViewModel.WhenToRequestPayment == v, v => ViewModel.WhenToRequestPayment = v, v => L10n[v]);
 
@@ -146,20 +145,21 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
         bool sellsDownload = ViewModel.PaymentOption != SessionSettingsPaymentsViewModel.PricingPrintOnly;
         if (sellsPrint)
         {
-            Entry(builder, "Print", ViewModel.PrintProductName, v => ViewModel.PrintProductName = v);
-            Entry(builder, L10n["PrintPrice"] + " (" + ViewModel.CurrencySymbol + ")", ViewModel.PrintPrice, v => ViewModel.PrintPrice = v);
+            Entry(builder, "Print", ViewModel.PrintProductName, v => ViewModel.PrintProductName = v, "PrintProductName");
+            Entry(builder, L10n["PrintPrice"] + " (" + ViewModel.CurrencySymbol + ")", ViewModel.PrintPrice, v => ViewModel.PrintPrice = v, "PrintPrice");
             Entry(builder, L10n["PrintMinimumPaymentCount"], ViewModel.PrintMinimumPaymentCount.ToString(),
-                v => { if (int.TryParse(v, out var n)) ViewModel.PrintMinimumPaymentCount = n; });
+                v => { if (int.TryParse(v, out var n)) ViewModel.PrintMinimumPaymentCount = n; }, "PrintMinimumPaymentCount");
         }
         if (sellsDownload)
         {
-            Entry(builder, "Download", ViewModel.DownloadProductName, v => ViewModel.DownloadProductName = v);
-            Entry(builder, L10n["DownloadPrice"] + " (" + ViewModel.CurrencySymbol + ")", ViewModel.DownloadPrice, v => ViewModel.DownloadPrice = v);
+            Entry(builder, "Download", ViewModel.DownloadProductName, v => ViewModel.DownloadProductName = v, "DownloadProductName");
+            Entry(builder, L10n["DownloadPrice"] + " (" + ViewModel.CurrencySymbol + ")", ViewModel.DownloadPrice, v => ViewModel.DownloadPrice = v, "DownloadPrice");
         }
+        EndSection(builder);
 
-        Label(builder, L10n["WatermarkTitle"], L10n["WatermarkDesc"]);
+        Section(builder, L10n["WatermarkTitle"], L10n["WatermarkDesc"]);
         Switch(builder, ViewModel.WatermarkEnabled, v => ViewModel.WatermarkEnabled = v);
-        builder.CloseElement();
+        EndSection(builder);
         builder.CloseRegion();
     }
 
@@ -167,9 +167,7 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
     {
         if (!ViewModel.IsCardReaderAvailable) return;
         builder.OpenRegion(0);
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "settings-section");
-        Label(builder, L10n["MakePayment"], L10n["MakePaymentDesc"]);
+        Section(builder, L10n["MakePayment"], L10n["MakePaymentDesc"]);
         Switch(builder, ViewModel.CardReaderEnabled, v => ViewModel.CardReaderEnabled = v);
         if (ViewModel.CardReaderEnabled)
         {
@@ -217,7 +215,7 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
                     Error(builder, L10n[ViewModel.LoadReadersErrorKey]);
             }
         }
-        builder.CloseElement();
+        EndSection(builder);
         builder.CloseRegion();
     }
 
@@ -225,14 +223,23 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
     {
         builder.OpenRegion(0);
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "modal-overlay");
+        builder.AddAttribute(1, "class", "modal-overlay open");
         builder.OpenElement(2, "div");
-        builder.AddAttribute(3, "class", "modal-content");
-        Label(builder, L10n["ConnectionSettings"]);
+        builder.AddAttribute(3, "class", "modal");
+        builder.OpenElement(6, "div");
+        builder.AddAttribute(7, "class", "modal-header");
+        builder.OpenElement(8, "div");
+        builder.AddAttribute(9, "class", "modal-title");
+        builder.AddContent(10, L10n["ConnectionSettings"]);
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.OpenElement(11, "div");
+        builder.AddAttribute(12, "class", "modal-form");
         Entry(builder, "Account ID", ViewModel.ModalAccountId, v => ViewModel.ModalAccountId = v);
         Entry(builder, "Secret Key", ViewModel.ModalSecretKey, v => ViewModel.ModalSecretKey = v);
         if (!string.IsNullOrEmpty(ViewModel.ManualConnectErrorKey))
             Error(builder, L10n[ViewModel.ManualConnectErrorKey]);
+        builder.CloseElement();
         builder.OpenElement(4, "div");
         builder.AddAttribute(5, "class", "modal-footer");
         Button(builder, L10n["Cancel"], false, () =>
@@ -245,6 +252,22 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseRegion();
+    }
+
+    /// <summary>Opens a settings section: its label, then the column of its fields, which EndSection closes.</summary>
+    private static void Section(RenderTreeBuilder builder, string title, string? description = null)
+    {
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "settings-section");
+        Label(builder, title, description);
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "settings-cards");
+    }
+
+    private static void EndSection(RenderTreeBuilder builder)
+    {
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     private static void Label(RenderTreeBuilder builder, string title, string? description = null)
@@ -289,13 +312,15 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
         builder.CloseRegion();
     }
 
-    private void Entry(RenderTreeBuilder builder, string label, string value, Action<string> changed)
+    /// <summary>A text field; with the setting's key it shows the stored value, as the settings pages' fields do.</summary>
+    private void Entry(RenderTreeBuilder builder, string label, string value, Action<string> changed, string key = "")
     {
         builder.OpenRegion(0);
         builder.OpenComponent<EntrySettingComponent>(0);
         builder.AddComponentParameter(1, "Label", label);
         builder.AddComponentParameter(2, "DefaultValue", value);
         builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<string>(this, changed));
+        builder.AddComponentParameter(4, "Key", key);
         builder.CloseComponent();
         builder.CloseRegion();
     }
