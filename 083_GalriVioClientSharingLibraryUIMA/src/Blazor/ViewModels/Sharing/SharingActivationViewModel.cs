@@ -24,8 +24,8 @@ public class SharingActivationViewModel : ObservableObject, IDisposable
     public ColorRowModel[] ColorRows { get; } = new[]
     {
         new ColorRowModel("BackgroundColor", "EventMicroSiteBackgroundColor") { Entry = new ColorSettingEntry { Color1 = "#3E1C96", Color2 = "#0C0A1D", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Radial } },
-        new ColorRowModel("PrimaryText", "EventMicroSiteMainTextColor") { Entry = new ColorSettingEntry { Color1 = "#B692F6", Color2 = "#F43F5E", FillType = ColorFillType.Solid } },
-        new ColorRowModel("SecondaryText", "EventMicroSiteSecondaryTextColor") { Entry = new ColorSettingEntry { Color1 = "#F9A8D4", Color2 = "#F79009", FillType = ColorFillType.Solid } },
+        new ColorRowModel("Primary", "EventMicroSiteMainTextColor") { Entry = new ColorSettingEntry { Color1 = "#B692F6", Color2 = "#F43F5E", FillType = ColorFillType.Solid } },
+        new ColorRowModel("Secondary", "EventMicroSiteSecondaryTextColor") { Entry = new ColorSettingEntry { Color1 = "#F9A8D4", Color2 = "#F79009", FillType = ColorFillType.Solid } },
         new ColorRowModel("ButtonBG", "EventMicroSiteButtonBGColor") { Entry = new ColorSettingEntry { Color1 = "#9E77ED", Color2 = "#6941C6", FillType = ColorFillType.Gradient, GradientType = ColorGradientType.Linear } },
         new ColorRowModel("ButtonText", "EventMicroSiteButtonTextColor") { Entry = new ColorSettingEntry { Color1 = "#FFFFFF", Color2 = "#E4E7EC", FillType = ColorFillType.Solid } },
         new ColorRowModel("CountdownColor", "EventMicroSiteCountdownColor") { Entry = new ColorSettingEntry { Color1 = "#F472B6", Color2 = "#7F56D9", FillType = ColorFillType.Solid } },

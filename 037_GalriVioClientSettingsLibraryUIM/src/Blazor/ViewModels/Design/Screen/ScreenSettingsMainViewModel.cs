@@ -43,8 +43,8 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.Scree
         public ColorRowModel[] ColorRows { get; } = new[]
         {
             new ColorRowModel("BackgroundColor", "UIColorsBackground") { Entry = new ColorSettingEntry { Color1="#3E1C96", Color2="#0C0A1D", FillType=ColorFillType.Gradient, GradientType=ColorGradientType.Radial } },
-            new ColorRowModel("PrimaryText", "UIColorsPrimary") { Entry = new ColorSettingEntry { Color1="#B692F6", Color2="#F43F5E", FillType=ColorFillType.Solid } },
-            new ColorRowModel("SecondaryText", "UIColorsSecondary") { Entry = new ColorSettingEntry { Color1="#F9A8D4", Color2="#F79009", FillType=ColorFillType.Solid } },
+            new ColorRowModel("Primary", "UIColorsPrimary") { Entry = new ColorSettingEntry { Color1="#B692F6", Color2="#F43F5E", FillType=ColorFillType.Solid } },
+            new ColorRowModel("Secondary", "UIColorsSecondary") { Entry = new ColorSettingEntry { Color1="#F9A8D4", Color2="#F79009", FillType=ColorFillType.Solid } },
             new ColorRowModel("ButtonBG", "UIColorsButtonBG") { Entry = new ColorSettingEntry { Color1="#9E77ED", Color2="#6941C6", FillType=ColorFillType.Gradient, GradientType=ColorGradientType.Linear } },
             new ColorRowModel("ButtonText", "UIColorsButtonText") { Entry = new ColorSettingEntry { Color1="#FFFFFF", Color2="#E4E7EC", FillType=ColorFillType.Solid } },
             new ColorRowModel("CountdownColor", "UIColorsCountdown") { Entry = new ColorSettingEntry { Color1="#F472B6", Color2="#7F56D9", FillType=ColorFillType.Solid } },

@@ -252,7 +252,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
                 GradientType = ColorGradientType.Radial,
             },
         },
-        new ColorRowModel("PrimaryText", "MicroSiteMainTextColor")
+        new ColorRowModel("Primary", "MicroSiteMainTextColor")
         {
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
@@ -260,7 +260,7 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
                 FillType = ColorFillType.Solid,
             },
         },
-        new ColorRowModel("SecondaryText", "MicroSiteSecondaryTextColor")
+        new ColorRowModel("Secondary", "MicroSiteSecondaryTextColor")
         {
             Entry = new GalriVio.UserDataLibrary.Core.Models.SettingsEntry.ColorSettingEntry
             {
