@@ -1,9 +1,9 @@
 using System.ComponentModel;
 using GalriVio.AiPhotoBoothProClassLibrary.Settings;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
 
 namespace GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Blazor.EventSettings;
 
@@ -34,18 +34,12 @@ public class EventSettingsMode : ComponentBase, IDisposable
         builder.CloseElement();
         builder.OpenElement(7, "div");
         builder.AddAttribute(8, "class", "settings-cards");
-        foreach (var mode in ViewModel.Modes)
-        {
-            var selected = mode == ViewModel.SelectedMode;
-            var locked = ViewModel.IsLocked(mode);
-            builder.OpenElement(9, "button");
-            builder.SetKey(mode);
-            builder.AddAttribute(10, "class", "settings-card" + (selected ? " selected" : "") + (locked ? " locked" : ""));
-            builder.AddAttribute(11, "disabled", !ViewModel.IsEventSelected);
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewModel.SelectModeAsync(mode)));
-            builder.AddContent(13, EventSettingsModeViewModel.Label(mode));
-            builder.CloseElement();
-        }
+        builder.OpenComponent<OptionPickerComponent>(9);
+        builder.AddComponentParameter(10, "Value", ViewModel.SelectedMode.ToString());
+        builder.AddComponentParameter(11, "ValueChanged", EventCallback.Factory.Create<string>(this, v => ViewModel.SelectModeAsync(Enum.Parse<BoothMode>(v))));
+        builder.AddComponentParameter(12, "Options", ViewModel.Modes.Select(m => new OptionPickerComponent.OptionItem(EventSettingsModeViewModel.Label(m), m.ToString())).ToList());
+        builder.AddComponentParameter(13, "Disabled", !ViewModel.IsEventSelected);
+        builder.CloseComponent();
         builder.CloseElement();
         builder.CloseElement();
     }

@@ -51,19 +51,37 @@ public class EventWizardBoothModesStep : ComponentBase, IDisposable
         var selection = ViewModel.EventTypeSelection;
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "settings-cards");
+        // The option picker's rows (070 ControlStyles), one switch each, as several modes can be on.
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "pos-options");
         foreach (var (mode, label) in BoothModeCatalog.All)
         {
             var on = BoothModeCatalog.IsSelected(selection, mode);
             var disabled = !on && BoothModeCatalog.IsDisabled(selection, mode);
-            builder.OpenElement(2, "button");
+            builder.OpenElement(4, "div");
             builder.SetKey(mode);
-            builder.AddAttribute(3, "class", "settings-card" + (on ? " selected" : "") + (IsLocked(mode) ? " locked" : ""));
-            builder.AddAttribute(4, "data-mode", mode);
-            builder.AddAttribute(5, "disabled", disabled);
-            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Toggle(mode)));
-            builder.AddContent(7, label);
+            builder.AddAttribute(5, "class", "pos-opt-item");
+            builder.AddAttribute(6, "data-mode", mode);
+            // A mode that cannot be turned on is dimmed as the option picker dims itself.
+            builder.AddAttribute(7, "style", disabled ? "opacity: 0.4; pointer-events: none;" : null);
+            builder.OpenElement(8, "label");
+            builder.AddAttribute(9, "class", "toggle-switch");
+            builder.OpenElement(10, "input");
+            builder.AddAttribute(11, "type", "checkbox");
+            builder.AddAttribute(12, "checked", on);
+            builder.AddAttribute(13, "disabled", disabled);
+            builder.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Toggle(mode)));
+            builder.AddEventPreventDefaultAttribute(15, "onclick", true);
+            builder.CloseElement();
+            builder.AddMarkupContent(16, "<span class=\"toggle-slider\"></span>");
+            builder.CloseElement();
+            builder.OpenElement(17, "span");
+            builder.AddAttribute(18, "class", "pos-opt-label");
+            builder.AddContent(19, label);
+            builder.CloseElement();
             builder.CloseElement();
         }
+        builder.CloseElement();
         builder.CloseElement();
     }
 

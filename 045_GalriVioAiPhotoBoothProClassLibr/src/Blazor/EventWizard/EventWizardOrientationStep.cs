@@ -1,10 +1,10 @@
 using System.ComponentModel;
 using GalriVio.Client.SettingsLibrary.Enums;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.EventManagement;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
 
 namespace GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Blazor.EventWizard;
 
@@ -39,15 +39,11 @@ public class EventWizardOrientationStep : ComponentBase, IDisposable
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "settings-cards");
-        foreach (var (value, labelKey) in Options)
-        {
-            builder.OpenElement(2, "button");
-            builder.SetKey(value);
-            builder.AddAttribute(3, "class", "settings-card" + (ViewModel.SelectedOrientation == value ? " selected" : ""));
-            builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewModel.SetOrientation(value)));
-            builder.AddContent(5, L10n[labelKey]);
-            builder.CloseElement();
-        }
+        builder.OpenComponent<OptionPickerComponent>(2);
+        builder.AddComponentParameter(3, "Value", ViewModel.SelectedOrientation.ToString());
+        builder.AddComponentParameter(4, "ValueChanged", EventCallback.Factory.Create<string>(this, v => ViewModel.SetOrientation(Enum.Parse<OutputOrientation>(v))));
+        builder.AddComponentParameter(5, "Options", Options.Select(o => new OptionPickerComponent.OptionItem(L10n[o.LabelKey], o.Value.ToString())).ToList());
+        builder.CloseComponent();
         builder.CloseElement();
     }
 

@@ -28,28 +28,28 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
    Token'lar TokenStyles'tan gelir; bu dosyadan once TokenStyles render edilmeli. */
 
 /* ===== BUTTON SYSTEM ===== */
-.btn {
+.btn, .btn-update-now, .btn-update-later, .btn-test, .btn-connect, .btn-disconnect {
   display: inline-flex; align-items: center; justify-content: center;
   gap: 6px; border-radius: 8px; font-size: 14px; font-weight: 600;
   cursor: pointer; transition: box-shadow 0.15s, transform 0.15s, background 0.15s, border-color 0.15s, color 0.15s; white-space: nowrap;
   font-family: inherit; border: none; touch-action: manipulation;
 }
-.btn-md { padding: 9px 16px; min-height: 40px; }
-.btn-outline {
+.btn-md, .btn-update-now, .btn-update-later, .btn-test, .btn-connect, .btn-disconnect { padding: 9px 16px; min-height: 40px; }
+.btn-outline, .btn-update-later, .btn-disconnect {
   background: white; border: 1px solid var(--neutral-300);
   color: var(--neutral-700); box-shadow: 0 1px 2px rgba(16,24,40,0.05);
 }
-.btn-outline:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
-.btn-purple-solid {
+.btn-outline:hover, .btn-update-later:hover, .btn-disconnect:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
+.btn-purple-solid, .btn-purple, .btn-update-now, .btn-test, .btn-connect {
   background: linear-gradient(135deg, var(--brand-primary-400) 0%, var(--brand-primary-500) 50%, var(--brand-primary-600) 100%);
   color: white;
   border: 2px solid rgba(255,255,255,0.15);
   box-shadow: 0 1px 3px rgb(var(--brand-primary-500-rgb) / 0.25);
 }
-.btn-purple-solid:hover { box-shadow: 0 4px 12px rgb(var(--brand-primary-500-rgb) / 0.35); transform: translateY(-1px); }
+.btn-purple-solid:hover, .btn-purple:hover, .btn-update-now:hover, .btn-test:hover, .btn-connect:hover { box-shadow: 0 4px 12px rgb(var(--brand-primary-500-rgb) / 0.35); transform: translateY(-1px); }
 
 /* Base outline button */
-.btn-outline-sm {
+.btn-outline-sm, .btn-remove-camera {
   display: inline-flex;
   align-items: center;
   gap: 6px;
@@ -63,11 +63,11 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   transition: box-shadow var(--transition-fast), transform var(--transition-fast), background var(--transition-fast), border-color var(--transition-fast);
   box-shadow: var(--shadow-xs);
 }
-.btn-outline-sm:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
+.btn-outline-sm:hover, .btn-remove-camera:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
 .btn-outline-sm svg { width: 18px; height: 18px; }
 
 /* Purple outline — for feature/product actions */
-.btn-purple-sm {
+.btn-purple-sm, .btn-purple-outline {
   display: inline-flex;
   align-items: center;
   gap: 6px;
@@ -81,8 +81,8 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   transition: box-shadow var(--transition-fast), transform var(--transition-fast), background var(--transition-fast), border-color var(--transition-fast);
   box-shadow: var(--shadow-xs);
 }
-.btn-purple-sm:hover { background: var(--brand-primary-100); border-color: var(--brand-primary-300); }
-.btn-purple-sm svg { width: 18px; height: 18px; }
+.btn-purple-sm:hover, .btn-purple-outline:hover { background: var(--brand-primary-100); border-color: var(--brand-primary-300); }
+.btn-purple-sm svg, .btn-purple-outline svg { width: 18px; height: 18px; }
 
 /* Coral solid small — for primary small CTAs */
 .btn-coral-sm {
@@ -145,7 +145,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 .section-header-actions { display: flex; gap: 6px; align-items: center; }
 
 /* Update Modal */
-.modal-overlay {
+.modal-overlay, .add-printer-overlay {
   display: none;
   position: fixed;
   inset: 0;
@@ -156,8 +156,8 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   align-items: center;
   justify-content: center;
 }
-.modal-overlay.open { display: flex; }
-.modal {
+.modal-overlay.open, .add-printer-overlay.open { display: flex; }
+.modal, .add-printer-modal {
   background: white;
   border-radius: 16px;
   box-shadow: 0 24px 48px -12px rgba(16, 24, 40, 0.25);
@@ -168,29 +168,30 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   overflow: hidden;
   animation: modalIn 200ms ease;
 }
+@keyframes testSpin { to { transform: rotate(360deg); } }
 @keyframes modalIn {
   from { opacity: 0; transform: translateY(16px) scale(0.98); }
   to { opacity: 1; transform: translateY(0) scale(1); }
 }
-.modal-header {
+.modal-header, .update-modal-header {
   display: flex;
   align-items: flex-start;
   justify-content: space-between;
   padding: 24px;
   border-bottom: 1px solid var(--neutral-200);
 }
-.modal-header-left { flex: 1; }
-.modal-title {
+.modal-header-left, .update-modal-header-left { flex: 1; }
+.modal-title, .update-modal-title {
   font-size: 20px;
   font-weight: 700;
   color: var(--neutral-900);
   margin-bottom: 4px;
 }
-.modal-subtitle {
+.modal-subtitle, .update-modal-subtitle {
   font-size: 14px;
   color: var(--neutral-500);
 }
-.modal-close {
+.modal-close, .update-modal-close {
   width: 36px;
   height: 36px;
   border-radius: var(--radius-md);
@@ -205,13 +206,13 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   flex-shrink: 0;
   touch-action: manipulation;
 }
-.modal-close:hover { background: var(--neutral-50); color: var(--neutral-700); border-color: var(--neutral-300); }
-.modal-body {
+.modal-close:hover, .update-modal-close:hover { background: var(--neutral-50); color: var(--neutral-700); border-color: var(--neutral-300); }
+.modal-body, .update-modal-body {
   padding: 24px;
   overflow-y: auto;
   max-height: 60vh;
 }
-.modal-footer {
+.modal-footer, .update-modal-footer {
   display: flex;
   align-items: center;
   justify-content: flex-end;
@@ -348,6 +349,17 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   background: var(--success-500);
 }
 
+/* ===== SUCCESS BADGE (test mail / test SMS) ===== */
+.test-success-badge {
+  display: inline-block;
+  padding: 2px 8px;
+  border-radius: 999px;
+  font-size: 11px;
+  font-weight: 700;
+  background: var(--success-50);
+  color: var(--success-700);
+}
+
 /* ===== CONFIRM MODAL ===== */
 .confirm-modal-overlay {
   position: fixed;
@@ -396,7 +408,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 .btn-copy svg { flex-shrink: 0; }
 
 /* Toggle Switch */
-.toggle-row {
+.toggle-row, .test-email-row {
   display: flex;
   align-items: center;
   gap: 12px;
@@ -520,6 +532,52 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   cursor: pointer;
 }
 
+/* ===== THEME PRESETS (Screens Main, Sharing Activation) ===== */
+.theme-presets { display: grid; grid-template-columns: repeat(3, 1fr); gap: 12px; max-width: 560px; }
+.theme-preset-card {
+  padding: 12px 14px; border: 1px solid var(--neutral-200); border-radius: 10px;
+  background: #fff; cursor: pointer; transition: border-color 150ms ease;
+}
+.theme-preset-card:hover { border-color: var(--brand-primary-300); }
+.theme-preset-card.selected { border-color: var(--brand-primary-500); background: var(--brand-primary-50); }
+.theme-preset-colors { display: flex; align-items: center; gap: 4px; min-height: 16px; }
+.tpc { width: 16px; height: 16px; border-radius: 50%; border: 1px solid var(--neutral-200); }
+.theme-preset-name { margin-top: 8px; font-size: 13px; font-weight: 600; color: var(--neutral-800); }
+
+/* ===== BROWSE CARD (template library, editor template pick) — the selectable grid card's look ===== */
+.template-card {
+  display: flex; flex-direction: column; position: relative;
+  border: 2px solid var(--neutral-200); border-radius: 12px; padding: 8px;
+  cursor: pointer; transition: all 150ms ease; background: #fff;
+}
+.template-card:hover { border-color: var(--brand-primary-300); box-shadow: var(--shadow-md); }
+.template-card.browse-selected { border-color: var(--brand-primary-500); box-shadow: 0 0 0 2px rgb(var(--brand-primary-500-rgb) / 0.15); }
+.template-card.browse-added { pointer-events: none; }
+.template-card.browse-added .browse-check { display: none; }
+.template-card-preview-wrap {
+  flex: 1 1 auto; min-height: 0; position: relative; border-radius: 8px; overflow: hidden;
+  background: var(--neutral-100); display: flex; align-items: center; justify-content: center;
+}
+.template-card-preview-wrap img { width: 100%; height: 100%; object-fit: contain; display: block; }
+.browse-check {
+  position: absolute; top: 6px; right: 6px; width: 22px; height: 22px;
+  border-radius: 6px; border: 2px solid var(--neutral-300); background: #fff;
+  display: flex; align-items: center; justify-content: center; z-index: 2;
+  transition: all 150ms ease;
+}
+.browse-selected .browse-check { background: var(--brand-primary-500); border-color: var(--brand-primary-500); }
+.browse-check svg { opacity: 0; transition: opacity 150ms ease; }
+.browse-selected .browse-check svg { opacity: 1; }
+.browse-badge {
+  position: absolute; top: 6px; left: 6px; z-index: 2;
+  padding: 2px 8px; font-size: 10px; font-weight: 600; letter-spacing: 0.02em;
+  color: #fff; background: var(--brand-primary-500); border-radius: 6px;
+  pointer-events: none;
+}
+.tpl-info-bar { flex-shrink: 0; padding: 8px 4px 4px; }
+.tpl-info-name { display: block; font-size: 13px; font-weight: 600; color: var(--neutral-800); white-space: nowrap; overflow: hidden; text-overflow: ellipsis; }
+.tpl-info-format { display: block; font-size: 11px; color: var(--neutral-400); margin-top: 2px; }
+
 
 /* ===== FORM TABANI — Settings.UI.MAUI SettingsStyles'tan TASINDI (2026-10-16) =====
    select, etiket, ipucu, grup, input. Settings'e ozgu (.settings-label-desc, .toggle-row grup araligi,
@@ -601,7 +659,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 }
 
 /* Form Input */
-.form-input {
+.form-input, .email-subject-input {
   width: 100%;
   max-width: 560px;
   padding: 10px 14px;
@@ -615,11 +673,11 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   outline: none;
   transition: all 150ms ease;
 }
-.form-input:focus {
+.form-input:focus, .email-subject-input:focus {
   border-color: var(--brand-accent-500);
   box-shadow: 0 0 0 3px rgb(var(--brand-accent-500-rgb) / 0.1);
 }
-.form-input::placeholder {
+.form-input::placeholder, .email-subject-input::placeholder {
   color: var(--neutral-400);
 }
 /* ===== FORM HATA MESAJI — AiAssetsStyles'tan TASINDI (2026-10-16) ===== */

@@ -130,16 +130,25 @@ public class AiEffectsTab : ComponentBase, IDisposable
         }
         else
         {
-            Text(builder, 108, "span", "gallery-card-nocover", L10n["NoCoverSet"]);
+            // The placeholder the AI video tab draws for a card without a cover.
+            builder.OpenElement(108, "div");
+            builder.AddAttribute(125, "style", "width:100%;aspect-ratio:2/3;border-radius:var(--radius-md);background:var(--neutral-50);display:flex;flex-direction:column;align-items:center;justify-content:center;gap:8px;color:var(--neutral-400);");
+            builder.AddMarkupContent(126, NoCoverIcon);
+            builder.OpenElement(127, "span");
+            builder.AddAttribute(128, "style", "font-size:12px;font-weight:500;");
+            builder.AddContent(129, L10n["NoCoverSet"]);
+            builder.CloseElement();
+            builder.CloseElement();
         }
         builder.OpenElement(109, "div");
         builder.AddAttribute(110, "class", "gallery-card-actions");
         // Owned effects are edited in place; others open as a copy. The view model decides which.
-        CardAction(builder, 111, effect.IsInPlaceEditable ? "gallery-action-btn edit" : "gallery-action-btn clone",
-            L10n[effect.IsInPlaceEditable ? "Edit" : "Duplicate"], () => { ViewModel.OpenCloneModal(effect); return Task.CompletedTask; });
-        CardAction(builder, 112, "gallery-action-btn remove", L10n["Remove"], () => OnRemoveAsync(effect));
+        CardAction(builder, 111, effect.IsInPlaceEditable ? "gallery-action-btn edit" : "gallery-action-btn clone", "data-tooltip",
+            L10n[effect.IsInPlaceEditable ? "Edit" : "Duplicate"], effect.IsInPlaceEditable ? EditIcon : DuplicateIcon,
+            () => { ViewModel.OpenCloneModal(effect); return Task.CompletedTask; });
+        CardAction(builder, 112, "gallery-action-btn remove", "data-tooltip", L10n["Remove"], RemoveIcon, () => OnRemoveAsync(effect));
         builder.CloseElement();
-        CardAction(builder, 113, "gallery-card-fav " + (effect.Favorite ? "active" : ""), L10n["Favorite"],
+        CardAction(builder, 113, "gallery-card-fav " + (effect.Favorite ? "active" : ""), "title", L10n["Favorite"], FavoriteIcon,
             () => { ViewModel.ToggleFavorite(effect); return Task.CompletedTask; });
         builder.CloseElement();
         builder.OpenElement(114, "div");
@@ -147,7 +156,8 @@ public class AiEffectsTab : ComponentBase, IDisposable
         builder.OpenElement(116, "input");
         builder.AddAttribute(117, "type", "text");
         builder.AddAttribute(118, "value", effect.Title);
-        builder.AddAttribute(119, "placeholder", L10n["EnterDisplayName"]);
+        // Without a display name of its own for the event, the card shows the effect's name.
+        builder.AddAttribute(119, "placeholder", string.IsNullOrEmpty(effect.AiEffect?.Name) ? L10n["EnterDisplayName"] : effect.AiEffect.Name);
         builder.AddAttribute(120, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => effect.Title = e.Value?.ToString() ?? string.Empty));
         builder.CloseElement();
         builder.CloseElement();
@@ -308,17 +318,24 @@ public class AiEffectsTab : ComponentBase, IDisposable
         b.CloseRegion();
     }
 
-    // Card buttons stop the click so the card body's edit handler does not run as well.
-    private void CardAction(RenderTreeBuilder b, int seq, string cls, string tooltip, Func<Task> onClick)
+    // The card's icons, as the AI video tab draws them.
+    private const string NoCoverIcon = "<svg width=\"36\" height=\"36\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"1.5\" stroke-linecap=\"round\" stroke-linejoin=\"round\"><rect x=\"2\" y=\"2\" width=\"20\" height=\"20\" rx=\"2.18\" ry=\"2.18\"></rect><line x1=\"7\" y1=\"2\" x2=\"7\" y2=\"22\"></line><line x1=\"17\" y1=\"2\" x2=\"17\" y2=\"22\"></line><line x1=\"2\" y1=\"12\" x2=\"22\" y2=\"12\"></line><line x1=\"2\" y1=\"7\" x2=\"7\" y2=\"7\"></line><line x1=\"2\" y1=\"17\" x2=\"7\" y2=\"17\"></line><line x1=\"17\" y1=\"17\" x2=\"22\" y2=\"17\"></line><line x1=\"17\" y1=\"7\" x2=\"22\" y2=\"7\"></line></svg>";
+    private const string EditIcon = "<svg viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\"><path d=\"M12 20h9\"></path><path d=\"M16.5 3.5a2.121 2.121 0 0 1 3 3L7 19l-4 1 1-4 12.5-12.5z\"></path></svg>";
+    private const string DuplicateIcon = "<svg viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\"><rect x=\"9\" y=\"9\" width=\"13\" height=\"13\" rx=\"2\"></rect><path d=\"M5 15H4a2 2 0 01-2-2V4a2 2 0 012-2h9a2 2 0 012 2v1\"></path></svg>";
+    private const string RemoveIcon = "<svg viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\"><line x1=\"18\" y1=\"6\" x2=\"6\" y2=\"18\"></line><line x1=\"6\" y1=\"6\" x2=\"18\" y2=\"18\"></line></svg>";
+    private const string FavoriteIcon = "<svg viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\"><path d=\"M20.84 4.61a5.5 5.5 0 00-7.78 0L12 5.67l-1.06-1.06a5.5 5.5 0 00-7.78 7.78l1.06 1.06L12 21.23l7.78-7.78 1.06-1.06a5.5 5.5 0 000-7.78z\"></path></svg>";
+
+    // Card buttons show an icon and name themselves in a tooltip (tooltipAttribute); they stop
+    // the click so the card body's edit handler does not run as well.
+    private void CardAction(RenderTreeBuilder b, int seq, string cls, string tooltipAttribute, string tooltip, string icon, Func<Task> onClick)
     {
         b.OpenRegion(seq);
         b.OpenElement(0, "button");
         b.AddAttribute(1, "class", cls);
-        b.AddAttribute(2, "data-tooltip", tooltip);
-        b.AddAttribute(3, "title", tooltip);
+        b.AddAttribute(2, tooltipAttribute, tooltip);
         b.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
         b.AddEventStopPropagationAttribute(5, "onclick", true);
-        b.AddContent(6, tooltip);
+        b.AddMarkupContent(6, icon);
         b.CloseElement();
         b.CloseRegion();
     }
