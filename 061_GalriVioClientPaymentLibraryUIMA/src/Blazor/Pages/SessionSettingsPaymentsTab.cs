@@ -294,7 +294,7 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
     {
         builder.OpenRegion(0);
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "form-error-msg");
+        builder.AddAttribute(1, "class", "field-error show");
         builder.AddContent(2, text);
         builder.CloseElement();
         builder.CloseRegion();
