@@ -155,8 +155,8 @@ internal sealed class Operator(ApiStandInServer? api, string userId, string acce
     }
 
     /// <summary>A guest's session in the mode as the guest takes one: the mode button, the template picked as the
-    /// template page does (the event's one junction), every capture taken and accepted, the session done.</summary>
-    public static async Task<SessionResultEntity> RunSessionAsync(IServiceProvider sp, SessionStartModeFormat mode, int seconds = 120)
+    /// template page does (the event's one junction, or the one given), every capture taken and accepted, the session done.</summary>
+    public static async Task<SessionResultEntity> RunSessionAsync(IServiceProvider sp, SessionStartModeFormat mode, int seconds = 120, int? junctionId = null)
     {
         var (templates, session) = (sp.GetRequiredService<TemplateService>(), sp.GetRequiredService<SessionManagerService>());
         // The event's template galleries fill on the UI thread before a guest reaches the mode buttons.
@@ -165,7 +165,7 @@ internal sealed class Operator(ApiStandInServer? api, string userId, string acce
         var done = new TaskCompletionSource<SessionResultEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
         session.SessionCompleted += (_, s) => done.TrySetResult(s);
         session.StartNewSession(mode);
-        int junction = Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId;
+        int junction = junctionId ?? Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId;
         for (int picks = 0; picks < 3 && (session.IsTemplateNeeded || session.IsGifTemplateNeeded); picks++)
             session.SetTemplateByJuncId(junction);
         Assert.False(session.IsTemplateNeeded || session.IsGifTemplateNeeded, "no template was chosen");

@@ -471,7 +471,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 
         private void OverlayShapeOnResult(RenderTarget target, LayerRenderInput layerInput, TemplateRenderInput input)
         {
-            var shapeBytes = _imageService.RenderShapeToImage((GalriVio.Client.ImageProcessorLibrary.Enums.ShapeType)layerInput.ShapeType, layerInput.FillColor?.Color1 ?? "#FFFFFF", (int)layerInput.Width, (int)layerInput.Height, borderWidth: layerInput.BorderWidth, borderColorHex: layerInput.BorderColor);
+            var shapeBytes = _imageService.RenderShapeToImage((GalriVio.Client.ImageProcessorLibrary.Enums.ShapeType)layerInput.ShapeType, layerInput.FillColor?.Color1 ?? "transparent", (int)layerInput.Width, (int)layerInput.Height, borderWidth: layerInput.BorderWidth, borderColorHex: layerInput.BorderColor);
             if (shapeBytes == null || shapeBytes.Length == 0)
                 return;
 
@@ -585,7 +585,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
             if (!HasShadow(layerInput))
                 return;
 
-            var shapeBytes = _imageService.RenderShapeToImage((GalriVio.Client.ImageProcessorLibrary.Enums.ShapeType)layerInput.ShapeType, layerInput.FillColor?.Color1 ?? "#FFFFFF", (int)layerInput.Width, (int)layerInput.Height, borderWidth: layerInput.BorderWidth, borderColorHex: layerInput.BorderColor);
+            var shapeBytes = _imageService.RenderShapeToImage((GalriVio.Client.ImageProcessorLibrary.Enums.ShapeType)layerInput.ShapeType, layerInput.FillColor?.Color1 ?? "transparent", (int)layerInput.Width, (int)layerInput.Height, borderWidth: layerInput.BorderWidth, borderColorHex: layerInput.BorderColor);
             if (shapeBytes == null || shapeBytes.Length == 0)
                 return;
 

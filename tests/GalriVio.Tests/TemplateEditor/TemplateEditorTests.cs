@@ -45,10 +45,11 @@ public class TemplateEditorTests
 
     /// <summary>A photo template made with the templates page's wizard (6×4, the 2×2 grid, the Neon style): the editor
     /// opens on its four photo slots and the style's glow border, a rectangle without fill, drawn as its border alone;
-    /// saved by the back button it is one of the event's templates.</summary>
+    /// saved by the back button it is one of the event's templates, and a guest's photos show inside that border.</summary>
     [Fact]
-    public async Task A_template_made_with_the_wizard_opens_in_the_editor_and_is_saved_into_the_event()
+    public async Task A_template_made_with_the_wizard_opens_in_the_editor_and_composes_the_events_photos_inside_its_border()
     {
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
         var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
         var events = sp.GetRequiredService<EventManagementService>();
         var eventId = events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Grid" }, EventTypeSelection = new EventTypeSelection { ClassicPhoto = true } }, "")!.LocalId;
@@ -79,7 +80,16 @@ public class TemplateEditorTests
         await canvas.InvokeAsync(() => canvas.Find(".te-toolbar button").ClickAsync(new MouseEventArgs()));
 
         var saved = int.Parse(editor.EditingTemplateId!);
-        Assert.Contains(sp.GetRequiredService<TemplateService>().TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == eventId && j.TemplateLocalId == saved);
+        var junction = Assert.Single(sp.GetRequiredService<TemplateService>().TemplateEventJunctionRepository.GetAll(), j => j.EventLocalId == eventId && j.TemplateLocalId == saved);
+
+        await Operator.OpenWebcamAsync(sp);
+        var session = await Operator.RunSessionAsync(sp, SessionStartModeFormat.Photo, junctionId: junction.LocalId);
+        using var image = SKBitmap.Decode(sp.GetRequiredService<ImageProcessorLocalService>().GetByLocalId(Assert.Single(session.ResultMedias).LocalId).ResponseObject!.LocalPath);
+        // The middle of each photo slot, at the output's scale, is the teal capture.
+        double scale = (double)image.Width / editor.CanvasWidth;
+        foreach (var slot in editor.Layers.Where(l => l.Type == "capture"))
+            Assert.True(image.GetPixel((int)((slot.X + slot.Width / 2) * scale), (int)((slot.Y + slot.Height / 2) * scale)) is var p && p.Red < 40 && p.Green > 100 && p.Blue > 100,
+                $"{slot.Name} shows {image.GetPixel((int)((slot.X + slot.Width / 2) * scale), (int)((slot.Y + slot.Height / 2) * scale))}");
     }
 
     /// <summary>The templates page's library lists the first event's photo template for a second event; chosen and
