@@ -149,6 +149,241 @@ public class GlambotPageStyles : ComponentBase
             white-space: nowrap;
           }
 
+          /* Movement editor (GlambotMovementEditor): accordions, point cards, chips and fields */
+          .glambot-move-editor {
+            display: flex;
+            flex-direction: column;
+          }
+
+          .glambot-move-editor input[type="range"] {
+            accent-color: var(--brand-primary-500);
+            cursor: pointer;
+          }
+
+          .glambot-wp {
+            border: 1px solid var(--neutral-200);
+            border-radius: 12px;
+            background: var(--neutral-50);
+            padding: 12px 16px;
+            margin-bottom: 12px;
+          }
+
+          .glambot-wp-bar {
+            display: flex;
+            align-items: center;
+            flex-wrap: wrap;
+            gap: 8px;
+            margin-bottom: 8px;
+          }
+
+          .glambot-wp-name {
+            margin-right: auto;
+            font-size: 14px;
+            font-weight: 600;
+            color: var(--neutral-800);
+          }
+
+          .glambot-wp-head {
+            display: flex;
+            align-items: center;
+            justify-content: space-between;
+            gap: 8px;
+            margin-top: 12px;
+            padding-top: 12px;
+            border-top: 1px solid var(--neutral-100);
+          }
+
+          .glambot-wp-head-actions {
+            display: inline-flex;
+            align-items: center;
+            gap: 6px;
+          }
+
+          .glambot-wp-chip {
+            display: inline-flex;
+            align-items: center;
+            justify-content: center;
+            gap: 6px;
+            padding: 4px 10px;
+            border-radius: 999px;
+            border: 1px solid var(--neutral-200);
+            background: #fff;
+            color: var(--neutral-700);
+            font-family: inherit;
+            font-size: 12px;
+            font-weight: 600;
+            white-space: nowrap;
+            cursor: pointer;
+            touch-action: manipulation;
+          }
+
+          .glambot-wp-chip:hover {
+            background: var(--neutral-50);
+            border-color: var(--neutral-400);
+          }
+
+          .glambot-wp-chip.accent {
+            background: var(--brand-primary-50);
+            border-color: var(--brand-primary-200);
+            color: var(--brand-primary-700);
+          }
+
+          .glambot-wp-chip.accent:hover {
+            background: var(--brand-primary-100);
+            border-color: var(--brand-primary-300);
+          }
+
+          .glambot-wp-chip:disabled,
+          .glambot-acc-run:disabled {
+            opacity: 0.5;
+            cursor: not-allowed;
+          }
+
+          .glambot-wp-grid {
+            display: grid;
+            grid-template-columns: repeat(3, minmax(0, 1fr));
+            gap: 10px;
+          }
+
+          .glambot-wp-field {
+            display: flex;
+            flex-direction: column;
+            gap: 6px;
+            min-width: 0;
+          }
+
+          .glambot-wp-field label {
+            font-size: 13px;
+            font-weight: 500;
+            color: var(--neutral-600);
+          }
+
+          .glambot-wp-field input,
+          .glambot-roll-select,
+          .glambot-wp input[type="number"] {
+            width: 100%;
+            padding: 10px 14px;
+            border: 1px solid var(--neutral-300);
+            border-radius: var(--radius-md);
+            font-size: 14px;
+            font-family: inherit;
+            color: var(--neutral-800);
+            background: #fff;
+            min-height: 44px;
+            outline: none;
+            transition: all 150ms ease;
+          }
+
+          .glambot-wp-field input:focus,
+          .glambot-roll-select:focus,
+          .glambot-wp input[type="number"]:focus {
+            border-color: var(--brand-accent-500);
+            box-shadow: 0 0 0 3px rgb(var(--brand-accent-500-rgb) / 0.1);
+          }
+
+          .glambot-wp-field input::placeholder,
+          .glambot-roll-select::placeholder {
+            color: var(--neutral-400);
+          }
+
+          .glambot-roll-select {
+            max-width: 200px;
+          }
+
+          .glambot-accordion {
+            border: 1px solid var(--neutral-200);
+            border-radius: 12px;
+            background: #fff;
+            margin-bottom: 12px;
+          }
+
+          .glambot-acc-header {
+            display: flex;
+            align-items: center;
+            justify-content: space-between;
+            gap: 12px;
+            padding: 12px 16px;
+            cursor: pointer;
+          }
+
+          .glambot-acc-title {
+            display: flex;
+            align-items: center;
+            flex-wrap: wrap;
+            min-width: 0;
+            font-size: 14px;
+            font-weight: 600;
+            color: var(--neutral-800);
+          }
+
+          .glambot-acc-chevron {
+            width: 18px;
+            height: 18px;
+            flex-shrink: 0;
+            margin-right: 8px;
+            color: var(--neutral-400);
+            transition: transform 150ms ease;
+          }
+
+          .glambot-acc-chevron.open {
+            transform: rotate(180deg);
+          }
+
+          .glambot-acc-run {
+            display: inline-flex;
+            align-items: center;
+            gap: 6px;
+            flex-shrink: 0;
+            padding: 8px 14px;
+            border-radius: var(--radius-md);
+            border: 1px solid var(--brand-primary-200);
+            background: var(--brand-primary-50);
+            color: var(--brand-primary-700);
+            font-family: inherit;
+            font-size: 13px;
+            font-weight: 600;
+            cursor: pointer;
+            box-shadow: var(--shadow-xs);
+            touch-action: manipulation;
+          }
+
+          .glambot-acc-run:hover {
+            background: var(--brand-primary-100);
+            border-color: var(--brand-primary-300);
+          }
+
+          .glambot-acc-run svg {
+            width: 12px;
+            height: 12px;
+          }
+
+          .glambot-acc-body {
+            padding: 12px 16px 16px;
+            border-top: 1px solid var(--neutral-100);
+          }
+
+          .glambot-acc-setting,
+          .glambot-acc-body > .glambot-wp-grid {
+            margin-bottom: 12px;
+          }
+
+          .glambot-acc-setting-label {
+            display: flex;
+            align-items: center;
+            justify-content: space-between;
+            gap: 8px;
+            margin-bottom: 6px;
+            font-size: 13px;
+            font-weight: 500;
+            color: var(--neutral-600);
+          }
+
+          .glambot-acc-setting-val {
+            font-size: 13px;
+            font-weight: 600;
+            color: var(--neutral-500);
+          }
+
         </style>
         """;
 

@@ -187,7 +187,7 @@ public class SessionSettingsPaymentsTab : ComponentBase, IDisposable
                 if (!string.IsNullOrEmpty(ViewModel.ReaderTestMessageKey))
                 {
                     builder.OpenElement(5, "div");
-                    builder.AddAttribute(6, "class", ViewModel.ReaderTestSucceeded ? "settings-label-desc" : "form-error-msg");
+                    builder.AddAttribute(6, "class", ViewModel.ReaderTestSucceeded ? "settings-label-desc" : "field-error show");
                     builder.AddContent(7, L10n[ViewModel.ReaderTestMessageKey]);
                     builder.CloseElement();
                 }

@@ -28,25 +28,25 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
    Token'lar TokenStyles'tan gelir; bu dosyadan once TokenStyles render edilmeli. */
 
 /* ===== BUTTON SYSTEM ===== */
-.btn, .btn-update-now, .btn-update-later, .btn-test, .btn-connect, .btn-disconnect {
+.btn, .btn-update-now, .btn-update-later, .btn-test, .btn-connect, .btn-disconnect, .btn-gmail-connect, .btn-gmail-disconnect, .btn-twilio-connect {
   display: inline-flex; align-items: center; justify-content: center;
   gap: 6px; border-radius: 8px; font-size: 14px; font-weight: 600;
   cursor: pointer; transition: box-shadow 0.15s, transform 0.15s, background 0.15s, border-color 0.15s, color 0.15s; white-space: nowrap;
   font-family: inherit; border: none; touch-action: manipulation;
 }
-.btn-md, .btn-update-now, .btn-update-later, .btn-test, .btn-connect, .btn-disconnect { padding: 9px 16px; min-height: 40px; }
-.btn-outline, .btn-update-later, .btn-disconnect {
+.btn-md, .btn-update-now, .btn-update-later, .btn-test, .btn-connect, .btn-disconnect, .btn-gmail-connect, .btn-gmail-disconnect, .btn-twilio-connect { padding: 9px 16px; min-height: 40px; }
+.btn-outline, .btn-update-later, .btn-disconnect, .btn-gmail-disconnect {
   background: white; border: 1px solid var(--neutral-300);
   color: var(--neutral-700); box-shadow: 0 1px 2px rgba(16,24,40,0.05);
 }
-.btn-outline:hover, .btn-update-later:hover, .btn-disconnect:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
-.btn-purple-solid, .btn-purple, .btn-update-now, .btn-test, .btn-connect {
+.btn-outline:hover, .btn-update-later:hover, .btn-disconnect:hover, .btn-gmail-disconnect:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
+.btn-purple-solid, .btn-purple, .btn-update-now, .btn-test, .btn-connect, .btn-gmail-connect, .btn-twilio-connect {
   background: linear-gradient(135deg, var(--brand-primary-400) 0%, var(--brand-primary-500) 50%, var(--brand-primary-600) 100%);
   color: white;
   border: 2px solid rgba(255,255,255,0.15);
   box-shadow: 0 1px 3px rgb(var(--brand-primary-500-rgb) / 0.25);
 }
-.btn-purple-solid:hover, .btn-purple:hover, .btn-update-now:hover, .btn-test:hover, .btn-connect:hover { box-shadow: 0 4px 12px rgb(var(--brand-primary-500-rgb) / 0.35); transform: translateY(-1px); }
+.btn-purple-solid:hover, .btn-purple:hover, .btn-update-now:hover, .btn-test:hover, .btn-connect:hover, .btn-gmail-connect:hover, .btn-twilio-connect:hover { box-shadow: 0 4px 12px rgb(var(--brand-primary-500-rgb) / 0.35); transform: translateY(-1px); }
 
 /* Base outline button */
 .btn-outline-sm, .btn-remove-camera {
@@ -360,6 +360,28 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   color: var(--success-700);
 }
 
+/* ===== ACCOUNT CONNECT CARDS AND TEST RESULT (e-mail tab: Google / Microsoft, SMS tab: Twilio) ===== */
+.gmail-connect-card, .gmail-connected-card, .twilio-connect-card, .twilio-connected-card {
+  display: flex;
+  align-items: center;
+  gap: 16px;
+  max-width: 560px;
+  padding: 16px;
+  border: 1px solid var(--neutral-200);
+  border-radius: var(--radius-lg);
+  background: #fff;
+}
+.gmail-connect-text, .twilio-connect-text, .gmail-connected-info, .twilio-connected-info { flex: 1; min-width: 0; }
+.gmail-connect-title, .twilio-connect-title, .gmail-connected-label, .twilio-connected-title { font-size: 14px; font-weight: 600; color: var(--neutral-800); }
+.gmail-connect-desc, .twilio-connect-desc { font-size: 13px; color: var(--neutral-500); margin-top: 2px; line-height: 1.45; }
+.gmail-connected-info { display: flex; flex-direction: column; gap: 2px; }
+.twilio-connected-info { display: flex; align-items: center; gap: 12px; }
+.gmail-connected-email, .twilio-connected-phone { font-size: 13px; color: var(--neutral-500); }
+.gmail-connected-icon { display: flex; flex-shrink: 0; }
+.gmail-oauth-info { max-width: 560px; margin-top: 8px; font-size: 12px; color: var(--neutral-500); }
+.btn-spinner { width: 16px; height: 16px; border: 2px solid rgba(255,255,255,0.3); border-top-color: #fff; border-radius: 50%; animation: testSpin 0.7s linear infinite; }
+.test-success-message { font-size: 13px; color: var(--neutral-600); }
+
 /* ===== CONFIRM MODAL ===== */
 .confirm-modal-overlay {
   position: fixed;
@@ -401,6 +423,10 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 /* ===== BTN CANCEL ===== */
 .btn-cancel { padding: 10px 24px; border-radius: var(--radius-md); border: 1px solid var(--neutral-300); background: white; color: var(--neutral-700); font-size: 14px; font-weight: 500; cursor: pointer; transition: background var(--transition-fast); touch-action: manipulation; }
 .btn-cancel:hover { background: var(--neutral-50); }
+
+/* ===== BTN DANGER (confirm modal's delete) ===== */
+.btn-danger { padding: 10px 24px; border-radius: var(--radius-md); border: 1px solid var(--error-500); background: var(--error-500); color: white; font-size: 14px; font-weight: 500; cursor: pointer; transition: background var(--transition-fast); touch-action: manipulation; }
+.btn-danger:hover { background: var(--error-700); border-color: var(--error-700); }
 
 /* ===== BTN COPY ===== */
 .btn-copy { display: inline-flex; align-items: center; gap: 6px; padding: 10px 16px; border-radius: var(--radius-md); border: 1px solid var(--neutral-300); background: white; color: var(--neutral-700); font-size: 14px; font-weight: 500; cursor: pointer; transition: background var(--transition-fast), border-color var(--transition-fast); touch-action: manipulation; white-space: nowrap; }
@@ -578,6 +604,14 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 .tpl-info-name { display: block; font-size: 13px; font-weight: 600; color: var(--neutral-800); white-space: nowrap; overflow: hidden; text-overflow: ellipsis; }
 .tpl-info-format { display: block; font-size: 11px; color: var(--neutral-400); margin-top: 2px; }
 
+/* ===== ADJUSTMENT PANEL (camera page's Adjustments / Advanced Settings, PixCut printer's cut settings) ===== */
+.cam-adjust-panel { border: 1px solid var(--neutral-200); border-radius: var(--radius-lg); background: #fff; }
+.cam-adjust-header {
+  padding: 12px 16px; border-bottom: 1px solid var(--neutral-200);
+  font-size: 14px; font-weight: 600; color: var(--neutral-800);
+}
+.cam-adjust-body { padding: 16px; }
+
 
 /* ===== FORM TABANI — Settings.UI.MAUI SettingsStyles'tan TASINDI (2026-10-16) =====
    select, etiket, ipucu, grup, input. Settings'e ozgu (.settings-label-desc, .toggle-row grup araligi,
@@ -680,6 +714,25 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 .form-input::placeholder, .email-subject-input::placeholder {
   color: var(--neutral-400);
 }
+/* ===== RICH TEXT EDITOR (RichTextEditor: e-mail template, pause text, disclaimer) ===== */
+.rich-text-editor {
+  max-width: 560px; background: #fff; overflow: hidden;
+  border: 1px solid var(--neutral-300); border-radius: var(--radius-md);
+}
+.email-subject-row { padding: 12px; border-bottom: 1px solid var(--neutral-200); }
+.editor-toolbar {
+  display: flex; align-items: center; flex-wrap: wrap; gap: 2px;
+  padding: 6px 8px; background: var(--neutral-50);
+}
+.toolbar-btn {
+  display: inline-flex; flex-direction: column; align-items: center; justify-content: center;
+  width: 32px; height: 32px; padding: 0; border: none; border-radius: 6px;
+  background: none; color: var(--neutral-600); font-family: inherit; cursor: pointer;
+  transition: background 150ms ease, color 150ms ease;
+}
+.toolbar-btn:hover { background: var(--neutral-100); color: var(--neutral-800); }
+.toolbar-btn.active { background: var(--brand-primary-50); color: var(--brand-primary-600); }
+.toolbar-divider { width: 1px; height: 20px; background: var(--neutral-200); margin: 0 4px; }
 /* ===== FORM HATA MESAJI — AiAssetsStyles'tan TASINDI (2026-10-16) ===== */
 .form-error-msg { font-size: 12px; color: var(--error-500); margin-top: 2px; display: none; }
 .form-input.input-error ~ .form-error-msg { display: block; }

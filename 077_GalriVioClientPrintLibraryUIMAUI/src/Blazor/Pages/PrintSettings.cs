@@ -150,7 +150,7 @@ public class PrintSettings : ComponentBase, IDisposable
         if (ViewModel.GetGenericDriverBrand(printer) is { } brand)
         {
             builder.OpenElement(10, "div");
-            builder.AddAttribute(11, "class", "form-error-msg");
+            builder.AddAttribute(11, "class", "field-error show");
             builder.AddContent(12, L10n.F("GenericDriverWarning", brand));
             builder.CloseElement();
         }

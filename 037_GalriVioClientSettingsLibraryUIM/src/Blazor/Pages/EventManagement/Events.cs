@@ -449,7 +449,7 @@ public class Events : ComponentBase, IDisposable
         builder.CloseElement();
         builder.OpenElement(7, "input");
         builder.AddAttribute(8, "type", "text");
-        builder.AddAttribute(9, "class", "form-input");
+        builder.AddAttribute(9, "class", "form-input" + (nameValid ? "" : " input-error"));
         builder.AddAttribute(10, "placeholder", L10n[namePlaceholderKey]);
         builder.AddAttribute(11, "value", name);
         builder.AddAttribute(12, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => setName(e.Value?.ToString() ?? "")));

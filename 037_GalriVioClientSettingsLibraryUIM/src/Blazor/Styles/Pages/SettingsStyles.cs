@@ -80,11 +80,63 @@ public class SettingsStyles : ComponentBase
 .dash-metric { flex: 1 1 180px; padding: 16px; border: 1px solid var(--neutral-200); border-radius: var(--radius-lg, 12px); cursor: pointer; }
 .dash-metric-value { font-size: 26px; font-weight: 700; color: var(--neutral-900); }
 
+/* ===== SCREEN PREVIEW (Screens tabs: the live preview, its actions and its full-screen view) ===== */
+/* Stays in view below the sticky tab strip (39px high) while the settings under it scroll. */
+.preview-sticky { position: sticky; top: 39px; z-index: 5; background: #fff; }
+.preview-card-group { display: flex; flex-direction: column; gap: 10px; max-width: 560px; }
+.screen-preview-card { border-radius: 8px; overflow: hidden; }
+.sp-bg {
+  aspect-ratio: var(--screen-ratio, 16/9); container-type: inline-size;
+  display: flex; align-items: center; justify-content: center;
+}
+.sp-body { display: flex; flex-direction: column; align-items: center; text-align: center; }
+.sp-countdown {
+  display: flex; align-items: center; justify-content: center;
+  width: 9.2cqw; height: 9.2cqw; border: 0.6cqw solid; border-radius: 50%;
+  font-size: 4.4cqw; font-weight: 700; margin-bottom: 1.5cqw;
+}
+.sp-text-primary { font-size: 4.4cqw; font-weight: 800; letter-spacing: -0.02em; line-height: 1.2; }
+.sp-text-secondary { font-size: 2cqw; margin-top: 0.8cqw; line-height: 1.5; }
+.sp-footer { display: flex; justify-content: center; gap: 2cqw; }
+.sp-session-btn {
+  width: 7cqw; height: 7cqw; padding: 0; border: 2px solid; border-radius: 50%;
+  display: flex; align-items: center; justify-content: center; cursor: default;
+}
+.sp-session-btn svg { width: 2.8cqw; height: 2.8cqw; }
+.preview-actions { display: flex; align-items: center; justify-content: space-between; gap: 12px; max-width: 560px; }
+.preview-reset-link {
+  display: inline-flex; align-items: center; gap: 6px;
+  font-size: 13px; font-weight: 600; color: var(--neutral-500); cursor: pointer;
+}
+.preview-reset-link:hover { color: var(--neutral-700); }
+.preview-fullscreen-btn {
+  display: inline-flex; align-items: center; gap: 6px; padding: 8px 14px;
+  border-radius: var(--radius-md); border: 1px solid var(--neutral-300); background: #fff;
+  color: var(--neutral-700); font-size: 13px; font-weight: 600; font-family: inherit;
+  cursor: pointer; box-shadow: var(--shadow-xs);
+}
+.preview-fullscreen-btn:hover { background: var(--neutral-50); border-color: var(--neutral-400); }
+.preview-fs-overlay { display: none; }
+.preview-fs-overlay.active {
+  display: flex; align-items: center; justify-content: center;
+  position: fixed; inset: 0; z-index: 1000;
+  background: rgba(16, 24, 40, 0.55);
+  backdrop-filter: blur(4px); -webkit-backdrop-filter: blur(4px);
+}
+.preview-fs-close {
+  position: absolute; top: 20px; right: 20px;
+  width: 36px; height: 36px; border-radius: var(--radius-md);
+  border: 1px solid var(--neutral-200); background: white; color: var(--neutral-500);
+  display: flex; align-items: center; justify-content: center; cursor: pointer;
+}
+.preview-fs-close:hover { background: var(--neutral-50); color: var(--neutral-700); border-color: var(--neutral-300); }
+
 /* ===== NARROW SCREENS ===== */
 @media (max-width: 768px) {
   .settings-section { flex-direction: column; gap: 12px; }
   .settings-label { flex: none; max-width: none; }
   .settings-card-body { padding: 12px 16px 16px; }
+  .preview-sticky { position: static; }
 }
 </style>");
     }

@@ -71,7 +71,7 @@ public class SessionSettingsPlaylistTab : ComponentBase, IDisposable
         if (!string.IsNullOrEmpty(ViewModel.Error))
         {
             builder.OpenElement(27, "div");
-            builder.AddAttribute(28, "class", "form-error-msg");
+            builder.AddAttribute(28, "class", "field-error show");
             builder.AddContent(29, ViewModel.Error);
             builder.CloseElement();
         }

@@ -248,12 +248,13 @@ public class AiEffectsTab : ComponentBase, IDisposable
         Button(builder, 267, "btn-outline", L10n[ViewModel.TestEffectState == "generating" ? "Testing" : "TestEffect"], ViewModel.RunTestEffect);
         builder.CloseElement();
 
-        Group(builder, 270, "ae-result", L10n["LatestTestResult"], false);
+        Group(builder, 270, "ae-result", L10n["LatestTestResult"], ViewModel.TestEffectState == "error");
         if (ViewModel.TestEffectState == "generating")
             Text(builder, 275, "span", "form-hint", $"{L10n["Testing"]} {ViewModel.TestEffectElapsedSeconds}s");
         else if (ViewModel.TestEffectState == "error")
             Text(builder, 276, "span", "form-error-msg",
-                string.IsNullOrEmpty(ViewModel.TestEffectErrorKey) ? ViewModel.TestEffectErrorMessage : L10n[ViewModel.TestEffectErrorKey]);
+                !string.IsNullOrEmpty(ViewModel.TestEffectErrorKey) ? L10n[ViewModel.TestEffectErrorKey]
+                : !string.IsNullOrEmpty(ViewModel.TestEffectErrorMessage) ? ViewModel.TestEffectErrorMessage : L10n["AiErrorGeneric"]);
         if (!string.IsNullOrEmpty(ViewModel.TestEffectResultUrl))
             Image(builder, 277, ViewModel.TestEffectResultUrl);
         builder.CloseElement();
