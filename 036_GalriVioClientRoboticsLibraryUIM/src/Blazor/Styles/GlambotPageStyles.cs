@@ -258,35 +258,8 @@ public class GlambotPageStyles : ComponentBase
             color: var(--neutral-600);
           }
 
-          .glambot-wp-field input,
           .glambot-roll-select,
-          .glambot-wp input[type="number"] {
-            width: 100%;
-            padding: 10px 14px;
-            border: 1px solid var(--neutral-300);
-            border-radius: var(--radius-md);
-            font-size: 14px;
-            font-family: inherit;
-            color: var(--neutral-800);
-            background: #fff;
-            min-height: 44px;
-            outline: none;
-            transition: all 150ms ease;
-          }
-
-          .glambot-wp-field input:focus,
-          .glambot-roll-select:focus,
-          .glambot-wp input[type="number"]:focus {
-            border-color: var(--brand-accent-500);
-            box-shadow: 0 0 0 3px rgb(var(--brand-accent-500-rgb) / 0.1);
-          }
-
-          .glambot-wp-field input::placeholder,
-          .glambot-roll-select::placeholder {
-            color: var(--neutral-400);
-          }
-
-          .glambot-roll-select {
+          .glambot-wp input.glambot-roll-select {
             max-width: 200px;
           }
 
@@ -330,26 +303,10 @@ public class GlambotPageStyles : ComponentBase
           }
 
           .glambot-acc-run {
-            display: inline-flex;
-            align-items: center;
-            gap: 6px;
             flex-shrink: 0;
-            padding: 8px 14px;
-            border-radius: var(--radius-md);
-            border: 1px solid var(--brand-primary-200);
-            background: var(--brand-primary-50);
-            color: var(--brand-primary-700);
             font-family: inherit;
-            font-size: 13px;
-            font-weight: 600;
             cursor: pointer;
-            box-shadow: var(--shadow-xs);
             touch-action: manipulation;
-          }
-
-          .glambot-acc-run:hover {
-            background: var(--brand-primary-100);
-            border-color: var(--brand-primary-300);
           }
 
           .glambot-acc-run svg {

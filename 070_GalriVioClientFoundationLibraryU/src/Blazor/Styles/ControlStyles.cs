@@ -67,7 +67,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 .btn-outline-sm svg { width: 18px; height: 18px; }
 
 /* Purple outline — for feature/product actions */
-.btn-purple-sm, .btn-purple-outline {
+.btn-purple-sm, .btn-purple-outline, .glambot-acc-run {
   display: inline-flex;
   align-items: center;
   gap: 6px;
@@ -81,7 +81,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   transition: box-shadow var(--transition-fast), transform var(--transition-fast), background var(--transition-fast), border-color var(--transition-fast);
   box-shadow: var(--shadow-xs);
 }
-.btn-purple-sm:hover, .btn-purple-outline:hover { background: var(--brand-primary-100); border-color: var(--brand-primary-300); }
+.btn-purple-sm:hover, .btn-purple-outline:hover, .glambot-acc-run:hover { background: var(--brand-primary-100); border-color: var(--brand-primary-300); }
 .btn-purple-sm svg, .btn-purple-outline svg { width: 18px; height: 18px; }
 
 /* Coral solid small — for primary small CTAs */
@@ -693,7 +693,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 }
 
 /* Form Input */
-.form-input, .email-subject-input {
+.form-input, .email-subject-input, .glambot-wp-field input, .glambot-roll-select, .glambot-wp input[type=number] {
   width: 100%;
   max-width: 560px;
   padding: 10px 14px;
@@ -707,11 +707,11 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   outline: none;
   transition: all 150ms ease;
 }
-.form-input:focus, .email-subject-input:focus {
+.form-input:focus, .email-subject-input:focus, .glambot-wp-field input:focus, .glambot-roll-select:focus, .glambot-wp input[type=number]:focus {
   border-color: var(--brand-accent-500);
   box-shadow: 0 0 0 3px rgb(var(--brand-accent-500-rgb) / 0.1);
 }
-.form-input::placeholder, .email-subject-input::placeholder {
+.form-input::placeholder, .email-subject-input::placeholder, .glambot-wp-field input::placeholder, .glambot-roll-select::placeholder {
   color: var(--neutral-400);
 }
 /* ===== RICH TEXT EDITOR (RichTextEditor: e-mail template, pause text, disclaimer) ===== */
