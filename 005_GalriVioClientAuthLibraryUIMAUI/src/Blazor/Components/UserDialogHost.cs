@@ -67,7 +67,7 @@ public class UserDialogHost : ComponentBase, IDisposable
 .user-dialog-overlay { position: fixed; inset: 0; z-index: 10001; display: flex; align-items: center; justify-content: center; background: rgba(0,0,0,0.45); backdrop-filter: blur(4px); }
 .user-dialog { background: #fff; color: #101828; border-radius: 16px; padding: 28px; max-width: 420px; width: 90%; text-align: center; box-shadow: 0 20px 24px -4px rgba(16,24,40,0.18); font-family: -apple-system, BlinkMacSystemFont, 'Segoe UI', Roboto, sans-serif; }
 .user-dialog h3 { font-size: 18px; font-weight: 600; margin: 0 0 8px; }
-.user-dialog p { font-size: 14px; color: #475467; margin: 0 0 24px; line-height: 1.5; white-space: pre-line; }
+.user-dialog p { font-size: 14px; color: #475467; margin: 0 0 24px; line-height: 1.5; white-space: pre-line; overflow-wrap: anywhere; }
 .user-dialog.error h3 { color: #B42318; }
 .user-dialog.warning h3 { color: #B45309; }
 .user-dialog-actions { display: flex; gap: 12px; justify-content: center; }

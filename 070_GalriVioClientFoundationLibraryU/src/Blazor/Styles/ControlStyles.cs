@@ -558,6 +558,55 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   cursor: pointer;
 }
 
+/* ===== FILE PICKER SETTING (FilePickerSettingComponent: Screens Animations / Voice selection, White Labeling, Sharing, Session Video, template editor) ===== */
+.anim-steps-wrapper, .voice-steps-wrapper { display: flex; flex-direction: column; gap: 8px; max-width: 560px; }
+.video-steps-list { max-width: 560px; }
+.video-steps-list.video-steps-full { max-width: none; }
+.vs-row {
+  display: flex; align-items: center; gap: 12px;
+  padding: 12px 16px; background: #fff;
+  border: 1px solid var(--neutral-200); border-radius: var(--radius-lg);
+}
+.vs-info { flex: 1; min-width: 0; }
+.vs-name { font-size: 14px; font-weight: 600; color: var(--neutral-800); }
+.vs-desc { font-size: 13px; color: var(--neutral-500); margin-top: 2px; line-height: 1.45; overflow-wrap: anywhere; }
+.vs-row.vs-disabled .vs-info { opacity: 0.5; }
+.toggle-switch.small { width: 30px; height: 16px; }
+.toggle-switch.small .toggle-slider::before { height: 12px; width: 12px; left: 2px; bottom: 2px; }
+.toggle-switch.small input:checked + .toggle-slider::before { transform: translateX(14px); }
+.vs-progress-wrap { display: none; }
+.vs-progress-wrap.active { display: block; flex: 0 0 80px; }
+.vs-progress-bar { height: 6px; background: var(--neutral-200); border-radius: 3px; overflow: hidden; }
+.vs-progress-fill { height: 100%; background: var(--brand-primary-500); border-radius: 3px; transition: width 200ms ease; }
+.vs-actions { display: flex; align-items: center; gap: 6px; flex-shrink: 0; }
+.vs-action-btn {
+  position: relative; display: inline-flex; align-items: center; justify-content: center;
+  width: 32px; height: 32px; padding: 0; border-radius: var(--radius-md);
+  border: 1px solid var(--neutral-200); background: #fff; color: var(--neutral-500);
+  font-family: inherit; cursor: pointer; touch-action: manipulation;
+}
+.vs-action-btn:hover { background: var(--neutral-50); color: var(--neutral-700); border-color: var(--neutral-300); }
+.vs-play.vs-playing { background: var(--brand-primary-50); color: var(--brand-primary-600); }
+.vs-tooltip {
+  display: none; position: absolute; bottom: calc(100% + 6px); left: 50%; transform: translateX(-50%);
+  padding: 4px 8px; border-radius: var(--radius-sm); background: var(--neutral-800); color: #fff;
+  font-size: 12px; font-weight: 500; white-space: nowrap; pointer-events: none; z-index: 20;
+}
+.vs-action-btn:hover .vs-tooltip { display: block; }
+.vs-type-backdrop { position: fixed; inset: 0; z-index: 1000; background: transparent; }
+.vs-type-popover {
+  position: absolute; top: calc(100% + 4px); right: 0; z-index: 1001;
+  display: flex; flex-direction: column; gap: 2px; min-width: 140px; padding: 4px;
+  background: #fff; border: 1px solid var(--neutral-200); border-radius: var(--radius-md); box-shadow: var(--shadow-lg);
+}
+.vs-type-option {
+  display: flex; align-items: center; gap: 8px; width: 100%; padding: 8px 10px;
+  border: none; border-radius: var(--radius-sm); background: none; text-align: left;
+  font-size: 13px; font-weight: 500; font-family: inherit; color: var(--neutral-700); cursor: pointer;
+}
+.vs-type-option:hover { background: var(--neutral-50); color: var(--neutral-800); }
+.vs-type-option svg { flex-shrink: 0; }
+
 /* ===== THEME PRESETS (Screens Main, Sharing Activation) ===== */
 .theme-presets { display: grid; grid-template-columns: repeat(3, 1fr); gap: 12px; max-width: 560px; }
 .theme-preset-card {

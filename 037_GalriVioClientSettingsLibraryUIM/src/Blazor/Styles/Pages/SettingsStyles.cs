@@ -74,6 +74,32 @@ public class SettingsStyles : ComponentBase
 
 /* ===== POSITION ROWS ===== */
 .pos-row { display: flex; align-items: stretch; gap: 12px; flex-wrap: wrap; }
+/* Position grid (PositionGridComponent): a card like .pos-options, the 3x3 cells above the on/off label. */
+.pos-wrapper {
+  display: flex; flex-direction: column; justify-content: center; gap: 8px;
+  min-width: 140px; padding: 10px 0 8px;
+  border: 1px solid var(--neutral-200); border-radius: var(--radius-lg); background: var(--neutral-50);
+}
+.settings-cards > .pos-wrapper { align-self: flex-start; }
+.pos-grid { display: grid; grid-template-columns: repeat(3, 24px); grid-auto-rows: 24px; gap: 4px; justify-content: center; }
+.pos-cell {
+  padding: 0; border: 1px solid var(--neutral-300); border-radius: var(--radius-sm);
+  background: #fff; cursor: pointer; transition: all 150ms ease;
+}
+.pos-cell:hover:not(:disabled) { border-color: var(--brand-primary-300); background: var(--brand-primary-50); }
+.pos-cell.active, .pos-cell.active:hover { border-color: var(--brand-primary-500); background: var(--brand-primary-500); }
+.pos-grid.disabled .pos-cell { border-color: var(--neutral-200); background: var(--neutral-100); }
+/* The label's switch is placed at its left (5px, 26px wide); the word keeps clear of it. */
+.pos-label {
+  padding-left: 38px; min-height: 16px; line-height: 16px; white-space: nowrap;
+  font-size: 11px; font-weight: 600; color: var(--brand-primary-600);
+}
+.pos-label.is-disabled { font-weight: 500; color: var(--neutral-600); }
+/* Field icon: ControlStyles' .input-with-icon leaves 40px left of the field for it. */
+.input-with-icon .input-icon {
+  position: absolute; left: 14px; top: 50%; transform: translateY(-50%);
+  display: flex; color: var(--neutral-400); pointer-events: none;
+}
 
 /* ===== DASHBOARD METRICS ===== */
 .dash-metrics { display: flex; gap: 16px; flex-wrap: wrap; margin: 16px 0; }
@@ -130,6 +156,16 @@ public class SettingsStyles : ComponentBase
   display: flex; align-items: center; justify-content: center; cursor: pointer;
 }
 .preview-fs-close:hover { background: var(--neutral-50); color: var(--neutral-700); border-color: var(--neutral-300); }
+/* The other tabs' preview frame (Welcome, Capture, Sharing, Pause): the Main tab's frame in one box.
+   Its stage (width and height 100%, styled inline) fills it. */
+.capture-preview { max-width: 560px; aspect-ratio: var(--screen-ratio, 16/9); border-radius: 8px; overflow: hidden; }
+/* Capture tab's live-preview slot: Medium and Small are the booth's 66% and 40% of the screen
+   (Large and Fullscreen fill the stage inline). */
+.pv-mockup[data-pv-size=Medium] { width: 66%; height: 66%; }
+.pv-mockup[data-pv-size=Small] { width: 40%; height: 40%; }
+/* Sharing tab's result photo at Medium and Small: the widths its full-screen view gives it. */
+.sharing-result-preview { width: 26.25%; }
+.sharing-result-preview.small { width: 20.1%; }
 
 /* ===== NARROW SCREENS ===== */
 @media (max-width: 768px) {

@@ -274,7 +274,7 @@ public class AiEffectsTab : ComponentBase, IDisposable
         builder.AddAttribute(291, "class", "modal-footer");
         Button(builder, 292, "btn-outline", L10n["Cancel"], () => { ViewModel.CloseCreateModal(); return Task.CompletedTask; });
         builder.OpenElement(293, "button");
-        builder.AddAttribute(294, "class", "btn-purple");
+        builder.AddAttribute(294, "class", "btn btn-purple btn-md");
         builder.AddAttribute(295, "data-tour", "ae-save");
         builder.AddAttribute(296, "disabled", ViewModel.IsSaveBusy);
         builder.AddAttribute(297, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewModel.SaveEffect()));
