@@ -503,13 +503,13 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   color: var(--neutral-600);
   white-space: nowrap;
 }
-.pos-options .toggle-switch {
+.pos-options .toggle-switch, .toggle-switch.small {
   width: 30px; height: 16px; flex-shrink: 0;
 }
-.pos-options .toggle-slider::before {
+.pos-options .toggle-slider::before, .toggle-switch.small .toggle-slider::before {
   height: 12px; width: 12px; left: 2px; bottom: 2px;
 }
-.pos-options .toggle-switch input:checked + .toggle-slider::before {
+.pos-options .toggle-switch input:checked + .toggle-slider::before, .toggle-switch.small input:checked + .toggle-slider::before {
   transform: translateX(14px);
 }
 .pos-options .pos-opt-item + .pos-opt-item {
@@ -571,9 +571,6 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
 .vs-name { font-size: 14px; font-weight: 600; color: var(--neutral-800); }
 .vs-desc { font-size: 13px; color: var(--neutral-500); margin-top: 2px; line-height: 1.45; overflow-wrap: anywhere; }
 .vs-row.vs-disabled .vs-info { opacity: 0.5; }
-.toggle-switch.small { width: 30px; height: 16px; }
-.toggle-switch.small .toggle-slider::before { height: 12px; width: 12px; left: 2px; bottom: 2px; }
-.toggle-switch.small input:checked + .toggle-slider::before { transform: translateX(14px); }
 .vs-progress-wrap { display: none; }
 .vs-progress-wrap.active { display: block; flex: 0 0 80px; }
 .vs-progress-bar { height: 6px; background: var(--neutral-200); border-radius: 3px; overflow: hidden; }
