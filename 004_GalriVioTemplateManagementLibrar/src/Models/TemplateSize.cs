@@ -104,7 +104,7 @@ namespace GalriVio.TemplateManagementLibrary.Core.Models
 
         /// <summary>
         /// Returns fresh instances in a fixed order: standard print, then screen, then UltraRes
-        /// print.
+        /// print, then 4x7 print.
         /// </summary>
         public static List<TemplateSize> GetAllPaperSizes()
         {
@@ -131,7 +131,8 @@ namespace GalriVio.TemplateManagementLibrary.Core.Models
                 Size6x8UltraRes,
                 Size5x7UltraRes,
                 Size7x5UltraRes,
-                Size1x1UltraRes
+                Size1x1UltraRes,
+                Size4x7
             };
         }
     }
