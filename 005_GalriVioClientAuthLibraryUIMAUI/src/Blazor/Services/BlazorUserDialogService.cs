@@ -123,7 +123,7 @@ public sealed class BlazorUserDialogService : INotifyPropertyChanged
     public async Task ConfirmPrimaryAsync()
     {
         var tcs = _tcs;
-        if (tcs is null || tcs.Task.IsCompleted)
+        if (tcs is null || _active is null || tcs.Task.IsCompleted)
             return;
 
         var cb = _onPrimary;
@@ -145,7 +145,7 @@ public sealed class BlazorUserDialogService : INotifyPropertyChanged
     public async Task ConfirmSecondaryAsync()
     {
         var tcs = _tcs;
-        if (tcs is null || tcs.Task.IsCompleted)
+        if (tcs is null || _active is null || tcs.Task.IsCompleted)
             return;
 
         var cb = _onSecondary;
