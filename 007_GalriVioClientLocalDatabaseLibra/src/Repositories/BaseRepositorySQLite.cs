@@ -461,9 +461,6 @@ public class BaseRepositorySQLite<T> : IRepository<T> where T : IDbEntityObject,
         _tenantGeneration++;
 
         _conn = LocalDatabaseContext.AcquireSQLiteConnection(_tenantKey);
-        // Once _connLock points at the new tenant's lock, any thread still waiting in
-        // EnterConnection on the old object sees the mismatch and retries on this one.
-        _connLock = LocalDatabaseContext.GetSQLiteLock(_tenantKey);
 
         // Release the previous tenant's connection once the new one is acquired.
         LocalDatabaseContext.ReleaseSQLiteConnection(previous);
@@ -481,6 +478,11 @@ public class BaseRepositorySQLite<T> : IRepository<T> where T : IDbEntityObject,
         // new database.
         ClearCache();
         OnTenantChanged(_tenantKey);
+
+        // Once _connLock points at the new tenant's lock, any thread still waiting in
+        // EnterConnection on the old object sees the mismatch and retries on this one. It is
+        // published only after the rebuild, so no thread sees the swap half done.
+        _connLock = LocalDatabaseContext.GetSQLiteLock(_tenantKey);
     }
 
     /// <summary>
@@ -1404,7 +1406,7 @@ LIMIT 1")
         _conn.Execute($"CREATE INDEX IF NOT EXISTS idx_{_collectionName}_{propertyName} ON [{_collectionName}]([{propertyName}])");
 
         // This is the early exit once every row has a value. Rows whose property value is null are
-        // left NULL, so they keep this count above zero.
+        // filled with empty text, as writes store them.
         if (_conn.ExecuteScalar<long>($"SELECT COUNT(1) FROM [{_collectionName}] WHERE [{propertyName}] IS NULL") == 0)
             return;
 
@@ -1426,9 +1428,8 @@ LIMIT 1")
 
             // The value is rendered with ToString, exactly as BuildIndexedColumnValues does on
             // write, so backfilled and written rows compare alike.
-            var value = prop.GetValue(item)?.ToString();
-            if (value != null)
-                updates.Add((row.LocalId, value));
+            var value = prop.GetValue(item)?.ToString() ?? "";
+            updates.Add((row.LocalId, value));
         }
 
         if (updates.Count == 0)
@@ -1793,11 +1794,11 @@ LIMIT 1")
                 {
                     clauseSql = $"[{prop}] = ?";
                     // A null value is bound as "", which is how writes store a null property. The
-                    // clause is inexact in that case, because "" also matches rows whose property
-                    // really holds the empty string.
+                    // clause is inexact for a null or empty value, because a stored "" stands for
+                    // either.
                     args.Add(value ?? "");
 
-                    exact = value != null;
+                    exact = !string.IsNullOrEmpty(value);
                     return true;
                 }
                 else
@@ -1881,7 +1882,7 @@ LIMIT 1")
             if (left is MemberExpression me && me.Expression is ParameterExpression)
             {
                 prop = me.Member.Name;
-                value = EvalToColumnString(right, me);
+                try { value = EvalToColumnString(right, me); } catch { return false; }
                 return true;
             }
 
@@ -1889,7 +1890,7 @@ LIMIT 1")
             if (right is MemberExpression me2 && me2.Expression is ParameterExpression)
             {
                 prop = me2.Member.Name;
-                value = EvalToColumnString(left, me2);
+                try { value = EvalToColumnString(left, me2); } catch { return false; }
                 return true;
             }
 
@@ -1914,7 +1915,7 @@ LIMIT 1")
         /// Evaluates a pushdown value expression and renders it as the string the indexed column
         /// holds. When the member is an enum (or nullable enum) and the value is not already of that
         /// enum type, it is converted to the enum so it renders by name. Returns null when
-        /// evaluation fails or the value is null.
+        /// the value is null, and throws when evaluation fails.
         /// </summary>
         private static string? EvalToColumnString(Expression valueExpr, MemberExpression memberExpr)
         {
@@ -1926,9 +1927,9 @@ LIMIT 1")
             }
             catch
             {
-                // Evaluation fails when the expression refers to the lambda parameter itself, and
-                // the value then comes back as null.
-                return null;
+                // Evaluation fails when the expression refers to the lambda parameter itself. The
+                // failure goes to the caller, which then leaves the clause untranslated.
+                throw;
             }
 
             if (value == null)
