@@ -92,6 +92,10 @@ public static class VideoContentValidator
 
         if (Ascii(head, 4, 4) == "ftyp")
         {
+            // A stream that cannot seek cannot be rewound to walk its boxes, so no verdict is given.
+            if (!stream.CanSeek)
+                return new Result(Verdict.Unknown, "not seekable");
+
             // moov kutusu olmayan MP4/MOV oynatılamaz, geçerli sayılmaz.
             if (!HasMoov(stream))
                 return new Result(Verdict.Incomplete, "no moov box");
@@ -121,8 +125,7 @@ public static class VideoContentValidator
     private static bool HasMoov(Stream stream)
     {
         long pos = 0;
-        // A stream that cannot seek has no known length, so the loop is bounded only by reads
-        // running out.
+        // Check passes only seekable streams here, so the walk is bounded by the stream length.
         var end = stream.CanSeek ? stream.Length : long.MaxValue;
         var boxHead = new byte[16];
 
