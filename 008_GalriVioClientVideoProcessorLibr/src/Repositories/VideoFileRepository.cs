@@ -227,7 +227,12 @@ public class VideoFileRepository : CloudSyncableRepository<VideoLocalEntity>
             }
 
             // Delete the record in local
-            Delete(entity);
+            var resp = Delete(entity);
+            if (resp != null && !resp.Success)
+            {
+                _logger.LogWarning("Could not delete video record {localId}: {Message}", localId, resp.Message);
+                return false;
+            }
             _logger.LogInformation("Deleted video record: {localId}", localId);
             return true;
         }
