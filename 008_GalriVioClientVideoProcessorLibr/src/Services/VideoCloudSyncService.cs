@@ -579,9 +579,12 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 
                 if (!response.Success)
                 {
-                    // 4xx = permanent error: retrying the same file gives the same
-                    // error, so the entity is set to SyncError instead.
-                    if ((int)response.StatusCode >= 400 && (int)response.StatusCode < 500)
+                    // 4xx (other than 402, 408 and 429) = permanent error: retrying the same file
+                    // gives the same error, so the entity is set to SyncError instead.
+                    if ((int)response.StatusCode >= 400 && (int)response.StatusCode < 500
+                        && response.StatusCode != HttpStatusCode.TooManyRequests
+                        && response.StatusCode != HttpStatusCode.RequestTimeout
+                        && response.StatusCode != HttpStatusCode.PaymentRequired)
                     {
                         _logger.LogWarning("[VIDGUARD] updatevideo permanent {Status} → SyncFailed (retry yok): localId={LocalId} msg={Msg}", (int)response.StatusCode, currentVideoEntity.LocalId, response.Message);
                         _videoRepository.SetErrorCloudSyncStatus(currentVideoEntity, response.StatusCode.ToString());
