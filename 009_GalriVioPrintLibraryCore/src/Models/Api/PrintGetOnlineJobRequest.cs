@@ -32,7 +32,7 @@ public class PrintGetOnlineJobResponse : ApiResponse
         HttpStatusCode statusCode,
         DateTime dtStart,
         string message = "",
-        List<PrintResultDtoModel>? printJobs = null) : base(success, HttpStatusCode.BadRequest, DateTime.UtcNow, "")
+        List<PrintResultDtoModel>? printJobs = null) : base(success, statusCode, dtStart, message)
     {
         ResultCode = resultCode;
         // A null job list becomes an empty one.
