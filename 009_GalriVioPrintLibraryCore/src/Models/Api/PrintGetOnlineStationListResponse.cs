@@ -27,7 +27,7 @@ public class PrintGetOnlineStationListResponse : ApiResponse
         HttpStatusCode statusCode,
         DateTime dtStart,
         string message = "",
-        List<PrintStationDeviceDtoModel>? printerDevices = null) : base(success, HttpStatusCode.BadRequest, DateTime.UtcNow, "")
+        List<PrintStationDeviceDtoModel>? printerDevices = null) : base(success, statusCode, dtStart, message)
     {
         ResultCode = resultCode;
         // A null device list becomes an empty one.
