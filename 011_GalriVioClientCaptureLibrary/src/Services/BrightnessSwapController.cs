@@ -597,10 +597,6 @@ namespace GalriVio.Client.CaptureLibrary.Services
             {
                 return Task.CompletedTask;
             }
-            if (Math.Abs(_currentBrightnessNormalized) < 0.0001)
-            {
-                return Task.CompletedTask;
-            }
 
             // Example: a 3000 ms countdown with a 800 ms pre-swap restores at 2200 ms. A pre-swap
             // at or above the countdown restores immediately.
