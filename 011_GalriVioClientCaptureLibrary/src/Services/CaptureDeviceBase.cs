@@ -168,7 +168,7 @@ public abstract class CaptureDeviceBase : ICaptureDevice, IAsyncDisposable
     {
         DigitalZoom normalized = DigitalZoomMath.Normalize(zoom);
         _digitalZoom = normalized;
-        DeviceChoicesChanged?.Invoke(this, new DeviceChoiceEventArgs(
+        RaiseDeviceChoices(new DeviceChoiceEventArgs(
             _id, _rotation, _previewMirror, _isResultMirror, _previewBrightness)
         {
             DigitalZoom = normalized
