@@ -81,7 +81,7 @@ public class ImageLocalEntity : MediaLocalEntity, IImageFile
     /// Throws on null. Otherwise every field comes from ApplyFromDto, and since Variants starts
     /// empty, no variant gets a local path.
     /// </summary>
-    public ImageLocalEntity(ImageDtoModel dto)
+    public ImageLocalEntity(ImageDtoModel dto) : this()
     {
         if (dto is null) throw new ArgumentNullException(nameof(dto));
 
@@ -324,11 +324,12 @@ public class ImageLocalEntity : MediaLocalEntity, IImageFile
     }
     
     /// <summary>
-    /// Same caching as the variant: repeated calls share one stream until ClearMemory.
+    /// Same caching as the variant: repeated calls share one stream until ClearMemory, or until a
+    /// caller disposes it.
     /// </summary>
     public FileStream? GetReadStream()
     {
-        if (fileStream != null)
+        if (fileStream != null && fileStream.CanRead)
         {
             return fileStream;
         }
