@@ -94,8 +94,9 @@ public class ImageLocalVariant : IImageFile
     
     public FileStream? GetReadStream()
     {
-        // Every call hands back the same stream, positioned wherever the previous reader left it.
-        if (fileStream != null)
+        // While it is still open, every call hands back the same stream, positioned wherever the
+        // previous reader left it. Once a caller has disposed it, a new one is opened.
+        if (fileStream != null && fileStream.CanRead)
         {
             return fileStream;
         }
