@@ -1624,6 +1624,7 @@ public class ImageProcessorLocalService :
           canvas.Translate(0, -source.Height);
           break;
         case 7: // transverse
+          canvas.Translate(source.Height, 0);
           canvas.RotateDegrees(-90);
           canvas.Scale(1, -1);
           canvas.Translate(-source.Width, 0);
@@ -3464,12 +3465,12 @@ public class ImageProcessorLocalService :
       canvas.ClipRect(clip);
       for (var li = 0; li < lines.Count; li++)
       {
-        /* Overflow: the previous line is shortened and ends with an ellipsis. */
-        if (addEllipsisIfOverflow && li > 0 && baseline + fm.Descent > clip.Bottom)
+        /* Overflow: when the next line would not fit, this line is shortened and ends with an ellipsis. */
+        if (addEllipsisIfOverflow && li + 1 < lines.Count && baseline + textSpacingMult + fm.Descent > clip.Bottom)
         {
-          // Overflow is tested from the second line on, using the font's own descent, so the first
+          // Overflow is tested for the second line on, using the font's own descent, so the first
           // line is drawn even when the box is shorter than it.
-          var prev = lines[li - 1];
+          var prev = lines[li];
           const string ell = "…";
           var maxw = clip.Width;
           // Characters are removed from the end until the line plus "…" fits.
@@ -3478,7 +3479,7 @@ public class ImageProcessorLocalService :
             prev = prev[..^1];
           }
 
-          var lineY = baseline - textSpacingMult;
+          var lineY = baseline;
 
           DrawAlignedText(canvas, font, paint, skAlign, prev + ell, clip, lineY);
           break;
