@@ -447,6 +447,7 @@ namespace GalriVio.Client.PhotoCaptureFlowLibrary.UI.MAUI.Blazor.Components
             if (!firstRender) return;
             await Task.Delay(100);
             await GalriVio.Client.InAppLibrary.UI.MAUI.Helpers.FullScreenHelper.EnterFullScreenAsync(0);
+            if (_disposed) return;
             if (Source.IsLiveCameraVisible)
             {
                 await Source.StartCameraPreviewAsync();
