@@ -563,9 +563,19 @@ public class DrawingPage : ComponentBase, IDisposable
 		{
 			return;
 		}
+		_saving = true;
 
 		// Boş çizim → PNG almaya/kaydetmeye gerek yok.
-		var hasStrokesJs = await JS.InvokeAsync<bool>("BoothDraw.hasStrokes");
+		bool hasStrokesJs;
+		try
+		{
+			hasStrokesJs = await JS.InvokeAsync<bool>("BoothDraw.hasStrokes");
+		}
+		catch
+		{
+			_saving = false;
+			throw;
+		}
 		// A canvas with no strokes and no earlier drawn result closes without exporting. When an
 		// earlier drawn result exists, an empty canvas still goes through export and save, so
 		// clearing every stroke is passed on too.
