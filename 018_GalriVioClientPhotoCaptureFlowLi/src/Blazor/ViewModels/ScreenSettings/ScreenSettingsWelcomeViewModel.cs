@@ -308,10 +308,14 @@ public class ScreenSettingsWelcomeViewModel : SettingsViewModelBase
     {
         if (_preview != null)
         {
+            _preview.CameraChanged -= OnCameraChanged;
             _preview.CameraChanged += OnCameraChanged;
-            _preview.FirstFrameReceived += () => FirstFrameReceived?.Invoke();
+            _preview.FirstFrameReceived -= OnPreviewFirstFrame;
+            _preview.FirstFrameReceived += OnPreviewFirstFrame;
         }
     }
+
+    private void OnPreviewFirstFrame() => FirstFrameReceived?.Invoke();
 
     // ── Camera orientation ───────────────────────────────────────────────────
     // Sensor rotation + preview rotation decide whether the preview is
@@ -742,6 +746,7 @@ public class ScreenSettingsWelcomeViewModel : SettingsViewModelBase
         // Unsubscribing stops later setting changes from reaching this instance after disposal.
         _settingsService.AnyValueChanged -= OnSettingChanged;
         if (_preview != null) _preview.CameraChanged -= OnCameraChanged;
+        if (_preview != null) _preview.FirstFrameReceived -= OnPreviewFirstFrame;
         CleanupOwnedResources();
     }
 }
