@@ -31,6 +31,7 @@ public sealed class RemoteGuestMediaService : IDisposable
     /// importer, creates it through Slot, so media arriving before anyone waits is kept.
     /// </summary>
     private readonly ConcurrentDictionary<int, TaskCompletionSource<MediaLocalEntity?>> _byIndex = new();
+    private int _generation;
 
     /// <summary>
     /// Mevcut oturum için telefondan yükleme istendi mi.
@@ -106,6 +107,7 @@ public sealed class RemoteGuestMediaService : IDisposable
     /// <summary>Tüm bekleyen yuvaları iptal eder ve temizler.</summary>
     public void Reset()
     {
+        Interlocked.Increment(ref _generation);
         foreach (var slot in _byIndex.Values)
         {
             slot.TrySetCanceled();
@@ -143,6 +145,7 @@ public sealed class RemoteGuestMediaService : IDisposable
 
     private async Task ImportAsync(GuestMediaReady ready)
     {
+        var generation = Volatile.Read(ref _generation);
         // Negative indices are clamped to 0 and fill the first capture's slot.
         var captureIndex = Math.Max(0, ready.CaptureIndex);
         var mediaType = ready.MediaType == RemoteMediaType.Video ? MediaType.Video : MediaType.Image;
@@ -165,6 +168,11 @@ public sealed class RemoteGuestMediaService : IDisposable
         }
 
         Trace.WriteLine($"[REMOTE] guest media index={captureIndex} type={mediaType} ready={local != null}");
+        if (generation != Volatile.Read(ref _generation))
+        {
+            Trace.WriteLine($"[REMOTE] guest media index={captureIndex} belongs to a previous session - ignored");
+            return;
+        }
 
         var slot = Slot(captureIndex);
         // Tamamlanmış yuva yenisiyle değiştirilir.
