@@ -36,7 +36,7 @@ public static class FaceSwapSettingsKeys
   public const string FaceSwapGalleriesPageTitle = "FaceSwapGalleriesPageTitle";
 
   /// <summary>Background image for the face swap gallery selection screen</summary>
-  [EventSetting(SettingValueType.String, Default = "welcomebackground.png")]
+  [EventSetting(SettingValueType.Image, Default = "welcomebackground.png")]
   public const string FaceSwapGalleriesScreenBackground = "FaceSwapGalleriesScreenBackground";
 
 }
