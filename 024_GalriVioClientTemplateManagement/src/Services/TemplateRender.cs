@@ -434,6 +434,14 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
         {
             if (target.IsImage)
             {
+                if (Math.Abs(layerInput.Rotation) > 0.001)
+                {
+                    var colorBytes = _imageService.CreateBlankImage((int)layerInput.Width, (int)layerInput.Height, layerInput.FillColor);
+                    if (colorBytes != null && colorBytes.Length > 0)
+                        _imageService.DrawImageLayer(target.Image!, colorBytes, MediaDisplayMode.Fill, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Rotation, 0, layerInput.Opacity);
+                    return;
+                }
+
                 _imageService.DrawColorLayer(target.Image!, layerInput.FillColor, (int)layerInput.X, (int)layerInput.Y, (int)layerInput.Width, (int)layerInput.Height, layerInput.Opacity);
                 return;
             }
