@@ -265,7 +265,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
     #region Aspect Ratio Migration
 
     // Backfills AspectRatio on templates that don't have one yet, using the AspectRatio stored on
-    // their cover image entity. Idempotent - skips templates that already have a positive AspectRatio.
+    // their cover image or video entity. Idempotent - skips templates that already have a positive AspectRatio.
     public void MigrateAspectRatios()
     {
         try
@@ -278,9 +278,19 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                 if (t.CoverImageLocalId <= 0) continue;
 
                 double ar = 0;
-                var img = _imageService.Repository.GetById(t.CoverImageLocalId);
-                // The image's stored AspectRatio is used only when both dimensions are positive.
-                if (img != null && img.Width > 0 && img.Height > 0) ar = img.AspectRatio;
+                if (t.CoverMediaType == MediaType.Video)
+                {
+                    var vidResp = _videoService.GetByLocalId(t.CoverImageLocalId);
+                    var vidEnt = vidResp.Success ? vidResp.ResponseObject : null;
+                    // The video's stored AspectRatio is used only when both dimensions are positive.
+                    if (vidEnt != null && vidEnt.Width > 0 && vidEnt.Height > 0) ar = vidEnt.AspectRatio;
+                }
+                else
+                {
+                    var img = _imageService.Repository.GetById(t.CoverImageLocalId);
+                    // The image's stored AspectRatio is used only when both dimensions are positive.
+                    if (img != null && img.Width > 0 && img.Height > 0) ar = img.AspectRatio;
+                }
 
                 // A template whose cover has unknown dimensions stays at 0 and is tried again on
                 // the next run.
