@@ -1238,14 +1238,15 @@ public class AiEffectsViewModel : ObservableObject, IDisposable
 
         // Edit modunda son test sonucu ve girdisi efektin kaydına yazılır ki
         // modal yeniden açıldığında kaybolmasın.
-        if (CloneModalIsEditMode && _testResultEntity != null && !string.IsNullOrEmpty(_testResultEntity.ResultMediaCloudId))
+        var latestSource = _aiEffectService.AiEffectRepository.GetById(sourceEntity.LocalId);
+        if (latestSource != null && CloneModalIsEditMode && _testResultEntity != null && !string.IsNullOrEmpty(_testResultEntity.ResultMediaCloudId))
         {
             // The test result and its input are written to the source effect, so reopening the
             // edit form shows them.
-            sourceEntity.LastTestResultImageCloudId = _testResultEntity.ResultMediaCloudId;
+            latestSource.LastTestResultImageCloudId = _testResultEntity.ResultMediaCloudId;
             if (_testInputImage != null && !string.IsNullOrEmpty(_testInputImage.CloudId))
-                sourceEntity.LastTestInputImageCloudId = _testInputImage.CloudId;
-            _aiEffectService.UpdateAiEffect(sourceEntity);
+                latestSource.LastTestInputImageCloudId = _testInputImage.CloudId;
+            _aiEffectService.UpdateAiEffect(latestSource);
         }
     }
 
