@@ -16,15 +16,15 @@ namespace Microsoft.Maui.Controls.Generated
 		static bool ShouldUseSetter(BindingMode mode, BindableProperty bindableProperty) => mode switch
 		{
 			BindingMode.TwoWay => true,
-			BindingMode.OneTime => true,
-			BindingMode.Default => bindableProperty.DefaultBindingMode is BindingMode.TwoWay or BindingMode.OneTime,
+			BindingMode.OneWayToSource => true,
+			BindingMode.Default => bindableProperty.DefaultBindingMode is BindingMode.TwoWay or BindingMode.OneWayToSource,
 			_ => false
 		};
 
 		static bool ShouldUseSetter(BindingMode mode) => mode switch
 		{
 			BindingMode.TwoWay => true,
-			BindingMode.OneTime => true,
+			BindingMode.OneWayToSource => true,
 			BindingMode.Default => true,
 			_ => false
 		};
