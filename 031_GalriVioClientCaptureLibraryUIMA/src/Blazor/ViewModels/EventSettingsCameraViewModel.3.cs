@@ -439,10 +439,24 @@ public partial class EventSettingsCameraViewModel
 				("camera_name", cameraName),
 				("was_active", wasActive),
 			});
-			await _captureService.RemoveCameraFromEventAsync(camera, default);
+			try
+			{
+				await _captureService.RemoveCameraFromEventAsync(camera, default);
+			}
+			catch (Exception e)
+			{
+				CameraLogHub.Log($"[CameraVM] RemoveCamera failed for '{cameraName}': {e.GetType().Name}: {e.Message}");
+			}
 		}
 		// Refreshes the picker even when no camera matched the id.
-		await OpenAddCameraModalAsync();
+		try
+		{
+			await OpenAddCameraModalAsync();
+		}
+		catch (Exception e)
+		{
+			CameraLogHub.Log($"[CameraVM] Camera picker refresh failed: {e.GetType().Name}: {e.Message}");
+		}
 	}
 
 	public void CloseCameraModal(string source)
