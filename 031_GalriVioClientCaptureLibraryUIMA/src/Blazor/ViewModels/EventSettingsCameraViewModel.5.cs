@@ -526,11 +526,12 @@ public partial class EventSettingsCameraViewModel : ObservableObject, IDisposabl
     {
         // Any earlier timer is disposed so only one timer ever fires.
         _autoReadDslrTimer?.Dispose();
-        // The callback runs on a pool thread and does not await the refresh; overlapping ticks are
-        // dropped by the refresh gate. The first tick comes after one full interval.
+        // The callback runs on a pool thread and posts the refresh to the main thread without
+        // awaiting it; overlapping ticks are dropped by the refresh gate. The first tick comes
+        // after one full interval.
         _autoReadDslrTimer = new System.Threading.Timer(_ =>
         {
-            _ = RefreshDslrSettingsNowAsync();
+            MainThread.BeginInvokeOnMainThread(() => _ = RefreshDslrSettingsNowAsync());
         }, null, AutoReadDslrIntervalMs, AutoReadDslrIntervalMs);
     }
 
