@@ -52,7 +52,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
                 }
             }
 
-            var state = access == AppCapabilityAccessStatus.UserPromptRequired
+            var state = access is AppCapabilityAccessStatus.UserPromptRequired or AppCapabilityAccessStatus.DeniedBySystem or AppCapabilityAccessStatus.DeniedByUser
                 ? CameraPermissionState.Denied
                 : CameraPermissionState.Unknown;
 
