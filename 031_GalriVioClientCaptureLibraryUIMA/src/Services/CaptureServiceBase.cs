@@ -1685,7 +1685,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
             entity.ResultMediaCloudId = null;
             entity.ResultMediaLocalId = media.LocalId;
             _captureResultRepository.MarkAsLocalCaptureCompleted(entity, media.LocalId);
-            _funnelEvents.Report("first_capture", entity.Request.MediaType.ToString(), _eventManagement.CurrentEvent?.CloudId);
+            _funnelEvents.Report("first_capture", (entity.Request?.MediaType ?? media.MediaType).ToString(), _eventManagement.CurrentEvent?.CloudId);
 
             // Media that is already synced completes at once. The handlers are detached first so
             // completion cannot run twice.
@@ -2160,7 +2160,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
             if (entity.ResultMediaLocalId != media.LocalId)
                 return;
 
-            var response = _fileTypeMapper.GetMediaProcessorService(entity.Request.MediaType).GetByLocalId(entity.ResultMediaLocalId);
+            var response = _fileTypeMapper.GetMediaProcessorService(entity.Request?.MediaType ?? media.MediaType).GetByLocalId(entity.ResultMediaLocalId);
             if (!response.Success)
             {
                 CaptureResultRepository.MarkAsCompleted(entity, CaptureResultCode.ImageNotfound);
