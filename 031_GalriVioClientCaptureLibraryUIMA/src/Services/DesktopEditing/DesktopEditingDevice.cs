@@ -87,8 +87,8 @@ internal class DesktopEditingDevice : CaptureDeviceBase
             var finalImageToSend = ApplyMirror(_previewMirror, bitmapGoingToSend);
 
             // 3. EXTRACT & SEND FRAME
-            var w = (int)finalImageToSend.Width;
-            var h = (int)finalImageToSend.Height;
+            var w = (int)image.Width;
+            var h = (int)image.Height;
 
             if (_rotation == CameraRotation.Rotate90 || _rotation == CameraRotation.Rotate270)
             {
