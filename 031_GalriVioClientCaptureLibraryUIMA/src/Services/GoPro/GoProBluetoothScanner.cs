@@ -126,6 +126,13 @@ internal static class GoProBluetoothScanner
                 watcher.Updated -= onUpdated;
                 watcher.EnumerationCompleted -= onEnumCompleted;
                 watcher.Stopped -= onStopped;
+
+                // The watcher is released however the wait ends.
+                if (watcher.Status == DeviceWatcherStatus.Started ||
+                    watcher.Status == DeviceWatcherStatus.EnumerationCompleted)
+                {
+                    watcher.Stop();
+                }
             }
         }
         finally
