@@ -177,7 +177,17 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.GoPro
                 isWaitVideo = true;
                 _recording = true;
                 Log("[GoProCapture] StartVideo — captureBusy=true");
-                await _goPro.StartVideoAsync();
+                try
+                {
+                    await _goPro.StartVideoAsync();
+                }
+                catch
+                {
+                    _recording = false;
+                    isWaitVideo = false;
+                    _captureBusy = false;
+                    throw;
+                }
             }
             finally { _gate.Release(); }
         }
