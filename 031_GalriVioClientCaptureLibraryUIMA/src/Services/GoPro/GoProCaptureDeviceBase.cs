@@ -169,7 +169,11 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
             _captureStatusReady = false;
             _recording = true;
             Log("[GoProCapture] StartVideo — captureBusy=true");
-            await GoProHttpHelper.ShutterStartAsync(ct);
+            try
+            {
+                if (!await GoProHttpHelper.ShutterStartAsync(ct)) { _recording = false; _captureBusy = false; }
+            }
+            catch { _recording = false; _captureBusy = false; throw; }
         }
         finally { _gate.Release(); }
     }
@@ -225,7 +229,7 @@ public abstract class GoProCaptureDeviceBase : CaptureDeviceBase
     {
         if (_recording)
         {
-            _recording = false;
+            Log("[GoProCapture] Stop while recording — recording kept for StopVideoAsync");
         }
 
         ForceStopLiveView();
