@@ -25,6 +25,7 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
     private DateTime _lastPreviewUtc = DateTime.MinValue;
 
     private VideoWriter? _writer;
+    private readonly object _writerLock = new();
     private volatile bool _recording;
     private string? _videoPath;
 
@@ -137,7 +138,10 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
             // Write to video if recording
             if (_recording)
             {
-                try { _writer?.Write(frame); } catch { }
+                lock (_writerLock)
+                {
+                    try { _writer?.Write(frame); } catch { }
+                }
             }
 
             // Fulfil pending photo
@@ -253,11 +257,14 @@ internal sealed class WebcamOpenCVDevice : CaptureDeviceBase
         {
             if (!_recording) throw new InvalidOperationException("Aktif bir video kaydı yok.");
 
-            var w = _writer;
-            _writer = null;
-            _recording = false;
-            w?.Release();
-            w?.Dispose();
+            lock (_writerLock)
+            {
+                var w = _writer;
+                _writer = null;
+                _recording = false;
+                w?.Release();
+                w?.Dispose();
+            }
             filePath = _videoPath;
         }
         finally { _gate.Release(); }
