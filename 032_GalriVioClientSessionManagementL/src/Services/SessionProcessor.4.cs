@@ -32,7 +32,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
     {
         // A gif render takes its template from SelectedGifTemplateLocalId. The needed id must be
         // set, or Value throws InvalidOperationException.
-        var templateId = _session.SelectedTemplateLocalId!.Value;
+        var templateId = isGif ? _session.SelectedGifTemplateLocalId!.Value : _session.SelectedTemplateLocalId!.Value;
         if (isGif)
         {
             templateId = _session.SelectedGifTemplateLocalId!.Value;
@@ -82,7 +82,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
                 {
                     sessionResultMediaInfo.AspectRatio = image.AspectRatio;
                 }
-                if (!image.IsCloudObjectExist)
+                if (image != null && !image.IsCloudObjectExist)
                 {
                     EventHandler? handler = null;
                     handler = (sender, e) =>
@@ -91,14 +91,15 @@ public partial class SessionProcessor : INotifyPropertyChanged
                     };
                     image.SyncCompleted += handler;
                 }
-                else
+                else if (image != null)
                 {
                     ResultImageSyncCompleted(image);
                 }
 
                 if (!string.IsNullOrEmpty(_session.SaveDirectory))
                 {
-                    SaveFileToDirectory(image.LocalPath, _session.SaveDirectory);
+                    if (image != null)
+                        SaveFileToDirectory(image.LocalPath, _session.SaveDirectory);
                     SaveOriginalsToPhotos(_session.SaveDirectory);
                 }
             }
@@ -130,7 +131,7 @@ public partial class SessionProcessor : INotifyPropertyChanged
                     sessionResultMediaInfo.AspectRatio = (double)video.Height / (double)video.Width;
                 }
 
-                if (!video.IsCloudObjectExist)
+                if (video != null && !video.IsCloudObjectExist)
                 {
                     EventHandler? handler = null;
                     handler = (sender, e) =>
@@ -139,14 +140,15 @@ public partial class SessionProcessor : INotifyPropertyChanged
                     };
                     video.SyncCompleted += handler;
                 }
-                else
+                else if (video != null)
                 {
                     ResultVideoSyncCompleted(video);
                 }
 
                 if (!string.IsNullOrEmpty(_session.SaveDirectory))
                 {
-                    SaveFileToDirectory(video.LocalPath, _session.SaveDirectory);
+                    if (video != null)
+                        SaveFileToDirectory(video.LocalPath, _session.SaveDirectory);
                     SaveOriginalsToPhotos(_session.SaveDirectory);
                 }
             }
