@@ -326,7 +326,9 @@ public partial class SessionProcessor : INotifyPropertyChanged
         double videoDurationSec = settingsDuration;
 
         // Video ayarlanan süreden kısaysa ölçülen süre kullanılır
-        videoDurationSec = Math.Min(videoDurationSec, inputVideo.Duration.TotalSeconds > 0.05 ? inputVideo.Duration.TotalSeconds : settingsDuration);
+        videoDurationSec = settingsDuration > 0
+            ? Math.Min(videoDurationSec, inputVideo.Duration.TotalSeconds > 0.05 ? inputVideo.Duration.TotalSeconds : settingsDuration)
+            : inputVideo.Duration.TotalSeconds;
         // Segmentler klip süresine kırpılır
         segments = VideoEffectSegmentClipRule.ClampToClip(segments, videoDurationSec, out _, out _);
         // 1) Kirpma (yoksa orijinal sonuc video)
