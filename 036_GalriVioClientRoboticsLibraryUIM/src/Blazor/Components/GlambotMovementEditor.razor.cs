@@ -933,7 +933,7 @@ public class GlambotMovementEditor : ComponentBase, IDisposable
             // Doğrulayıcı bulunamıyorsa fiziksel denetim hiç yapılmadı demektir;
             // bunu "geçerli" diye yutmayıp kullanıcıya söyleriz.
             var validated = true;
-            foreach (var movement in table.Movements)
+            foreach (var movement in table.Movements.ToList())
             {
                 var result = await ValidateAsync(movement);
                 // A null result means no validator ran. The save still goes ahead, but the status
@@ -1298,7 +1298,10 @@ public class GlambotMovementEditor : ComponentBase, IDisposable
         if (_table == null) return;
 
         var source = _table.Movements.FirstOrDefault();
-        var id = "Custom" + DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+        var baseId = "Custom" + DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+        var id = baseId;
+        for (var n = 2; _table.Movements.Any(x => x.Id == id); n++)
+            id = baseId + "-" + n.ToString(CultureInfo.InvariantCulture);
         // The new movement copies the waypoints of the first movement in the list, with each joint
         // array cloned. Its id is based on the UTC time to the second.
         var next = new RobotMovement(
@@ -1361,7 +1364,7 @@ public class GlambotMovementEditor : ComponentBase, IDisposable
             }
 
             var validated = true;
-            foreach (var m in _table.Movements)
+            foreach (var m in _table.Movements.ToList())
             {
                 var result = await ValidateAsync(m);
                 if (result == null)
@@ -1449,12 +1452,23 @@ public class GlambotMovementEditor : ComponentBase, IDisposable
     {
         // Repeated clicks during a move are dropped, not queued.
         if (_liveBusy) return;
+        _liveBusy = true;
 
         // A fresh read is used so that the joints not being moved are sent at the arm's actual
         // values. The cached values are only a fallback when the read returns null.
-        var current = await Robotics.ReadLiveJointsAsync() ?? _liveJoints;
+        double[]? current;
+        try
+        {
+            current = await Robotics.ReadLiveJointsAsync() ?? _liveJoints;
+        }
+        catch
+        {
+            _liveBusy = false;
+            throw;
+        }
         if (current is not { Length: > 5 })
         {
+            _liveBusy = false;
             ToastService.Show(T("GlambotLiveFailed"), durationMs: 5000);
             return;
         }
