@@ -110,7 +110,7 @@ namespace GalriVio.Client.RoboticsLibrary.UI.MAUI.Blazor.Components
             builder.AddAttribute(19, "class", "g3d-range");
             builder.AddAttribute(20, "type", "range");
             builder.AddAttribute(21, "min", "0");
-            builder.AddAttribute(22, "max", Max);
+            builder.AddAttribute(22, "max", Max.ToString(inv));
             builder.AddAttribute(23, "step", "0.01");
             // Invariant formatting keeps '.' as the decimal separator, which the range input
             // expects.
