@@ -193,12 +193,10 @@ public class GlambotSettings : ComponentBase, IDisposable
         builder.AddAttribute(1, "class", "glambot-slider-group");
         AddSlider(builder, 2, L10n["VideoDuration"], ViewModel.VideoDuration, 1, 30, 1,
             v => _ = ViewModel.SetVideoDurationAsync((int)Math.Round(v)));
-        // The view model shows the start 0.5 s later and the end 0.5 s earlier than stored, so the
-        // offset is taken back off before saving.
         AddSlider(builder, 3, T("GlambotSlowMotionStart"), ViewModel.VideoSlowMotionStart, 0, ViewModel.VideoDuration, 0.5,
-            v => _ = ViewModel.SetSlowMotionStartAsync(v - 0.5));
+            v => _ = ViewModel.SetSlowMotionStartAsync(v));
         AddSlider(builder, 4, T("GlambotSlowMotionEnd"), ViewModel.VideoSlowMotionEnd, 0, ViewModel.VideoDuration, 0.5,
-            v => _ = ViewModel.SetSlowMotionEndAsync(v + 0.5));
+            v => _ = ViewModel.SetSlowMotionEndAsync(v));
         builder.CloseElement();
     }
 

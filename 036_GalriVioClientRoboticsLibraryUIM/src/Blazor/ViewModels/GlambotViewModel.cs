@@ -107,13 +107,12 @@ public class GlambotViewModel : ObservableObject, IDisposable
     public bool ShowClearError => ConnectionState is RobotConnectionState.Connected or RobotConnectionState.Ready or RobotConnectionState.Error;
 
     /// <summary>
-    /// The exposed start is the stored value plus 0.5 (stored 1.0 shows as 1.5), and the end is the
-    /// stored value minus 0.5. Anything that compares or saves these values has to allow for the
-    /// offset.
+    /// The exposed start and end are the stored values, with no offset, so they can be compared and
+    /// saved back as they are.
     /// </summary>
-    public double VideoSlowMotionStart => _settingsService.GetValue<double>("VideoSlowMotionStart") + 0.5;
+    public double VideoSlowMotionStart => _settingsService.GetValue<double>("VideoSlowMotionStart");
 
-    public double VideoSlowMotionEnd => _settingsService.GetValue<double>("VideoSlowMotionEnd") - 0.5;
+    public double VideoSlowMotionEnd => _settingsService.GetValue<double>("VideoSlowMotionEnd");
 
     public int VideoDuration => _settingsService.GetValue<int?>("VideoDuration") ?? 5;
 
@@ -220,13 +219,13 @@ public class GlambotViewModel : ObservableObject, IDisposable
         // when it is unset.
         var duration = _settingsService.GetValue<double?>("VideoDuration") ?? 5.0;
 
-        // Keeps slow motion inside the video. The comparisons use the offset properties, but the
-        // raw duration is what gets saved. For example, with duration 3 and a stored end of 4, the
-        // exposed end is 3.5, so the end is saved as 3.
+        // Keeps slow motion inside the video. The comparisons use the stored values, and the
+        // duration is what gets saved. For example, with duration 3 and a stored end of 4, the
+        // end is saved as 3.
         if (duration < VideoSlowMotionStart) _settingsService.SaveSettingAsync("VideoSlowMotionStart", duration);
         if (duration < VideoSlowMotionEnd) _settingsService.SaveSettingAsync("VideoSlowMotionEnd", duration);
         // Runs after both bounds are checked against the duration, so the start is then kept no
-        // later than the exposed end.
+        // later than the end.
         if (VideoSlowMotionEnd < VideoSlowMotionStart) _settingsService.SaveSettingAsync("VideoSlowMotionStart", VideoSlowMotionEnd);
 
         OnPropertyChanged(nameof(VideoDuration));
