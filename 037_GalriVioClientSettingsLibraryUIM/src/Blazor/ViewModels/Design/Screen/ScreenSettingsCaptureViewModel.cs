@@ -389,6 +389,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.Scree
         private Task ApplyCaptureResetAsync()
         {
             _telemetry.Log("screen_design_reset_applied", ("tab", "capture"));
+            _pvPosBeforeDisable = -1;
             SetPreviewPos(4);
             PvSize    = "Large";
             SetPvFillMode("Fit");
