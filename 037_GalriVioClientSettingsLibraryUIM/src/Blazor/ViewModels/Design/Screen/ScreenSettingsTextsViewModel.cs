@@ -49,8 +49,8 @@ public class ScreenSettingsTextsViewModel : SettingsViewModelBase
             // An empty or whitespace value uses the detected language, and that value is not saved
             // back.
             _clientLanguage = !string.IsNullOrWhiteSpace(saved) ? saved : GuestTextHub.DetectDefaultLanguage();
-            // This value is only loaded here; the setter does not save it.
-            CustomTextsEnabled = _settingsService.GetValue<bool?>("ScreenText") ?? false;
+            // Assigned to the field so that loading does not save the value back.
+            _customTextsEnabled = _settingsService.GetValue<bool?>("ScreenText") ?? false;
             _contentL10n.SetLanguage(_clientLanguage);
             OnPropertyChanged(string.Empty);
         }
@@ -84,7 +84,11 @@ public class ScreenSettingsTextsViewModel : SettingsViewModelBase
     public bool CustomTextsEnabled
     {
         get => _customTextsEnabled;
-        set => SetProperty(ref _customTextsEnabled, value);
+        set
+        {
+            if (SetProperty(ref _customTextsEnabled, value))
+                Save("ScreenText", value);
+        }
     }
 
     /// <summary>Default text for a setting in the active display language.</summary>
