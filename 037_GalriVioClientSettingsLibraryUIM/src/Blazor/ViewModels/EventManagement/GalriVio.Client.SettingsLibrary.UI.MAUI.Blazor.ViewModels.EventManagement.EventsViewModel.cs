@@ -947,13 +947,14 @@ public class EventsViewModel : ObservableObject, IDisposable
         {
             // All pending events are marked first so the UI shows them as importing at once,
             // before the sequential imports begin.
-            foreach (var e in CloudEvents.Where(e => !e.IsImported && !e.IsImporting))
+            var pending = CloudEvents.Where(e => !e.IsImported && !e.IsImporting).ToList();
+            foreach (var e in pending)
                 e.IsImporting = true;
             OnPropertyChanged(string.Empty);
 
             // Works on a snapshot so changes to the collection during the awaits cannot break the
             // loop. Imports run one at a time, and one failure does not stop the rest.
-            foreach (var evt in CloudEvents.Where(e => e.IsImporting).ToList())
+            foreach (var evt in pending)
             {
                 try { await _eventManagementService.ImportEventByCloudIdAsync(evt.CloudId); }
                 catch { evt.IsImporting = false; OnPropertyChanged(string.Empty); }
