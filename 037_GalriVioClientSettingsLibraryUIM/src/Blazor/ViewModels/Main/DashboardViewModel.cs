@@ -616,8 +616,11 @@ public class DashboardViewModel : ObservableObject, IDisposable
             // and still marks the credits as loaded. If the request throws, CreditsLoaded stays
             // unchanged, so a first load keeps showing the dash.
             var credits = _userDataService.Current?.CreditsCount ?? 0f;
-            AiCredits = (int)credits;
-            CreditsLoaded = true;
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                AiCredits = (int)credits;
+                CreditsLoaded = true;
+            });
         }
         catch { }
     }
