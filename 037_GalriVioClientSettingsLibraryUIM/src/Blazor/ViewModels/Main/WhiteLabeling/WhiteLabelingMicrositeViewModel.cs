@@ -740,18 +740,21 @@ public class WhiteLabelingMicrositeViewModel : SettingsViewModelBase
         if (entry is null || _whiteLabelService is null) return;
 
         var cloudId = entry.CloudId ?? string.Empty;
-        // With no CloudId yet, polls the image repository once per second for up to 30 seconds
-        // until the item has one. If none appears, an empty CloudId is saved and the telemetry
-        // below records success as false.
-        if (string.IsNullOrEmpty(cloudId) && entry.LocalId >= 0 && _imageService is not null)
+        // With no CloudId yet, polls the image repository (the video repository for a video) once
+        // per second for up to 30 seconds until the item has one. If none appears, an empty
+        // CloudId is saved and the telemetry below records success as false.
+        var isVideo = entry.Type == FileType.Video;
+        if (string.IsNullOrEmpty(cloudId) && entry.LocalId >= 0 && (isVideo ? _videoService is not null : _imageService is not null))
         {
             var deadline = DateTime.UtcNow.AddSeconds(30);
             while (DateTime.UtcNow < deadline)
             {
-                var img = _imageService.Repository.GetById(entry.LocalId);
-                if (img is not null && !string.IsNullOrEmpty(img.CloudId))
+                var itemCloudId = isVideo
+                    ? _videoService.Repository.GetById(entry.LocalId)?.CloudId
+                    : _imageService.Repository.GetById(entry.LocalId)?.CloudId;
+                if (!string.IsNullOrEmpty(itemCloudId))
                 {
-                    cloudId = img.CloudId;
+                    cloudId = itemCloudId;
                     break;
                 }
                 await Task.Delay(1000);
