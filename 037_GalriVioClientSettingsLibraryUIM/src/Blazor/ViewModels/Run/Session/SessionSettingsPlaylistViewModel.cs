@@ -252,9 +252,9 @@ public class SessionSettingsPlaylistViewModel : SettingsViewModelBase
         if (string.IsNullOrEmpty(cloudId))
             return;
 
-        // Reads the stored settings again and then replaces _settings with them, so the saved
-        // value and the in-memory list end up the same object.
-        var settings = SettingsService?.GetValue<SessionPlaylistSettings>("SessionPlaylist");
+        // Works on the in-memory settings, so tracks added or removed but not yet saved are kept
+        // and the saved value and the in-memory list stay the same object.
+        var settings = _settings;
         if (settings?.Tracks == null)
             return;
 
