@@ -52,7 +52,20 @@ public abstract partial class BaseSettingComponent : ContentView, INotifyPropert
         
         // Every instance subscribes to the shared service, so this handler runs for changes to
         // every key, not only this component's.
-        SettingsService.AnyValueChanged += OnAnySettingChanged;
+        SubscribeToService(true);
+        Loaded += (s, e) => { SubscribeToService(true); CheckCondition(); };
+        Unloaded += (s, e) => SubscribeToService(false);
+    }
+
+    private ISettingsService? _subscribedService;
+
+    private void SubscribeToService(bool subscribe)
+    {
+        if (_subscribedService != null)
+            _subscribedService.AnyValueChanged -= OnAnySettingChanged;
+        _subscribedService = subscribe ? SettingsService : null;
+        if (_subscribedService != null)
+            _subscribedService.AnyValueChanged += OnAnySettingChanged;
     }
     /// <summary>
     /// Order matters: visibility is re-evaluated first, then the value is reloaded only when the
@@ -356,6 +369,7 @@ public abstract partial class BaseSettingComponent : ContentView, INotifyPropert
         }
         catch
         {
+            throw;
         }
     }
     #endregion
