@@ -288,8 +288,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Extensions
 			{
 				if (e.PropertyName == nameof(TranslateExtension.TranslatedName))
 				{
-					var version = new Version(Microsoft.Maui.ApplicationModel.AppInfo.VersionString ?? "1.0.0");
-					dashboardInfo.Description = (versionTranslate.TranslatedName ?? "Version") + " " + $"v{version.Major}.{version.Minor}.{version.Build}";
+					dashboardInfo.Description = (versionTranslate.TranslatedName ?? "Version") + " " + Microsoft.Maui.ApplicationModel.AppInfo.VersionString;
 					UpdateUiIfNeeded(services, "dashboard");
 				}
 			};
