@@ -36,7 +36,8 @@ public class CurrencyInfo
     /// </summary>
     public string Symbol { get; set; }
     /// <summary>
-    /// In this table only JPY is set to true, and every other currency is false.
+    /// In this table it is true for the currencies that the payment provider charges in whole units
+    /// (the zero-decimal list of StripeCurrencyHelper, such as JPY and KRW), and false for every other.
     /// </summary>
     public bool IsZeroDecimal { get; set; }
     /// <summary>
@@ -101,7 +102,7 @@ public class CurrencyInfo
             SupportedCurrency.ZAR => new CurrencyInfo { Currency = currency, Symbol = "R", IsZeroDecimal = false, MinimumAmount = 7.00m },
             SupportedCurrency.NGN => new CurrencyInfo { Currency = currency, Symbol = "₦", IsZeroDecimal = false, MinimumAmount = 200.00m },
             SupportedCurrency.KES => new CurrencyInfo { Currency = currency, Symbol = "Sh", IsZeroDecimal = false, MinimumAmount = 50.00m },
-            SupportedCurrency.UGX => new CurrencyInfo { Currency = currency, Symbol = "Sh", IsZeroDecimal = false, MinimumAmount = 1800.00m },
+            SupportedCurrency.UGX => new CurrencyInfo { Currency = currency, Symbol = "Sh", IsZeroDecimal = true, MinimumAmount = 1800.00m },
             SupportedCurrency.TZS => new CurrencyInfo { Currency = currency, Symbol = "Sh", IsZeroDecimal = false, MinimumAmount = 1150.00m },
             SupportedCurrency.ETB => new CurrencyInfo { Currency = currency, Symbol = "Br", IsZeroDecimal = false, MinimumAmount = 27.00m },
             SupportedCurrency.GHS => new CurrencyInfo { Currency = currency, Symbol = "₵", IsZeroDecimal = false, MinimumAmount = 2.80m },
@@ -113,16 +114,16 @@ public class CurrencyInfo
             SupportedCurrency.NAD => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 7.00m },
             SupportedCurrency.MUR => new CurrencyInfo { Currency = currency, Symbol = "₨", IsZeroDecimal = false, MinimumAmount = 18.00m },
             SupportedCurrency.SCR => new CurrencyInfo { Currency = currency, Symbol = "₨", IsZeroDecimal = false, MinimumAmount = 7.00m },
-            SupportedCurrency.KMF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 225.00m },
-            SupportedCurrency.MGA => new CurrencyInfo { Currency = currency, Symbol = "Ar", IsZeroDecimal = false, MinimumAmount = 2000.00m },
-            SupportedCurrency.BIF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 1000.00m },
-            SupportedCurrency.RWF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 500.00m },
+            SupportedCurrency.KMF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 225.00m },
+            SupportedCurrency.MGA => new CurrencyInfo { Currency = currency, Symbol = "Ar", IsZeroDecimal = true, MinimumAmount = 2000.00m },
+            SupportedCurrency.BIF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 1000.00m },
+            SupportedCurrency.RWF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 500.00m },
             SupportedCurrency.CDF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 1000.00m },
-            SupportedCurrency.XAF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 300.00m },
-            SupportedCurrency.XOF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 300.00m },
-            SupportedCurrency.XPF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 55.00m },
-            SupportedCurrency.DJF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 90.00m },
-            SupportedCurrency.GNF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = false, MinimumAmount = 4500.00m },
+            SupportedCurrency.XAF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 300.00m },
+            SupportedCurrency.XOF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 300.00m },
+            SupportedCurrency.XPF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 55.00m },
+            SupportedCurrency.DJF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 90.00m },
+            SupportedCurrency.GNF => new CurrencyInfo { Currency = currency, Symbol = "Fr", IsZeroDecimal = true, MinimumAmount = 4500.00m },
             SupportedCurrency.LRD => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 75.00m },
             SupportedCurrency.SLE => new CurrencyInfo { Currency = currency, Symbol = "Le", IsZeroDecimal = false, MinimumAmount = 10000.00m },
             SupportedCurrency.GMD => new CurrencyInfo { Currency = currency, Symbol = "D", IsZeroDecimal = false, MinimumAmount = 25.00m },
@@ -141,12 +142,12 @@ public class CurrencyInfo
             SupportedCurrency.SGD => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 0.50m },
             SupportedCurrency.BND => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 0.50m },
             SupportedCurrency.THB => new CurrencyInfo { Currency = currency, Symbol = "฿", IsZeroDecimal = false, MinimumAmount = 10.00m },
-            SupportedCurrency.VND => new CurrencyInfo { Currency = currency, Symbol = "₫", IsZeroDecimal = false, MinimumAmount = 12000.00m },
+            SupportedCurrency.VND => new CurrencyInfo { Currency = currency, Symbol = "₫", IsZeroDecimal = true, MinimumAmount = 12000.00m },
             SupportedCurrency.KHR => new CurrencyInfo { Currency = currency, Symbol = "៛", IsZeroDecimal = false, MinimumAmount = 2000.00m },
             SupportedCurrency.LAK => new CurrencyInfo { Currency = currency, Symbol = "₭", IsZeroDecimal = false, MinimumAmount = 8500.00m },
             SupportedCurrency.MMK => new CurrencyInfo { Currency = currency, Symbol = "Ks", IsZeroDecimal = false, MinimumAmount = 1050.00m },
             SupportedCurrency.PHP => new CurrencyInfo { Currency = currency, Symbol = "₱", IsZeroDecimal = false, MinimumAmount = 28.00m },
-            SupportedCurrency.KRW => new CurrencyInfo { Currency = currency, Symbol = "₩", IsZeroDecimal = false, MinimumAmount = 650.00m },
+            SupportedCurrency.KRW => new CurrencyInfo { Currency = currency, Symbol = "₩", IsZeroDecimal = true, MinimumAmount = 650.00m },
             SupportedCurrency.MNT => new CurrencyInfo { Currency = currency, Symbol = "₮", IsZeroDecimal = false, MinimumAmount = 1700.00m },
             SupportedCurrency.KZT => new CurrencyInfo { Currency = currency, Symbol = "₸", IsZeroDecimal = false, MinimumAmount = 225.00m },
             SupportedCurrency.UZS => new CurrencyInfo { Currency = currency, Symbol = "so'm", IsZeroDecimal = false, MinimumAmount = 5500.00m },
@@ -166,7 +167,7 @@ public class CurrencyInfo
             SupportedCurrency.FJD => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 1.10m },
             SupportedCurrency.PGK => new CurrencyInfo { Currency = currency, Symbol = "K", IsZeroDecimal = false, MinimumAmount = 3.50m },
             SupportedCurrency.SBD => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 8.00m },
-            SupportedCurrency.VUV => new CurrencyInfo { Currency = currency, Symbol = "Vt", IsZeroDecimal = false, MinimumAmount = 60.00m },
+            SupportedCurrency.VUV => new CurrencyInfo { Currency = currency, Symbol = "Vt", IsZeroDecimal = true, MinimumAmount = 60.00m },
             SupportedCurrency.WST => new CurrencyInfo { Currency = currency, Symbol = "T", IsZeroDecimal = false, MinimumAmount = 1.35m },
             SupportedCurrency.TOP => new CurrencyInfo { Currency = currency, Symbol = "T$", IsZeroDecimal = false, MinimumAmount = 1.20m },
 
@@ -174,11 +175,11 @@ public class CurrencyInfo
             SupportedCurrency.MXN => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 10.00m },
             SupportedCurrency.BRL => new CurrencyInfo { Currency = currency, Symbol = "R$", IsZeroDecimal = false, MinimumAmount = 0.50m },
             SupportedCurrency.ARS => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 500.00m },
-            SupportedCurrency.CLP => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 450.00m },
+            SupportedCurrency.CLP => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = true, MinimumAmount = 450.00m },
             SupportedCurrency.COP => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 2000.00m },
             SupportedCurrency.PEN => new CurrencyInfo { Currency = currency, Symbol = "S/", IsZeroDecimal = false, MinimumAmount = 1.85m },
             SupportedCurrency.UYU => new CurrencyInfo { Currency = currency, Symbol = "$", IsZeroDecimal = false, MinimumAmount = 20.00m },
-            SupportedCurrency.PYG => new CurrencyInfo { Currency = currency, Symbol = "₲", IsZeroDecimal = false, MinimumAmount = 3700.00m },
+            SupportedCurrency.PYG => new CurrencyInfo { Currency = currency, Symbol = "₲", IsZeroDecimal = true, MinimumAmount = 3700.00m },
             SupportedCurrency.BOB => new CurrencyInfo { Currency = currency, Symbol = "Bs", IsZeroDecimal = false, MinimumAmount = 3.45m },
             SupportedCurrency.VEF => new CurrencyInfo { Currency = currency, Symbol = "Bs", IsZeroDecimal = false, MinimumAmount = 18.00m },
             SupportedCurrency.GTQ => new CurrencyInfo { Currency = currency, Symbol = "Q", IsZeroDecimal = false, MinimumAmount = 3.90m },
