@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using GalriVio.Client.LocalizationLibrary.UI.MAUI.Services;
@@ -49,7 +50,7 @@ public class PickerItem : INotifyPropertyChanged
         // An empty or null path leaves Icon null instead of loading a file.
         Icon = !string.IsNullOrEmpty(iconPath) ? Microsoft.Maui.Controls.ImageSource.FromFile(iconPath) : null;
         Value = value;
-        LocalizationService.CultureChanged += LocalizationService_CultureChanged;
+        SubscribeCulture(this);
         OnPropertyChanged(nameof(TextKey));
     }
 
@@ -59,7 +60,7 @@ public class PickerItem : INotifyPropertyChanged
         Icon = !string.IsNullOrEmpty(iconPath) ? Microsoft.Maui.Controls.ImageSource.FromFile(iconPath) : null;
         Value = value;
         this.EntityLocalId = localId;
-        LocalizationService.CultureChanged += LocalizationService_CultureChanged;
+        SubscribeCulture(this);
         OnPropertyChanged(nameof(TextKey));
     }
 
@@ -80,7 +81,7 @@ public class PickerItem : INotifyPropertyChanged
             this.IsCurrentlyActive = false;
         }
         Value = entry.Value;
-        LocalizationService.CultureChanged += LocalizationService_CultureChanged;
+        SubscribeCulture(this);
         OnPropertyChanged(nameof(TextKey));
         OnPropertyChanged(nameof(DisplayText));
     }
@@ -92,7 +93,7 @@ public class PickerItem : INotifyPropertyChanged
         if(translateValue)
         {
             TextKey = val.DisplayName() ?? "";
-            LocalizationService.CultureChanged += LocalizationService_CultureChanged;
+            SubscribeCulture(this);
         }
         else
         {
@@ -105,6 +106,43 @@ public class PickerItem : INotifyPropertyChanged
     {
         OnPropertyChanged(nameof(DisplayText));
         OnPropertyChanged(nameof(TextKey));
+    }
+
+    static readonly List<WeakReference<PickerItem>> cultureListeners = new();
+    static bool cultureHooked;
+
+    private static void SubscribeCulture(PickerItem item)
+    {
+        lock (cultureListeners)
+        {
+            if (!cultureHooked)
+            {
+                LocalizationService.CultureChanged += OnSharedCultureChanged;
+                cultureHooked = true;
+            }
+            cultureListeners.RemoveAll(w => !w.TryGetTarget(out _));
+            cultureListeners.Add(new WeakReference<PickerItem>(item));
+        }
+    }
+
+    private static void OnSharedCultureChanged(object? sender, EventArgs e)
+    {
+        List<PickerItem> alive = new();
+        lock (cultureListeners)
+        {
+            cultureListeners.RemoveAll(w => !w.TryGetTarget(out _));
+            foreach (var w in cultureListeners)
+            {
+                if (w.TryGetTarget(out var item))
+                {
+                    alive.Add(item);
+                }
+            }
+        }
+        foreach (var item in alive)
+        {
+            item.LocalizationService_CultureChanged(sender, e);
+        }
     }
 
     public override string ToString()
