@@ -10,6 +10,7 @@ public partial class SurveyFormField : ObservableObject
     private string _label = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasSubItems))]
     private SurveyFieldType _fieldType = SurveyFieldType.None;
 
     [ObservableProperty]
