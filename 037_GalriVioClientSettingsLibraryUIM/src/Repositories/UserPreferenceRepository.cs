@@ -45,8 +45,8 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Repositories
 
         /// <summary>
         /// Caches the record's own list instance, so edits through Settings change
-        /// UserPrefs.Settings too. If the stored record has no list, this stays null: Get returns
-        /// null and Set adds nothing.
+        /// UserPrefs.Settings too. If the stored record has no list, this stays null until Set
+        /// gives the record one; meanwhile Get returns null.
         /// </summary>
         public List<SettingEntry>? Settings => _settings ??= UserPrefs.Settings;
 
@@ -85,6 +85,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Repositories
         {
             // ToList copies the matches first, so removing from the same list does not break the
             // enumeration.
+            if (Settings is null) return;
             Settings!.Where(x => x.Key == key).ToList().ForEach(x => UserPrefs.Settings.Remove(x));
             UserPrefs.Settings = Settings;
             Update(UserPrefs);
@@ -92,6 +93,7 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Repositories
 
         public void Set(string key, string value)
         {
+            if (Settings is null) UserPrefs!.Settings = new List<SettingEntry>();
             var existing = Settings?.FirstOrDefault(x => x.Key == key);
             if (existing is not null)
             {
