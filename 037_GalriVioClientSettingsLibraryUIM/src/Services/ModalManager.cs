@@ -440,29 +440,27 @@ public class ModalManager : IModalManager
 
     private async void RemoveOverlayFromPage()
     {
-        if (_backgroundOverlay == null) return;
+        var overlay = _backgroundOverlay;
+        if (overlay == null) return;
 
         await MainThread.InvokeOnMainThreadAsync(() =>
         {
             try
             {
                 var currentPage = GetCurrentPage();
-                if (currentPage == null)
+
+                // If the overlay sits in the current page's stored wrapper, it is removed from
+                // there. Otherwise it is removed from whatever layout holds it.
+                if (currentPage != null && _pageWrappers.TryGetValue(currentPage, out var storedWrapper)
+                    && storedWrapper.Children.Contains(overlay))
                 {
+                    storedWrapper.Children.Remove(overlay);
                     return;
                 }
 
-                // If the page is known, the overlay is removed from its stored wrapper. Otherwise
-                // it is removed from whatever layout holds it.
-                if (_pageWrappers.TryGetValue(currentPage, out var storedWrapper))
+                if (overlay.Parent is Layout parentLayout)
                 {
-                    storedWrapper.Children.Remove(_backgroundOverlay);
-                    return;
-                }
-
-                if (_backgroundOverlay.Parent is Layout parentLayout)
-                {
-                    parentLayout.Children.Remove(_backgroundOverlay);
+                    parentLayout.Children.Remove(overlay);
                 }
             }
             catch
