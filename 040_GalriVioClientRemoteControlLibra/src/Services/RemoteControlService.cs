@@ -113,6 +113,8 @@ namespace GalriVio.Client.RemoteControlLibrary.Services
                 // EndGuestSessionAsync revokes.
                 if (claimed && _claimedTicketId == null)
                     _claimedTicketId = _currentTicketId;
+                else if (!claimed)
+                    _claimedTicketId = null;
                 Registry.SetGuestClaimed(claimed);
             };
             _transport.GuestMediaReceived += OnGuestMediaReceived;
