@@ -26,6 +26,11 @@ public sealed class RemoteScreenRegistry
     /// </summary>
     private readonly ConcurrentDictionary<string, CommandResult> _handledCommands = new();
     /// <summary>
+    /// Commands still executing, keyed by CommandId, so a redelivery arriving meanwhile waits for
+    /// the first outcome instead of running again.
+    /// </summary>
+    private readonly ConcurrentDictionary<string, Task<CommandResult>> _inFlightCommands = new();
+    /// <summary>
     /// _gate covers _active and _activeKey as a pair. _versionGate covers only the content
     /// signature.
     /// </summary>
@@ -422,13 +427,51 @@ public sealed class RemoteScreenRegistry
             return previousResult;
         }
 
-        var outcome = await ExecuteCoreAsync(command, ct).ConfigureAwait(false);
+        TaskCompletionSource<CommandResult>? pending = null;
+        if (!string.IsNullOrEmpty(command.CommandId))
+        {
+            pending = new TaskCompletionSource<CommandResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var running = _inFlightCommands.GetOrAdd(command.CommandId, pending.Task);
+            if (running != pending.Task)
+            {
+                return await running.ConfigureAwait(false);
+            }
+
+            if (_handledCommands.TryGetValue(command.CommandId, out var handledMeanwhile))
+            {
+                _inFlightCommands.TryRemove(command.CommandId, out _);
+                pending.SetResult(handledMeanwhile);
+                return handledMeanwhile;
+            }
+        }
+
+        CommandResult outcome;
+        try
+        {
+            outcome = await ExecuteCoreAsync(command, ct).ConfigureAwait(false);
+        }
+        catch (Exception ex)
+        {
+            if (pending is not null)
+            {
+                _inFlightCommands.TryRemove(command.CommandId!, out _);
+                pending.SetException(ex);
+                // Marks the fault observed, so a run with no waiting redelivery is not reported as
+                // an unobserved task exception.
+                _ = pending.Task.Exception;
+            }
+
+            throw;
+        }
+
         if (!string.IsNullOrEmpty(command.CommandId))
         {
             // Rejections are cached too, so a retried rejected command gets the same reason
             // without re-checking.
             _handledCommands[command.CommandId] = outcome;
             TrimHandledCommands();
+            _inFlightCommands.TryRemove(command.CommandId, out _);
+            pending!.SetResult(outcome);
         }
 
         Trace.WriteLine($"[REMOTE] command={command.ActionId} role={command.Role} accepted={outcome.Accepted} reason={outcome.Reason ?? "-"}");
