@@ -93,9 +93,8 @@ internal sealed class KukaIiwa : IDisposable
         {
             _connectionCts?.Cancel();
             _connectionCts = null;
+            SetConnectionState(RobotConnectionState.Disabled);
         }
-
-        SetConnectionState(RobotConnectionState.Disabled);
     }
 
     private async Task ConnectionLoopAsync(CancellationToken token)
@@ -118,7 +117,11 @@ internal sealed class KukaIiwa : IDisposable
                 // An unreachable host goes back to Connecting, not Faulted. PingAsync never
                 // throws, so Faulted comes only from other exceptions, such as a
                 // ConnectionStateChanged handler throwing.
-                SetConnectionState(reachable ? RobotConnectionState.Ready : RobotConnectionState.Connecting);
+                lock (_connectLock)
+                {
+                    if (token.IsCancellationRequested) break;
+                    SetConnectionState(reachable ? RobotConnectionState.Ready : RobotConnectionState.Connecting);
+                }
                 await Task.Delay(PingIntervalMs, token).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
