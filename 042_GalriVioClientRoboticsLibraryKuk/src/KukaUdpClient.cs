@@ -81,6 +81,9 @@ internal sealed class KukaUdpClient : IDisposable
             catch (OperationCanceledException) when (!token.IsCancellationRequested)
             {
                 LastError = SocketError.TimedOut;
+                // The socket is dropped so a reply arriving after the timeout cannot be read as the
+                // next command's ACK.
+                ResetSocket();
                 return new KukaSendResult(true, false, null, SocketError.TimedOut);
             }
             catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
