@@ -190,20 +190,23 @@ namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components
             _lastPropertiesPanelOpen = ViewModel.ShowPropertiesPanel;
             _lastLayersPanelOpen = ViewModel.ShowLayersPanel;
 
-            // A video layer with a local or cloud id but no VideoData still needs a blob URL. The
-            // StateHasChanged after loading renders again, and this check stops firing once every
-            // such layer has VideoData.
+            // A video layer with a local or cloud id but no VideoData still needs a blob URL. After
+            // the first render, loading renders again only when it filled in some VideoData.
             if (firstRender || ViewModel.Layers.Any(l => l.Type == "video" && string.IsNullOrEmpty(l.VideoData) && (l.VideoLocalId > 0 || !string.IsNullOrEmpty(l.VideoCloudId))))
             {
+                var missingVideoBefore = ViewModel.Layers.Count(l => l.Type == "video" && string.IsNullOrEmpty(l.VideoData));
                 await ViewModel.LoadVideoBlobUrlsAsync();
-                StateHasChanged();
+                if (firstRender || ViewModel.Layers.Count(l => l.Type == "video" && string.IsNullOrEmpty(l.VideoData)) != missingVideoBefore)
+                    StateHasChanged();
             }
 
             // The same applies to image layers that have a cloud id but no ImageData.
             if (firstRender || ViewModel.Layers.Any(l => l.Type == "image" && string.IsNullOrEmpty(l.ImageData) && !string.IsNullOrEmpty(l.ImageCloudId)))
             {
+                var missingImageBefore = ViewModel.Layers.Count(l => l.Type == "image" && string.IsNullOrEmpty(l.ImageData));
                 await ViewModel.RestoreImageDataFromCloudAsync();
-                StateHasChanged();
+                if (firstRender || ViewModel.Layers.Count(l => l.Type == "image" && string.IsNullOrEmpty(l.ImageData)) != missingImageBefore)
+                    StateHasChanged();
             }
         }
 
@@ -364,6 +367,7 @@ namespace GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components
             // An empty selection returns before pushing undo. Nudged positions are not rounded.
             ViewModel.PushUndo();
             foreach (var layer in selected) { layer.X += dx; layer.Y += dy; }
+            MarkDirty();
             await InvokeAsync(StateHasChanged);
         }
 
