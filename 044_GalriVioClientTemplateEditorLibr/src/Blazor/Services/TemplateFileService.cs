@@ -165,6 +165,8 @@ public class TemplateFileService
                 TextAlign = l.TextAlign,
                 ImageData = l.ImageData,
                 ObjectFit = l.ObjectFit,
+                VideoData = l.VideoData,
+                VideoLocalId = l.VideoLocalId,
                 BorderWidth = l.BorderWidth,
                 BorderColor = l.BorderColor,
                 LineHeight = l.LineHeight,
