@@ -510,7 +510,11 @@ public partial class TemplateEditorViewModel : ObservableObject
                             ("layer_count", _layers.Count),
                             ("is_edit", !string.IsNullOrEmpty(EditingTemplateId)));
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.WriteLine("[TplEditor] editor save on exit failed: "
+                            + ex.GetType().Name + ": " + ex.Message);
+                    }
                 });
             }
         }
