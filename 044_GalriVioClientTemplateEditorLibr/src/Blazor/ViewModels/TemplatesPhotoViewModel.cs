@@ -38,7 +38,8 @@ public class TemplatesPhotoViewModel : ObservableObject, IDisposable
     /// Photo capture templates of the current event.
     /// </summary>
     public ObservableCollection<GalriVio.Client.TemplateManagementLibrary.Models.ViewModels.TemplateCurrentEventViewModel> PhotoCaptureTemplatesOfCurrentEvent
-        => _templateService.PhotoCaptureTemplatesOfCurrentEvent;
+        => _templateService?.PhotoCaptureTemplatesOfCurrentEvent
+           ?? new ObservableCollection<GalriVio.Client.TemplateManagementLibrary.Models.ViewModels.TemplateCurrentEventViewModel>();
 
     /// <summary>
     /// Video print templates of the current event.
