@@ -19,6 +19,7 @@ public sealed class GoProDiagnosticDialogService : IGoProDiagnosticDialog, INoti
     private TaskCompletionSource<GoProDiagnosticAction>? _waitTcs;
     private string? _currentStatus;
     private bool _showSuccessOverlay;
+    private int _generation;
 
     public GoProDiagnosticDialogService(IAppTelemetry telemetry) => _telemetry = telemetry;
 
@@ -45,6 +46,7 @@ public sealed class GoProDiagnosticDialogService : IGoProDiagnosticDialog, INoti
         // history are replaced.
         Trigger(GoProDiagnosticAction.Skip);
         _ctx = ctx;
+        _generation++;
         lock (_stateLock) _recent.Clear();
         _currentStatus = string.Format(
             GalriVio.Client.LocalizationLibrary.UI.MAUI.Services.LocalizationService.GetValue("GoProAutoRetrying", "Settings"),
@@ -105,7 +107,8 @@ public sealed class GoProDiagnosticDialogService : IGoProDiagnosticDialog, INoti
     private sealed class Handle : IGoProDiagnosticHandle, IAsyncDisposable
     {
         private readonly GoProDiagnosticDialogService _svc;
-        public Handle(GoProDiagnosticDialogService svc) => _svc = svc;
+        private readonly int _gen;
+        public Handle(GoProDiagnosticDialogService svc) { _svc = svc; _gen = svc._generation; }
 
         public Task<GoProDiagnosticAction> WaitForUserActionAsync(CancellationToken ct)
         {
@@ -157,6 +160,8 @@ public sealed class GoProDiagnosticDialogService : IGoProDiagnosticDialog, INoti
                 // clears it.
                 try { await Task.Delay(900).ConfigureAwait(false); } catch { }
             }
+            // A handle from an earlier dialog leaves the newer dialog's state untouched.
+            if (_svc._generation != _gen) return;
             _svc._ctx = null;
             lock (_svc._tcsLock) _svc._waitTcs = null;
             lock (_svc._stateLock) _svc._recent.Clear();
