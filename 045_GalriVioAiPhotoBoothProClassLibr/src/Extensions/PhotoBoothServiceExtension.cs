@@ -212,6 +212,7 @@ public static class PhotoBoothServiceExtension
             >= 700 => Microsoft.UI.Text.FontWeights.Bold,
             >= 600 => Microsoft.UI.Text.FontWeights.SemiBold,
             >= 500 => Microsoft.UI.Text.FontWeights.Medium,
+            >= 400 => Microsoft.UI.Text.FontWeights.Normal,
             >= 300 => Microsoft.UI.Text.FontWeights.Light,
             >= 200 => Microsoft.UI.Text.FontWeights.ExtraLight,
             >= 100 => Microsoft.UI.Text.FontWeights.Thin,
@@ -249,6 +250,7 @@ public static class PhotoBoothServiceExtension
             >= 700 => Microsoft.UI.Text.FontWeights.Bold,
             >= 600 => Microsoft.UI.Text.FontWeights.SemiBold,
             >= 500 => Microsoft.UI.Text.FontWeights.Medium,
+            >= 400 => Microsoft.UI.Text.FontWeights.Normal,
             >= 300 => Microsoft.UI.Text.FontWeights.Light,
             >= 200 => Microsoft.UI.Text.FontWeights.ExtraLight,
             >= 100 => Microsoft.UI.Text.FontWeights.Thin,
@@ -928,8 +930,15 @@ public static class PhotoBoothServiceExtension
 
         Action<FaceSwapGalleryLocalEntity> onFaceSwapGalleryReadyEvent = async (gallery) =>
         {
-            await faceSwapTargetService!.SeedDefaultGalleryTargetsAsync(gallery.LocalId, gallery.CloudId, "AddPhotoBoothServices");
-            faceSwapGalleryService!.MarkDefaultGallerySeeded(gallery.LocalId);
+            try
+            {
+                await faceSwapTargetService!.SeedDefaultGalleryTargetsAsync(gallery.LocalId, gallery.CloudId, "AddPhotoBoothServices");
+                faceSwapGalleryService!.MarkDefaultGallerySeeded(gallery.LocalId);
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine($"[FaceSwapGallery] default targets seeding failed localId={gallery.LocalId} ex={ex.GetType().Name}: {ex.Message}");
+            }
         };
 
         Action<EventLocalEntity?> onActiveEventChanged = (eventEntity) =>
