@@ -522,7 +522,8 @@ public class PhotoBoothSettings
 
         // Default UI language tracks the installed system locale; anything
         // unsupported falls back to English.
-        await lt("ClientLanguage", DetectDefaultClientLanguage());
+        if (string.IsNullOrWhiteSpace(_settingsService.GetValue<string>("ClientLanguage")))
+            await lt("ClientLanguage", DetectDefaultClientLanguage());
         // Feed the UI-culture service so the guest screens render in the newly-seeded language.
         ContentLocalizationService.Instance.SetLanguage(_settingsService.GetValue<string>("ClientLanguage") ?? DetectDefaultClientLanguage());
         await ls("Disclaimer", false, false);
@@ -545,13 +546,13 @@ public class PhotoBoothSettings
     {
         // Only carry across user-preference rows (key/value) that the new event hasn't already
         // been given — defaults saved on a first-time visit should not be clobbered on later visits.
-        _userPreferenceRepository.GetAll().ForEach((kvp =>
+        foreach (var kvp in _userPreferenceRepository.GetAll())
         {
             if (!_settingsService.HasSetting(kvp.Key))
             {
-                _settingsService.SaveSettingAsync(kvp.Key, kvp.Value);
+                await _settingsService.SaveSettingAsync(kvp.Key, kvp.Value);
             }
-        }));
+        }
     }
 
     /// <summary>
@@ -568,8 +569,10 @@ public class PhotoBoothSettings
             {
                 await _settingsService.SaveSettingAsync<string>(key, prefValue);
             }
-
-            await _settingsService.SaveSettingAsync(key,value);
+            else
+            {
+                await _settingsService.SaveSettingAsync(key,value);
+            }
         }
     }
 
