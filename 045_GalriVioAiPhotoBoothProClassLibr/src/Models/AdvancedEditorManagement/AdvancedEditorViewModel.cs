@@ -841,7 +841,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
         {
             // This runs on success, failure and early return, so suppression is always lifted.
             _isInitializing = false;
-            UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight);
+            UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight, 0, 0);
         }
     }
 
@@ -1360,7 +1360,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
                 OnPropertyChanged(nameof(SelectedTemplateSize));
                 OnPropertyChanged(nameof(SelectedTemplateSizeWidth));
                 OnPropertyChanged(nameof(SelectedTemplateSizeHeight));
-                UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight);
+                UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight, 0, 0);
             }
         }
         catch
@@ -1418,7 +1418,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
 
         // Reapply template size from display
         TryApplyTemplateSizeFromDisplay();
-        UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight);
+        UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight, 0, 0);
 
         // SEMPRE crea layer default (SessionButton, GalleryButton, Text) per il nuovo evento
         _ = MainThread.InvokeOnMainThreadAsync(async () =>
@@ -1644,7 +1644,7 @@ public class AdvancedEditorViewModel : INotifyPropertyChanged
         finally
         {
             _isInitializing = false;
-            UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight);
+            UpdateCanvasLayout(CanvasDisplayWidth, CanvasDisplayHeight, 0, 0);
         }
     }
 
