@@ -81,7 +81,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
         set
         {
             var scaledValue = Math.Max(0, value) / DisplayScale;
-            ScaleWidth = scaledValue;
+            ScaledWidth = scaledValue;
         }
     }
 
@@ -92,7 +92,7 @@ public abstract class AdvancedLayerBase : INotifyPropertyChanged
         set
         {
             var scaledValue = Math.Max(0, value) / DisplayScale;
-            ScaleHeight = scaledValue;
+            ScaledHeight = scaledValue;
         }
     }
 
