@@ -11,6 +11,7 @@ public static class WindowHelper
     private static double _lastWidth;
     private static double _lastHeight;
     private static bool _isInitialized;
+    private static Microsoft.Maui.Controls.Window _trackedWindow;
 
     public static event EventHandler<WindowSizeChangedEventArgs> WindowSizeChanged;
 
@@ -23,6 +24,12 @@ public static class WindowHelper
 
         // Use MAUI's DeviceDisplay for cross-platform size detection
         DeviceDisplay.MainDisplayInfoChanged += OnDisplayInfoChanged;
+
+        _trackedWindow = GetCurrentWindow();
+        if (_trackedWindow != null)
+        {
+            _trackedWindow.SizeChanged += OnWindowSizeChanged;
+        }
 
         var (width, height) = GetWindowSize();
         _lastWidth = width;
@@ -43,6 +50,15 @@ public static class WindowHelper
         var (width, height) = GetWindowSize();
         // Zero or negative sizes are dropped, so subscribers never receive a collapsed size from a
         // display change.
+        if (width > 0 && height > 0)
+        {
+            UpdateWindowSize(width, height);
+        }
+    }
+
+    private static void OnWindowSizeChanged(object sender, EventArgs e)
+    {
+        var (width, height) = GetWindowSize();
         if (width > 0 && height > 0)
         {
             UpdateWindowSize(width, height);
@@ -94,6 +110,11 @@ public static class WindowHelper
     public static void Cleanup()
     {
         DeviceDisplay.MainDisplayInfoChanged -= OnDisplayInfoChanged;
+        if (_trackedWindow != null)
+        {
+            _trackedWindow.SizeChanged -= OnWindowSizeChanged;
+            _trackedWindow = null;
+        }
         _isInitialized = false;
     }
 }
