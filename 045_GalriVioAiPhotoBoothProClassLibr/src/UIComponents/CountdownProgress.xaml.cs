@@ -298,6 +298,7 @@ public partial class CountdownProgress : ContentView
         // completes at once.
         var startMs = Math.Max(0, startSeconds * 1000);
         var lastDisplayedSecond = -1;
+        var cts = _countdownCancellationTokenSource;
 
         await MainThread.InvokeOnMainThreadAsync(() =>
         {
@@ -316,7 +317,7 @@ public partial class CountdownProgress : ContentView
                 CountdownCompletedCommand?.Execute(null);
             });
 
-            Stop();
+            cts?.Cancel();
             return;
         }
 
@@ -325,8 +326,8 @@ public partial class CountdownProgress : ContentView
         // argument is the start in seconds.
         CountDownStarted?.Invoke(this, startSeconds);
 
-        while (_countdownCancellationTokenSource != null &&
-               !_countdownCancellationTokenSource.IsCancellationRequested)
+        while (cts != null &&
+               !cts.IsCancellationRequested)
         {
             // Remaining time comes from the stopwatch and not from counting delays, so slow frames
             // never stretch the total time.
@@ -342,7 +343,7 @@ public partial class CountdownProgress : ContentView
                     CountdownCompletedCommand?.Execute(null);
                 });
 
-                Stop();
+                cts.Cancel();
                 break;
             }
 
@@ -365,7 +366,7 @@ public partial class CountdownProgress : ContentView
 
             try
             {
-                await Task.Delay(16, _countdownCancellationTokenSource.Token);
+                await Task.Delay(16, cts.Token);
             }
             catch (TaskCanceledException)
             {
@@ -379,8 +380,8 @@ public partial class CountdownProgress : ContentView
         _countdownCancellationTokenSource?.Cancel();
         _countdownCancellationTokenSource = new CancellationTokenSource();
 
-        // The loop reads this field on every pass and does not capture a token. Stop therefore
-        // cancels whichever source the field holds at that moment.
+        // The loop captures the source held in this field when it begins. Stop cancels whichever
+        // source the field holds at that moment.
         _ = Task.Run(() => StartCountdownAsync(-1), _countdownCancellationTokenSource.Token);
     }
 
