@@ -162,7 +162,8 @@ namespace GalriVio.Client.PrintLibrary.Repositories
         internal long CountByEventId(int eventLocalId, bool includeTestPrints = false, bool includeFailedResults = false)
         {
             return WithConnectionLock(() =>
-                _collection.LongCount(p => p.EventLocalId == eventLocalId && (p.SessionLocalId > 0 || includeTestPrints)));
+                _collection.LongCount(p => p.EventLocalId == eventLocalId && (p.SessionLocalId > 0 || includeTestPrints) &&
+                    (includeFailedResults || p.JobStatus != PrintJobStatus.Failed)));
         }
     }
 }
