@@ -153,6 +153,7 @@ public sealed class PixCutJobRunner
         }
         catch (PixCutTimeoutException ex)
         {
+            if (jobId is { } id) TryCancel(id);
             return Finish(PixCutJobOutcome.Timeout, ex.Message);
         }
         catch (PixCutDeviceException ex)
@@ -161,6 +162,7 @@ public sealed class PixCutJobRunner
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
+            if (jobId is { } id) TryCancel(id);
             return Finish(PixCutJobOutcome.ConnectionLost, $"{ex.GetType().Name}: {ex.Message}");
         }
     }
