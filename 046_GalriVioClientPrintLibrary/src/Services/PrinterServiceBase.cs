@@ -296,9 +296,9 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
         }
         else
         {
-            // Without internet, station entries are removed altogether rather than marked offline.
+            // Without internet, station entries are kept but marked offline.
             foreach (var printer in Printers.Where(p => p.IsOnlineStation).ToList())
-                Printers.Remove(printer);
+                printer.IsOnline = false;
         }
     }
 
@@ -1459,7 +1459,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
                         // fetch it again while it is in flight.
                         Repository.UpdatePrintJobStatus(job.LocalId, PrintJobStatus.Printing);
                         if (printerForJob.IsOnlineStation || printerForJob.IsOnline)
-                            await Print(job);
+                            await Print(job, printerForJob);
                         else
                         {
                             Repository.UpdatePrintJobStatus(job.LocalId, PrintJobStatus.Failed,
@@ -1520,7 +1520,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             if (p is null) return;
             Repository.UpdatePrintJobStatus(jobLocalId, PrintJobStatus.Printing);
             if (p.IsOnlineStation || p.IsOnline)
-                await Print(target);
+                await Print(target, p);
             else
                 Repository.UpdatePrintJobStatus(jobLocalId, PrintJobStatus.Failed,
                     DeviceIdentity.DeviceUniqueIdentifier, p.Name);
@@ -1616,9 +1616,9 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
         Repository.UpdatePrintJobStatus(b.LocalId, finalStatus, DeviceIdentity.DeviceUniqueIdentifier, currentPrinter.Name, errMsg);
     }
 
-    private async Task<PrintResultLocalEntity?> Print(PrintResultLocalEntity entity)
+    private async Task<PrintResultLocalEntity?> Print(PrintResultLocalEntity entity, PrinterViewModel printer)
     {
-        System.Diagnostics.Trace.WriteLine($"[WCM-DISPATCH] Print(entity) girdi localId={entity?.LocalId} | current='{CurrentPrinter?.Name}' id='{CurrentPrinter?.Id}' isWcm={CurrentPrinter?.IsWcmPrinter} isOnlineStation={CurrentPrinter?.IsOnlineStation} | selected={SelectedPrinters.Count}");
+        System.Diagnostics.Trace.WriteLine($"[WCM-DISPATCH] Print(entity) girdi localId={entity?.LocalId} | current='{printer?.Name}' id='{printer?.Id}' isWcm={printer?.IsWcmPrinter} isOnlineStation={printer?.IsOnlineStation} | selected={SelectedPrinters.Count}");
         // The image is looked up by local id, then by cloud id. A job created from a remote
         // request starts with local id -1.
         var imageEntity = _imageService.Repository.GetById(entity.RelatedImageLocalId);
@@ -1629,7 +1629,7 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             {
                 entity.JobStatus = PrintJobStatus.Failed;
                 Repository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Failed);
-                PrintJobFinished?.Invoke(this, new PrintJobFinishedArg("failed", "image_missing", CurrentPrinter?.IsOnlineStation ?? false));
+                PrintJobFinished?.Invoke(this, new PrintJobFinishedArg("failed", "image_missing", printer?.IsOnlineStation ?? false));
                 return entity;
             }
 
@@ -1650,20 +1650,20 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
                 entity = fixedEntityDb.ResponseObject!;
         }
 
-        if (!CurrentPrinter.IsOnlineStation)
+        if (!printer.IsOnlineStation)
         {
             var imageBytes = imageEntity.GetImageBytes();
             // PixCut jobs finish in the background. This call returns right away, and the status
             // is written by StartPixCutJob.
-            if (CurrentPrinter.IsPixCutPrinter)
+            if (printer.IsPixCutPrinter)
             {
-                System.Diagnostics.Trace.WriteLine($"[PIXCUT] is baslatiliyor localId={entity.LocalId} printer='{CurrentPrinter.Name}' id='{CurrentPrinter.Id}' bytes={imageBytes?.Length ?? 0}");
-                StartPixCutJob(entity, CurrentPrinter, imageBytes ?? Array.Empty<byte>());
+                System.Diagnostics.Trace.WriteLine($"[PIXCUT] is baslatiliyor localId={entity.LocalId} printer='{printer.Name}' id='{printer.Id}' bytes={imageBytes?.Length ?? 0}");
+                StartPixCutJob(entity, printer, imageBytes ?? Array.Empty<byte>());
                 return entity;
             }
 
             var options = new PrintOptions(entity.Request);
-            options.PrinterName = CurrentPrinter.Name;
+            options.PrinterName = printer.Name;
 
 
 
@@ -1672,8 +1672,8 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             // would. This happens only on printers that can cut, or on WCM.
             if (entity.Request?.DeclaredSize is { IsStrip: true }
                 && entity.Request?.Use2InchCut == true
-                && !string.IsNullOrWhiteSpace(CurrentPrinter.Id)
-                && (SupportsTwoInchCut(CurrentPrinter.Id) || CurrentPrinter.IsWcmPrinter))
+                && !string.IsNullOrWhiteSpace(printer.Id)
+                && (SupportsTwoInchCut(printer.Id) || printer.IsWcmPrinter))
             {
                 var padded = ImageProcessorLibrary.Services.TwoUpPrintComposer.ComposeSoloWithBlankHalf(imageBytes, true);
                 if (padded is not null)
@@ -1688,25 +1688,25 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
                 }
             }
 
-            System.Diagnostics.Trace.WriteLine($"[WCM-DISPATCH] solo printer='{CurrentPrinter?.Name}' id='{CurrentPrinter?.Id}' isWcm={CurrentPrinter?.IsWcmPrinter} cut={options.Use2InchCut} declared={options.DeclaredSize?.SizeName}");
-            var result = CurrentPrinter.IsWcmPrinter
-                ? await PrintWithWcmAsync(imageBytes, options, CurrentPrinter)
+            System.Diagnostics.Trace.WriteLine($"[WCM-DISPATCH] solo printer='{printer?.Name}' id='{printer?.Id}' isWcm={printer?.IsWcmPrinter} cut={options.Use2InchCut} declared={options.DeclaredSize?.SizeName}");
+            var result = printer.IsWcmPrinter
+                ? await PrintWithWcmAsync(imageBytes, options, printer)
                 : await Print(imageBytes, options);
             if (result.Success)
             {
-                PrintJobFinished?.Invoke(this, new PrintJobFinishedArg("success", "", CurrentPrinter?.IsOnlineStation ?? false, options.PaperDiagnostics) { Job = DescribeJob(options, CurrentPrinter) });
-                return Repository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Success, DeviceIdentity.DeviceUniqueIdentifier, CurrentPrinter.Name).ResponseObject!;
+                PrintJobFinished?.Invoke(this, new PrintJobFinishedArg("success", "", printer?.IsOnlineStation ?? false, options.PaperDiagnostics) { Job = DescribeJob(options, printer) });
+                return Repository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Success, DeviceIdentity.DeviceUniqueIdentifier, printer.Name).ResponseObject!;
             }
             else
             {
-                PrintJobFinished?.Invoke(this, new PrintJobFinishedArg("failed", "print_error", CurrentPrinter?.IsOnlineStation ?? false, options.PaperDiagnostics) { ErrorMessage = result.ErrorMessage, Job = DescribeJob(options, CurrentPrinter) });
-                return Repository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Failed, DeviceIdentity.DeviceUniqueIdentifier, CurrentPrinter.Name, result.ErrorMessage ?? "").ResponseObject!;
+                PrintJobFinished?.Invoke(this, new PrintJobFinishedArg("failed", "print_error", printer?.IsOnlineStation ?? false, options.PaperDiagnostics) { ErrorMessage = result.ErrorMessage, Job = DescribeJob(options, printer) });
+                return Repository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Failed, DeviceIdentity.DeviceUniqueIdentifier, printer.Name, result.ErrorMessage ?? "").ResponseObject!;
             }
         }
         // Station printers are not printed to here. The job is rewritten for the station's device
         // and saved for it to pick up.
-        entity.Request.TargetDeviceUniqueIdentifier = CurrentPrinter.DeviceInfo.DeviceUniqueIdentifier;
-        entity.Request.PrinterName = CurrentPrinter.Name;
+        entity.Request.TargetDeviceUniqueIdentifier = printer.DeviceInfo.DeviceUniqueIdentifier;
+        entity.Request.PrinterName = printer.Name;
 
         // If the image is not in the cloud yet, the job is saved and set back to Pending until the
         // upload finishes.
@@ -1716,9 +1716,9 @@ public abstract class PrinterServiceBase : INotifyPropertyChanged, IDisposable
             _printRepository.UpdatePrintJobStatus(entity.LocalId, PrintJobStatus.Queued);
             return entity;
         }
-        entity.Request.TargetDeviceUniqueIdentifier = CurrentPrinter.DeviceInfo.DeviceUniqueIdentifier;
+        entity.Request.TargetDeviceUniqueIdentifier = printer.DeviceInfo.DeviceUniqueIdentifier;
         entity.Request.ImageCloudId = imageEntity.CloudId;
-        entity.Request.PrinterName = CurrentPrinter.Name;
+        entity.Request.PrinterName = printer.Name;
         return _printRepository.Update(entity, false).ResponseObject!;
     }
 
