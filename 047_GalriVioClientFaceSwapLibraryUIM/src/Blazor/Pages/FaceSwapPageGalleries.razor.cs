@@ -425,9 +425,16 @@ namespace GalriVio.Client.FaceSwapLibrary.UI.MAUI.Blazor.Pages
             // script re-measure them.
             _galleriesCollectionChanged = async (_, _) =>
             {
-                await InvokeAsync(StateHasChanged);
-                await Task.Yield();
-                await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+                try
+                {
+                    await InvokeAsync(StateHasChanged);
+                    await Task.Yield();
+                    await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+                }
+                catch
+                {
+                    // Renderer gone or script call failed; a later render rebuilds the layout.
+                }
             };
             ViewModel.Galleries.CollectionChanged += _galleriesCollectionChanged;
         }
