@@ -354,8 +354,7 @@ public class SmsService
         private void AttachSessionResultMediaSync(SessionResultEntity sessionResult, SmsResultLocalEntity smsResult)
         {
             // When no media cloud id exists yet, readiness waits for the next media sync
-            // notification. That handler removes itself after one call, whatever UpdateMediaUrl
-            // returns.
+            // notification. That handler removes itself once UpdateMediaUrl returns true.
             bool completed = UpdateMediaUrl(sessionResult, smsResult);
             if (!completed)
             {
@@ -363,8 +362,8 @@ public class SmsService
                 {
                     if (sender is SessionResultEntity sessionResult)
                     {
-                        UpdateMediaUrl(sessionResult, smsResult);
-                        sessionResult.ResultMediaSyncCompleted -= ResultMediaSyncCompleted; // detach
+                        if (UpdateMediaUrl(sessionResult, smsResult))
+                            sessionResult.ResultMediaSyncCompleted -= ResultMediaSyncCompleted; // detach
                     }
                 }
 
