@@ -57,7 +57,10 @@ public partial class VideoToAiVideoService : INotifyPropertyChanged
 
                 // Rows that the repository no longer returns are skipped, not saved.
                 if (localVideoPart is not null)
+                {
+                    localVideoPart.SortOrder = i;
                     videoToAiVideosToSave.Add(localVideoPart);
+                }
             }
         }
 
