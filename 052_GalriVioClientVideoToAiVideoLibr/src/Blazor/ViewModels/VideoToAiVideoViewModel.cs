@@ -1146,8 +1146,10 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
 
     private async Task ImportDefaultTestInputVideoAsync()
     {
+        var version = _userDefaultApplyVersion;
         var imported = await _videoService.ImportFromResources("videotoaivideodefaultinput.mp4");
         if (!imported.Success || imported.Video is null) return;
+        if (version != _userDefaultApplyVersion || !ShowCreateModal || _testInputVideo is not null) return;
 
         _testInputVideo = EnsureMaxInputDuration(imported.Video);
         NotifyCreditsChanged();
