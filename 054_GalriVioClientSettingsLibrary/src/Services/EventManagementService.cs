@@ -2077,6 +2077,10 @@ public class EventManagementService : INotifyPropertyChanged
         if (eventToImport == null)
             return;
 
+        // An event already imported or still importing has a local entity; none is inserted again.
+        if (Repository.GetAll().Any(x => x.CloudId == eventCloudID && !x.Deleted))
+            return;
+
         // Inserted as a placeholder. NotReadyToUse keeps it out of GetLastSelectedEvent and
         // auto-selection, and version -1 makes GetEventAsync stage the server settings.
         var newEntity = new EventLocalEntity
