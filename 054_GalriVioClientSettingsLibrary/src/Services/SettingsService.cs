@@ -402,15 +402,16 @@ public class SettingsService : ISettingsService
 
             // ---- JSON for complex / reference types ----
 
-            // Trim whitespace and check if the value looks like valid JSON (single object or array)
+            // Trim whitespace and check if the value looks like valid JSON (single object, array or string)
             var jsonVal = found.Value.Trim();
 
-            // Only text wrapped in {} or [] is deserialized. Any other text, such as a quoted JSON
-            // string, yields default.
+            // Only text wrapped in {}, [] or double quotes is deserialized. Any other text yields
+            // default.
             if ((!jsonVal.StartsWith("{") || !jsonVal.EndsWith("}")) &&
-                (!jsonVal.StartsWith("[") || !jsonVal.EndsWith("]")))
+                (!jsonVal.StartsWith("[") || !jsonVal.EndsWith("]")) &&
+                (!jsonVal.StartsWith("\"") || !jsonVal.EndsWith("\"")))
             {
-                // Not valid single-object or array JSON → no usable value
+                // Not valid single-object, array or string JSON → no usable value
                 return default;
             }
 
