@@ -75,6 +75,10 @@ public sealed class UiLatestQueueWorker<TPlan> : IDisposable
             {
                 // latest version build otomatik iptal edilmistir uygulamaya gerek yok.
             }
+            catch (Exception)
+            {
+                // A failed pass is dropped so the worker stays available for later requests.
+            }
             finally
             {
                 Phase = WorkerPhase.Idle;
