@@ -45,11 +45,11 @@ public static class FfprobeJsonParser
                         if (stream.TryGetProperty("width", out var w)) width = w.GetInt32();
                         if (stream.TryGetProperty("height", out var h)) height = h.GetInt32();
 
-                        // avg_frame_rate wins whenever present, even as "0/0"; r_frame_rate is
-                        // read only when avg_frame_rate is absent. "30000/1001" gives about 29.97.
-                        if (stream.TryGetProperty("avg_frame_rate", out var fr) ||
-                            stream.TryGetProperty("r_frame_rate", out fr))
+                        // avg_frame_rate is tried first; r_frame_rate is read when avg_frame_rate is
+                        // absent or gives no positive rate, such as "0/0". "30000/1001" gives about 29.97.
+                        foreach (var rateName in new[] { "avg_frame_rate", "r_frame_rate" })
                         {
+                            if (!stream.TryGetProperty(rateName, out var fr)) continue;
                             var parts = (fr.GetString() ?? "").Split('/');
                             if (parts.Length == 2
                                 && int.TryParse(parts[0], NumberStyles.Integer, Inv, out var num)
@@ -57,6 +57,7 @@ public static class FfprobeJsonParser
                                 && den != 0)
                             {
                                 frameRate = (double)num / den;
+                                if (frameRate > 0) break;
                             }
                         }
 
