@@ -50,8 +50,9 @@ public sealed class FfprobeService : IFfprobeService
             ?? throw new InvalidOperationException(
                 "ffprobe.exe could not start (path=" + _ffprobePath + ")");
 
+        var stderrTask = process.StandardError.ReadToEndAsync();
         var stdout = process.StandardOutput.ReadToEnd();
-        var stderr = process.StandardError.ReadToEnd();
+        var stderr = stderrTask.GetAwaiter().GetResult();
         process.WaitForExit();
 
         // On a non-zero exit nothing is cached, so the next call runs ffprobe again.
