@@ -1,11 +1,12 @@
 using System;
+using System.Globalization;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
 namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
 {
     /// <summary>
-    /// Multiplies a XAML number by the global ScaleFactor and keeps it live through a per-use
+    /// Multiplies a XAML number by the global ScaleFactor and keeps it live through a per-value
     /// application resource.
     /// </summary>
     [ContentProperty(nameof(Value))]
@@ -72,9 +73,9 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
                 if (target?.TargetObject is BindableObject &&
                     target.TargetProperty is BindableProperty)
                 {
-                    // Each use gets its own key. The unscaled value is stored under the matching
+                    // Uses of the same number share one key. The unscaled value is stored under the matching
                     // OriginalScaleValue_ key, which the setter looks up.
-                    var resourceKey = $"ScaleValue_{Guid.NewGuid()}";
+                    var resourceKey = "ScaleValue_" + Value.ToString("R", CultureInfo.InvariantCulture);
                     var originalKey = resourceKey.Replace("ScaleValue_", "OriginalScaleValue_");
 
                     Application.Current!.Resources[originalKey] = Value;
