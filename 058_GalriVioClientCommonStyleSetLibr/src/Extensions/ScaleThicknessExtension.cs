@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
@@ -87,7 +89,7 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
                 {
                     // Keys use the ScaleThickness_ and OriginalScaleThickness_ prefixes that the
                     // setter searches for.
-                    var resourceKey = $"ScaleThickness_{Guid.NewGuid()}";
+                    var resourceKey = "ScaleThickness_" + string.Join("_", new[] { Value.Left, Value.Top, Value.Right, Value.Bottom }.Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
                     var originalKey = resourceKey.Replace("ScaleThickness_", "OriginalScaleThickness_");
 
                     Application.Current!.Resources[originalKey] = Value;
@@ -104,8 +106,6 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
 
                     if (Application.Current.Resources.ContainsKey("ThicknessScaleFactorChanged"))
                     {
-                        targetObject.SetBinding(BindableObject.BindingContextProperty, new Binding("ThicknessScaleFactorChanged", BindingMode.Default, source: Application.Current.Resources));
-                        
                         // Rescales this use from Value with the current factor whenever the
                         // target's binding context changes. On failure the previous thickness
                         // stays.
