@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
@@ -15,7 +16,7 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
         public string? Value { get; set; }
 
         /// <summary>
-        /// Every use is recorded here so all can be rescaled together. Access is guarded by locking
+        /// Every distinct input is recorded once here so all can be rescaled together. Access is guarded by locking
         /// the list itself.
         /// </summary>
         public static readonly List<XamlScaleEntry> ScaleEntries = new();
@@ -46,17 +47,17 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
                 var values = new double[inputParts.Length];
                 for (int i = 0; i < inputParts.Length; i++)
                 {
-                    // Unparsable parts become 0, so "8,x" scales as 8,0. Parsing uses the current
+                    // Unparsable parts become 0, so "8,x" scales as 8,0. Parsing uses the invariant
                     // culture.
-                    if (!double.TryParse(inputParts[i].Trim(), out var value))
+                    if (!double.TryParse(inputParts[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
                         values[i] = 0.0;
                     else
                         values[i] = value;
                 }
 
-                var resourceKey = $"XamlScale_{Guid.NewGuid()}";
+                var resourceKey = $"XamlScale_{string.Join("_", Array.ConvertAll(values, v => v.ToString("R", CultureInfo.InvariantCulture)))}";
 
-                if (Application.Current?.Resources != null)
+                if (Application.Current?.Resources != null && !Application.Current.Resources.ContainsKey(resourceKey))
                 {
                     // One value gives a double. Two give Thickness(horizontal, vertical), so
                     // "10,4" at 1.5 gives 15, 6, 15, 6. Other counts set no resource value.
@@ -85,6 +86,7 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
                 // Locked because UpdateAllEntries walks the same list on the dispatcher.
                 lock (ScaleEntries)
                 {
+                    if (!ScaleEntries.Exists(e => e.ResourceKey == resourceKey))
                     ScaleEntries.Add(new XamlScaleEntry
                     {
                         ResourceKey = resourceKey,
