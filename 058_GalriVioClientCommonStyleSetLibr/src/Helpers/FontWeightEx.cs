@@ -59,7 +59,7 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Helpers
                 {
                     // Anything below 100, including zero and negative values, falls back to
                     // Normal.
-                    tb.FontWeight = w switch
+                    tb.FontWeight = GetWeight(lbl) switch
                     {
                         >= 800 => FontWeights.ExtraBold,
                         >= 700 => FontWeights.Bold,
