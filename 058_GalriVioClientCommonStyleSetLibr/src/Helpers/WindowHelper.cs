@@ -17,6 +17,7 @@ public static class WindowHelper
     private static double _lastWidth;
     private static double _lastHeight;
     private static bool _isInitialized;
+    private static Window? _subscribedWindow;
 
     public static event EventHandler<WindowSizeChangedEventArgs>? WindowSizeChanged;
 
@@ -35,6 +36,12 @@ public static class WindowHelper
 
         DeviceDisplay.MainDisplayInfoChanged += OnDisplayInfoChanged;
 
+        _subscribedWindow = GetCurrentWindow();
+        if (_subscribedWindow != null)
+        {
+            _subscribedWindow.SizeChanged += OnWindowSizeChanged;
+        }
+
         var (width, height) = GetWindowSize();
         _lastWidth = width;
         _lastHeight = height;
@@ -50,6 +57,15 @@ public static class WindowHelper
     /// Zero or negative sizes are ignored, so listeners never receive an empty window.
     /// </summary>
     private static void OnDisplayInfoChanged(object? sender, DisplayInfoChangedEventArgs e)
+    {
+        var (width, height) = GetWindowSize();
+        if (width > 0 && height > 0)
+        {
+            UpdateWindowSize(width, height);
+        }
+    }
+
+    private static void OnWindowSizeChanged(object? sender, EventArgs e)
     {
         var (width, height) = GetWindowSize();
         if (width > 0 && height > 0)
@@ -105,6 +121,11 @@ public static class WindowHelper
     public static void Cleanup()
     {
         DeviceDisplay.MainDisplayInfoChanged -= OnDisplayInfoChanged;
+        if (_subscribedWindow != null)
+        {
+            _subscribedWindow.SizeChanged -= OnWindowSizeChanged;
+            _subscribedWindow = null;
+        }
         _isInitialized = false;
     }
 }
