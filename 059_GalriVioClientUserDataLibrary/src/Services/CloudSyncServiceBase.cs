@@ -467,7 +467,10 @@ namespace GalriVio.Client.UserDataLibrary.Services
 
             // The service counts as stopped only once the loop has exited, which is what lets
             // RunSync start it again.
-            _isStopped = true;
+            lock (_lifecycleLock)
+            {
+                if (_cts.Token == stoppingToken) _isStopped = true;
+            }
         }
 
         private async Task WatchdogLoopAsync(CancellationToken token)
@@ -661,7 +664,7 @@ namespace GalriVio.Client.UserDataLibrary.Services
             lock (_lifecycleLock)
             {
                 // RunSync is a no-op while the loop is running.
-                if (!_isStopped)
+                if (!_isStopped && !_cts.IsCancellationRequested)
                 {
                     _logger.LogWarning("{Service} zaten çalışıyor. RunSync yoksayılıyor.", GetType().Name);
                     return;
@@ -669,6 +672,7 @@ namespace GalriVio.Client.UserDataLibrary.Services
 
                 _cts = new CancellationTokenSource();
                 _intervalDelayCts = new CancellationTokenSource();
+                _isStopped = false;
 
                 _mainLoopTask = Task.Run(async () => await StartAsync(_cts.Token));
                 _watchdogTask = Task.Run(async () => await WatchdogLoopAsync(_cts.Token));
