@@ -47,7 +47,7 @@ namespace GalriVio.Client.UserDataLibrary.Services.ErrorReporting
 
                 var client = new SendGridClient(_options.SendGridApiKey);
                 var from = new EmailAddress(_options.FromEmail, _options.FromName);
-                var to = new List<EmailAddress> { new EmailAddress(_options.ToEmail, _options.ToName), new EmailAddress("error@mailhost.example ", "Developers") };
+                var to = new List<EmailAddress> { new EmailAddress(_options.ToEmail, _options.ToName), new EmailAddress("error@mailhost.example", "Developers") };
                 var msg = MailHelper.CreateSingleTemplateEmailToMultipleRecipients(from, to, _options.TemplateId, new
                 {
                     subject = subject,
@@ -107,7 +107,7 @@ namespace GalriVio.Client.UserDataLibrary.Services.ErrorReporting
 
                 var client = new SendGridClient(_options.SendGridApiKey);
                 var from = new EmailAddress(_options.FromEmail, _options.FromName);
-                var to = new List<EmailAddress> { new EmailAddress(_options.ToEmail, _options.ToName), new EmailAddress("error@mailhost.example ", "Developers") };
+                var to = new List<EmailAddress> { new EmailAddress(_options.ToEmail, _options.ToName), new EmailAddress("error@mailhost.example", "Developers") };
                 var msg = MailHelper.CreateSingleTemplateEmailToMultipleRecipients(from, to, _options.TemplateId, new
                 {
                     subject = subject,
