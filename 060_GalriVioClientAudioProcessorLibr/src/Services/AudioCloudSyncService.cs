@@ -215,10 +215,20 @@ public partial class AudioCloudSyncService : CloudSyncServiceBase
 
     private async Task PullAudio(AudioLocalEntity currentAudioEntity)
     {
-        var response = await ApiClientService.SendPostRequest<PullMediaRequest, PullAudioResponse>("/userdata/pullaudio", new PullMediaRequest()
+        PullAudioResponse response;
+        try
         {
-            CloudId = currentAudioEntity.CloudId
-        });
+            response = await ApiClientService.SendPostRequest<PullMediaRequest, PullAudioResponse>("/userdata/pullaudio", new PullMediaRequest()
+            {
+                CloudId = currentAudioEntity.CloudId
+            });
+        }
+        catch
+        {
+            MainQueue.Enqueue(currentAudioEntity.LocalId);
+            currentAudioEntity.CurrentSyncStatus = SyncStatus.RemoteOnly;
+            return;
+        }
 
         if (!response.Success)
         {
