@@ -308,6 +308,10 @@ public class AudioProcessorLocalService : IFileProcessorService
         if (!generateResult.Success)
             return generateResult;
 
+        // A duplicate found by hash already has a local ID and is returned as it is.
+        if (generateResult.Audio.LocalId > 0)
+            return generateResult;
+
         // RemoteUrl is only set when a non-empty URL is given.
         if (!string.IsNullOrEmpty(remoteUrl))
             generateResult.Audio.RemoteUrl = remoteUrl;
@@ -371,6 +375,10 @@ public class AudioProcessorLocalService : IFileProcessorService
                 // extension.
                 var generateResult = GenerateAudioFromData(ms.ToArray(), filename);
                 if (!generateResult.Success)
+                    return generateResult;
+
+                // A duplicate found by hash already has a local ID and is returned as it is.
+                if (generateResult.Audio!.LocalId > 0)
                     return generateResult;
 
                 var repoResponse = _audioFileRepository.Insert(generateResult.Audio!);
