@@ -42,6 +42,7 @@ public class PaymentQRPage : ComponentBase, IDisposable
     private bool _hasQrImage;
     private int _timeoutBarKey;
     private bool _showQrModal;
+    private int _qrImageVersion;
 
     private const string CardIconSvg =
         "<svg viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" width=\"48\" height=\"48\" style=\"pointer-events:none;\"><rect x=\"2\" y=\"5\" width=\"20\" height=\"14\" rx=\"2\"></rect>\n\t\t\t\t\t\t\t<line x1=\"2\" y1=\"10\" x2=\"22\" y2=\"10\"></line>\n\t\t\t\t\t\t\t<line x1=\"6\" y1=\"15\" x2=\"10\" y2=\"15\"></line></svg>\n\t\t\t\t\t\t";
@@ -406,7 +407,8 @@ public class PaymentQRPage : ComponentBase, IDisposable
     private async Task UpdateQrImageAsync()
     {
         // The fallback is set before reading. Until the stream has been copied, a render in
-        // between shows img/qr.png.
+        // between shows img/qr.png. Only the most recent read may write its result.
+        int version = Interlocked.Increment(ref _qrImageVersion);
         _hasQrImage = false;
         _qrImageSrc = "img/qr.png";
 
@@ -424,16 +426,22 @@ public class PaymentQRPage : ComponentBase, IDisposable
                     string base64 = Convert.ToBase64String(ms.ToArray());
                     // The PNG bytes are embedded as a data URI, and base64 grows them by a third.
                     // For example, a 3,000-byte image becomes 4,000 characters in the attribute.
-                    _qrImageSrc = $"data:image/png;base64,{base64}";
-                    _hasQrImage = true;
+                    if (version == Volatile.Read(ref _qrImageVersion))
+                    {
+                        _qrImageSrc = $"data:image/png;base64,{base64}";
+                        _hasQrImage = true;
+                    }
                 }
             }
         }
         catch
         {
             // ignore and keep fallback
-            _hasQrImage = false;
-            _qrImageSrc = "img/qr.png";
+            if (version == Volatile.Read(ref _qrImageVersion))
+            {
+                _hasQrImage = false;
+                _qrImageSrc = "img/qr.png";
+            }
         }
 
         // The continuation after an await may not run on the dispatcher, so the re-render is
