@@ -304,7 +304,10 @@ public partial class AiMotionVideoService : System.ComponentModel.INotifyPropert
                 eventItemOrder[i].SortOrder = i;
                 var ent = ((GalriVio.Client.LocalDatabaseLibrary.Repositories.BaseRepositorySQLite<AiMotionVideoEventJunctionLocalEntity>)AiMotionVideoEventJunctionRepository).GetById(eventItemOrder[i].LocalId);
                 if (ent is not null)
+                {
+                    ent.SortOrder = i;
                     list.Add(ent);
+                }
             }
         }
 
