@@ -27,7 +27,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
             var juncListOrderedOfCurrentEvent = AiMotionVideoEventJunctionRepository.GetListByEventLocalId(currentEventInfo?.LocalId ?? -1).OrderBy(x => x.SortOrder).ToList();
 
             // Normal event list
-            var newAiMotionVideosOfCurrentEvent = AiMotionVideoRepository.GetByLocalIds(juncListOrderedOfCurrentEvent.Select(x => x.AiMotionVideoLocalId).ToList()).Where(x => !x.IsDefault && !x.NotReadyToUse).ToList();
+            var newAiMotionVideosOfCurrentEvent = AiMotionVideoRepository.GetByLocalIds(juncListOrderedOfCurrentEvent.Where(x => !x.Deleted).Select(x => x.AiMotionVideoLocalId).ToList()).Where(x => !x.IsDefault && !x.NotReadyToUse).ToList();
 
             // Normal aiMotionVideo list ordered by update time, then id
             var newAiMotionVideosList = AiMotionVideoRepository.GetAll().Where(x => !x.IsDefault && !x.NotReadyToUse).OrderByDescending(x => x.UpdatedTime).ThenByDescending(x => x.LocalId).ToList();
@@ -181,7 +181,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.Services
 
 
             // Build lookup once
-            var sortJuncListOrderedLookup = newJuncListOrderedOfCurrentEvent.ToDictionary(j => j.AiMotionVideoLocalId, j => j.SortOrder);
+            var sortJuncListOrderedLookup = newJuncListOrderedOfCurrentEvent.Where(j => !j.Deleted).GroupBy(j => j.AiMotionVideoLocalId).ToDictionary(g => g.Key, g => g.First().SortOrder);
 
             // Reorder using lookup instead of IndexOf
             var orderedNewAiMotionVideoList = newAiMotionVideosOfCurrentEvent
