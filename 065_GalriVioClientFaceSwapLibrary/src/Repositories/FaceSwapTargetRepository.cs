@@ -40,7 +40,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Repositories
 
             return WithConnectionLock(() =>
             {
-                var cached = Cache.Find(x => x.ImageCloudId == imageCloudId);
+                var cached = Cache.Find(x => x.ImageCloudId == imageCloudId && !x.Deleted);
 
                 if (cached is not null)
                     return cached;
@@ -57,7 +57,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Repositories
         {
             return WithConnectionLock(() =>
             {
-                var cached = Cache.Find(x => x.ImageLocalId == imageLocalId);
+                var cached = Cache.Find(x => x.ImageLocalId == imageLocalId && !x.Deleted);
 
                 if (cached is not null)
                     return cached;
