@@ -125,10 +125,17 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
         /// The cloud reported a missing related item. If the gallery still exists locally, its
         /// cloud id is treated as stale: the gallery is flagged for recreation and the link is
         /// reset to unsynced so it is created again later. If the gallery is gone locally, the link
-        /// is dropped. Only the gallery side is checked here.
+        /// is dropped. If the event is gone locally, the link is dropped before the gallery is checked.
         /// </summary>
         protected override Task OnRelatedEntityMissingAsync(FaceSwapGalleryEventJunctionLocalEntity junction)
         {
+            if (_eventManagementService.GetById(junction.EventLocalId) == null)
+            {
+                JunctionRepository.DeleteRequest(junction);
+
+                return Task.CompletedTask;
+            }
+
             if (_galleryService.GalleryRepository.GetById(junction.GalleryLocalId) != null)
             {
                 _galleryService.InvalidatePhantomCloudIdForRecreate(junction.GalleryLocalId);
