@@ -136,9 +136,9 @@ public sealed class FaceSwapSessionTransformer(
             List<FaceSwapTargetGalleryJunctionLocalEntity> junctions =
                 _targets.TargetGalleryJunctionRepository.GetListByTargetLocalId(targetToRequestOnResult.LocalId);
 
-            // The link to the assigned gallery is preferred; otherwise the first link.
-            FaceSwapTargetGalleryJunctionLocalEntity? currentJunction = assignedGallery == null ? null
-                : junctions.FirstOrDefault(j => j.GalleryLocalId == assignedGallery.LocalId);
+            // The link to the job's gallery is preferred; otherwise the first link.
+            FaceSwapTargetGalleryJunctionLocalEntity? currentJunction = galleries.Count != 1 ? null
+                : junctions.FirstOrDefault(j => j.GalleryLocalId == galleries[0].LocalId);
 
             // With no link at all, DisabledFaceIndexes stays null.
             currentJunction ??= junctions.FirstOrDefault();
