@@ -159,17 +159,18 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
         private readonly LatestWinsCoalescer<TargetOrderChangeRequest> _targetOrderChangeCoalescer;
         private readonly LatestWinsCoalescer<UpdateRequest> _getOwnTargetsCoalescer;
         private readonly LatestWinsCoalescer<UpdateRequest> _getOwnTargetGalleryJuncsCoalescer;
+        private readonly ConcurrentDictionary<int, LatestWinsCoalescer<UpdateRequest>> _updateTargetListCoalescersByGallery = new();
 
         /// <summary>
         /// A new list is built on every access.
         /// </summary>
-        private List<ILatestWinsCoalescer> _allCoalescers => new()
+        private List<ILatestWinsCoalescer> _allCoalescers => new List<ILatestWinsCoalescer>()
         {
             _updateTargetListCoalescer,
             _targetOrderChangeCoalescer,
             _getOwnTargetsCoalescer,
             _getOwnTargetGalleryJuncsCoalescer
-        };
+        }.Concat<ILatestWinsCoalescer>(_updateTargetListCoalescersByGallery.Values).ToList();
 
         public FaceSwapTargetService(FaceSwapTargetRepository targetRepository, FaceSwapTargetGalleryJunctionRepository junctionRepository, FaceSwapGalleryService galleryService, ImageProcessorLocalService imageService, IApiClientService apiClientService, ILogger<FaceSwapTargetService> logger, IUserDialogNotifier userDialogNotifier, IUiDispatcher uiDispatcher, IAuthReadOnly auth, EventSyncPolicy syncPolicy)
             : base(junctionRepository, gj => gj.GalleryLocalId, gj => gj.TargetLocalId, gj => gj.SortOrder, (gj, order) => gj.SortOrder = order)
@@ -493,6 +494,14 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             };
 
 
+            target.SyncCompleted += FaceSwapTarget_SyncCompleted;
+
+            // The target is inserted before its junction because the junction stores
+            // target.LocalId.
+            var response = _targetRepository.Insert(target);
+            if (!response.Success)
+                return new FaceSwapTargetResult(response.Success, FaceSwapResultCode.DurianRuntimeError, null);
+
             if (!image.IsCloudObjectExist)
             {
                 int targetLocalId = target.LocalId;
@@ -513,17 +522,12 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 target.ImageCloudId = image.CloudId;
             }
 
-            target.SyncCompleted += FaceSwapTarget_SyncCompleted;
-
-            // The target is inserted before its junction because the junction stores
-            // target.LocalId.
-            var response = _targetRepository.Insert(target);
-            if (!response.Success)
-                return new FaceSwapTargetResult(response.Success, FaceSwapResultCode.DurianRuntimeError, null);
-
             var junctionInsertedResponse = AddTargetToGallery(target, galleryLocalId, galleryCloudId);
             if (!junctionInsertedResponse.Success)
+            {
+                DeleteFaceSwapTarget(target);
                 return new FaceSwapTargetResult(false, FaceSwapResultCode.DurianRuntimeError, null);
+            }
 
             return new FaceSwapTargetResult(response.Success, FaceSwapResultCode.Success, response.ResponseObject!);
         }
@@ -555,11 +559,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
                 j.Name = string.Empty;
             }, true);
 
-            // A failed junction insert deletes the whole target, including one reused from an
-            // earlier import.
+            // A failed junction insert is returned to the caller, which removes only a target it
+            // has just created.
             if (!junctionInsertedResponse.Success)
             {
-                DeleteFaceSwapTarget(target);
                 return junctionInsertedResponse;
             }
 
@@ -810,7 +813,9 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
 
         public void RequestUpdateTargetsList(int galleryLocalId, int forceId = -1, [CallerMemberName] string caller = "")
         {
-            _updateTargetListCoalescer.Post(new UpdateRequest(galleryLocalId, forceId));
+            _updateTargetListCoalescersByGallery.GetOrAdd(galleryLocalId,
+                _ => new LatestWinsCoalescer<UpdateRequest>((req, token) => ProcessUpdateTargetListAsync(req, token), _ => { }))
+                .Post(new UpdateRequest(galleryLocalId, forceId));
         }
 
         public void RequestUpdateCurrentTargetsList(int forceId = -1, [CallerMemberName] string caller = "")
