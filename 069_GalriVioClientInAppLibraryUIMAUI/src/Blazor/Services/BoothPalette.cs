@@ -122,6 +122,19 @@ public sealed class BoothPalette
 
     private void ApplySurface(ColorSettingEntry? bg)
     {
+        _bg = "radial-gradient(ellipse at 30% 50%, #3E1C96 0%, #1A0A2E 70%, #0C0A1D 100%)";
+        _bgSolid = DefaultBgSolid;
+        _pinModalBg = "linear-gradient(180deg, #2D1248 0%, #1A0A2E 100%)";
+        _textPrimary = "#ffffff";
+        _textSecondary = "rgba(255,255,255,0.50)";
+        _textMuted = "rgba(255,255,255,0.30)";
+        _cardBg = "rgba(255,255,255,0.06)";
+        _cardBorder = "rgba(255,255,255,0.10)";
+        _cardBorderHover = "rgba(255,255,255,0.25)";
+        _glass = "rgba(255,255,255,0.08)";
+        _glassStrong = "rgba(255,255,255,0.15)";
+        _overlay = "rgba(0,0,0,0.60)";
+        _overlayLight = "rgba(0,0,0,0.40)";
         if (bg == null) return;
 
         // Color1 is also exposed as BgSolid, including when the fill is a gradient.
@@ -149,7 +162,7 @@ public sealed class BoothPalette
         }
 
         // Only light backgrounds switch text, cards, glass and overlays to dark-on-light values.
-        // Dark ones keep whatever is currently set.
+        // Dark ones keep the dark defaults set above.
         if (!light) return;
 
         _textPrimary = "#0A0A0A";
