@@ -53,6 +53,8 @@ public class BlazorMediaHelperService : IDisposable
     private const int HealthProbeTimeoutMs = 2500;
 
     private readonly IAuthReadOnly _auth;
+    // Per-process key appended to every served URL; requests without it are refused.
+    private readonly string _accessKey = Guid.NewGuid().ToString("N");
 
     public BlazorMediaHelperService(FileTypeMauiMapper fileTypeMauiMapper, IAuthReadOnly auth)
     {
@@ -68,10 +70,10 @@ public class BlazorMediaHelperService : IDisposable
     // Per-user cache-bust token appended in GetMediaSrc*: the same coordinator port
     // survives sign-out/in, so a plain 127.0.0.1 URL made WebView2 serve the PREVIOUS
     // user's cached bytes from the same media-local id. Token = current UserId
-    // (sanitized), or "anon" before sign-in.
-    private string CacheBustToken => (_auth?.UserId is { Length: > 0 } uid)
+    // (sanitized), or "anon" before sign-in, followed by the per-process access key.
+    private string CacheBustToken => ((_auth?.UserId is { Length: > 0 } uid)
         ? uid.Replace("-", "")
-        : "anon";
+        : "anon") + "&k=" + _accessKey;
 
     private void AuthService_LoginStatusChanged(object? sender, bool loggedIn) => ClearCache();
 
@@ -577,7 +579,7 @@ public class BlazorMediaHelperService : IDisposable
     public string RegisterFile(string key, string localPath, string mime)
     {
         _registeredFiles[key] = (localPath, mime);
-        return $"http://127.0.0.1:{Port}/file/{key}?v={Environment.TickCount}";
+        return $"http://127.0.0.1:{Port}/file/{key}?v={Environment.TickCount}&k={_accessKey}";
     }
 
     private async Task ListenLoop(TcpListener listener, CancellationToken token)
@@ -703,6 +705,12 @@ public class BlazorMediaHelperService : IDisposable
                     return;
                 }
 
+                if (!HasAccessKey(requestParts[1]))
+                {
+                    await SendError(netStream, 403);
+                    return;
+                }
+
                 if (parts[0] == "file")
                 {
                     var key = parts[1];
@@ -747,6 +755,13 @@ public class BlazorMediaHelperService : IDisposable
         {
             Interlocked.Decrement(ref _activeConnections);
         }
+    }
+
+    private bool HasAccessKey(string target)
+    {
+        var q = target.IndexOf('?');
+        if (q < 0) return false;
+        return Array.IndexOf(target[(q + 1)..].Split('&'), "k=" + _accessKey) >= 0;
     }
 
     private static async Task StreamFile(NetworkStream netStream, string filePath, string mime, string request, bool keepAlive = true)
