@@ -342,6 +342,7 @@ public partial class AiVideoViewModel :ObservableObject,IDisposable
                 ("mode", IsCloneMode ? "clone" : "create"),
                 ("model_type", NewVideoModelType.ToString())
             });
+            return false;
         }
 
         CloseCreateModal();
