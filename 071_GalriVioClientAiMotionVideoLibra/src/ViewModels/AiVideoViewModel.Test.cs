@@ -160,8 +160,8 @@ public partial class AiVideoViewModel
             InputImageCloudId = motionInput.CloudId,
             InputParameters = new AiMotionVideoGenerateInputParameters
             {
-                Width = _testInputImage.Width,
-                Height = _testInputImage.Height
+                Width = frameInput!.Width,
+                Height = frameInput!.Height
             },
             InteractivePromptParameters = testInteractiveParameters,
             FrameMiddleImageCloudIds = frameMiddle,
