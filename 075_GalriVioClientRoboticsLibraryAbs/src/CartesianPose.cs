@@ -64,7 +64,7 @@ public sealed class CartesianPose
         if (Math.Abs(Math.Cos(pitch)) < 1e-9)
         {
             yaw = 0;
-            roll = Math.Atan2(-r[1, 2], r[1, 1]) * (pitch > 0 ? 1 : -1);
+            roll = Math.Atan2(-r[1, 2], r[1, 1]);
         }
         else
         {
