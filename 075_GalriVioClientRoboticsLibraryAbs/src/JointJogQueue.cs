@@ -16,6 +16,7 @@ public sealed class JointJogQueue
     /// </summary>
     private int _speed = 15;
     private Task<double[]>? _worker;
+    private bool _exiting;
     private CancellationTokenSource? _cts;
 
     public JointJogQueue(RobotKinematicsProfile profile, Func<double[]> currentJoints,
@@ -43,8 +44,9 @@ public sealed class JointJogQueue
             _target = next;
             _speed = Math.Max(1, Math.Min(100, speedPercent));
             // Only one worker runs at a time. Later jogs just replace the target it will pick up.
-            if (_worker is null || _worker.IsCompleted)
+            if (_worker is null || _worker.IsCompleted || _exiting)
             {
+                _exiting = false;
                 _cts = new CancellationTokenSource();
                 var token = _cts.Token;
                 _worker = Task.Run(() => LoopAsync(token));
@@ -93,6 +95,7 @@ public sealed class JointJogQueue
                 if (_target is null || (sent is not null && _target.SequenceEqual(sent)))
                 {
                     _target = null;
+                    _exiting = true;
                     return sent ?? _currentJoints();
                 }
                 target = (double[])_target.Clone();
@@ -107,7 +110,7 @@ public sealed class JointJogQueue
             {
                 // A failed or cancelled move drops the pending target, and the exception reaches
                 // every waiter.
-                lock (_lock) _target = null;
+                lock (_lock) { _target = null; _exiting = true; }
                 throw;
             }
             sent = target;
