@@ -240,7 +240,7 @@ public static class LookAtWristSolver
     }
 
     /// <summary>Kameranın hedefe bakması için istenen dünya yönelimi. Sütunlar sol, yukarı ve
-    /// ileri (= hedef − kamera) eksenleridir; sol eksen ileri ile <see cref="LookAtOptions.WorldUp"/>
+    /// ileri (= hedef − kamera) eksenleridir; sol eksen <see cref="LookAtOptions.WorldUp"/> ile ileri
     /// vektörel çarpımından bulunur, ardından <see cref="LookAtOptions.RollOffsetDeg"/> uygulanır.</summary>
     public static double[,] DesiredRotation(double[] cameraMm, double[] targetMm, LookAtOptions options = null)
     {
@@ -248,7 +248,7 @@ public static class LookAtWristSolver
         // Forward axis. Normalize returns null when the camera is within 1e-9 mm of the target.
         var z = Normalize(new[] { targetMm[0] - cameraMm[0], targetMm[1] - cameraMm[1], targetMm[2] - cameraMm[2] })
             ?? throw new LookAtUnreachableException("Kamera bakış noktasının üstünde: yön tanımsız.");
-        var left = Normalize(Cross(z, options.WorldUp))
+        var left = Normalize(Cross(options.WorldUp, z))
             ?? throw new LookAtUnreachableException("Bakış yönü dünya 'yukarı' ekseniyle paralel: ufuk tanımsız.");
         // left is a unit vector perpendicular to z, so z × left is already a unit vector and needs
         // no normalizing.
