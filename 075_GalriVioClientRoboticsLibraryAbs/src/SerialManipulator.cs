@@ -1,6 +1,7 @@
 namespace GalriVio.Client.RoboticsLibrary.Abstractions.Models;
 
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -74,6 +75,7 @@ public abstract class SerialManipulator : IDisposable
 
     public HomogeneousTransformationMatrix EndEffectorTransform { get; private set; }
     public HomogeneousTransformationMatrix ActualEndEffectorWorldTransform { get; private set; }
+    protected HomogeneousTransformationMatrix TargetEndEffectorWorldTransform { get; private set; }
     public Joint EndJoint => Joints.Last();
 
     /// <summary>True once forward kinematics from the actual angles has been computed.</summary>
@@ -115,6 +117,8 @@ public abstract class SerialManipulator : IDisposable
             // The delay comes first, so the real period is 50 ms plus the step time rather than a
             // fixed rate.
             await Task.Delay(loopTimeMs);
+            try
+            {
             if (ActualKinematicsReady)
             {
                 double[] targetAngles = new double[Joints.Length];
@@ -124,6 +128,8 @@ public abstract class SerialManipulator : IDisposable
                 if (robotDriveMode == RobotDriveMode.MovementCartesion)
                 {
                     this.SemaphoreSlim.Wait();
+                    try
+                    {
                     // Step length is measured from Joints[2]'s actual world position, which
                     // requires at least three joints.
                     TranslationMatrix actJointPos = Joints[2].ActualWorldTransform.Translation;
@@ -178,7 +184,11 @@ public abstract class SerialManipulator : IDisposable
                     {
                         this.Stop();
                     }
-                    this.SemaphoreSlim.Release();
+                    }
+                    finally
+                    {
+                        this.SemaphoreSlim.Release();
+                    }
                 }
                 else if (robotDriveMode == RobotDriveMode.None)
                 {
@@ -206,6 +216,12 @@ public abstract class SerialManipulator : IDisposable
                         ServoP(targetAngles, true);
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                // Keep the loop running after a failed frame.
+                Trace.TraceError($"{Name}: motion loop frame failed: {ex}");
             }
         }
     }
@@ -261,7 +277,7 @@ public abstract class SerialManipulator : IDisposable
         }
 
         // Apply the end-effector transform.
-        ActualEndEffectorWorldTransform = accumulated * EndEffectorTransform;
+        TargetEndEffectorWorldTransform = accumulated * EndEffectorTransform;
     }
 
     /// <summary>
@@ -272,6 +288,8 @@ public abstract class SerialManipulator : IDisposable
     public void MoveToTargetWithLookAt(TranslationMatrix endEffectorTargetTranslation, TranslationMatrix lookAtTarget)
     {
         this.SemaphoreSlim.Wait();
+        try
+        {
 
         // Mark the first frame of the new move.
         firstFrameAfterMoveToTargetWithLookAt = true;
@@ -303,7 +321,11 @@ public abstract class SerialManipulator : IDisposable
         // The mode is set last, inside the lock, so the loop never sees the new mode paired with
         // old target fields.
         this.robotDriveMode = RobotDriveMode.MovementCartesion;
-        this.SemaphoreSlim.Release();
+        }
+        finally
+        {
+            this.SemaphoreSlim.Release();
+        }
     }
 
     public void Stop()
