@@ -185,8 +185,9 @@ public sealed class TimedJointTrajectory
                 {
                     ok = false;
                     // Stretch by the overshoot plus a 6% margin. Example: ratio 1.25 turns 1.0 s
-                    // into 1.325 s.
-                    segDur[i] *= wristAt[i] * 1.06;
+                    // into 1.325 s. The last pass keeps its times so they match the built curve.
+                    if (pass < 2)
+                        segDur[i] *= wristAt[i] * 1.06;
                 }
 
             trajectory.PlanPasses = pass + 1;
