@@ -130,7 +130,7 @@ public sealed class FilterGraphBuilder
             // then 3–10. That gives 6 + 3 + 7 = 16 s, matching effectiveDur below.
             var rewindTo = Math.Clamp(r.RewindToSec, 0, totalDur);
             // The lower bound keeps the reversed part at least 40 ms long.
-            var forwardEnd = Math.Clamp(r.ForwardUntilSec, rewindTo + 0.04, totalDur);
+            var forwardEnd = Math.Clamp(r.ForwardUntilSec, Math.Min(rewindTo + 0.04, totalDur), totalDur);
             var tailTo = totalDur;
 
             var seg1End = forwardEnd;
@@ -208,6 +208,8 @@ public sealed class FilterGraphBuilder
                 sb.Append('[').Append(l).Append(']');
             sb.Append("concat=n=").Append(concatInputs.Count).Append(":v=1:a=0[").Append(finalLabel).Append("];");
             v = finalLabel;
+            effectiveDur = outputSegments.Sum(s => (s.End - s.Start)
+                / (s.Effect == SegmentNormalizer.Effect.Speed && Math.Abs(s.Factor - 1.0) > 1e-6 ? s.Factor : 1.0));
         }
 
         // Runs only without speed segments. This also keeps the slc labels from being defined
@@ -293,6 +295,7 @@ public sealed class FilterGraphBuilder
                 sb.Append('[').Append(l).Append(']');
             sb.Append("concat=n=").Append(timesReps).Append(":v=1:a=0[").Append(finalLabel).Append("];");
             v = finalLabel;
+            effectiveDur = timesReps * clipDur;
 
             UsesAudioFromMain = false;
         }
@@ -384,7 +387,7 @@ public sealed class FilterGraphBuilder
                     if (f.FadeInDurSec > 0.001)
                         sb.Append(",fade=t=in:st=").Append(F(Math.Max(0, f.FadeInStartSec))).Append(":d=").Append(F(f.FadeInDurSec)).Append(":alpha=1");
                     if (f.FadeOutDurSec > 0.001)
-                        sb.Append(",fade=t=out:st=").Append(F(Math.Max(0, durSec - f.FadeOutFromEndSec))).Append(":d=").Append(F(f.FadeOutDurSec)).Append(":alpha=1");
+                        sb.Append(",fade=t=out:st=").Append(F(Math.Max(0, effectiveDur - f.FadeOutFromEndSec))).Append(":d=").Append(F(f.FadeOutDurSec)).Append(":alpha=1");
                     sb.Append('[').Append(videoFmt).Append("];");
 
                     sb.Append('[').Append(recPrep).Append("][").Append(videoFmt).Append(']')
@@ -600,7 +603,7 @@ public sealed class FilterGraphBuilder
         return s
             .Replace("\\", "\\\\")
             .Replace(":", "\\:")
-            .Replace("'", "\\'");
+            .Replace("'", "'\\\\\\''");
     }
 
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
