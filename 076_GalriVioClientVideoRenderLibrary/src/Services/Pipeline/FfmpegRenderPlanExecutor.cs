@@ -159,7 +159,7 @@ public sealed class FfmpegRenderPlanExecutor : IRenderPlanExecutor
         {
             var r = rewinds[0];
             var a = Math.Clamp(r.RewindToSec, 0, srcDur);
-            var b = Math.Clamp(r.ForwardUntilSec, a + 0.04, srcDur);
+            var b = Math.Clamp(r.ForwardUntilSec, Math.Min(a + 0.04, srcDur), srcDur);
             srcDur = srcDur + 2 * (b - a);
         }
 
