@@ -641,6 +641,8 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
             // transpose=2 -> Saat yönünün tersine 90° döndürme (Saat yönünde 270°)
             // Sağa (90H) döndürme -> transpose=1, Sola (90D) döndürme -> transpose=2
 
+            return Task.Run(() =>
+            {
             // Önce metadata-flag üzerinden piksel kopyalamadan dön
             if (TryRotateByMetadata(inputPath, outPath, rotationDegrees, ignoreExistingOrientation, out var metaResult, ct))
                 return metaResult;
@@ -691,6 +693,7 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
                 }
                 return outputPath;
             }, ct);
+            }, ct);
         }
 
         public bool HasOrientationMetadata(string localPath)
@@ -715,8 +718,9 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
                 };
                 using var proc = System.Diagnostics.Process.Start(psi);
                 if (proc == null) return false;
+                var stderrTask = proc.StandardError.ReadToEndAsync();
                 var stdout = proc.StandardOutput.ReadToEnd();
-                proc.StandardError.ReadToEnd();
+                stderrTask.GetAwaiter().GetResult();
                 if (!proc.WaitForExit(5000))
                 {
                     try { proc.Kill(); } catch { }
