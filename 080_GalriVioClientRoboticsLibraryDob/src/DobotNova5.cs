@@ -670,6 +670,8 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
             if (Interlocked.CompareExchange(ref _reconnectPending, 1, 0) == 0)
             {
                 Ready = false;
+                CancellationTokenSource? requestCts;
+                lock (_connectLock) requestCts = _connectionCts;
                 _ = Task.Run(async () =>
                 {
                     try
@@ -677,7 +679,11 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
                         await Task.Delay(500);
                         // StartConnectionLoop cancels the running loop before starting a new one,
                         // so a reconnect never leaves two loops running.
-                        StartConnectionLoop();
+                        lock (_connectLock)
+                        {
+                            if (requestCts is null || requestCts.IsCancellationRequested || !ReferenceEquals(requestCts, _connectionCts)) return;
+                            StartConnectionLoop();
+                        }
                     }
                     finally
                     {
