@@ -779,7 +779,7 @@ public class EventGalleryPage : ComponentBase, IDisposable
         int n = s_popQueue.Count;
         for (int i = 0; i < n; i++)
         {
-            int localId = s_popQueue.Dequeue();
+            if (!s_popQueue.TryDequeue(out int localId)) break;
             var it = _items.FirstOrDefault(x => x.LocalId == localId);
             // An item gone from the gallery is dropped from the queue for good.
             if (it is null) continue;
