@@ -1495,10 +1495,10 @@ namespace GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.Pages
 				// CloseInput, so the backdrop guard does not apply to them. When their overlay is
 				// not open they fall through and report false.
 				case "alert_ok":
-					if (_isAlertOpen) { CloseAlert(source: "ok_button"); return Task.FromResult(true); }
+					if (_isAlertOpen) { CloseAlert(source: "ok_button"); StateHasChanged(); return Task.FromResult(true); }
 					break;
 				case "input_close":
-					if (_isInputOpen) { CloseInput(source: "x_button"); return Task.FromResult(true); }
+					if (_isInputOpen) { CloseInput(source: "x_button"); StateHasChanged(); return Task.FromResult(true); }
 					break;
 				// This is accepted only while the input form is open. A false from
 				// ApplyRemoteInput is returned before SubmitInput runs, so the form on the remote
