@@ -346,16 +346,14 @@ public class EventGalleryPageViewModel : IDisposable
 
     private void OnCurrentEventChanged(object? sender, EventLocalEntity e)
     {
-        // Selection and gallery reset run on the main thread, while RefreshItems below runs on
-        // whichever thread raised the event.
+        // Selection and gallery reset run on the main thread, followed there by RefreshItems.
         MainThread.BeginInvokeOnMainThread(() =>
         {
             DeactivateHiddenMode();
             CancelGalleryActionSelection();
             _gallery.Reset();
-            StateChanged?.Invoke();
+            RefreshItems();
         });
-        RefreshItems();
     }
 
     private void OnAnySettingChanged(object? sender, SettingValueChangedEventArgs e)
