@@ -1324,7 +1324,7 @@ public class SharingPageBlazorViewModel : IDisposable
                 ResultImageSrc = _mediaHelper.GetMediaSrc(e.LoadingPreviewImageLocalId, GalriVio.UserDataLibrary.Core.Models.Dto.MediaType.Image);
         }
         // With AllowOriginalVersionPrint a guest can print the original media before the session finalizes.
-        if (_settingsService.GetValue<bool>("AllowOriginalVersionPrint") && e.ResultMedias.Count > 0)
+        if (_settingsService.GetValue<bool>("AllowOriginalVersionPrint") && e?.ResultMedias?.Count > 0)
         {
             _isResultPrintable = true;
             _currentResultIndex = e.ResultMedias.Count - 1;
