@@ -20,7 +20,7 @@ public class UserActivityMonitor : UserActivityMonitorBase
     }
 
     /// <summary>
-    /// Runs on the main thread through Destroy. It removes exactly the four handlers added in
+    /// Runs on the main thread through Destroy. It removes exactly the handlers added in
     /// InitializeService, and the null check makes repeated calls do nothing.
     /// </summary>
     protected override void DestroyInternal()
@@ -30,6 +30,8 @@ public class UserActivityMonitor : UserActivityMonitorBase
         this._root.PointerMoved -= this.RootOnPointerActivity;
         this._root.PointerReleased -= this.RootOnPointerActivity;
         this._root.KeyDown -= this.RootOnKeyDown;
+        this.Timer.WarnUserLimitExceeded -= this.Timer_WarnUserLimitExceeded;
+        this.Timer.ActivyDetected -= this.Timer_ActivyDetected;
         this._root = null;
     }
 
@@ -70,6 +72,8 @@ public class UserActivityMonitor : UserActivityMonitorBase
             this._root.PointerMoved += this.RootOnPointerActivity;
             this._root.PointerReleased += this.RootOnPointerActivity;
             this._root.KeyDown += this.RootOnKeyDown;
+            this.Timer.WarnUserLimitExceeded += this.Timer_WarnUserLimitExceeded;
+            this.Timer.ActivyDetected += this.Timer_ActivyDetected;
         });
     }
 
