@@ -67,5 +67,11 @@ public partial class AiEffectService : INotifyPropertyChanged
 
             AttachImageDownloadSyncHandler(importResult.Image!, entity.LocalId);
         }
+
+        // No image was bound or queued for download, so the swap runs at once.
+        if (downloadedFromCloud == 0 && pendingInSwapQueue == 0)
+        {
+            AtomicSwap(entity.LocalId);
+        }
     }
 }
