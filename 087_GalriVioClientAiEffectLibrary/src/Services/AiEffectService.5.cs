@@ -192,18 +192,16 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                             effect.AiEffect = newEffectEntityItem;
                         }
 
-                        // On this path, OrderId and AddedToCurrentEvent are refreshed only when
-                        // forced.
-                        if (forceUpdateVisualObjects)
+                        // On this path, OrderId and AddedToCurrentEvent are refreshed on every
+                        // pass.
+                        effect.OrderId = i;
+
+                        var added = newEffectsOfCurrentEvent.Any(x => x.LocalId == newEffectEntityItem.LocalId);
+
+                        if (effect.AddedToCurrentEvent != added)
                         {
-                            effect.OrderId = i;
-
-                            var added = newEffectsOfCurrentEvent.Any(x => x.LocalId == newEffectEntityItem.LocalId);
-
-                            if (effect.AddedToCurrentEvent != added)
-                            {
-                                effect.AddedToCurrentEvent = added;
-                            }
+                            effect.AddedToCurrentEvent = added;
+                            changed = true;
                         }
 
                         if (forceUpdateVisualObjects || changed)
