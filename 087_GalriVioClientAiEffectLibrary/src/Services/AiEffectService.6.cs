@@ -32,7 +32,7 @@ public partial class AiEffectService : INotifyPropertyChanged
 
 		var allEffects = AiEffectRepository.GetAll();
 		var newEffectsList = allEffects
-			.Where(x => !x.IsDefault && !x.NotReadyToUse && x.IsOwnedByUser(this._auth.UserId))
+			.Where(x => !x.IsDefault && !x.NotReadyToUse && !x.Deleted && x.IsOwnedByUser(this._auth.UserId))
 			.OrderByDescending(x => x.UpdatedTime)
 			.ThenByDescending(x => x.LocalId)
 			.ToList();
@@ -55,7 +55,7 @@ public partial class AiEffectService : INotifyPropertyChanged
 				// Skip rebuilding when ids, event membership and cover image all match in order.
 				// The pending force ids are still cleared so they don't carry over to a later
 				// refresh.
-				if (MyAiEffects.Count == newEffectsList.Count && MyAiEffects.Select(v => (v.LocalId, v.AddedToCurrentEvent, v.MediaLocalId)).SequenceEqual(newEffectsList.Select(e => (e.LocalId, newEffectsOfCurrentEvent.Any(x => x.LocalId == e.LocalId), e.CoverImageLocalId))))
+				if (request.ForceChangeId >= 0 && !newEffectsList.Any(e => updateAllLocalEffectGalleryForceIds.ContainsKey(e.LocalId)) && MyAiEffects.Count == newEffectsList.Count && MyAiEffects.Select(v => (v.LocalId, v.AddedToCurrentEvent, v.MediaLocalId)).SequenceEqual(newEffectsList.Select(e => (e.LocalId, newEffectsOfCurrentEvent.Any(x => x.LocalId == e.LocalId), e.CoverImageLocalId))))
 				{
 					updateAllLocalEffectGalleryForceIds.Clear();
 					return;
