@@ -63,7 +63,7 @@ namespace GalriVio.Client.AiEffectLibrary.Services
         {
             var aiEffect = AiEffectRepository.GetById(effectLocalId);
 
-            if (aiEffect == null)
+            if (aiEffect == null || currentEventInfo == null)
                 return;
             // The add runs on a pool thread without being awaited. The default view model's flag
             // below is set without waiting for its result.
@@ -368,9 +368,9 @@ namespace GalriVio.Client.AiEffectLibrary.Services
             }
 
             // The effect id is copied out of the junction before the removal is queued on the UI
-            // dispatcher. Items are matched by the effect's LocalId.
+            // dispatcher, or run directly when there is none. Items are matched by the effect's LocalId.
             var removingEffectId = juncToDelete.EffectLocalId;
-            _ = _uiDispatcher.InvokeAsync(() =>
+            Action removeItems = () =>
             {
                 foreach (var item in AiEffectsOfCurrentEvent
                     .Where(x => x.LocalId == removingEffectId)
@@ -387,7 +387,11 @@ namespace GalriVio.Client.AiEffectLibrary.Services
                         }
                     }
                 }
-            });
+            };
+            if (_uiDispatcher != null)
+                _ = _uiDispatcher.InvokeAsync(() => removeItems());
+            else
+                removeItems();
             // This is raised right away and does not wait for the queued removal above.
             OnPropertyChanged(nameof(AiEffectsOfCurrentEvent));
 
