@@ -135,6 +135,7 @@ public class GoProBleScanner
         // A second call while scanning is ignored and keeps the current watcher.
         if (IsScanning) return;
         
+        StopScan();
         IsScanning = true;
         // Clearing per scan means a camera reported in an earlier scan is reported again.
         _foundDevices.Clear();
@@ -168,7 +169,7 @@ public class GoProBleScanner
 
     public void StopScan()
     {
-        if (!IsScanning || _watcher == null) return;
+        if (_watcher == null) return;
         
         GoProLog.Log("[BleScanner] StopScan");
         _watcher.Stop();
@@ -176,6 +177,7 @@ public class GoProBleScanner
         _watcher.Added -= Watcher_Added;
         _watcher.EnumerationCompleted -= Watcher_Completed;
         _watcher.Stopped -= Watcher_Stopped;
+        _watcher = null;
         IsScanning = false;
     }
 
