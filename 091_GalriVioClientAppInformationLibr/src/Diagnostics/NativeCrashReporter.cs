@@ -201,7 +201,7 @@ public static class NativeCrashReporter
   /// Sequential layout keeps the native field order MiniDumpWriteDump reads. Reordering these
   /// fields changes the layout it receives.
   /// </summary>
-  [StructLayout(LayoutKind.Sequential)]
+  [StructLayout(LayoutKind.Sequential, Pack = 4)]
   private struct MINIDUMP_EXCEPTION_INFORMATION
   {
     public uint ThreadId;
