@@ -90,5 +90,7 @@ public class AppInfoLocalEntity: ApplicationInformationDTO, IDbEntityObject
             LatestVersion = LatestVersion,
             LatestTesterVersion = LatestTesterVersion,
             AppDefaultSettings = AppDefaultSettings,
+            PromotionalContents = PromotionalContents,
+            MinimumSupportedVersion = MinimumSupportedVersion,
         };
 }
