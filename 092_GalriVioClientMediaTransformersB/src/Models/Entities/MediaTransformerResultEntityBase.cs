@@ -101,7 +101,7 @@ public abstract class MediaTransformerResultEntityBase<TResultDtoModel, TGenerat
     {
         get
         {
-            return Request.EstimatedGenerationTimeSeconds;
+            return Request?.EstimatedGenerationTimeSeconds ?? 0;
         }
     }
 
