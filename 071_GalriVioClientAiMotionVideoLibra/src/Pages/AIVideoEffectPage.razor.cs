@@ -143,9 +143,16 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.Pages
             // the new cards before the JS rebuild measures them.
             _motionsCollectionChanged = async (_, __) =>
             {
-                await InvokeAsync(StateHasChanged);
-                await System.Threading.Tasks.Task.Yield();
-                await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+                try
+                {
+                    await InvokeAsync(StateHasChanged);
+                    await System.Threading.Tasks.Task.Yield();
+                    await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+                }
+                catch
+                {
+                    // Renderer gone or script call failed; a later render rebuilds the layout.
+                }
             };
             ViewModel.Motions.CollectionChanged += _motionsCollectionChanged;
         }

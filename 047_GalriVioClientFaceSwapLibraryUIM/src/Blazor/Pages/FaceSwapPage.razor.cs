@@ -298,9 +298,16 @@ public class FaceSwapPage : ComponentBase, IDisposable
         // gallery is rebuilt over them.
         _targetsCollectionChanged = async (_, __) =>
         {
-            await InvokeAsync(StateHasChanged);
-            await Task.Yield();
-            await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+            try
+            {
+                await InvokeAsync(StateHasChanged);
+                await Task.Yield();
+                await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+            }
+            catch
+            {
+                // Renderer gone or script call failed; a later render rebuilds the layout.
+            }
         };
         // This keeps the exact collection instance that was subscribed. Dispose then detaches from
         // that instance even if ViewModel.Targets later returns a different one.

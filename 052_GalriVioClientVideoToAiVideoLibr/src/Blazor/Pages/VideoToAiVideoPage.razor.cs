@@ -294,9 +294,16 @@ public class VideoToAiVideoPage : ComponentBase, IDisposable
 		// Event handler field'da — Dispose'da unsubscribe (memory leak önleme).
 		_effectsCollectionChanged = async (_, _) =>
 		{
-			await InvokeAsync(StateHasChanged);
-			await Task.Yield();
-			await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+			try
+			{
+				await InvokeAsync(StateHasChanged);
+				await Task.Yield();
+				await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+			}
+			catch
+			{
+				// Renderer gone or script call failed; a later render rebuilds the layout.
+			}
 		};
 		ViewModel.Effects.CollectionChanged += _effectsCollectionChanged;
 	}

@@ -251,9 +251,16 @@ public class TemplatePage : ComponentBase, IDisposable
         // layout over them.
         _collectionHandler = async (_, _) =>
         {
-            await InvokeAsync(StateHasChanged);
-            await Task.Yield();
-            await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+            try
+            {
+                await InvokeAsync(StateHasChanged);
+                await Task.Yield();
+                await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+            }
+            catch
+            {
+                // Renderer gone or script call failed; a later render rebuilds the layout.
+            }
         };
         ViewModel.Templates.CollectionChanged += _collectionHandler;
     }

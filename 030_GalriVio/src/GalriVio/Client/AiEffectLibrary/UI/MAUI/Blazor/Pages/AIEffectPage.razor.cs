@@ -326,9 +326,16 @@ public class AIEffectPage : ComponentBase, IDisposable
 		// first and yields so the new cards reach the DOM before the masonry layout is rebuilt.
 		_effectsCollectionChanged = async (_, _) =>
 		{
-			await InvokeAsync(StateHasChanged);
-			await Task.Yield();
-			await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+			try
+			{
+				await InvokeAsync(StateHasChanged);
+				await Task.Yield();
+				await JS.InvokeVoidAsync("MasonryGallery.rebuild", MasonrySelector);
+			}
+			catch
+			{
+				// Renderer gone or script call failed; a later render rebuilds the layout.
+			}
 		};
 		ViewModel.Effects.CollectionChanged += _effectsCollectionChanged;
 	}
