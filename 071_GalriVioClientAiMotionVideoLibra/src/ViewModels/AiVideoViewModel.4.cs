@@ -331,6 +331,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
 
         private async Task ImportDefaultTestInputImageAsync()
         {
+            var version = _userDefaultApplyVersion;
             var relativeSamplePath = _settingsService.GetValue<string>("AiSampleTestImagePath");
             var webPath = string.IsNullOrWhiteSpace(relativeSamplePath)
                 ? "img/ai-sample/test-photo.jpg"
@@ -348,6 +349,7 @@ namespace GalriVio.Client.AiMotionVideoLibrary.UI.MAUI.Blazor.ViewModels
                 // Sample file missing from the resource bundle: leave the test input empty.
                 return;
             }
+            if (version != _userDefaultApplyVersion || !ShowCreateModal || _testInputImage != null) return;
 
             _testInputImage = imageResult.Image;
             // The sample is never offered as the account default, since CanSaveTestInputAsDefault
