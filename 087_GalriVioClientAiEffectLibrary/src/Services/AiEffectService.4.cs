@@ -159,13 +159,11 @@ public partial class AiEffectService : INotifyPropertyChanged
                     {
                         itemViewModel.AiEffect = newEffectEntityItem;
                     }
-                    if (forceChange)
+                    bool addedToCurrentEvent = newEffectsOfCurrentEvent.Any(x => x.LocalId == newEffectEntityItem.LocalId);
+                    if (itemViewModel.AddedToCurrentEvent != addedToCurrentEvent)
                     {
-                        bool addedToCurrentEvent = newEffectsOfCurrentEvent.Any(x => x.LocalId == newEffectEntityItem.LocalId);
-                        if (itemViewModel.AddedToCurrentEvent != addedToCurrentEvent)
-                        {
-                            itemViewModel.AddedToCurrentEvent = addedToCurrentEvent;
-                        }
+                        itemViewModel.AddedToCurrentEvent = addedToCurrentEvent;
+                        changed = true;
                     }
                     if (forceChange || changed)
                     {
