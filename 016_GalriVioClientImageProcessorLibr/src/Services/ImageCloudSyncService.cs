@@ -499,7 +499,10 @@ public partial class ImageCloudSyncService : CloudSyncServiceBase
             {
                 /* Kalıcı 4xx (409 conflict, 400 validation) → SyncFailed, retry yok;
                    diğer hatalar UpdateSyncRequired ile yeniden kuyruklanır. */
-                if ((int)serverResponse.StatusCode >= 400 && (int)serverResponse.StatusCode < 500)
+                if ((int)serverResponse.StatusCode >= 400 && (int)serverResponse.StatusCode < 500
+                    && serverResponse.StatusCode != HttpStatusCode.TooManyRequests
+                    && serverResponse.StatusCode != HttpStatusCode.RequestTimeout
+                    && serverResponse.StatusCode != HttpStatusCode.PaymentRequired)
                 {
                     _logger.LogWarning(
                         "[IMGGUARD] updateimage permanent {Status} → SyncFailed (retry yok): localId={LocalId} msg={Msg}",
