@@ -1588,9 +1588,8 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
             _telemetry.Log("video_to_ai_video_create_failed",
                 ("mode", "create"),
                 ("model_type", NewVideoModelType.ToString()));
+            return false;
         }
-        // The form closes and returns true even when creation failed; only telemetry records the
-        // failure.
         CloseCreateModal();
         return true;
     }
