@@ -73,10 +73,11 @@ public class TemplateEventJunctionCloudSyncService :
 
     protected override Task OnRelatedEntityMissingAsync(TemplateEventJunctionLocalEntity junction)
     {
-        // Only the template side is checked here. If the template still exists locally, the server
-        // no longer knows it, so it is recreated. If it is gone locally, the link is queued for
-        // deletion instead.
-        var templateStillActive = _templateService.TemplateRepository.GetById(junction.TemplateLocalId) != null;
+        // If the event is gone locally, the link is queued for deletion before the template is
+        // checked. If the template still exists locally, the server no longer knows it, so it is
+        // recreated. If it is gone locally, the link is queued for deletion instead.
+        var templateStillActive = _eventManagementService.GetById(junction.EventLocalId) != null
+            && _templateService.TemplateRepository.GetById(junction.TemplateLocalId) != null;
 
         if (templateStillActive)
         {

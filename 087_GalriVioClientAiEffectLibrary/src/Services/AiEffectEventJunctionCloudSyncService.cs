@@ -73,14 +73,15 @@ namespace GalriVio.Client.AiEffectLibrary.Services
         }
 
         /// <summary>
-        /// Runs when the server reports the effect or event as not found. Only the effect is looked
-        /// up here. If it still exists locally, its cloud id is treated as phantom so it can be
-        /// recreated. If it is gone, the link is asked to be deleted.
+        /// Runs when the server reports the effect or event as not found. If the event is gone
+        /// locally, the link is asked to be deleted. Otherwise, if the effect still exists locally,
+        /// its cloud id is treated as phantom so it can be recreated. If it is gone, the link is
+        /// asked to be deleted.
         /// </summary>
         protected override System.Threading.Tasks.Task OnRelatedEntityMissingAsync(AiEffectEventJunctionLocalEntity junction)
         {
             var effect = _aiEffectService.AiEffectRepository.GetById(junction.EffectLocalId);
-            if (effect != null)
+            if (effect != null && _eventManagementService.GetById(junction.EventLocalId) != null)
             {
                 _aiEffectService.InvalidatePhantomCloudIdForRecreate(junction.EffectLocalId);
                 // The link drops the stale effect cloud id and goes back to AddedOffline, as if it
