@@ -32,7 +32,7 @@ public class TemplateRepository : MediaTransformerRepository<TemplateLocalEntity
         {
             // Any cached template with this cover image id is returned before the database is
             // read.
-            var cachedEntity = Cache.Find(x => x.CoverImageLocalId == imageLocalId);
+            var cachedEntity = Cache.Find(x => x.CoverImageLocalId == imageLocalId && !x.Deleted);
             if (cachedEntity != null)
                 return cachedEntity;
 

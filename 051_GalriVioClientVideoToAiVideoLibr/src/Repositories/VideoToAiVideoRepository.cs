@@ -25,7 +25,7 @@ public class VideoToAiVideoRepository : MediaTransformerRepository<VideoToAiVide
         return WithConnectionLock(() =>
         {
             // The cache is checked first, so a hit returns without a database query.
-            var cached = Cache.Find(x => x.CoverMediaLocalId == mediaLocalId);
+            var cached = Cache.Find(x => x.CoverMediaLocalId == mediaLocalId && !x.Deleted);
             if (cached != null) return cached;
             var result = _collection.Find(x => x.CoverMediaLocalId == mediaLocalId && !x.Deleted).FirstOrDefault();
             if (result != null) CacheEntity(result);

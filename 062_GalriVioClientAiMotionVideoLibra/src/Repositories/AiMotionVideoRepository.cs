@@ -27,7 +27,7 @@ public class AiMotionVideoRepository : MediaTransformerRepository<AiMotionVideoL
         // through to the database, and any non-deleted hit found there is added to the cache.
         return WithConnectionLock(() =>
         {
-            var cached = Cache.Find(x => x.CoverMediaLocalId == imageLocalId);
+            var cached = Cache.Find(x => x.CoverMediaLocalId == imageLocalId && !x.Deleted);
 
             if (cached != null)
             {

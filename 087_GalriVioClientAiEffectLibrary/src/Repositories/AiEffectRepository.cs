@@ -34,7 +34,7 @@ public class AiEffectRepository : MediaTransformerRepository<AiEffectLocalEntity
         {
             // Checks the cache first. A database hit is cached so repeated lookups for the same
             // image skip the query.
-            var entity = Cache.Find(x => x.CoverImageLocalId == imageLocalId);
+            var entity = Cache.Find(x => x.CoverImageLocalId == imageLocalId && !x.Deleted);
             if (entity is not null)
                 return entity;
 
