@@ -205,7 +205,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 				if (templatesOfEventNew[i].SortOrder != i)
 				{
 					templatesOfEventNew[i].SortOrder = i;
-					templatesOfEventChanged.Add(TemplateEventJunctionRepository.GetById(templatesOfEventNew[i].LocalId));
+					var changed = TemplateEventJunctionRepository.GetById(templatesOfEventNew[i].LocalId);
+					if (changed != null) changed.SortOrder = i;
+					templatesOfEventChanged.Add(changed);
 				}
 			}
 			TemplateEventJunctionRepository.UpdateMany(templatesOfEventChanged);
