@@ -45,16 +45,18 @@ internal static class ProgramServices
             IAsyncDisposable[] built;
             lock (Built) { built = Built.ToArray(); Built.Clear(); }
             _retired = built.Contains(_last) ? _last : _retired;
-            DismissDialogs(built);
+            var dialogs = built.OfType<IServiceProvider>().Select(services => services.GetService<BlazorUserDialogService>()).OfType<BlazorUserDialogService>().ToList();
+            DismissDialogs(dialogs);
             Dispose(built.Where(services => services != _retired));
+            // A booth's robot or camera may still raise a dialog while its services stop.
+            DismissDialogs(dialogs);
         }
     }
 
     /// <summary>A booth's dialogs close with it, as with the program's window: one left unanswered would hold the
     /// program's one-dialog-at-a-time gate (process-wide) from the later tests' dialogs.</summary>
-    private static void DismissDialogs(IAsyncDisposable[] built)
+    private static void DismissDialogs(List<BlazorUserDialogService> dialogs)
     {
-        var dialogs = built.OfType<IServiceProvider>().Select(services => services.GetService<BlazorUserDialogService>()).OfType<BlazorUserDialogService>().ToList();
         for (int quiet = 0, turns = 0; quiet < 4 && turns < 200; turns++)
         {
             Thread.Sleep(25);

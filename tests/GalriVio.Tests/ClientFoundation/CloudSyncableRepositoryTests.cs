@@ -1,6 +1,10 @@
 using GalriVio.Client.ImageProcessorLibrary.Models.Entities;
 using GalriVio.Client.ImageProcessorLibrary.Repositories;
 using GalriVio.Client.LocalDatabaseLibrary.Services;
+using GalriVio.Client.SettingsLibrary.Services;
+using GalriVio.Client.UserDataLibrary.Interfaces;
+using GalriVio.Tests.Auth;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace GalriVio.Tests.ClientFoundation;
@@ -26,5 +30,24 @@ public class CloudSyncableRepositoryTests
         afterRestart.MarkAsSynced(pending, "cloud-1");
         Assert.Empty(afterRestart.GetNotSyncedEntities());
         Assert.Equal(image.LocalId, afterRestart.GetByCloudId("cloud-1").ResponseObject!.LocalId);
+    }
+
+    [Fact]
+    public async Task An_event_made_after_signing_out_and_straight_back_in_still_reaches_the_cloud()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        var op = await Operator.SignInAsync(api);
+        var sp = await op.StartAsync(ProgramServices.NewFolder());
+        await op.NewEventAsync(sp, "Before");
+        var sync = sp.GetRequiredService<EventCloudSyncService>();
+
+        // As the sync's sign-out and sign-in handlers do, while its loop still finishes its turn; the event is made
+        // once that turn has ended.
+        sync.StopSync();
+        sync.RunSync();
+        await Operator.Until(() => sync.ServiceStatus != SyncServiceStatus.Stopping, 30, "the loop's turn to end");
+
+        var after = await op.NewEventAsync(sp, "After");
+        Assert.False(string.IsNullOrEmpty(after.CloudId));
     }
 }

@@ -38,6 +38,38 @@ public class SessionPrintTests
     }
 
     [Fact]
+    public async Task A_print_that_fails_on_the_folder_printer_is_not_counted_for_the_event()
+    {
+        var paper = ProgramServices.NewFolder();
+        Environment.SetEnvironmentVariable(PrinterService.FolderSetting, paper);
+        try
+        {
+            var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+            var events = sp.GetRequiredService<EventManagementService>();
+            events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Prints" } }, "")!.LocalId);
+            var printer = sp.GetRequiredService<PrinterServiceBase>();
+            for (var waited = 0; printer.SelectedPrinters.Count == 0 && waited < 200; waited++) await Task.Delay(100);
+            var session = sp.GetRequiredService<SessionManagerService>();
+            session.StartNewSession(SessionStartModeFormat.Photo);
+            var current = session.CurrentResult!;
+            using var picture = new SKBitmap(60, 90);
+            picture.Erase(SKColors.Gold);
+            var image = sp.GetRequiredService<ImageProcessorLocalService>().ImportImageFromData(picture.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray(), "result.jpg").Image!;
+            // The result's file is gone before it prints: the folder printer gets no image and the job fails.
+            File.Delete(image.LocalPath);
+
+            var job = printer.GeneratePrintJob(image, new EntityDbInfo(current.LocalId, current.CloudId));
+
+            await Operator.Until(() => printer.Repository.GetById(job.LocalId)?.JobStatus == PrintJobStatus.Failed, 30, "the print to fail");
+            Assert.Equal(0, printer.CountEventPrint(events.CurrentEvent!.LocalId));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(PrinterService.FolderSetting, null);
+        }
+    }
+
+    [Fact]
     public async Task A_session_result_printed_to_the_folder_printer_is_written_and_counted_and_the_session_limit_stops_the_next_print()
     {
         var paper = ProgramServices.NewFolder();

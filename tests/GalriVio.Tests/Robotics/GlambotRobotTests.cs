@@ -77,6 +77,35 @@ public class GlambotRobotTests
         Assert.Empty(faults);
     }
 
+    /// <summary>The Nova 5's link drops and the operator turns the robot off right after: the driver's pending
+    /// reconnect must not start connecting to the arm again.</summary>
+    [Fact]
+    public async Task The_nova5_stays_disconnected_when_turned_off_right_after_its_link_dropped()
+    {
+        var arm = RobotArmStandIn.Start(IPAddress.Loopback);
+        using var booth = await Booth.OpenAsync(RoboticsService.Nova5);
+        try
+        {
+            booth.Robotics.SetActive(true);
+            await Operator.Until(() => booth.Robotics.IsConnected, 30, "the arm to connect");
+
+            arm.Dispose();
+            await Task.Delay(100);
+            booth.Robotics.SetActive(false);
+            arm = RobotArmStandIn.Start(IPAddress.Loopback);
+
+            for (var waited = 0; waited < 3000; waited += 100)
+            {
+                Assert.Equal(RobotConnectionState.Disconnected, booth.Robotics.ConnectionState);
+                await Task.Delay(100);
+            }
+        }
+        finally
+        {
+            arm.Dispose();
+        }
+    }
+
     [Fact]
     public async Task The_glambot_pages_test_movement_runs_the_dobots_script_to_its_last_point()
     {
@@ -111,6 +140,24 @@ public class GlambotRobotTests
         var point = GlambotDefaultSequences.ZoomInDefaults()[1].Joints;
         var turned = point.Select((joint, i) => i == 0 ? joint + 5 : joint).ToArray();
         await Operator.Until(() => !arm.Dobot.Motion.Moving && arm.Dobot.Motion.Joints.SequenceEqual(turned), 30, "the arm to reach the turned point");
+    }
+
+    /// <summary>The glambot page shows the event's slow motion as stored, and a video shortened to 3 s pulls a
+    /// slow-motion end at 3.4 s back to the video's end.</summary>
+    [Fact]
+    public async Task The_glambot_page_shows_the_stored_slow_motion_and_a_shorter_video_pulls_its_end_inside()
+    {
+        using var booth = await Booth.OpenAsync(RoboticsService.Nova5, withTable: false);
+        var settings = booth.Services.GetRequiredService<ISettingsService>();
+        var page = booth.Services.GetRequiredService<GlambotViewModel>();
+        await settings.SaveSettingAsync("VideoSlowMotionStart", 1.0);
+        await settings.SaveSettingAsync("VideoSlowMotionEnd", 3.4);
+
+        await page.SetVideoDurationAsync(3);
+
+        Assert.Equal(1.0, page.VideoSlowMotionStart);
+        await Operator.Until(() => settings.GetValue<double>("VideoSlowMotionEnd") == 3.0, 10, "the slow-motion end to be pulled back to 3 s");
+        Assert.Equal(3.0, page.VideoSlowMotionEnd);
     }
 
     [Theory]

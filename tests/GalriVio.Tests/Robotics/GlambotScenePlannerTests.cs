@@ -35,4 +35,14 @@ public class GlambotScenePlannerTests
                 Assert.True(distance < 2, $"{model.Key} at {string.Join(",", q)}: TCP {string.Join(",", tcp)} is {distance:F1} mm from {string.Join(",", driver)}");
             }
     }
+
+    [Fact]
+    public void A_rotation_pitched_to_minus_90_degrees_reads_back_with_its_roll()
+    {
+        var rpy = CartesianPose.RpyDegreesFromRotation(CartesianPose.RotationFromRpyDegrees(30, -90, 0));
+
+        Assert.Equal(30, rpy[0], 6);
+        Assert.Equal(-90, rpy[1], 6);
+        Assert.Equal(0, rpy[2], 6);
+    }
 }

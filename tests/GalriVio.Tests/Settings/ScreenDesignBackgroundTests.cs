@@ -1,9 +1,12 @@
 using GalriVio.Client.ImageProcessorLibrary.Services;
+using GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Models;
 using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.Components;
+using GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels.Design.Screen;
+using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.UserDataLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 using Microsoft.AspNetCore.Components;
@@ -60,6 +63,47 @@ public class ScreenDesignBackgroundTests
         {
             Environment.SetEnvironmentVariable("STUB_FILE_PICKER_FOLDER", null);
         }
+    }
+
+    [Fact]
+    public async Task Resetting_the_capture_screen_while_the_preview_is_fullscreen_puts_the_preview_back_in_the_middle()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var events = sp.GetRequiredService<EventManagementService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Design" } }, "")!.LocalId);
+        var settings = sp.GetRequiredService<ISettingsService>();
+        var capture = sp.GetRequiredService<ScreenSettingsCaptureViewModel>();
+        capture.LoadSettings();
+
+        // The preview moved to the top left, then made fullscreen; the reset is then confirmed.
+        capture.SetPreviewGridIndex(0);
+        capture.SetPvFillMode("Fullscreen");
+        var reset = capture.OpenResetModalAsync();
+        var dialogs = sp.GetRequiredService<BlazorUserDialogService>();
+        await Operator.Until(() => dialogs.Active is not null, 10);
+        await dialogs.ConfirmPrimaryAsync();
+        await reset.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(("Fit", 4), (capture.PvFillMode, capture.PreviewPos.ActiveIndex));
+        Assert.Equal(4, settings.GetValue<int?>("CapturePvPos"));
+    }
+
+    [Fact]
+    public async Task A_dark_background_chosen_after_a_light_one_gives_the_booth_light_text_again()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var events = sp.GetRequiredService<EventManagementService>();
+        events.SetCurrentEvent(events.CreateNewEvent(new CreateNewEventInput { EventInformation = new EventInfo { EventName = "Design" } }, "")!.LocalId);
+        var settings = sp.GetRequiredService<ISettingsService>();
+
+        // The screen design's background colour set to white, then to a dark navy; the booth's palette reloads on each.
+        await settings.SaveSettingAsync("UIColorsBackground", new ColorSettingEntry { Color1 = "#FFFFFF", FillType = ColorFillType.Solid });
+        var palette = new BoothPalette(settings);
+        Assert.Equal("#0A0A0A", palette.TextPrimary);
+        await settings.SaveSettingAsync("UIColorsBackground", new ColorSettingEntry { Color1 = "#101030", FillType = ColorFillType.Solid });
+        palette.LoadColors();
+
+        Assert.Equal(("#ffffff", "rgba(255,255,255,0.06)"), (palette.TextPrimary, palette.CardBg));
     }
 
     /// <summary>Renders one component with the program's services and clicks its buttons, as the page's browser would.</summary>

@@ -5,9 +5,13 @@ using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.Components;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
+using GalriVio.Client.TemplateManagementLibrary.Models.Entities;
 using GalriVio.Client.TemplateManagementLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Models;
+using GalriVio.Client.VideoProcessorLibrary.Interfaces;
+using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using GalriVio.UserDataLibrary.Core.Models.Dto;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -41,6 +45,23 @@ public class TemplateEditorTests
         Assert.Equal("Party", reopened.TemplateName);
         var back = Assert.Single(reopened.Layers);
         Assert.Equal(("Title", "text", 120d, 80d, 400d, 90d), (back.Name, back.Type, back.X, back.Y, back.Width, back.Height));
+    }
+
+    /// <summary>A template stored before it had an aspect ratio, its cover a portrait video: the migration gives it
+    /// the video's shape.</summary>
+    [Fact]
+    public void A_template_whose_cover_is_a_video_takes_the_videos_aspect_ratio_in_the_migration()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var templates = sp.GetRequiredService<TemplateService>();
+        var video = new VideoLocalEntity { Width = 1080, Height = 1920 };
+        Assert.True(sp.GetRequiredService<IVideoProcessorService>().Repository.Insert(video).Success);
+        var template = new TemplateLocalEntity { Name = "Reel", CoverMediaType = MediaType.Video, CoverImageLocalId = video.LocalId };
+        Assert.True(templates.TemplateRepository.Insert(template).Success);
+
+        templates.MigrateAspectRatios();
+
+        Assert.Equal(1080d / 1920d, templates.TemplateRepository.GetById(template.LocalId)!.AspectRatio, 3);
     }
 
     /// <summary>A photo template made with the templates page's wizard (6×4, the 2×2 grid, the Neon style): the editor
