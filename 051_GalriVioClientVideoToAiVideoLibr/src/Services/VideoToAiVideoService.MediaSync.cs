@@ -339,7 +339,7 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.Services
             VideoToAiVideoRepository.Update(entity, false);
         }
 
-#if false // repeats AttachVideoPushSyncHandler and AttachImagePushSyncHandler of VideoToAiVideoService.9.cs, the copy built
+#if false // repeats AttachVideoPushSyncHandler and AttachImagePushSyncHandler of VideoToAiVideoService.CoverPushAndStagingImport.cs, the copy built
         private void AttachVideoPushSyncHandler(VideoLocalEntity video, int entityLocalId)
         {
             if (VideoToAiVideoRepository.GetById(entityLocalId) == null) return;
