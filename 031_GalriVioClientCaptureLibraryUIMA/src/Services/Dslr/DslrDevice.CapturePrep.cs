@@ -16,7 +16,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services.Dslr
 {
     public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
     {
-#if false // repeats CapturePrep and PrepReleaseNote of DslrDevice.3.cs, whose copies are kept
+#if false // repeats CapturePrep and PrepReleaseNote of DslrDevice.NestedTypes.cs, whose copies are kept
         /// <summary>
         /// Capture hazırlık bloğu: countdown penceresinde kameranın şuttere hazırlanması. Tek prep canlı kalır;
         /// yeni prep/iptal öncekini serbest bırakır. Zaman aşımı (countdown süresi + marj) sonrasında otomatik serbest bırakılır.

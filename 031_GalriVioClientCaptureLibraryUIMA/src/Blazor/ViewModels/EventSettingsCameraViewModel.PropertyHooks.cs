@@ -85,7 +85,7 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Blazor.ViewModels
             _ = Task.Run(() => completedCamera.NotifyCaptureCompletedAsync());
         }
 
-#if false // repeats TakeTestShot of EventSettingsCameraViewModel.8.cs (the copy the page and view model call), on an older capture API: KEEP out
+#if false // repeats TakeTestShot of EventSettingsCameraViewModel.TestShot.cs (the copy the page and view model call), on an older capture API: KEEP out
         public async Task TakeTestShot(CameraModel? testShotCamera, TimeSpan testCountdown)
         {
             var testCamera = testShotCamera?.Device;
