@@ -34,7 +34,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services;
 public partial class FaceSwapGalleryService : JunctionBoundServiceBase<
   FaceSwapGalleryLocalEntity, FaceSwapGalleryEventJunctionLocalEntity>, INotifyPropertyChanged
 {
-  // repeats GetRequest in FaceSwapGalleryService.6.cs: public record GetRequest(EntityDbInfo DbInfo);
+  // repeats GetRequest in FaceSwapGalleryService.SwapAndEventJunctions.cs: public record GetRequest(EntityDbInfo DbInfo);
 
   #region Restore Default Gallery
 
