@@ -30,7 +30,7 @@ public sealed class NotificationService : INotificationService
     private int _flushingOpened;
 
     // OPENED ACK: bu cihaz push'u açtığında sunucuya bildiriliyor (delivered ≠ engaged;
-    // açılma oranı için zorunlu — backend notification-revival-plan §4). Teslim edilemeyen
+    // açılma oranı için zorunlu). Teslim edilemeyen
     // bildirimler kuyruğa alınır, login sonrasından itibaren tekrar denenir.
     private static readonly ConcurrentQueue<(string Id, bool ActionClicked)> _pendingOpened = new();
 
@@ -124,7 +124,7 @@ public sealed class NotificationService : INotificationService
         }
     }
 
-    // Plugin push payload'unda NotificationEnvelope sözleşmesi (camelCase; backend plan §2),
+    // Plugin push payload'unda NotificationEnvelope sözleşmesi (camelCase),
     // opsiyonel alanlar yalnızca doluysa gider.
     private static NotificationDescriptor? ParsePushPayload(IDictionary<string, string> d)
     {

@@ -2,7 +2,7 @@ using GalriVio.Client.SettingsLibrary.Models;
 
 namespace GalriVio.Client.SettingsLibrary.Interfaces;
 
-/// <summary>UI katmanı — kayıt süresi ve hareket efektleri (Trello #967).</summary>
+/// <summary>UI katmanı — kayıt süresi ve hareket efektleri.</summary>
 public interface IVideoMotionTimingSource
 {
     /// <summary>

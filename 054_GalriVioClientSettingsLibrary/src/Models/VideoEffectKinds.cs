@@ -1,6 +1,6 @@
 namespace GalriVio.Client.SettingsLibrary.Models;
 
-/// <summary>Kayıt segmenti efekt türü — <see cref="VideoEffectSegment.Effect"/> (#967).</summary>
+/// <summary>Kayıt segmenti efekt türü — <see cref="VideoEffectSegment.Effect"/>.</summary>
 public static class VideoEffectKinds
 {
     /// <summary>

@@ -1,6 +1,6 @@
 namespace GalriVio.Client.SettingsLibrary.Models;
 
-/// <summary>Video kaydı segmentleri; efekt kombosundan bağımsız (Trello #967).</summary>
+/// <summary>Video kaydı segmentleri; efekt kombosundan bağımsız.</summary>
 public sealed class VideoEffectSegment
 {
     public double Start { get; set; }

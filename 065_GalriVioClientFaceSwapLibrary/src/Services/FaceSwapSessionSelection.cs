@@ -10,7 +10,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services;
 /// The FaceSwap leg of the free-result flow, for the selection screens:
 /// the job waiting for its gallery and target, and the pickers that set them.
 ///
-/// The job is not asked for (§2.2): it is the first one at Initialized.
+/// The job is not asked for: it is the first one at Initialized.
 /// </summary>
 public sealed class FaceSwapSessionSelection
 {
@@ -37,7 +37,7 @@ public sealed class FaceSwapSessionSelection
         _board.Board.Jobs("faceswap")
               .OfType<FaceSwapGenerateResultLocalEntity>();
 
-    /// <summary>The job the screen works on (§2.2 — not asked for).</summary>
+    /// <summary>The job the screen works on (not asked for).</summary>
     public FaceSwapGenerateResultLocalEntity? JobToSelect => Jobs
         .FirstOrDefault(x => x.ProcessStatus == ProcessLocalResultStatus.Initialized);
 
@@ -63,7 +63,7 @@ public sealed class FaceSwapSessionSelection
         Jobs.Any(x => x.ProcessStatus == ProcessLocalResultStatus.GalleryLocalSucess);
 
     /// <summary>Guest picked a gallery on the gallery screen → the job's gallery
-    /// and the context follow (§2.3: the two cannot disagree). Without a job
+    /// and the context follow (the two cannot disagree). Without a job
     /// nothing is set.</summary>
     public void SelectGallery(int galleryLocalId)
     {

@@ -17,7 +17,7 @@ using System.Diagnostics;
 namespace GalriVio.Client.FaceSwapLibrary.Services;
 
 /// <summary>
-/// The FaceSwap leg of the free-result session (§1.7): job creation with the assigned
+/// The FaceSwap leg of the free-result session: job creation with the assigned
 /// gallery/target from the layer settings, hard-failure classification, the result
 /// preview.
 /// </summary>
@@ -157,10 +157,10 @@ public sealed class FaceSwapSessionTransformer(
         return job;
     }
 
-    // ---- the free-result layer settings → creation inputs (§6) ----------
+    // ---- the free-result layer settings → creation inputs ----------
 
     /// <summary>The gallery assigned in the layer settings — honoured only while
-    /// it is still part of the event (§2.3); outside → guest selection as before.</summary>
+    /// it is still part of the event; outside → guest selection as before.</summary>
     private FaceSwapGalleryLocalEntity? AssignedGallery(List<FaceSwapGalleryLocalEntity> eventGalleries, string? galleryCloudId)
     {
         // Having no assignment is not logged; only an assignment outside the event is.
@@ -178,7 +178,7 @@ public sealed class FaceSwapSessionTransformer(
     }
 
     /// <summary>The target assigned in the layer settings — honoured only while it
-    /// belongs to the assigned gallery (§2.3); anything else → guest selection.</summary>
+    /// belongs to the assigned gallery; anything else → guest selection.</summary>
     private FaceSwapTargetLocalEntity? AssignedTarget(List<FaceSwapTargetLocalEntity> galleryTargets, string? targetCloudId)
     {
         if (targetCloudId == null) return null;
@@ -202,7 +202,7 @@ public sealed class FaceSwapSessionTransformer(
     protected override bool BelongsToLayer(FaceSwapGenerateResultLocalEntity job, string layerType) => true;
 
     /// <summary>
-    /// Every non-success result is a hard failure (§5.4).
+    /// Every non-success result is a hard failure.
     /// </summary>
     protected override bool IsHardFailure(FaceSwapResultCode code) => code != FaceSwapResultCode.Success;
 

@@ -28,7 +28,7 @@ public static class SessionSettingsKeys
     /// <summary>Microsite display name (CMS-owned) — NOT the standalone media root folder
     /// (<see cref="SaveDirectory"/>). Follows the event rename across saves; empty/absent
     /// reads as the same missing-title sentinel the microsite always ships. Canonical home of the
-    /// V4 "EventName" concept (the <c>PopularName</c> column was renamed in the api #2000
+    /// V4 "EventName" concept (the <c>PopularName</c> column was renamed in an api
     /// migration); the legacy wire key is kept for environments whose CMS last wrote the
     /// pre-rename spelling.</summary>
     public const string LeadCaptureTitle = "LeadCaptureTitle";
@@ -71,7 +71,7 @@ public static class SessionSettingsKeys
     [EventSetting(SettingValueType.String, Default = "welcomebackground.png")]
     public const string DisclaimerScreenBackground = "DisclaimerScreenBackground";
 
-    // ---- migrated additions (5.38.0.0, api mirror #319) —
+    // ---- migrated additions (5.38.0.0, api mirror) —
     // previously legacy-only, now microsite-editable platform settings.
 
     /// <summary>Seconds of inactivity before the session snaps back to the welcome screen

@@ -561,7 +561,7 @@ public partial class LoginViewModel : ObservableObject, IDisposable
 				// Yeni hesap: signup + deneme başlangıcı telemetrisi.
 				if (result.IsNewUser)
 				{
-					// Server-side authoritative (#1137) — istemci telemetri sadece dedup.
+					// Server-side authoritative — istemci telemetri sadece dedup.
 					_telemetry.Event("signup");
 					_telemetry.Log("signup", ("method", "oauth"));
 					_telemetry.Event("trial_started");
@@ -781,7 +781,7 @@ public partial class LoginViewModel : ObservableObject, IDisposable
 	{
 		AppAnalytics.LogSignUp("otp");
 		AppAnalytics.LogBeginTrial("otp");
-		// Server-side authoritative (#1137); istemci telemetri sadece dedup.
+		// Server-side authoritative; istemci telemetri sadece dedup.
 		_telemetry.Log("signup", ("method", method));
 		_telemetry.Event("trial_started");
 		_telemetry.Log("trial_started", ("method", method));

@@ -40,7 +40,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
     // Say cheese overlay (SayCheeseVideo yoksa zamanlı metin)
     private bool _showSayCheese;
 
-    // Fotoğrafçı modu (#1016): tetik 3. tarafta — geri sayım yerine "Fotoğrafçıyı bekliyoruz" bandı.
+    // Fotoğrafçı modu: tetik 3. tarafta — geri sayım yerine "Fotoğrafçıyı bekliyoruz" bandı.
     private bool _showPhotographerWait;
     private string? _photographerWaitText;
     private bool _photographerWaitNoPreview;
@@ -75,7 +75,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
     private string? _livePreviewImageSrc;
     private int _animatedThumbLocalId;
 
-    // #893: onay ekranında görsel yüklenene kadar önizleme alanı boş kalıyordu —
+    // Onay ekranında görsel yüklenene kadar önizleme alanı boş kalıyordu —
     // bunun yerine son çekilen kare gösterilir, yüklenince onay ekranı açılır.
     private TaskCompletionSource<bool>? _lastCaptureImageSettled;
 
@@ -392,7 +392,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
             if (ct.IsCancellationRequested)
                 return;
 
-            // Karar kamera geldikten sonra yeniden alınır (#1024)
+            // Karar kamera geldikten sonra yeniden alınır
             isCameraTriggered = isVideoMode ? ViewModel.IsCameraTriggeredVideoActive : ViewModel.IsCameraTriggeredCaptureActive;
             _photographerVideo = isVideoMode && isCameraTriggered;
             if (isCameraTriggered && !isVideoMode) ViewModel.DiscardEarlierCameraTriggeredPhotos();
@@ -698,7 +698,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// Fotoğrafçı modu videosu (#1016): kayda biz basmıyoruz — gövde kayıt düğmesi bekleniyor. Kayıt başlayınca
+    /// Fotoğrafçı modu videosu: kayda biz basmıyoruz — gövde kayıt düğmesi bekleniyor. Kayıt başlayınca
     /// bant gizlenir, kayıt durunca işleme ekranına geçilir.
     /// </summary>
     private async Task CapturePhotographerVideoAsync(CancellationToken ct)
@@ -958,7 +958,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
                 : ViewModel.GetFullSizeSrc(lastThumb.LocalId);
         }
 
-        // #893: onay ekranı, kare önizleme alanında yüklenince (en geç işleme süresi dolunca) açılır.
+        // Onay ekranı, kare önizleme alanında yüklenince (en geç işleme süresi dolunca) açılır.
         System.Threading.Tasks.TaskCompletionSource<bool>? imageSettled = null;
         if (!ViewModel.IsAutoTriggerEnabled && !ViewModel.UseCanvasPreview
             && !string.IsNullOrEmpty(_reviewImageSrc))
@@ -1074,7 +1074,7 @@ public partial class ShootingPage : ComponentBase, IAsyncDisposable
         _recordingClockCts = new CancellationTokenSource();
         var ct = _recordingClockCts.Token;
         var maxSeconds = ViewModel.RecordingDurationSeconds;
-        // Fotoğrafçı modu videosunda (#1016) kalan süre geri sayılır; normal modda geçen süre gösterilir.
+        // Fotoğrafçı modu videosunda kalan süre geri sayılır; normal modda geçen süre gösterilir.
         var countDown = _photographerVideo && maxSeconds > 0;
         // In photographer video mode with a limit, the clock counts down. For example, 30 s shows
         // 00:30 and ends at 00:00. Otherwise it counts up from 00:00.

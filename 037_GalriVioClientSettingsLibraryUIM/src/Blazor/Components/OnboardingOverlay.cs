@@ -107,7 +107,7 @@ public class OnboardingOverlay : ComponentBase, IDisposable
 
     @keyframes onbFadeIn { from { opacity: 0; } to { opacity: 1; } }
 
-    /* Mobil / dar ekran: kart elemente yapışmaz, bottom-sheet olur (plan 6.2) */
+    /* Mobil / dar ekran: kart elemente yapışmaz, bottom-sheet olur */
     @media (max-width: 768px) {
         .onb-card {
             top: auto !important; left: 12px !important; right: 12px;

@@ -45,7 +45,7 @@ public class ResponsiveStyles : ComponentBase
 "}\r\n" +
 "\r\n" +
 "@media (max-width: 768px) {\r\n" +
-"  /* Daralmis menu stilleri: esik koddaki IsCollapsed esigi (genislik en fazla 768) ile ayni (Deniz, 2026-11-03, Trello #771; onceden 1199px'ti\r\n" +
+"  /* Daralmis menu stilleri: esik koddaki IsCollapsed esigi (genislik en fazla 768) ile ayni (Deniz, 2026-11-03; onceden 1199px'ti\r\n" +
 "     ve 769-1199 bandinda stil hazir ama tetikleyen yoktu). Genel .sidebar.collapsed kurallari SidebarStyles'ta; bu blok\r\n" +
 "     dar ekran tekrari. */\r\n" +
 "  .sidebar.collapsed { width: var(--sidebar-width-collapsed); }\r\n" +

@@ -14,14 +14,14 @@ namespace GalriVio.Client.VideoToAiVideoLibrary.UI.MAUI.Blazor.Components
 {
     /// <summary>
     /// Type-specific layer-properties panel for video-to-ai-video layers
-    /// (§15.5 the video-effect picker slice). The host editor mounts this
+    /// (the video-effect picker). The host editor mounts this
     /// panel when the selected layer's type is
     /// <c>VideoToAiVideoLayerComposer.LayerType</c>; it contributes a
     /// single read/write of <c>LayerSettingsDto.VideoToAiVideoCloudId</c>
-    /// (§15.2) via a caller-wired <see cref="SettingsJsonChanged"/> — same
+    /// via a caller-wired <see cref="SettingsJsonChanged"/> — same
     /// load/save/dirty contract as every other sibling-library panel.
     ///
-    /// The pick source is the §15.1 preparation slices: only effects the
+    /// The pick source is the prepared effects: only effects the
     /// host has prepared into CurrentEvent (i.e. the ones carrying a Cloud
     /// ID) are selectable, mirroring the album-picker's "Ready" rule. Unlike
     /// album, a layer may outlive its effect — so an assigned-but-unprepared

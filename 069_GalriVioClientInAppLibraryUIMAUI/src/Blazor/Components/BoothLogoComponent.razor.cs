@@ -10,7 +10,7 @@ using GalriVio.UserDataLibrary.Core.Models.SettingsEntry;
 
 namespace GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Components;
 
-/// <summary>#1177: Booth logosu. Ayardaki logo dosyasi <c>BlazorMediaHelperService</c> uzerinden kaydedilip
+/// <summary>Booth logosu. Ayardaki logo dosyasi <c>BlazorMediaHelperService</c> uzerinden kaydedilip
 /// dogrudan Razor icinde basilir; dosya yoksa varsayilan logo gosterilir.</summary>
 public class BoothLogoComponent : ComponentBase, IDisposable
 {

@@ -18,7 +18,7 @@ public class BoothVariables : ComponentBase, IDisposable
     [Inject] private ISettingsService SettingsService { get; set; } = default!;
     [Inject] private GuestScreenZoom GuestZoom { get; set; } = default!;
 
-    // UI/UX #1102: misafir ekrani kart boyutu (cihaz ayari), --ak-guest-grid-scale token'i olarak verilir.
+    // Misafir ekrani kart boyutu (cihaz ayari), --ak-guest-grid-scale token'i olarak verilir.
     private string _gridScale = "1";
 
     // Tema tokenlari ayarlardan turetilir, prefix= --booth-*.
@@ -75,7 +75,7 @@ public class BoothVariables : ComponentBase, IDisposable
         builder.AddContent(44, _p.ButtonBg);
         builder.AddMarkupContent(45, ";\r\n  --booth-btn-text: ");
         builder.AddContent(46, _p.ButtonText);
-        builder.AddMarkupContent(47, ";\r\n\r\n  /* #1102 misafir ekrani kart boyutu (cihaz ayari): masonry.js kolon genisligini bununla carpar, kolon sayisi duser.\r\n     Yalniz misafir ekranlarinda var; ayar ekranlarindaki masonry'ler etkilenmez. */\r\n  --ak-guest-grid-scale: ");
+        builder.AddMarkupContent(47, ";\r\n\r\n  /* Misafir ekrani kart boyutu (cihaz ayari): masonry.js kolon genisligini bununla carpar, kolon sayisi duser.\r\n     Yalniz misafir ekranlarinda var; ayar ekranlarindaki masonry'ler etkilenmez. */\r\n  --ak-guest-grid-scale: ");
         builder.AddContent(48, _gridScale);
         builder.AddMarkupContent(49, ";\r\n}\r\n");
         builder.CloseElement();

@@ -26,7 +26,7 @@ public partial class TimeoutBar : ComponentBase, IAsyncDisposable
     private bool _wasRunning;
 
     // Primary control: AccentDaima (en yüksek ağırlık) → ApplicationPrimaryColor (#B692F6, lavender).
-    // NOT var(--booth-primary) önceki sürümde burada kullanılıyordu — viewer'ın Phase 5 palet
+    // NOT var(--booth-primary) önceki sürümde burada kullanılıyordu — viewer'ın palet
     // set'i aktifken --booth-primary=#1B3A5C (mavi) olduğundan bar mavi görünüyordu. Viewer-side
     // brand paleti: Photobooth.Viewer.Blazor.<Ürün> parent set'i — operatör bunu elle değiştiremez.
     // Tüketici katmanı inline hex'i override edebilir (smoke test, single-brand operatörler).

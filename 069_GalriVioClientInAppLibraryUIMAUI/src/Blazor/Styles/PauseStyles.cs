@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace GalriVio.Client.InAppLibrary.UI.MAUI.Blazor.Styles;
 
 /// <summary>
-/// UI/UX #1165 — Pause Screen overlay stilleri.
+/// Pause Screen overlay stilleri.
 ///
 /// Başlık ve metin ölçüleri cqw ile kapsayıcı genişliğine orantılıdır. Renk, dolgu ve
 /// kenarlıklar --booth-* CSS variable'larından gelir.

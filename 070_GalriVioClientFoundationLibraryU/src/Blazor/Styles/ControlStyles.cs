@@ -695,7 +695,7 @@ namespace GalriVio.Client.FoundationLibrary.UI.MAUI.Blazor.Styles
   color: var(--neutral-400);
   pointer-events: none;
 }
-/* OK SELECT'IN KENDI STILINDE (#1150, Deniz onayi 2026-11-24; *Styles salt okunur kuralinin bilinçli istisnasi).
+/* OK SELECT'IN KENDI STILINDE (Deniz onayi 2026-11-24; *Styles salt okunur kuralinin bilinçli istisnasi).
    appearance:none tarayicinin okunu kaldiriyor; eskiden ok her sayfada select'in yanina elle konan select-arrow
    simgesiyle geliyordu ve 3 sayfa (Badge Scanning, Device Settings, Interactive Prompt paneli) bunu unutmustu: liste
    duz yazi kutusu gibi gorunuyordu, hata yok. Artik ok burada (asagidaki select-arrow simgesinin aynisi: 16px, neutral-400).

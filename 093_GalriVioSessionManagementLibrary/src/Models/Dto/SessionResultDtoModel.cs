@@ -120,7 +120,7 @@ public class SessionResultDtoModel : IVersionControlDtoModel
     /// <summary>
     /// Ai Effect outputs. <para><b>Deprecated:</b> kept so v3-1 and older sessions still
     /// load. <see cref="TransformerResults"/> is the source of truth and the server derives
-    /// this from it on write (api #324); do not write it in new code. It, its removal from the row, and the
+    /// this from it on write; do not write it in new code. It, its removal from the row, and the
     /// entire <see cref="TransformerResultKeys.Legacy"/> read-back accommodation are dead the
     /// moment v3-1 clients are retired and get removed together (data migration).</para>
     /// </summary>
@@ -130,7 +130,7 @@ public class SessionResultDtoModel : IVersionControlDtoModel
     /// <summary>
     /// Face Swap outputs. <para><b>Deprecated:</b> kept so v3-1 and older sessions still
     /// load. <see cref="TransformerResults"/> is the source of truth and the server derives
-    /// this from it on write (api #324); do not write it in new code. It, its removal from the row, and the
+    /// this from it on write; do not write it in new code. It, its removal from the row, and the
     /// entire <see cref="TransformerResultKeys.Legacy"/> read-back accommodation are dead the
     /// moment v3-1 clients are retired and get removed together (data migration).</para>
     /// </summary>
@@ -140,7 +140,7 @@ public class SessionResultDtoModel : IVersionControlDtoModel
     /// <summary>
     /// AI Motion (Kling) video outputs. <para><b>Deprecated:</b> kept so v3-1 and older sessions still
     /// load. <see cref="TransformerResults"/> is the source of truth and the server derives
-    /// this from it on write (api #324); do not write it in new code. It, its removal from the row, and the
+    /// this from it on write; do not write it in new code. It, its removal from the row, and the
     /// entire <see cref="TransformerResultKeys.Legacy"/> read-back accommodation are dead the
     /// moment v3-1 clients are retired and get removed together (data migration).</para>
     /// </summary>
@@ -150,7 +150,7 @@ public class SessionResultDtoModel : IVersionControlDtoModel
     /// <summary>
     /// Video-to-video AI outputs. <para><b>Deprecated:</b> kept so v3-1 and older sessions still
     /// load. <see cref="TransformerResults"/> is the source of truth and the server derives
-    /// this from it on write (api #324); do not write it in new code. It, its removal from the row, and the
+    /// this from it on write; do not write it in new code. It, its removal from the row, and the
     /// entire <see cref="TransformerResultKeys.Legacy"/> read-back accommodation are dead the
     /// moment v3-1 clients are retired and get removed together (data migration).</para>
     /// </summary>
@@ -160,7 +160,7 @@ public class SessionResultDtoModel : IVersionControlDtoModel
     /// <summary>
     /// Background-remover outputs. <para><b>Deprecated:</b> kept so v3-1 and older sessions still
     /// load. <see cref="TransformerResults"/> is the source of truth and the server derives
-    /// this from it on write (api #324); do not write it in new code. It, its removal from the row, and the
+    /// this from it on write; do not write it in new code. It, its removal from the row, and the
     /// entire <see cref="TransformerResultKeys.Legacy"/> read-back accommodation are dead the
     /// moment v3-1 clients are retired and get removed together (data migration).</para>
     /// </summary>
@@ -170,7 +170,7 @@ public class SessionResultDtoModel : IVersionControlDtoModel
     /// <summary>
     /// Word Portrait outputs. <para><b>Deprecated:</b> kept so v3-1 and older sessions still
     /// load. <see cref="TransformerResults"/> is the source of truth and the server derives
-    /// this from it on write (api #324); do not write it in new code. It, its removal from the row, and the
+    /// this from it on write; do not write it in new code. It, its removal from the row, and the
     /// entire <see cref="TransformerResultKeys.Legacy"/> read-back accommodation are dead the
     /// moment v3-1 clients are retired and get removed together (data migration).</para>
     /// </summary>
@@ -444,7 +444,7 @@ public static class TransformerResultKeys
     public static string Normalize(string key) => (key ?? string.Empty).Trim().ToLowerInvariant();
 
     /// <summary>v3-1 per-transformer list properties, in their historical list order — shared by the server
-    /// <c>SessionResults</c> projection and both clients' row readers so they cannot drift (api #324).</summary>
+    /// <c>SessionResults</c> projection and both clients' row readers so they cannot drift.</summary>
     public static readonly IReadOnlyList<string> Legacy = new[]
     {
         AiEffect, FaceSwap, AiMotionVideo, VideoToAiVideo, BackgroundRemover, WordPortrait,
@@ -455,8 +455,8 @@ public static class TransformerResultKeys
 /// Single owner of the read-back merge between the new ordered
 /// <see cref="SessionResultDtoModel.TransformerResults"/> list and the attribution-free
 /// per-transformer id lists a v3-1 client reads. Converged in one place across the server,
-/// the manager, and the Windows app instead of being hand-copied three times
-/// (api #324). The legacy lists carry no attribution, so a merged entry's
+/// the manager, and the Windows app instead of being hand-copied three times.
+/// The legacy lists carry no attribution, so a merged entry's
 /// <see cref="TransformerResultDtoModel.SourceCaptureCloudId"/> is recovered from the carried
 /// typed results — correct except for a same-source re-run of an already-seen id, which a
 /// newer client cannot disambiguate (acceptable: that client writes the typed set directly).
@@ -511,7 +511,7 @@ public static class TransformerResultsMapper
                 // miss leaves source null, which is how an unattributed legacy id comes out.
                 sources.TryGetValue(key + "|" + id, out var source);
                 // Append order == final order. NO ordering column is injected after
-                // the fact (api #324: falling back to append order is the house
+                // the fact (falling back to append order is the house
                 // rule — never sort by an injected column).
                 merged.Add(new TransformerResultDtoModel
                 {
