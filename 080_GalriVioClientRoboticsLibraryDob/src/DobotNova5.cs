@@ -793,7 +793,7 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
                     joint.TargetVelocityDegree = 0;
                 }
 
-                targetAngleInternal[i] = Math.Clamp(targetAngleInternal[i], (double)joint.MinDegree, (double)joint.MaxDegree);
+                targetAngleInternal[i] = Math.Clamp(targetAngleInternal[i], joint.MinDegree, joint.MaxDegree);
 
                 // When the command sits on a joint limit, the joint's error integral is halved
                 // each frame instead of growing against the stop.
@@ -802,7 +802,7 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
             }
 
             for (int i = 0; i < targetAngleDegrees.Length; ++i)
-                targetAngleInternal[i] = Math.Clamp(targetAngleInternal[i], (double)Joints[i].MinDegree, (double)Joints[i].MaxDegree);
+                targetAngleInternal[i] = Math.Clamp(targetAngleInternal[i], Joints[i].MinDegree, Joints[i].MaxDegree);
 
             // The first ServoP call after construction only computes targets and does not send
             // ServoJ. Later calls always send, because move is never set back to false in this
@@ -905,7 +905,7 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
                     targetAngleDegrees[2] -= tmp_beta;
                 }
 
-                targetAngleDegrees[1] = Math.Clamp(targetAngleDegrees[1], (double)Joints[1].MinDegree, (double)Joints[1].MaxDegree);
+                targetAngleDegrees[1] = Math.Clamp(targetAngleDegrees[1], Joints[1].MinDegree, Joints[1].MaxDegree);
 
                 HomogeneousTransformationMatrix S2toS1wrtS1 = Joints[1].CalculateTransformMatrix(Units.DegToRad(targetAngleDegrees[1]));
                 HomogeneousTransformationMatrix S2toS0wrtS0 = Joints[0].ActualWorldTransform * S2toS1wrtS1;
@@ -915,7 +915,7 @@ namespace GalriVio.Client.RoboticsLibrary.DobotLibrary.Services
                 double tmp_theta = Math.Atan2(targetPointNextStepS2wrtS2.Y, targetPointNextStepS2wrtS2.X);
                 targetAngleDegrees[2] = Units.RadToDeg(tmp_theta);
 
-                targetAngleDegrees[2] = Math.Clamp(targetAngleDegrees[2], (double)Joints[2].MinDegree, (double)Joints[2].MaxDegree);
+                targetAngleDegrees[2] = Math.Clamp(targetAngleDegrees[2], Joints[2].MinDegree, Joints[2].MaxDegree);
             }
             else
                 solution = J1J2Solution.None;

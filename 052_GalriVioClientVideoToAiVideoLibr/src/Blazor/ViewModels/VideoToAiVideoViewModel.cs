@@ -1278,8 +1278,8 @@ public class VideoToAiVideoViewModel : ObservableObject, IDisposable
             InputVideoCloudId = _testInputVideo.CloudId,
             InputParameters = new GalriVio.VideoToAiVideoLibrary.Core.Models.VideoToAiVideoGenerateInputParameters
             {
-                Width = Math.Max(0, (uint)_testInputVideo.Width),
-                Height = Math.Max(0, (uint)_testInputVideo.Height),
+                Width = Math.Max(0, _testInputVideo.Width),
+                Height = Math.Max(0, _testInputVideo.Height),
                 Duration = SelectedModel.OutputMatchesInputVideo
                     ? OutputSecondsFor(_testInputVideo.Duration.TotalSeconds)
                     : DurationForSave ?? DefaultExtendSeconds
