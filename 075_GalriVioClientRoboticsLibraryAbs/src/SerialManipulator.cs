@@ -119,104 +119,104 @@ public abstract class SerialManipulator : IDisposable
             await Task.Delay(loopTimeMs);
             try
             {
-            if (ActualKinematicsReady)
-            {
-                double[] targetAngles = new double[Joints.Length];
-                // Starts from the actual angles so SetTargets adjusts the current pose.
-                targetAngles = Joints.Select(x => x.ActualAngleDegree).ToArray();
-
-                if (robotDriveMode == RobotDriveMode.MovementCartesion)
+                if (ActualKinematicsReady)
                 {
-                    this.SemaphoreSlim.Wait();
-                    try
-                    {
-                    // Step length is measured from Joints[2]'s actual world position, which
-                    // requires at least three joints.
-                    TranslationMatrix actJointPos = Joints[2].ActualWorldTransform.Translation;
-                    TranslationMatrix distance = _targetPoint - actJointPos;
+                    double[] targetAngles = new double[Joints.Length];
+                    // Starts from the actual angles so SetTargets adjusts the current pose.
+                    targetAngles = Joints.Select(x => x.ActualAngleDegree).ToArray();
 
-                    // Within one step the target is used directly. Example: with a step of 5, a
-                    // distance of 3 yields the target, and a distance of 12 yields a point 5 along
-                    // the direction.
-                    if (distance.Magnitude < MaxCoordinateVelocityPerFrame)
+                    if (robotDriveMode == RobotDriveMode.MovementCartesion)
                     {
-                        _targetPointNextStepBackend = _targetPoint;
-                        _targetPointNextStep = _targetPointNextStepBackend;
-                    }
-                    else
-                    {
-                        _targetPointNextStepBackend = (distance.UnitVector * MaxCoordinateVelocityPerFrame) + actJointPos;
-                        _targetPointNextStep = _targetPointNextStepBackend;
-                    }
-
-                    if (_targetPointNextStep.ProjectionXY.Magnitude < CapsuleLimitRadius)
-                    {
-                        // Example: radius 0.5, x 0.3, y 0 gives z = 0.4 above joint 0.
-                        double z = Math.Sqrt((CapsuleLimitRadius * CapsuleLimitRadius) - ((_targetPointNextStep.X * _targetPointNextStep.X) + (_targetPointNextStep.Y * _targetPointNextStep.Y))) + Joints[0].ActualWorldTransform.Translation.Z;
-
-                        if (_targetPointNextStep.Z > Joints[0].ActualWorldTransform.Translation.Z)
+                        this.SemaphoreSlim.Wait();
+                        try
                         {
-                            // Step above the base: keep it outside the capsule.
-                            if (_targetPointNextStep.Z < z)
+                            // Step length is measured from Joints[2]'s actual world position, which
+                            // requires at least three joints.
+                            TranslationMatrix actJointPos = Joints[2].ActualWorldTransform.Translation;
+                            TranslationMatrix distance = _targetPoint - actJointPos;
+
+                            // Within one step the target is used directly. Example: with a step of 5, a
+                            // distance of 3 yields the target, and a distance of 12 yields a point 5 along
+                            // the direction.
+                            if (distance.Magnitude < MaxCoordinateVelocityPerFrame)
                             {
-                                // Lift it onto the capsule surface.
-                                _targetPointNextStep = new TranslationMatrix(_targetPointNextStep.X, _targetPointNextStep.Y, z);
+                                _targetPointNextStepBackend = _targetPoint;
+                                _targetPointNextStep = _targetPointNextStepBackend;
+                            }
+                            else
+                            {
+                                _targetPointNextStepBackend = (distance.UnitVector * MaxCoordinateVelocityPerFrame) + actJointPos;
+                                _targetPointNextStep = _targetPointNextStepBackend;
+                            }
+
+                            if (_targetPointNextStep.ProjectionXY.Magnitude < CapsuleLimitRadius)
+                            {
+                                // Example: radius 0.5, x 0.3, y 0 gives z = 0.4 above joint 0.
+                                double z = Math.Sqrt((CapsuleLimitRadius * CapsuleLimitRadius) - ((_targetPointNextStep.X * _targetPointNextStep.X) + (_targetPointNextStep.Y * _targetPointNextStep.Y))) + Joints[0].ActualWorldTransform.Translation.Z;
+
+                                if (_targetPointNextStep.Z > Joints[0].ActualWorldTransform.Translation.Z)
+                                {
+                                    // Step above the base: keep it outside the capsule.
+                                    if (_targetPointNextStep.Z < z)
+                                    {
+                                        // Lift it onto the capsule surface.
+                                        _targetPointNextStep = new TranslationMatrix(_targetPointNextStep.X, _targetPointNextStep.Y, z);
+                                    }
+                                }
+                                else
+                                {
+                                    // Step at or below the base: move it onto the capsule surface.
+                                    _targetPointNextStep = new TranslationMatrix(_targetPointNextStep.X, _targetPointNextStep.Y, z);
+                                }
+                            }
+
+                            // SetTargets receives both the final goal and the adjusted step, and may
+                            // overwrite targetAngles.
+                            SetTargets(ref targetAngles, _targetPoint, _targetPointNextStep, _lookAtTargetPoint);
+
+                            CalculateTargetForwardKinematics(targetAngles);
+                            bool force = false;
+                            ServoP(targetAngles, force);
+
+                            // ServoP has already been sent for this frame. Stop only ends Cartesian mode,
+                            // once every joint is within 1 degree of its target.
+                            if (CheckJointOnTarget())
+                            {
+                                this.Stop();
                             }
                         }
-                        else
+                        finally
                         {
-                            // Step at or below the base: move it onto the capsule surface.
-                            _targetPointNextStep = new TranslationMatrix(_targetPointNextStep.X, _targetPointNextStep.Y, z);
+                            this.SemaphoreSlim.Release();
                         }
                     }
-
-                    // SetTargets receives both the final goal and the adjusted step, and may
-                    // overwrite targetAngles.
-                    SetTargets(ref targetAngles, _targetPoint, _targetPointNextStep, _lookAtTargetPoint);
-
-                    CalculateTargetForwardKinematics(targetAngles);
-                    bool force = false;
-                    ServoP(targetAngles, force);
-
-                    // ServoP has already been sent for this frame. Stop only ends Cartesian mode,
-                    // once every joint is within 1 degree of its target.
-                    if (CheckJointOnTarget())
+                    else if (robotDriveMode == RobotDriveMode.None)
                     {
-                        this.Stop();
-                    }
-                    }
-                    finally
-                    {
-                        this.SemaphoreSlim.Release();
+                        bool anyCorrected = false;
+                        for (int j = 0; j < targetAngles.Length; j++)
+                        {
+                            // In idle mode, only joints beyond ±330 degrees are reset to 0; the others
+                            // keep their actual angle, and the set is sent with force.
+                            if (targetAngles[j] > 330.0d)
+                            {
+                                targetAngles[j] = 0.0d;
+                                anyCorrected = true;
+                            }
+
+                            if (targetAngles[j] < -330.0d)
+                            {
+                                targetAngles[j] = 0.0d;
+                                anyCorrected = true;
+                            }
+                        }
+
+                        // Send the reset angles if any joint was out of range.
+                        if (anyCorrected)
+                        {
+                            ServoP(targetAngles, true);
+                        }
                     }
                 }
-                else if (robotDriveMode == RobotDriveMode.None)
-                {
-                    bool anyCorrected = false;
-                    for (int j = 0; j < targetAngles.Length; j++)
-                    {
-                        // In idle mode, only joints beyond ±330 degrees are reset to 0; the others
-                        // keep their actual angle, and the set is sent with force.
-                        if (targetAngles[j] > 330.0d)
-                        {
-                            targetAngles[j] = 0.0d;
-                            anyCorrected = true;
-                        }
-
-                        if (targetAngles[j] < -330.0d)
-                        {
-                            targetAngles[j] = 0.0d;
-                            anyCorrected = true;
-                        }
-                    }
-
-                    // Send the reset angles if any joint was out of range.
-                    if (anyCorrected)
-                    {
-                        ServoP(targetAngles, true);
-                    }
-                }
-            }
             }
             catch (Exception ex)
             {
@@ -290,37 +290,36 @@ public abstract class SerialManipulator : IDisposable
         this.SemaphoreSlim.Wait();
         try
         {
+            // Mark the first frame of the new move.
+            firstFrameAfterMoveToTargetWithLookAt = true;
 
-        // Mark the first frame of the new move.
-        firstFrameAfterMoveToTargetWithLookAt = true;
+            for (int i = 0; i < this.Joints.Length; i++)
+            {
+                this.Joints[i].RampStartMillis = 0.0d;
+            }
 
-        for (int i = 0; i < this.Joints.Length; i++)
-        {
-            this.Joints[i].RampStartMillis = 0.0d;
-        }
+            _targetPoint = endEffectorTargetTranslation;
 
-        _targetPoint = endEffectorTargetTranslation;
+            // Uses the same Joints[2] reference and one-step snap as the loop, so the first step
+            // exists before the mode switches.
+            TranslationMatrix a1e1_0 = this.Joints[2].ActualWorldTransform.Translation;
+            TranslationMatrix distance = _targetPoint - a1e1_0;
 
-        // Uses the same Joints[2] reference and one-step snap as the loop, so the first step
-        // exists before the mode switches.
-        TranslationMatrix a1e1_0 = this.Joints[2].ActualWorldTransform.Translation;
-        TranslationMatrix distance = _targetPoint - a1e1_0;
+            if (distance.Magnitude < this.MaxCoordinateVelocityPerFrame)
+            {
+                _targetPointNextStepBackend = _targetPoint;
+                _targetPointNextStep = _targetPointNextStepBackend;
+            }
+            else
+            {
+                _targetPointNextStepBackend = (distance.UnitVector * this.MaxCoordinateVelocityPerFrame) + a1e1_0;
+                _targetPointNextStep = _targetPointNextStepBackend;
+            }
 
-        if (distance.Magnitude < this.MaxCoordinateVelocityPerFrame)
-        {
-            _targetPointNextStepBackend = _targetPoint;
-            _targetPointNextStep = _targetPointNextStepBackend;
-        }
-        else
-        {
-            _targetPointNextStepBackend = (distance.UnitVector * this.MaxCoordinateVelocityPerFrame) + a1e1_0;
-            _targetPointNextStep = _targetPointNextStepBackend;
-        }
-
-        this._lookAtTargetPoint = lookAtTarget;
-        // The mode is set last, inside the lock, so the loop never sees the new mode paired with
-        // old target fields.
-        this.robotDriveMode = RobotDriveMode.MovementCartesion;
+            this._lookAtTargetPoint = lookAtTarget;
+            // The mode is set last, inside the lock, so the loop never sees the new mode paired with
+            // old target fields.
+            this.robotDriveMode = RobotDriveMode.MovementCartesion;
         }
         finally
         {

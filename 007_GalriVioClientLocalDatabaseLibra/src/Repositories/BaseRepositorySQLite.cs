@@ -1919,18 +1919,10 @@ LIMIT 1")
         /// </summary>
         private static string? EvalToColumnString(Expression valueExpr, MemberExpression memberExpr)
         {
-            object value;
-            try
-            {
-                var lambda = Expression.Lambda(valueExpr);
-                value = lambda.Compile().DynamicInvoke()!;
-            }
-            catch
-            {
-                // Evaluation fails when the expression refers to the lambda parameter itself. The
-                // failure goes to the caller, which then leaves the clause untranslated.
-                throw;
-            }
+            // Evaluation fails when the expression refers to the lambda parameter itself. The
+            // failure goes to the caller, which then leaves the clause untranslated.
+            var lambda = Expression.Lambda(valueExpr);
+            object value = lambda.Compile().DynamicInvoke()!;
 
             if (value == null)
                 return null;

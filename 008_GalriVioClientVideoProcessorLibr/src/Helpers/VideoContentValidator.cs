@@ -126,7 +126,7 @@ public static class VideoContentValidator
     {
         long pos = 0;
         // Check passes only seekable streams here, so the walk is bounded by the stream length.
-        var end = stream.CanSeek ? stream.Length : long.MaxValue;
+        var end = stream.Length;
         var boxHead = new byte[16];
 
         while (pos + 8 <= end)

@@ -2313,7 +2313,7 @@ public class ImageProcessorLocalService :
         SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
     // Substituted family lighter than requested: retry the resolved family at the requested weight.
     if (tf is null || (!string.IsNullOrEmpty(name) && !string.Equals(tf.FamilyName, name,
-          StringComparison.OrdinalIgnoreCase) && (int)tf.FontStyle.Weight < (int)skWeight))
+          StringComparison.OrdinalIgnoreCase) && tf.FontStyle.Weight < (int)skWeight))
     {
       SKTypeface fallback = SKTypeface.FromFamilyName(tf?.FamilyName ?? SKTypeface.Default.FamilyName,
           skWeight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
@@ -2356,7 +2356,7 @@ public class ImageProcessorLocalService :
     SKTypeface tf = SKTypeface.FromFamilyName(name, skWeight,
         SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
     if (tf is null || (!string.IsNullOrEmpty(name) && !string.Equals(tf.FamilyName, name,
-          StringComparison.OrdinalIgnoreCase) && (int)tf.FontStyle.Weight < (int)skWeight))
+          StringComparison.OrdinalIgnoreCase) && tf.FontStyle.Weight < (int)skWeight))
     {
       SKTypeface fallback = SKTypeface.FromFamilyName(tf?.FamilyName ?? SKTypeface.Default.FamilyName,
           skWeight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
@@ -3470,18 +3470,16 @@ public class ImageProcessorLocalService :
         {
           // Overflow is tested for the second line on, using the font's own descent, so the first
           // line is drawn even when the box is shorter than it.
-          var prev = lines[li];
+          var line = lines[li];
           const string ell = "…";
           var maxw = clip.Width;
           // Characters are removed from the end until the line plus "…" fits.
-          while (!string.IsNullOrEmpty(prev) && MeasureTextWithFallback(font, prev + ell) > maxw)
+          while (!string.IsNullOrEmpty(line) && MeasureTextWithFallback(font, line + ell) > maxw)
           {
-            prev = prev[..^1];
+            line = line[..^1];
           }
 
-          var lineY = baseline;
-
-          DrawAlignedText(canvas, font, paint, skAlign, prev + ell, clip, lineY);
+          DrawAlignedText(canvas, font, paint, skAlign, line + ell, clip, baseline);
           break;
         }
 

@@ -76,10 +76,10 @@ public class TemplateEventJunctionCloudSyncService :
         // If the event is gone locally, the link is queued for deletion before the template is
         // checked. If the template still exists locally, the server no longer knows it, so it is
         // recreated. If it is gone locally, the link is queued for deletion instead.
-        var templateStillActive = _eventManagementService.GetById(junction.EventLocalId) != null
+        var eventAndTemplateExist = _eventManagementService.GetById(junction.EventLocalId) != null
             && _templateService.TemplateRepository.GetById(junction.TemplateLocalId) != null;
 
-        if (templateStillActive)
+        if (eventAndTemplateExist)
         {
             _templateService.InvalidatePhantomCloudIdForRecreate(junction.TemplateLocalId);
 

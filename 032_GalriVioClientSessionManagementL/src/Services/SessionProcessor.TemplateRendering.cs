@@ -33,10 +33,6 @@ public partial class SessionProcessor : INotifyPropertyChanged
         // A gif render takes its template from SelectedGifTemplateLocalId. The needed id must be
         // set, or Value throws InvalidOperationException.
         var templateId = isGif ? _session.SelectedGifTemplateLocalId!.Value : _session.SelectedTemplateLocalId!.Value;
-        if (isGif)
-        {
-            templateId = _session.SelectedGifTemplateLocalId!.Value;
-        }
 
         var selectedTemplate = _templateService.TemplateRepository
             .GetById(templateId);

@@ -363,14 +363,7 @@ public abstract partial class BaseSettingComponent : ContentView, INotifyPropert
             return;
         }
 
-        try
-        {
-            await SettingsService.SaveSettingAsync(Key, value);
-        }
-        catch
-        {
-            throw;
-        }
+        await SettingsService.SaveSettingAsync(Key, value);
     }
     #endregion
 } 

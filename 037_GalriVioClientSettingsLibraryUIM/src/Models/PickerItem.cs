@@ -108,30 +108,30 @@ public class PickerItem : INotifyPropertyChanged
         OnPropertyChanged(nameof(TextKey));
     }
 
-    static readonly List<WeakReference<PickerItem>> cultureListeners = new();
-    static bool cultureHooked;
+    private static readonly List<WeakReference<PickerItem>> _cultureListeners = new();
+    private static bool _cultureHooked;
 
     private static void SubscribeCulture(PickerItem item)
     {
-        lock (cultureListeners)
+        lock (_cultureListeners)
         {
-            if (!cultureHooked)
+            if (!_cultureHooked)
             {
                 LocalizationService.CultureChanged += OnSharedCultureChanged;
-                cultureHooked = true;
+                _cultureHooked = true;
             }
-            cultureListeners.RemoveAll(w => !w.TryGetTarget(out _));
-            cultureListeners.Add(new WeakReference<PickerItem>(item));
+            _cultureListeners.RemoveAll(w => !w.TryGetTarget(out _));
+            _cultureListeners.Add(new WeakReference<PickerItem>(item));
         }
     }
 
     private static void OnSharedCultureChanged(object? sender, EventArgs e)
     {
         List<PickerItem> alive = new();
-        lock (cultureListeners)
+        lock (_cultureListeners)
         {
-            cultureListeners.RemoveAll(w => !w.TryGetTarget(out _));
-            foreach (var w in cultureListeners)
+            _cultureListeners.RemoveAll(w => !w.TryGetTarget(out _));
+            foreach (var w in _cultureListeners)
             {
                 if (w.TryGetTarget(out var item))
                 {

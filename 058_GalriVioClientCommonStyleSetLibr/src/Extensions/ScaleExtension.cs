@@ -73,8 +73,8 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
                 if (target?.TargetObject is BindableObject &&
                     target.TargetProperty is BindableProperty)
                 {
-                    // Uses of the same number share one key. The unscaled value is stored under the matching
-                    // OriginalScaleValue_ key, which the setter looks up.
+                    // Uses of the same number share one key. The unscaled value is stored under the
+                    // matching OriginalScaleValue_ key, which the setter looks up.
                     var resourceKey = "ScaleValue_" + Value.ToString("R", CultureInfo.InvariantCulture);
                     var originalKey = resourceKey.Replace("ScaleValue_", "OriginalScaleValue_");
 

@@ -106,8 +106,8 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
 
                     if (Application.Current.Resources.ContainsKey("ThicknessScaleFactorChanged"))
                     {
-                        // Rescales this use from Value with the current factor whenever the
-                        // target's binding context changes. On failure the previous thickness
+                        // Rescales the shared resource from Value with the current factor whenever
+                        // the target's binding context changes. On failure the previous thickness
                         // stays.
                         targetObject.BindingContextChanged += (sender, e) =>
                         {

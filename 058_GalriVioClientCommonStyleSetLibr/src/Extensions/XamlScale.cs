@@ -16,8 +16,8 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
         public string? Value { get; set; }
 
         /// <summary>
-        /// Every distinct input is recorded once here so all can be rescaled together. Access is guarded by locking
-        /// the list itself.
+        /// Every distinct input is recorded once here so all can be rescaled together. Access is
+        /// guarded by locking the list itself.
         /// </summary>
         public static readonly List<XamlScaleEntry> ScaleEntries = new();
 
@@ -87,12 +87,14 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Extensions
                 lock (ScaleEntries)
                 {
                     if (!ScaleEntries.Exists(e => e.ResourceKey == resourceKey))
-                    ScaleEntries.Add(new XamlScaleEntry
                     {
-                        ResourceKey = resourceKey,
-                        Values = values,
-                        Format = inputParts.Length
-                    });
+                        ScaleEntries.Add(new XamlScaleEntry
+                        {
+                            ResourceKey = resourceKey,
+                            Values = values,
+                            Format = inputParts.Length
+                        });
+                    }
                 }
 
                 return new DynamicResourceExtension { Key = resourceKey }.ProvideValue(serviceProvider);

@@ -51,8 +51,6 @@ namespace GalriVio.Client.CommonStyleSetLibrary.UI.MAUI.Helpers
                 return;
             }
 
-            var w = (int)newValue;
-
             void Apply()
             {
                 if (lbl.Handler?.PlatformView is TextBlock tb)

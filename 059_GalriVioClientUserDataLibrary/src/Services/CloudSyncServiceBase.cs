@@ -465,8 +465,8 @@ namespace GalriVio.Client.UserDataLibrary.Services
                 }
             }
 
-            // The service counts as stopped only once the loop has exited, which is what lets
-            // RunSync start it again.
+            // The exiting loop marks the service stopped, unless RunSync has already started a
+            // newer loop with its own token.
             lock (_lifecycleLock)
             {
                 if (_cts.Token == stoppingToken) _isStopped = true;
@@ -663,7 +663,7 @@ namespace GalriVio.Client.UserDataLibrary.Services
         {
             lock (_lifecycleLock)
             {
-                // RunSync is a no-op while the loop is running.
+                // RunSync is a no-op while the loop is running and has not been asked to stop.
                 if (!_isStopped && !_cts.IsCancellationRequested)
                 {
                     _logger.LogWarning("{Service} zaten çalışıyor. RunSync yoksayılıyor.", GetType().Name);

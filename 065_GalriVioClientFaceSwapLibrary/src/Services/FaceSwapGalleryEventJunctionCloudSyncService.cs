@@ -125,7 +125,8 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
         /// The cloud reported a missing related item. If the gallery still exists locally, its
         /// cloud id is treated as stale: the gallery is flagged for recreation and the link is
         /// reset to unsynced so it is created again later. If the gallery is gone locally, the link
-        /// is dropped. If the event is gone locally, the link is dropped before the gallery is checked.
+        /// is dropped. If the event is gone locally, the link is dropped before the gallery is
+        /// checked.
         /// </summary>
         protected override Task OnRelatedEntityMissingAsync(FaceSwapGalleryEventJunctionLocalEntity junction)
         {

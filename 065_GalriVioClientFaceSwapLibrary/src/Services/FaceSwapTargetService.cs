@@ -155,7 +155,6 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
         private readonly MediaSyncHandler<FaceSwapTargetLocalEntity> _pushMediaSync;
         private readonly MediaSyncHandler<FaceSwapTargetLocalEntity> _pullMediaSync;
 
-        private readonly LatestWinsCoalescer<UpdateRequest> _updateTargetListCoalescer;
         private readonly LatestWinsCoalescer<TargetOrderChangeRequest> _targetOrderChangeCoalescer;
         private readonly LatestWinsCoalescer<UpdateRequest> _getOwnTargetsCoalescer;
         private readonly LatestWinsCoalescer<UpdateRequest> _getOwnTargetGalleryJuncsCoalescer;
@@ -166,11 +165,10 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
         /// </summary>
         private List<ILatestWinsCoalescer> _allCoalescers => new List<ILatestWinsCoalescer>()
         {
-            _updateTargetListCoalescer,
             _targetOrderChangeCoalescer,
             _getOwnTargetsCoalescer,
             _getOwnTargetGalleryJuncsCoalescer
-        }.Concat<ILatestWinsCoalescer>(_updateTargetListCoalescersByGallery.Values).ToList();
+        }.Concat(_updateTargetListCoalescersByGallery.Values).ToList();
 
         public FaceSwapTargetService(FaceSwapTargetRepository targetRepository, FaceSwapTargetGalleryJunctionRepository junctionRepository, FaceSwapGalleryService galleryService, ImageProcessorLocalService imageService, IApiClientService apiClientService, ILogger<FaceSwapTargetService> logger, IUserDialogNotifier userDialogNotifier, IUiDispatcher uiDispatcher, IAuthReadOnly auth, EventSyncPolicy syncPolicy)
             : base(junctionRepository, gj => gj.GalleryLocalId, gj => gj.TargetLocalId, gj => gj.SortOrder, (gj, order) => gj.SortOrder = order)
@@ -195,7 +193,6 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             _pushMediaSync = new MediaSyncHandler<FaceSwapTargetLocalEntity>();
             _pullMediaSync = new MediaSyncHandler<FaceSwapTargetLocalEntity>();
 
-            _updateTargetListCoalescer = new LatestWinsCoalescer<UpdateRequest>((req, token) => ProcessUpdateTargetListAsync(req, token), _ => { });
             _targetOrderChangeCoalescer = new LatestWinsCoalescer<TargetOrderChangeRequest>((req, token) => ProcessTargetOrderAsync(req, token), _ => { });
             _getOwnTargetsCoalescer = new LatestWinsCoalescer<UpdateRequest>((req, token) => ProcessGetOwnTargetsListAsync(req, token), _ => { });
             _getOwnTargetGalleryJuncsCoalescer = new LatestWinsCoalescer<UpdateRequest>((req, token) => ProcessGetOwnTargetGalleryJuncsListAsync(req, token), _ => { });

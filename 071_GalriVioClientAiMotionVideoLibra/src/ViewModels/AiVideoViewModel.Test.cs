@@ -161,7 +161,7 @@ public partial class AiVideoViewModel
             InputParameters = new AiMotionVideoGenerateInputParameters
             {
                 Width = frameInput!.Width,
-                Height = frameInput!.Height
+                Height = frameInput.Height
             },
             InteractivePromptParameters = testInteractiveParameters,
             FrameMiddleImageCloudIds = frameMiddle,

@@ -643,56 +643,56 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
 
             return Task.Run(() =>
             {
-            // Önce metadata-flag üzerinden piksel kopyalamadan dön
-            if (TryRotateByMetadata(inputPath, outPath, rotationDegrees, ignoreExistingOrientation, out var metaResult, ct))
-                return metaResult;
+                // Önce metadata-flag üzerinden piksel kopyalamadan dön
+                if (TryRotateByMetadata(inputPath, outPath, rotationDegrees, ignoreExistingOrientation, out var metaResult, ct))
+                    return metaResult;
 
-            // metadata path başarısız olursa (bkz. TryRotateByMetadata) orijinal piksel transpose'a düş
-            var transpose = rotationDegrees switch
-            {
-                90 => "transpose=1",
-                180 => "transpose=2,transpose=2",
-                270 => "transpose=2",
-                _ => "null"
-            };
-
-            return Task.Run(() =>
-            {
-                var args = new List<string>
+                // metadata path başarısız olursa (bkz. TryRotateByMetadata) orijinal piksel transpose'a düş
+                var transpose = rotationDegrees switch
                 {
-                    "-y", "-hide_banner", "-loglevel", "error", "-nostdin",
+                    90 => "transpose=1",
+                    180 => "transpose=2,transpose=2",
+                    270 => "transpose=2",
+                    _ => "null"
                 };
 
-                // Zeroing the input's display rotation stops ffmpeg from applying the stored
-                // rotation while decoding, so transpose acts on the coded frames. Without it, the
-                // stored rotation is applied first and the transpose adds to it.
-                if (ignoreExistingOrientation)
+                return Task.Run(() =>
                 {
-                    args.Add("-display_rotation:v:0");
-                    args.Add("0");
-                }
-                
-                args.AddRange(new[]
-                {
-                    "-i", inputPath,
-                    "-vf", transpose,
-                    "-c:v", "libx264",
-                    "-preset", "veryfast",
-                    "-crf", "22",
-                    "-pix_fmt", "yuv420p",
-                    "-c:a", "copy",
-                    outputPath,
-                });
+                    var args = new List<string>
+                    {
+                        "-y", "-hide_banner", "-loglevel", "error", "-nostdin",
+                    };
 
-                DescribeRotationMetadata(inputPath);
-                var (ok, err, _) = _ffmpeg.Run(args);
-                if (!ok)
-                {
-                    try { if (System.IO.File.Exists(outputPath)) System.IO.File.Delete(outputPath); } catch { }
-                    return inputPath;
-                }
-                return outputPath;
-            }, ct);
+                    // Zeroing the input's display rotation stops ffmpeg from applying the stored
+                    // rotation while decoding, so transpose acts on the coded frames. Without it, the
+                    // stored rotation is applied first and the transpose adds to it.
+                    if (ignoreExistingOrientation)
+                    {
+                        args.Add("-display_rotation:v:0");
+                        args.Add("0");
+                    }
+                
+                    args.AddRange(new[]
+                    {
+                        "-i", inputPath,
+                        "-vf", transpose,
+                        "-c:v", "libx264",
+                        "-preset", "veryfast",
+                        "-crf", "22",
+                        "-pix_fmt", "yuv420p",
+                        "-c:a", "copy",
+                        outputPath,
+                    });
+
+                    DescribeRotationMetadata(inputPath);
+                    var (ok, err, _) = _ffmpeg.Run(args);
+                    if (!ok)
+                    {
+                        try { if (System.IO.File.Exists(outputPath)) System.IO.File.Delete(outputPath); } catch { }
+                        return inputPath;
+                    }
+                    return outputPath;
+                }, ct);
             }, ct);
         }
 

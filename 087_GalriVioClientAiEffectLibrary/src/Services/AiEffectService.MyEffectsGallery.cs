@@ -52,9 +52,9 @@ public partial class AiEffectService : INotifyPropertyChanged
 		await _uiDispatcher.InvokeAsync(
 			() =>
 			{
-				// Skip rebuilding when ids, event membership and cover image all match in order.
-				// The pending force ids are still cleared so they don't carry over to a later
-				// refresh.
+				// Skip rebuilding when no listed effect is forced and ids, event membership and
+				// cover image all match in order. The pending force ids are still cleared so they
+				// don't carry over to a later refresh.
 				if (request.ForceChangeId >= 0 && !newEffectsList.Any(e => updateAllLocalEffectGalleryForceIds.ContainsKey(e.LocalId)) && MyAiEffects.Count == newEffectsList.Count && MyAiEffects.Select(v => (v.LocalId, v.AddedToCurrentEvent, v.MediaLocalId)).SequenceEqual(newEffectsList.Select(e => (e.LocalId, newEffectsOfCurrentEvent.Any(x => x.LocalId == e.LocalId), e.CoverImageLocalId))))
 				{
 					updateAllLocalEffectGalleryForceIds.Clear();

@@ -589,9 +589,9 @@ public class DrawingPage : ComponentBase, IDisposable
 		Telemetry.Event("drawing_saved");
 		Telemetry.Log("drawing_saved",
 			("is_draw_video_mode", ViewModel.IsDrawVideoMode), ("has_existing_drawn_result", ViewModel.HasExistingDrawnResult), ("had_strokes", hasStrokesJs));
-		// Set before the long awaits, with an immediate render, so the overlay shows and both
-		// buttons disable. It is never reset, because every path below ends in CloseDrawing.
-		_saving = true;
+		// _saving is already set, and the immediate render before the long awaits shows the
+		// overlay and disables both buttons. It is never reset, because every path below ends in
+		// CloseDrawing.
 		StateHasChanged();
 		try
 		{
