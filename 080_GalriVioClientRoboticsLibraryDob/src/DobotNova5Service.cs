@@ -493,7 +493,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
             // Moving is detected from the feedback frames; still = within tolerance of the first sample.
             double[]? firstJoints = null;
             var moving = false;
-            (int Index, DateTime When, double Joints)? heldFirst = null;
+            (int Index, DateTime When, double DistanceDeg)? heldFirst = null;
 
             void Sample()
             {
@@ -515,17 +515,17 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
                         // therefore see Planned, Moving, then PassedWaypoint 0, in that order.
                         if (heldFirst is { } held)
                         {
-                            Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, held.Index, now, (now - start).TotalSeconds, held.Joints));
+                            Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, held.Index, now, (now - start).TotalSeconds, held.DistanceDeg));
                             heldFirst = null;
                         }
                     }
                 }
-                foreach (var (index, when, passedJoints) in tracker.Feed(now, joints))
+                foreach (var (index, when, distanceDeg) in tracker.Feed(now, joints))
                 {
                     // While the robot is still, a match on waypoint 0 is held instead of reported.
                     // This keeps any PassedWaypoint from arriving before Moving.
-                    if (!moving && index == 0) { heldFirst = (index, when, passedJoints); continue; } // wait for motion onset
-                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, index, when, (when - start).TotalSeconds, passedJoints));
+                    if (!moving && index == 0) { heldFirst = (index, when, distanceDeg); continue; } // wait for motion onset
+                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, index, when, (when - start).TotalSeconds, distanceDeg));
                 }
             }
 
@@ -554,7 +554,7 @@ public sealed class DobotNova5Service : IRobotService, IRobotMovementValidator, 
                 var finishedAt = DateTime.UtcNow;
                 // Runs too short for the poller to see Moving still report the held first waypoint.
                 if (heldFirst is { } held)
-                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, held.Index, held.When, (held.When - start).TotalSeconds, held.Joints));
+                    Raise(new MovementProgressEventArgs(movement.Id, MovementProgressKind.PointReached, held.Index, held.When, (held.When - start).TotalSeconds, held.DistanceDeg));
                 // An incomplete trace is only logged. The run itself succeeded, so Finished is
                 // still raised.
                 if (!tracker.IsComplete)
