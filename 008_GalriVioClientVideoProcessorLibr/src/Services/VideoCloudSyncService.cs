@@ -736,23 +736,22 @@ namespace GalriVio.Client.VideoProcessorLibrary.Services
 /// </summary>
 private async Task<CheckVideoResponse> CheckRemoteVideoExist(VideoLocalEntity currentVideoEntity)
         {
-            // The hash is computed once and kept on the entity. The whole file is read into memory
-            // to compute it.
+            // The hash is computed once and kept on the entity. The file is streamed to compute it,
+            // so a file of any size can be hashed.
             if (string.IsNullOrEmpty(currentVideoEntity.LocalSha256Hash))
             {
                 // SHA256 hash is not calculated yet, calculate it now
                 try
                 {
-                    var fileBytes = FileHelper.ReadAllBytes(currentVideoEntity.LocalPath);
-                    // The size comes from the bytes actually read, so it always matches the hash.
-                    currentVideoEntity.LocalOriginalFileSizeBytes = fileBytes.Length;
-                    currentVideoEntity.LocalSha256Hash = FileHelper.GetSHA256Hash(fileBytes);
+                    // The size comes from the same open handle, so it always matches the hash.
+                    (currentVideoEntity.LocalSha256Hash, currentVideoEntity.LocalOriginalFileSizeBytes) = FileHelper.GetSHA256HashFromFile(currentVideoEntity.LocalPath);
                 }
                 catch
                 {
                     // A read failure comes back as an unsuccessful check, which ProcessVideo
-                    // retries.
-                    return new CheckVideoResponse(false);
+                    // retries. A missing file comes back as a check that found nothing, so the
+                    // upload step fails it for good.
+                    return new CheckVideoResponse(!FileHelper.Exists(currentVideoEntity.LocalPath));
                 }
             }
 

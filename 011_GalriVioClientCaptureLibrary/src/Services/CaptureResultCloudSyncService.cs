@@ -148,7 +148,7 @@ public class CaptureResultCloudSyncService : CloudSyncServiceBase
                     entity.CloudId = null;
                     entity.CurrentSyncStatus = SyncStatus.LocalOnly;
                     MainQueue.Enqueue(entity.LocalId);
-                    _captureService.CaptureResultRepository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalOnly);
+                    _captureService.CaptureResultRepository.Update(entity, true);
                     return;
                 }
                 // Other failures keep the row queued for another update attempt.

@@ -94,10 +94,11 @@ public class ImageLocalVariant : IImageFile
     
     public FileStream? GetReadStream()
     {
-        // While it is still open, every call hands back the same stream, positioned wherever the
-        // previous reader left it. Once a caller has disposed it, a new one is opened.
+        // While it is still open, every call hands back the same stream, rewound to its start.
+        // Once a caller has disposed it, a new one is opened.
         if (fileStream != null && fileStream.CanRead)
         {
+            fileStream.Position = 0;
             return fileStream;
         }
 

@@ -227,6 +227,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 return;
             }
 
+            // Taken before the templates are read; an id queued after this stays for the next pass.
+            var forceIds = updateCurrentPhotoTemplateGalleryForceIds.Keys.Where(id => updateCurrentPhotoTemplateGalleryForceIds.TryRemove(id, out _)).ToHashSet();
+
             var eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
             // Only Offline mode disallows templates that need the internet.
             IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
@@ -311,7 +314,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                         continue;
 
                     // ForceChange: junction was re-saved or a full refresh was requested
-                    bool forceUpdate = updateCurrentPhotoTemplateGalleryForceIds.ContainsKey(junc.LocalId) || request.ForceChangeId < 0;
+                    bool forceUpdate = forceIds.Contains(junc.LocalId) || request.ForceChangeId < 0;
 
                     // The in-place path applies only when the live count already equals the target
                     // count. Otherwise every item takes the move/insert path below. The equal
@@ -389,10 +392,6 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
                 while (PhotoCaptureTemplatesOfCurrentEvent.Count > idx)
                     PhotoCaptureTemplatesOfCurrentEvent.RemoveAt(
                             PhotoCaptureTemplatesOfCurrentEvent.Count - 1);
-
-                // Cleared only after the patch, so every forced id seen during this pass was
-                // applied.
-                updateCurrentPhotoTemplateGalleryForceIds.Clear();
 
                 // Raised for the collection property itself, so bindings on the property, and not
                 // just on its items, refresh.

@@ -38,6 +38,9 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             return;
         }
 
+        // Taken before the templates are read; an id queued after this stays for the next pass.
+        var forceIds = updateCurrentVideoGifTemplateGalleryForceIds.Keys.Where(id => updateCurrentVideoGifTemplateGalleryForceIds.TryRemove(id, out _)).ToHashSet();
+
         var eventMode = _settingsService.GetValue<EventModeSetting>(
             "EventMode");
         // Recomputed on every pass, so a change of event mode takes effect at the next gallery
@@ -122,8 +125,8 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                 // Any negative ForceChangeId forces a refresh of every item. Otherwise only
                 // junction ids queued in the force set are refreshed.
                 var forceImageChange =
-                    updateCurrentVideoGifTemplateGalleryForceIds
-                        .ContainsKey(capturedJunc.LocalId)
+                    forceIds
+                        .Contains(capturedJunc.LocalId)
                     || request.ForceChangeId < 0;
 
                 // Fast Path: Direct Match at current expected insert position
@@ -216,8 +219,6 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                     .RemoveAt(VideoCaptureGifTemplatesOfCurrentEvent.Count - 1);
             }
 
-            // Queued force ids are cleared only after every item has had a chance to consume them.
-            updateCurrentVideoGifTemplateGalleryForceIds.Clear();
             OnPropertyChanged(nameof(VideoCaptureGifTemplatesOfCurrentEvent));
         });
     }

@@ -25,6 +25,8 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
         // Without a login or a current event the gallery is left as it is.
         if (!_auth.IsLoggedIn) return;
         if (currentEventInfo is null) return;
+        // Taken before the templates are read; an id queued after this stays for the next pass.
+        var forceIds = updateCurrentVideoTemplateGalleryForceIds.Keys.Where(id => updateCurrentVideoTemplateGalleryForceIds.TryRemove(id, out _)).ToHashSet();
         var currentAppMode = _settingsService.GetValue<EventModeSetting>("EventMode");
         IsInternetRequiredTemplatesAllowed = !(currentAppMode == EventModeSetting.Offline);
 
@@ -70,7 +72,7 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
                 var newJunc = newJuncListOrderedOfCurrentEvent.FirstOrDefault(x => x.TemplateLocalId == newItem.LocalId);
                 if (newJunc is null) continue;
                 // A negative ForceChangeId refreshes every item, not just the queued junction ids.
-                var forceUpdate = updateCurrentVideoTemplateGalleryForceIds.ContainsKey(newJunc.LocalId) || request.ForceChangeId < 0;
+                var forceUpdate = forceIds.Contains(newJunc.LocalId) || request.ForceChangeId < 0;
 
                 // Both conditions are needed: equal counts keep visibleIndex in range, and a
                 // matching id at that slot means the item is already in place, so only forced or
@@ -134,8 +136,6 @@ public partial class TemplateService : INotifyPropertyChanged, ITemplateLayerLoo
             while (VideoPrintTemplatesOfCurrentEvent.Count > visibleIndex)
                 VideoPrintTemplatesOfCurrentEvent.RemoveAt(VideoPrintTemplatesOfCurrentEvent.Count - 1);
 
-            // Force ids are cleared only after they have been applied on the UI thread.
-            updateCurrentVideoTemplateGalleryForceIds.Clear();
             OnPropertyChanged(nameof(VideoPrintTemplatesOfCurrentEvent));
         });
     }

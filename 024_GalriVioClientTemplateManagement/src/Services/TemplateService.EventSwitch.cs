@@ -38,6 +38,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 			if (!_auth.IsLoggedIn)
 				return;
 
+			// Taken before the templates are read; an id queued after this stays for the next pass.
+			HashSet<int> forceIds = updateAllLocalVideoGifTemplatesForceIds.Keys.Where(id => updateAllLocalVideoGifTemplatesForceIds.TryRemove(id, out _)).ToHashSet();
+
 			var eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
 			IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
@@ -69,8 +72,8 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 				foreach (TemplateLocalEntity newEffectEntityItem in newEffectsList)
 				{
 					// A negative ForceChangeId forces a refresh of every item; otherwise only ids
-					// queued in updateAllLocalVideoGifTemplatesForceIds are forced.
-					bool forceChange = updateAllLocalVideoGifTemplatesForceIds.ContainsKey(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
+					// taken from updateAllLocalVideoGifTemplatesForceIds are forced.
+					bool forceChange = forceIds.Contains(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
 
 					// Exact match at this position: only add/remove/force mutations needed.
 					if (AllLocalVideoGifTemplates.Count == newEffectsList.Count
@@ -133,9 +136,6 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 				while (AllLocalVideoGifTemplates.Count > beginIndex)
 					AllLocalVideoGifTemplates.RemoveAt(AllLocalVideoGifTemplates.Count - 1);
 
-				// Forced ids are cleared only after they have been applied, so the next pass
-				// forces only ids queued since.
-				updateAllLocalVideoGifTemplatesForceIds.Clear();
 				OnPropertyChanged(nameof(AllLocalVideoGifTemplates));
 			});
 		}

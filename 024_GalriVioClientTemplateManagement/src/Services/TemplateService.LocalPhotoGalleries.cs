@@ -33,6 +33,9 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
         if (!_auth.IsLoggedIn)
             return;
 
+        // Taken before the templates are read; an id queued after this stays for the next pass.
+        HashSet<int> forceIds = updateAllLocalPhotoTemplatesForceIds.Keys.Where(id => updateAllLocalPhotoTemplatesForceIds.TryRemove(id, out _)).ToHashSet();
+
         EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
         IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
 
@@ -63,7 +66,7 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
 
             foreach (TemplateLocalEntity newEffectEntityItem in newEffectsList)
             {
-                bool forceChange = updateAllLocalPhotoTemplatesForceIds.ContainsKey(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
+                bool forceChange = forceIds.Contains(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
                 if (AllLocalPhotoTemplates.Count == newEffectsList.Count && AllLocalPhotoTemplates[i].LocalId == newEffectEntityItem.LocalId)
                 {
                     bool currentAddedToCurrentEvent = newEffectsOfCurrentEvent.Any(x => x.LocalId == newEffectEntityItem.LocalId);
@@ -122,8 +125,6 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
                 AllLocalPhotoTemplates.RemoveAt(AllLocalPhotoTemplates.Count - 1);
             }
 
-            updateAllLocalPhotoTemplatesForceIds.Clear();
-
             OnPropertyChanged(nameof(AllLocalPhotoTemplates));
         });
     }
@@ -132,6 +133,9 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
     {
         if (!_auth.IsLoggedIn)
             return;
+
+        // Taken before the templates are read; an id queued after this stays for the next pass.
+        HashSet<int> forceIds = updateEditorPhotoTemplatesForceIds.Keys.Where(id => updateEditorPhotoTemplatesForceIds.TryRemove(id, out _)).ToHashSet();
 
         EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
         IsInternetRequiredTemplatesAllowed = eventMode != EventModeSetting.Offline;
@@ -168,7 +172,7 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
 
             foreach (TemplateLocalEntity newEffectEntityItem in newEffectsList)
             {
-                bool forceChange = updateEditorPhotoTemplatesForceIds.ContainsKey(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
+                bool forceChange = forceIds.Contains(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
                 if (EditorPhotoTemplates.Count == newEffectsList.Count && EditorPhotoTemplates[i].LocalId == newEffectEntityItem.LocalId)
                 {
                     bool currentAddedToCurrentEvent = newEffectsOfCurrentEvent.Any(x => x.LocalId == newEffectEntityItem.LocalId);
@@ -226,8 +230,6 @@ public partial class TemplateService : INotifyPropertyChanged, GalriVio.Client.M
             {
                 EditorPhotoTemplates.RemoveAt(EditorPhotoTemplates.Count - 1);
             }
-
-            updateEditorPhotoTemplatesForceIds.Clear();
 
             OnPropertyChanged(nameof(EditorPhotoTemplates));
         });

@@ -38,6 +38,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 			if (!_auth.IsLoggedIn)
 				return;
 
+			// Taken before the templates are read; an id queued after this stays for the next pass.
+			var forceIds = updateEditorVideoGifTemplatesForceIds.Keys.Where(id => updateEditorVideoGifTemplatesForceIds.TryRemove(id, out _)).ToHashSet();
+
 			// 1) Compute entirely off-UI
 			EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
 			// Every mode except LocalOnly allows templates that need the internet.
@@ -90,7 +93,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 					{
 						// ForceChangeId below zero refreshes every item, not just the ids queued
 						// for a forced refresh; RequestUpdateDefultTemplates posts -1 for this.
-						bool justUpdated = updateEditorVideoGifTemplatesForceIds.ContainsKey(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
+						bool justUpdated = forceIds.Contains(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
 
 						// Counts must match first: with equal counts, index stays below Count, so
 						// the indexer cannot go out of range. Any added or removed template makes
@@ -161,10 +164,6 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 						// earlier items.
 						EditorVideoGifTemplates.RemoveAt(EditorVideoGifTemplates.Count - 1);
 					}
-					// Cleared only after the collection is rebuilt, so queued ids apply to exactly
-					// one pass.
-					updateEditorVideoGifTemplatesForceIds.Clear();
-
 					// Raised for the collection property itself, for bindings that watch the
 					// property rather than the collection's own change events.
 					OnPropertyChanged(nameof(EditorVideoGifTemplates));
@@ -195,6 +194,9 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 		{
 			if (!_auth.IsLoggedIn)
 				return;
+
+			// Taken before the templates are read; an id queued after this stays for the next pass.
+			var forceIds = updateAllLocalVideoTemplatesForceIds.Keys.Where(id => updateAllLocalVideoTemplatesForceIds.TryRemove(id, out _)).ToHashSet();
 
 			// 1) Compute entirely off-UI
 			EventModeSetting eventMode = _settingsService.GetValue<EventModeSetting>("EventMode");
@@ -232,7 +234,7 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 					//    This avoids unnecessary UI updates.
 					foreach (var newEffectEntityItem in newEffectsList)
 					{
-						bool justUpdated = updateAllLocalVideoTemplatesForceIds.ContainsKey(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
+						bool justUpdated = forceIds.Contains(newEffectEntityItem.LocalId) || request.ForceChangeId < 0;
 
 						bool sameOrderExact = AllLocalVideoTemplates.Count == newEffectsList.Count &&
 						  AllLocalVideoTemplates[index].LocalId == newEffectEntityItem.LocalId;
@@ -284,8 +286,6 @@ namespace GalriVio.Client.TemplateManagementLibrary.Services
 					{
 						AllLocalVideoTemplates.RemoveAt(AllLocalVideoTemplates.Count - 1);
 					}
-
-					updateAllLocalVideoTemplatesForceIds.Clear();
 
 					OnPropertyChanged(nameof(AllLocalVideoTemplates));
 				}

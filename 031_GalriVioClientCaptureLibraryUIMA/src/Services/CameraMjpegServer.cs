@@ -185,10 +185,17 @@ namespace GalriVio.Client.CaptureLibrary.UI.MAUI.Services
 
             try
             {
-                response.Headers.Add("Access-Control-Allow-Origin", "*");
-                // Without this, cross-origin script in the web view could not read the sequence
-                // header needed for the next '?after='.
-                response.Headers.Add("Access-Control-Expose-Headers", "X-Frame-Seq");
+                // Only the web view's pages may read frames: its app origin (https://0.0.0.0 or
+                // https://0.0.0.1) or a page served on loopback.
+                string? origin = context.Request.Headers["Origin"];
+                if (Uri.TryCreate(origin, UriKind.Absolute, out Uri? originUri) &&
+                    (originUri.IsLoopback || originUri.Host is "0.0.0.0" or "0.0.0.1"))
+                {
+                    response.Headers.Add("Access-Control-Allow-Origin", origin);
+                    // Without this, cross-origin script in the web view could not read the sequence
+                    // header needed for the next '?after='.
+                    response.Headers.Add("Access-Control-Expose-Headers", "X-Frame-Seq");
+                }
 
                 // Optional '?after=<seq>' lets the client park the connection until a frame
                 // newer than seq arrives (long-poll). Without it, we serve the current frame

@@ -51,13 +51,11 @@ public static class LeadCaptureReverseMapper
             switch (item.ButtonType)
             {
                 case FormFieldType.Normal:
-                // OptionsChoice is restored from Value only. The forward mapper sets Value for it
-                // only when exactly one value was parsed.
-                case FormFieldType.OptionsChoice:
                 case FormFieldType.Phone:
                     item.UserInput = row.Value ?? string.Empty;
                     break;
 
+                case FormFieldType.OptionsChoice:
                 case FormFieldType.MultipleChoice:
                     if (row.MultipleValues != null && row.MultipleValues.Any())
                         item.UserInput = string.Join(", ", row.MultipleValues);

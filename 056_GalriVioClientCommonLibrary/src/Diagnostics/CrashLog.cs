@@ -204,11 +204,11 @@ public static class CrashLog
     {
         lock (Gate)
         {
-            // The flag is checked under the lock, but Initialize runs outside it because it takes
-            // the lock itself. The fallback is default options, so ProductId is "Unknown".
-            if (_initialized) return;
+            // The flag is checked and Initialize runs under the same lock (it re-enters it), so a
+            // concurrent explicit Initialize is never overwritten. The fallback is default options,
+            // so ProductId is "Unknown".
+            if (!_initialized) Initialize();
         }
-        Initialize();
     }
 
     private static void AppendWithFallback(string entry)

@@ -19,7 +19,7 @@ public sealed class LatestWinsCoalescer<T> : ILatestWinsCoalescer, IDisposable
     private readonly Action<Exception>? _onError;
 
     /// <summary>
-    /// Each Post adds one count, and the loop drains extra counts after taking a request, so
+    /// Each Post adds one count, and the loop drains extra counts before taking a request, so
     /// several Posts during one handler run cause at most one further run.
     /// </summary>
     private readonly SemaphoreSlim _signal = new(0, int.MaxValue);
@@ -77,6 +77,9 @@ public sealed class LatestWinsCoalescer<T> : ILatestWinsCoalescer, IDisposable
                 // Signal geldiginde uyan; en az bir Post yapilmis demektir.
                 await _signal.WaitAsync(token).ConfigureAwait(false);
 
+                // Bekleyen eski signal'lari bosalt.
+                while (_signal.Wait(0)) { }
+
                 // su anda en son gelen istegi al
                 var request = Interlocked.Exchange(ref _latest, null);
                 // Null means ClearPending removed the request or an earlier wake already took it,
@@ -85,9 +88,6 @@ public sealed class LatestWinsCoalescer<T> : ILatestWinsCoalescer, IDisposable
                 {
                     continue;
                 }
-
-                // Bekleyen eski signal'lari bosalt.
-                while (_signal.Wait(0)) { }
 
                 try
                 {

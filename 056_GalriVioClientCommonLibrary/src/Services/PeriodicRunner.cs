@@ -46,8 +46,8 @@ public sealed class PeriodicRunner : IDisposable
         // applying their runImmediately value.
         if (Interlocked.CompareExchange(ref _started, 1, 0) != 0) return;
 
-        _cts = new CancellationTokenSource();
-        var token = _cts.Token;
+        var cts = _cts = new CancellationTokenSource();
+        var token = cts.Token;
 
         _ = Task.Run(async () =>
         {
@@ -70,9 +70,10 @@ public sealed class PeriodicRunner : IDisposable
             }
             finally
             {
-                // Döngü sonlandı; Stop() veya Reset() ile iptal edildi.
-                // _started'ı 0'a çek ki bir sonraki Start() çağrısı yeni bir döngü başlatabilsin.
-                Interlocked.Exchange(ref _started, 0);
+                // Döngü sonlandı. Stop() _started'ı kendisi sıfırlar; Reset() veya yeni bir Start()
+                // döngünün yerini aldıysa bayrak artık onundur. Yalnızca hâlâ geçerli döngü sıfırlar.
+                if (Volatile.Read(ref _cts) == cts)
+                    Interlocked.Exchange(ref _started, 0);
             }
         }, token);
     }
@@ -130,10 +131,10 @@ public sealed class PeriodicRunner : IDisposable
         }
 
         // Yeni token ve CancellationTokenSource
-        _cts = new CancellationTokenSource();
+        var cts = _cts = new CancellationTokenSource();
         // The restarted loop waits a full interval before its first run and never runs
         // immediately, unlike Start.
-        var token = _cts.Token;
+        var token = cts.Token;
 
         // Döngüyü yeni token ile başlat
         _ = Task.Run(async () =>
@@ -152,7 +153,8 @@ public sealed class PeriodicRunner : IDisposable
             }
             finally
             {
-                Interlocked.Exchange(ref _started, 0);
+                if (Volatile.Read(ref _cts) == cts)
+                    Interlocked.Exchange(ref _started, 0);
             }
         }, token);
     }

@@ -176,6 +176,7 @@ namespace GalriVio.Client.FaceSwapLibrary.Services
             _targetRepository = targetRepository;
             _junctionRepository = junctionRepository;
             _galleryService = galleryService;
+            _galleryService.SetTargetGalleryJunctionRepository(junctionRepository);
             _imageService = imageService;
             _apiClientService = apiClientService;
             _logger = logger;

@@ -203,7 +203,7 @@ public class SessionRepository : CloudSyncableVersionControlRepository<SessionRe
     {
         return WithConnectionLock(() =>
         {
-            var sessions = _collection.Find(x => x.NotReadyToUse != true && x.ProcessStatus == SessionProcessStatus.Completed && !x.Deleted)
+            var sessions = _collection.Find(x => x.NotReadyToUse != true && x.ProcessStatus == SessionProcessStatus.Completed && x.ResultCode == SessionResultCode.Success && !x.Deleted)
                 .OrderByDescending(x => x.GeneratedTime)
                 .ToList();
 

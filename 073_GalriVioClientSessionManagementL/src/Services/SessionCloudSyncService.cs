@@ -160,7 +160,7 @@ namespace GalriVio.Client.SessionManagementLibrary.Data.Services
         {
             entity.CloudId = null;
             entity.CurrentSyncStatus = SyncStatus.LocalOnly;
-            _repository.UpdateSyncStatus(entity.LocalId, SyncStatus.LocalOnly);
+            _repository.Update(entity, true);
             MainQueue.Enqueue(entity.LocalId);
             return Task.CompletedTask;
         }

@@ -1073,7 +1073,8 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
             else
             {
                 // Video output is always an .mp4 beside the input, whatever the input container,
-                // with the audio copied.
+                // with the audio copied. Its frames are rgba PNG so the keyed-out pixels stay
+                // transparent.
                 var outPath = Path.Combine(Path.GetDirectoryName(inputPath) ?? "", Path.GetFileNameWithoutExtension(inputPath) + "_chroma.mp4");
                 var key = (chromaKeyColor ?? "#00FF00").TrimStart('#');
                 var similarity = Math.Clamp(chromaKeyThreshold / 255.0, 0, 1).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
@@ -1081,8 +1082,8 @@ namespace GalriVio.Client.VideoRenderLibrary.UI.MAUI.Services
                 {
                     "-y", "-hide_banner", "-loglevel", "error", "-nostdin",
                     "-i", inputPath,
-                    "-vf", $"colorkey=0x{key}:{similarity}:0.1,format=yuv420p",
-                    "-c:v", "libx264", "-preset", "veryfast", "-crf", "22",
+                    "-vf", $"colorkey=0x{key}:{similarity}:0.1,format=rgba",
+                    "-c:v", "png",
                     "-c:a", "copy",
                     outPath,
                 };

@@ -250,12 +250,7 @@ namespace GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models
                 // Not awaited, so navigation continues after this method returns.
                 this._secureNavigationService.NavigateToSettingsAsync();
             }
-            else
-            {
-                // A wrong PIN keeps the panel open and the typed text, but clears hidden mode. A
-                // later match therefore navigates to Settings.
-                _isHiddenModeValidation=false;
-            }
+            // A wrong PIN keeps the panel open, the typed text and hidden mode.
         }
     }
 }

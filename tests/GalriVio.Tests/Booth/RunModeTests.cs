@@ -3,6 +3,7 @@ using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Blazor;
 using GalriVio.AiPhotoBoothProClassLibrary.UI.MAUI.Services;
 using GalriVio.Client.AuthLibrary.UI.MAUI.Blazor.Services;
 using GalriVio.Client.PhotoCaptureFlowLibrary.Interfaces;
+using GalriVio.Client.SessionManagementLibrary.UI.MAUI.Models;
 using GalriVio.Client.SettingsLibrary.Interfaces;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SettingsLibrary.UI.MAUI.Pages;
@@ -71,5 +72,38 @@ public class RunModeTests
         Assert.IsType<SettingsShell>(Application.Current!.Windows[0].Page);
         // Cancel: the dialogs are shown one at a time, so none is left open.
         await dialogs.ConfirmSecondaryAsync();
+    }
+
+    /// <summary>The booth's PIN panel opened for hidden mode: a mistyped PIN, then the right one, validates hidden mode
+    /// and does not open the settings.</summary>
+    [Fact]
+    public async Task In_hidden_mode_the_right_PIN_after_a_mistyped_one_validates_hidden_mode()
+    {
+        var sp = await Operator.Offline().StartBoothAsync(LicenseFeatureKeys.Webcam);
+        await Operator.StartRunModeAsync(sp, "RunAsPhotoBooth");
+        await sp.GetRequiredService<ISettingsService>().SaveSettingAsync("PinCode", "2468");
+        var overlay = (OverlayState)Application.Current!.Resources["OverlayState"];
+        var validated = false;
+        EventHandler onValidated = (_, _) => validated = true;
+        overlay.PinCodeValidatedForHiddenMode += onValidated;
+        try
+        {
+            ProgramServices.OnUiThread(() =>
+            {
+                overlay.ShowPinCodePanelForHiddenMode();
+                overlay.EnteredPinCode = "1357";
+                overlay.ValidatePinCode();
+                overlay.EnteredPinCode = "2468";
+                overlay.ValidatePinCode();
+                return 0;
+            });
+
+            Assert.True(validated, "the right PIN did not validate hidden mode");
+            Assert.IsType<KioskPage>(Application.Current!.Windows[0].Page);
+        }
+        finally
+        {
+            overlay.PinCodeValidatedForHiddenMode -= onValidated;
+        }
     }
 }

@@ -3,6 +3,9 @@ using GalriVio.Client.ImageProcessorLibrary.Repositories;
 using GalriVio.Client.LocalDatabaseLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.UserDataLibrary.Interfaces;
+using GalriVio.Client.UserDataLibrary.Models;
+using GalriVio.Client.VideoProcessorLibrary.Interfaces;
+using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
 using GalriVio.Tests.Auth;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -49,5 +52,18 @@ public class CloudSyncableRepositoryTests
 
         var after = await op.NewEventAsync(sp, "After");
         Assert.False(string.IsNullOrEmpty(after.CloudId));
+    }
+
+    [Fact]
+    public async Task A_video_whose_file_is_gone_from_the_library_fails_its_upload_instead_of_retrying_for_ever()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        var op = await Operator.SignInAsync(api);
+        var sp = await op.StartAsync(ProgramServices.NewFolder());
+        var videos = sp.GetRequiredService<IVideoProcessorService>().Repository;
+
+        var clip = videos.Insert(new VideoLocalEntity { FileName = "gone.mp4", LocalPath = Path.Combine(videos.LocalStoragePath, "gone.mp4") }).ResponseObject!;
+
+        await Operator.Until(() => videos.GetById(clip.LocalId)?.CurrentSyncStatus == SyncStatus.SyncFailed, 60, "the upload to fail");
     }
 }

@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using Bunit;
+using GalriVio.Client.CommonLibrary.Services;
 using GalriVio.Client.ImageProcessorLibrary.Services;
 using GalriVio.Client.PrintLibrary;
 using GalriVio.Client.PrintLibrary.Services;
@@ -111,5 +112,35 @@ public class EventsTests
         Assert.Equal(stored.Any(s => s.Key == "ShowNoInternetBadge"), stored.Single(s => s.Key == "AutoTrigger").Value == "true");
         await Operator.Until(() => events.CurrentEvent!.Settings.Any(s => s.Key == "ShowNoInternetBadge"));
         Assert.Equal("true", events.CurrentEvent!.Settings.Single(s => s.Key == "AutoTrigger").Value);
+    }
+
+    [Fact]
+    public async Task A_periodic_runner_stopped_and_started_during_a_run_keeps_one_loop()
+    {
+        var runs = 0;
+        var firstRun = new TaskCompletionSource();
+        var finishFirst = new TaskCompletionSource();
+        using var runner = new PeriodicRunner(TimeSpan.FromHours(1), async _ =>
+        {
+            if (Interlocked.Increment(ref runs) == 1)
+            {
+                firstRun.SetResult();
+                await finishFirst.Task;
+            }
+        });
+
+        // As the events page does on leaving and coming back while a poll is still running.
+        runner.Start();
+        await firstRun.Task;
+        runner.Stop();
+        runner.Start();
+        await Operator.Until(() => Volatile.Read(ref runs) == 2, 30, "the new loop's first run");
+        finishFirst.SetResult();
+        await Task.Delay(500);
+
+        // The loop is still running, so this Start must not launch another one.
+        runner.Start();
+        await Task.Delay(500);
+        Assert.Equal(2, Volatile.Read(ref runs));
     }
 }

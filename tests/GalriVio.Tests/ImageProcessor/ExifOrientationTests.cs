@@ -36,4 +36,20 @@ public class ExifOrientationTests
         Assert.True(top.Blue > 200 && top.Red < 60, $"top pixel {top}");
         Assert.True(bottom.Red > 200 && bottom.Blue < 60, $"bottom pixel {bottom}");
     }
+
+    /// <summary>An imported picture read through its stream to the end: a second reader of the stream gets the whole
+    /// file again.</summary>
+    [Fact]
+    public void A_second_reader_of_an_images_stream_gets_the_whole_file()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var image = sp.GetRequiredService<ImageProcessorLocalService>().ImportImageFromData(JpegWithOrientation(1)).Image!;
+
+        image.GetReadStream()!.CopyTo(Stream.Null);
+        using var second = new MemoryStream();
+        image.GetReadStream()!.CopyTo(second);
+
+        Assert.Equal(image.GetImageBytes(), second.ToArray());
+        image.ClearMemory();
+    }
 }

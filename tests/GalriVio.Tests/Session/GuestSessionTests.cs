@@ -59,6 +59,25 @@ public class GuestSessionTests
         Assert.Equal(mode == SessionStartModeFormat.Gif ? 2 : 1, result.ResultMedias.Count);
     }
 
+    /// <summary>A clip keyed on its green screen keeps the green transparent and the rest opaque.</summary>
+    [Fact]
+    public void A_chroma_keyed_clip_keeps_the_keyed_colour_transparent()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        string folder = Directory.CreateDirectory(ProgramServices.NewFolder()).FullName;
+        string clip = Path.Combine(folder, "green.mp4");
+        Run("ffmpeg", "-v", "error", "-f", "lavfi", "-i", "color=c=0x00FF00:s=64x64:d=1,drawbox=x=16:y=16:w=32:h=32:color=red:t=fill", "-pix_fmt", "yuv420p", clip);
+
+        var keyed = sp.GetRequiredService<IVideoProcessorService>().ApplyChromaKey(clip);
+
+        Assert.True(keyed.Success, keyed.Message);
+        string frame = Path.Combine(folder, "keyed.png");
+        Run("ffmpeg", "-v", "error", "-i", keyed.FilePath!, "-frames:v", "1", frame);
+        using var image = SKBitmap.Decode(frame);
+        Assert.Equal(0, image.GetPixel(2, 2).Alpha);
+        Assert.Equal(255, image.GetPixel(32, 32).Alpha);
+    }
+
     /// <summary>An event of the given modes made current as the program's event callbacks do, and one session in
     /// the mode, every capture taken with the webcam.</summary>
     internal static async Task<(IServiceProvider, SessionResultEntity)> RunSession(EventTypeSelection modes, SessionStartModeFormat mode)

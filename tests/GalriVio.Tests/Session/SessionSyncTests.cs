@@ -1,6 +1,8 @@
 using System.Text.Json.Nodes;
+using GalriVio.Client.SessionManagementLibrary.Data.Models.Entities;
 using GalriVio.Client.SessionManagementLibrary.Data.Repositories;
 using GalriVio.Client.SessionManagementLibrary.Data.Services;
+using GalriVio.Client.SessionManagementLibrary.Services;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.SharingLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.UserDataLibrary.Models;
@@ -60,5 +62,18 @@ public class SessionSyncTests
         Assert.Equal(("Edited on another install", true), (local.Message, local.HiddenOnDevice));
         stored = (await op.PostAsync("session/getsession", new { cloudId = local.CloudId }))["session"]!;
         Assert.Equal(version + 1, (long)stored["versionNumber"]!);
+    }
+
+    [Fact]
+    public async Task The_newest_successful_session_is_the_last_one_that_succeeded_not_a_later_one_that_failed()
+    {
+        var sp = await Operator.Offline().StartAsync(ProgramServices.NewFolder());
+        var sessions = sp.GetRequiredService<SessionRepository>();
+        int succeeded = sessions.Insert(new SessionResultEntity { ProcessStatus = SessionProcessStatus.Completed, ResultCode = SessionResultCode.Success }).ResponseObject!.LocalId;
+        await Task.Delay(50);
+        // The next guest's session ended with a camera error.
+        sessions.Insert(new SessionResultEntity { ProcessStatus = SessionProcessStatus.Completed, ResultCode = SessionResultCode.CameraError });
+
+        Assert.Equal(succeeded, sp.GetRequiredService<SessionManagerService>().GetNewestSuccessfullResult()?.LocalId);
     }
 }

@@ -41,6 +41,22 @@ public class AiAssetsTabTests
         tab.WaitForAssertion(() => Assert.Empty(tab.FindAll(".modal-overlay")), TimeSpan.FromSeconds(10));
     }
 
+    /// <summary>A face-swap gallery deleted from the list of all galleries, as the list's delete button deletes it.</summary>
+    [Fact]
+    public async Task A_face_swap_gallery_deleted_from_the_list_of_all_galleries_is_gone()
+    {
+        var op = Operator.Offline();
+        var sp = await op.StartWithOwnSignInAsync(ProgramServices.NewFolder());
+        var launch = await op.NewEventAsync(sp, "Launch party");
+        var galleries = sp.GetRequiredService<FaceSwapGalleryService>();
+        await Operator.Until(() => galleries.CurrentParent?.LocalId == launch.LocalId);
+        var id = (await galleries.GenerateNewGalleryAsync(galleries.CurrentParent!, "Pirates")).ResponseObject!.LocalId;
+
+        await galleries.DeleteGallery(id);
+
+        Assert.Null(galleries.GalleryRepository.GetById(id));
+    }
+
     [Fact]
     public async Task The_effect_form_s_background_image_is_picked_with_its_upload_button_and_removed_with_its_remove_button()
     {

@@ -31,4 +31,16 @@ public class LeadCaptureFormTests
         Assert.Equal(["Red", "Blue"], back[0].Options.Select(o => o.UserInput));
         Assert.Equal(("n", "Name", FormFieldType.Normal, "Ada", true), (back[1].Id, back[1].Label, back[1].ButtonType, back[1].UserInput, back[1].IsRequired));
     }
+
+    [Fact]
+    public void An_options_field_with_two_chosen_values_is_read_back_with_both()
+    {
+        var size = new ClickedButtonsItem { Id = "s", Label = "Size", ButtonType = FormFieldType.OptionsChoice, UserInput = "S, M" };
+        size.Options.Add(new OptionItem { Label = "Option 1", UserInput = "S", IsSelected = true });
+        size.Options.Add(new OptionItem { Label = "Option 2", UserInput = "M", IsSelected = true });
+
+        var back = new List<ClickedButtonsItem> { size }.ToLeadCaptureDataEntry().ToClickedButtonsItems();
+
+        Assert.Equal("S, M", Assert.Single(back).UserInput);
+    }
 }

@@ -11,11 +11,13 @@ using GalriVio.Client.UserDataLibrary.Models;
 using GalriVio.Client.VideoProcessorLibrary.Interfaces;
 using GalriVio.Client.VideoProcessorLibrary.Models.Entities;
 using GalriVio.SessionManagementLibrary.Core.Models.Dto;
+using GalriVio.TemplateManagementLibrary.Core.Enums;
 using GalriVio.UserDataLibrary.Core.Models.Dto;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
+using System.Text.Json;
 
 namespace GalriVio.Tests.TemplateEditor;
 
@@ -179,5 +181,67 @@ public class TemplateEditorTests
             for (int y = (int)(300 * scale); y < (int)(600 * scale); y++)
                 if (image.GetPixel(x, y) is var p && p.Red > 200 && p.Green < 60 && p.Blue < 60) red++;
         Assert.True(red > 100, $"{red} red pixels in the text layer's box");
+    }
+
+    /// <summary>Two of the user's video templates in the library; while the library's refresh for the older one runs,
+    /// past the newer one, the newer one is renamed and saved: the library then shows its new name.</summary>
+    [Fact]
+    public async Task A_video_template_saved_while_the_library_refreshes_shows_its_new_name_there()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var templates = sp.GetRequiredService<TemplateService>();
+        templates.SetCurrentEvent(new EntityDbInfo(1, ""));
+        templates.SetGalleriesActive(true);
+        // With their covers, so that no cover is drawn for them while the test runs.
+        var cover = sp.GetRequiredService<ImageProcessorLocalService>().ImportFromLocalPath(Path.Combine(ProgramServices.PictureFolder(SKColors.Teal), "frame.png")).Image!.LocalId;
+        var older = new TemplateLocalEntity { Name = "Older", TemplateType = TemplateType.VideoPrint, CoverImageLocalId = cover };
+        var newer = new TemplateLocalEntity { Name = "Newer", TemplateType = TemplateType.VideoPrint, CoverImageLocalId = cover };
+        Assert.True(templates.TemplateRepository.Insert(older).Success && templates.TemplateRepository.Insert(newer).Success);
+        templates.RequestUpdateAllLocalVideoTemplates();
+        await Operator.Until(() => templates.AllLocalVideoTemplates.Select(t => t.Title).SequenceEqual(["Newer", "Older"]), 30);
+
+        var saved = false;
+        templates.AllLocalVideoTemplates[1].PropertyChanged += (_, _) =>
+        {
+            if (saved) return;
+            saved = true;
+            var copy = JsonSerializer.Deserialize<TemplateLocalEntity>(JsonSerializer.Serialize(templates.TemplateRepository.GetById(newer.LocalId)))!;
+            copy.Name = "Renamed";
+            templates.SaveTemplate(copy, noRender: true);
+        };
+        templates.RequestUpdateAllLocalVideoTemplates(older.LocalId);
+
+        await Operator.Until(() => saved, 30, "the refresh of the older template");
+        await Operator.Until(() => templates.AllLocalVideoTemplates[0].Title == "Renamed", 15, "the library to show the new name");
+    }
+
+    /// <summary>Two editor GIF templates; while the editor list's refresh for the older one runs, past the newer one,
+    /// the newer one is renamed and its refresh asked for: the editor list then shows its new name.</summary>
+    [Fact]
+    public async Task An_editor_gif_template_renamed_while_the_editor_list_refreshes_shows_its_new_name_there()
+    {
+        var sp = ProgramServices.Build(ProgramServices.NewFolder(), "user-" + Guid.NewGuid().ToString("N"));
+        var templates = sp.GetRequiredService<TemplateService>();
+        templates.SetGalleriesActive(true);
+        var older = new TemplateLocalEntity { Name = "Older", TemplateType = TemplateType.GifVideo, IsEditor = true };
+        var newer = new TemplateLocalEntity { Name = "Newer", TemplateType = TemplateType.GifVideo, IsEditor = true };
+        Assert.True(templates.TemplateRepository.Insert(older).Success && templates.TemplateRepository.Insert(newer).Success);
+        templates.RequestUpdateEditorVideoGifTemplates();
+        await Operator.Until(() => templates.EditorVideoGifTemplates.Select(t => t.Title).SequenceEqual(["Newer", "Older"]), 30);
+
+        var renamed = false;
+        templates.EditorVideoGifTemplates[1].PropertyChanged += (_, _) =>
+        {
+            if (renamed) return;
+            renamed = true;
+            var copy = JsonSerializer.Deserialize<TemplateLocalEntity>(JsonSerializer.Serialize(templates.TemplateRepository.GetById(newer.LocalId)))!;
+            copy.Name = "Renamed";
+            templates.TemplateRepository.Update(copy);
+            templates.RequestUpdateEditorVideoGifTemplates(newer.LocalId);
+        };
+        templates.RequestUpdateEditorVideoGifTemplates(older.LocalId);
+
+        await Operator.Until(() => renamed, 30, "the refresh of the older template");
+        await Operator.Until(() => templates.EditorVideoGifTemplates[0].Title == "Renamed", 15, "the editor list to show the new name");
     }
 }

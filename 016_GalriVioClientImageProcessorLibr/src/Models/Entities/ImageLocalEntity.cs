@@ -324,13 +324,14 @@ public class ImageLocalEntity : MediaLocalEntity, IImageFile
     }
     
     /// <summary>
-    /// Same caching as the variant: repeated calls share one stream until ClearMemory, or until a
-    /// caller disposes it.
+    /// Same caching as the variant: repeated calls share one stream, rewound to its start, until
+    /// ClearMemory, or until a caller disposes it.
     /// </summary>
     public FileStream? GetReadStream()
     {
         if (fileStream != null && fileStream.CanRead)
         {
+            fileStream.Position = 0;
             return fileStream;
         }
 

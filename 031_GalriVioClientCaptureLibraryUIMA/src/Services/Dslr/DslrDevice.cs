@@ -526,7 +526,7 @@ public partial class DslrDevice : CaptureDeviceBase, IDslrAdvancedSettings
                 videoPath, videoBytes, DateTimeOffset.Now, ErrorMessage: "");
             return result;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             return new CaptureResult(Success: false,
                 ResultCode: CaptureResultCode.CanceledByUser, DeviceInfo: _id,

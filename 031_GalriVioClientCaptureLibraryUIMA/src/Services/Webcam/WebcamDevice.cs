@@ -1233,6 +1233,8 @@ internal class WebcamDevice : CaptureDeviceBase
         long timestampUs = 0L;
         DateTime startedAt = DateTime.UtcNow;
         MediaFrameReference frame;
+        SoftwareBitmap surfaceCopy = null;
+        SoftwareBitmap converted = null;
         try
         {
             frame = request.sender.TryAcquireLatestFrame();
@@ -1261,12 +1263,12 @@ internal class WebcamDevice : CaptureDeviceBase
 
             SoftwareBitmap bitmap = video.SoftwareBitmap;
             if (bitmap is null && video.Direct3DSurface is not null)
-                bitmap = await SoftwareBitmap.CreateCopyFromSurfaceAsync(video.Direct3DSurface, BitmapAlphaMode.Premultiplied);
+                bitmap = surfaceCopy = await SoftwareBitmap.CreateCopyFromSurfaceAsync(video.Direct3DSurface, BitmapAlphaMode.Premultiplied);
             if (bitmap is null) return;
 
             SoftwareBitmap bgra = bitmap.BitmapPixelFormat == BitmapPixelFormat.Bgra8 && bitmap.BitmapAlphaMode == BitmapAlphaMode.Premultiplied
                 ? bitmap
-                : SoftwareBitmap.Convert(bitmap, BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied);
+                : converted = SoftwareBitmap.Convert(bitmap, BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied);
 
             DateTime convertedAt = DateTime.UtcNow;
             int width = bgra.PixelWidth;
@@ -1304,6 +1306,8 @@ internal class WebcamDevice : CaptureDeviceBase
         }
         finally
         {
+            converted?.Dispose();
+            surfaceCopy?.Dispose();
             frame?.Dispose();
         }
     }

@@ -276,11 +276,11 @@ namespace GalriVio.Client.SettingsLibrary.UI.MAUI.Blazor.ViewModels
         /// </summary>
         internal async void PageChangeRequested(object sender, string pageId)
         {
+            if (IsNavigating)
+                return;
+
             try
             {
-                if (IsNavigating)
-                    return;
-
                 IsNavigating = true;
                 // Yielding and the 50 ms delay let the UI process the IsNavigating change before
                 // the sub page view is fetched or built.
