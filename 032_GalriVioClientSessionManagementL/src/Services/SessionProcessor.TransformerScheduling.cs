@@ -128,12 +128,13 @@ namespace GalriVio.Client.SessionManagementLibrary.Services
                     }
 
                     jobs.Add(job);
-                    // Finalized jobs need no completion handler. The transformer is copied to a
-                    // local so the handler keeps its own step.
+                    // Finalized jobs need no completion or cloud sync handler. The transformer is
+                    // copied to a local so the handlers keep their own step.
                     if (job.ProcessStatus != ProcessLocalResultStatus.Completed)
                     {
                         var owner = transformer;
                         job.ProcessCompleted += (sender, e) => TransformerJobCompleted(owner, job);
+                        job.CloudSyncCompleted += (sender, e) => TransformerJobCloudSyncCompleted(owner, job);
                     }
                 }
 

@@ -32,8 +32,8 @@ public class AdvancedTemplateRepository : CloudSyncableRepository<AdvancedTempla
             }
             catch
             {
-                // A read failure wipes the whole local collection and cache, and the caller gets
-                // an empty list instead of an exception.
+                // A read failure clears the cache but keeps the stored templates, and the caller
+                // gets an empty list instead of an exception.
                 ResetRepository();
                 return new List<AdvancedTemplateLocalEntity>();
             }
@@ -81,7 +81,7 @@ public class AdvancedTemplateRepository : CloudSyncableRepository<AdvancedTempla
             }
             catch
             {
-                // Unlike the other reads, a failure here returns null and leaves the store
+                // Unlike the other reads, a failure here returns null and leaves the cache
                 // untouched.
                 return null;
             }
@@ -185,14 +185,12 @@ public class AdvancedTemplateRepository : CloudSyncableRepository<AdvancedTempla
     }
 
     /// <summary>
-    /// Stored rows are deleted before the cache is cleared. If DeleteAll throws, the cache keeps
-    /// its entries and the error is ignored.
+    /// Only the cache is cleared; the stored rows stay, so a failed read loses no template.
     /// </summary>
     private void ResetRepository()
     {
         try
         {
-            _collection.DeleteAll();
             Cache.Clear();
         }
         catch { }

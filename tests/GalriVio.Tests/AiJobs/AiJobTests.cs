@@ -2,6 +2,7 @@ using GalriVio.Client.AiEffectLibrary.Models.ViewModels;
 using GalriVio.Client.AiEffectLibrary.Services;
 using GalriVio.Client.AiMotionVideoLibrary.Models.ViewModels;
 using GalriVio.Client.AiMotionVideoLibrary.Services;
+using GalriVio.Client.ApiClientLibrary.Interfaces;
 using GalriVio.Client.FaceSwapLibrary.Services;
 using GalriVio.Client.MediaTransformersBaseLibrary.Interfaces;
 using GalriVio.Client.MediaTransformersBaseLibrary.Models.Session;
@@ -13,6 +14,7 @@ using GalriVio.Client.SettingsLibrary.Models.Api;
 using GalriVio.Client.SettingsLibrary.Services;
 using GalriVio.Client.TemplateEditorLibrary.UI.MAUI.Blazor.ViewModels;
 using GalriVio.Client.TemplateManagementLibrary.Services;
+using GalriVio.Client.UserDataLibrary.Services;
 using GalriVio.Client.VideoToAiVideoLibrary.Models.ViewModels;
 using GalriVio.Client.VideoToAiVideoLibrary.Services;
 using GalriVio.Client.WordPortraitLibrary.Extensions;
@@ -97,6 +99,48 @@ public class AiJobTests
         var lineArt = Assert.Single(sp.GetRequiredService<AiEffectService>().AiEffectResultRepository.GetAll());
         Assert.True(lineArt.IsSuccess);
         Assert.Equal("6a99fec65e28762bcc5eb1ea", lineArt.Request!.MediaTransformerEntityCloudId);
+    }
+
+    /// <summary>The guest's capture is uploaded, then the booth loses its connection before the guest picks one of the
+    /// event's two effects, and is restarted: the job is sent from the restarted booth, after the operator opened the
+    /// session from its gallery, and the session's result entry gets the job's cloud id.</summary>
+    [Fact]
+    public async Task A_job_sent_only_after_a_restart_gets_its_cloud_id_in_the_reopened_session()
+    {
+        await using var api = await ApiStandInServer.StartAsync();
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_FOLDER", ProgramServices.PictureFolder(SKColors.Teal));
+        var (op, folder) = (await Operator.SignInAsync(api), ProgramServices.NewFolder());
+        var before = await op.StartAsync(folder, LicenseFeatureKeys.AiFeatures);
+        await Operator.OpenWebcamAsync(before);
+        NewEvent(before, new EventTypeSelection { AiEffect = true });
+        var effects = before.GetRequiredService<AiEffectService>();
+        await effects.GenerateNewAiEffectAsync(new AiEffectCreateEditViewModel { Name = "Comic", Prompt = "a comic drawing" });
+        await AddedAsync(effects.GenerateNewAiEffectAsync(new AiEffectCreateEditViewModel { Name = "Oil", Prompt = "an oil painting" }),
+            () => effects.AiEffectsOfCurrentEvent.Count == 2);
+        var (templates, session) = (before.GetRequiredService<TemplateService>(), before.GetRequiredService<SessionManagerService>());
+        await Operator.Until(() => templates.PhotoCaptureTemplatesOfCurrentEvent.Count > 0);
+        session.StartNewSession(SessionStartModeFormat.Photo);
+        session.SetTemplateByJuncId(Assert.Single(templates.TemplateEventJunctionRepository.GetAll()).LocalId);
+        while (session.CaptureResultToComplete != null) await session.CaptureAsync();
+        session.AcceptCapture();
+        var selection = before.GetRequiredService<AiEffectSessionSelection>();
+        await Operator.Until(() => selection.JobToSelect?.Request?.InputImageCloudId is { Length: > 0 });
+        var (job, sessionId) = (selection.JobToSelect!, session.CurrentResult!.LocalId);
+        Environment.SetEnvironmentVariable("GALRIVIO_CONNECTIVITY_URL", LoopbackSettings.Nowhere);
+        await Operator.Until(() => !before.GetRequiredService<IInternetConnectivityService>().IsConnected, 30);
+        // The guest's pick on the effect page: the job is ready, and not sent while offline.
+        selection.SelectByJunction(effects.AiEffectsOfCurrentEvent[1].LocalId);
+        Assert.Equal(ProcessLocalResultStatus.ReadyToStart, job.ProcessStatus);
+        // The booth is closed, its sync loops drained as its window's close drains them.
+        await CloudSyncServiceBase.DrainAllAsync(TimeSpan.FromSeconds(5));
+
+        var sp = await op.StartAsync(folder, LicenseFeatureKeys.AiFeatures);
+        await sp.GetRequiredService<SessionManagerService>().ChangeCurrentSessionToOldSessionByLocalId(sessionId);
+
+        var transformer = sp.GetServices<ISessionMediaTransformer>().Single(t => t.Key == "aieffect");
+        await Operator.Until(() => transformer.Load(job.LocalId).ProcessStatus == ProcessLocalResultStatus.Completed, 90);
+        var entry = Assert.Single(sp.GetRequiredService<SessionManagerService>().Repository.GetById(sessionId).TransformerResults);
+        Assert.Equal(transformer.Load(job.LocalId).CloudId, entry.CloudId);
     }
 
     /// <summary>The operator signed in against the stand-in with the AI feature, the webcam stand-in open.</summary>
